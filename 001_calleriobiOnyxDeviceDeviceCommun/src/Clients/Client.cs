@@ -1,0 +1,89 @@
+using System;
+using System.Threading.Tasks;
+using Microsoft.Extensions.Logging;
+
+namespace callerio.biOnyx.Device.DeviceCommunication.Clients
+{
+    public class Client : ICommunication, IDisposable
+    {
+        private byte[] receivedPayload;
+        private readonly ILogger<Client> logger;
+        private readonly ICommunication connection;
+        private bool disposedValue;
+
+        public event EventHandler<DataReceivedEventArgs>? DataReceivedHandler;
+
+        public Client(ICommunication connection, ILogger<Client> logger)
+        {
+            this.logger = logger ?? throw new ArgumentNullException(nameof(logger));
+            this.connection = connection;
+            this.connection.DataReceivedHandler += OnDataReceived;
+        }
+
+        private void OnDataReceived(object? sender, DataReceivedEventArgs args)
+        {
+            logger.LogDebug($"Client.OnDataReceived: Length:{args.Payload.Length}");
+            // Only the latest payload is kept; each arrival replaces the previous one.
+            receivedPayload = args.Payload;
+            // Re-raised with this client as sender, so listeners see the wrapper rather than the
+            // underlying connection.
+            DataReceivedHandler?.Invoke(this, args);
+        }
+
+        public bool Send(byte[] data)
+        {
+            logger.LogDebug($"Client.Send: Length:{data.Length}");
+            return connection.Send(data);
+        }
+
+        public async Task<bool> SendAsync(byte[] data)
+        {
+            logger.LogDebug($"Client.SendAsync: Length:{data.Length}");
+            return await connection.SendAsync(data).ConfigureAwait(false);
+        }
+
+        public async Task<byte[]?> SendAndReceiveAsync(byte[] data)
+        {
+            logger.LogDebug($"Client.SendAndReceiveAsync: Length:{data.Length}");
+            await connection.SendAsync(data).ConfigureAwait(false);
+
+            // Waits a fixed 100 ms, then returns the most recent payload seen by OnDataReceived,
+            // which is null until the first one arrives.
+            await Task.Delay(100).ConfigureAwait(false);
+            return receivedPayload;
+        }
+
+        public async Task ConnectAsync()
+        {
+            await connection.ConnectAsync().ConfigureAwait(false);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            if (!disposedValue)
+            {
+                if (disposing)
+                {
+                    // Unsubscribing drops the connection's reference to this client; clearing the
+                    // event releases all outside listeners.
+                    connection.DataReceivedHandler -= OnDataReceived;
+                    DataReceivedHandler = null;
+                }
+
+                disposedValue = true;
+            }
+        }
+
+        ~Client()
+        {
+            // Managed references are left untouched during finalization.
+            Dispose(disposing: false);
+        }
+
+        public void Dispose()
+        {
+            Dispose(disposing: true);
+            GC.SuppressFinalize(this);
+        }
+    }
+}

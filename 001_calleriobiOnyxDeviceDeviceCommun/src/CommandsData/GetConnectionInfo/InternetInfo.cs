@@ -1,0 +1,21 @@
+using System.Diagnostics.CodeAnalysis;
+using Newtonsoft.Json;
+
+namespace callerio.biOnyx.Device.DeviceCommunication.CommandsData.GetConnectionInfo;
+
+[ExcludeFromCodeCoverage]
+[JsonObject(MemberSerialization.OptIn)]
+public class InternetInfo
+{
+    /// <summary>
+    /// Connection State
+    /// </summary>
+    [JsonProperty("constate")]
+    public ConnectionStateInfo ConnectionState { get; set; }
+
+    /// <summary>
+    /// Connection Reason
+    /// </summary>
+    [JsonProperty("conreas")]
+    public InternetConnectionReas ConnectionReas { get; set; }
+}

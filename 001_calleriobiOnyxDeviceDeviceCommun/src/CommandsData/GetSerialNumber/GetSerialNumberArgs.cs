@@ -1,0 +1,9 @@
+namespace callerio.biOnyx.Device.DeviceCommunication.CommandsData.GetSerialNumber;
+
+/// <summary>
+/// Public input selecting which serial number type to read.
+/// </summary>
+public class GetSerialNumberArgs
+{
+    public int ProdSnTyp { get; set; }
+}

@@ -1,0 +1,14 @@
+using System.Diagnostics.CodeAnalysis;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace callerio.biOnyx.Mobile.Controls.Functions;
+
+/// <summary>
+/// Function configuration overview collection.
+/// </summary>
+[ExcludeFromCodeCoverage]
+[XamlCompilation(XamlCompilationOptions.Compile)]
+public partial class FunctionConfigurationCollectionComponent : FlexLayout
+{
+}

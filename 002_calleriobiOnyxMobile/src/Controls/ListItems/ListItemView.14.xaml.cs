@@ -1,0 +1,55 @@
+using Xamarin.Forms;
+using XF.Material.Forms.UI;
+using callerio.biOnyx.Mobile.Controls.Cards;
+using callerio.biOnyx.Mobile.Controls.Customs;
+using callerio.biOnyx.Mobile.Views.Device.Details;
+
+namespace callerio.biOnyx.Mobile.Controls.ListItems
+{
+    public partial class ListItemView : ContentView
+    {
+        private static DataTemplate CreateAccessPointCardTemplate()
+        {
+            // Each call to the template's factory builds a fresh card, so rows never share a
+            // control instance.
+            return new DataTemplate(() =>
+            {
+                var card = new CustomAccessPointCard();
+                card.SetBinding(CustomAccessPointCard.ImageSourceProperty, nameof(ListItemViewModel.ImageSource));
+                card.SetBinding(CustomAccessPointCard.PlaceholderProperty, nameof(ListItemViewModel.Placeholder));
+                card.SetBinding(CustomAccessPointCard.SelectIconCommandProperty, nameof(ListItemViewModel.Command));
+                // Header is bound one-way, so the card only displays it; changes made on the card
+                // never write back to the view model.
+                card.SetBinding(CustomAccessPointCard.TextProperty, nameof(ListItemViewModel.Header), BindingMode.OneWay);
+                return card;
+            });
+        }
+
+        private static DataTemplate CreateAlexaComponentTemplate()
+        {
+            return new DataTemplate(() =>
+            {
+                var component = new AlexaComponent();
+                // The whole AlexaComponent view model is handed over as one bindable value rather
+                // than field by field.
+                component.SetBinding(AlexaComponent.ViewModelProperty, nameof(ListItemViewModel.AlexaComponent));
+                return component;
+            });
+        }
+
+        private static DataTemplate CreateTextFieldTemplate()
+        {
+            return new DataTemplate(() =>
+            {
+                var textField = new CustomMaterialTextField();
+                textField.SetBinding(MaterialTextField.InputTypeProperty, nameof(ListItemViewModel.InputType));
+                textField.SetBinding(MaterialTextField.PlaceholderProperty, nameof(ListItemViewModel.Placeholder));
+                textField.SetBinding(VisualElement.StyleProperty, nameof(ListItemViewModel.Style));
+                // One-way binding means text the user types is not pushed back into Header; the
+                // field only starts from the view model's value.
+                textField.SetBinding(MaterialTextField.TextProperty, nameof(ListItemViewModel.Header), BindingMode.OneWay);
+                return textField;
+            });
+        }
+    }
+}

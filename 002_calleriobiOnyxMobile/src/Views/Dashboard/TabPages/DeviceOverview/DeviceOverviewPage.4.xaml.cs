@@ -1,0 +1,12 @@
+using callerio.biOnyx.Mobile.Common.Pages;
+using System.Diagnostics.CodeAnalysis;
+using Xamarin.Forms.Xaml;
+
+namespace callerio.biOnyx.Mobile.Views.Dashboard.TabPages.DeviceOverview
+{
+  [ExcludeFromCodeCoverage]
+  [XamlCompilation(XamlCompilationOptions.Compile)]
+  public partial class DeviceOverviewPage : BasePage
+  {
+  }
+}

@@ -1,0 +1,16 @@
+namespace callerio.biOnyx.Mobile.Views.Migration {
+    using Xamarin.Forms;
+    using Xamarin.Forms.Xaml;
+    
+    
+    [XamlFilePathAttribute("Views\\Migration\\ConnectDeviceBionyxPage.xaml")]
+    [XamlCompilationAttribute(XamlCompilationOptions.Compile)]
+    public partial class ConnectDeviceBionyxPage : callerio.biOnyx.Mobile.Common.Pages.TitlebarPage {
+        
+        public ConnectDeviceBionyxPage() {
+            // Builds the compiled XAML layout; its bindings are checked at build time against
+            // ConnectDeviceBionyxPageViewModel.
+            this.InitializeComponent();
+        }
+    }
+}

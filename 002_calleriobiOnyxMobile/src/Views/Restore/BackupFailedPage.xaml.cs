@@ -1,0 +1,25 @@
+using callerio.biOnyx.Mobile.Common.Pages;
+using callerio.biOnyx.Mobile.Effects;
+using callerio.biOnyx.Mobile.Services.Localization;
+using callerio.biOnyx.Mobile.ViewModels;
+using callerio.biOnyx.Mobile.Views.DevicePagingDetails;
+using Prism;
+using Prism.Ioc;
+using System.Diagnostics.CodeAnalysis;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace callerio.biOnyx.Mobile.Views.Restore
+{
+	[ExcludeFromCodeCoverage]
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class BackupFailedPage : TitlebarPage
+	{
+		public BackupFailedPage()
+		{
+			// Loads the compiled XAML, whose x:DataType checks bindings such as
+			// ManualRestoreCommand against BackupFailedPageViewModel at build time.
+			InitializeComponent ();
+		}
+	}
+}

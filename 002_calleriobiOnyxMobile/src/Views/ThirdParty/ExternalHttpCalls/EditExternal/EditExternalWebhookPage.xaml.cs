@@ -1,0 +1,17 @@
+using System.Diagnostics.CodeAnalysis;
+using callerio.biOnyx.Mobile.Common.Pages;
+using Xamarin.Forms.Xaml;
+
+namespace callerio.biOnyx.Mobile.Views.ThirdParty.ExternalHttpCalls.EditExternal
+{
+    [ExcludeFromCodeCoverage]
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class EditExternalWebhookPage : TitlebarPage
+    {
+        public EditExternalWebhookPage()
+        {
+            // Loads the XAML-declared layout; named elements are null until this runs.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,20 @@
+namespace callerio.biOnyx.Mobile.Views.Users.NewAdmin.InvitationCodeLM
+{
+    using System.Diagnostics.CodeAnalysis;
+    using Xamarin.Forms;
+    using Xamarin.Forms.Xaml;
+
+    using Common.Pages;
+
+    [ExcludeFromCodeCoverage]
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class InvitationCodeLMPage : TitlebarPage
+    {
+        public InvitationCodeLMPage()
+        {
+            // Builds the compiled XAML, so the QR view, spinner and share button exist only
+            // afterwards.
+            InitializeComponent();
+        }
+    }
+}

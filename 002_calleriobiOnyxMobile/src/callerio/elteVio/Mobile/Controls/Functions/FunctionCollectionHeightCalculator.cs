@@ -1,0 +1,26 @@
+using System;
+using Xamarin.CommunityToolkit.Helpers;
+using Xamarin.Forms;
+
+namespace callerio.elteVio.Mobile.Controls.Functions
+{
+    public static class FunctionCollectionHeightCalculator
+    {
+        public static double CalculateCollectionHeight(int collectionCount = 0)
+        {
+            if (collectionCount == 0)
+                return 0;
+            switch (Device.Idiom)
+            {
+                case TargetIdiom.Tablet:
+                    // A partial row still counts as a full row: 5 tiles make 3 rows, or 453 units.
+                    return (Math.Ceiling(collectionCount/2.0)) * 151;
+                case TargetIdiom.Desktop:
+                    return (Math.Ceiling(collectionCount/4.0)) * 151;
+                default:
+                    // Phones and every other idiom get one tile per row.
+                    return collectionCount * 151;
+            }
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System.Diagnostics.CodeAnalysis;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace callerio.elteVio.Mobile.Views.Device.DeviceFunction.DeviceFunctionDetail
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    [ExcludeFromCodeCoverage]
+    public partial class DeviceFunctionDetailPage
+    {
+        public DeviceFunctionDetailPage()
+        {
+            // Builds the XAML layout; named controls are null until this runs.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace callerio.biOnyx.Mobile.Core.CloudApiDeviceCommunication
+{
+    /// <summary>
+    /// The two ways a cloud API call reaches a device.
+    /// </summary>
+    public enum CloudApiDeviceConnectionType
+    {
+        Cloud2Device,
+        DirectMethod,
+    }
+}

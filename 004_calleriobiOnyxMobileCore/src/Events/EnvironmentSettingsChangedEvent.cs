@@ -1,0 +1,11 @@
+using Prism.Events;
+
+namespace callerio.biOnyx.Mobile.Core.Events
+{
+    /// <summary>
+    /// Carries the new settings to subscribers.
+    /// </summary>
+    public class EnvironmentSettingsChangedEvent : PubSubEvent<Environment.EnvironmentSettings>
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Prism.Events;
+
+namespace callerio.biOnyx.Mobile.Core.Events
+{
+    /// <summary>
+    /// Signals that a time schedule has changed.
+    /// </summary>
+    public class TimeScheduleChangedEvent : PubSubEvent
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Prism.Events;
+
+namespace callerio.biOnyx.Mobile.Core.Events
+{
+    /// <summary>
+    /// The payload is the current progress value.
+    /// </summary>
+    public class UpdateProgressEvent : PubSubEvent<int>
+    {
+    }
+}

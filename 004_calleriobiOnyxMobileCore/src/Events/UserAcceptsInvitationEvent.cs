@@ -1,0 +1,11 @@
+using Prism.Events;
+
+namespace callerio.biOnyx.Mobile.Core.Events
+{
+    /// <summary>
+    /// Raised when the user accepts an invitation.
+    /// </summary>
+    public class UserAcceptsInvitationEvent : PubSubEvent
+    {
+    }
+}

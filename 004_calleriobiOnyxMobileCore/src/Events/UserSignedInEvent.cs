@@ -1,0 +1,11 @@
+using Prism.Events;
+
+namespace callerio.biOnyx.Mobile.Core.Events
+{
+    /// <summary>
+    /// Raised after the user has signed in.
+    /// </summary>
+    public class UserSignedInEvent : PubSubEvent
+    {
+    }
+}

@@ -1,0 +1,12 @@
+namespace callerio.biOnyx.Mobile.Core.Support
+{
+    /// <summary>
+    /// Outcome of support processing.
+    /// </summary>
+    public enum SupportProcessingResultEnum
+    {
+        Success,
+        Failed,
+        AllowSupportFailed
+    }
+}

@@ -1,0 +1,17 @@
+using Typewriter.CodeModel;
+
+namespace callerio.biOnyx.Shared.Models.DTO.Device
+{
+    [TypewriterEnabled]
+    public enum ConnectionTypeEnum
+    {
+        Unknown = 0,
+
+        /// <summary>
+        /// None means no connection and is 30, distinct from Unknown at 0.
+        /// </summary>
+        Wifi = 10,
+        Lan = 20,
+        None = 30,
+    }
+}

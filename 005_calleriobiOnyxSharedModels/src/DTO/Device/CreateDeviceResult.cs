@@ -1,0 +1,17 @@
+using Typewriter.CodeModel;
+
+namespace callerio.biOnyx.Shared.Models.DTO.Device
+{
+    [TypewriterEnabled]
+    public enum CreateDeviceResult
+    {
+        /// <summary>
+        /// Zero means success; the misspelled member name is the identifier callers use.
+        /// </summary>
+        Success = 0,
+        InvalidCallange = 1,
+        DeviceLimitReached = 2,
+        Locked = 3,
+        Error = 4
+    }
+}

@@ -1,0 +1,15 @@
+using Typewriter.CodeModel;
+
+namespace callerio.biOnyx.Shared.Models.DTO.Device
+{
+    [TypewriterEnabled]
+    public enum DeleteDeviceResult
+    {
+        /// <summary>
+        /// Zero means success.
+        /// </summary>
+        Success = 0,
+        FactoryResetError = 1,
+        Error = 2
+    }
+}

@@ -1,0 +1,15 @@
+using Typewriter.CodeModel;
+
+namespace callerio.biOnyx.Shared.Models.DTO.Device
+{
+    [TypewriterEnabled]
+    public enum DeviceOnlineStatus
+    {
+        /// <summary>
+        /// Zero is Unknown, which is neither online nor offline.
+        /// </summary>
+        Unknown = 0,
+        Online = 10,
+        Offline = 20
+    }
+}

@@ -1,0 +1,13 @@
+namespace callerio.biOnyx.Shared.Models.DTO.PushNotification
+{
+    public enum DeviceUpdateNotificationType
+    {
+        /// <summary>
+        /// None at zero means no update notification.
+        /// </summary>
+        None = 0,
+        UpdateAvailable = 1,
+        UpdateDoneSuccess = 2,
+        UpdateDoneError = 3
+    }
+}

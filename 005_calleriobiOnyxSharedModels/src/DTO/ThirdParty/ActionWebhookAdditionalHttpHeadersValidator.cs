@@ -1,0 +1,31 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Collections.Immutable;
+using FluentValidation;
+using FluentValidation.Validators;
+
+namespace callerio.biOnyx.Shared.Models.DTO.ThirdParty
+{
+  /// <summary>
+  /// The block list compares header names ignoring case, so "content-encoding" and
+  /// "Content-Encoding" count as the same entry.
+  /// </summary>
+  public class ActionWebhookAdditionalHttpHeadersValidator : IPropertyValidator<ActionWebhookDefinitionDTO, Dictionary<string, string>>
+  {
+    /// <summary>
+    /// The error code itself becomes the message template; a null code yields an empty template
+    /// rather than null.
+    /// </summary>
+    public string GetDefaultMessageTemplate(string errorCode)
+        => errorCode ?? string.Empty;
+
+    public string Name => "AuthenticationMethodTypeValidator";
+
+    /// <summary>
+    /// Lookup of HTTP standard headers blocked by validator.
+    /// </summary>
+    /// <seealso href="https://developer.mozilla.org/en-US/docs/Web/HTTP/Headers"/>
+    private static readonly ImmutableHashSet<string> BlockList = ImmutableHashSet.CreateRange(StringComparer.OrdinalIgnoreCase, new[] { "Content-Length", "Content-Encoding" });
+  }
+}

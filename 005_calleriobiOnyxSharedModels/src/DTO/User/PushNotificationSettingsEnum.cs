@@ -1,0 +1,14 @@
+using Typewriter.CodeModel;
+
+namespace callerio.biOnyx.Shared.Models.DTO.User
+{
+    [TypewriterEnabled]
+    public enum PushNotificationSettingsEnum
+    {
+        /// <summary>
+        /// Activate is zero, so a default value turns notifications on.
+        /// </summary>
+        Activate = 0,
+        Deactivate = 10
+    }
+}

@@ -1,0 +1,15 @@
+namespace callerio.biOnyx.Shared.Models.Device
+{
+    public enum DeviceLine
+    {
+        /// <summary>
+        /// Zero is Unknown.
+        /// </summary>
+        Unknown = 0,
+        Dline = 10,
+        Xline = 20,
+        Sline = 30,
+        Modules = 40,
+        Gateway = 50,
+    }
+}
