@@ -1,12 +1,12 @@
-using callerio.elteVio.Mobile.Common.PageViewModels;
-using callerio.elteVio.Mobile.Controls.Components;
-using callerio.elteVio.Mobile.Core.AppLifecycle;
-using callerio.elteVio.Mobile.Core.AppState;
-using callerio.elteVio.Mobile.Core.Environment;
-using callerio.elteVio.Mobile.Core.PlatformServices;
-using callerio.elteVio.Mobile.FormsServices.Startup;
+using callerio.biOnyx.Mobile.Common.PageViewModels;
+using callerio.biOnyx.Mobile.Controls.Components;
+using callerio.biOnyx.Mobile.Core.AppLifecycle;
+using callerio.biOnyx.Mobile.Core.AppState;
+using callerio.biOnyx.Mobile.Core.Environment;
+using callerio.biOnyx.Mobile.Core.PlatformServices;
+using callerio.biOnyx.Mobile.FormsServices.Startup;
 using AsyncAwaitBestPractices;
-using callerio.elteVio.Device.DeviceCommunication.CommandsData;
+using callerio.biOnyx.Device.DeviceCommunication.CommandsData;
 using Prism.Common;
 using Prism.Ioc;
 using Prism.Mvvm;
@@ -24,7 +24,7 @@ using Xamarin.Forms.Xaml;
 using Sharpnado.Tabs;
 using Color = Xamarin.Forms.Color;
 
-namespace callerio.elteVio.Mobile
+namespace callerio.biOnyx.Mobile
 {
     [ExcludeFromCodeCoverage]
     [XamlCompilation(XamlCompilationOptions.Compile)]

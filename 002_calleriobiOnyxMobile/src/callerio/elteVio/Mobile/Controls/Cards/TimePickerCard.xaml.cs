@@ -2,7 +2,7 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace callerio.elteVio.Mobile.Controls.Cards
+namespace callerio.biOnyx.Mobile.Controls.Cards
 {
     [XamlCompilationAttribute(XamlCompilationOptions.Compile)]
     public partial class TimePickerCard

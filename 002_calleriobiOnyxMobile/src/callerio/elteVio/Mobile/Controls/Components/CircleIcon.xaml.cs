@@ -1,7 +1,7 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace callerio.elteVio.Mobile.Controls.Components
+namespace callerio.biOnyx.Mobile.Controls.Components
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CircleIcon : ContentView

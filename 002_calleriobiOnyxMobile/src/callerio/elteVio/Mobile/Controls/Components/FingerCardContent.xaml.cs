@@ -2,7 +2,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace callerio.elteVio.Mobile.Controls.Components
+namespace callerio.biOnyx.Mobile.Controls.Components
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FingerCardContent : ContentView

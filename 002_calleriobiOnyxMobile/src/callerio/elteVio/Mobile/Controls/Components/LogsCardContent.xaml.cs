@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
-using callerio.elteVio.Mobile.Controls.Cards;
+using callerio.biOnyx.Mobile.Controls.Cards;
 using FFImageLoading.Transformations;
 using FFImageLoading.Work;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace callerio.elteVio.Mobile.Controls.Components
+namespace callerio.biOnyx.Mobile.Controls.Components
 {
     /// <summary>
     /// Log card content view.

@@ -1,9 +1,9 @@
-using callerio.elteVio.Mobile.Views.Device.DeviceFunction.DeviceFunctionDetail.DeviceFunctionAssignments;
-using callerio.elteVio.Shared.Models.DTO.AccessProperty;
+using callerio.biOnyx.Mobile.Views.Device.DeviceFunction.DeviceFunctionDetail.DeviceFunctionAssignments;
+using callerio.biOnyx.Shared.Models.DTO.AccessProperty;
 using System;
 using Xamarin.Forms;
 
-namespace callerio.elteVio.Mobile.Controls.Finger
+namespace callerio.biOnyx.Mobile.Controls.Finger
 {
     public class FingerSelector : DataTemplateSelector
     {

@@ -2,7 +2,7 @@ using System;
 using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;
 
-namespace callerio.elteVio.Mobile.Controls.Functions
+namespace callerio.biOnyx.Mobile.Controls.Functions
 {
     public static class FunctionCollectionHeightCalculator
     {

@@ -5,7 +5,7 @@ using PanCardView.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace callerio.elteVio.Mobile.Controls.Functions
+namespace callerio.biOnyx.Mobile.Controls.Functions
 {
 	[ExcludeFromCodeCoverage]
 	[XamlCompilation(XamlCompilationOptions.Compile)]

@@ -1,7 +1,7 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace callerio.elteVio.Mobile.Controls.ListItems
+namespace callerio.biOnyx.Mobile.Controls.ListItems
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ListItemView : ContentView

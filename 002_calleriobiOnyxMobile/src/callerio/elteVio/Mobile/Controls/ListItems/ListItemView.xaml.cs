@@ -1,9 +1,9 @@
-using callerio.elteVio.Mobile.Controls.Cards;
-using callerio.elteVio.Mobile.Controls.Chips;
-using callerio.elteVio.Mobile.Controls.Components;
+using callerio.biOnyx.Mobile.Controls.Cards;
+using callerio.biOnyx.Mobile.Controls.Chips;
+using callerio.biOnyx.Mobile.Controls.Components;
 using Xamarin.Forms;
 
-namespace callerio.elteVio.Mobile.Controls.ListItems
+namespace callerio.biOnyx.Mobile.Controls.ListItems
 {
     public partial class ListItemView : ContentView
     {

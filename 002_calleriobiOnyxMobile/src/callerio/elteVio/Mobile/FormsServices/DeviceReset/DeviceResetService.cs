@@ -2,24 +2,24 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Eltevio.Shared.Legacy.Models.Device;
-using callerio.elteVio.Mobile.Core.AppState;
-using callerio.elteVio.Mobile.Core.Device;
-using callerio.elteVio.Mobile.Core.Localization;
-using callerio.elteVio.Mobile.Core.Services.Common;
-using callerio.elteVio.Mobile.Core.Services.Device;
-using callerio.elteVio.Mobile.Core.Services.User;
-using callerio.elteVio.Mobile.Core.UserInteraction;
-using callerio.elteVio.Mobile.FormsServices.DeviceDelete;
-using callerio.elteVio.Mobile.FormsServices.ResetAndDeleteDevice;
-using callerio.elteVio.Shared.Constants;
-using callerio.elteVio.Shared.Device;
-using callerio.elteVio.Shared.Models.DTO.Device;
-using callerio.elteVio.Shared.Models.Device;
-using callerio.elteVio.Shared.Models.Encryption;
+using Bionyx.Shared.Legacy.Models.Device;
+using callerio.biOnyx.Mobile.Core.AppState;
+using callerio.biOnyx.Mobile.Core.Device;
+using callerio.biOnyx.Mobile.Core.Localization;
+using callerio.biOnyx.Mobile.Core.Services.Common;
+using callerio.biOnyx.Mobile.Core.Services.Device;
+using callerio.biOnyx.Mobile.Core.Services.User;
+using callerio.biOnyx.Mobile.Core.UserInteraction;
+using callerio.biOnyx.Mobile.FormsServices.DeviceDelete;
+using callerio.biOnyx.Mobile.FormsServices.ResetAndDeleteDevice;
+using callerio.biOnyx.Shared.Constants;
+using callerio.biOnyx.Shared.Device;
+using callerio.biOnyx.Shared.Models.DTO.Device;
+using callerio.biOnyx.Shared.Models.Device;
+using callerio.biOnyx.Shared.Models.Encryption;
 using Microsoft.Extensions.Logging;
 
-namespace callerio.elteVio.Mobile.FormsServices.DeviceReset
+namespace callerio.biOnyx.Mobile.FormsServices.DeviceReset
 {
     /// <summary>
     /// Service for handling device reset operations.

@@ -1,11 +1,11 @@
-using callerio.elteVio.Device.DeviceCommunication;
-using callerio.elteVio.Shared.Extensions;
-using callerio.elteVio.Shared.Helper;
+using callerio.biOnyx.Device.DeviceCommunication;
+using callerio.biOnyx.Shared.Extensions;
+using callerio.biOnyx.Shared.Helper;
 using System;
 using System.Threading;
-using callerio.elteVio.Shared.Models.DTO.Device;
+using callerio.biOnyx.Shared.Models.DTO.Device;
 
-namespace callerio.elteVio.Mobile.FormsServices.IotDeviceStatus
+namespace callerio.biOnyx.Mobile.FormsServices.IotDeviceStatus
 {
     //This class stores the contents of a device-battery state update task
     //so it can be canceled and re-scheduled when needed

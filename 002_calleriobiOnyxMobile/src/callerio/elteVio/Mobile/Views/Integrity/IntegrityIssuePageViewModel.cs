@@ -1,17 +1,17 @@
-using callerio.elteVio.Mobile.Common.Commands;
-using callerio.elteVio.Mobile.Common.PageViewModels;
-using callerio.elteVio.Mobile.Common.PageViewModels.Services;
-using callerio.elteVio.Mobile.Core.Authentication;
-using callerio.elteVio.Mobile.Core.Localization;
-using callerio.elteVio.Mobile.Core.Restore;
-using callerio.elteVio.Mobile.Core.UserInteraction;
+using callerio.biOnyx.Mobile.Common.Commands;
+using callerio.biOnyx.Mobile.Common.PageViewModels;
+using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
+using callerio.biOnyx.Mobile.Core.Authentication;
+using callerio.biOnyx.Mobile.Core.Localization;
+using callerio.biOnyx.Mobile.Core.Restore;
+using callerio.biOnyx.Mobile.Core.UserInteraction;
 using Microsoft.Extensions.Logging;
 using Prism.Navigation;
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
 
-namespace callerio.elteVio.Mobile.Views.Integrity
+namespace callerio.biOnyx.Mobile.Views.Integrity
 {
     /// <summary>
     /// View model for the integrity-problem screen: reports whether a cloud key backup matches the

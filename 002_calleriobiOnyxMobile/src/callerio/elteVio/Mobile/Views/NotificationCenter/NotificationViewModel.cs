@@ -1,14 +1,14 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using callerio.elteVio.Mobile.ViewModels;
-using callerio.elteVio.Shared.Helpers.HelperTypes;
-using callerio.elteVio.Shared.Models.DTO.Notification;
-using callerio.elteVio.Shared.Models.DTO.PushNotification;
-using callerio.elteVio.Shared.Models.IoT.Messages.Status;
+using callerio.biOnyx.Mobile.ViewModels;
+using callerio.biOnyx.Shared.Helpers.HelperTypes;
+using callerio.biOnyx.Shared.Models.DTO.Notification;
+using callerio.biOnyx.Shared.Models.DTO.PushNotification;
+using callerio.biOnyx.Shared.Models.IoT.Messages.Status;
 using Prism.Mvvm;
 
-namespace callerio.elteVio.Mobile.Views.NotificationCenter
+namespace callerio.biOnyx.Mobile.Views.NotificationCenter
 {
     public class NotificationViewModel : BindableBase
     {

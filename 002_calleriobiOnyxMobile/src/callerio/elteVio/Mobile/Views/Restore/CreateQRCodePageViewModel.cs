@@ -1,16 +1,16 @@
-using callerio.elteVio.Mobile.Common.Commands;
-using callerio.elteVio.Mobile.Common.PageViewModels;
-using callerio.elteVio.Mobile.Common.PageViewModels.Services;
-using callerio.elteVio.Mobile.Core.Localization;
-using callerio.elteVio.Mobile.Core.Restore;
-using callerio.elteVio.Mobile.Core.UserInteraction;
+using callerio.biOnyx.Mobile.Common.Commands;
+using callerio.biOnyx.Mobile.Common.PageViewModels;
+using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
+using callerio.biOnyx.Mobile.Core.Localization;
+using callerio.biOnyx.Mobile.Core.Restore;
+using callerio.biOnyx.Mobile.Core.UserInteraction;
 using Prism.Navigation;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
 
-namespace callerio.elteVio.Mobile.Views.Restore
+namespace callerio.biOnyx.Mobile.Views.Restore
 {
     /// <summary>
     /// Screen that starts recovery QR code creation, asking for confirmation before an existing

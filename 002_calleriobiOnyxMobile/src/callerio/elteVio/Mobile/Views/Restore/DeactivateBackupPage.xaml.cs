@@ -1,14 +1,14 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using callerio.elteVio.Mobile.Core.AppState;
-using callerio.elteVio.Mobile.Core.PlatformServices;
-using callerio.elteVio.Mobile.Core.Restore;
-using callerio.elteVio.Mobile.Core.Security.SystemKey;
-using callerio.elteVio.Mobile.Common.PageViewModels;
-using callerio.elteVio.Mobile.Common.PageViewModels.Services;
+using callerio.biOnyx.Mobile.Core.AppState;
+using callerio.biOnyx.Mobile.Core.PlatformServices;
+using callerio.biOnyx.Mobile.Core.Restore;
+using callerio.biOnyx.Mobile.Core.Security.SystemKey;
+using callerio.biOnyx.Mobile.Common.PageViewModels;
+using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
 
-namespace callerio.elteVio.Mobile.Views.Restore
+namespace callerio.biOnyx.Mobile.Views.Restore
 {
     /// <summary>
     /// Turns off cloud backup for the current system; confirming runs one last cloud backup of the

@@ -1,7 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using Xamarin.Forms.Xaml;
 
-namespace callerio.elteVio.Mobile.Views.UserWelcome
+namespace callerio.biOnyx.Mobile.Views.UserWelcome
 {
     [ExcludeFromCodeCoverage]
     [XamlCompilation(XamlCompilationOptions.Compile)]

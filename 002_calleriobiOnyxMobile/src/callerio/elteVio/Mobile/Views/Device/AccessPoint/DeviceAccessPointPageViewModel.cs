@@ -1,20 +1,20 @@
-namespace callerio.elteVio.Mobile.Views.Device.AccessPoint
+namespace callerio.biOnyx.Mobile.Views.Device.AccessPoint
 {
-    using callerio.elteVio.Mobile.Common.Commands;
-    using callerio.elteVio.Mobile.Common.Errors;
-    using callerio.elteVio.Mobile.Common.Models;
-    using callerio.elteVio.Mobile.Common.PageViewModels;
-    using callerio.elteVio.Mobile.Common.PageViewModels.Services;
-    using callerio.elteVio.Mobile.Core.Authentication.Exceptions;
-    using callerio.elteVio.Mobile.Core.Localization;
-    using callerio.elteVio.Mobile.Core.Services.AccessPoint;
-    using callerio.elteVio.Mobile.Core.Services.AccessPropertySharing;
-    using callerio.elteVio.Mobile.Core.Services.Common;
-    using callerio.elteVio.Mobile.Core.Services.Device;
-    using callerio.elteVio.Mobile.Core.Services.DeviceRules;
-    using callerio.elteVio.Mobile.Core.UserInteraction;
-    using callerio.elteVio.Shared.Models.DTO.AccessPoint;
-    using callerio.elteVio.Shared.Models.DTO.Device;
+    using callerio.biOnyx.Mobile.Common.Commands;
+    using callerio.biOnyx.Mobile.Common.Errors;
+    using callerio.biOnyx.Mobile.Common.Models;
+    using callerio.biOnyx.Mobile.Common.PageViewModels;
+    using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
+    using callerio.biOnyx.Mobile.Core.Authentication.Exceptions;
+    using callerio.biOnyx.Mobile.Core.Localization;
+    using callerio.biOnyx.Mobile.Core.Services.AccessPoint;
+    using callerio.biOnyx.Mobile.Core.Services.AccessPropertySharing;
+    using callerio.biOnyx.Mobile.Core.Services.Common;
+    using callerio.biOnyx.Mobile.Core.Services.Device;
+    using callerio.biOnyx.Mobile.Core.Services.DeviceRules;
+    using callerio.biOnyx.Mobile.Core.UserInteraction;
+    using callerio.biOnyx.Shared.Models.DTO.AccessPoint;
+    using callerio.biOnyx.Shared.Models.DTO.Device;
     using Microsoft.Extensions.Logging;
     using Prism.Navigation;
     using System;
@@ -22,7 +22,7 @@ namespace callerio.elteVio.Mobile.Views.Device.AccessPoint
     using System.Linq;
     using System.Threading.Tasks;
     using System.Windows.Input;
-    using Eltevio.Shared.Legacy.Models.Device;
+    using Bionyx.Shared.Legacy.Models.Device;
 
     public class DeviceAccessPointPageViewModel : PageViewModel, IInitializeAsync
     {

@@ -4,24 +4,24 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Prism.Navigation;
-using callerio.elteVio.Mobile.Core.Authentication.Exceptions;
-using callerio.elteVio.Mobile.Common.Commands;
-using callerio.elteVio.Mobile.Common.Errors;
-using callerio.elteVio.Mobile.Common.PageViewModels;
-using callerio.elteVio.Mobile.Common.PageViewModels.Services;
-using callerio.elteVio.Mobile.Controls;
-using callerio.elteVio.Mobile.Core.Services.Common;
-using callerio.elteVio.Mobile.Core.Services.Function;
-using callerio.elteVio.Mobile.Core.UserInteraction;
-using callerio.elteVio.Mobile.FormsServices.DeviceUpdate;
-using callerio.elteVio.Mobile.FormsServices.Security;
-using callerio.elteVio.Mobile.FormsServices.ResetAndDeleteDevice;
+using callerio.biOnyx.Mobile.Core.Authentication.Exceptions;
+using callerio.biOnyx.Mobile.Common.Commands;
+using callerio.biOnyx.Mobile.Common.Errors;
+using callerio.biOnyx.Mobile.Common.PageViewModels;
+using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
+using callerio.biOnyx.Mobile.Controls;
+using callerio.biOnyx.Mobile.Core.Services.Common;
+using callerio.biOnyx.Mobile.Core.Services.Function;
+using callerio.biOnyx.Mobile.Core.UserInteraction;
+using callerio.biOnyx.Mobile.FormsServices.DeviceUpdate;
+using callerio.biOnyx.Mobile.FormsServices.Security;
+using callerio.biOnyx.Mobile.FormsServices.ResetAndDeleteDevice;
 using Microsoft.Extensions.Logging;
 using Xamarin.Essentials.Interfaces;
-using callerio.elteVio.Shared.Models.DTO.Function;
-using callerio.elteVio.Mobile.Controls.Functions;
+using callerio.biOnyx.Shared.Models.DTO.Function;
+using callerio.biOnyx.Mobile.Controls.Functions;
 
-namespace callerio.elteVio.Mobile.Views.Device.DeviceFunction
+namespace callerio.biOnyx.Mobile.Views.Device.DeviceFunction
 {
     /// <summary>
     /// Lists the functions of one device and opens a function's details. The device id is kept

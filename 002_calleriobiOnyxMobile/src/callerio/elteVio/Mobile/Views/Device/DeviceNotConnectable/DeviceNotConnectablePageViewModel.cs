@@ -2,13 +2,13 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Prism.Navigation;
-using callerio.elteVio.Device.DeviceCommunication.CommandsData.SetOnboardingMode;
-using callerio.elteVio.Mobile.Common.Commands;
-using callerio.elteVio.Mobile.Common.PageViewModels;
-using callerio.elteVio.Mobile.Common.PageViewModels.Services;
-using callerio.elteVio.Mobile.Core.DeviceCommunication.Connection;
+using callerio.biOnyx.Device.DeviceCommunication.CommandsData.SetOnboardingMode;
+using callerio.biOnyx.Mobile.Common.Commands;
+using callerio.biOnyx.Mobile.Common.PageViewModels;
+using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
+using callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection;
 
-namespace callerio.elteVio.Mobile.Views.Device.DeviceNotConnectable
+namespace callerio.biOnyx.Mobile.Views.Device.DeviceNotConnectable
 {
     /// <summary>
     /// Shown when a device cannot be connected. Retry goes to reconnecting or to entering an

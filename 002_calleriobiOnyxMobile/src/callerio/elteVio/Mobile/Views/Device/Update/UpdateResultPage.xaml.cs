@@ -1,7 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using Xamarin.Forms.Xaml;
 
-namespace callerio.elteVio.Mobile.Views.Device.Update;
+namespace callerio.biOnyx.Mobile.Views.Device.Update;
 
 [ExcludeFromCodeCoverage]
 [XamlCompilation(XamlCompilationOptions.Compile)]

@@ -1,12 +1,12 @@
-using callerio.elteVio.Mobile.Common.Commands;
-using callerio.elteVio.Mobile.Common.PageViewModels;
-using callerio.elteVio.Mobile.Common.PageViewModels.Services;
-using callerio.elteVio.Mobile.Views.Onboarding.Wizard;
+using callerio.biOnyx.Mobile.Common.Commands;
+using callerio.biOnyx.Mobile.Common.PageViewModels;
+using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
+using callerio.biOnyx.Mobile.Views.Onboarding.Wizard;
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
 
-namespace callerio.elteVio.Mobile.Views.Onboarding.ContinueOnboarding
+namespace callerio.biOnyx.Mobile.Views.Onboarding.ContinueOnboarding
 {
     /// <summary>
     /// Screen offering two paths: keep setting up the already selected device, or drop it and pick

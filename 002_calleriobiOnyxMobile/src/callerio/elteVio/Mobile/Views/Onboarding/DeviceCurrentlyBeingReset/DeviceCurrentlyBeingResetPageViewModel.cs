@@ -1,17 +1,17 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using callerio.elteVio.Mobile.Common.Commands;
-using callerio.elteVio.Mobile.Common.PageViewModels;
-using callerio.elteVio.Mobile.Common.PageViewModels.Services;
-using callerio.elteVio.Mobile.Core.DeviceCommunication.Connection;
-using callerio.elteVio.Mobile.Core.Services.Common;
-using callerio.elteVio.Mobile.Core.Services.Device;
+using callerio.biOnyx.Mobile.Common.Commands;
+using callerio.biOnyx.Mobile.Common.PageViewModels;
+using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
+using callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection;
+using callerio.biOnyx.Mobile.Core.Services.Common;
+using callerio.biOnyx.Mobile.Core.Services.Device;
 using Prism.Navigation;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace callerio.elteVio.Mobile.Views.Onboarding.DeviceCurrentlyBeingReset;
+namespace callerio.biOnyx.Mobile.Views.Onboarding.DeviceCurrentlyBeingReset;
 
 public class DeviceCurrentlyBeingResetPageViewModel : PageViewModel
 {

@@ -1,14 +1,14 @@
-namespace callerio.elteVio.Mobile.Views.Onboarding.LocalModeDeviceInfo;
+namespace callerio.biOnyx.Mobile.Views.Onboarding.LocalModeDeviceInfo;
 
 using System;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Microsoft.Extensions.Logging;
-using global::callerio.elteVio.Mobile.Common.Commands;
-using global::callerio.elteVio.Mobile.Common.PageViewModels;
-using global::callerio.elteVio.Mobile.Common.PageViewModels.Services;
-using global::callerio.elteVio.Mobile.Views.Onboarding.Wizard;
+using global::callerio.biOnyx.Mobile.Common.Commands;
+using global::callerio.biOnyx.Mobile.Common.PageViewModels;
+using global::callerio.biOnyx.Mobile.Common.PageViewModels.Services;
+using global::callerio.biOnyx.Mobile.Views.Onboarding.Wizard;
 
 /// <summary>
 /// View model for the onboarding step on local mode: going back cancels any pending device scan,

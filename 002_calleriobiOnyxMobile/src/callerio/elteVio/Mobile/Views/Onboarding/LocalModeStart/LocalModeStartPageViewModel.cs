@@ -1,13 +1,13 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using callerio.elteVio.Mobile.Common.Commands;
-using callerio.elteVio.Mobile.Common.PageViewModels;
-using callerio.elteVio.Mobile.Common.PageViewModels.Services;
+using callerio.biOnyx.Mobile.Common.Commands;
+using callerio.biOnyx.Mobile.Common.PageViewModels;
+using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
 using Microsoft.Extensions.Logging;
 using Prism.Navigation;
 
-namespace callerio.elteVio.Mobile.Views.Onboarding.LocalModeStart
+namespace callerio.biOnyx.Mobile.Views.Onboarding.LocalModeStart
 {
     public class LocalModeStartPageViewModel : PageViewModel
     {

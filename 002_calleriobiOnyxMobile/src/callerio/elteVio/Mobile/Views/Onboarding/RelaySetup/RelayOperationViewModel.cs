@@ -1,13 +1,13 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using callerio.elteVio.Mobile.Common.Commands;
-using callerio.elteVio.Mobile.Core.Services.Function;
-using callerio.elteVio.Mobile.Core.UserInteraction;
-using callerio.elteVio.Shared.Models.DTO.Relay;
+using callerio.biOnyx.Mobile.Common.Commands;
+using callerio.biOnyx.Mobile.Core.Services.Function;
+using callerio.biOnyx.Mobile.Core.UserInteraction;
+using callerio.biOnyx.Shared.Models.DTO.Relay;
 using Prism.Mvvm;
 
-namespace callerio.elteVio.Mobile.Views.Onboarding.RelaySetup
+namespace callerio.biOnyx.Mobile.Views.Onboarding.RelaySetup
 {
     /// <summary>
     /// Drives one relay action button. With a positive function id it runs that function on the

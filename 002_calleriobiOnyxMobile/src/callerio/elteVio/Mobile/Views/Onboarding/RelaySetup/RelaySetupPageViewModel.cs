@@ -7,38 +7,38 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 
-using Eltevio.Shared.Legacy.Models.Device;
+using Bionyx.Shared.Legacy.Models.Device;
 
-using callerio.elteVio.Device.DeviceCommunication.Exceptions;
-using callerio.elteVio.Mobile.Common.Commands;
-using callerio.elteVio.Mobile.Common.PageViewModels;
-using callerio.elteVio.Mobile.Common.PageViewModels.Services;
-using callerio.elteVio.Mobile.Common.Wizard;
-using callerio.elteVio.Mobile.Core;
-using callerio.elteVio.Mobile.Core.DeviceCommunication;
-using callerio.elteVio.Mobile.Core.DeviceCommunication.Connection;
-using callerio.elteVio.Mobile.Core.Localization;
-using callerio.elteVio.Mobile.Core.Services.Common;
-using callerio.elteVio.Mobile.Core.Services.Device;
-using callerio.elteVio.Mobile.Core.Services.DeviceRules;
-using callerio.elteVio.Mobile.Core.Services.Function;
-using callerio.elteVio.Mobile.Core.UserInteraction;
-using callerio.elteVio.Mobile.Exceptions;
-using callerio.elteVio.Mobile.Helper;
-using callerio.elteVio.Mobile.Views.Onboarding.Wizard;
-using callerio.elteVio.Shared.Device;
-using callerio.elteVio.Shared.Exceptions;
-using callerio.elteVio.Shared.Extensions;
-using callerio.elteVio.Shared.Models.DTO.AccessPoint;
-using callerio.elteVio.Shared.Models.DTO.Function;
-using callerio.elteVio.Shared.Models.DTO.Relay;
+using callerio.biOnyx.Device.DeviceCommunication.Exceptions;
+using callerio.biOnyx.Mobile.Common.Commands;
+using callerio.biOnyx.Mobile.Common.PageViewModels;
+using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
+using callerio.biOnyx.Mobile.Common.Wizard;
+using callerio.biOnyx.Mobile.Core;
+using callerio.biOnyx.Mobile.Core.DeviceCommunication;
+using callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection;
+using callerio.biOnyx.Mobile.Core.Localization;
+using callerio.biOnyx.Mobile.Core.Services.Common;
+using callerio.biOnyx.Mobile.Core.Services.Device;
+using callerio.biOnyx.Mobile.Core.Services.DeviceRules;
+using callerio.biOnyx.Mobile.Core.Services.Function;
+using callerio.biOnyx.Mobile.Core.UserInteraction;
+using callerio.biOnyx.Mobile.Exceptions;
+using callerio.biOnyx.Mobile.Helper;
+using callerio.biOnyx.Mobile.Views.Onboarding.Wizard;
+using callerio.biOnyx.Shared.Device;
+using callerio.biOnyx.Shared.Exceptions;
+using callerio.biOnyx.Shared.Extensions;
+using callerio.biOnyx.Shared.Models.DTO.AccessPoint;
+using callerio.biOnyx.Shared.Models.DTO.Function;
+using callerio.biOnyx.Shared.Models.DTO.Relay;
 
 using Microsoft.Extensions.Logging;
 
 using Prism.Common;
 using Prism.Navigation;
 
-namespace callerio.elteVio.Mobile.Views.Onboarding.RelaySetup
+namespace callerio.biOnyx.Mobile.Views.Onboarding.RelaySetup
 {
     /// <summary>
     /// Onboarding step that shows the device's output relays one at a time, saves each relay's

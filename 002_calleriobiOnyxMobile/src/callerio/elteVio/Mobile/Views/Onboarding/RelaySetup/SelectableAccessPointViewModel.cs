@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 
-using callerio.elteVio.Mobile.Common.ViewModels;
-using callerio.elteVio.Shared.Models.DTO.AccessPoint;
+using callerio.biOnyx.Mobile.Common.ViewModels;
+using callerio.biOnyx.Shared.Models.DTO.AccessPoint;
 
-namespace callerio.elteVio.Mobile.Views.Onboarding.RelaySetup
+namespace callerio.biOnyx.Mobile.Views.Onboarding.RelaySetup
 {
     public class SelectableAccessPointViewModel : SelectableViewModel
     {

@@ -1,15 +1,15 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using callerio.elteVio.Mobile.Common.Commands;
-using callerio.elteVio.Mobile.Common.PageViewModels;
-using callerio.elteVio.Mobile.Common.PageViewModels.Services;
-using callerio.elteVio.Mobile.Common.PageViewModels.ValidationHelper;
-using callerio.elteVio.Mobile.Common.Validation;
-using callerio.elteVio.Mobile.Handlers;
+using callerio.biOnyx.Mobile.Common.Commands;
+using callerio.biOnyx.Mobile.Common.PageViewModels;
+using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
+using callerio.biOnyx.Mobile.Common.PageViewModels.ValidationHelper;
+using callerio.biOnyx.Mobile.Common.Validation;
+using callerio.biOnyx.Mobile.Handlers;
 using Prism.Navigation;
 
-namespace callerio.elteVio.Mobile.Views.Onboarding.Restore
+namespace callerio.biOnyx.Mobile.Views.Onboarding.Restore
 {
     public class ManualBackupRestorePageViewModel : PageViewModel
     {

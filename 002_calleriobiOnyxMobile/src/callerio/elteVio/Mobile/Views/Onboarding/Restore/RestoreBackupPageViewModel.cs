@@ -1,21 +1,21 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using callerio.elteVio.Mobile.Common.PageViewModels;
-using callerio.elteVio.Mobile.Common.PageViewModels.Services;
-using callerio.elteVio.Mobile.Core.AppState;
-using callerio.elteVio.Mobile.Core.Restore;
-using callerio.elteVio.Mobile.Core.Security.SystemKey;
-using callerio.elteVio.Mobile.Core.Services.Common;
-using callerio.elteVio.Mobile.Core.Services.System;
-using callerio.elteVio.Mobile.Helper;
-using callerio.elteVio.Mobile.Localization;
-using callerio.elteVio.Mobile.Models;
-using callerio.elteVio.Mobile.Views.Onboarding.Wizard;
+using callerio.biOnyx.Mobile.Common.PageViewModels;
+using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
+using callerio.biOnyx.Mobile.Core.AppState;
+using callerio.biOnyx.Mobile.Core.Restore;
+using callerio.biOnyx.Mobile.Core.Security.SystemKey;
+using callerio.biOnyx.Mobile.Core.Services.Common;
+using callerio.biOnyx.Mobile.Core.Services.System;
+using callerio.biOnyx.Mobile.Helper;
+using callerio.biOnyx.Mobile.Localization;
+using callerio.biOnyx.Mobile.Models;
+using callerio.biOnyx.Mobile.Views.Onboarding.Wizard;
 using Prism.Common;
 using Prism.Navigation;
 
-namespace callerio.elteVio.Mobile.Views.Onboarding.Restore
+namespace callerio.biOnyx.Mobile.Views.Onboarding.Restore
 {
     /// <summary>
     /// Restores access from a scanned backup code, then routes to the dashboard, guided setup, or

@@ -1,17 +1,17 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using callerio.elteVio.Mobile.Common.Commands;
-using callerio.elteVio.Mobile.Common.Errors;
-using callerio.elteVio.Mobile.Common.PageViewModels;
-using callerio.elteVio.Mobile.Common.PageViewModels.Services;
-using callerio.elteVio.Mobile.Core.Localization;
-using callerio.elteVio.Mobile.Core.UserInteraction;
-using callerio.elteVio.Mobile.FormsServices.Restore;
-using callerio.elteVio.Shared.Models.DTO.User;
+using callerio.biOnyx.Mobile.Common.Commands;
+using callerio.biOnyx.Mobile.Common.Errors;
+using callerio.biOnyx.Mobile.Common.PageViewModels;
+using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
+using callerio.biOnyx.Mobile.Core.Localization;
+using callerio.biOnyx.Mobile.Core.UserInteraction;
+using callerio.biOnyx.Mobile.FormsServices.Restore;
+using callerio.biOnyx.Shared.Models.DTO.User;
 using Prism.Navigation;
 
-namespace callerio.elteVio.Mobile.Views.Restore.FromAdmin
+namespace callerio.biOnyx.Mobile.Views.Restore.FromAdmin
 {
     public class EnterRecoveryCodePageViewModel : PageViewModel, IInitialize
     {

@@ -1,9 +1,9 @@
-using callerio.elteVio.Mobile.Common.Commands;
-using callerio.elteVio.Mobile.Common.Logging;
-using callerio.elteVio.Mobile.Common.PageViewModels;
-using callerio.elteVio.Mobile.Common.PageViewModels.Services;
-using callerio.elteVio.Mobile.Core.Localization;
-using callerio.elteVio.Mobile.FormsServices.Restore;
+using callerio.biOnyx.Mobile.Common.Commands;
+using callerio.biOnyx.Mobile.Common.Logging;
+using callerio.biOnyx.Mobile.Common.PageViewModels;
+using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
+using callerio.biOnyx.Mobile.Core.Localization;
+using callerio.biOnyx.Mobile.FormsServices.Restore;
 using Microsoft.Extensions.Logging;
 using Prism.Common;
 using Prism.Navigation;
@@ -11,7 +11,7 @@ using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
 
-namespace callerio.elteVio.Mobile.Views.Restore.SendCode
+namespace callerio.biOnyx.Mobile.Views.Restore.SendCode
 {
     /// <summary>
     /// Shows a recovery code after it was sent to another person and offers sharing it or returning

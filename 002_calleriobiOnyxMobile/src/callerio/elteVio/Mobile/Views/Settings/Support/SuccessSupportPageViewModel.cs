@@ -1,12 +1,12 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using callerio.elteVio.Mobile.Common.PageViewModels.Services;
-using callerio.elteVio.Mobile.FormsServices.Support;
-using callerio.elteVio.Mobile.Views.Settings.Support.Base;
+using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
+using callerio.biOnyx.Mobile.FormsServices.Support;
+using callerio.biOnyx.Mobile.Views.Settings.Support.Base;
 using Prism.Services;
 
-namespace callerio.elteVio.Mobile.Views.Settings.Support
+namespace callerio.biOnyx.Mobile.Views.Settings.Support
 {
     /// <summary>
     /// Final page of a support request flow; it only offers a way back to the dashboard.

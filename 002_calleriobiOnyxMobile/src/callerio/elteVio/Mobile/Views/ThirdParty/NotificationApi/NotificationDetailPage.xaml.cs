@@ -1,8 +1,8 @@
-using callerio.elteVio.Mobile.Common.Pages;
-using callerio.elteVio.Mobile.Controls.Customs;
+using callerio.biOnyx.Mobile.Common.Pages;
+using callerio.biOnyx.Mobile.Controls.Customs;
 using Xamarin.Forms;
 
-namespace callerio.elteVio.Mobile.Views.ThirdParty.NotificationApi
+namespace callerio.biOnyx.Mobile.Views.ThirdParty.NotificationApi
 {
     public partial class NotificationDetailPage : TitlebarPage
     {

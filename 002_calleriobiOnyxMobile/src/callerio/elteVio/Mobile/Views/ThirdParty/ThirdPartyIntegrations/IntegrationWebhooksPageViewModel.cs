@@ -1,13 +1,13 @@
-using callerio.elteVio.Mobile.Common.PageViewModels;
-using callerio.elteVio.Mobile.Common.PageViewModels.Services;
-using callerio.elteVio.Mobile.Core.Localization;
+using callerio.biOnyx.Mobile.Common.PageViewModels;
+using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
+using callerio.biOnyx.Mobile.Core.Localization;
 using Prism.Navigation;
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.CommunityToolkit.ObjectModel;
 
-namespace callerio.elteVio.Mobile.Views.ThirdParty.ThirdPartyIntegrations
+namespace callerio.biOnyx.Mobile.Views.ThirdParty.ThirdPartyIntegrations
 {
     public class IntegrationWebhooksPageViewModel : PageViewModel
     {

@@ -2,16 +2,16 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Eltevio.Shared.Legacy.Models.Device;
-using callerio.elteVio.Mobile.Common.PageViewModels;
-using callerio.elteVio.Mobile.Common.PageViewModels.Services;
-using callerio.elteVio.Mobile.Core.Services.Common;
-using callerio.elteVio.Mobile.Core.Services.Device;
-using callerio.elteVio.Mobile.Views.AccessPoint.Devices.AddDevice;
-using callerio.elteVio.Shared.Models.DTO.Device;
+using Bionyx.Shared.Legacy.Models.Device;
+using callerio.biOnyx.Mobile.Common.PageViewModels;
+using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
+using callerio.biOnyx.Mobile.Core.Services.Common;
+using callerio.biOnyx.Mobile.Core.Services.Device;
+using callerio.biOnyx.Mobile.Views.AccessPoint.Devices.AddDevice;
+using callerio.biOnyx.Shared.Models.DTO.Device;
 using Prism.Navigation;
 
-namespace callerio.elteVio.Mobile.Views.ThirdParty.WebhookDevice
+namespace callerio.biOnyx.Mobile.Views.ThirdParty.WebhookDevice
 {
     public class WebhookSelectDevicePageViewModel : PageViewModel, IInitializeAsync
     {

@@ -4,27 +4,27 @@ using System.Linq;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Eltevio.Shared.Legacy.Models.Device;
-using callerio.elteVio.Mobile.Common.Commands;
-using callerio.elteVio.Mobile.Common.Errors;
-using callerio.elteVio.Mobile.Core.Authentication.Exceptions;
-using callerio.elteVio.Mobile.Core.Helper;
-using callerio.elteVio.Mobile.Core.Localization;
-using callerio.elteVio.Mobile.Core.Services.AccessPoint;
-using callerio.elteVio.Mobile.Core.Services.AccessPropertySharing;
-using callerio.elteVio.Mobile.Core.Services.Common;
-using callerio.elteVio.Mobile.Core.Services.DeviceRules;
-using callerio.elteVio.Mobile.Core.UserInteraction;
-using callerio.elteVio.Mobile.Common.PageViewModels;
-using callerio.elteVio.Mobile.Common.PageViewModels.Services;
-using callerio.elteVio.Mobile.Helper;
-using callerio.elteVio.Shared.Models.DTO.AccessPoint;
-using callerio.elteVio.Shared.Models.DTO.Device;
+using Bionyx.Shared.Legacy.Models.Device;
+using callerio.biOnyx.Mobile.Common.Commands;
+using callerio.biOnyx.Mobile.Common.Errors;
+using callerio.biOnyx.Mobile.Core.Authentication.Exceptions;
+using callerio.biOnyx.Mobile.Core.Helper;
+using callerio.biOnyx.Mobile.Core.Localization;
+using callerio.biOnyx.Mobile.Core.Services.AccessPoint;
+using callerio.biOnyx.Mobile.Core.Services.AccessPropertySharing;
+using callerio.biOnyx.Mobile.Core.Services.Common;
+using callerio.biOnyx.Mobile.Core.Services.DeviceRules;
+using callerio.biOnyx.Mobile.Core.UserInteraction;
+using callerio.biOnyx.Mobile.Common.PageViewModels;
+using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
+using callerio.biOnyx.Mobile.Helper;
+using callerio.biOnyx.Shared.Models.DTO.AccessPoint;
+using callerio.biOnyx.Shared.Models.DTO.Device;
 using Microsoft.Extensions.Logging;
 using Prism.Commands;
 using Prism.Navigation;
 
-namespace callerio.elteVio.Mobile.Views.AccessPoint.Devices.AddDevice
+namespace callerio.biOnyx.Mobile.Views.AccessPoint.Devices.AddDevice
 {
     /// <summary>
     /// View model for assigning one fingerprint scanner or actor to an access point. Initialize
@@ -195,7 +195,7 @@ namespace callerio.elteVio.Mobile.Views.AccessPoint.Devices.AddDevice
             catch (ForbiddenException)
             {
                 IsRefreshing = false;
-                await this.NavigationService.NavigateAsync(nameof(callerio.elteVio.Mobile.Views.UserLoggedOutPage)).ConfigureAwait(true);
+                await this.NavigationService.NavigateAsync(nameof(callerio.biOnyx.Mobile.Views.UserLoggedOutPage)).ConfigureAwait(true);
             }
             catch (Exception ex)
             {
@@ -277,7 +277,7 @@ namespace callerio.elteVio.Mobile.Views.AccessPoint.Devices.AddDevice
             catch (ForbiddenException)
             {
                 this.IsBusy = false;
-                await this.NavigationService.NavigateAsync(nameof(callerio.elteVio.Mobile.Views.UserLoggedOutPage)).ConfigureAwait(true);
+                await this.NavigationService.NavigateAsync(nameof(callerio.biOnyx.Mobile.Views.UserLoggedOutPage)).ConfigureAwait(true);
             }
             catch (Exception ex)
             {

@@ -1,10 +1,10 @@
 using System.Diagnostics.CodeAnalysis;
-using callerio.elteVio.Mobile.Common.Pages;
+using callerio.biOnyx.Mobile.Common.Pages;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace callerio.elteVio.Mobile.Views.Dashboard.TabPages.DeviceOverview
+namespace callerio.biOnyx.Mobile.Views.Dashboard.TabPages.DeviceOverview
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     [ExcludeFromCodeCoverage]

@@ -1,10 +1,10 @@
-using callerio.elteVio.Mobile.Converters;
-using callerio.elteVio.Shared.Models.DTO.User;
+using callerio.biOnyx.Mobile.Converters;
+using callerio.biOnyx.Shared.Models.DTO.User;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 
-namespace callerio.elteVio.Mobile.Views.Dashboard.TabPages.UserOverview
+namespace callerio.biOnyx.Mobile.Views.Dashboard.TabPages.UserOverview
 {
     public class UserOverviewViewModel
     {

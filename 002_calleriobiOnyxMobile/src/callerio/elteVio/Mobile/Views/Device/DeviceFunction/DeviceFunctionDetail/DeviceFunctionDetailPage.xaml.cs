@@ -2,7 +2,7 @@ using System.Diagnostics.CodeAnalysis;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace callerio.elteVio.Mobile.Views.Device.DeviceFunction.DeviceFunctionDetail
+namespace callerio.biOnyx.Mobile.Views.Device.DeviceFunction.DeviceFunctionDetail
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     [ExcludeFromCodeCoverage]

@@ -1,13 +1,13 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using callerio.elteVio.Mobile.Common.Commands;
-using callerio.elteVio.Mobile.Common.PageViewModels;
-using callerio.elteVio.Mobile.Common.PageViewModels.Services;
-using callerio.elteVio.Mobile.Views.Function.AssignFunction.Wizard;
+using callerio.biOnyx.Mobile.Common.Commands;
+using callerio.biOnyx.Mobile.Common.PageViewModels;
+using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
+using callerio.biOnyx.Mobile.Views.Function.AssignFunction.Wizard;
 using Microsoft.Extensions.Logging;
 
-namespace callerio.elteVio.Mobile.Views.Function.AssignFunction.AssignFunctionFailed
+namespace callerio.biOnyx.Mobile.Views.Function.AssignFunction.AssignFunctionFailed
 {
 	/// <summary>
 	/// View model for the page shown after a function assignment fails; both choices end the

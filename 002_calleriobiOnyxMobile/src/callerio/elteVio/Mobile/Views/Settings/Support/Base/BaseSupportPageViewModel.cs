@@ -1,19 +1,19 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using callerio.elteVio.Mobile.Common.Errors;
-using callerio.elteVio.Mobile.Common.Models.DataClasses.UtilityClasses.UnifiedReturn;
-using callerio.elteVio.Mobile.Common.PageViewModels;
-using callerio.elteVio.Mobile.Common.PageViewModels.Services;
-using callerio.elteVio.Mobile.Core.Localization;
-using callerio.elteVio.Mobile.Core.Support;
-using callerio.elteVio.Mobile.FormsServices.Navigation;
-using callerio.elteVio.Mobile.FormsServices.Support;
-using callerio.elteVio.Shared.Models.DTO.Notification;
+using callerio.biOnyx.Mobile.Common.Errors;
+using callerio.biOnyx.Mobile.Common.Models.DataClasses.UtilityClasses.UnifiedReturn;
+using callerio.biOnyx.Mobile.Common.PageViewModels;
+using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
+using callerio.biOnyx.Mobile.Core.Localization;
+using callerio.biOnyx.Mobile.Core.Support;
+using callerio.biOnyx.Mobile.FormsServices.Navigation;
+using callerio.biOnyx.Mobile.FormsServices.Support;
+using callerio.biOnyx.Shared.Models.DTO.Notification;
 using Prism.Navigation;
 using Prism.Services;
 
-namespace callerio.elteVio.Mobile.Views.Settings.Support.Base
+namespace callerio.biOnyx.Mobile.Views.Settings.Support.Base
 {
     public class BaseSupportPageViewModel : PageViewModel, IInitialize
     {

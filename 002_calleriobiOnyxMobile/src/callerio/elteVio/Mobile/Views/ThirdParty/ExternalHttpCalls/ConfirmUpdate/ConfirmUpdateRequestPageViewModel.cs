@@ -1,23 +1,23 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using callerio.elteVio.Mobile.AsyncHelpers.ErrorHandler;
-using callerio.elteVio.Mobile.Common.Errors;
-using callerio.elteVio.Mobile.Common.PageViewModels;
-using callerio.elteVio.Mobile.Common.PageViewModels.Services;
-using callerio.elteVio.Mobile.Core.AppState;
-using callerio.elteVio.Mobile.Core.Localization;
-using callerio.elteVio.Mobile.Core.Services.Common;
-using callerio.elteVio.Mobile.Core.Services.DeviceRules;
-using callerio.elteVio.Mobile.Core.Services.System;
-using callerio.elteVio.Mobile.Core.Services.ThirdParty;
-using callerio.elteVio.Mobile.Core.UserInteraction;
-using callerio.elteVio.Mobile.FormsServices.Navigation;
-using callerio.elteVio.Shared.Models.DTO.ThirdParty;
-using callerio.elteVio.Shared.Models.Extensions;
+using callerio.biOnyx.Mobile.AsyncHelpers.ErrorHandler;
+using callerio.biOnyx.Mobile.Common.Errors;
+using callerio.biOnyx.Mobile.Common.PageViewModels;
+using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
+using callerio.biOnyx.Mobile.Core.AppState;
+using callerio.biOnyx.Mobile.Core.Localization;
+using callerio.biOnyx.Mobile.Core.Services.Common;
+using callerio.biOnyx.Mobile.Core.Services.DeviceRules;
+using callerio.biOnyx.Mobile.Core.Services.System;
+using callerio.biOnyx.Mobile.Core.Services.ThirdParty;
+using callerio.biOnyx.Mobile.Core.UserInteraction;
+using callerio.biOnyx.Mobile.FormsServices.Navigation;
+using callerio.biOnyx.Shared.Models.DTO.ThirdParty;
+using callerio.biOnyx.Shared.Models.Extensions;
 using Prism.Navigation;
 
-namespace callerio.elteVio.Mobile.Views.ThirdParty.ExternalHttpCalls.ConfirmUpdate
+namespace callerio.biOnyx.Mobile.Views.ThirdParty.ExternalHttpCalls.ConfirmUpdate
 {
     /// <summary>
     /// Shows a third party's requested change to a webhook function beside the current one, and

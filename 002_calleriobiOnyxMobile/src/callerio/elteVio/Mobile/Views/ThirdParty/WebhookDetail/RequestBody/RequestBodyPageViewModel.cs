@@ -1,13 +1,13 @@
 using System.Threading.Tasks;
 using System.Windows.Input;
-using callerio.elteVio.Mobile.Common.Commands;
-using callerio.elteVio.Mobile.Common.Errors;
-using callerio.elteVio.Mobile.Common.PageViewModels;
-using callerio.elteVio.Mobile.Common.PageViewModels.Services;
-using callerio.elteVio.Shared.Models.DTO.ThirdParty;
+using callerio.biOnyx.Mobile.Common.Commands;
+using callerio.biOnyx.Mobile.Common.Errors;
+using callerio.biOnyx.Mobile.Common.PageViewModels;
+using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
+using callerio.biOnyx.Shared.Models.DTO.ThirdParty;
 using Prism.Navigation;
 
-namespace callerio.elteVio.Mobile.Views.ThirdParty.WebhookDetail.RequestBody
+namespace callerio.biOnyx.Mobile.Views.ThirdParty.WebhookDetail.RequestBody
 {
     public class RequestBodyPageViewModel : PageViewModel, IInitialize
     {
