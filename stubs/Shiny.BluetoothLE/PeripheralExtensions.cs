@@ -52,6 +52,12 @@ namespace Shiny.BluetoothLE
         }
 
         /// <summary>
+        /// Discovers the GATT services.
+        /// </summary>
+        public static Task<IList<IGattService>> GetServicesAsync(this IPeripheral peripheral, CancellationToken cancelToken = default)
+            => peripheral.GetServices().Take(1).ToTask(cancelToken);
+
+        /// <summary>
         /// Emits the characteristics of the given service (nothing when the service is absent).
         /// </summary>
         public static IObservable<IList<IGattCharacteristic>> GetCharacteristicsByService(this IPeripheral peripheral, string serviceUuid)
@@ -66,7 +72,7 @@ namespace Shiny.BluetoothLE
         /// </summary>
         public static async Task<IGattCharacteristic> GetKnownCharacteristicAsync(this IPeripheral peripheral, string serviceUuid, string characteristicUuid, CancellationToken cancelToken = default)
         {
-            IList<IGattService> services = await peripheral.GetServices().Take(1).ToTask(cancelToken).ConfigureAwait(false);
+            IList<IGattService> services = await peripheral.GetServicesAsync(cancelToken).ConfigureAwait(false);
             IGattService service = services.FirstOrDefault(s => BleUuid.AreEqual(s.Uuid, serviceUuid));
             if (service == null)
             {

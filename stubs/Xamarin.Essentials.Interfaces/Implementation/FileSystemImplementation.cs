@@ -1,0 +1,9 @@
+// Stands in for Xamarin.Essentials.Interfaces' FileSystemImplementation (IFileSystem over the static FileSystem).
+using Xamarin.Essentials.Interfaces;
+
+namespace Xamarin.Essentials.Implementation
+{
+    public class FileSystemImplementation : IFileSystem
+    {
+    }
+}

@@ -1,0 +1,10 @@
+// Stands in for Xamarin.Essentials.Interfaces' IShare (the share sheet behind an interface).
+using System.Threading.Tasks;
+
+namespace Xamarin.Essentials.Interfaces
+{
+    public interface IShare
+    {
+        Task RequestAsync(ShareTextRequest request);
+    }
+}

@@ -1,0 +1,12 @@
+// Stands in for Xamarin.Essentials' NetworkAccess (how far the network reaches).
+namespace Xamarin.Essentials
+{
+    public enum NetworkAccess
+    {
+        Unknown = 0,
+        None = 1,
+        Local = 2,
+        ConstrainedInternet = 3,
+        Internet = 4
+    }
+}
