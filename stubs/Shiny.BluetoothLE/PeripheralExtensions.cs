@@ -26,12 +26,16 @@ namespace Shiny.BluetoothLE
                 return;
             }
 
-            Task<ConnectionState> connected = peripheral
+            // The caller goes on on another thread than the one that reports the connection.
+            var completion = new TaskCompletionSource<ConnectionState>(TaskCreationOptions.RunContinuationsAsynchronously);
+            using IDisposable subscription = peripheral
                 .WhenStatusChanged()
                 .Skip(1)
                 .Where(state => state == ConnectionState.Connected || state == ConnectionState.Disconnected)
                 .Take(1)
-                .ToTask(cancelToken);
+                .Subscribe(state => completion.TrySetResult(state), ex => completion.TrySetException(ex));
+            using CancellationTokenRegistration registration = cancelToken.Register(() => completion.TrySetCanceled(cancelToken));
+            Task<ConnectionState> connected = completion.Task;
 
             peripheral.Connect(config);
             ConnectionState state;

@@ -1,5 +1,6 @@
 // Part of the Shiny.BluetoothLE stand-in: runs work items one after another off the caller's
-// thread, as a radio delivers its packets in order.
+// thread, as a radio delivers its packets in order. Whoever awaits an item goes on on another
+// thread, so the queue never waits for the code that waits for it.
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -12,22 +13,35 @@ namespace Shiny.BluetoothLE.Radio
         private Task tail = Task.CompletedTask;
 
         public Task Enqueue(Action action)
-        {
-            lock (gate)
+            => Enqueue<bool>(() =>
             {
-                tail = tail.ContinueWith(_ => action(), CancellationToken.None, TaskContinuationOptions.None, TaskScheduler.Default);
-                return tail;
-            }
-        }
+                action();
+                return true;
+            });
 
         public Task<T> Enqueue<T>(Func<T> function)
         {
+            var completion = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
             lock (gate)
             {
-                Task<T> next = tail.ContinueWith(_ => function(), CancellationToken.None, TaskContinuationOptions.None, TaskScheduler.Default);
-                tail = next;
-                return next;
+                tail = tail.ContinueWith(
+                    _ =>
+                    {
+                        try
+                        {
+                            completion.SetResult(function());
+                        }
+                        catch (Exception ex)
+                        {
+                            completion.SetException(ex);
+                        }
+                    },
+                    CancellationToken.None,
+                    TaskContinuationOptions.None,
+                    TaskScheduler.Default);
             }
+
+            return completion.Task;
         }
     }
 }

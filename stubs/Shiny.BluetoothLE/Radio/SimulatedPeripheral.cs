@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
+using System.Threading;
 
 namespace Shiny.BluetoothLE.Radio
 {
@@ -20,6 +21,7 @@ namespace Shiny.BluetoothLE.Radio
         private readonly object statusGate = new object();
         private readonly Subject<ConnectionState> statusChanges = new Subject<ConnectionState>();
         private ConnectionState status = ConnectionState.Disconnected;
+        private int linkUp;
 
         public SimulatedPeripheral(string uuid, string name, AdvertisementData advertisement)
         {
@@ -144,11 +146,17 @@ namespace Shiny.BluetoothLE.Radio
                     return;
                 }
 
-                MtuSize = DefaultMtu;
-                if (TryChangeStatus(ConnectionState.Connecting, ConnectionState.Connected))
+                if (Status != ConnectionState.Connecting)
                 {
-                    Connected?.Invoke(this, EventArgs.Empty);
+                    return;
                 }
+
+                // The peripheral learns of the link before the phone reports it, so its owner is
+                // ready for the first write.
+                MtuSize = DefaultMtu;
+                Volatile.Write(ref linkUp, 1);
+                Connected?.Invoke(this, EventArgs.Empty);
+                TryChangeStatus(ConnectionState.Connecting, ConnectionState.Connected);
             });
         }
 
@@ -188,11 +196,12 @@ namespace Shiny.BluetoothLE.Radio
 
         internal void LoseLink()
         {
-            bool wasConnected = Status == ConnectionState.Connected;
             if (!TryChangeStatus(null, ConnectionState.Disconnected))
             {
                 return;
             }
+
+            bool wasConnected = Interlocked.Exchange(ref linkUp, 0) == 1;
 
             lock (gate)
             {
