@@ -1,5 +1,4 @@
 using callerio.biOnyx.Shared.CryptUtils;
-using Crc;
 using callerio.biOnyx.Shared.Encryption;
 using Newtonsoft.Json;
 using System;

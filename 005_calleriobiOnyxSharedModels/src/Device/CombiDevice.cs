@@ -1,5 +1,5 @@
 using System;
-using Bionyx.Shared.Legacy.Models.Device;
+using callerio.biOnyx.Shared.Device;
 using Newtonsoft.Json;
 
 namespace callerio.biOnyx.Shared.Models.Device

@@ -6,6 +6,7 @@ namespace callerio.biOnyx.Shared.Models.Device
     public enum DeviceOnboardingBleFlags : ushort
     {
         None = 0,
+        IsCloudConsumerDevice = 0x0400,
         /// <summary>
         /// Only the upper bits are used; CombiDeviceWithEthernet is the two top bits together,
         /// 0x4000 | 0x8000 = 0xC000.
@@ -19,6 +20,12 @@ namespace callerio.biOnyx.Shared.Models.Device
         /// Test this with (flags &amp; CombiDeviceWithEthernet) == CombiDeviceWithEthernet, because
         /// matching either bit alone gives true for HasFlag on a single bit.
         /// </summary>
+        EthernetOnboardingCapable = EthernetOnbordingCapable,
+        DLineCombiFingerprint = HasCloudConsumingDevice,
         CombiDeviceWithEthernet  = (EthernetOnbordingCapable | HasCloudConsumingDevice), // Dline part of combi is Ethernet co.na 
+        /// <summary>
+        /// The manufacturer data could not be read; never set together with other flags.
+        /// </summary>
+        MFGDATA_INVALID = 0xFFFF,
     }
 }

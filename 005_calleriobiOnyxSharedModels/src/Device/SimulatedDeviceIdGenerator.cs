@@ -1,4 +1,3 @@
-using Bionyx.Shared.Legacy.Models.Device;
 using callerio.biOnyx.Shared.Device;
 using System.Security.Cryptography;
 

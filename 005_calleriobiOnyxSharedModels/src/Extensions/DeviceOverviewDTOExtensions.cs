@@ -1,7 +1,7 @@
 using callerio.biOnyx.Shared.Models.DTO.Device;
 using System.Collections.Generic;
 using System.Linq;
-using Bionyx.Shared.Legacy.Models.Device;
+using callerio.biOnyx.Shared.Device;
 
 namespace callerio.biOnyx.Shared.Models.Extensions
 {

@@ -3,7 +3,6 @@ using callerio.biOnyx.Shared.Models.DTO.Cloudmanagement;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Bionyx.Shared.Legacy.Models.Device;
 
 namespace callerio.biOnyx.Shared.Models.FirmwareRollout
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Runtime.Serialization;
 using callerio.biOnyx.Shared.Models.DTO.ThirdParty;
-using Bionyx.Shared.Legacy.Models.Transfer;
 
 namespace callerio.biOnyx.Shared.Models.CommandsData.ExecApiCall
 {

@@ -1,4 +1,3 @@
-using Typewriter.CodeModel;
 namespace callerio.biOnyx.Shared.Models.DTO.AccessProperty
 {
     [TypewriterEnabled]

@@ -1,5 +1,4 @@
 using System;
-using Typewriter.CodeModel;
 
 namespace callerio.biOnyx.Shared.Models.DTO.Device
 {

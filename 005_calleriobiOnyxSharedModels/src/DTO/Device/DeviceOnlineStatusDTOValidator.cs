@@ -11,7 +11,7 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
             RuleFor(dto => dto.Status).IsInEnum();
             // GreaterThan is strict, so a heartbeat exactly at the cutoff fails; Stop skips the
             // comparison when null.
-            RuleFor(dto => dto.LastHeartbeatReceivedUtc).NotNull().GreaterThan(new System.DateTime(2021, 8, 20));
+            RuleFor(dto => dto.LastHeartbeatReceivedUtc).NotNull().GreaterThan(new global::System.DateTime(2021, 8, 20));
         }
     }
 }

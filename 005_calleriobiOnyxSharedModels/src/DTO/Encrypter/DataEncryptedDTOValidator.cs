@@ -1,5 +1,4 @@
 using System.ComponentModel.DataAnnotations;
-using callerio.biOnyx.Shared.Models.DTO.Admin;
 using FluentValidation;
 using Newtonsoft.Json;
 

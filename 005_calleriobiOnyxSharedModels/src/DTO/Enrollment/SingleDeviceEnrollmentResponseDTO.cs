@@ -1,4 +1,5 @@
 using System;
+using FluentValidation;
 
 namespace callerio.biOnyx.Shared.Models.DTO.Enrollment
 {

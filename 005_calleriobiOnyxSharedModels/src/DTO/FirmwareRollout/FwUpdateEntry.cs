@@ -1,5 +1,4 @@
 using System;
-using Bionyx.Shared.Legacy.Models.Device;
 using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Shared.IoT.Device;
 using callerio.biOnyx.Shared.Models.FirmwareRollout;

@@ -1,5 +1,4 @@
 using System;
-using Bionyx.Shared.Legacy.Models.Device;
 using callerio.biOnyx.Shared.Device;
 
 namespace callerio.biOnyx.Shared.Models.DTO.FirmwareRollout

@@ -93,7 +93,7 @@ namespace callerio.biOnyx.Shared.Models.DTO.FirmwareRollout
             // The short id is turned into a serial number with Create(deviceId, false). IsValid
             // still depends on that serial and on the given type not being Unkown.
             return new ResolvedDeviceResult(true, false, 
-                new ResolvedDevice(Bionyx.Shared.Legacy.Models.Device.DeviceSerialnumber.Create(deviceId, false), type), 
+                new ResolvedDevice(DeviceSerialnumber.Create(deviceId, false), type), 
                 null);
         }
 
@@ -111,8 +111,8 @@ namespace callerio.biOnyx.Shared.Models.DTO.FirmwareRollout
             // Both ids are converted the same way as for a standalone device. Which device is
             // primary is decided by the caller's argument order.
             return new ResolvedDeviceResult(true, true,
-                new ResolvedDevice(Bionyx.Shared.Legacy.Models.Device.DeviceSerialnumber.Create(primaryId, false), primaryType),
-                new ResolvedDevice(Bionyx.Shared.Legacy.Models.Device.DeviceSerialnumber.Create(secondaryId, false), secondaryType));
+                new ResolvedDevice(DeviceSerialnumber.Create(primaryId, false), primaryType),
+                new ResolvedDevice(DeviceSerialnumber.Create(secondaryId, false), secondaryType));
         }        
     }
 }

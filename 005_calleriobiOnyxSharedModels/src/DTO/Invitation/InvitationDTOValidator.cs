@@ -1,7 +1,6 @@
 using FluentValidation;
 using System;
 using Microsoft.Extensions.Logging;
-using callerio.biOnyx.Shared.Models.DTO.Enum;
 using callerio.biOnyx.Shared.Models.DTO.User;
 
 namespace callerio.biOnyx.Shared.Models.DTO.Invitation

@@ -4,7 +4,7 @@ using Newtonsoft.Json;
 
 namespace callerio.biOnyx.Shared.Models.DTO.Invitation
 {
-    [Typewriter.TypewriterEnabled]
+    [TypewriterEnabled]
     public class InvitationSystemKeyDTO
     {
         public string EncryptedSystemKey { get; set; }

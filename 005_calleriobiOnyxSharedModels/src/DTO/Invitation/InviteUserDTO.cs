@@ -8,7 +8,7 @@ using System.Linq;
 namespace callerio.biOnyx.Shared.Models.DTO.Invitation
 {
 #nullable enable
-    [Typewriter.TypewriterEnabled]
+    [TypewriterEnabled]
     public class InviteUserDTO
     {
         /// <summary>

@@ -1,6 +1,6 @@
 using System;
 
-using Bionyx.Shared.Legacy.Models.Device;
+using callerio.biOnyx.Shared.Device;
 
 using callerio.biOnyx.Shared.ValidationUtils;
 

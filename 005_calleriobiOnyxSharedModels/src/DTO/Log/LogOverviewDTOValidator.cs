@@ -1,6 +1,6 @@
 using System;
 
-using Bionyx.Shared.Legacy.Models.Device;
+using callerio.biOnyx.Shared.Device;
 
 using callerio.biOnyx.Shared.Models.DTO.AccessProperty;
 using callerio.biOnyx.Shared.Models.DTO.User;

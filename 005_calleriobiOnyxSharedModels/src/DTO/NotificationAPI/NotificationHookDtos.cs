@@ -6,6 +6,7 @@ using System.Runtime.Serialization;
 using callerio.biOnyx.Shared.Models.DTO.ThirdParty;
 using callerio.biOnyx.Shared.Models.RuleSets;
 using Newtonsoft.Json;
+using FluentValidation;
 
 namespace callerio.biOnyx.Shared.Models.DTO.NotificationAPI
 {

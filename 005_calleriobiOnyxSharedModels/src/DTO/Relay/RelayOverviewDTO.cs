@@ -1,4 +1,4 @@
-using Bionyx.Shared.Legacy.Models.Device;
+using callerio.biOnyx.Shared.Device;
 using FluentValidation;
 using System;
 

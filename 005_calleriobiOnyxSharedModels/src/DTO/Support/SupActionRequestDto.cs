@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using FluentValidation;
-using Bionyx.Shared.Legacy.Helpers.Prototyping;
 using callerio.biOnyx.Shared.Helpers;
 
 namespace callerio.biOnyx.Shared.Models.DTO.Support

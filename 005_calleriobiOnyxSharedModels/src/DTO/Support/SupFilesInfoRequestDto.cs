@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using FluentValidation;
-using Bionyx.Shared.Legacy.Helpers.Prototyping;
 using callerio.biOnyx.Shared.Helpers;
 
 namespace callerio.biOnyx.Shared.Models.DTO.Support
@@ -24,6 +23,14 @@ namespace callerio.biOnyx.Shared.Models.DTO.Support
         /// Data which is stored in '/files/[sysUUID]/[deviceSn]'. Example file is only 'biometriclog.log'
         /// </summary>
         BiometricLog,
+        /// <summary>
+        /// Images taken by the fingerprint sensor.
+        /// </summary>
+        Image,
+        /// <summary>
+        /// Not a data type: marks that the device the data was requested from is missing.
+        /// </summary>
+        MissingDevice,
     }
     /// <summary>
     /// Class to represent list requests. NOT a list to incorporate check methods

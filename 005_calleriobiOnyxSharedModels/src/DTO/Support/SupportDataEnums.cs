@@ -1,15 +1,5 @@
 namespace callerio.biOnyx.Shared.Models.DTO.Support
 {
-    public enum SupportDataType
-    {
-        /// <summary>
-        /// The values 50 and 51 match AccessLog and BiometricLog in PurposeTypeEnum.
-        /// </summary>
-        BiometricData = 42,
-        AccessLog = 50,
-        BiometricLog = 51
-    }
-
     public enum SupportDataResult
     {
         Success = 0,
@@ -20,6 +10,10 @@ namespace callerio.biOnyx.Shared.Models.DTO.Support
         InvalidInput = 2,
         NotExist = 3,
         NotReady = 4,
-        OutOfRange = 5
+        OutOfRange = 5,
+        FileFinished = 6,
+        ChunkFinished = 7,
+        AbortSuccessful = 8,
+        Successful = Success
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using FluentValidation;
-using Bionyx.Shared.Legacy.Helpers.Prototyping;
 using callerio.biOnyx.Shared.Helpers;
 
 namespace callerio.biOnyx.Shared.Models.DTO.Support

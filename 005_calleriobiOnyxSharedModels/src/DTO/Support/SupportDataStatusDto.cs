@@ -1,5 +1,4 @@
 using FluentValidation;
-using Bionyx.Shared.Legacy.Helpers.Prototyping;
 using callerio.biOnyx.Shared.Helpers;
 
 namespace callerio.biOnyx.Shared.Models.DTO.Support

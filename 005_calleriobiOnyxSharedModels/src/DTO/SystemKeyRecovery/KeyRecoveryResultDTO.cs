@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Bionyx.Shared.Legacy.Helpers.Prototyping;
 using callerio.biOnyx.Shared.Models.DTO.Invitation;
 using FluentValidation;
 

@@ -27,5 +27,11 @@ namespace callerio.biOnyx.Shared.Models.DTO.ThirdParty
     /// </summary>
     /// <seealso href="https://developer.mozilla.org/en-US/docs/Web/HTTP/Headers"/>
     private static readonly ImmutableHashSet<string> BlockList = ImmutableHashSet.CreateRange(StringComparer.OrdinalIgnoreCase, new[] { "Content-Length", "Content-Encoding" });
+
+    /// <summary>
+    /// Valid when no header of the block list is set; no headers at all is valid.
+    /// </summary>
+    public bool IsValid(ValidationContext<FunctionWebhookDefinitionDTO> context, Dictionary<string, string> value)
+        => value == null || !value.Keys.Any(BlockList.Contains);
   }
 }

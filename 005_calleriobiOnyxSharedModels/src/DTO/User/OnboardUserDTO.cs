@@ -2,7 +2,7 @@ using FluentValidation;
 
 namespace callerio.biOnyx.Shared.Models.DTO.User
 {
-    [Typewriter.TypewriterEnabled]
+    [TypewriterEnabled]
     public class OnboardUserDTO
     {
         /// <summary>

@@ -2,7 +2,7 @@ using System;
 using FluentValidation;
 
 namespace callerio.biOnyx.Shared.Models.DTO.User {
-    [Typewriter.TypewriterEnabled]
+    [TypewriterEnabled]
     [Serializable]
     public class ShortUserInfoDTO
     {

@@ -6,7 +6,7 @@ using FluentValidation;
 namespace callerio.biOnyx.Shared.Models.DTO.User
 {
     [Serializable]
-    [Typewriter.TypewriterEnabled]
+    [TypewriterEnabled]
     [ExcludeFromCodeCoverage]
     public class SystemRoleDTO
     {

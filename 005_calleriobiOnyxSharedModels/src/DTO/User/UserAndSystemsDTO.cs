@@ -5,7 +5,7 @@ using System.Diagnostics.CodeAnalysis;
 namespace callerio.biOnyx.Shared.Models.DTO.User
 {
     [Serializable]
-    [Typewriter.TypewriterEnabled]
+    [TypewriterEnabled]
     [ExcludeFromCodeCoverage]
     public class UserAndSystemsDTO
     {

@@ -7,7 +7,7 @@ using callerio.biOnyx.Shared.Models.DTO.Group;
 namespace callerio.biOnyx.Shared.Models.DTO.User
 {
     [Serializable]
-    [Typewriter.TypewriterEnabled]
+    [TypewriterEnabled]
     [ExcludeFromCodeCoverage]
     public class UserDTO
     {

@@ -8,7 +8,7 @@ using callerio.biOnyx.Shared.Models.DTO.AccessPoint;
 namespace callerio.biOnyx.Shared.Models.DTO.User
 {
     [Serializable]
-    [Typewriter.TypewriterEnabled]
+    [TypewriterEnabled]
     [ExcludeFromCodeCoverage]
     public class UserDetailsDTO
     {

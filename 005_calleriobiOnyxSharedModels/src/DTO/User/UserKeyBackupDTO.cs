@@ -1,13 +1,13 @@
 namespace callerio.biOnyx.Shared.Models.DTO.User
 {
-    using System;
+    using global::System;
 
     using FluentValidation;
 
     using callerio.biOnyx.Shared.ValidationUtils;
 
     [Serializable]
-    [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
+    [global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
     public class UserKeyBackupDTO
     {
         public Guid SystemId { get; set; }

@@ -1,7 +1,7 @@
 namespace callerio.biOnyx.Shared.Models.DTO.User
 {
-    using System;
-    using System.Collections.Generic;
+    using global::System;
+    using global::System.Collections.Generic;
 
     using callerio.biOnyx.Shared.Models.DTO.Location;
 
@@ -10,7 +10,7 @@ namespace callerio.biOnyx.Shared.Models.DTO.User
     /// response.
     /// </summary>
     [Serializable]
-    [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
+    [global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
     public class UserOverviewAndBackupDTO
     {
         public IEnumerable<UserOverviewDTO> UserOverview { get; set; }

@@ -1,10 +1,10 @@
 namespace callerio.biOnyx.Shared.Models.DTO.User
 {
-    using System;
+    using global::System;
 
     using FluentValidation;
 
-    [Serializable, System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
+    [Serializable, global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
     [TypewriterEnabled]
     public class UserOverviewDTO
     {

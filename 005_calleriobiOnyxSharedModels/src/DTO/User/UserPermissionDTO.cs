@@ -1,6 +1,6 @@
 namespace callerio.biOnyx.Shared.Models.DTO.User
 {
-    using System;
+    using global::System;
 
     using FluentValidation;
 

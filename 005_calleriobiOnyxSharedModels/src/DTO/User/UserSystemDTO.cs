@@ -1,7 +1,7 @@
 namespace callerio.biOnyx.Shared.Models.DTO.User
 {
-    using System;
-    using System.Collections.Generic;
+    using global::System;
+    using global::System.Collections.Generic;
 
     using FluentValidation;
 

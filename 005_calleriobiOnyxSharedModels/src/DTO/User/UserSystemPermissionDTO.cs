@@ -1,8 +1,8 @@
 namespace callerio.biOnyx.Shared.Models.DTO.User
 {
-    using System;
-    using System.Collections.Generic;
-    using System.Linq;
+    using global::System;
+    using global::System.Collections.Generic;
+    using global::System.Linq;
 
     using FluentValidation;
 

@@ -1,5 +1,4 @@
 using System;
-using Bionyx.Shared.Legacy.Models.ExtraData;
 using callerio.biOnyx.Shared.Easemate;
 using callerio.biOnyx.Shared.Models.DTO.AccessProperty;
 using callerio.biOnyx.Shared.Models.Easemate;

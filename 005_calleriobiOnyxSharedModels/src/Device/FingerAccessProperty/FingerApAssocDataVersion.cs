@@ -1,4 +1,3 @@
-using Crc;
 using Newtonsoft.Json;
 using System.Security.Cryptography;
 

@@ -56,7 +56,7 @@ namespace callerio.biOnyx.Shared.Models.Encryption.BlobEncrypter
             // Parsing splits the blob back into the ciphertext and the associated-data JSON
             // written by BuildEncryptedData.
             var parsedData = EncrypterHelper.ParseEncryptedData<DataRsaEncryptedDTO>(data);
-            var associatedDataDto = parsedData.associatedDataDto;
+            var associatedDataDto = parsedData.dataParam;
             var encryptedData = parsedData.encryptedData;
 
             // A blob without a key hash or ciphertext is rejected before any key lookup or RSA

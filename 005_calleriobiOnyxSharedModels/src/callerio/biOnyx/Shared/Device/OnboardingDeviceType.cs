@@ -1,0 +1,83 @@
+namespace callerio.biOnyx.Shared.Device
+{
+    /// <summary>
+    /// The kind of product a device is onboarded as (a single device or a combination of devices).
+    /// </summary>
+    public enum OnboardingDeviceType
+    {
+        None = 0,
+        Unknown = 1,
+
+        XLineController = 10,
+        XLineFingerprint = 11,
+        XLineCombi = 12,
+        XLineCombidFingerprint = 13,
+        xLineWithButtons = 14,
+        xLineWithButtonsDisplay = 15,
+        xLineHospital = 16,
+        XBase = 17,
+        XFaceBaseDocked = 18,
+        XS = 19,
+
+        DLine = 20,
+        DLineController = 21,
+        DLineCombi = 22,
+        DLineCombidUL = 23,
+        DLinePaired = 24,
+        DLineWithButtons = 25,
+        DController = 26,
+        DNode = 27,
+
+        SLineFs = 30,
+        SLineCombi = 31,
+        sLineEntry = 32,
+        sLineEntryHospital = 33,
+
+        Gateway = 40,
+        GatewayPremiumMode = 41,
+
+        ControllerChargeable = 50,
+        ControllerPairedUnpaired = 51,
+        ControllerUnpaired = 52,
+        Chargeable = 53,
+        ActorBox = 54,
+        SensorBox = 55,
+        Distributor = 56,
+        Master2 = 57,
+        IpCore = 58,
+        IpCoreFactory = 59,
+        InverseControllerCombined = 60,
+        InverseControllerIdentCards = 61,
+        InverseControllerIdentCardsControlUnit = 62,
+        TypicalControllerCombined = 63,
+        TypicalControllerIdCards = 64,
+        IndependentUidPlate = 65,
+
+        Home = 70,
+        Comfort = 71,
+        Mini = 72,
+        Port = 73,
+        TwoDevicesCombi = 74,
+        VSystemCombi = 75,
+        OperaCombi = 76,
+        eAssistCombi = 77,
+        GalmeVex = 78,
+        GalmeVexWithRelay = 79,
+        Regensense = 80,
+        AdaptivePM = 81,
+        CallerioPushbutton = 82,
+        SmartStationAD = 83,
+        SmartStationADAccessProSecondaryDevice = 84,
+        SpotzaiV1 = 85,
+        Fs10 = 86,
+        Chubbi = 87,
+        Dori = 88,
+        Kala = 89,
+        KoalaXp = 90,
+        Koala_03 = 91,
+        Ogo_03 = 92,
+        Panda_06 = 93,
+        Panda_11 = 94,
+        Bavariny_03 = 95,
+    }
+}
