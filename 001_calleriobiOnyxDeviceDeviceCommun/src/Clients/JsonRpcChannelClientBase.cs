@@ -6,7 +6,6 @@ using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using callerio.biOnyx.Device.DeviceCommunication.CommandsData.BaseCommandData;
-using callerio.biOnyx.Shared.Events;
 using callerio.biOnyx.Shared.Models.CommandsData.BaseCommandData;
 using callerio.biOnyx.Shared.Models.IoT.Messages;
 using Microsoft.Extensions.Logging;

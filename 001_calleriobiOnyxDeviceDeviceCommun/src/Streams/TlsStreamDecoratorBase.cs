@@ -14,6 +14,7 @@ using Microsoft.Extensions.Logging;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Security;
 using Org.BouncyCastle.X509;
+using X509Certificate = System.Security.Cryptography.X509Certificates.X509Certificate;
 
 namespace callerio.biOnyx.Device.DeviceCommunication.Streams
 {

@@ -6,13 +6,13 @@ using Newtonsoft.Json.Linq;
 namespace callerio.biOnyx.Device.DeviceCommunication.CommandsData.GetActiveRuleLogic;
 
 /// <summary>
-/// Its method is "setRuleLogic", although the class name says get.
+/// Sends "getActiveRuleLogic"; with includeRuleLogic set the reply carries the rule logic too.
 /// </summary>
 [ExcludeFromCodeCoverage]
 [JsonObject(MemberSerialization.OptIn)]
 public class GetActiveRuleLogicDto : BaseCommandDto
 {
-    public override string Method => "setRuleLogic";
+    public override string Method => "getActiveRuleLogic";
 
     /// <summary>
     /// Serialized under "params".

@@ -1,0 +1,13 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
+namespace callerio.biOnyx.Device.DeviceCommunication.CommandsData.GetConnectionInfo;
+
+/// <summary>
+/// Why the internet link is in its state ("conreas"). The device writes the member name as a string.
+/// </summary>
+[JsonConverter(typeof(StringEnumConverter))]
+public enum InternetConnectionReas
+{
+    unknown = 0,
+}

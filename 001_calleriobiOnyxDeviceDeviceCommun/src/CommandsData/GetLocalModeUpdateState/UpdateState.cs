@@ -1,0 +1,32 @@
+namespace callerio.biOnyx.Device.DeviceCommunication.CommandsData.GetLocalModeUpdateState;
+
+/// <summary>
+/// State of a firmware update sent over the local link, as the device reports it under "state".
+/// </summary>
+public enum UpdateState
+{
+    /// <summary>
+    /// The update failed; it has to be started again.
+    /// </summary>
+    Error = 0,
+
+    /// <summary>
+    /// The file header was accepted; the device waits for the update to be authorized.
+    /// </summary>
+    WaitingAuthorize = 1,
+
+    /// <summary>
+    /// The device takes chunks in the announced file range.
+    /// </summary>
+    Transferring = 2,
+
+    /// <summary>
+    /// The device takes chunks but made no progress since the last query.
+    /// </summary>
+    TransferringNoProgress = 3,
+
+    /// <summary>
+    /// The whole image is there and checked; the device asks to be restarted to install it.
+    /// </summary>
+    AskRestart = 4,
+}
