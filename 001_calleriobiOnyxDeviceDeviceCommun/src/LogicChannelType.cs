@@ -10,6 +10,7 @@ namespace callerio.biOnyx.Device.DeviceCommunication {
         None                         = 0x0000,
 
         EnrollmentNotifications      = 0x0028, // 40
+        FingerEnrollmentNotification = EnrollmentNotifications,
 
         JsonRpcToSlaveServer         = 0x1001, // 4097
         /// <summary>
@@ -50,6 +51,7 @@ namespace callerio.biOnyx.Device.DeviceCommunication {
         DebugLog                     = 0x3007,
         
         DiagnosticInterface          = 0x3008,
+        Diagnostics                  = DiagnosticInterface,
         
         AccessLog                    = 0x3009,
         
@@ -57,6 +59,7 @@ namespace callerio.biOnyx.Device.DeviceCommunication {
         TransferFingerImages         = 0x300D, // 12301
         
         VirtualDeviceChannelLocalmodeAppFp = 0x4007, // 16391
+        VirtualBleFingerprint        = VirtualDeviceChannelLocalmodeAppFp,
 
         // Management V1
         JsonRpcUpdateV1    = 0x5200,
@@ -65,5 +68,12 @@ namespace callerio.biOnyx.Device.DeviceCommunication {
         UpdateDeviceSplitterChannel0 = 0x6000,
         UpdateDeviceSplitterChannel1 = 0x6001,
         UpdateDeviceSplitterChannel2 = 0x6002,
+
+        /// <summary>
+        /// The update splitter channels by the position of the device they lead to (0, 1, 2).
+        /// </summary>
+        UpdateLc2                    = UpdateDeviceSplitterChannel0,
+        UpdateLc3                    = UpdateDeviceSplitterChannel1,
+        UpdateLc4                    = UpdateDeviceSplitterChannel2,
     }
 }
