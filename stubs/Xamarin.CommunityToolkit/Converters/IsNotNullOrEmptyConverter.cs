@@ -1,0 +1,18 @@
+// Stands in for Xamarin.CommunityToolkit's IsNotNullOrEmptyConverter.
+using System;
+using System.Globalization;
+using Xamarin.CommunityToolkit.Extensions.Internals;
+using Xamarin.Forms;
+
+namespace Xamarin.CommunityToolkit.Converters
+{
+    /// <summary>True when the value is neither null nor (for a string) empty or white space.</summary>
+    public class IsNotNullOrEmptyConverter : ValueConverterExtension, IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            => value is string text ? !string.IsNullOrWhiteSpace(text) : value != null;
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+            => throw new NotImplementedException();
+    }
+}
