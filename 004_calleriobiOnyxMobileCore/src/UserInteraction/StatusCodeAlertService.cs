@@ -82,7 +82,7 @@ namespace callerio.biOnyx.Mobile.Core.UserInteraction
                 {
                     await userInteractionService.DisplayErrorAsync(
                         title: Translations.Error,
-                        content: Translations.ExecutionFailed).ConfigureAwait(true);
+                        message: Translations.ExecutionFailed).ConfigureAwait(true);
                 });
             }
             else if (IsFailureStatus(statusCode.Value))
@@ -91,7 +91,7 @@ namespace callerio.biOnyx.Mobile.Core.UserInteraction
                 {
                     await userInteractionService.DisplayErrorAsync(
                         title: Translations.ExecutionFailed,
-                        content: GetStatusCodeMessage(statusCode.Value)).ConfigureAwait(true);
+                        message: GetStatusCodeMessage(statusCode.Value)).ConfigureAwait(true);
                 });
                 return false;
             }
