@@ -9,6 +9,7 @@ using callerio.biOnyx.Device.DeviceCommunication.CommandsData.IssueToken;
 using callerio.biOnyx.Mobile.Core.LocalMode.Datamodel.Base.Attributes;
 using callerio.biOnyx.Shared.Helpers;
 using MessagePack;
+using KeyAttribute = MessagePack.KeyAttribute;
 
 namespace callerio.biOnyx.Mobile.Core.LocalMode.DataModel
 {

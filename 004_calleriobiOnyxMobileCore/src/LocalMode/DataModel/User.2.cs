@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
+using callerio.biOnyx.Mobile.Core.Localization;
 using callerio.biOnyx.Mobile.Core.LocalMode.DataModel.Base;
 using callerio.biOnyx.Mobile.Core.LocalMode.Datamodel.Base.Attributes;
 using callerio.biOnyx.Shared.Models.DTO.User;
@@ -29,8 +30,10 @@ namespace callerio.biOnyx.Mobile.Core.LocalMode.DataModel
 		public string AdditionalInfo { get; set; }
 
 		/// <summary>
-		/// Only values defined in UserRole pass validation.
+		/// Only values defined in UserRole pass validation, and the role must not be the enum's
+		/// default value.
 		/// </summary>
+		[NotDefaultValue(typeof(UserRole))]
 		[MustBeDefined(typeof(UserRole))]
 		public UserRole Role { get; set; }
 
@@ -48,6 +51,8 @@ namespace callerio.biOnyx.Mobile.Core.LocalMode.DataModel
 		{
 			this.Name = string.Empty;
 			this.AdditionalInfo = string.Empty;
+			// Starts deactivated, so a new user has no scopes until a role is set.
+			this.Role = UserRole.Deactivated;
 			this.MobileClients = new HashSet<MobileClient>();
 		}
 	}
