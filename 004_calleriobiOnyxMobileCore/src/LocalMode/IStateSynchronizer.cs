@@ -18,22 +18,22 @@ namespace callerio.biOnyx.Mobile.Core.LocalMode
         /// existing system by its id.
         /// </summary>
         Task InitializeAsync(string username, string additionalInfo, CancellationToken cancellationToken);
-        Task InitializeExistingSystemAsync(System.Guid systemId, CancellationToken cancellationToken);
+        Task InitializeExistingSystemAsync(System.Guid systemId, CancellationToken cancellationToken = default);
 
         /// <summary>
         /// With saveData false, the loaded model is not persisted.
         /// </summary>
-        Task<LocalModeSystem> LoadAsync(bool reload, CancellationToken cancellationToken, bool saveData = true);
-        Task<LocalModeSystem> LoadFromCacheAsync(CancellationToken cancellationToken);
-        Task SaveAsync(LocalModeSystem localModeSystem, CancellationToken cancellationToken);
-        Task SynchronizeAsync(LocalModeSystem localModeSystem, CancellationToken cancellationToken);
+        Task<LocalModeSystem> LoadAsync(bool reload = false, CancellationToken cancellationToken = default, bool saveData = true);
+        Task<LocalModeSystem> LoadFromCacheAsync(CancellationToken cancellationToken = default);
+        Task SaveAsync(LocalModeSystem localModeSystem, CancellationToken cancellationToken = default);
+        Task SynchronizeAsync(LocalModeSystem localModeSystem, CancellationToken cancellationToken = default);
         void ClearCache();
 
-        Task<Token> LoadAccessTokenAsync(CancellationToken cancellationToken);
+        Task<Token> LoadAccessTokenAsync(CancellationToken cancellationToken = default);
         /// <summary>
         /// Looks up the token stored for one device serial number.
         /// </summary>
-        Task<Token> LoadAccessTokenAsync(string serialNumber, CancellationToken cancellationToken);
+        Task<Token> LoadAccessTokenAsync(string serialNumber, CancellationToken cancellationToken = default);
 
         /// <param name="serialNumber">Removes the access token with the given serial number. Removes all tokens if serialNumber is not set.</param>
         /// <returns>True if any device was removed</returns>
@@ -52,6 +52,6 @@ namespace callerio.biOnyx.Mobile.Core.LocalMode
         /// cached copy.
         /// </summary>
         bool IsDataModelOutDated(LocalModeSystem localModeSystem);
-        Task RepairDataModelFromCacheAsync(CancellationToken cancellationToken);
+        Task RepairDataModelFromCacheAsync(CancellationToken cancellationToken = default);
     }
 }

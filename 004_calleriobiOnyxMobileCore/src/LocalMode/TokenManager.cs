@@ -108,7 +108,7 @@ namespace callerio.biOnyx.Mobile.Core.LocalMode
             // authenticate with it.
             await this.StateSynchronizer.SetAccessTokenAsync(newAccessToken, cancellationToken).ConfigureAwait(false);
             
-            callerio.biOnyx.Mobile.Core.LocalMode.DataModel.LocalModeSystem dataModel = await this.StateSynchronizer.LoadAsync(loadBackups: false, cancellationToken: cancellationToken, useCachedFromMemory: false).ConfigureAwait(false);
+            callerio.biOnyx.Mobile.Core.LocalMode.DataModel.LocalModeSystem dataModel = await this.StateSynchronizer.LoadAsync(reload: true, cancellationToken: cancellationToken).ConfigureAwait(false);
 
             // The user is looked up by the recovery token, not by the new access token.
             callerio.biOnyx.Mobile.Core.LocalMode.DataModel.User user = this.StateSynchronizer.GetUser(dataModel, recoveryToken);
@@ -127,7 +127,7 @@ namespace callerio.biOnyx.Mobile.Core.LocalMode
         /// </summary>
         public async Task<Token> CreateInvitationTokenAsync(Guid userId, CancellationToken cancellationToken)
         {
-            callerio.biOnyx.Mobile.Core.LocalMode.DataModel.LocalModeSystem dataModel = await this.StateSynchronizer.LoadAsync(loadBackups: false, cancellationToken: cancellationToken, useCachedFromMemory: false).ConfigureAwait(false);
+            callerio.biOnyx.Mobile.Core.LocalMode.DataModel.LocalModeSystem dataModel = await this.StateSynchronizer.LoadAsync(reload: true, cancellationToken: cancellationToken).ConfigureAwait(false);
 
             Token callingToken = this.StateSynchronizer.GetAccessToken();
             
@@ -165,7 +165,7 @@ namespace callerio.biOnyx.Mobile.Core.LocalMode
         /// </summary>
         public async Task RemoveInvitationTokenAsync(Guid userId, CancellationToken cancellationToken)
         {
-            callerio.biOnyx.Mobile.Core.LocalMode.DataModel.LocalModeSystem dataModel = await this.StateSynchronizer.LoadAsync(loadBackups: false, cancellationToken: cancellationToken, useCachedFromMemory: false).ConfigureAwait(false);
+            callerio.biOnyx.Mobile.Core.LocalMode.DataModel.LocalModeSystem dataModel = await this.StateSynchronizer.LoadAsync(reload: true, cancellationToken: cancellationToken).ConfigureAwait(false);
 
             callerio.biOnyx.Mobile.Core.LocalMode.DataModel.User invitedUser = dataModel.Users.Find(userId);
             invitedUser.MobileClients.Clear();
@@ -191,7 +191,7 @@ namespace callerio.biOnyx.Mobile.Core.LocalMode
             
             await this.StateSynchronizer.SetAccessTokenAsync(newAccessToken, cancellationToken).ConfigureAwait(false);
             
-            callerio.biOnyx.Mobile.Core.LocalMode.DataModel.LocalModeSystem dataModel = await this.StateSynchronizer.LoadAsync(loadBackups: false, cancellationToken: cancellationToken, useCachedFromMemory: false).ConfigureAwait(false);
+            callerio.biOnyx.Mobile.Core.LocalMode.DataModel.LocalModeSystem dataModel = await this.StateSynchronizer.LoadAsync(reload: true, cancellationToken: cancellationToken).ConfigureAwait(false);
                         
             callerio.biOnyx.Mobile.Core.LocalMode.DataModel.User invitedUser = this.StateSynchronizer.GetUser(dataModel, invitationToken);
             // Each Single call throws unless the invited user has exactly one mobile client.
@@ -211,7 +211,7 @@ namespace callerio.biOnyx.Mobile.Core.LocalMode
         /// </summary>
         public async Task UpdateUserAsync(Guid userId, UserRole newRole, CancellationToken cancellationToken)
         {
-            callerio.biOnyx.Mobile.Core.LocalMode.DataModel.LocalModeSystem dataModel = await this.StateSynchronizer.LoadAsync(loadBackups: false, cancellationToken: cancellationToken, useCachedFromMemory: true).ConfigureAwait(false);
+            callerio.biOnyx.Mobile.Core.LocalMode.DataModel.LocalModeSystem dataModel = await this.StateSynchronizer.LoadAsync(reload: false, cancellationToken: cancellationToken).ConfigureAwait(false);
             
             callerio.biOnyx.Mobile.Core.LocalMode.DataModel.User invitedUser = dataModel.Users.Find(userId);
             

@@ -77,7 +77,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.AccessProperty
         {
             // The model is saved only when loading returned one; with no model this method does
             // nothing.
-            var localModeModel = await StateSynchronizer.LoadAsync(permanent: false, triggerUpdatedAfterChange: true).ConfigureAwait(true);
+            var localModeModel = await StateSynchronizer.LoadAsync(reload: false).ConfigureAwait(true);
 
             if (localModeModel != null)
             {
@@ -122,7 +122,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.AccessProperty
         /// </summary>
         public async Task DeleteAccessPropertyAsync(Guid accessPropertyId)
         {
-            var localModeModel = await StateSynchronizer.LoadAsync(permanent: false, triggerUpdatedAfterChange: true).ConfigureAwait(true);
+            var localModeModel = await StateSynchronizer.LoadAsync(reload: false).ConfigureAwait(true);
             var accessPropertyToBeDelete = localModeModel.AccessProperties.FirstOrDefault(ap => ap.Id == accessPropertyId);
 
             if (accessPropertyToBeDelete != null)
@@ -140,7 +140,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.AccessProperty
 
         public async Task DeleteAllAccessPropertiesOfUserAsync(Guid userId)
         {
-            var localModeModel = await StateSynchronizer.LoadAsync(permanent: false, triggerUpdatedAfterChange: true).ConfigureAwait(true);
+            var localModeModel = await StateSynchronizer.LoadAsync(reload: false).ConfigureAwait(true);
 
             await DeleteAllAccessPropertiesOfUserCoreAsync(userId, localModeModel).ConfigureAwait(true);
             await StateSynchronizer.SaveAsync(localModeModel).ConfigureAwait(true);

@@ -72,7 +72,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.Device
         {
             // Loads with refresh so the save below starts from the current stored state rather
             // than a cached copy.
-            var model = await this.StateSynchronizer.LoadAsync(refresh: true).ConfigureAwait(true);
+            var model = await this.StateSynchronizer.LoadAsync(reload: true).ConfigureAwait(true);
 
             // Convert Dtos to model data
             var devices = createDeviceDTO.CreateDeviceDTOs.Select(d =>
@@ -526,7 +526,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.Device
 
             // Reloads before changing the name so the save does not overwrite newer stored state
             // with a stale cached copy.
-            var model = await this.StateSynchronizer.LoadAsync(refresh: true).ConfigureAwait(true);
+            var model = await this.StateSynchronizer.LoadAsync(reload: true).ConfigureAwait(true);
 
             // An unknown device id, or a model with no devices, returns the same empty result as a
             // successful rename.
