@@ -4,6 +4,8 @@ namespace callerio.biOnyx.Mobile.Helper
 {
     public static class ResourceLocalizer
     {
+        public const string StatusBarLightColorString = "StatusBarLightColor";
+
         public static object GetResourceByName(string resourceName)
         {
             // Returns null when the key is missing from the application-level resources.
