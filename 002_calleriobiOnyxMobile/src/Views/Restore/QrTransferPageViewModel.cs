@@ -1,5 +1,3 @@
-using Bionyx.Shared.DC.Models.Identifiers;
-using Bionyx.Shared.Legacy.Models;
 using DryIoc;
 using callerio.biOnyx.Device.DeviceCommunication.Apis.UnlockBox;
 using callerio.biOnyx.Device.DeviceCommunication.Models.Messages.UnlockBox.KeyRecovery;

@@ -9,7 +9,7 @@ using callerio.biOnyx.Mobile.Core.Services.Common;
 using callerio.biOnyx.Mobile.Core.Services.Device;
 using Microsoft.Extensions.Logging;
 using Prism.Mvvm;
-using Bionyx.Shared.Legacy.Models.Device;
+using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Mobile.Core.Alexa;
 using callerio.biOnyx.Mobile.Core.UserInteraction;
 using callerio.biOnyx.Mobile.FormsServices.Navigation;

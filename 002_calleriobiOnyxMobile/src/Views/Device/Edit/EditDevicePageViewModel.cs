@@ -14,7 +14,7 @@ using callerio.biOnyx.Mobile.Core.Authentication.Exceptions;
 using callerio.biOnyx.Mobile.Common.Commands;
 using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
 using Microsoft.Extensions.Logging;
-using Bionyx.Shared.Legacy.Models.Device;
+using callerio.biOnyx.Shared.Device;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using callerio.biOnyx.Mobile.Controls.Customs;

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Bionyx.Shared.Legacy.Models.Device;
+using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Device.DeviceCommunication.Clients;
 using callerio.biOnyx.Device.DeviceCommunication.CommandsData;
 using callerio.biOnyx.Mobile.Common.Commands;

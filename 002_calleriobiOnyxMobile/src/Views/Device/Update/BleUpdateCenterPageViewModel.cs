@@ -21,7 +21,7 @@ using Microsoft.Extensions.Logging;
 using Prism.Navigation;
 using System;
 using System.Windows.Input;
-using Bionyx.Shared.Legacy.Models.Device;
+using callerio.biOnyx.Shared.Device;
 using System.Threading.Tasks;
 using System.Collections.ObjectModel;
 using System.Threading;

@@ -17,7 +17,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Bionyx.Shared.Legacy.Models.Device;
 using callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection;
 
 namespace callerio.biOnyx.Mobile.Views.Onboarding.GoToDevice

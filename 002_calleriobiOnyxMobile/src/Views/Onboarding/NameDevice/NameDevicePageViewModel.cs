@@ -17,7 +17,7 @@ using callerio.biOnyx.Mobile.Core.Logging;
 using callerio.biOnyx.Mobile.Core.Services.Device;
 using callerio.biOnyx.Mobile.Core.UserInteraction;
 using callerio.biOnyx.Shared.Models.DTO.Device;
-using Bionyx.Shared.Legacy.Models.Device;
+using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Mobile.Core.Services.Common;
 using callerio.biOnyx.Mobile.Common.Validation;

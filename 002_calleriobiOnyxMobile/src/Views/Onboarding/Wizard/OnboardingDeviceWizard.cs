@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Bionyx.Shared.Legacy.Models.Device;
+using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Device.DeviceCommunication.Remote.Common;
 using callerio.biOnyx.Mobile.Common;
 using callerio.biOnyx.Mobile.Common.Wizard;

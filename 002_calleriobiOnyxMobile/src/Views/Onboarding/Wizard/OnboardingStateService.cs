@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Bionyx.Shared.Legacy.Models.DTO.Message;
 using callerio.biOnyx.Mobile.Common;
 using callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection;
 using callerio.biOnyx.Shared.Models.DTO.Device;

@@ -12,11 +12,6 @@ namespace callerio.biOnyx.Mobile.Views.Settings.SmartHome
 {
 	public partial class SmartHomeConnectionsPage : TitlebarPage
 	{
-		public SmartHomeConnectionsPage()
-		{
-			InitializeComponent();
-		}
-
 		private void InitializeComponent()
 		{
 			SmartHomeConnectionsPageRoot = this;
@@ -82,7 +77,7 @@ namespace callerio.biOnyx.Mobile.Views.Settings.SmartHome
 			var integrationsLayout = new StackLayout();
 			integrationsLayout.SetBinding(BindableLayout.ItemsSourceProperty, "ExternalIntegrations");
 			integrationsLayout.SetBinding(VisualElement.IsVisibleProperty, "IsSmartHomeConnectionActivated");
-			BindableLayout.SetItemTemplate(integrationsLayout, new DataTemplate(LoadExternalIntegrationTemplate));
+			BindableLayout.SetItemTemplate(integrationsLayout, new DataTemplate(new np { parentValues = new object[] { integrationsLayout, mainLayout, this } }.LoadDataTemplate));
 			mainLayout.Children.Add(integrationsLayout);
 
 			var systemIdLayout = new StackLayout

@@ -15,6 +15,8 @@ namespace callerio.biOnyx.Mobile.Views.Settings.SmartHome {
 	[XamlFilePath("Views\\Settings\\SmartHome\\SmartHomeConnectionsPage.xaml")]
 	public partial class SmartHomeConnectionsPage : TitlebarPage {
 		private sealed partial class np {
+			internal object[] parentValues;
+
 			internal object LoadDataTemplate() {
 				var clickCard = new ClickCard();
 				var pageRoot = parentValues.OfType<SmartHomeConnectionsPage>().FirstOrDefault();

@@ -17,6 +17,7 @@ namespace callerio.biOnyx.Mobile.Views.ThirdParty.NotificationApi
         public NotificationDetailPage()
         {
             InitializeComponent();
+            BindFormFields();
         }
 
         /// <summary>

@@ -6,12 +6,5 @@ namespace callerio.biOnyx.Mobile.Views.ThirdParty.WebhookDetail {
     [ExcludeFromCodeCoverage]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WebhookDetailPage : TitlebarPage {
-        /// <summary>
-        /// Code-behind only wires up the compiled XAML; the page's logic lives elsewhere.
-        /// </summary>
-        public WebhookDetailPage() {
-            // Builds the XAML-declared view tree; named elements are null until this runs.
-            InitializeComponent();
-        }
     }
 }

@@ -8,15 +8,5 @@ namespace callerio.biOnyx.Mobile.Views.ThirdParty.WebhookDetail
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WebhookDetailPage : TitlebarPage
     {
-        /// <summary>
-        /// Layout, the header card template and its command bindings are declared in the XAML half
-        /// of this partial class.
-        /// </summary>
-        public WebhookDetailPage()
-        {
-            // Needed before use: resolves the x:Reference to WebhookDetailPageRoot that the card
-            // commands bind through.
-            InitializeComponent();
-        }
     }
 }

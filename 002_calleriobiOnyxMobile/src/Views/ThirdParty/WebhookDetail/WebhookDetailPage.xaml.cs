@@ -15,11 +15,6 @@ namespace callerio.biOnyx.Mobile.Views.ThirdParty.WebhookDetail
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WebhookDetailPage : TitlebarPage
     {
-                public WebhookDetailPage()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// The name field is checked through DisplayNameValidator and the view model; every other
         /// field runs its own validation. Senders that are not MaterialTextField are ignored.

@@ -27,7 +27,7 @@ using callerio.biOnyx.Mobile.Core.View;
 using callerio.biOnyx.Mobile.Helper;
 using callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.Wizard;
 using Prism.Navigation;
-using Bionyx.Shared.Legacy.Models.Device;
+using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Shared.Models.DTO.User;
 using Microsoft.Extensions.Logging;
 using System;

@@ -229,7 +229,7 @@ namespace callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.ChooseAccessPoi
             List<FingerprintOverviewViewModel> allDeviceViewModels = new();
             foreach (DeviceOverviewDTO device in devices)
             {
-                if (Bionyx.Shared.Legacy.Models.Device.DeviceTypeHelper.IsFingerprint(device.DeviceType))
+                if (callerio.biOnyx.Shared.Device.DeviceTypeHelper.IsFingerprint(device.DeviceType))
                 {
                     // One cloud call per fingerprint reader, awaited one after another, so load
                     // time grows with the reader count.

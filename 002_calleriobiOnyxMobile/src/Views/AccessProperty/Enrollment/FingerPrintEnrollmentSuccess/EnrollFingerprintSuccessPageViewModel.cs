@@ -156,7 +156,7 @@ public class EnrollFingerprintSuccessPageViewModel : PageViewModel
 
         var result = await DeviceClient.GetDeviceOverviewForCurrentSystemAsync(false).ConfigureAwait(true);
         // Only fingerprint devices are kept. HasMoreThanOneFpDeviceInSystem counts this list.
-        this.fpDevices = result.Where(d => Bionyx.Shared.Legacy.Models.Device.DeviceTypeHelper.IsFingerprint(d.DeviceType)).ToList();
+        this.fpDevices = result.Where(d => callerio.biOnyx.Shared.Device.DeviceTypeHelper.IsFingerprint(d.DeviceType)).ToList();
 
         // Kept so that SaveAsync has a fallback if the wizard's id is empty later.
         accessPropertyIdTemp = enrollFingerprintWizard.AccessPropertyId;
@@ -305,8 +305,8 @@ public class EnrollFingerprintSuccessPageViewModel : PageViewModel
             }
 
             // Identification devices match on Xline or Sline. Actor devices match on Xline only.
-            return result.IdentificationDevices.Any(x => Bionyx.Shared.Legacy.Models.Device.DeviceTypeHelper.IsXline(x.DeviceType) || Bionyx.Shared.Legacy.Models.Device.DeviceTypeHelper.IsSline(x.DeviceType)) ||
-                result.ActorDevices.Any(x => Bionyx.Shared.Legacy.Models.Device.DeviceTypeHelper.IsXline(x.DeviceType));
+            return result.IdentificationDevices.Any(x => callerio.biOnyx.Shared.Device.DeviceTypeHelper.IsXline(x.DeviceType) || callerio.biOnyx.Shared.Device.DeviceTypeHelper.IsSline(x.DeviceType)) ||
+                result.ActorDevices.Any(x => callerio.biOnyx.Shared.Device.DeviceTypeHelper.IsXline(x.DeviceType));
         }
         catch (Exception ex)
         {

@@ -1,4 +1,4 @@
-using Bionyx.Shared.Legacy.Models.Device;
+using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Shared.Models.DTO.Device;
 using System;
 using System.Windows.Input;

@@ -9,10 +9,5 @@ namespace callerio.biOnyx.Mobile.Views.Dashboard.TabPages.FunctionOverview
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FunctionOverviewPage : Common.Pages.BasePage
     {
-        public FunctionOverviewPage()
-        {
-            // Named XAML elements stay null until InitializeComponent builds the compiled layout.
-            InitializeComponent();
-        }
     }
 }

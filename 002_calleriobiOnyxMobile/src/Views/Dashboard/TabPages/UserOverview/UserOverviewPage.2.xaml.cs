@@ -101,7 +101,7 @@ namespace callerio.biOnyx.Mobile.Views.Dashboard.TabPages.UserOverview
 			collectionView.SetValue(ItemsView.EmptyViewProperty, emptyGrid);
 
 			var itemTemplate = new DataTemplate();
-			var itemTemplateLoader = new ItemTemplateLoader
+			var itemTemplateLoader = new ait
 			{
 				parentValues = new object[] { itemTemplate, collectionView, refreshView, grid, blockingOverlayContainer, this },
 				root = this

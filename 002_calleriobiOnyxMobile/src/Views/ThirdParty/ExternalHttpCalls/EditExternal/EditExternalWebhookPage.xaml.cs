@@ -8,10 +8,5 @@ namespace callerio.biOnyx.Mobile.Views.ThirdParty.ExternalHttpCalls.EditExternal
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EditExternalWebhookPage : TitlebarPage
     {
-        public EditExternalWebhookPage()
-        {
-            // Loads the XAML-declared layout; named elements are null until this runs.
-            InitializeComponent();
-        }
     }
 }

@@ -22,7 +22,7 @@ namespace callerio.biOnyx.Mobile.Views.Device.AccessPoint
     using System.Linq;
     using System.Threading.Tasks;
     using System.Windows.Input;
-    using Bionyx.Shared.Legacy.Models.Device;
+    using callerio.biOnyx.Shared.Device;
 
     public class DeviceAccessPointPageViewModel : PageViewModel, IInitializeAsync
     {

@@ -63,7 +63,7 @@ namespace callerio.biOnyx.Mobile.Views.Device.DeviceNotConnectable
         {
             // The leading slash resets the navigation stack, so the user cannot go back to this
             // page.
-            await NavigationService.NavigateAsync("/EltevioWelcomePage").ConfigureAwait(true);
+            await NavigationService.NavigateAsync("/BionyxWelcomePage").ConfigureAwait(true);
         }
 
         /// <summary>

@@ -1,0 +1,35 @@
+using System;
+using callerio.biOnyx.Mobile.Common.Wizard;
+using callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection;
+using callerio.biOnyx.Shared.Models.DTO.User;
+
+namespace callerio.biOnyx.Mobile.Views.Users.NewUser.Wizard
+{
+    /// <summary>
+    /// Steps of adding a user: user data, group, rights, functions; each call returns where to
+    /// navigate next.
+    /// </summary>
+    public interface INewUserWizard
+    {
+        UserStepResult UserStepResult { get; }
+
+        int GroupId { get; }
+
+        bool InviteExistingUser { get; set; }
+
+        WizardNavigationResult ExitNewUser();
+
+        WizardNavigationResult CompleteUserStep(UserStepResult result);
+
+        void CompleteAddGroupStep(int groupId);
+
+        WizardNavigationResult CreatedNewUser(bool createdUser, Guid? userId, bool allowBluetoothOpening,
+            bool allowDevicesPersons, IDeviceConnection device = null);
+
+        WizardNavigationResult AssignedFunctionForUser(Guid? userId);
+
+        void Reset();
+
+        UserRole UserRightsToUserRole(bool allowBluetoothOpening, bool allowDevicesPersons);
+    }
+}
