@@ -1,8 +1,6 @@
 using callerio.biOnyx.Mobile.Common.Pages;
 using callerio.biOnyx.Mobile.Effects;
 using callerio.biOnyx.Mobile.Services.Localization;
-using callerio.biOnyx.Mobile.ViewModels;
-using callerio.biOnyx.Mobile.Views.DevicePagingDetails;
 using Prism;
 using Prism.Ioc;
 using System.Diagnostics.CodeAnalysis;

@@ -13,7 +13,6 @@ using callerio.biOnyx.Mobile.Core.Services.Lock;
 using callerio.biOnyx.Mobile.Core.Services.System;
 using callerio.biOnyx.Mobile.Core.Services.User;
 using callerio.biOnyx.Mobile.ResourceWrappers;
-using callerio.biOnyx.Mobile.Views.LoginRelated;
 using callerio.biOnyx.Mobile.Views.Restore;
 using callerio.biOnyx.Shared.Models.DTO.Registration;
 using callerio.biOnyx.Shared.Models.DTO.SystemKeyRecovery;

@@ -18,7 +18,6 @@ using callerio.biOnyx.Mobile.Core.Services.Localization;
 using callerio.biOnyx.Mobile.Core.Services.Reconnect;
 using callerio.biOnyx.Mobile.Core.UserInteraction;
 using callerio.biOnyx.Mobile.Core.ViewModels;
-using callerio.biOnyx.Mobile.Views.Registration;
 
 using callerio.biOnyx.Shared.Models.DTO.User;
 using Prism.Common;

@@ -1,6 +1,5 @@
 using callerio.biOnyx.Mobile.Common.Pages;
 using callerio.biOnyx.Mobile.Controls.Functions;
-using callerio.biOnyx.Mobile.ViewModels.Device.DeviceFunction;
 using System.Diagnostics.CodeAnalysis;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

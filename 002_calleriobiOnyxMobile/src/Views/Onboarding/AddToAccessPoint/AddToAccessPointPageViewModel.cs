@@ -15,7 +15,6 @@ using callerio.biOnyx.Mobile.Core.Services.Onboarding;
 using callerio.biOnyx.Mobile.Core.UserInteraction;
 using callerio.biOnyx.Mobile.Helper;
 using callerio.biOnyx.Mobile.Views.Onboarding.Wizard;
-using callerio.biOnyx.Mobile.Views.SelectIcon;
 using callerio.biOnyx.Shared.Models.DTO.AccessPoint;
 using callerio.biOnyx.Shared.Models.DTO.Device;
 using callerio.biOnyx.Shared.Models.DTO.Function;

@@ -4,7 +4,6 @@ using callerio.biOnyx.Mobile.Common.Commands;
 using callerio.biOnyx.Mobile.Common.PageViewModels;
 using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
 using callerio.biOnyx.Mobile.Common.Wizard;
-using callerio.biOnyx.Mobile.Views.Onboarding.SearchDeviceForOnboarding;
 
 namespace callerio.biOnyx.Mobile.Views.Onboarding.NoConnectionToFingerprint
 {

@@ -6,7 +6,6 @@ using callerio.biOnyx.Mobile.Core.AppState;
 using callerio.biOnyx.Mobile.Core.Constants;
 using callerio.biOnyx.Mobile.Device.OS;
 using callerio.biOnyx.Mobile.Resx;
-using callerio.biOnyx.Mobile.Views.Navigation;
 using callerio.biOnyx.Mobile.Views.Onboarding.Wizard;
 using Essential;
 using Prism.Navigation;

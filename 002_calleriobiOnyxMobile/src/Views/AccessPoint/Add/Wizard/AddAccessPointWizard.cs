@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using callerio.biOnyx.Mobile.Common.Wizard;
 using callerio.biOnyx.Shared.Models.DTO.AccessPoint;
 using callerio.biOnyx.Shared.Models.DTO.Device;
-using callerio.biOnyx.Mobile.Views.AccessPoint.Detail;
 using NavigationParameters = Prism.Navigation.NavigationParameters;
 
 namespace callerio.biOnyx.Mobile.Views.AccessPoint.Add.Wizard

@@ -39,8 +39,6 @@ using callerio.biOnyx.Mobile.FormsServices.GlobalCommands;
 using callerio.biOnyx.Mobile.FormsServices.ResetAndDeleteDevice;
 using callerio.biOnyx.Mobile.Messages;
 using callerio.biOnyx.Mobile.Views.Dashboard.Components;
-using callerio.biOnyx.Mobile.Views.Lock.ViewCode;
-using callerio.biOnyx.Mobile.Views.Lock.ViewModels.DesignElementFilter.Supported;
 using callerio.biOnyx.Mobile.Views.Onboarding.Wizard;
 using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Shared.Helpers;

@@ -1,6 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
 using callerio.biOnyx.Mobile.Common.Pages;
-using callerio.biOnyx.Mobile.ViewModels.Dashboard.TabPages.UserOverview;
 using callerio.biOnyx.Shared.Models;
 using callerio.biOnyx.Shared.Models.CloudServices;
 using callerio.biOnyx.Shared.Models.ListItems;

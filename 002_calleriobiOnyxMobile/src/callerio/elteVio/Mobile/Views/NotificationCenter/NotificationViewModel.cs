@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using callerio.biOnyx.Mobile.ViewModels;
 using callerio.biOnyx.Shared.Helpers.HelperTypes;
 using callerio.biOnyx.Shared.Models.DTO.Notification;
 using callerio.biOnyx.Shared.Models.DTO.PushNotification;
