@@ -17,6 +17,8 @@ namespace callerio.biOnyx.Mobile.Views.Users.NewUser.Wizard
 
         bool InviteExistingUser { get; set; }
 
+        WizardNavigationResult StartNewUser();
+
         WizardNavigationResult ExitNewUser();
 
         WizardNavigationResult CompleteUserStep(UserStepResult result);
