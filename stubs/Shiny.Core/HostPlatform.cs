@@ -17,6 +17,11 @@ namespace Shiny
                 throw new ArgumentNullException(nameof(action));
             }
 
+            if (!Device.IsInvokeRequired)
+            {
+                return action();
+            }
+
             var completion = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             Device.BeginInvokeOnMainThread(async () =>
             {

@@ -1,8 +1,44 @@
-// Stands in for Shiny's connectivity implementation: the network of this machine.
+// Stands in for Shiny's connectivity implementation: the network of this machine. The services the
+// app talks to (its cloud API) are reached through this machine's network interfaces, the loopback
+// one included, so any interface that is up counts as Internet.
+using System;
+using System.Linq;
+using System.Net.NetworkInformation;
+using System.Reactive.Linq;
+
 namespace Shiny.Net
 {
     /// <inheritdoc />
     public class Connectivity : IConnectivity
     {
+        /// <inheritdoc />
+        public NetworkAccess Access
+        {
+            get
+            {
+                try
+                {
+                    return NetworkInterface.GetAllNetworkInterfaces().Any(i => i.OperationalStatus == OperationalStatus.Up
+                                                                               || (i.NetworkInterfaceType == NetworkInterfaceType.Loopback && i.OperationalStatus != OperationalStatus.Down))
+                        ? NetworkAccess.Internet
+                        : NetworkAccess.None;
+                }
+                catch (NetworkInformationException)
+                {
+                    return NetworkAccess.Unknown;
+                }
+            }
+        }
+
+        /// <inheritdoc />
+        public IObservable<IConnectivity> WhenChanged()
+            => Observable.Merge(
+                    Observable.FromEventPattern<NetworkAddressChangedEventHandler, EventArgs>(
+                        handler => NetworkChange.NetworkAddressChanged += handler,
+                        handler => NetworkChange.NetworkAddressChanged -= handler).Select(_ => 0),
+                    Observable.FromEventPattern<NetworkAvailabilityChangedEventHandler, NetworkAvailabilityEventArgs>(
+                        handler => NetworkChange.NetworkAvailabilityChanged += handler,
+                        handler => NetworkChange.NetworkAvailabilityChanged -= handler).Select(_ => 0))
+                .Select(_ => (IConnectivity)this);
     }
 }

@@ -1,5 +1,6 @@
-// Stands in for Shiny's Shiny.Net.IConnectivity (the network state service); the project only
-// hands it to its view models.
+// Stands in for Shiny's Shiny.Net.IConnectivity (the network state service).
+using System;
+
 namespace Shiny.Net
 {
     /// <summary>
@@ -7,5 +8,14 @@ namespace Shiny.Net
     /// </summary>
     public interface IConnectivity
     {
+        /// <summary>
+        /// How far the network reaches now.
+        /// </summary>
+        NetworkAccess Access { get; }
+
+        /// <summary>
+        /// Emits this service each time the network changes.
+        /// </summary>
+        IObservable<IConnectivity> WhenChanged();
     }
 }
