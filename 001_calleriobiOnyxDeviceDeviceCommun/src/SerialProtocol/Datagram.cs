@@ -31,7 +31,7 @@ namespace callerio.biOnyx.Device.DeviceCommunication.SerialProtocol
         /// <summary>
         /// Length of a SessionID datagram.
         /// </summary>
-        public const int SetSessionIdDatagramLength = HeaderLength + sizeof(ushort) + sizeof(ushort) + sizeof(byte) + sizeof(ushort) + FooterLength;
+        public const int SetSessionIdDatagramLength = HeaderLength + sizeof(ushort) + sizeof(ushort) + FooterLength;
 
         /// <summary>
         /// Minimum fragment length to be allowed to send.
@@ -411,7 +411,7 @@ namespace callerio.biOnyx.Device.DeviceCommunication.SerialProtocol
                 /* Make header */
                 buffer = Datagram.CreateHeader(sessionId,
                                                buffer.Length,
-                                               (ushort)Command.Faulty);
+                                               (ushort)Command.SessionIdSet);
 
                 /* SessionID: LastReceived */
                 byte[] tmp = BitConverter.GetBytes(setSessionId.LastReceived);
@@ -428,8 +428,7 @@ namespace callerio.biOnyx.Device.DeviceCommunication.SerialProtocol
                 Array.Copy(tmp, 0, buffer, index, tmp.Length);
                 index += tmp.Length;
 
-                // The declared length is 18 bytes, but only 4 payload bytes are written here. The
-                // CRC lands at offset 13, so index ends at 15 and this comparison is unequal.
+                // The datagram is 15 bytes: the 9-byte header, the 4 payload bytes and the CRC.
                 if (index != SetSessionIdDatagramLength)
                 {
                     return null;
