@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using callerio.biOnyx.Device.DeviceCommunication.CommandsData.SetOnboardingMode;
 using callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection;
-using callerio.biOnyx.Mobile.Core.Helpers;
 using callerio.biOnyx.Mobile.Core.LocalMode.Datamodel;
 using callerio.biOnyx.Mobile.Core.PlatformServices;
 using callerio.biOnyx.Shared.Models.DTO.Location;

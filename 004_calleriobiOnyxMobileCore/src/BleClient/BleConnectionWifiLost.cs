@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using callerio.biOnyx.Device.DeviceCommunication.Queue;
 using callerio.biOnyx.Mobile.Core.PlatformServices;
-using callerio.biOnyx.Mobile.Core.Validation;
 using Microsoft.Extensions.Logging;
 using Shiny.BluetoothLE;
 

@@ -11,7 +11,6 @@ using callerio.biOnyx.Device.DeviceCommunication.Decorators;
 using callerio.biOnyx.Device.DeviceCommunication.SerialProtocol;
 using callerio.biOnyx.Mobile.Core.BleClient;
 using callerio.biOnyx.Mobile.Core.Exceptions;
-using callerio.biOnyx.Mobile.Core.Helper;
 using callerio.biOnyx.Mobile.Core.PlatformServices;
 using callerio.biOnyx.Shared;
 using callerio.biOnyx.Shared.Constants;

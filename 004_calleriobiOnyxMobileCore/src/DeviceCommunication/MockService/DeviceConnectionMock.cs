@@ -6,7 +6,6 @@ using callerio.biOnyx.Device.DeviceCommunication;
 using callerio.biOnyx.Device.DeviceCommunication.Clients;
 using callerio.biOnyx.Device.DeviceCommunication.CommandsData.CommandsEnrollmentCommandDataDTO;
 using callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection;
-using callerio.biOnyx.Mobile.Core.Security.Services.System;
 using callerio.biOnyx.Shared.Constants;
 using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Shared.Models.CommandsData.BaseCommandData;
@@ -18,7 +17,7 @@ using callerio.biOnyx.Shared.Models.DTO.Device;
 using callerio.biOnyx.Shared.Models.IoT.Commands;
 using callerio.biOnyx.Shared.Models.IoT.Messages.Enrollment;
 using Shiny.BluetoothLE;
-using JsonRpcChannelClientMock = callerio.biOnyx.Device.DeviceCommunication.Clients.JsonRpcChannelClientMock;
+using JsonRpcChannelClientMock = callerio.biOnyx.Mobile.Core.DeviceCommunication.MockService.JsonRpcChannelClientMock;
 
 namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.MockService
 {

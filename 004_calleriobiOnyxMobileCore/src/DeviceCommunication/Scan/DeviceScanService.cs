@@ -9,7 +9,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection;
 using callerio.biOnyx.Mobile.Core.Environment;
-using callerio.biOnyx.Mobile.Core.Helpers;
 using callerio.biOnyx.Mobile.Core.PlatformServices;
 using callerio.biOnyx.Mobile.Core.Services.BleCentral;
 using callerio.biOnyx.Shared.Device;
@@ -397,12 +396,12 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Scan
             bool isGranted;
             try
             {
-                PermissionStatus status = await Permissions.CheckStatusAsync<Permissions.LocationWhenInUse>().ConfigureAwait(true);
+                PermissionStatus status = await Xamarin.Essentials.Permissions.CheckStatusAsync<Xamarin.Essentials.Permissions.LocationWhenInUse>().ConfigureAwait(true);
 
                 // The permission prompt appears only when the status is not already Granted.
                 if (!status.Equals(PermissionStatus.Granted))
                 {
-                    status = await Permissions.RequestAsync<Permissions.LocationWhenInUse>().ConfigureAwait(true);
+                    status = await Xamarin.Essentials.Permissions.RequestAsync<Xamarin.Essentials.Permissions.LocationWhenInUse>().ConfigureAwait(true);
                 }
 
                 isGranted = status == PermissionStatus.Granted;

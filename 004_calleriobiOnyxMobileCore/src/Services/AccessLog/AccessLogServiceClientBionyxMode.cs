@@ -1,8 +1,6 @@
 using callerio.biOnyx.Mobile.Core.AccessLog;
 using callerio.biOnyx.Mobile.Core.DataAccess;
-using callerio.biOnyx.Mobile.Core.Database.Entities;
 using callerio.biOnyx.Mobile.Core.Services.AccessProperty;
-using callerio.biOnyx.Mobile.Core.Services.Database;
 using callerio.biOnyx.Mobile.Core.Services.Device;
 using callerio.biOnyx.Mobile.Core.Services.Function;
 using callerio.biOnyx.Mobile.Core.Services.System;

@@ -15,6 +15,7 @@ using callerio.biOnyx.Mobile.Core.LocalMode.DataModel;
 
 namespace callerio.biOnyx.Mobile.Core.Services.AccessPoint
 {
+	using Function = callerio.biOnyx.Mobile.Core.LocalMode.DataModel.Function;
 	/// <summary>
 	/// Offline access point client backed by the locally synchronized state, which holds at most
 	/// one access point.

@@ -7,7 +7,6 @@ using callerio.biOnyx.Mobile.Core.AppState;
 using callerio.biOnyx.Mobile.Core.DataAccess;
 using callerio.biOnyx.Mobile.Core.LocalMode;
 using callerio.biOnyx.Mobile.Core.LocalMode.DataModel;
-using callerio.biOnyx.Mobile.Core.Models.DeviceRequest;
 using callerio.biOnyx.Mobile.Core.Services.Common;
 using callerio.biOnyx.Shared.Models.DTO;
 using callerio.biOnyx.Shared.Models.DTO.AccessPoint;

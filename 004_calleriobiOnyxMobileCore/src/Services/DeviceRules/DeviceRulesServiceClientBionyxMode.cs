@@ -40,7 +40,6 @@ using callerio.biOnyx.Shared.Models.RuleSets.Serialization;
 using callerio.biOnyx.Shared.Models.Device;
 using callerio.biOnyx.Shared.Models.IoT.Messages.SharedDocuments;
 using Microsoft.Extensions.Logging;
-using callerio.biOnyx.Mobile.Core.Services.DeviceRules.Extensions;
 
 namespace callerio.biOnyx.Mobile.Core.Services.DeviceRules
 {

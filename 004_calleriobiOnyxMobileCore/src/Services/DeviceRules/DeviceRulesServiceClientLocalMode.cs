@@ -112,7 +112,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.DeviceRules
                     // Functions whose relay operation is NoOperation are treated the same as
                     // missing ids and produce no rule.
                     Function function = localModeSystem.Functions.FirstOrDefault(
-                        f => f.RelayOperation != Function.RelayOperationEnum.NoOperation &&
+                        f => f.RelayOperation != callerio.biOnyx.Shared.Models.DTO.Relay.RelayOperationEnum.NoOperation &&
                              f.Id == functionId);
 
                     if (function == null)
@@ -152,7 +152,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.DeviceRules
         private void AddDigitalInputs(RuleSetBuilder ruleSetBuilder, LocalModeSystem localModeSystem)
         {
             IEnumerable<Function> functions = localModeSystem.Functions.Where(
-                x => x.RelayOperation != Function.RelayOperationEnum.NoOperation);
+                x => x.RelayOperation != callerio.biOnyx.Shared.Models.DTO.Relay.RelayOperationEnum.NoOperation);
             foreach (Function function in functions)
             {
                 // Every function of one relay yields a rule on that relay's input, so a relay with

@@ -11,6 +11,7 @@ using callerio.biOnyx.Shared.Models.DTO.AccessProperty;
 
 namespace callerio.biOnyx.Mobile.Core.Services.Enrollment
 {
+    using AccessProperty = callerio.biOnyx.Mobile.Core.LocalMode.DataModel.AccessProperty;
     /// <summary>
     /// Local-mode enrolment: talks to the reader over JSON-RPC and writes the finished finger into
     /// the cached system state. Holds one enrolment at a time in its fields, so concurrent

@@ -8,6 +8,7 @@ using System.Linq;
 
 namespace callerio.biOnyx.Mobile.Core.Services.KnownDevices
 {
+    using Device = callerio.biOnyx.Mobile.Core.LocalMode.DataModel.Device;
     /// <summary>
     /// Easy way to get, set and delete device for the default or known connected lists.
     /// </summary>

@@ -12,7 +12,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.Notification
         /// <summary>
         /// Start up connection
         /// </summary>
-        Task StartAsync(CancellationToken cancellationToken);
+        Task StartAsync(CancellationToken cancellationToken = default);
 
         /// <summary>
         /// When a function changes its state the subscribers will be called with the functions new state.
@@ -33,6 +33,6 @@ namespace callerio.biOnyx.Mobile.Core.Services.Notification
         /// <summary>
         /// Close connection to SignalR service
         /// </summary>
-        Task DisposeAsync(CancellationToken cancellationToken);
+        Task DisposeAsync(CancellationToken cancellationToken = default);
     }
 }

@@ -21,6 +21,7 @@ using Microsoft.Extensions.Logging;
 
 namespace callerio.biOnyx.Mobile.Core.Services.Reconnect
 {
+    using User = callerio.biOnyx.Mobile.Core.LocalMode.DataModel.User;
     /// <summary>
     /// Keeps at most one device connection in the app state, (re)connects to it over Bluetooth and
     /// loads the local-mode data model. Connect calls are guarded by a flag so overlapping attempts
@@ -266,11 +267,11 @@ namespace callerio.biOnyx.Mobile.Core.Services.Reconnect
 
             // Only recovery and invite tokens are accepted. Any other type throws after the device
             // is already connected.
-            if (token.TokenType == Device.DeviceCommunication.CommandsData.IssueToken.TokenType.Recovery)
+            if (token.TokenType == callerio.biOnyx.Device.DeviceCommunication.CommandsData.IssueToken.TokenType.Recovery)
             {
                 await tokenManager.ExchangeRecoveryTokenAsync(token).ConfigureAwait(false);
             }
-            else if (token.TokenType == Device.DeviceCommunication.CommandsData.IssueToken.TokenType.Invite)
+            else if (token.TokenType == callerio.biOnyx.Device.DeviceCommunication.CommandsData.IssueToken.TokenType.Invite)
             {
                 await tokenManager.ExchangeInvitationTokenAsync(token).ConfigureAwait(false);
             }
@@ -355,7 +356,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.Reconnect
                        .FirstOrDefault(d => d.Id == device.SerialNumber)
                        is not null &&
                 (await StateSynchronizer.LoadAccessTokenAsync(device.SerialNumber).ConfigureAwait(false))
-                ?.GetScopes()?.Contains(Device.DeviceCommunication.CommandsData.IssueToken.IssueScope.Admin) == true;
+                ?.GetScopes()?.Contains(callerio.biOnyx.Device.DeviceCommunication.CommandsData.IssueToken.IssueScope.Admin) == true;
         }
 
         public async Task<Dictionary<string, IEnumerable<string>>> GetAssociatedDevicesAsync(CancellationToken cancellationToken)

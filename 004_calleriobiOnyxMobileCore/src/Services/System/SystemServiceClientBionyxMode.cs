@@ -42,7 +42,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.System
             await this.dataAccess.GetAsync<ThirdPartyKeyDto>($"{RestController}/{systemId}/thirdParty").ConfigureAwait(true);
 
         public async Task EnabledThirdPartyIntegrationAsync(Guid systemId, ThirdPartyKeyDto dto) =>
-            await this.dataAccess.PostAsync(url: $"{RestController}/{systemId}/thirdParty", dto).ConfigureAwait(true);
+            await this.dataAccess.PostAsync(endpoint: $"{RestController}/{systemId}/thirdParty", dto).ConfigureAwait(true);
 
         public async Task DisableThirdPartyIntegrationAsync(Guid systemId) =>
             await this.dataAccess.DeleteAsync($"{RestController}/{systemId}/thirdParty").ConfigureAwait(true);
@@ -56,7 +56,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.System
         public async Task SetMinimumFirmwareVersionAsync(int? version = null)
         {
             var url = GetMinimumFirmwareVersionUrl();
-            await this.dataAccess.PostAsync(url: url, data: version).ConfigureAwait(true);
+            await this.dataAccess.PostAsync(endpoint: url, data: version).ConfigureAwait(true);
         }
 
         public async Task DeleteAccessLogsForSystemAsync(Guid systemId)
@@ -136,7 +136,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.System
         public void InvalidateEncryptedLogsCache() => this.cachingService.Remove(this.GetEncryptedLogsUrl());
 
         public async Task CreateEncryptedLogAsync(CreateEnryptedLogDTO log) =>
-            await this.dataAccess.PostAsync(url: $"{RestController}/{this.appStateService.GetCurrentSystemId()}/logs", data: log).ConfigureAwait(true);
+            await this.dataAccess.PostAsync(endpoint: $"{RestController}/{this.appStateService.GetCurrentSystemId()}/logs", data: log).ConfigureAwait(true);
 
         public async Task OnSystemKeyResetAsync(Guid systemId) =>
             await this.dataAccess.PostAsync($"{RestController}/{systemId}/systemkey/reset").ConfigureAwait(true);
@@ -148,7 +148,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.System
             await this.dataAccess.GetAsync<NotificationApiStatusDto>($"{RestController}/{systemId}/notificationApiEnabled").ConfigureAwait(true);
 
         public async Task EnableNotificationApiAsync(Guid systemId, EnableNotificationApiDto dto) =>
-            await this.dataAccess.PostAsync(url: $"{RestController}/{systemId}/notificationApi", dto).ConfigureAwait(true);
+            await this.dataAccess.PostAsync(endpoint: $"{RestController}/{systemId}/notificationApi", dto).ConfigureAwait(true);
 
         public async Task DisableNotificationApiAsync(Guid systemId) =>
             await this.dataAccess.DeleteAsync($"{RestController}/{systemId}/notificationApi").ConfigureAwait(true);

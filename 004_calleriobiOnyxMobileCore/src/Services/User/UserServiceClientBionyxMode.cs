@@ -62,7 +62,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.User
             var url = GetCurrentUserForOutdatedApiUrl();
 
             // With no current system (null or Guid.Empty) the result is fetched without the cache.
-            if ((this.appStateService.GetCurrentSystemId() ?? System.Guid.Empty) == System.Guid.Empty)
+            if ((this.appStateService.GetCurrentSystemId() ?? global::System.Guid.Empty) == global::System.Guid.Empty)
             {
                 return await this.dataAccess.GetAsync<OutdatedApiDTO>(url).ConfigureAwait(true);
             }
@@ -76,7 +76,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.User
 
             // With no current system the user is fetched directly and never cached. Callers
             // without a selected system always hit the server.
-            if ((this.appStateService.GetCurrentSystemId() ?? System.Guid.Empty) == System.Guid.Empty)
+            if ((this.appStateService.GetCurrentSystemId() ?? global::System.Guid.Empty) == global::System.Guid.Empty)
             {
                 return await this.dataAccess.GetAsync<UserDTO>(url).ConfigureAwait(true);
             }
@@ -115,7 +115,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.User
         {
             // Without a current system this falls back to the uncached user call, and no systems
             // are cached.
-            if ((this.appStateService.GetCurrentSystemId() ?? System.Guid.Empty) == System.Guid.Empty)
+            if ((this.appStateService.GetCurrentSystemId() ?? global::System.Guid.Empty) == global::System.Guid.Empty)
             {
                 return await this.GetCurrentUserAsync(refresh).ConfigureAwait(true);
             }
@@ -207,7 +207,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.User
             return Guid.Empty;
         }
 
-        public async Task SaveProfileImageForUserAsync(Guid userId, System.IO.Stream imageStream, string contentType)
+        public async Task SaveProfileImageForUserAsync(Guid userId, global::System.IO.Stream imageStream, string contentType)
         {
             var url = $"System/{this.appStateService.GetCurrentSystemId()}/{RestController}/{userId}/profileimage";
 

@@ -74,7 +74,7 @@ namespace callerio.biOnyx.Mobile.Core.LocalMode.DataModel.Base
 
 			if (validationErrorLines.Count > 0)
 			{
-				throw new ValidationException(string.Join(Environment.NewLine, validationErrorLines));
+				throw new ValidationException(string.Join(System.Environment.NewLine, validationErrorLines));
 			}
 		}
 
