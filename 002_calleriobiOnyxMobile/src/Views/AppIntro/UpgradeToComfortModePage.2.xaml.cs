@@ -8,8 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace callerio.biOnyx.Mobile.Views.AppIntro
 {
-    [ExcludeFromCodeCoverage]
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class UpgradeToComfortModePage : Common.Pages.TitlebarPage
     {
         #region Constructors

@@ -4,9 +4,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace callerio.biOnyx.Mobile.Views.Device.Details;
-
-[ExcludeFromCodeCoverage]
-[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class DeviceDetailPage
 {
     private void UpdateDeviceUiForResetDueToInvalidForceIdResult()

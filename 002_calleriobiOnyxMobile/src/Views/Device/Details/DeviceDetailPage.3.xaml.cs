@@ -9,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace callerio.biOnyx.Mobile.Views.Device.Details
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DeviceDetailPage : DetailPage
     {
         #region Private Methods

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using callerio.biOnyx.Mobile.Common.Wizard;
-using callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection;
+using callerio.biOnyx.Mobile.Core.DeviceCommunication;
 
 namespace callerio.biOnyx.Mobile.Views.Onboarding.Wizard
 {

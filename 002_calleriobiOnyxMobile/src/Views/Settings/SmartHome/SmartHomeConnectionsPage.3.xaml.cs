@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace callerio.biOnyx.Mobile.Views.Settings.SmartHome
 {
-    [XamlCompilation(XamlCompilationOptions.Compile), global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
     public partial class SmartHomeConnectionsPage : TitlebarPage
     {
         private TitlebarPage SmartHomeConnectionsPageRoot;

@@ -9,9 +9,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace callerio.biOnyx.Mobile.Views.Settings.SmartHome {
-	
-	[XamlCompilation(XamlCompilationOptions.Compile)]
-	[ExcludeFromCodeCoverage]
 	[XamlFilePath("Views\\Settings\\SmartHome\\SmartHomeConnectionsPage.xaml")]
 	public partial class SmartHomeConnectionsPage : TitlebarPage {
 		private sealed partial class np {

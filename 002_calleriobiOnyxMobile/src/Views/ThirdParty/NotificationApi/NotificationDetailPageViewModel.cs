@@ -16,7 +16,7 @@ using callerio.biOnyx.Mobile.Core.AppState;
 using callerio.biOnyx.Shared.Helpers.HelperTypes;
 using callerio.biOnyx.Shared.Models.DTO.NotificationAPI;
 using callerio.biOnyx.Shared.Models.DTO.ThirdParty;
-using callerio.biOnyx.Shared.SharedConstants;
+using callerio.biOnyx.Shared;
 using Shiny;
 using Xamarin.Essentials;
 using Prism.Events;

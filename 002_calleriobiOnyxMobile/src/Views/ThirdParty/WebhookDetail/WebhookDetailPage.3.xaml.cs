@@ -3,8 +3,6 @@ using callerio.biOnyx.Mobile.Common.Pages;
 using Xamarin.Forms.Xaml;
 
 namespace callerio.biOnyx.Mobile.Views.ThirdParty.WebhookDetail {
-    [ExcludeFromCodeCoverage]
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WebhookDetailPage : TitlebarPage {
     }
 }

@@ -4,8 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace callerio.biOnyx.Mobile.Views.ThirdParty.WebhookDetail
 {
-    [ExcludeFromCodeCoverage]
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WebhookDetailPage : TitlebarPage
     {
     }

@@ -5,8 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace callerio.biOnyx.Mobile.Views.Dashboard.TabPages.DeviceOverview
 {
-    [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DeviceOverviewPage : BasePage
     {
         /// <summary>

@@ -13,9 +13,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace callerio.biOnyx.Mobile.Views.Dashboard.TabPages.DeviceOverview;
-
-[ExcludeFromCodeCoverage]
-[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class DeviceOverviewPage : BasePage
 {
     private View CreateDeviceCard()

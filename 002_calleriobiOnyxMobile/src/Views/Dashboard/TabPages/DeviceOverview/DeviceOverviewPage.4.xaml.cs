@@ -4,8 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace callerio.biOnyx.Mobile.Views.Dashboard.TabPages.DeviceOverview
 {
-  [ExcludeFromCodeCoverage]
-  [XamlCompilation(XamlCompilationOptions.Compile)]
   public partial class DeviceOverviewPage : BasePage
   {
   }

@@ -4,8 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace callerio.biOnyx.Mobile.Views.Dashboard.TabPages.FunctionOverview
 {
-    [ExcludeFromCodeCoverage]
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FunctionOverviewPage : BasePage
     {
     }

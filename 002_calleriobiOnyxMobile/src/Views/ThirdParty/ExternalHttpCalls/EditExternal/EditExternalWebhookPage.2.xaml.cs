@@ -12,8 +12,6 @@ using XF.Material.Forms.UI;
 
 namespace callerio.biOnyx.Mobile.Views.ThirdParty.ExternalHttpCalls.EditExternal
 {
-    [ExcludeFromCodeCoverage]
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EditExternalWebhookPage : TitlebarPage
     {
         private CustomMaterialTextField nameTextField;

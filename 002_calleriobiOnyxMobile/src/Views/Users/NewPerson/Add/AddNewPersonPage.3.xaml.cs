@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace callerio.biOnyx.Mobile.Views.Users.NewPerson.Add
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AddNewPersonPage : 
 #nullable enable
     WizardStepPage

@@ -5,8 +5,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace callerio.biOnyx.Mobile.Views.Users.NewPerson.Add;
-
-[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class AddNewPersonPage : WizardStepPage
 {
     /// <summary>

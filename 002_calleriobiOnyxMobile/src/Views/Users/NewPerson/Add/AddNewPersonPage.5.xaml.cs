@@ -4,8 +4,6 @@ namespace callerio.biOnyx.Mobile.Views.Users.NewPerson.Add
     using Xamarin.CommunityToolkit.UI.Views;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
-
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AddNewPersonPage : WizardStepPage
     {
         /// <summary>
