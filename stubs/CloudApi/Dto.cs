@@ -1,0 +1,125 @@
+// Part of the cloud API stand-in: the stored records in the DTO shapes of the shared models.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using callerio.biOnyx.Shared.Models.DTO.User;
+
+namespace CloudApi
+{
+    public static class Dto
+    {
+        /// <summary>
+        /// Every permission there is; an administrator's role holds them all.
+        /// </summary>
+        public static List<UserPermissionDTO> AllPermissions()
+        {
+            return (from PermissionGroupEnum g in Enum.GetValues(typeof(PermissionGroupEnum))
+                    where g != PermissionGroupEnum.Unknown
+                    from PermissionTypeEnum t in Enum.GetValues(typeof(PermissionTypeEnum))
+                    where t != PermissionTypeEnum.Unknown
+                    select new UserPermissionDTO(g, t)).ToList();
+        }
+
+        public static bool IsAdministrator(UserRole role) => role == UserRole.Administrator || role == UserRole.SystemAdministrator;
+
+        public static UserDTO User(CloudStore store, UserAccount user)
+        {
+            if (user == null)
+            {
+                return null;
+            }
+
+            var memberships = store.Systems.Values
+                .Where(s => s.Members.ContainsKey(user.UserId))
+                .Select(s => (System: s, Member: s.Members[user.UserId]))
+                .ToList();
+            var own = memberships.FirstOrDefault(m => m.System.SystemId == user.OwnSystemId);
+
+            return new UserDTO
+            {
+                UserId = user.UserId,
+                UserObjectId = user.ObjectId,
+                DisplayName = user.DisplayName,
+                Email = user.Email,
+                OwnSystemId = user.OwnSystemId,
+                SystemRoles = memberships.Select(m => new SystemRoleDTO
+                {
+                    SystemId = m.System.SystemId,
+                    UserRole = m.Member.Role,
+                    Permissions = m.Member.Permissions.ToList(),
+                }).ToList(),
+                Group = own.Member?.GroupId is int groupId ? Group(own.System, groupId) : null,
+                AdditionalInfo = user.AdditionalInfo,
+                TelemetryConsent = user.TelemetryConsent,
+                PendingConfirmation = user.PendingConfirmation,
+                IsDisabled = own.Member?.IsDisabled ?? false,
+                PushNotificationSettings = user.PushNotificationSettings,
+                IsAlexaSkillEnabled = user.IsAlexaSkillEnabled,
+                IsAccessLogEnabled = user.IsAccessLogEnabled,
+            };
+        }
+
+        public static UserSystemDTO UserSystem(CloudStore store, CloudSystem system, Membership member)
+        {
+            store.Users.TryGetValue(system.OwnerUserId, out UserAccount owner);
+            return new UserSystemDTO
+            {
+                Locations = system.Location == null ? new List<callerio.biOnyx.Shared.Models.DTO.Location.LocationDTO>() : new List<callerio.biOnyx.Shared.Models.DTO.Location.LocationDTO> { system.Location },
+                SystemId = system.SystemId,
+                UserRole = member.Role,
+                Owner = new ShortUserInfoDTO { Id = system.OwnerUserId, Name = owner?.DisplayName },
+                Created = system.Created,
+                Started = system.Started,
+                Expires = system.Expires,
+                Onboarded = system.IsOnboarded,
+            };
+        }
+
+        public static IEnumerable<UserSystemDTO> UserSystems(CloudStore store, UserAccount user)
+        {
+            return store.Systems.Values
+                .Where(s => s.Members.ContainsKey(user.UserId))
+                .OrderBy(s => s.Created)
+                .Select(s => UserSystem(store, s, s.Members[user.UserId]))
+                .ToList();
+        }
+
+        public static List<UserOverviewDTO> UserOverview(CloudStore store, CloudSystem system)
+        {
+            var overview = system.Members.Values
+                .Select(m =>
+                {
+                    store.Users.TryGetValue(m.UserId, out UserAccount user);
+                    return new UserOverviewDTO
+                    {
+                        UserId = m.UserId,
+                        UserObjectId = user?.ObjectId,
+                        Name = user?.DisplayName,
+                        UserRole = m.Role,
+                        GroupId = m.GroupId,
+                        GroupName = m.GroupId is int groupId ? Group(system, groupId)?.Name : null,
+                        IsDisabled = m.IsDisabled,
+                    };
+                })
+                .ToList();
+
+            overview.AddRange(store.Invitations
+                .Where(i => i.SystemId == system.SystemId && i.Status == callerio.biOnyx.Shared.Models.DTO.Invitation.InvitationStatusEnum.Created)
+                .Select(i => new UserOverviewDTO
+                {
+                    UserId = i.InvitedUserId,
+                    Name = i.InvitedEmail,
+                    UserRole = i.InvitedUserRole,
+                    IsInvited = true,
+                    InvitationId = i.Id,
+                }));
+
+            return overview.OrderBy(o => o.Name, StringComparer.CurrentCultureIgnoreCase).ToList();
+        }
+
+        public static callerio.biOnyx.Shared.Models.DTO.Group.GroupOverviewDTO Group(CloudSystem system, int groupId)
+        {
+            return system.Groups.TryGetValue(groupId, out var group) ? group : null;
+        }
+    }
+}
