@@ -13,12 +13,18 @@ namespace Shiny
         public static IServiceProvider ServiceProvider { get; private set; }
 
         /// <summary>
-        /// Starts the host: logging, the startup's services, then the platform's; the service
-        /// provider is the startup's, or else Microsoft's built from the collection.
+        /// Starts the host: the platform, logging, the startup's services, then the platform's
+        /// services; the service provider is the startup's, or else Microsoft's built from the
+        /// collection.
         /// </summary>
-        public static void Init(IShinyStartup startup = null, Action<IServiceCollection> platformBuild = null)
+        public static void Init(IPlatform platform, IShinyStartup startup = null, Action<IServiceCollection> platformBuild = null)
         {
             var services = new ServiceCollection();
+            if (platform != null)
+            {
+                services.AddSingleton(platform);
+            }
+
             services.AddLogging(builder => startup?.ConfigureLogging(builder));
             startup?.ConfigureServices(services);
             platformBuild?.Invoke(services);
