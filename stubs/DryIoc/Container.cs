@@ -50,15 +50,6 @@ namespace DryIoc
         }
 
         /// <inheritdoc />
-        public bool IsRegistered(Type serviceType, object serviceKey = null)
-        {
-            lock (sync)
-            {
-                return registrations.ContainsKey((serviceType, serviceKey));
-            }
-        }
-
-        /// <inheritdoc />
         public object Resolve(Type serviceType, IfUnresolved ifUnresolved = IfUnresolved.Throw)
             => Resolve(serviceType, null, ifUnresolved, null);
 

@@ -56,8 +56,6 @@ namespace DryIoc
         void RegisterInstance(Type serviceType, object instance, object serviceKey = null);
 
         void RegisterDelegate(Type serviceType, Func<IResolver, object> factory, IReuse reuse = null, object serviceKey = null);
-
-        bool IsRegistered(Type serviceType, object serviceKey = null);
     }
 
     /// <summary>The container: registers and resolves.</summary>

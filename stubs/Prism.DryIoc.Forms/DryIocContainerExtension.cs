@@ -72,10 +72,6 @@ namespace Prism.DryIoc
             return this;
         }
 
-        public bool IsRegistered(Type type) => Instance.IsRegistered(type);
-
-        public bool IsRegistered(Type type, string name) => Instance.IsRegistered(type, name);
-
         public object Resolve(Type type) => Resolve(type, Array.Empty<(Type, object)>());
 
         public object Resolve(Type type, string name)

@@ -10,17 +10,11 @@ namespace Prism.Navigation
     {
         object this[string key] { get; }
 
-        int Count { get; }
-
-        System.Collections.Generic.IEnumerable<string> Keys { get; }
-
         void Add(string key, object value);
 
         bool ContainsKey(string key);
 
         T GetValue<T>(string key);
-
-        System.Collections.Generic.IEnumerable<T> GetValues<T>(string key);
 
         bool TryGetValue<T>(string key, out T value);
     }

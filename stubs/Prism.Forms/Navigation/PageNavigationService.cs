@@ -1,11 +1,13 @@
 // Stands in for Prism.Forms' PageNavigationService: navigation by registered page name over
 // Forms' own navigation (MainPage, modal stack, NavigationPage stack), with relative ("A",
 // "../A"), absolute ("/A/B") and query ("A?x=1") URIs, and the Prism callbacks on pages and view
-// models (IConfirmNavigation, IInitialize(Async), INavigatedAware, IDestructible, IActiveAware).
+// models (IConfirmNavigation, IInitialize(Async), INavigatedAware, IDestructible, IActiveAware,
+// IPageLifecycleAware).
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Prism.AppModel;
 using Prism.Common;
 using Prism.Ioc;
 using Prism.Mvvm;
@@ -516,7 +518,11 @@ namespace Prism.Navigation
             });
         }
 
-        /// <summary>Wires the page's view model (unless the page says otherwise) and its active state.</summary>
+        /// <summary>
+        /// Wires the page's view model (unless the page says otherwise); when the page appears or
+        /// disappears, page and view model are told (IPageLifecycleAware) and made active or not
+        /// (IActiveAware).
+        /// </summary>
         private static void ConfigurePage(Page page)
         {
             if (ViewModelLocator.GetAutowireViewModel(page) == null)
@@ -524,8 +530,16 @@ namespace Prism.Navigation
                 ViewModelLocator.SetAutowireViewModel(page, true);
             }
 
-            page.Appearing += (sender, args) => SetIsActive(page, true);
-            page.Disappearing += (sender, args) => SetIsActive(page, false);
+            page.Appearing += (sender, args) =>
+            {
+                PageUtilities.InvokeViewAndViewModelAction<IPageLifecycleAware>(page, aware => aware.OnAppearing());
+                SetIsActive(page, true);
+            };
+            page.Disappearing += (sender, args) =>
+            {
+                PageUtilities.InvokeViewAndViewModelAction<IPageLifecycleAware>(page, aware => aware.OnDisappearing());
+                SetIsActive(page, false);
+            };
         }
     }
 }

@@ -52,10 +52,6 @@ namespace Prism.Common
             }
         }
 
-        public int Count => entries.Count;
-
-        public IEnumerable<string> Keys => entries.Select(e => e.Key);
-
         public void Add(string key, object value) => entries.Add(new KeyValuePair<string, object>(key, value));
 
         public bool ContainsKey(string key) => entries.Any(e => string.Equals(e.Key, key, StringComparison.Ordinal));
@@ -73,10 +69,6 @@ namespace Prism.Common
 
             return default;
         }
-
-        /// <summary>Every value of the key converted to <typeparamref name="T"/>.</summary>
-        public IEnumerable<T> GetValues<T>(string key)
-            => entries.Where(e => string.Equals(e.Key, key, StringComparison.Ordinal)).Select(e => (T)Convert(e.Value, typeof(T))).ToList();
 
         /// <summary>
         /// The first value of the key converted to <typeparamref name="T"/>; false when the key is
@@ -108,17 +100,6 @@ namespace Prism.Common
         public IEnumerator<KeyValuePair<string, object>> GetEnumerator() => entries.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-
-        /// <summary>The parameters as a query string, "?a=1&amp;b=2".</summary>
-        public override string ToString()
-        {
-            if (entries.Count == 0)
-            {
-                return string.Empty;
-            }
-
-            return "?" + string.Join("&", entries.Select(e => $"{Uri.EscapeDataString(e.Key)}={Uri.EscapeDataString(e.Value?.ToString() ?? string.Empty)}"));
-        }
 
         private static object Convert(object value, Type type)
         {

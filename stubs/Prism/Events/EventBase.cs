@@ -27,15 +27,6 @@ namespace Prism.Events
             }
         }
 
-        /// <summary>Whether the token names a subscription of this event.</summary>
-        public virtual bool Contains(SubscriptionToken token)
-        {
-            lock (subscriptions)
-            {
-                return subscriptions.Any(s => s.Token.Equals(token));
-            }
-        }
-
         internal SubscriptionToken Subscribe(Delegate action, Delegate filter, ThreadOption threadOption, bool keepSubscriberReferenceAlive)
         {
             if (action == null)
@@ -51,22 +42,6 @@ namespace Prism.Events
             }
 
             return subscription.Token;
-        }
-
-        internal void Unsubscribe(Delegate action)
-        {
-            lock (subscriptions)
-            {
-                subscriptions.RemoveAll(s => s.Matches(action));
-            }
-        }
-
-        internal bool Contains(Delegate action)
-        {
-            lock (subscriptions)
-            {
-                return subscriptions.Any(s => s.Matches(action));
-            }
         }
 
         internal void Publish(object[] arguments)
@@ -104,8 +79,6 @@ namespace Prism.Events
             public SubscriptionToken Token { get; }
 
             public bool IsAlive => action.Target != null && (filter == null || filter.Target != null);
-
-            public bool Matches(Delegate other) => Equals(action.Target, other);
 
             public void Invoke(object[] arguments)
             {
@@ -194,43 +167,26 @@ namespace Prism.Events
     /// <summary>An event without payload.</summary>
     public class PubSubEvent : EventBase
     {
+        /// <summary>Subscribes on the publisher's thread; the subscriber is held weakly.</summary>
         public SubscriptionToken Subscribe(Action action) => Subscribe(action, ThreadOption.PublisherThread);
 
-        public SubscriptionToken Subscribe(Action action, ThreadOption threadOption) => Subscribe(action, threadOption, false);
-
-        public SubscriptionToken Subscribe(Action action, bool keepSubscriberReferenceAlive)
-            => Subscribe(action, ThreadOption.PublisherThread, keepSubscriberReferenceAlive);
-
-        public virtual SubscriptionToken Subscribe(Action action, ThreadOption threadOption, bool keepSubscriberReferenceAlive)
-            => Subscribe(action, null, threadOption, keepSubscriberReferenceAlive);
+        /// <summary>Subscribes on the given thread; the subscriber is held weakly.</summary>
+        public virtual SubscriptionToken Subscribe(Action action, ThreadOption threadOption)
+            => Subscribe(action, null, threadOption, false);
 
         public virtual void Publish() => Publish(Array.Empty<object>());
-
-        public virtual void Unsubscribe(Action subscriber) => Unsubscribe((Delegate)subscriber);
-
-        public virtual bool Contains(Action subscriber) => Contains((Delegate)subscriber);
     }
 
     /// <summary>An event with a payload of type <typeparamref name="TPayload"/>.</summary>
     public class PubSubEvent<TPayload> : EventBase
     {
+        /// <summary>Subscribes on the publisher's thread; the subscriber is held weakly.</summary>
         public SubscriptionToken Subscribe(Action<TPayload> action) => Subscribe(action, ThreadOption.PublisherThread);
 
-        public SubscriptionToken Subscribe(Action<TPayload> action, ThreadOption threadOption) => Subscribe(action, threadOption, false);
-
-        public SubscriptionToken Subscribe(Action<TPayload> action, bool keepSubscriberReferenceAlive)
-            => Subscribe(action, ThreadOption.PublisherThread, keepSubscriberReferenceAlive);
-
-        public SubscriptionToken Subscribe(Action<TPayload> action, ThreadOption threadOption, bool keepSubscriberReferenceAlive)
-            => Subscribe(action, threadOption, keepSubscriberReferenceAlive, null);
-
-        public virtual SubscriptionToken Subscribe(Action<TPayload> action, ThreadOption threadOption, bool keepSubscriberReferenceAlive, Predicate<TPayload> filter)
-            => Subscribe(action, filter, threadOption, keepSubscriberReferenceAlive);
+        /// <summary>Subscribes on the given thread; the subscriber is held weakly.</summary>
+        public virtual SubscriptionToken Subscribe(Action<TPayload> action, ThreadOption threadOption)
+            => Subscribe(action, null, threadOption, false);
 
         public virtual void Publish(TPayload payload) => Publish(new object[] { payload });
-
-        public virtual void Unsubscribe(Action<TPayload> subscriber) => Unsubscribe((Delegate)subscriber);
-
-        public virtual bool Contains(Action<TPayload> subscriber) => Contains((Delegate)subscriber);
     }
 }

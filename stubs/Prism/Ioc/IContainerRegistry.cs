@@ -19,9 +19,5 @@ namespace Prism.Ioc
         IContainerRegistry Register(Type from, Type to, string name);
 
         IContainerRegistry Register(Type type, Func<IContainerProvider, object> factoryMethod);
-
-        bool IsRegistered(Type type);
-
-        bool IsRegistered(Type type, string name);
     }
 }
