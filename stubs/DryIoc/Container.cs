@@ -2,7 +2,6 @@
 // constructors, keeps singletons, and resolves what Prism's DryIoc rules resolve without a
 // registration (concrete types, IEnumerable<T>, Func<T>, Lazy<T>).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
