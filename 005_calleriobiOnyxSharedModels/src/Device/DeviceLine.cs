@@ -11,5 +11,9 @@ namespace callerio.biOnyx.Shared.Models.Device
         Sline = 30,
         Modules = 40,
         Gateway = 50,
+        DeviceLineBeemEssential = 51,
+        DeviceLineBeemLite = 52,
+        DeviceLineBeemProfessional = 53,
+        DeviceLineNfc = 54,
     }
 }

@@ -10,7 +10,8 @@ namespace callerio.biOnyx.Shared.Models.Device
         Garronor = 20,
         Ralvanix = 30,
         Torredex = 40,
-        Soltera = 50
+        Soltera = 50,
+        torredexFingerprint = 51,
 
     }
 }

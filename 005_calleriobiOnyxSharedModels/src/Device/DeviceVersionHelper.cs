@@ -102,5 +102,82 @@ namespace callerio.biOnyx.Shared.Models.Device
         {
             return version >= FirmwareAppApiVersion.XBaseOnboarding;
         }
+
+        // The DTOs carry the API versions as numbers; these read such a number as the version enum.
+
+        public static bool RequiresSystemKey(this int version)
+        {
+            return RequiresSystemKey((FirmwareAppApiVersion)version);
+        }
+
+        public static bool RequiresEncryptedResetCommand(this int version)
+        {
+            return RequiresEncryptedResetCommand((FirmwareAppApiVersion)version);
+        }
+
+        public static bool RequiresEncryptedDeviceRulesSyncCommand(this int version)
+        {
+            return RequiresEncryptedDeviceRulesSyncCommand((FirmwareAppApiVersion)version);
+        }
+
+        public static bool SupportsFpTemplateSync(this int version)
+        {
+            return SupportsFpTemplateSync((FirmwareAppApiVersion)version);
+        }
+
+        public static bool RequiresEncryptedStartEnrollmentCommand(this int version)
+        {
+            return RequiresEncryptedStartEnrollmentCommand((FirmwareAppApiVersion)version);
+        }
+
+        public static bool RequiresEncryptedExecuteFunctionCommand(this int version)
+        {
+            return RequiresEncryptedExecuteFunctionCommand((FirmwareAppApiVersion)version);
+        }
+
+        public static bool SupportsGetStatusCommand(this int version)
+        {
+            return SupportsGetStatusCommand((FirmwareAppApiVersion)version);
+        }
+
+        public static bool SupportsSignalingChanges(this int version)
+        {
+            return SupportsSignalingChanges((FirmwareAppApiVersion)version);
+        }
+
+        public static bool SupportsAlexaLockStatusReport(this int version)
+        {
+            return SupportsAlexaLockStatusReport((FirmwareAppApiVersion)version);
+        }
+
+        public static bool SupportsAlexaRoutineNotificationAndAccessLogCreation(this int version)
+        {
+            return SupportsAlexaRoutineNotificationAndAccessLogCreation((FirmwareCloudApiVersion)version);
+        }
+
+        public static bool SupportsBleUpdate(this int version)
+        {
+            return SupportsBleUpdate((FirmwareAppApiVersion)version);
+        }
+
+        public static bool SupportsLocalMode(this int version)
+        {
+            return SupportsLocalMode((FirmwareAppApiVersion)version);
+        }
+
+        public static bool SupportsTimeSchedule(this int version)
+        {
+            return SupportsTimeSchedule((FirmwareAppApiVersion)version);
+        }
+
+        public static bool SupportsNotificationApi(this int version)
+        {
+            return SupportsNotificationApi((FirmwareAppApiVersion)version);
+        }
+
+        public static bool SupportsXBaseOnboarding(this int version)
+        {
+            return SupportsXBaseOnboarding((FirmwareAppApiVersion)version);
+        }
     }
 }

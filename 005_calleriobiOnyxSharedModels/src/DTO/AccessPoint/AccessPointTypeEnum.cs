@@ -11,6 +11,10 @@ namespace callerio.biOnyx.Shared.Models.DTO.AccessPoint
 
         Entrance = 10,
         GarageDoor = 20,
-        Gate = 30
+        Gate = 30,
+        Garage = 31,
+        Home = 32,
+        Private = 33,
+        VirtualAccessPoint = 34,
     }
 }

@@ -11,6 +11,21 @@ namespace callerio.biOnyx.Shared.Models.DTO.AccessProperty
         Smartphone = 20,
         BleFob = 30,
         RfidCard = 40,
-        DigitalInput = 50
+        DigitalInput = 50,
+        AUDIO_RECORDING = 51,
+        Button = 52,
+        Card = 53,
+        EnrollmentFingerprint = 54,
+        Fingerprint = 55,
+        IdentificationMedium = 56,
+        KeyFob = 57,
+        MANUAL_INPUT = 58,
+        MobileAccessApp = 59,
+        MobileId = 60,
+        NavigatorFinger = 61,
+        Owner = 62,
+        PinCode = 63,
+        SmartphoneDongle = 64,
+        Transponder = 65,
     }
 }

@@ -43,6 +43,26 @@ namespace callerio.biOnyx.Shared.Models.DTO.AccessProperty
         /// <summary>
         /// This member sits outside the range from -5 to 5 and belongs to neither hand.
         /// </summary>
-        UnknownEmDefault = 127
+        UnknownEmDefault = 127,
+        FingerIdNone = 128,
+        InvalidOrUnknown = 129,
+        LeftIndex = 130,
+        LeftIndexfinger = LeftIndexFinger,
+        LeftLittle = 131,
+        LeftLittlefinger = LeftLittleFinger,
+        LeftMiddle = 132,
+        LeftMiddlefinger = LeftMiddleFinger,
+        LeftRing = 133,
+        LeftRingfinger = LeftRingFinger,
+        RightIndex = 134,
+        RightIndexfinger = RightIndexFinger,
+        RightLittle = 135,
+        RightLittlefinger = RightLittleFinger,
+        RightMiddle = 136,
+        RightMiddlefinger = RightMiddleFinger,
+        RightRing = 137,
+        RightRingfinger = RightRingFinger,
+        Standard = 138,
+        Unknown = 139,
     }
 }

@@ -6,6 +6,7 @@ namespace callerio.biOnyx.Shared.Models.DTO.BlobEncryption
         /// The values are 10 and 20, so zero matches no member.
         /// </summary>
         AES = 10,
-        RSA = 20
+        RSA = 20,
+        PlainTextOnlyForTesting = 21,
     }
 }

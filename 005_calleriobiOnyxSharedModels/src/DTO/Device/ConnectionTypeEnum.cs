@@ -12,5 +12,10 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
         Wifi = 10,
         Lan = 20,
         None = 30,
+        LAN = Lan,
+        NoConnection = 31,
+        Online = 32,
+        WLAN = 33,
+        WifiSetup = 34,
     }
 }

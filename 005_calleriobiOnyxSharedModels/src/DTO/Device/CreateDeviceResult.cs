@@ -11,6 +11,13 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
         InvalidCallange = 1,
         DeviceLimitReached = 2,
         Locked = 3,
-        Error = 4
+        Error = 4,
+        Create = 5,
+        DeviceInUseOrBeingDeleted = 6,
+        ERR_DEVICE_LIMIT = DeviceLimitReached,
+        ERR_NOT_IN_ONBOARDING_QUEUE = 8,
+        Failed = Error,
+        MaximumOfDevicesReached = DeviceLimitReached,
+        OP_SUCCESS = Success,
     }
 }

@@ -9,6 +9,10 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
         /// </summary>
         Success = 0,
         FactoryResetError = 1,
-        Error = 2
+        Error = 2,
+        Failed = Error,
+        OK = Success,
+        Ok = OK,
+        ProblemWithEncryption = 5,
     }
 }

@@ -9,6 +9,9 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
         /// </summary>
         Unknown = 0,
         Unconfigured = 10,
-        FullConfigured = 20
+        FullConfigured = 20,
+        Completed = FullConfigured,
+        Configured = FullConfigured,
+        Ok = FullConfigured,
     }
 }

@@ -9,6 +9,13 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
         /// </summary>
         Unknown = 0,
         Online = 10,
-        Offline = 20
+        Offline = 20,
+        Confirmed = 21,
+        LocalConfigRequired = 22,
+        NewlyOnboarded = 23,
+        None = Unknown,
+        OFFLINE = Offline,
+        StillLoadingStatus = 25,
+        Unavailable = 26,
     }
 }

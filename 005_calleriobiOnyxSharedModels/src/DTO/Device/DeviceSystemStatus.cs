@@ -20,6 +20,15 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
 
         UpdateRequired = 50,
 
-        ResetRequired = 60
+        ResetRequired = 60,
+        Blocked = 61,
+        BlockedDueToMissingEmergencyUser = 62,
+        BlockingUpdateInProgress = 63,
+        DeviceReset_Required = 64,
+        HasUpdate = 65,
+        NoConnection = 66,
+        Ok = 67,
+        PeriodicUpdateInProgress = 68,
+        UpdateAvailable = 69,
     }
 }

@@ -16,6 +16,14 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
         WpaWpa2Psk = 60,
         Open = 70,
         Wpa3Psk = 80,
-        Wpa2Wpa3Psk = 90
+        Wpa2Wpa3Psk = 90,
+        Unsecure = 91,
+        WEP = Wep,
+        WPA = Wpa,
+        WPA2 = 92,
+        Wpa2Personal = 93,
+        Wpa2Wpa3Personal = 94,
+        Wpa3Personal = 95,
+        WpaWpa2Personal = 96,
     }
 }

@@ -16,6 +16,7 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
         Synchronized = 1,
         NotSynchronized = 2,
         SynchronizationInProgress = 3,
-        SynchronizationFailed = 4
+        SynchronizationFailed = 4,
+        Synchronizing = 5,
     }
 }

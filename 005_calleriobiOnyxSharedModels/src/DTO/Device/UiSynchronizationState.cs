@@ -10,5 +10,10 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
         NotVisible = 1,
         SynchronizationInProgress = 2,
         NotSynchronized = 3,
+        ActionInProgress = 4,
+        Error = 5,
+        FailedRetryAllowed = 6,
+        SessionExpired = 7,
+        Synchronizing = 8,
     }
 }

@@ -25,6 +25,8 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
         /// <summary>
         /// updating the device was successful but moving a device to another access point failed
         /// </summary>
-        ErrorMovingAccessPoint = 3
+        ErrorMovingAccessPoint = 3,
+        InvalidParameter = 4,
+        Ok = 5,
     }
 }

@@ -35,6 +35,29 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
         /// <summary>
         /// done with generating a certificate
         /// </summary>
-        CertificateRequestDone = 80
+        CertificateRequestDone = 80,
+        AddressFailed = 81,
+        Authenticate = 82,
+        CertificateRecievedSuccessfully = 83,
+        CloudInUse = 84,
+        CommandError = 85,
+        ConnectFailed = 86,
+        Connected = 87,
+        ConnectionError = 88,
+        Finished = 89,
+        GotBioCertificate = 90,
+        InAccess = 91,
+        InProgress = 92,
+        LookingForAccessPoints = 93,
+        NetworkNotFound = 94,
+        NoFunctionalInternet = 95,
+        None = 96,
+        RequestingBioCertificate = 97,
+        RetryCountExceeded = 98,
+        TimedOut = 99,
+        WifiConnectFailed = 100,
+        WifiConnectPasswordNotCorrect = 101,
+        WifiConnectSuccess = 102,
+        WifiConnecting = 103,
     }
 }

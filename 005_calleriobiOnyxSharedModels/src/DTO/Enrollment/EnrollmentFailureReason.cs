@@ -14,6 +14,7 @@ namespace callerio.biOnyx.Shared.Models.DTO.Enrollment
         DeviceFailure = 1,
         TooManyTries = 2,
         User = 3,
-        DuplicateFound = 4
+        DuplicateFound = 4,
+        InternalFailure = 5,
     }
 }

@@ -13,6 +13,8 @@ namespace callerio.biOnyx.Shared.Models.DTO.Invitation
         Cancelled = 30,
         WrongClient = 40,
         TooManyForeignSystems = 50,
-        Error = 1000
+        Error = 1000,
+        ClientUnknown = 1001,
+        EmailMismatch = 1002,
     }
 }

@@ -15,6 +15,15 @@ namespace callerio.biOnyx.Shared.Models.DTO.Notification
         EncryptedAccessNotification = 40,
         SupportDataRecodeNotification = 50,
         InvitationNotification = 60,
-        SystemKeyRestoreNotification = 70
+        SystemKeyRestoreNotification = 70,
+        AccessLog = 71,
+        DirectInformation = 72,
+        Invitation = 73,
+        KeyRecovery = 74,
+        KeyRecoveryRequest = 75,
+        Support = 76,
+        SupportResponse = 77,
+        UserKeyInvitation = 78,
+        WlanNotification = 79,
     }
 }

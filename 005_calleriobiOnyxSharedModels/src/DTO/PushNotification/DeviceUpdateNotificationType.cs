@@ -8,6 +8,8 @@ namespace callerio.biOnyx.Shared.Models.DTO.PushNotification
         None = 0,
         UpdateAvailable = 1,
         UpdateDoneSuccess = 2,
-        UpdateDoneError = 3
+        UpdateDoneError = 3,
+        UpdateFailed = 4,
+        UpdateSuccessful = 5,
     }
 }

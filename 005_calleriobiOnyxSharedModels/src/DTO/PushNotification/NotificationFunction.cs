@@ -27,6 +27,16 @@ namespace callerio.biOnyx.Shared.Models.DTO.PushNotification
         BleFob = 30,
         RfidCard = 40,
         DigitalInput = 50,
-        SmartHomeConnection = 100
+        SmartHomeConnection = 100,
+        Ble = 101,
+        ButtonCloud = 102,
+        InWallCard = 103,
+        InWallPinCode = 104,
+        InWallTransponder = 105,
+        Mobile = 106,
+        PassageMedium = 107,
+        Rfid = 108,
+        SmartHomeServer = 109,
+        User = 110,
     }
 }

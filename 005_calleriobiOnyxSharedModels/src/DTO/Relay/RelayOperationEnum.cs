@@ -9,6 +9,17 @@ namespace callerio.biOnyx.Shared.Models.DTO.Relay
         None = 0,
         Activate = 10,
         Deactivate = 20,
-        ActivateDeactivate = 30
+        ActivateDeactivate = 30,
+        ActivationAndDeactivation = ActivateDeactivate,
+        ActivationOnly = Activate,
+        Close = Deactivate,
+        DeactivationOnly = Deactivate,
+        Momentary = ActivateDeactivate,
+        NoFunction = None,
+        NoOperation = None,
+        Open = Activate,
+        OpenClose = ActivateDeactivate,
+        Pulse = ActivateDeactivate,
+        Undefined = None,
     }
 }

@@ -15,6 +15,10 @@ namespace callerio.biOnyx.Shared.Models.DTO.Support
 
         RefusedBySysAdmin = 40,
 
-        DeletedBySupport = 50
+        DeletedBySupport = 50,
+        ConfirmRejectedByApp = 51,
+        DataRejectedByApp = 52,
+        DataRejectedByBackend = 53,
+        ProvidedByBackend = 54,
     }
 }

@@ -11,6 +11,9 @@ namespace callerio.biOnyx.Shared.Models.DTO.SystemKeyRecovery
         WrongUser = 10,
         AlreadyAccepted = 20,
         Cancelled = 30,
-        WrongSystem = 40
+        WrongSystem = 40,
+        DecryptionFailed = 41,
+        Expired = 42,
+        Failed = 43,
     }
 }

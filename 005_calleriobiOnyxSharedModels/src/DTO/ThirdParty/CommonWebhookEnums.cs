@@ -15,6 +15,9 @@ namespace callerio.biOnyx.Shared.Models.DTO.ThirdParty
         
         [EnumMember(Value = "OAuth2IssuedRefreshToken")]
         OAuth2IssuedRefreshToken = 30,
+        OAuth2AccessToken = 31,
+        OAuth2RefreshToken = 32,
+        Unknown = 33,
     }
 
     public enum CallSecurityLevel
@@ -33,6 +36,9 @@ namespace callerio.biOnyx.Shared.Models.DTO.ThirdParty
 
         [EnumMember(Value = "TlsPinnedCertificate")]
         TlsPinnedCertificate = 40,
+        Http = 41,
+        None = 42,
+        Paranoid = 43,
     }
     
     /// <summary>

@@ -20,6 +20,13 @@ namespace callerio.biOnyx.Shared.Models.DTO.ThirdParty
         Gate = 40,
 
         [EnumMember(Value = "Alarm")]
-        Alarm = 50
+        Alarm = 50,
+        Alarmanlage = 51,
+        GarageDoor = 52,
+        Garagentor = 53,
+        HTTP = 54,
+        QR = 55,
+        Tor = 56,
+        Tür = 57,
     }
 }

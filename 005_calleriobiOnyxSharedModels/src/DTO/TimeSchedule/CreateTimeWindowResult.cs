@@ -7,6 +7,7 @@ namespace callerio.biOnyx.Shared.Models.DTO.TimeSchedule
         /// </summary>
         Success = 0,
         TimeWindowLimitReached = 1,
-        Error = 2
+        Error = 2,
+        MaximumTimeWindowCountReached = 3,
     }
 }

@@ -11,6 +11,19 @@ namespace callerio.biOnyx.Shared.Models.DTO.User
         Dashboard = 10,
         User = 20,
         DeviceAccessPoint = 30,
-        Group = 40
+        Group = 40,
+        App = 41,
+        Callerio = 42,
+        Credentials = 43,
+        Device = 44,
+        Functions = 45,
+        Grouping = 46,
+        Maintenance = 47,
+        Safety = 48,
+        Scope = 49,
+        SystemManagement = 50,
+        Systemfunction = 51,
+        Systems = 52,
+        UsersAccessProperties = 53,
     }
 }

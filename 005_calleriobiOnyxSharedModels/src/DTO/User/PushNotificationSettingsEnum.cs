@@ -8,6 +8,9 @@ namespace callerio.biOnyx.Shared.Models.DTO.User
         /// Activate is zero, so a default value turns notifications on.
         /// </summary>
         Activate = 0,
-        Deactivate = 10
+        Deactivate = 10,
+        AllPushNotification = Activate,
+        NoPushNotification = Deactivate,
+        Off = Deactivate,
     }
 }

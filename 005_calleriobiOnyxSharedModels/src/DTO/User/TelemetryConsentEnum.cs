@@ -10,5 +10,10 @@ namespace callerio.biOnyx.Shared.Models.DTO.User
         None = 0,
         Accepted = 10,
         Denied = 20,
+        Given = Accepted,
+        No = Denied,
+        NotAsked = None,
+        Refused = Denied,
+        Yes = Accepted,
     }
 }
