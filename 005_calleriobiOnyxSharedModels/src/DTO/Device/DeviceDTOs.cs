@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Shared.Models.Device;
 using FluentValidation;
+using callerio.biOnyx.Shared.Models.IoT.Messages;
 
 namespace callerio.biOnyx.Shared.Models.DTO.Device
 {
@@ -149,6 +150,15 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
     [TypewriterEnabled]
     public class SystemSynchronizationStateDTO
     {
+        public SystemSynchronizationStateDTO()
+        {
+        }
+
+        public SystemSynchronizationStateDTO(IEnumerable<DeviceSynchronizationStateDTO> deviceSynchronizationStates)
+        {
+            DeviceSynchronizationStates = new List<DeviceSynchronizationStateDTO>(deviceSynchronizationStates ?? new List<DeviceSynchronizationStateDTO>());
+        }
+
         public IList<DeviceSynchronizationStateDTO> DeviceSynchronizationStates { get; set; } = new List<DeviceSynchronizationStateDTO>();
     }
 
@@ -179,6 +189,16 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
     [TypewriterEnabled]
     public class SendMessageToDeviceDTO
     {
+        public SendMessageToDeviceDTO()
+        {
+        }
+
+        public SendMessageToDeviceDTO(int channel, string payload)
+        {
+            Channel = channel;
+            Payload = payload;
+        }
+
         public int Channel { get; set; }
         public string Payload { get; set; }
     }
@@ -189,8 +209,22 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
     [TypewriterEnabled]
     public class SendDirectMessageToDeviceDTO
     {
+        public SendDirectMessageToDeviceDTO()
+        {
+        }
+
+        /// <summary>
+        /// A call of <paramref name="method"/> carrying the (Base64) command for a logic channel, answered
+        /// within <paramref name="timeout"/> milliseconds.
+        /// </summary>
+        public SendDirectMessageToDeviceDTO(string method, int channel, string commandData, int timeout)
+        {
+            Method = method;
+            Payload = new QueryMsgCommandDTO { Channel = channel, CommandData = commandData, Timeout = timeout };
+        }
+
         public string Method { get; set; }
-        public string Payload { get; set; }
+        public QueryMsgCommandDTO Payload { get; set; }
     }
 
     /// <summary>
@@ -200,6 +234,6 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
     public class SendDirectMessageToDeviceResultDTO
     {
         public string DeviceId { get; set; }
-        public string QueryMsgResponse { get; set; }
+        public QueryMsgResponse QueryMsgResponse { get; set; }
     }
 }

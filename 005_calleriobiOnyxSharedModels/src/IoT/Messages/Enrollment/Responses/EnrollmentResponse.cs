@@ -6,16 +6,8 @@ namespace callerio.biOnyx.Shared.Models.IoT.Messages.Enrollment.Responses
     /// <summary>
     /// The device's answer to the start of an enrollment.
     /// </summary>
-    public class EnrollmentResponse
+    public class EnrollmentResponse : BaseDmiCallResponse<EnrollmentResult>
     {
-        [JsonProperty("success")]
-        public bool IsSuccessful { get; set; }
-
-        [JsonProperty("result")]
-        public EnrollmentResult Result { get; set; }
-
-        [JsonProperty("error")]
-        public ErrorResponse Error { get; set; }
     }
 
     /// <summary>
