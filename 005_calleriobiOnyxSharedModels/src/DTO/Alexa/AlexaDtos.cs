@@ -9,8 +9,12 @@ namespace callerio.biOnyx.Shared.Models.DTO.Alexa
         public bool IsLocked { get; set; }
     }
 
+    /// <summary>
+    /// Whether the lock state Alexa knows changed, and the status code of the report.
+    /// </summary>
     public class UpdateAlexaSmartLockStateResponseDTO
     {
-        public bool Success { get; set; }
+        public bool DidUpdateSmartLockState { get; set; }
+        public int? ResponseStatus { get; set; }
     }
 }

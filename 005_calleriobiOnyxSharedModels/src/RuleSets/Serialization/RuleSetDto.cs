@@ -20,6 +20,12 @@ namespace callerio.biOnyx.Shared.Models.RuleSets.Serialization
 
         [JsonProperty("rules")]
         public List<RuleDto> Rules { get; set; } = new List<RuleDto>();
+
+        /// <summary>
+        /// What the device does when no rule matches an input.
+        /// </summary>
+        [JsonProperty("default", NullValueHandling = NullValueHandling.Ignore)]
+        public DefaultRuleDto DefaultRule { get; set; }
     }
 
     /// <summary>
@@ -47,5 +53,27 @@ namespace callerio.biOnyx.Shared.Models.RuleSets.Serialization
 
         [JsonProperty("outputs")]
         public List<string> Outputs { get; set; } = new List<string>();
+
+        /// <summary>
+        /// Outputs that run when the input fires but a filter rejects it.
+        /// </summary>
+        [JsonProperty("rejectOutputs")]
+        public List<string> RejectOutputs { get; set; } = new List<string>();
+    }
+
+    /// <summary>
+    /// The outputs for inputs no rule matches: an unknown access property, a rejected one, or an error
+    /// while identifying.
+    /// </summary>
+    public class DefaultRuleDto
+    {
+        [JsonProperty("noMatchOutputs")]
+        public List<string> NoMatchOutputs { get; set; } = new List<string>();
+
+        [JsonProperty("rejectOutputs")]
+        public List<string> RejectOutputs { get; set; } = new List<string>();
+
+        [JsonProperty("errorOutputs")]
+        public List<string> ErrorOutputs { get; set; } = new List<string>();
     }
 }

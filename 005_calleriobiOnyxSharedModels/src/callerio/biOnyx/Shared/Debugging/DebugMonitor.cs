@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Net.Http;
+using System.Runtime.CompilerServices;
 
 namespace callerio.biOnyx.Shared.Debugging
 {
@@ -13,7 +14,7 @@ namespace callerio.biOnyx.Shared.Debugging
         /// <summary>
         /// Monitors a method; dispose the result when the method ends.
         /// </summary>
-        public static IDisposable ForThisMethod(string methodName)
+        public static IDisposable ForThisMethod([CallerMemberName] string methodName = "")
         {
             return new MethodMonitor(methodName);
         }
