@@ -21,5 +21,10 @@ namespace callerio.biOnyx.Shared.Models.DTO.Relay
         OpenClose = ActivateDeactivate,
         Pulse = ActivateDeactivate,
         Undefined = None,
+        ActivateAndDeactivate = ActivateDeactivate,
+        Deactivated = Deactivate,
+        OpenLatchPermanently = 50,
+        ImpulseOpenLatch = 51,
+        Impulse3 = 52,
     }
 }
