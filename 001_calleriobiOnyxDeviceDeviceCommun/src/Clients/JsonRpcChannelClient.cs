@@ -418,7 +418,7 @@ namespace callerio.biOnyx.Device.DeviceCommunication.Clients
             FileServerRequestResult fileCallResult = null;
             bool updatedSuccessful = false;
             var replies = JToken.Parse(response);
-            foreach (var reply in replies is JArray array ? array.Children() : new[] { replies })
+            foreach (var reply in replies is JArray array ? (IEnumerable<JToken>)array : new[] { replies })
             {
                 var id = reply.Value<int>("id");
                 if (id == fileServerRequest.Id)

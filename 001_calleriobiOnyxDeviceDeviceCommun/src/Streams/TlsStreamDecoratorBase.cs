@@ -30,7 +30,7 @@ namespace callerio.biOnyx.Device.DeviceCommunication.Streams
         private Task m_receiveTask;
         private bool m_isConnected;
         protected bool isServer;
-        private static readonly SemaphoreSlim SyncSemaphore = new SemaphoreSlim(1, 1);
+        private readonly SemaphoreSlim SyncSemaphore = new SemaphoreSlim(1, 1);
         private bool runReceiverThread;
         private readonly IEnumerable<string> serialNumbers;
 
@@ -259,8 +259,6 @@ namespace callerio.biOnyx.Device.DeviceCommunication.Streams
                 // on error in tls connection, abort thread
                 try
                 {
-                    this.CheckTlsConnection();
-
                     if (this.m_isConnected)
                     {
                         okCycles = 0;
