@@ -7,7 +7,6 @@ using callerio.biOnyx.Mobile.Core.AppState;
 using callerio.biOnyx.Mobile.Core.DataAccess;
 using callerio.biOnyx.Mobile.Core.LocalMode;
 using callerio.biOnyx.Mobile.Core.LocalMode.DataModel;
-using callerio.biOnyx.Mobile.Core.Models.DeviceRequest;
 using callerio.biOnyx.Mobile.Core.Services.Common;
 using callerio.biOnyx.Shared.Models.DTO;
 using callerio.biOnyx.Shared.Models.DTO.AccessPoint;
@@ -77,7 +76,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.AccessProperty
         {
             // The model is saved only when loading returned one; with no model this method does
             // nothing.
-            var localModeModel = await StateSynchronizer.LoadAsync(permanent: false, triggerUpdatedAfterChange: true).ConfigureAwait(true);
+            var localModeModel = await StateSynchronizer.LoadAsync(reload: false).ConfigureAwait(true);
 
             if (localModeModel != null)
             {
@@ -122,7 +121,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.AccessProperty
         /// </summary>
         public async Task DeleteAccessPropertyAsync(Guid accessPropertyId)
         {
-            var localModeModel = await StateSynchronizer.LoadAsync(permanent: false, triggerUpdatedAfterChange: true).ConfigureAwait(true);
+            var localModeModel = await StateSynchronizer.LoadAsync(reload: false).ConfigureAwait(true);
             var accessPropertyToBeDelete = localModeModel.AccessProperties.FirstOrDefault(ap => ap.Id == accessPropertyId);
 
             if (accessPropertyToBeDelete != null)
@@ -140,7 +139,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.AccessProperty
 
         public async Task DeleteAllAccessPropertiesOfUserAsync(Guid userId)
         {
-            var localModeModel = await StateSynchronizer.LoadAsync(permanent: false, triggerUpdatedAfterChange: true).ConfigureAwait(true);
+            var localModeModel = await StateSynchronizer.LoadAsync(reload: false).ConfigureAwait(true);
 
             await DeleteAllAccessPropertiesOfUserCoreAsync(userId, localModeModel).ConfigureAwait(true);
             await StateSynchronizer.SaveAsync(localModeModel).ConfigureAwait(true);

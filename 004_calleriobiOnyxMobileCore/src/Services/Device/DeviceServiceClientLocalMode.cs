@@ -15,11 +15,7 @@ using callerio.biOnyx.Shared.Models.Device;
 using callerio.biOnyx.Mobile.Core.LocalMode;
 using Bionyx.Shared.Legacy.Models.Device;
 using System.Linq;
-using callerio.biOnyx.Mobile.Core.Services.Calendar;
-using callerio.biOnyx.Mobile.Core.Services.JsonRpc.Models;
-using callerio.biOnyx.Mobile.Core.Services.JsonRpc;
 using callerio.biOnyx.Mobile.Core.DataAccess;
-using callerio.biOnyx.Mobile.Core.Utilities;
 using callerio.biOnyx.Mobile.Core.PlatformServices;
 using callerio.biOnyx.Mobile.Core.LocalMode.DataModel;
 using callerio.biOnyx.Mobile.Core.AppState;
@@ -72,7 +68,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.Device
         {
             // Loads with refresh so the save below starts from the current stored state rather
             // than a cached copy.
-            var model = await this.StateSynchronizer.LoadAsync(refresh: true).ConfigureAwait(true);
+            var model = await this.StateSynchronizer.LoadAsync(reload: true).ConfigureAwait(true);
 
             // Convert Dtos to model data
             var devices = createDeviceDTO.CreateDeviceDTOs.Select(d =>
@@ -526,7 +522,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.Device
 
             // Reloads before changing the name so the save does not overwrite newer stored state
             // with a stale cached copy.
-            var model = await this.StateSynchronizer.LoadAsync(refresh: true).ConfigureAwait(true);
+            var model = await this.StateSynchronizer.LoadAsync(reload: true).ConfigureAwait(true);
 
             // An unknown device id, or a model with no devices, returns the same empty result as a
             // successful rename.
