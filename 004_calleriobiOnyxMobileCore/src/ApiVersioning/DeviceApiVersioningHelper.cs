@@ -1,5 +1,5 @@
 using System.Threading.Tasks;
-using Bionyx.Shared.Legacy.Models.Device;
+using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Mobile.Core.Services.Device;
 
 namespace callerio.biOnyx.Mobile.Core.ApiVersioning

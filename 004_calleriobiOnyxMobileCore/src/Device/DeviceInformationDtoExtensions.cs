@@ -1,5 +1,5 @@
 using System.Linq;
-using Bionyx.Shared.Legacy.Models.Device;
+using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Shared.Models.DTO.Device;
 using callerio.biOnyx.Shared.Models.Device;
 
@@ -29,7 +29,7 @@ namespace callerio.biOnyx.Mobile.Core.Device
                 return false;
             }
 
-            var devSerial = Bionyx.Shared.Legacy.Models.Device.DeviceSerialnumber.Create(deviceId, false);
+            var devSerial = callerio.biOnyx.Shared.Device.DeviceSerialnumber.Create(deviceId, false);
             if (devSerial == null)
             {
                 return false;
@@ -44,7 +44,7 @@ namespace callerio.biOnyx.Mobile.Core.Device
             }
 
             // Only the first connected device is used; any further entries are ignored.
-            var connectedDevSerial = Bionyx.Shared.Legacy.Models.Device.DeviceSerialnumber.Create(devInfoDto.ConnectedDevices[0].DeviceId, false);
+            var connectedDevSerial = callerio.biOnyx.Shared.Device.DeviceSerialnumber.Create(devInfoDto.ConnectedDevices[0].DeviceId, false);
             if (connectedDevSerial == null)
             {
                 return false;
@@ -52,7 +52,7 @@ namespace callerio.biOnyx.Mobile.Core.Device
 
             // A controller stays the target and its connected device becomes the secondary;
             // otherwise the roles swap, so the connected device is targeted first.
-            if (Bionyx.Shared.Legacy.Models.Device.DeviceTypeHelper.IsController(devInfoDto.Type))
+            if (callerio.biOnyx.Shared.Device.DeviceTypeHelper.IsController(devInfoDto.Type))
             {
                 targetDeviceSerial = devSerial;
                 secondaryDeviceSerial = connectedDevSerial;
@@ -85,7 +85,7 @@ namespace callerio.biOnyx.Mobile.Core.Device
                 return false;
             }
 
-            var devSerial = Bionyx.Shared.Legacy.Models.Device.DeviceSerialnumber.Create(deviceId, false);
+            var devSerial = callerio.biOnyx.Shared.Device.DeviceSerialnumber.Create(deviceId, false);
             if (devSerial == null)
             {
                 return false;
@@ -96,7 +96,7 @@ namespace callerio.biOnyx.Mobile.Core.Device
             isCombiDevice = devInfoDto.ConnectedDevices.Any();
             if (!isCombiDevice)
             {
-                if (Bionyx.Shared.Legacy.Models.Device.DeviceTypeHelper.IsFingerprint(devInfoDto.Type))
+                if (callerio.biOnyx.Shared.Device.DeviceTypeHelper.IsFingerprint(devInfoDto.Type))
                 {
                     fingerprintDevice = devSerial;
                 }
@@ -107,7 +107,7 @@ namespace callerio.biOnyx.Mobile.Core.Device
                 return true;
             }
 
-            var connectedDevSerial = Bionyx.Shared.Legacy.Models.Device.DeviceSerialnumber.Create(devInfoDto.ConnectedDevices[0].DeviceId, false);
+            var connectedDevSerial = callerio.biOnyx.Shared.Device.DeviceSerialnumber.Create(devInfoDto.ConnectedDevices[0].DeviceId, false);
             if (connectedDevSerial == null)
             {
                 return false;
@@ -116,7 +116,7 @@ namespace callerio.biOnyx.Mobile.Core.Device
             CombiDevice combiDev;
             // CombiDevice.Create takes the fingerprint serial first, so the argument order flips
             // with the type of the device being resolved.
-            if (Bionyx.Shared.Legacy.Models.Device.DeviceTypeHelper.IsFingerprint(devInfoDto.Type))
+            if (callerio.biOnyx.Shared.Device.DeviceTypeHelper.IsFingerprint(devInfoDto.Type))
             {
                 combiDev = CombiDevice.Create(devSerial, connectedDevSerial);
                 fingerprintDevice = devSerial;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Bionyx.Shared.Legacy.Models.Device;
 using callerio.biOnyx.Device.DeviceCommunication;
 using callerio.biOnyx.Device.DeviceCommunication.Clients;
 using callerio.biOnyx.Device.DeviceCommunication.Decorators;

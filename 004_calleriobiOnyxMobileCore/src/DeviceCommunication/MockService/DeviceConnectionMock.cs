@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using Bionyx.Shared.Legacy.Models.Device;
 using callerio.biOnyx.Device.DeviceCommunication;
 using callerio.biOnyx.Device.DeviceCommunication.Clients;
 using callerio.biOnyx.Device.DeviceCommunication.CommandsData.CommandsEnrollmentCommandDataDTO;

@@ -11,7 +11,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Threading.Tasks;
-using Bionyx.Shared.Legacy.Models.Device;
 using CSharpFunctionalExtensions;
 
 namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Onboarding

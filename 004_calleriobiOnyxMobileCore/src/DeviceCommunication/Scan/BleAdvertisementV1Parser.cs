@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Bionyx.Shared.Legacy.Models.Device;
 using Callerio.Xamarin.EssentialsService.Bluetooth;
 using callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection;
 using callerio.biOnyx.Shared.Device;
-using callerio.biOnyx.Shared.Legacy.Models.Device;
 using callerio.biOnyx.Shared.Models.DTO.Device;
 using Microsoft.Extensions.Logging;
 using callerio.biOnyx.Shared.Models.Encryption;
@@ -38,7 +36,7 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Scan
             try
             {
                 OnboardingDeviceInfo info = GetOnboardingDeviceInfoFromV1ManufacturerData(sc.ManufacturerData);
-                Bionyx.Shared.Legacy.Models.Device.DeviceSerialnumber deviceSerialnumber = Bionyx.Shared.Legacy.Models.Device.DeviceSerialnumber.Create(info.Serial, false);
+                callerio.biOnyx.Shared.Device.DeviceSerialnumber deviceSerialnumber = callerio.biOnyx.Shared.Device.DeviceSerialnumber.Create(info.Serial, false);
                 if (info.Type == OnboardingDeviceType.None || deviceSerialnumber == null)
                 {
                     this.logger.LogError("BleAdvertisementV1Parser.ParseScanResult: Serial:" + info.Serial + " is unknown to bionyx.");
@@ -149,7 +147,7 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Scan
             // 0x0102 becomes 0x0201.
             ushort extraFlags = GetCompanyIdAsBigEndian(manufacturerData.CompanyId);
 
-            if (Bionyx.Shared.Legacy.Models.Device.DeviceSerialnumber.Create(deviceSerial, false) == null)
+            if (callerio.biOnyx.Shared.Device.DeviceSerialnumber.Create(deviceSerial, false) == null)
             {
                 this.logger.LogError("BleAdvertisementV1Parser.GetOnboardingDeviceInfoFromV1ManufacturerData: DeviceSerial[" + deviceSerial + "] is not a known serial number. Ignore it.");
                 return new OnboardingDeviceInfo(OnboardingDeviceType.None, deviceSerial, apiVersion, false);
@@ -160,7 +158,7 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Scan
 
         private OnboardingDeviceInfo GetDeprecatedOnboardingDeviceInfoFromDeviceSerialNumber(string serial, ushort extraFlags, int apiVersion)
         {
-            Bionyx.Shared.Legacy.Models.Device.DeviceSerialnumber deviceSerialNumber = Bionyx.Shared.Legacy.Models.Device.DeviceSerialnumber.Create(serial, false);
+            callerio.biOnyx.Shared.Device.DeviceSerialnumber deviceSerialNumber = callerio.biOnyx.Shared.Device.DeviceSerialnumber.Create(serial, false);
 
             IEnumerable<extra.DeviceOnboardingBleFlags> extraSail = DeprecatedDeviceOnboardingExtraFlagsHelper.ToDeviceOnboardingBleFlags(extraFlags);
             string debugSail = extra.DeviceOnboardingBleFlagsHelper.ToString(extraSail);

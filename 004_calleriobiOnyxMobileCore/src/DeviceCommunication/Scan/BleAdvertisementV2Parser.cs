@@ -1,4 +1,3 @@
-using Bionyx.Shared.Legacy.Models.Device;
 using callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection;
 using callerio.biOnyx.Mobile.Core.DeviceCommunication.Scan;
 using callerio.biOnyx.Mobile.Core.Environment;

@@ -1,4 +1,4 @@
-using Bionyx.Shared.Legacy.Models.Device;
+using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Shared.Models.Device;
 
 namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Scan

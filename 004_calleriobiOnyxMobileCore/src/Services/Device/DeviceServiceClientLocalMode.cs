@@ -13,7 +13,7 @@ using callerio.biOnyx.Shared.Models.DTO.Alexa;
 using callerio.biOnyx.Shared.Models.DTO.Relay;
 using callerio.biOnyx.Shared.Models.Device;
 using callerio.biOnyx.Mobile.Core.LocalMode;
-using Bionyx.Shared.Legacy.Models.Device;
+using callerio.biOnyx.Shared.Device;
 using System.Linq;
 using callerio.biOnyx.Mobile.Core.DataAccess;
 using callerio.biOnyx.Mobile.Core.PlatformServices;

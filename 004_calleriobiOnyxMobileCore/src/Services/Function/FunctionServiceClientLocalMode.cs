@@ -264,7 +264,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.Function
             var localModeModel = await StateSynchronizer.LoadAsync(false).ConfigureAwait(true);
             var localModeDevice = localModeModel.Devices.TryFind(deviceId);
             // Unknown devices and fingerprint devices are skipped.
-            if (localModeDevice == null || Bionyx.Shared.Legacy.Models.Device.DeviceTypeHelper.IsFingerprint(localModeDevice.DeviceType))
+            if (localModeDevice == null || callerio.biOnyx.Shared.Device.DeviceTypeHelper.IsFingerprint(localModeDevice.DeviceType))
                 return;
 
             if (numOfRelays > localModeDevice.NumOfRelays)

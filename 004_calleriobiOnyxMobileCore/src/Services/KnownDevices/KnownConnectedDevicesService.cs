@@ -68,7 +68,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.KnownDevices
         {
             // Only controllers may become the default device; any other device type is refused
             // with false and nothing is written.
-            if (!Bionyx.Shared.Legacy.Models.Device.DeviceTypeHelper.IsController(device.DeviceType))
+            if (!callerio.biOnyx.Shared.Device.DeviceTypeHelper.IsController(device.DeviceType))
             {
                 logger.LogDebug("Default device \"" + device.Id + "\" not added! Device is no Controller. Aquisition Device cannot be stored. Check passed device or use overloaded method instead");
                 return false;
@@ -94,7 +94,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.KnownDevices
         {
             // The set must hold exactly one controller; zero or several are refused rather than
             // picking one. Other device types in the set are ignored.
-            List<Device> controller = devices.Where(dev => Bionyx.Shared.Legacy.Models.Device.DeviceTypeHelper.IsController(dev.DeviceType)).ToList();
+            List<Device> controller = devices.Where(dev => callerio.biOnyx.Shared.Device.DeviceTypeHelper.IsController(dev.DeviceType)).ToList();
 
             if (controller.Count < 1)
             {
@@ -168,7 +168,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.KnownDevices
         /// <inheritdoc/>
         public bool AddKnownConnectedDevice(Device device)
         {
-            if (!Bionyx.Shared.Legacy.Models.Device.DeviceTypeHelper.IsController(device.DeviceType))
+            if (!callerio.biOnyx.Shared.Device.DeviceTypeHelper.IsController(device.DeviceType))
             {
                 logger.LogDebug("Known device \"" + device.Id + "\" not added! Device is no Controller. Aquisition Device cannot be stored. Check passed device or use overloaded method instead");
                 return false;
@@ -204,7 +204,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.KnownDevices
         /// <inheritdoc/>
         public bool AddKnownConnectedDevice(ISet<Device> devices)
         {
-            List<Device> controller = devices.Where(dev => Bionyx.Shared.Legacy.Models.Device.DeviceTypeHelper.IsController(dev.DeviceType)).ToList();
+            List<Device> controller = devices.Where(dev => callerio.biOnyx.Shared.Device.DeviceTypeHelper.IsController(dev.DeviceType)).ToList();
 
             if (controller.Count < 1)
             {
@@ -234,7 +234,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.KnownDevices
         {
             // Besides controllers, devices with DeviceType NOT_SET are accepted so a removal by
             // serial number alone can pass this check.
-            if (!Bionyx.Shared.Legacy.Models.Device.DeviceTypeHelper.IsController(device.DeviceType) && device.DeviceType != Shared.Device.DeviceTypeEnum.NOT_SET)
+            if (!callerio.biOnyx.Shared.Device.DeviceTypeHelper.IsController(device.DeviceType) && device.DeviceType != Shared.Device.DeviceTypeEnum.NOT_SET)
             {
                 logger.LogDebug("Known device \"" + device.Id + "\" not removeable! Device is no Controller. Aquisition Device cannot be removed. Check passed device or use overloaded method instead");
                 return false;
@@ -282,7 +282,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.KnownDevices
         {
             // SingleOrDefault returns null when there is no controller but throws when there are
             // several, so the "more than one" case does not reach this message.
-            var controller = devices.SingleOrDefault(dev => Bionyx.Shared.Legacy.Models.Device.DeviceTypeHelper.IsController(dev.DeviceType));
+            var controller = devices.SingleOrDefault(dev => callerio.biOnyx.Shared.Device.DeviceTypeHelper.IsController(dev.DeviceType));
 
             if (controller is null)
             {

@@ -367,7 +367,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.Reconnect
             foreach (var device in allDevices)
             {
                 // Devices with an empty id and D-line devices are skipped.
-                if (!string.IsNullOrEmpty(device.Id) && !Bionyx.Shared.Legacy.Models.Device.DeviceTypeHelper.IsDline(device.DeviceType))
+                if (!string.IsNullOrEmpty(device.Id) && !callerio.biOnyx.Shared.Device.DeviceTypeHelper.IsDline(device.DeviceType))
                 {
                     appStateService.OnboardingMode = OnboardingMode.ValidFactoryProduced;
 

@@ -1,4 +1,3 @@
-using Bionyx.Shared.Legacy.Models.DTO.Device;
 using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Shared.Models.DTO.Device;
 using callerio.biOnyx.Shared.Models.DTO.Log;
