@@ -168,6 +168,105 @@ namespace callerio.biOnyx.Mobile.Core.Services.AccessPoint
 		}
 
 		/// <summary>
+		/// Creates the single access point of local mode, as CreateAccessPointForLocationAsync does;
+		/// the devices and functions of the system all belong to it.
+		/// </summary>
+		public async Task<AccessPointOverviewDTO> CreateAndConfigureAccessPointAsync(AccessPointCreationAndConfigurationDTO accessPointCreationData)
+		{
+			LocalModeSystem localModeModel = await StateSynchronizer.LoadAsync(false, CancellationToken.None, true).ConfigureAwait(true);
+			localModeModel.AccessPoint = new callerio.biOnyx.Mobile.Core.LocalMode.DataModel.AccessPoint(1)
+			{
+				Name = accessPointCreationData.Name,
+				AccessPointType = accessPointCreationData.AccessPointType
+			};
+			await StateSynchronizer.SaveAsync(localModeModel).ConfigureAwait(true);
+			return new AccessPointOverviewDTO(localModeModel.AccessPoint.Id, localModeModel.AccessPoint.Name, 0, 0, callerio.biOnyx.Shared.Models.IoT.Messages.Status.AccessPointStatus.None, localModeModel.AccessPoint.AccessPointType);
+		}
+
+		/// <summary>
+		/// Access logs are collected by the cloud backend, which local mode does not have.
+		/// </summary>
+		public Task<IEnumerable<LogOverviewDTO>> GetLogsForAccessPointAsync(int accessPointId)
+		{
+			throw new NotSupportedException();
+		}
+
+		public async Task UpdateAccessPointAsync(int accessPointId, UpdateAccessPointDTO updateDTO)
+		{
+			LocalModeSystem localModeModel = await StateSynchronizer.LoadAsync(false, CancellationToken.None, true).ConfigureAwait(true);
+			if (localModeModel.AccessPoint == null || localModeModel.AccessPoint.Id != accessPointId)
+			{
+				throw LocalModeDataModelException.NotFound<callerio.biOnyx.Mobile.Core.LocalMode.DataModel.AccessPoint>();
+			}
+			localModeModel.AccessPoint.Name = updateDTO.Name;
+			localModeModel.AccessPoint.AccessPointType = updateDTO.Type;
+			await StateSynchronizer.SaveAsync(localModeModel).ConfigureAwait(true);
+		}
+
+		public async Task DeleteAccessPointAsync(int accessPointId)
+		{
+			LocalModeSystem localModeModel = await StateSynchronizer.LoadAsync(false, CancellationToken.None, true).ConfigureAwait(true);
+			if (localModeModel.AccessPoint == null || localModeModel.AccessPoint.Id != accessPointId)
+			{
+				throw LocalModeDataModelException.NotFound<callerio.biOnyx.Mobile.Core.LocalMode.DataModel.AccessPoint>();
+			}
+			localModeModel.AccessPoint = null;
+			await StateSynchronizer.SaveAsync(localModeModel).ConfigureAwait(true);
+		}
+
+		/// <summary>
+		/// A new access point needs a free name and at least one function of the connected
+		/// controller; the identification devices of local mode always come with it.
+		/// </summary>
+		public async Task<AccessPointValidationResultEnum> ValidateAccessPointAssignmentAsync(string name)
+		{
+			LocalModeSystem localModeSystem = await StateSynchronizer.LoadFromCacheAsync().ConfigureAwait(true);
+			if (localModeSystem.AccessPoint != null && name == localModeSystem.AccessPoint.Name)
+			{
+				return AccessPointValidationResultEnum.NameExists;
+			}
+			if (localModeSystem.Functions == null || !localModeSystem.Functions.Any(f => f.RelayOperation != RelayOperation.None))
+			{
+				return AccessPointValidationResultEnum.NoFunctions;
+			}
+			return AccessPointValidationResultEnum.Valid;
+		}
+
+		/// <summary>
+		/// Every device of local mode belongs to its single access point, so there is no
+		/// assignment to store.
+		/// </summary>
+		public Task AssignDevicesToAccessPointAsync(int accessPointId, AccessPointUpdateDevicesDTO accessPointUpdateDevicesDTO)
+		{
+			return Task.CompletedTask;
+		}
+
+		/// <summary>
+		/// The devices of the system of the given category (controllers, or fingerprint readers
+		/// for identification), all online and assigned to the single access point.
+		/// </summary>
+		public async Task<IEnumerable<DeviceOverviewDTO>> GetDeviceOverviewForAccessPointAssignmentAsync(DeviceCategoryEnum deviceType)
+		{
+			LocalModeSystem localModeSystem = await StateSynchronizer.LoadFromCacheAsync().ConfigureAwait(true);
+			if (localModeSystem.Devices == null)
+			{
+				return Enumerable.Empty<DeviceOverviewDTO>();
+			}
+			return localModeSystem.Devices
+				.Where(d => deviceType == DeviceCategoryEnum.Controller ? d.DeviceType.IsController() : d.DeviceType.IsFingerprint())
+				.Select(d => new DeviceOverviewDTO()
+				{
+					Id = d.Id,
+					Name = d.Name,
+					SerialNumber = d.Id,
+					DeviceType = d.DeviceType,
+					OnlineStatus = DeviceOnlineStatus.Online,
+					IsAccessPointAssigned = localModeSystem.AccessPoint != null
+				})
+				.ToList();
+		}
+
+		/// <summary>
 		/// Local mode caches nothing here, so there is nothing to remove.
 		/// </summary>
 		public void InvalidateOverviewCache()

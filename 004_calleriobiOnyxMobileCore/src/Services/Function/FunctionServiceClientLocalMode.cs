@@ -6,6 +6,7 @@ using callerio.biOnyx.Mobile.Core.LocalMode.DataModel;
 using callerio.biOnyx.Mobile.Core.Localization;
 using callerio.biOnyx.Mobile.Core.Services.Common;
 using callerio.biOnyx.Shared.Models;
+using callerio.biOnyx.Shared.Models.DTO.AccessPoint;
 using callerio.biOnyx.Shared.Models.DTO.AccessProperty;
 using callerio.biOnyx.Shared.Models.DTO.Device;
 using callerio.biOnyx.Shared.Models.DTO.Function;
@@ -192,6 +193,97 @@ namespace callerio.biOnyx.Mobile.Core.Services.Function
         /// deviceId is not used for filtering: all functions in the model are returned,
         /// placeholders included.
         /// </summary>
+        /// <summary>
+        /// Local mode has a single access point, so every function shown in the overview is listed
+        /// with it (or with none while no access point exists).
+        /// </summary>
+        public async Task<IEnumerable<FunctionOverviewAccessPointDTO>> GetFunctionsWithAccessPointsForCurrentSystemAsync()
+        {
+            var localModeModel = await StateSynchronizer.LoadFromCacheAsync().ConfigureAwait(true);
+            var accessPoint = localModeModel.AccessPoint;
+
+            return localModeModel.Functions
+                .Where(f => f.RelayOperation != RelayOperationEnum.None)
+                .Select(f =>
+                {
+                    var function = new FunctionOverviewAccessPointDTO()
+                    {
+                        Id = f.Id,
+                        RelayId = f.RelayId,
+                        Name = f.Name,
+                        Type = f.FunctionType,
+                        Operation = f.RelayOperation,
+                        Duration = f.Duration,
+                        OnlineStatus = DeviceOnlineStatus.Online,
+                        DeviceId = appStateService.CurrentDeviceConnection.SerialNumber,
+                    };
+                    if (accessPoint != null)
+                    {
+                        function.AccessPoints.Add(new AccessPointOverviewDTO(accessPoint.Id, accessPoint.Name, 0, 0, callerio.biOnyx.Shared.Models.IoT.Messages.Status.AccessPointStatus.None, accessPoint.AccessPointType));
+                    }
+                    return function;
+                })
+                .ToList();
+        }
+
+        /// <summary>
+        /// Webhooks are called by the cloud backend, which local mode does not have.
+        /// </summary>
+        public Task<int?> ExecuteFunctionWebhookAsync(string deviceId, int? functionId, string functionName, FunctionWebhookDefinitionDTO functionWebhookDefinition)
+        {
+            throw new NotSupportedException();
+        }
+
+        /// <summary>
+        /// The functions of the controller always belong to the single access point of local mode;
+        /// there is no assignment to remove.
+        /// </summary>
+        public Task RemoveFunctionsForAccessPointsAsync(string deviceId, IEnumerable<int> accessPointIds)
+        {
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// The functions of the controller always belong to the single access point of local mode;
+        /// there is no assignment to store.
+        /// </summary>
+        public Task AssignFunctionsOfControllerToAccessPointsAsync(string deviceId, IEnumerable<int> accessPointIds)
+        {
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Reads the function of the relay from the local model; the data access is not needed
+        /// here. Null when no function uses the relay.
+        /// </summary>
+        public async Task<FunctionDetailsShortDTO> GetFunctionDetailsForRelayAsync(IDataAccess dataAccessGoodNature, string deviceId, int relayNumber)
+        {
+            var localModeModel = await StateSynchronizer.LoadFromCacheAsync().ConfigureAwait(true);
+            var function = localModeModel.Functions.FirstOrDefault(f => f.RelayId == relayNumber);
+            if (function == null)
+            {
+                return null;
+            }
+
+            return new FunctionDetailsShortDTO()
+            {
+                Id = function.Id,
+                Name = function.Name,
+                RelayNumber = function.RelayId,
+                Type = function.FunctionType,
+                RelayOperation = function.RelayOperation,
+                DeviceId = deviceId
+            };
+        }
+
+        /// <summary>
+        /// Third-party clients are registered with the cloud backend; local mode has none.
+        /// </summary>
+        public Task<IReadOnlyList<ThirdPartyClientDTO>> GetThirdPartyClientsAsync()
+        {
+            return Task.FromResult<IReadOnlyList<ThirdPartyClientDTO>>(Array.Empty<ThirdPartyClientDTO>());
+        }
+
         public async Task<IEnumerable<FunctionOverviewDTO>> GetFunctionsForDeviceAsync(string deviceId)
         {
             var localModeModel = await StateSynchronizer.LoadFromCacheAsync().ConfigureAwait(true);
