@@ -8,7 +8,6 @@ using callerio.biOnyx.Mobile.Constants;
 using callerio.biOnyx.Mobile.Core.PlatformServices;
 using callerio.biOnyx.Mobile.FormsServices.Navigation;
 using callerio.biOnyx.Mobile.Helper;
-using Prism.AppModel;
 using Prism.Mvvm;
 using Prism.Navigation;
 using Shiny;
@@ -23,7 +22,7 @@ namespace callerio.biOnyx.Mobile.Common.PageViewModels
     /// mode and commands. Whenever the page appears the platform status bar takes the page's
     /// colour.
     /// </summary>
-    public class BasePageViewModel : BindableBase, IDestructible, IPageLifecycleAware, ICommandExecutionContext
+    public class BasePageViewModel : BindableBase, IDestructible, ICommandExecutionContext
     {
         private bool isBusy;
 
@@ -69,7 +68,7 @@ namespace callerio.biOnyx.Mobile.Common.PageViewModels
             ResourceLocalizer.GetResourceByName(ResourceColorNames.StatusBarDefaultColor) is Color color ? color : Color.Default;
 
         /// <summary>
-        /// Called by Prism when the page appears.
+        /// Called when the page appears.
         /// </summary>
         public virtual void OnAppearing()
         {
