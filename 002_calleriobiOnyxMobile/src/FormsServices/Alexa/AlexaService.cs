@@ -12,7 +12,6 @@ using callerio.biOnyx.Shared.Models.DTO.User;
 using callerio.biOnyx.Shared.Models.IoT.Messages.TemporaryAccess;
 using callerio.biOnyx.Shared.Models.IoT.Messages.TemporaryAccess.Remove.Responses;
 using callerio.biOnyx.Shared.Models.IoT.Messages.TemporaryAccess.Unlock.Responses;
-using Bionyx.Shared.Legacy.Models.Device;
 
 namespace callerio.biOnyx.Mobile.FormsServices.Alexa
 {

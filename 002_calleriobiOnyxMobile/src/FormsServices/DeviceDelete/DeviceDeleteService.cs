@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Bionyx.Shared.Legacy.Models.Device;
 using callerio.biOnyx.Mobile.Core.Alexa;
 using callerio.biOnyx.Mobile.Core.Services.Common;
 using callerio.biOnyx.Mobile.Core.Services.Device;

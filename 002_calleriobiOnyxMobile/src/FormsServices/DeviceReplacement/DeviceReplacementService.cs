@@ -16,8 +16,8 @@ using callerio.biOnyx.Shared.Models.Device;
 using callerio.biOnyx.Shared.Models.DTO.Device;
 using callerio.biOnyx.Shared.Models.Extensions;
 using callerio.biOnyx.Shared.Models.Message;
-using static Bionyx.Shared.Legacy.Models.Device.DeviceTypeHelper;
-using Bionyx.Shared.Legacy.Models.Device;
+using static callerio.biOnyx.Shared.Device.DeviceTypeHelper;
+using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Shared.Constants;
 
 namespace callerio.biOnyx.Mobile.FormsServices.DeviceReplacement

@@ -7,7 +7,6 @@ using System.Net.Http.Headers;
 using System.Threading;
 using System.Threading.Tasks;
 
-using Bionyx.Shared.Legacy.Models.Device;
 
 using callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection;
 using callerio.biOnyx.Mobile.Core.DeviceCommunication.Scan;

@@ -13,7 +13,7 @@ using callerio.biOnyx.Mobile.Core.Services.EncryptedCommands;
 using callerio.biOnyx.Shared.Models.DTO.Device;
 using callerio.biOnyx.Shared.Models.Device;
 using Microsoft.Extensions.Logging;
-using Bionyx.Shared.Legacy.Models.Device;
+using callerio.biOnyx.Shared.Device;
 using CoreConstants = callerio.biOnyx.Shared.Constants;
 using DeviceStatus = callerio.biOnyx.Shared.Models.IoT.Messages.Device.State.DeviceStatus;
 using OnboardingMode = callerio.biOnyx.Device.DeviceCommunication.CommandsData.SetOnboardingMode.OnboardingMode;

@@ -7,7 +7,6 @@ using callerio.biOnyx.Mobile.Core.Services.TimeSchedule;
 using callerio.biOnyx.Mobile.Core.Services.User;
 using callerio.biOnyx.Mobile.Core.UserInteraction;
 using callerio.biOnyx.Shared.Models.Device;
-using Bionyx.Shared.Legacy.Models.Device;
 using callerio.biOnyx.Mobile.Core.Services.Common;
 using callerio.biOnyx.Mobile.Core.Localization;
 using callerio.biOnyx.Shared.Models.DTO.User;
@@ -61,7 +60,7 @@ namespace callerio.biOnyx.Mobile.FormsServices.TimeSchedule
                 {
                     // Keys that cannot be parsed as a serial are dropped, and only controllers are
                     // kept, so other devices' firmware does not count.
-                    var serial = global::Bionyx.Shared.Legacy.Models.Device.DeviceSerialnumber.Create(d.Key, true);
+                    var serial = global::callerio.biOnyx.Shared.Device.DeviceSerialnumber.Create(d.Key, true);
                     if(serial == null) return false;
                     return serial.IsController();
                 })

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Bionyx.Shared.Legacy.Models.Device;
+using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Device.DeviceCommunication.CommandsData;
 using callerio.biOnyx.Mobile.Core.IotDeviceStatus;
 using callerio.biOnyx.Mobile.Core.PlatformServices;

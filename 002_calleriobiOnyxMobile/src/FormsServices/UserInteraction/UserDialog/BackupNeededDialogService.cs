@@ -12,8 +12,6 @@ using System.Threading.Tasks;
 using System.Collections.Immutable;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
-using Bionyx.Shared.Legacy.Models;
-using Bionyx.Shared.Legacy.Models.Device;
 using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
 using callerio.biOnyx.Shared.Models.DTO.User;
 using callerio.biOnyx.Mobile.Core.AppState;

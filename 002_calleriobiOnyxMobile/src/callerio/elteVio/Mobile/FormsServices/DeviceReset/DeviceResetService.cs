@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Bionyx.Shared.Legacy.Models.Device;
 using callerio.biOnyx.Mobile.Core.AppState;
 using callerio.biOnyx.Mobile.Core.Device;
 using callerio.biOnyx.Mobile.Core.Localization;
