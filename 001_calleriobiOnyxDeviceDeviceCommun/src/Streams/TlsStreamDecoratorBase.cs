@@ -14,6 +14,7 @@ using Microsoft.Extensions.Logging;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Security;
 using Org.BouncyCastle.X509;
+using X509Certificate = System.Security.Cryptography.X509Certificates.X509Certificate;
 
 namespace callerio.biOnyx.Device.DeviceCommunication.Streams
 {
@@ -29,7 +30,7 @@ namespace callerio.biOnyx.Device.DeviceCommunication.Streams
         private Task m_receiveTask;
         private bool m_isConnected;
         protected bool isServer;
-        private static readonly SemaphoreSlim SyncSemaphore = new SemaphoreSlim(1, 1);
+        private readonly SemaphoreSlim SyncSemaphore = new SemaphoreSlim(1, 1);
         private bool runReceiverThread;
         private readonly IEnumerable<string> serialNumbers;
 
@@ -258,8 +259,6 @@ namespace callerio.biOnyx.Device.DeviceCommunication.Streams
                 // on error in tls connection, abort thread
                 try
                 {
-                    this.CheckTlsConnection();
-
                     if (this.m_isConnected)
                     {
                         okCycles = 0;

@@ -1,5 +1,3 @@
-using Bionyx.Shared.DC.Models.Identifiers;
-using Bionyx.Shared.Legacy.Models;
 using DryIoc;
 using callerio.biOnyx.Device.DeviceCommunication.Apis.UnlockBox;
 using callerio.biOnyx.Device.DeviceCommunication.Models.Messages.UnlockBox.KeyRecovery;
@@ -15,7 +13,6 @@ using callerio.biOnyx.Mobile.Core.Services.Lock;
 using callerio.biOnyx.Mobile.Core.Services.System;
 using callerio.biOnyx.Mobile.Core.Services.User;
 using callerio.biOnyx.Mobile.ResourceWrappers;
-using callerio.biOnyx.Mobile.Views.LoginRelated;
 using callerio.biOnyx.Mobile.Views.Restore;
 using callerio.biOnyx.Shared.Models.DTO.Registration;
 using callerio.biOnyx.Shared.Models.DTO.SystemKeyRecovery;

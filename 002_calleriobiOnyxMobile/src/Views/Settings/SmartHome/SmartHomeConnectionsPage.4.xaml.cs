@@ -9,12 +9,11 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace callerio.biOnyx.Mobile.Views.Settings.SmartHome {
-	
-	[XamlCompilation(XamlCompilationOptions.Compile)]
-	[ExcludeFromCodeCoverage]
 	[XamlFilePath("Views\\Settings\\SmartHome\\SmartHomeConnectionsPage.xaml")]
 	public partial class SmartHomeConnectionsPage : TitlebarPage {
 		private sealed partial class np {
+			internal object[] parentValues;
+
 			internal object LoadDataTemplate() {
 				var clickCard = new ClickCard();
 				var pageRoot = parentValues.OfType<SmartHomeConnectionsPage>().FirstOrDefault();
