@@ -110,7 +110,7 @@ namespace callerio.biOnyx.Device.DeviceCommunication.Clients
                 Params = new CommandsData.SetCertificate.Params
                 {
                     SessionId = args.SessionId,
-                    CertificateChain = args.CertificateChain,
+                    CertificateChain = args.Certificate,
                 },
             };
             await RunCommandAsync(command, DefaultTimeout, token).ConfigureAwait(false);
