@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Linq.Expressions;
+using System.Threading.Tasks;
 using System.Windows.Input;
 
 namespace callerio.biOnyx.Mobile.Common.Commands
@@ -22,5 +23,10 @@ namespace callerio.biOnyx.Mobile.Common.Commands
         ICommandAdapter ObservesProperty<T>(Expression<Func<T>> propertyExpression);
 
         void RaiseCanExecuteChanged();
+
+        /// <summary>
+        /// Runs the command and completes when its handler has finished.
+        /// </summary>
+        Task ExecuteAsync(object parameter);
     }
 }
