@@ -2,6 +2,9 @@ using DryIoc;
 using callerio.biOnyx.Mobile.Core.Authentication;
 using callerio.biOnyx.Mobile.Core.Environment;
 using callerio.biOnyx.Mobile.Core.PushNotification;
+using callerio.biOnyx.Mobile.FormsServices.Notification;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using FFImageLoading;
 using FFImageLoading.Cache;
 using Microsoft.AppCenter;
@@ -24,6 +27,20 @@ namespace callerio.biOnyx.Mobile
     public class AppShinyStartup : FrameworkStartup
     {
         public static NavigationConfiguration NavigationConfiguration { get; private set; }
+
+        /// <summary>
+        /// Fills the service collection before Prism and Forms start: the early services, logging, App Center and
+        /// the BLE, push and notification modules. The platform adds its native services itself.
+        /// </summary>
+        public override void Configure(ILoggingBuilder builder, IServiceCollection services)
+        {
+            AppStartupHelper.AppCenterConfiguration();
+            services.RegisterServicesNeededBeforePrismAndXamarinFormsInitialized();
+            AppRegistrations.RegisterLogging(builder, services.BuildServiceProvider());
+            services.UseBleClient();
+            services.UsePush<PushNotificationDelegate>();
+            services.UseNotifications<NotificationDelegate>();
+        }
 
         public override void ConfigureApp(Application app, IContainerRegistry containerRegistry)
         {

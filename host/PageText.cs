@@ -1,0 +1,324 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Windows.Input;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+namespace callerio.biOnyx.Host
+{
+    /// <summary>
+    /// Shows the current page as text, with numbered elements, and does what a renderer does when one of them is
+    /// tapped or typed into. Alerts and action sheets that the app opens are shown over the page until answered.
+    /// </summary>
+    public sealed class PageText
+    {
+        readonly List<Item> items = new List<Item>();
+        readonly Stack<Dialog> dialogs = new Stack<Dialog>();
+
+        public PageText()
+        {
+            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (_, a) => dialogs.Push(new Dialog(
+                a.Title + ": " + a.Message,
+                new[] { a.Accept, a.Cancel }.Where(b => b != null).ToArray(),
+                i => a.SetResult(a.Accept != null && i == 0))));
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (_, a) =>
+            {
+                var buttons = (a.Buttons ?? Enumerable.Empty<string>()).Concat(new[] { a.Destruction, a.Cancel }).Where(b => b != null).ToArray();
+                dialogs.Push(new Dialog(a.Title, buttons, i => a.SetResult(buttons[i])));
+            });
+            MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (_, a) => dialogs.Push(new Dialog(
+                a.Title + ": " + a.Message, new[] { a.Accept, a.Cancel }, i => a.SetResult(i == 0 ? a.InitialValue : null))));
+        }
+
+        sealed class Dialog
+        {
+            public Dialog(string text, string[] buttons, Action<int> answer)
+            {
+                Text = text;
+                Buttons = buttons;
+                Answer = answer;
+            }
+
+            public string Text { get; }
+            public string[] Buttons { get; }
+            public Action<int> Answer { get; }
+        }
+
+        sealed class Item
+        {
+            public string Text;
+            public Action Tap;
+            public Action<string> Type;
+        }
+
+        /// <summary>The page on top: the last modal page, else the main page, followed into navigation and tabs.</summary>
+        public static Page CurrentPage()
+        {
+            var page = Application.Current?.MainPage;
+            if (page == null)
+            {
+                return null;
+            }
+            page = page.Navigation.ModalStack.LastOrDefault() ?? page;
+            while (true)
+            {
+                switch (page)
+                {
+                    case NavigationPage navigation when navigation.CurrentPage != null:
+                        page = navigation.CurrentPage;
+                        continue;
+                    case MultiPage<Page> tabs when tabs.CurrentPage != null:
+                        page = tabs.CurrentPage;
+                        continue;
+                    case FlyoutPage flyout when flyout.Detail != null:
+                        page = flyout.Detail;
+                        continue;
+                }
+                return page;
+            }
+        }
+
+        static readonly System.Reflection.PropertyInfo IsPlatformEnabled =
+            typeof(VisualElement).GetProperty("IsPlatformEnabled", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+
+        Page shownPage;
+
+        /// <summary>
+        /// What a renderer does when a page comes on screen: the page and its parents become platform-enabled (so
+        /// pending alerts are sent) and the page gets its Appearing, the one before it its Disappearing.
+        /// </summary>
+        void Show(Page page)
+        {
+            for (Element element = page; element is Page parent; element = element.Parent)
+            {
+                IsPlatformEnabled.SetValue(parent, true);
+            }
+            if (page != shownPage)
+            {
+                shownPage?.SendDisappearing();
+                shownPage = page;
+                page?.SendAppearing();
+            }
+        }
+
+        public string Render()
+        {
+            items.Clear();
+            Show(CurrentPage());
+            var text = new StringBuilder();
+            if (dialogs.Count > 0)
+            {
+                var dialog = dialogs.Peek();
+                text.AppendLine("[dialog] " + dialog.Text);
+                for (int i = 0; i < dialog.Buttons.Length; i++)
+                {
+                    int index = i;
+                    Add(text, "button", dialog.Buttons[i], () => { dialogs.Pop(); dialog.Answer(index); }, null);
+                }
+                return text.ToString();
+            }
+            var page = CurrentPage();
+            if (page == null)
+            {
+                return "(no page)";
+            }
+            text.AppendLine("== " + page.GetType().Name + (string.IsNullOrEmpty(page.Title) ? string.Empty : ": " + page.Title));
+            if (page.Parent is TabbedPage tabbed)
+            {
+                foreach (var tab in tabbed.Children)
+                {
+                    var target = tab;
+                    Add(text, "tab", tab.Title + (tab == tabbed.CurrentPage ? " (shown)" : string.Empty), () => tabbed.CurrentPage = target, null);
+                }
+            }
+            foreach (var toolbarItem in page.ToolbarItems)
+            {
+                var target = toolbarItem;
+                Add(text, "toolbar", toolbarItem.Text, () => ((IMenuItemController)target).Activate(), null);
+            }
+            if (page is ContentPage content)
+            {
+                Walk(content.Content, text);
+            }
+            return text.ToString();
+        }
+
+        void Add(StringBuilder text, string kind, string caption, Action tap, Action<string> type)
+        {
+            items.Add(new Item { Text = caption, Tap = tap, Type = type });
+            text.AppendLine($"{items.Count,3}. [{kind}] {caption}");
+        }
+
+        void Walk(Element element, StringBuilder text)
+        {
+            if (element == null || (element is VisualElement visual && !visual.IsVisible))
+            {
+                return;
+            }
+            int before = items.Count;
+            switch (element)
+            {
+                case Label label:
+                    var labelText = label.FormattedText?.ToString() ?? label.Text;
+                    if (!string.IsNullOrWhiteSpace(labelText))
+                    {
+                        Add(text, "label", labelText, TapAction(label), null);
+                    }
+                    return;
+                case Button button:
+                    Add(text, "button", button.Text, () => ((IButtonController)button).SendClicked(), null);
+                    return;
+                case Entry entry:
+                    Add(text, "entry", $"{entry.Placeholder}: {entry.Text}", TapAction(entry), s => { entry.Text = s; ((IEntryController)entry).SendCompleted(); });
+                    return;
+                case Editor editor:
+                    Add(text, "editor", $"{editor.Placeholder}: {editor.Text}", null, s => editor.Text = s);
+                    return;
+                case SearchBar search:
+                    Add(text, "search", $"{search.Placeholder}: {search.Text}", null, s => { search.Text = s; search.OnSearchButtonPressed(); });
+                    return;
+                case Switch toggle:
+                    Add(text, "switch", toggle.IsToggled ? "on" : "off", () => toggle.IsToggled = !toggle.IsToggled, null);
+                    return;
+                case CheckBox check:
+                    Add(text, "checkbox", check.IsChecked ? "checked" : "unchecked", () => check.IsChecked = !check.IsChecked, null);
+                    return;
+                case Picker picker:
+                    Add(text, "picker", $"{picker.Title}: {picker.SelectedItem} (type the number of one of: {string.Join(", ", picker.Items.Select((s, i) => $"{i + 1} {s}"))})", null,
+                        s => picker.SelectedIndex = int.Parse(s) - 1);
+                    return;
+                case ListView list:
+                    var cells = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+                    int index = 0;
+                    foreach (var data in list.ItemsSource ?? Array.Empty<object>())
+                    {
+                        int row = index++;
+                        var cell = cells[row];
+                        if (cell is ViewCell viewCell)
+                        {
+                            int first = items.Count;
+                            Walk(viewCell.View, text);
+                            if (items.Count == first)
+                            {
+                                Add(text, "item", data?.ToString(), () => list.NotifyRowTapped(row, cell), null);
+                            }
+                            else
+                            {
+                                items[first].Tap ??= () => list.NotifyRowTapped(row, cell);
+                            }
+                        }
+                        else
+                        {
+                            Add(text, "item", (cell as TextCell)?.Text ?? data?.ToString(), () => list.NotifyRowTapped(row, cell), null);
+                        }
+                    }
+                    return;
+                case ItemsView itemsView:
+                    foreach (var data in itemsView.ItemsSource ?? Array.Empty<object>())
+                    {
+                        var template = itemsView.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(data, itemsView) : itemsView.ItemTemplate;
+                        var view = template?.CreateContent() as View;
+                        int first = items.Count;
+                        if (view != null)
+                        {
+                            view.BindingContext = data;
+                            view.Parent = itemsView;
+                            Walk(view, text);
+                        }
+                        if (items.Count == first)
+                        {
+                            Add(text, "item", data?.ToString(), null, null);
+                        }
+                        if (itemsView is SelectableItemsView selectable)
+                        {
+                            var item = data;
+                            items[first].Tap ??= () => selectable.SelectedItem = item;
+                        }
+                    }
+                    return;
+            }
+            foreach (var child in Children(element))
+            {
+                Walk(child, text);
+            }
+            // A tap on a layout with a gesture goes to its first element that has no tap of its own.
+            var gesture = TapAction(element as View);
+            if (gesture != null && items.Count > before)
+            {
+                items[before].Tap ??= gesture;
+            }
+            else if (gesture != null)
+            {
+                Add(text, "tap", element.GetType().Name, gesture, null);
+            }
+        }
+
+        static IEnumerable<Element> Children(Element element) => element switch
+        {
+            ScrollView scroll => new Element[] { scroll.Content },
+            ContentView contentView => new Element[] { contentView.Content },
+            Layout<View> layout => layout.Children,
+            Layout layout => ((IElementController)layout).LogicalChildren,
+            _ => ((IElementController)element).LogicalChildren,
+        };
+
+        static Action TapAction(View view)
+        {
+            var tap = view?.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
+            return tap == null ? null : () => tap.SendTapped(view);
+        }
+
+        /// <summary>Runs one command; returns a message for the user when it can't.</summary>
+        public string Execute(string line)
+        {
+            var parts = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0)
+            {
+                return null;
+            }
+            switch (parts[0])
+            {
+                case "back":
+                    if (dialogs.Count > 0)
+                    {
+                        var dialog = dialogs.Pop();
+                        dialog.Answer(dialog.Buttons.Length - 1);
+                        return null;
+                    }
+                    var root = Application.Current?.MainPage;
+                    var modal = root?.Navigation.ModalStack.LastOrDefault();
+                    if (modal != null)
+                    {
+                        if (!modal.SendBackButtonPressed())
+                        {
+                            root.Navigation.PopModalAsync();
+                        }
+                    }
+                    else
+                    {
+                        root?.SendBackButtonPressed();
+                    }
+                    return null;
+                case "tap" when parts.Length > 1 && int.TryParse(parts[1], out int n) && n >= 1 && n <= items.Count:
+                    if (items[n - 1].Tap == null)
+                    {
+                        return "nothing to tap there";
+                    }
+                    items[n - 1].Tap();
+                    return null;
+                case "type" when parts.Length > 2 && int.TryParse(parts[1], out int m) && m >= 1 && m <= items.Count:
+                    if (items[m - 1].Type == null)
+                    {
+                        return "nothing to type into there";
+                    }
+                    items[m - 1].Type(parts[2]);
+                    return null;
+                default:
+                    return "commands: tap N | type N text | back | quit";
+            }
+        }
+    }
+}
