@@ -2,7 +2,6 @@
 // constructors, keeps singletons, and resolves what Prism's DryIoc rules resolve without a
 // registration (concrete types, IEnumerable<T>, Func<T>, Lazy<T>).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -47,15 +46,6 @@ namespace DryIoc
         public void RegisterDelegate(Type serviceType, Func<IResolver, object> factory, IReuse reuse = null, object serviceKey = null)
         {
             Add(serviceType, serviceKey, new Registration(null, factory ?? throw new ArgumentNullException(nameof(factory)), reuse ?? Reuse.Transient));
-        }
-
-        /// <inheritdoc />
-        public bool IsRegistered(Type serviceType, object serviceKey = null)
-        {
-            lock (sync)
-            {
-                return registrations.ContainsKey((serviceType, serviceKey));
-            }
         }
 
         /// <inheritdoc />
