@@ -50,6 +50,9 @@ namespace CloudApi
             SystemRoutes.Map(api);
             MobileClientRoutes.Map(api);
             LocationRoutes.Map(api);
+            DeviceRoutes.Map(api);
+            FunctionRoutes.Map(api);
+            AccessPointRoutes.Map(api);
             InvitationRoutes.Map(api);
             ProfileImageRoutes.Map(app);
             return app;

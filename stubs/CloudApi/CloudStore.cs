@@ -44,8 +44,14 @@ namespace CloudApi
         public Version MinVersionIos { get; set; } = new Version(1, 0);
 
         private int lastLocationId;
+        private int lastFunctionId;
+        private int lastAccessPointId;
 
         public int NextLocationId() => ++lastLocationId;
+
+        public int NextFunctionId() => ++lastFunctionId;
+
+        public int NextAccessPointId() => ++lastAccessPointId;
 
         public UserAccount UserByObjectId(Guid objectId) => Users.Values.FirstOrDefault(u => u.ObjectId == objectId);
 
@@ -141,11 +147,15 @@ namespace CloudApi
         public Dictionary<int, GroupOverviewDTO> Groups { get; } = new Dictionary<int, GroupOverviewDTO>();
 
         /// <summary>
-        /// Device ids of the devices onboarded into this system.
+        /// The devices onboarded into this system, by device id (serial number).
         /// </summary>
-        public HashSet<string> DeviceIds { get; } = new HashSet<string>();
+        public Dictionary<string, DeviceRecord> Devices { get; } = new Dictionary<string, DeviceRecord>(StringComparer.OrdinalIgnoreCase);
 
-        public bool IsOnboarded => DeviceIds.Count > 0;
+        public Dictionary<int, FunctionRecord> Functions { get; } = new Dictionary<int, FunctionRecord>();
+
+        public Dictionary<int, AccessPointRecord> AccessPoints { get; } = new Dictionary<int, AccessPointRecord>();
+
+        public bool IsOnboarded => Devices.Count > 0;
     }
 
     public class Membership
@@ -174,5 +184,78 @@ namespace CloudApi
         public CreateNonceForMobileClientDTO LastNonce { get; set; }
 
         public IntegrityResultDTO IntegrityState { get; set; }
+    }
+}
+
+namespace CloudApi
+{
+    using callerio.biOnyx.Shared.Device;
+    using callerio.biOnyx.Shared.Models.Device;
+    using callerio.biOnyx.Shared.Models.DTO.AccessPoint;
+    using callerio.biOnyx.Shared.Models.DTO.Device;
+    using callerio.biOnyx.Shared.Models.DTO.Function;
+    using callerio.biOnyx.Shared.Models.DTO.Relay;
+
+    /// <summary>
+    /// A device of a system; the parts of a combination device name their primary device.
+    /// </summary>
+    public class DeviceRecord
+    {
+        public string Id { get; set; }
+
+        public string Name { get; set; }
+
+        public DeviceTypeEnum DeviceType { get; set; }
+
+        public DeviceVariant DeviceVariant { get; set; }
+
+        public int FirmwareAppApiVersion { get; set; }
+
+        public int NumOfRelays { get; set; }
+
+        public int LocationId { get; set; }
+
+        public string PrimaryDeviceId { get; set; }
+
+        public int? AccessPointId { get; set; }
+
+        public bool IsAlexaEnabled { get; set; }
+
+        public string Timezone { get; set; }
+
+        public DeviceReplacementInfoDTO ReplacementInfo { get; set; }
+    }
+
+    /// <summary>
+    /// A function: a relay operation of a device, reachable from access points.
+    /// </summary>
+    public class FunctionRecord
+    {
+        public int Id { get; set; }
+
+        public string Name { get; set; }
+
+        public FunctionTypeEnum Type { get; set; }
+
+        public string DeviceId { get; set; }
+
+        public int RelayId { get; set; }
+
+        public RelayOperationEnum Operation { get; set; }
+
+        public int Duration { get; set; }
+
+        public HashSet<int> AccessPointIds { get; } = new HashSet<int>();
+    }
+
+    public class AccessPointRecord
+    {
+        public int Id { get; set; }
+
+        public string Name { get; set; }
+
+        public AccessPointTypeEnum Type { get; set; }
+
+        public int LocationId { get; set; }
     }
 }

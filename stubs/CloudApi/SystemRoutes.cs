@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Shared.Models.DTO.Log;
 using callerio.biOnyx.Shared.Models.DTO.NotificationAPI;
 using callerio.biOnyx.Shared.Models.DTO.System;
@@ -23,7 +24,16 @@ namespace CloudApi
                 Read(context, store, systemId, s => s.IsOnboarded));
 
             system.MapGet("hasDevices", (HttpContext context, CloudStore store, Guid systemId) =>
-                Read(context, store, systemId, s => s.DeviceIds.Count > 0));
+            {
+                // Optional filters, sent empty when unset: "accessPointId" and "deviceType" (by name).
+                int? accessPointId = int.TryParse(context.Request.Query["accessPointId"], out int a) ? a : null;
+                DeviceTypeEnum? deviceType = Enum.TryParse(context.Request.Query["deviceType"], out DeviceTypeEnum t) ? t : null;
+                return Read(context, store, systemId, s => s.Devices.Values.Any(d =>
+                    (accessPointId == null || d.AccessPointId == accessPointId) && (deviceType == null || d.DeviceType == deviceType)));
+            });
+
+            system.MapGet("hasFunctions", (HttpContext context, CloudStore store, Guid systemId) =>
+                Read(context, store, systemId, s => s.Functions.Count > 0));
 
             system.MapPost("minFirmware", async (HttpContext context, CloudStore store, Guid systemId) =>
             {

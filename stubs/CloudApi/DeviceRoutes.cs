@@ -1,0 +1,349 @@
+// Stands in for the cloud API's device routes ("System/{systemId}/Device/…"), as
+// DeviceServiceClientBionyxMode calls them. No device reaches this server over the internet (the
+// device stand-in speaks Bluetooth only), so every device is reported offline and the routes that
+// would relay a command to a device are not answered.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using callerio.biOnyx.Shared.Device;
+using callerio.biOnyx.Shared.Models.DTO.Device;
+using callerio.biOnyx.Shared.Models.DTO.Function;
+using callerio.biOnyx.Shared.Models.DTO.Relay;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Routing;
+
+namespace CloudApi
+{
+    public static class DeviceRoutes
+    {
+        /// <summary>
+        /// The relay duration of a device's default function (the app's default, in ms).
+        /// </summary>
+        private const int DefaultRelayDuration = 3000;
+
+        public static void Map(RouteGroupBuilder api)
+        {
+            RouteGroupBuilder devices = api.MapGroup("System/{systemId:guid}/Device");
+
+            devices.MapGet("overview", (HttpContext context, CloudStore store, Guid systemId) =>
+                Read(context, store, systemId, s => s.Devices.Values.Where(d => d.PrimaryDeviceId == null).OrderBy(d => d.Name).Select(d => Overview(s, d)).ToList()));
+
+            devices.MapGet("unadministrable", (HttpContext context, CloudStore store, Guid systemId) =>
+                Read(context, store, systemId, s => s.Devices.Values
+                    .Where(d => s.MinimumFirmwareVersion.HasValue && d.FirmwareAppApiVersion < s.MinimumFirmwareVersion.Value)
+                    .Select(d => d.Id)
+                    .ToList()));
+
+            devices.MapGet("unassigned-identification", (HttpContext context, CloudStore store, Guid systemId) =>
+                Read(context, store, systemId, s => s.Devices.Values
+                    .Where(d => d.DeviceType.IsFingerprint() && d.AccessPointId == null)
+                    .Select(d => new DeviceOverviewShortDTO { DeviceId = d.Id, Name = d.Name, DeviceType = d.DeviceType })
+                    .ToList()));
+
+            devices.MapPost("createCombinationDeviceSecure", async (HttpContext context, CloudStore store, Guid systemId) =>
+            {
+                var create = await Json.ReadAsync<CreateCombinationDeviceDTO>(context.Request).ConfigureAwait(false);
+                lock (store.Gate)
+                {
+                    IResult error = Access.Administrator(context, store, systemId, out _, out CloudSystem system);
+                    return error ?? Json.Reply(Create(store, system, create));
+                }
+            });
+
+            devices.MapPost("", async (HttpContext context, CloudStore store, Guid systemId) =>
+            {
+                var create = await Json.ReadAsync<CreateCombinationDeviceDTO>(context.Request).ConfigureAwait(false);
+                lock (store.Gate)
+                {
+                    IResult error = Access.Administrator(context, store, systemId, out _, out CloudSystem system);
+                    return error ?? Json.Reply(Create(store, system, create) == CreateDeviceResult.Success);
+                }
+            });
+
+            devices.MapPost("{deviceId}", async (HttpContext context, CloudStore store, Guid systemId, string deviceId) =>
+            {
+                var create = await Json.ReadAsync<CreateDeviceDTO>(context.Request).ConfigureAwait(false);
+                lock (store.Gate)
+                {
+                    IResult error = Access.Administrator(context, store, systemId, out _, out CloudSystem system);
+                    if (error != null)
+                    {
+                        return error;
+                    }
+
+                    if (create == null || InOtherSystem(store, systemId, deviceId))
+                    {
+                        return Results.BadRequest();
+                    }
+
+                    if (!system.Devices.TryGetValue(deviceId, out DeviceRecord device))
+                    {
+                        device = system.Devices[deviceId] = new DeviceRecord { Id = deviceId, DeviceType = create.DeviceType, DeviceVariant = create.DeviceVariant, FirmwareAppApiVersion = create.FirmwareAppApiVersion, NumOfRelays = create.NumOfRelays };
+                    }
+
+                    device.Name = create.Name ?? device.Name;
+                    device.LocationId = create.LocationId;
+                    return Results.Ok();
+                }
+            });
+
+            devices.MapGet("{deviceId}", (HttpContext context, CloudStore store, Guid systemId, string deviceId) =>
+                ReadDevice(context, store, systemId, deviceId, (s, d) => new DeviceDetailsDTO
+                {
+                    Id = d.Id,
+                    Name = d.Name,
+                    SerialNumber = d.Id,
+                    DeviceType = d.DeviceType,
+                    DeviceVariant = d.DeviceVariant,
+                    OnlineStatus = new DeviceOnlineStatusDTO { Status = DeviceOnlineStatus.Offline },
+                    FirmwareAppApiVersion = d.FirmwareAppApiVersion,
+                    IsAlexaEnabled = d.IsAlexaEnabled,
+                    Timezone = d.Timezone,
+                    ReplacementInfo = d.ReplacementInfo,
+                    ConnectedDevicesIds = Combination(s, d).Where(c => c.Id != d.Id).Select(c => c.Id).ToList(),
+                }));
+
+            devices.MapGet("{deviceId}/relays", (HttpContext context, CloudStore store, Guid systemId, string deviceId) =>
+                ReadDevice(context, store, systemId, deviceId, (s, d) => Enumerable.Range(1, d.NumOfRelays)
+                    .Select(n => new RelayOverviewDTO { Id = n, ActorDeviceId = d.Id, Number = n })
+                    .ToList()));
+
+            devices.MapPatch("{deviceId}", async (HttpContext context, CloudStore store, Guid systemId, string deviceId) =>
+            {
+                var update = await Json.ReadAsync<UpdateDeviceDTO>(context.Request).ConfigureAwait(false);
+                lock (store.Gate)
+                {
+                    IResult error = Access.Administrator(context, store, systemId, out _, out CloudSystem system);
+                    if (error != null)
+                    {
+                        return error;
+                    }
+
+                    return Json.Reply(Update(system, deviceId, update));
+                }
+            });
+
+            api.MapPatch("System/{systemId:guid}/Devices", async (HttpContext context, CloudStore store, Guid systemId) =>
+            {
+                var updates = await Json.ReadAsync<List<UpdateDeviceDTO>>(context.Request).ConfigureAwait(false);
+                lock (store.Gate)
+                {
+                    IResult error = Access.Administrator(context, store, systemId, out _, out CloudSystem system);
+                    if (error != null)
+                    {
+                        return error;
+                    }
+
+                    var failed = (updates ?? new List<UpdateDeviceDTO>()).Select(u => Update(system, u.Id, u)).Where(r => !r.Success).ToList();
+                    return failed.Count == 0 ? Results.Ok() : Results.BadRequest();
+                }
+            });
+
+            devices.MapPost("{deviceId}/replacementInfo", async (HttpContext context, CloudStore store, Guid systemId, string deviceId) =>
+            {
+                var info = await Json.ReadAsync<UpdateReplacementInfoDTO>(context.Request).ConfigureAwait(false);
+                lock (store.Gate)
+                {
+                    IResult error = Access.Administrator(context, store, systemId, out _, out CloudSystem system);
+                    if (error != null)
+                    {
+                        return error;
+                    }
+
+                    if (info == null || !system.Devices.TryGetValue(deviceId, out DeviceRecord device))
+                    {
+                        return Results.NotFound();
+                    }
+
+                    device.ReplacementInfo = info;
+                    return Results.Ok();
+                }
+            });
+
+            devices.MapDelete("{deviceId}/single", (HttpContext context, CloudStore store, Guid systemId, string deviceId) =>
+                Delete(context, store, systemId, deviceId, wholeCombination: false));
+
+            devices.MapDelete("{deviceId}/backendOnly", (HttpContext context, CloudStore store, Guid systemId, string deviceId) =>
+                Delete(context, store, systemId, deviceId, wholeCombination: true));
+
+            devices.MapDelete("{deviceId}/force", (HttpContext context, CloudStore store, Guid systemId, string deviceId) =>
+                Delete(context, store, systemId, deviceId, wholeCombination: true));
+        }
+
+        /// <summary>
+        /// A device id belongs to one system at a time.
+        /// </summary>
+        private static bool InOtherSystem(CloudStore store, Guid systemId, string deviceId)
+        {
+            return store.Systems.Values.Any(s => s.SystemId != systemId && s.Devices.ContainsKey(deviceId));
+        }
+
+        private static CreateDeviceResult Create(CloudStore store, CloudSystem system, CreateCombinationDeviceDTO create)
+        {
+            if (create?.CreateDeviceDTOs == null || create.CreateDeviceDTOs.Count == 0 || create.CreateDeviceDTOs.Any(d => string.IsNullOrEmpty(d.SerialNumber)))
+            {
+                return CreateDeviceResult.Error;
+            }
+
+            // The device proves it is in onboarding with this challenge; the stand-in has no
+            // device registry to check it against, so it only has to be there.
+            if (string.IsNullOrEmpty(create.OwningChallenge))
+            {
+                return CreateDeviceResult.InvalidCallange;
+            }
+
+            if (create.CreateDeviceDTOs.Any(d => InOtherSystem(store, system.SystemId, d.SerialNumber)))
+            {
+                return CreateDeviceResult.DeviceInUseOrBeingDeleted;
+            }
+
+            string primary = string.IsNullOrEmpty(create.PrimaryDeviceId) ? create.CreateDeviceDTOs[0].SerialNumber : create.PrimaryDeviceId;
+            foreach (CreateDeviceDTO part in create.CreateDeviceDTOs)
+            {
+                system.Devices[part.SerialNumber] = new DeviceRecord
+                {
+                    Id = part.SerialNumber,
+                    Name = part.Name,
+                    DeviceType = part.DeviceType,
+                    DeviceVariant = part.DeviceVariant,
+                    FirmwareAppApiVersion = part.FirmwareAppApiVersion,
+                    NumOfRelays = part.NumOfRelays,
+                    LocationId = part.LocationId,
+                    PrimaryDeviceId = string.Equals(part.SerialNumber, primary, StringComparison.OrdinalIgnoreCase) ? null : primary,
+                };
+            }
+
+            CreateDeviceDTO actor = create.CreateDeviceDTOs.FirstOrDefault(d => d.NumOfRelays > 0);
+            if (!string.IsNullOrEmpty(create.DefaultFunctionName) && actor != null && !system.Functions.Values.Any(f => string.Equals(f.DeviceId, actor.SerialNumber, StringComparison.OrdinalIgnoreCase)))
+            {
+                int id = store.NextFunctionId();
+                system.Functions[id] = new FunctionRecord
+                {
+                    Id = id,
+                    Name = create.DefaultFunctionName,
+                    Type = FunctionTypeEnum.Door,
+                    DeviceId = actor.SerialNumber,
+                    RelayId = 1,
+                    Operation = RelayOperationEnum.ImpulseOpenLatch,
+                    Duration = DefaultRelayDuration,
+                };
+            }
+
+            return CreateDeviceResult.Success;
+        }
+
+        private static UpdateDeviceResultDTO Update(CloudSystem system, string deviceId, UpdateDeviceDTO update)
+        {
+            if (update == null || !system.Devices.TryGetValue(deviceId ?? string.Empty, out DeviceRecord device))
+            {
+                return new UpdateDeviceResultDTO { Success = false, Message = "Device not found" };
+            }
+
+            if (string.IsNullOrWhiteSpace(update.Name))
+            {
+                return new UpdateDeviceResultDTO { Success = false, Message = "A device needs a name" };
+            }
+
+            device.Name = update.Name;
+            device.IsAlexaEnabled = update.IsAlexaEnabled;
+            device.Timezone = update.Timezone ?? device.Timezone;
+            return new UpdateDeviceResultDTO { Success = true };
+        }
+
+        private static IResult Delete(HttpContext context, CloudStore store, Guid systemId, string deviceId, bool wholeCombination)
+        {
+            lock (store.Gate)
+            {
+                IResult error = Access.Administrator(context, store, systemId, out _, out CloudSystem system);
+                if (error != null)
+                {
+                    return error;
+                }
+
+                if (!system.Devices.TryGetValue(deviceId, out DeviceRecord device))
+                {
+                    return Results.NotFound();
+                }
+
+                var removed = wholeCombination ? Combination(system, device).ToList() : new List<DeviceRecord> { device };
+                foreach (DeviceRecord part in removed)
+                {
+                    system.Devices.Remove(part.Id);
+                    foreach (int functionId in system.Functions.Values.Where(f => string.Equals(f.DeviceId, part.Id, StringComparison.OrdinalIgnoreCase)).Select(f => f.Id).ToList())
+                    {
+                        system.Functions.Remove(functionId);
+                    }
+                }
+
+                // What was a secondary part of the removed primary stands alone now.
+                foreach (DeviceRecord rest in system.Devices.Values.Where(d => removed.Any(r => string.Equals(r.Id, d.PrimaryDeviceId, StringComparison.OrdinalIgnoreCase))))
+                {
+                    rest.PrimaryDeviceId = null;
+                }
+
+                return Json.Reply(DeleteDeviceResult.Success);
+            }
+        }
+
+        /// <summary>
+        /// The device with the other parts of its combination, primary first.
+        /// </summary>
+        public static IEnumerable<DeviceRecord> Combination(CloudSystem system, DeviceRecord device)
+        {
+            string primary = device.PrimaryDeviceId ?? device.Id;
+            return system.Devices.Values
+                .Where(d => string.Equals(d.Id, primary, StringComparison.OrdinalIgnoreCase) || string.Equals(d.PrimaryDeviceId, primary, StringComparison.OrdinalIgnoreCase))
+                .OrderBy(d => d.PrimaryDeviceId == null ? 0 : 1);
+        }
+
+        public static DeviceOverviewDTO Overview(CloudSystem system, DeviceRecord device)
+        {
+            var parts = Combination(system, device).ToList();
+            DeviceRecord secondary = device.PrimaryDeviceId == null ? parts.FirstOrDefault(p => p.PrimaryDeviceId != null) : null;
+            return new DeviceOverviewDTO
+            {
+                Id = device.Id,
+                Name = device.Name,
+                SerialNumber = device.Id,
+                DeviceType = device.DeviceType,
+                DeviceVariant = device.DeviceVariant,
+                OnlineStatus = DeviceOnlineStatus.Offline,
+                SystemStatus = DeviceOverviewSystemStatusEnum.Offline,
+                DeviceConfigurationState = system.Functions.Values.Any(f => parts.Any(p => string.Equals(p.Id, f.DeviceId, StringComparison.OrdinalIgnoreCase)))
+                    ? DeviceConfigurationStateEnum.FullConfigured
+                    : DeviceConfigurationStateEnum.Unconfigured,
+                FirmwareAppApiVersion = device.FirmwareAppApiVersion,
+                IsCombinationDevice = parts.Count > 1,
+                IsAccessPointAssigned = parts.Any(p => p.AccessPointId.HasValue),
+                SecondaryDevice = secondary == null ? null : Overview(system, secondary),
+                ConnectedDevicesIds = parts.Where(p => p.Id != device.Id).Select(p => p.Id).ToList(),
+                LocationId = device.LocationId,
+                LocationName = system.Location?.Id == device.LocationId ? system.Location.Name : null,
+            };
+        }
+
+        private static IResult Read<T>(HttpContext context, CloudStore store, Guid systemId, Func<CloudSystem, T> read)
+        {
+            lock (store.Gate)
+            {
+                IResult error = Access.Member(context, store, systemId, out _, out CloudSystem system);
+                return error ?? Json.Reply(read(system));
+            }
+        }
+
+        private static IResult ReadDevice<T>(HttpContext context, CloudStore store, Guid systemId, string deviceId, Func<CloudSystem, DeviceRecord, T> read)
+        {
+            lock (store.Gate)
+            {
+                IResult error = Access.Member(context, store, systemId, out _, out CloudSystem system);
+                if (error != null)
+                {
+                    return error;
+                }
+
+                return system.Devices.TryGetValue(deviceId, out DeviceRecord device) ? Json.Reply(read(system, device)) : Results.NotFound();
+            }
+        }
+    }
+}
