@@ -26,13 +26,13 @@ namespace callerio.biOnyx.Device.DeviceCommunication.Clients
     {
         Task<BaseDmiCallResponse> ExecuteActionAsync(int actionId, CancellationToken token = default);
 
-        Task<BaseDmiCallResponse> ExecuteActionAsync(int actionId, string authToken = null, CancellationToken token = default);
+        Task<BaseDmiCallResponse> ExecuteActionAsync(int actionId, string authToken, CancellationToken token = default);
 
         Task<ExecApiCallCommandResultDto> ExecuteFunctionWebhookAsync(FunctionWebhookDefinitionDTO functionWebhookDefinitionDto, CancellationToken token = default);
 
         Task<FactoryResetResponse> FactoryResetAsync(string deviceId, CancellationToken token = default);
 
-        Task<FactoryResetResponse> FactoryResetAsync(string deviceId, string authToken = null, CancellationToken token = default);
+        Task<FactoryResetResponse> FactoryResetAsync(string deviceId, string authToken, CancellationToken token = default);
 
         Task<bool> NotifyCsrForbiddenAsync(NotifyCsrForbiddenParams args, CancellationToken token = default);
 
@@ -40,7 +40,7 @@ namespace callerio.biOnyx.Device.DeviceCommunication.Clients
 
         Task<EnrollmentResponse> StartEnrollmentAsync(Guid accessPropertyId, int? sessionId, int? fingerId, CancellationToken token = default);
 
-        Task<EnrollmentResponse> StartEnrollmentAsync(Guid accessPropertyId, int? sessionId, int? fingerId, string authToken = null, CancellationToken token = default);
+        Task<EnrollmentResponse> StartEnrollmentAsync(Guid accessPropertyId, int? sessionId, int? fingerId, string authToken, CancellationToken token = default);
 
         Task<RemoveTemporaryAccessResponse> RemoveTemporaryAccessAsync(uint accessId, CancellationToken token = default);
 

@@ -39,7 +39,9 @@ namespace callerio.biOnyx.Device.DeviceCommunication.Clients
     /// The device's JSON-RPC commands. Each call sends one request on <see cref="LogicConnection"/>
     /// and waits for the reply with the same id; a reply with an error throws
     /// <see cref="JsonRPCException"/>, a reply that does not come in time cancels the call. An
-    /// authToken, where given, goes with the request as "auth".
+    /// authToken, where given, goes with the request as "auth". Where a command has an overload with
+    /// the token alone, the overload with authToken takes it without default, so a call with no
+    /// arguments binds to the token-only one.
     /// </summary>
     public partial interface IJsonRpcChannelClient : IDisposable
     {
@@ -54,7 +56,7 @@ namespace callerio.biOnyx.Device.DeviceCommunication.Clients
 
         Task<bool> FinishOnboardingAsync(CancellationToken token = default);
 
-        Task<bool> FinishOnboardingAsync(string authToken = null, CancellationToken token = default);
+        Task<bool> FinishOnboardingAsync(string authToken, CancellationToken token = default);
 
         Task<bool> FinishLocalModeOnboardingAsync(string authToken = null, CancellationToken token = default);
 
@@ -68,7 +70,7 @@ namespace callerio.biOnyx.Device.DeviceCommunication.Clients
 
         Task<int> GetNumRelaisAsync(CancellationToken token = default);
 
-        Task<int> GetNumRelaisAsync(string authToken = null, CancellationToken token = default);
+        Task<int> GetNumRelaisAsync(string authToken, CancellationToken token = default);
 
         Task<GetOwningChallengeResult> GetOwningChallengeAsync(CancellationToken token = default);
 
@@ -97,7 +99,7 @@ namespace callerio.biOnyx.Device.DeviceCommunication.Clients
 
         Task<bool> SetOnboardingModeAsync(SetOnboardingModeArgs args, CancellationToken token = default);
 
-        Task<bool> SetOnboardingModeAsync(SetOnboardingModeArgs args, string authToken = null, CancellationToken token = default);
+        Task<bool> SetOnboardingModeAsync(SetOnboardingModeArgs args, string authToken, CancellationToken token = default);
 
         Task<bool> SetProductionConfigAsync(SetProductionConfigArgs args, CancellationToken token = default);
 
