@@ -6,6 +6,8 @@ namespace callerio.biOnyx.Shared.Models.Device
         /// Default is -1, so a zero value matches no member.
         /// </summary>
         Default = -1,
-        Standby = 10
+        Standby = 10,
+        NotSignaling = 0,
+        StandbyBrightness = 11,
     }
 }

@@ -15,12 +15,12 @@ namespace callerio.biOnyx.Shared.Models.DTO.AccessPropertyAssignments
         public AccessPropertyAssignmentDto(Guid accessPropertyId, int accessPointId, int functionId)
         {
             AccessPropertyId = accessPropertyId;
-            AccessPointId = accessPointId;
+            AccessPoint = accessPointId;
             FunctionId = functionId;
         }
 
         public Guid AccessPropertyId { get; set; }
-        public int AccessPointId { get; set; }
+        public int AccessPoint { get; set; }
         public int FunctionId { get; set; }
     }
 

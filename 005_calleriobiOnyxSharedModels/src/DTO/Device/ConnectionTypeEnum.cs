@@ -17,5 +17,6 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
         Online = 32,
         WLAN = 33,
         WifiSetup = 34,
+        Bluetooth = 100,
     }
 }

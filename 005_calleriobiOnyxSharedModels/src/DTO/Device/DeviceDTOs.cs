@@ -19,8 +19,10 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
         public DeviceTypeEnum DeviceType { get; set; }
         public DeviceVariant DeviceVariant { get; set; }
         public DeviceOnlineStatus OnlineStatus { get; set; }
-        public DeviceOverviewSystemStatusEnum SystemStatus { get; set; }
+        public DeviceSystemStatus SystemStatus { get; set; }
         public DeviceConfigurationStateEnum DeviceConfigurationState { get; set; }
+        public AlexaActionRequiredTypeEnum AlexaActionRequiredType { get; set; }
+        public bool IsTimezoneSentToDevice { get; set; }
         public int FirmwareAppApiVersion { get; set; }
         public bool IsCombinationDevice { get; set; }
         public bool IsAccessPointAssigned { get; set; }
@@ -64,7 +66,7 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
         public DeviceTypeEnum DeviceType { get; set; }
         public int FunctionCount { get; set; }
         public DeviceOnlineStatus OnlineStatus { get; set; }
-        public DeviceOverviewSystemStatusEnum SystemStatus { get; set; }
+        public DeviceSystemStatus SystemStatus { get; set; }
     }
 
     public class DeviceAccessPointOverviewDTOValidator : AbstractValidator<DeviceAccessPointOverviewDTO>
@@ -92,6 +94,12 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
         public string WLanNetMask { get; set; }
         public string WLanGateWay { get; set; }
         public string WLanMac { get; set; }
+        public DeviceConnectionStatus WLanConnectionStatus { get; set; }
+        public string EthIpAddress { get; set; }
+        public string EthNetMask { get; set; }
+        public string EthGateWay { get; set; }
+        public string EthMac { get; set; }
+        public DeviceConnectionStatus EthConnectionStatus { get; set; }
         public string BluetoothMac { get; set; }
         public string AnonymDeviceId { get; set; }
         public IList<DeviceOverviewShortDTO> ConnectedDevices { get; set; } = new List<DeviceOverviewShortDTO>();
@@ -100,6 +108,26 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
         /// Hashes of the system keys the device holds.
         /// </summary>
         public IList<string> SysKeyHashes { get; set; } = new List<string>();
+
+        /// <summary>
+        /// Whether the device holds any system key.
+        /// </summary>
+        public bool HasSysKeys()
+        {
+            return SysKeyHashes != null && SysKeyHashes.Count > 0;
+        }
+    }
+
+    /// <summary>
+    /// State of a network connection of a device.
+    /// </summary>
+    public enum DeviceConnectionStatus
+    {
+        Unknown = 0,
+        NotConfigured = 1,
+        Online = 2,
+        Offline = 3,
+        LostWithCachedState = 4,
     }
 
     /// <summary>

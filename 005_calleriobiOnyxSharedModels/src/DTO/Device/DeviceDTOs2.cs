@@ -30,6 +30,7 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
         public int Rssi { get; set; }
         public ConnectionStrength ConnectionStrength { get; set; }
         public WifiState State { get; set; }
+        public DeviceOnlineStatus OnlineStatus { get; set; }
     }
 
     /// <summary>
@@ -186,6 +187,11 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
     {
         public bool Success { get; set; } = true;
         public string Message { get; set; }
+
+        /// <summary>
+        /// The device's time zone as POSIX TZ text, when the update set a time zone.
+        /// </summary>
+        public string Posix { get; set; }
     }
 
     /// <summary>
@@ -230,6 +236,16 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
         public bool IsStarted { get; set; }
         public string OperationId { get; set; }
         public string Message { get; set; }
+
+        /// <summary>
+        /// The release group the update was started for; null when it was started for single devices.
+        /// </summary>
+        public string ReleaseGroup { get; set; }
+
+        /// <summary>
+        /// The devices the update was started for.
+        /// </summary>
+        public List<string> UpdateInitiatedFor { get; set; } = new List<string>();
     }
 
     /// <summary>

@@ -59,5 +59,6 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
         WifiConnectPasswordNotCorrect = 101,
         WifiConnectSuccess = 102,
         WifiConnecting = 103,
+        Unkown = Unknown,
     }
 }

@@ -36,6 +36,31 @@ namespace callerio.biOnyx.Shared.Models.DTO.Function
     [TypewriterEnabled]
     public class FunctionOverviewAccessPointDTO : FunctionOverviewDTO
     {
+        public FunctionOverviewAccessPointDTO()
+        {
+        }
+
+        /// <summary>
+        /// The function with the access points it is assigned to.
+        /// </summary>
+        public FunctionOverviewAccessPointDTO(FunctionOverviewDTO function, ICollection<AccessPointOverviewDTO> accessPoints)
+        {
+            if (function != null)
+            {
+                Id = function.Id;
+                Name = function.Name;
+                Type = function.Type;
+                DeviceId = function.DeviceId;
+                RelayId = function.RelayId;
+                Operation = function.Operation;
+                Duration = function.Duration;
+                OnlineStatus = function.OnlineStatus;
+                IsInTimeWindow = function.IsInTimeWindow;
+            }
+
+            AccessPoints = accessPoints ?? new List<AccessPointOverviewDTO>();
+        }
+
         public ICollection<AccessPointOverviewDTO> AccessPoints { get; set; } = new List<AccessPointOverviewDTO>();
     }
 

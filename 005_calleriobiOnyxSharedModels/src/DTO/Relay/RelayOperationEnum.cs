@@ -26,5 +26,6 @@ namespace callerio.biOnyx.Shared.Models.DTO.Relay
         OpenLatchPermanently = 50,
         ImpulseOpenLatch = 51,
         Impulse3 = 52,
+        Output = 53,
     }
 }

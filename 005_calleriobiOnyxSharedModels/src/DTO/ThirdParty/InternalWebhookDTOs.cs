@@ -28,6 +28,12 @@ namespace callerio.biOnyx.Shared.Models.DTO.ThirdParty
         /// </summary>
         [DataMember(Name = "isInTimeWindow", EmitDefaultValue = true)]
         public bool? IsInTimeWindow { get; set; }
+
+        /// <summary>
+        /// The third-party client (integration) the webhook belongs to; null for the own ones.
+        /// </summary>
+        [DataMember(Name = "thirdPartyClientId", EmitDefaultValue = true)]
+        public Guid? ThirdPartyClientId { get; set; }
     }
 
     /// <summary>

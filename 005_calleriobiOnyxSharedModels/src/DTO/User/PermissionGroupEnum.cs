@@ -25,5 +25,9 @@ namespace callerio.biOnyx.Shared.Models.DTO.User
         Systemfunction = 51,
         Systems = 52,
         UsersAccessProperties = 53,
+        FunctionPush = 100,
+        AuthorizedUsersLoadedTag = 101,
+        DevicesLoaded = 102,
+        System = 103,
     }
 }

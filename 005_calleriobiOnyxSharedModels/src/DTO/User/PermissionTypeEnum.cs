@@ -35,5 +35,6 @@ namespace callerio.biOnyx.Shared.Models.DTO.User
         UserPinChange = 79,
         Write = 80,
         enabled = 81,
+        OnboardSystemOrUpdate = 100,
     }
 }

@@ -59,5 +59,8 @@ namespace callerio.biOnyx.Shared.Models.DTO.User
         biOnyx = 68,
         unregistered = 69,
         user = User,
+        Partner = CallerioPartner,
+        Electrician = 100,
+        anonymous = None,
     }
 }

@@ -28,5 +28,11 @@ namespace callerio.biOnyx.Shared.Models.JsonRpc.CertificateSigning
 
         [JsonProperty("certificate")]
         public string Certificate { get; set; }
+
+        /// <summary>
+        /// The CA chain (PEM) above the certificate.
+        /// </summary>
+        [JsonProperty("certificateChain")]
+        public string CertificateChain { get; set; }
     }
 }

@@ -145,6 +145,43 @@ namespace callerio.biOnyx.Shared.Device
         }
 
         /// <summary>
+        /// Whether the device connected for this onboarding type is a controller.
+        /// </summary>
+        public static bool IsController(this OnboardingDeviceType type)
+        {
+            return type.ToDeviceType().IsController();
+        }
+
+        /// <summary>
+        /// Whether the onboarding type is a combination of devices (a controller with an identification
+        /// device) set up together.
+        /// </summary>
+        public static bool IsCombiDevice(this OnboardingDeviceType type)
+        {
+            switch (type)
+            {
+                case OnboardingDeviceType.XLineCombi:
+                case OnboardingDeviceType.XLineCombidFingerprint:
+                case OnboardingDeviceType.DLineCombi:
+                case OnboardingDeviceType.DLineCombidUL:
+                case OnboardingDeviceType.SLineCombi:
+                case OnboardingDeviceType.TwoDevicesCombi:
+                case OnboardingDeviceType.VSystemCombi:
+                case OnboardingDeviceType.OperaCombi:
+                case OnboardingDeviceType.eAssistCombi:
+                case OnboardingDeviceType.Home:
+                case OnboardingDeviceType.GalmeVex:
+                case OnboardingDeviceType.GalmeVexWithRelay:
+                case OnboardingDeviceType.TypicalControllerCombined:
+                case OnboardingDeviceType.InverseControllerCombined:
+                case OnboardingDeviceType.XFaceBaseDocked:
+                    return true;
+                default:
+                    return false;
+            }
+        }
+
+        /// <summary>
         /// The type of the device that is connected over BLE when a product of this onboarding type is
         /// set up: the controller for combinations of devices, else the device itself.
         /// </summary>
