@@ -249,6 +249,27 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
     }
 
     /// <summary>
+    /// Asks the cloud to clear the firmware update properties of a device (or of both devices of a
+    /// combination) before it is updated over BLE.
+    /// </summary>
+    [TypewriterEnabled]
+    public class UnsetFwUpdatePropertiesDto
+    {
+        public string PrimaryDeviceId { get; set; }
+        public string SecondaryDeviceId { get; set; }
+
+        public static UnsetFwUpdatePropertiesDto CreateStandalone(string primaryDeviceId)
+        {
+            return new UnsetFwUpdatePropertiesDto { PrimaryDeviceId = primaryDeviceId };
+        }
+
+        public static UnsetFwUpdatePropertiesDto CreateCombi(string primaryDeviceId, string secondaryDeviceId)
+        {
+            return new UnsetFwUpdatePropertiesDto { PrimaryDeviceId = primaryDeviceId, SecondaryDeviceId = secondaryDeviceId };
+        }
+    }
+
+    /// <summary>
     /// Answer to unsetting the firmware update properties of a device.
     /// </summary>
     [TypewriterEnabled]
