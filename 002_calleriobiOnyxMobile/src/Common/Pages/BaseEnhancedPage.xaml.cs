@@ -14,6 +14,11 @@ namespace callerio.biOnyx.Mobile.Common.Pages
 
         private VisualElement headerTitleView;
 
+        /// <summary>
+        /// The title colour the page started with; the title's opacity is always applied to it.
+        /// </summary>
+        private Color textColor;
+
         public static readonly BindableProperty HeaderHeightRequestProperty = BindableProperty.Create(nameof(HeaderHeightRequest), typeof(double), typeof(TitlebarPage), 70d);
 
         public static readonly BindableProperty HeaderPaddingProperty = BindableProperty.Create(

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 namespace callerio.biOnyx.Mobile.Controls.Chips
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Controls\\Chips\\AlexaActionRequiredChip.xaml")]
     public partial class AlexaActionRequiredChip : Chip
     {
         public AlexaActionRequiredChip()

@@ -6,7 +6,6 @@ namespace callerio.biOnyx.Mobile.Controls.Chips
 {
     [ExcludeFromCodeCoverage]
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Controls\\Chips\\BleConnectedChip.xaml")]
     public partial class BleConnectedChip : Chip
     {
         public BleConnectedChip()
