@@ -1,0 +1,90 @@
+// Stands in for the factory settings of the fingerprint device: its serial number, names, firmware
+// and the surroundings it sees (Wi-Fi networks in reach), from which the stand-in starts.
+using System;
+using System.Collections.Generic;
+using callerio.biOnyx.Device.DeviceCommunication.CommandsData.GetAvailableWifiNetworks;
+
+namespace FingerprintDevice
+{
+    /// <summary>
+    /// What the device is when it leaves the factory. The defaults describe a D-line fingerprint
+    /// unit combined with its controller, with the serial number of the device certificate that
+    /// comes with the project.
+    /// </summary>
+    public class FingerprintDeviceOptions
+    {
+        /// <summary>
+        /// The 16-digit serial number; the first eight digits travel in the manufacturer data, the
+        /// last eight as the advertised local name.
+        /// </summary>
+        public string SerialNumber { get; set; } = "1000000000000001";
+
+        /// <summary>
+        /// The GAP name of the peripheral.
+        /// </summary>
+        public string Name { get; set; } = "biOnyx Fingerprint";
+
+        /// <summary>
+        /// The identifier the phone knows the peripheral by; derived from the serial number when null.
+        /// </summary>
+        public string PeripheralUuid { get; set; }
+
+        /// <summary>
+        /// The firmware's app API version (11: notification API and local mode).
+        /// </summary>
+        public int ApiVersion { get; set; } = 11;
+
+        public string SoftwareVersion { get; set; } = "3.11.0.0";
+
+        public string HardwareVersion { get; set; } = "2";
+
+        /// <summary>
+        /// Production data of the unit: type (10 = acquisition unit), sub type, line (10 = D-line),
+        /// variant (10 = Callerio), sub variant and features.
+        /// </summary>
+        public int ProdDevTyp { get; set; } = 10;
+
+        public int ProdDevSubTyp { get; set; }
+
+        public int ProdDevLine { get; set; } = 10;
+
+        public int ProdDevVar { get; set; } = 10;
+
+        public int ProdDevSubVar { get; set; }
+
+        public int[] ProdDevFeats { get; set; } = { 1, 2 };
+
+        /// <summary>
+        /// Whether the fingerprint unit is combined with a controller (advertised as the
+        /// secondary device); without it the fingerprint unit advertises alone.
+        /// </summary>
+        public bool CombinedWithController { get; set; } = true;
+
+        public int NumberOfRelays { get; set; } = 2;
+
+        /// <summary>
+        /// Signal strength at which the phone receives the advertisement, in dBm.
+        /// </summary>
+        public int Rssi { get; set; } = -55;
+
+        /// <summary>
+        /// The networks the device's Wi-Fi scan finds.
+        /// </summary>
+        public IList<Network> VisibleWifiNetworks { get; set; } = new List<Network>
+        {
+            new Network { Ssid = "callerio-office", Security = "WPA2", Rssi = "-48" },
+            new Network { Ssid = "callerio-guest", Security = "WPA2", Rssi = "-63" },
+            new Network { Ssid = "Hallway", Security = "WPA", Rssi = "-77" },
+        };
+
+        /// <summary>
+        /// How many finger placements an enrollment takes.
+        /// </summary>
+        public int EnrollmentPlacements { get; set; } = 4;
+
+        /// <summary>
+        /// How long each enrollment step takes (the user's finger on the sensor).
+        /// </summary>
+        public TimeSpan EnrollmentStepDuration { get; set; } = TimeSpan.FromMilliseconds(250);
+    }
+}
