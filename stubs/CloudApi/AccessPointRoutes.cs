@@ -231,7 +231,7 @@ namespace CloudApi
                 DeviceType = device.DeviceType,
                 FunctionCount = system.Functions.Values.Count(f => string.Equals(f.DeviceId, device.Id, StringComparison.OrdinalIgnoreCase)),
                 OnlineStatus = DeviceOnlineStatus.Offline,
-                SystemStatus = DeviceOverviewSystemStatusEnum.Offline,
+                SystemStatus = DeviceSystemStatus.NoConnection,
             };
         }
 

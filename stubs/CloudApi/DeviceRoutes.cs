@@ -309,7 +309,7 @@ namespace CloudApi
                 DeviceType = device.DeviceType,
                 DeviceVariant = device.DeviceVariant,
                 OnlineStatus = DeviceOnlineStatus.Offline,
-                SystemStatus = DeviceOverviewSystemStatusEnum.Offline,
+                SystemStatus = DeviceSystemStatus.NoConnection,
                 DeviceConfigurationState = system.Functions.Values.Any(f => parts.Any(p => string.Equals(p.Id, f.DeviceId, StringComparison.OrdinalIgnoreCase)))
                     ? DeviceConfigurationStateEnum.FullConfigured
                     : DeviceConfigurationStateEnum.Unconfigured,
