@@ -53,6 +53,7 @@ namespace CloudApi
             DeviceRoutes.Map(api);
             FunctionRoutes.Map(api);
             AccessPointRoutes.Map(api);
+            TimeScheduleRoutes.Map(api);
             InvitationRoutes.Map(api);
             ProfileImageRoutes.Map(app);
             return app;

@@ -12,6 +12,7 @@ using callerio.biOnyx.Shared.Models.DTO.Notification;
 using callerio.biOnyx.Shared.Models.DTO.NotificationAPI;
 using callerio.biOnyx.Shared.Models.DTO.System;
 using callerio.biOnyx.Shared.Models.DTO.ThirdParty;
+using callerio.biOnyx.Shared.Models.DTO.TimeSchedule;
 using callerio.biOnyx.Shared.Models.DTO.User;
 
 namespace CloudApi
@@ -46,12 +47,15 @@ namespace CloudApi
         private int lastLocationId;
         private int lastFunctionId;
         private int lastAccessPointId;
+        private int lastTimeWindowId;
 
         public int NextLocationId() => ++lastLocationId;
 
         public int NextFunctionId() => ++lastFunctionId;
 
         public int NextAccessPointId() => ++lastAccessPointId;
+
+        public int NextTimeWindowId() => ++lastTimeWindowId;
 
         public UserAccount UserByObjectId(Guid objectId) => Users.Values.FirstOrDefault(u => u.ObjectId == objectId);
 
@@ -154,6 +158,13 @@ namespace CloudApi
         public Dictionary<int, FunctionRecord> Functions { get; } = new Dictionary<int, FunctionRecord>();
 
         public Dictionary<int, AccessPointRecord> AccessPoints { get; } = new Dictionary<int, AccessPointRecord>();
+
+        /// <summary>
+        /// The system's time schedule: its time windows by id and the users it applies to.
+        /// </summary>
+        public Dictionary<int, TimeWindowDTO> TimeWindows { get; } = new Dictionary<int, TimeWindowDTO>();
+
+        public HashSet<Guid> TimeScheduleUserIds { get; } = new HashSet<Guid>();
 
         public bool IsOnboarded => Devices.Count > 0;
     }

@@ -99,6 +99,8 @@ namespace CloudApi
                         GroupId = m.GroupId,
                         GroupName = m.GroupId is int groupId ? Group(system, groupId)?.Name : null,
                         IsDisabled = m.IsDisabled,
+                        IsTimeScheduleAssigned = system.TimeScheduleUserIds.Contains(m.UserId),
+                        NumberOfTimeWindows = system.TimeScheduleUserIds.Contains(m.UserId) ? system.TimeWindows.Count : 0,
                     };
                 })
                 .ToList();

@@ -400,7 +400,7 @@ namespace CloudApi
                         UserRole = member.Role,
                         AccessProperties = new List<callerio.biOnyx.Shared.Models.DTO.AccessProperty.AccessPropertyOverviewDTO>(),
                         AccessPoints = new List<callerio.biOnyx.Shared.Models.DTO.AccessPoint.AccessPointOverviewDTO>(),
-                        IsTimeScheduleAssigned = false,
+                        IsTimeScheduleAssigned = system.TimeScheduleUserIds.Contains(userId),
                     });
                 }
             });
