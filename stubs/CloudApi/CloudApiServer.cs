@@ -54,6 +54,8 @@ namespace CloudApi
             FunctionRoutes.Map(api);
             AccessPointRoutes.Map(api);
             TimeScheduleRoutes.Map(api);
+            KeyRecoveryRoutes.Map(api);
+            PushRoutes.Map(api);
             InvitationRoutes.Map(api);
             ProfileImageRoutes.Map(app);
             return app;

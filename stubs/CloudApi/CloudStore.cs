@@ -10,7 +10,9 @@ using callerio.biOnyx.Shared.Models.DTO.Log;
 using callerio.biOnyx.Shared.Models.DTO.MobileClient;
 using callerio.biOnyx.Shared.Models.DTO.Notification;
 using callerio.biOnyx.Shared.Models.DTO.NotificationAPI;
+using callerio.biOnyx.Shared.Models.DTO.PushNotification;
 using callerio.biOnyx.Shared.Models.DTO.System;
+using callerio.biOnyx.Shared.Models.DTO.SystemKeyRecovery;
 using callerio.biOnyx.Shared.Models.DTO.ThirdParty;
 using callerio.biOnyx.Shared.Models.DTO.TimeSchedule;
 using callerio.biOnyx.Shared.Models.DTO.User;
@@ -34,6 +36,16 @@ namespace CloudApi
         /// Pending e-mail changes by confirmation id.
         /// </summary>
         public Dictionary<Guid, (Guid UserId, string NewEmail)> EmailChanges { get; } = new Dictionary<Guid, (Guid, string)>();
+
+        /// <summary>
+        /// Key recovery requests with the keys a system administrator sent in answer.
+        /// </summary>
+        public List<(KeyRecoveryDTO Request, List<InvitationSystemKeyDTO> Keys)> KeyRecoveries { get; } = new List<(KeyRecoveryDTO, List<InvitationSystemKeyDTO>)>();
+
+        /// <summary>
+        /// The phones registered for push notifications, by installation id.
+        /// </summary>
+        public Dictionary<string, DeviceInstallationDTO> Installations { get; } = new Dictionary<string, DeviceInstallationDTO>();
 
         public Dictionary<Guid, (byte[] Content, string ContentType)> ProfileImages { get; } = new Dictionary<Guid, (byte[], string)>();
 

@@ -23,6 +23,8 @@ namespace CloudApi
         public static void Map(RouteGroupBuilder api)
         {
             RouteGroupBuilder clients = api.MapGroup("System/{systemId:guid}/MobileClient");
+            MapReads(clients);
+            MapReads(api.MapGroup("System/{systemId:guid}/keyRecovery"));
 
             clients.MapPost("create", async (HttpContext context, CloudStore store, Guid systemId) =>
             {
@@ -43,31 +45,6 @@ namespace CloudApi
                     MobileClientRecord record = Record(system, client.DeviceId, me.UserId);
                     record.Client = client;
                     return Json.Reply(true);
-                }
-            });
-
-            clients.MapGet("get/{userId:guid}", (HttpContext context, CloudStore store, Guid systemId, Guid userId) =>
-            {
-                lock (store.Gate)
-                {
-                    IResult error = Access.Member(context, store, systemId, out _, out CloudSystem system);
-                    return error ?? Json.Reply(system.MobileClients.Values.Where(c => c.UserId == userId && c.Client != null).Select(c => c.Client).ToList());
-                }
-            });
-
-            clients.MapGet("nounce/{deviceId}", (HttpContext context, CloudStore store, Guid systemId, string deviceId) =>
-            {
-                lock (store.Gate)
-                {
-                    IResult error = Access.Member(context, store, systemId, out UserAccount me, out CloudSystem system);
-                    if (error != null)
-                    {
-                        return error;
-                    }
-
-                    var nonce = new CreateNonceForMobileClientDTO(deviceId, Convert.ToBase64String(RandomNumberGenerator.GetBytes(24)), DateTime.UtcNow);
-                    Record(system, deviceId, me.UserId).LastNonce = nonce;
-                    return Json.Reply(nonce);
                 }
             });
 
@@ -93,21 +70,6 @@ namespace CloudApi
                 }
             });
 
-            clients.MapGet("integrityState/{deviceId}", (HttpContext context, CloudStore store, Guid systemId, string deviceId) =>
-            {
-                lock (store.Gate)
-                {
-                    IResult error = Access.Member(context, store, systemId, out _, out CloudSystem system);
-                    if (error != null)
-                    {
-                        return error;
-                    }
-
-                    system.MobileClients.TryGetValue(deviceId, out MobileClientRecord record);
-                    return Json.Reply(record?.IntegrityState ?? IntegrityResultDTO.CreateUnevaluatedIntegrityResult());
-                }
-            });
-
             clients.MapPut("integrityState/{deviceId}", (HttpContext context, CloudStore store, Guid systemId, string deviceId) =>
             {
                 lock (store.Gate)
@@ -122,6 +84,52 @@ namespace CloudApi
                     // reply counts the records changed.
                     Record(system, deviceId, me.UserId).IntegrityState = IntegrityResultDTO.CreateIgnoringIntegrityResult();
                     return Json.Reply(1);
+                }
+            });
+        }
+
+        /// <summary>
+        /// The reads that the key recovery routes repeat under their own name.
+        /// </summary>
+        private static void MapReads(RouteGroupBuilder clients)
+        {
+            clients.MapGet("get/{userId:guid}", (HttpContext context, CloudStore store, Guid systemId, Guid userId) =>
+            {
+                lock (store.Gate)
+                {
+                    IResult error = Access.Member(context, store, systemId, out _, out CloudSystem system);
+                    return error ?? Json.Reply(system.MobileClients.Values.Where(c => c.UserId == userId && c.Client != null).Select(c => c.Client).ToList());
+                }
+            });
+
+            clients.MapGet("nounce/{deviceId}", (HttpContext context, CloudStore store, Guid systemId, string deviceId) =>
+            {
+                lock (store.Gate)
+                {
+                    IResult error = Access.Member(context, store, systemId, out UserAccount me, out CloudSystem system);
+                    if (error != null)
+                    {
+                        return error;
+                    }
+
+                    var nonce = new CreateNonceForMobileClientDTO(deviceId, Convert.ToBase64String(RandomNumberGenerator.GetBytes(24)), DateTime.UtcNow);
+                    Record(system, deviceId, me.UserId).LastNonce = nonce;
+                    return Json.Reply(nonce);
+                }
+            });
+
+            clients.MapGet("integrityState/{deviceId}", (HttpContext context, CloudStore store, Guid systemId, string deviceId) =>
+            {
+                lock (store.Gate)
+                {
+                    IResult error = Access.Member(context, store, systemId, out _, out CloudSystem system);
+                    if (error != null)
+                    {
+                        return error;
+                    }
+
+                    system.MobileClients.TryGetValue(deviceId, out MobileClientRecord record);
+                    return Json.Reply(record?.IntegrityState ?? IntegrityResultDTO.CreateUnevaluatedIntegrityResult());
                 }
             });
         }
