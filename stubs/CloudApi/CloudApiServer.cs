@@ -56,6 +56,7 @@ namespace CloudApi
             TimeScheduleRoutes.Map(api);
             KeyRecoveryRoutes.Map(api);
             PushRoutes.Map(api);
+            WebhookRoutes.Map(api);
             InvitationRoutes.Map(api);
             ProfileImageRoutes.Map(app);
             return app;

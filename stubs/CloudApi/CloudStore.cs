@@ -178,6 +178,16 @@ namespace CloudApi
 
         public HashSet<Guid> TimeScheduleUserIds { get; } = new HashSet<Guid>();
 
+        /// <summary>
+        /// Third-party webhooks of the system's functions, by id, with the user who made them.
+        /// </summary>
+        public Dictionary<Guid, (InternalFunctionWebhookDTO Webhook, Guid CreatorUserId)> FunctionWebhooks { get; } = new Dictionary<Guid, (InternalFunctionWebhookDTO, Guid)>();
+
+        /// <summary>
+        /// Notification API hooks by id.
+        /// </summary>
+        public Dictionary<Guid, NotificationHookDto> NotificationHooks { get; } = new Dictionary<Guid, NotificationHookDto>();
+
         public bool IsOnboarded => Devices.Count > 0;
     }
 
