@@ -57,6 +57,7 @@ namespace CloudApi
             KeyRecoveryRoutes.Map(api);
             PushRoutes.Map(api);
             WebhookRoutes.Map(api);
+            SupportRoutes.Map(api);
             InvitationRoutes.Map(api);
             ProfileImageRoutes.Map(app);
             return app;

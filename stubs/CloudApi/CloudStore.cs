@@ -188,6 +188,11 @@ namespace CloudApi
         /// </summary>
         public Dictionary<Guid, NotificationHookDto> NotificationHooks { get; } = new Dictionary<Guid, NotificationHookDto>();
 
+        /// <summary>
+        /// App logs sent to support, by support transaction.
+        /// </summary>
+        public Dictionary<Guid, byte[]> SupportAppLogs { get; } = new Dictionary<Guid, byte[]>();
+
         public bool IsOnboarded => Devices.Count > 0;
     }
 

@@ -405,6 +405,12 @@ namespace CloudApi
                 }
             });
 
+            inSystem.MapGet("{userId:guid}/functions", (HttpContext context, CloudStore store, Guid systemId, Guid userId) =>
+                FunctionsOfUser(context, store, systemId, userId, (s, f) => FunctionRoutes.Overview(f)));
+
+            inSystem.MapGet("{userId:guid}/functions/accessproperties", (HttpContext context, CloudStore store, Guid systemId, Guid userId) =>
+                FunctionsOfUser(context, store, systemId, userId, FunctionRoutes.WithAccessPoints));
+
             inSystem.MapGet("{userId:guid}/logs", (HttpContext context, CloudStore store, Guid systemId, Guid userId) =>
             {
                 lock (store.Gate)
@@ -563,6 +569,33 @@ namespace CloudApi
             user.IsAccessLogEnabled = update.IsAccessLogEnabled ?? user.IsAccessLogEnabled;
             user.PreferredLanguage = update.PreferredLanguage ?? user.PreferredLanguage;
             user.SentToMarketing = update.SentToMarketing ?? user.SentToMarketing;
+        }
+
+        /// <summary>
+        /// The functions a member may run from the app: all of the system's for its
+        /// administrators, none for others (their access runs through their fingers).
+        /// </summary>
+        private static IResult FunctionsOfUser<T>(HttpContext context, CloudStore store, Guid systemId, Guid userId, Func<CloudSystem, FunctionRecord, T> shape)
+        {
+            lock (store.Gate)
+            {
+                IResult error = Access.Member(context, store, systemId, out _, out CloudSystem system);
+                if (error != null)
+                {
+                    return error;
+                }
+
+                if (!system.Members.TryGetValue(userId, out Membership member))
+                {
+                    return Results.NotFound();
+                }
+
+                return Json.Reply(system.Functions.Values
+                    .Where(f => Dto.IsAdministrator(member.Role) && !member.IsDisabled)
+                    .OrderBy(f => f.Name)
+                    .Select(f => shape(system, f))
+                    .ToList());
+            }
         }
 
         private static IResult SetDisabled(HttpContext context, CloudStore store, Guid systemId, Guid userId, bool disabled)
