@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using callerio.biOnyx.Shared.Models.DTO.Device;
 using callerio.biOnyx.Shared.Models.DTO.Group;
 using callerio.biOnyx.Shared.Models.DTO.Invitation;
 using callerio.biOnyx.Shared.Models.DTO.Location;
@@ -192,6 +193,11 @@ namespace CloudApi
         /// App logs sent to support, by support transaction.
         /// </summary>
         public Dictionary<Guid, byte[]> SupportAppLogs { get; } = new Dictionary<Guid, byte[]>();
+
+        /// <summary>
+        /// Production data (unit, line, variant) the app read from devices it onboards, by device id.
+        /// </summary>
+        public Dictionary<string, DeviceTypeInfoDto> DeviceTypeInfos { get; } = new Dictionary<string, DeviceTypeInfoDto>(StringComparer.OrdinalIgnoreCase);
 
         public bool IsOnboarded => Devices.Count > 0;
     }

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using callerio.biOnyx.Shared.Device;
+using callerio.biOnyx.Shared.Models.DTO.AccessPoint;
 using callerio.biOnyx.Shared.Models.DTO.Device;
 using callerio.biOnyx.Shared.Models.DTO.Function;
 using callerio.biOnyx.Shared.Models.DTO.Relay;
@@ -40,6 +41,73 @@ namespace CloudApi
                     .Where(d => d.DeviceType.IsFingerprint() && d.AccessPointId == null)
                     .Select(d => new DeviceOverviewShortDTO { DeviceId = d.Id, Name = d.Name, DeviceType = d.DeviceType })
                     .ToList()));
+
+            devices.MapGet("exists", (HttpContext context, CloudStore store, Guid systemId) =>
+            {
+                string name = context.Request.Query["name"];
+                return Read(context, store, systemId, s => s.Devices.Values.Any(d => string.Equals(d.Name, name, StringComparison.CurrentCultureIgnoreCase)));
+            });
+
+            devices.MapGet("version-info", (HttpContext context, CloudStore store, Guid systemId) =>
+            {
+                var filter = context.Request.Query["deviceIdFilter"].ToArray();
+                return Read(context, store, systemId, s => s.Devices.Values
+                    .Where(d => filter.Length == 0 || filter.Contains(d.Id, StringComparer.OrdinalIgnoreCase))
+                    .ToDictionary(d => d.Id, d => new DeviceVersionDTO { FirmwareAppApiVersion = d.FirmwareAppApiVersion }));
+            });
+
+            devices.MapGet("deviceProductionTypeInfo", (HttpContext context, CloudStore store, Guid systemId) =>
+                Read(context, store, systemId, s => s.DeviceTypeInfos.Values.Where(i => s.Devices.ContainsKey(i.DeviceId)).ToList()));
+
+            devices.MapPost("addOnboardingDeviceTypeInfo", async (HttpContext context, CloudStore store, Guid systemId) =>
+            {
+                var info = await Json.ReadAsync<AddOnboardingDeviceTypeInfoDto>(context.Request).ConfigureAwait(false);
+                lock (store.Gate)
+                {
+                    IResult error = Access.Administrator(context, store, systemId, out _, out CloudSystem system);
+                    if (error != null)
+                    {
+                        return error;
+                    }
+
+                    if (info == null || !info.IsValid() || info.PrimaryDevice.DeviceId == null)
+                    {
+                        return Json.Reply(false);
+                    }
+
+                    foreach (DeviceTypeInfoDto part in new[] { info.PrimaryDevice, info.SecondaryDevice }.Where(p => p?.DeviceId != null))
+                    {
+                        system.DeviceTypeInfos[part.DeviceId] = part;
+                    }
+
+                    return Json.Reply(true);
+                }
+            });
+
+            devices.MapPatch("accesspoints", async (HttpContext context, CloudStore store, Guid systemId) =>
+            {
+                var assignment = await Json.ReadAsync<AssignAccessPointToDevicesDTO>(context.Request).ConfigureAwait(false);
+                lock (store.Gate)
+                {
+                    IResult error = Access.Administrator(context, store, systemId, out _, out CloudSystem system);
+                    if (error != null)
+                    {
+                        return error;
+                    }
+
+                    if (assignment == null || !system.AccessPoints.ContainsKey(assignment.AccessPointId) || assignment.DeviceIds.Any(id => !system.Devices.ContainsKey(id)))
+                    {
+                        return Results.NotFound();
+                    }
+
+                    foreach (string deviceId in assignment.DeviceIds)
+                    {
+                        system.Devices[deviceId].AccessPointId = assignment.AccessPointId;
+                    }
+
+                    return Results.Ok();
+                }
+            });
 
             devices.MapPost("createCombinationDeviceSecure", async (HttpContext context, CloudStore store, Guid systemId) =>
             {
@@ -103,6 +171,47 @@ namespace CloudApi
                     ReplacementInfo = d.ReplacementInfo,
                     ConnectedDevicesIds = Combination(s, d).Where(c => c.Id != d.Id).Select(c => c.Id).ToList(),
                 }));
+
+            devices.MapGet("{deviceId}/version", (HttpContext context, CloudStore store, Guid systemId, string deviceId) =>
+                ReadDevice(context, store, systemId, deviceId, (s, d) => new DeviceVersionDTO { FirmwareAppApiVersion = d.FirmwareAppApiVersion }));
+
+            devices.MapGet("{deviceId}/deviceProductionTypeInfo", (HttpContext context, CloudStore store, Guid systemId, string deviceId) =>
+                ReadDevice(context, store, systemId, deviceId, (s, d) => s.DeviceTypeInfos.TryGetValue(d.Id, out DeviceTypeInfoDto info) ? info : null));
+
+            devices.MapGet("{deviceId}/logs", (HttpContext context, CloudStore store, Guid systemId, string deviceId) =>
+                ReadDevice(context, store, systemId, deviceId, (s, d) => s.Logs.Where(l => string.Equals(l.DeviceId, d.Id, StringComparison.OrdinalIgnoreCase)).OrderByDescending(l => l.EventTime).ToList()));
+
+            devices.MapGet("{deviceId}/logs/{olderThan:long}", (HttpContext context, CloudStore store, Guid systemId, string deviceId, long olderThan) =>
+                ReadDevice(context, store, systemId, deviceId, (s, d) => s.Logs
+                    .Where(l => string.Equals(l.DeviceId, d.Id, StringComparison.OrdinalIgnoreCase) && l.EventTime < DateTime.FromFileTimeUtc(olderThan))
+                    .OrderByDescending(l => l.EventTime)
+                    .ToList()));
+
+            devices.MapGet("{deviceId}/accesspoint", (HttpContext context, CloudStore store, Guid systemId, string deviceId) =>
+            {
+                lock (store.Gate)
+                {
+                    IResult error = Access.Member(context, store, systemId, out _, out CloudSystem system);
+                    if (error != null)
+                    {
+                        return error;
+                    }
+
+                    return system.Devices.TryGetValue(deviceId, out DeviceRecord device) && device.AccessPointId is int id && system.AccessPoints.TryGetValue(id, out AccessPointRecord accessPoint)
+                        ? Json.Reply(AccessPointRoutes.Overview(system, accessPoint))
+                        : Results.NotFound();
+                }
+            });
+
+            devices.MapGet("{deviceId}/accesspoints", (HttpContext context, CloudStore store, Guid systemId, string deviceId) =>
+                ReadDevice(context, store, systemId, deviceId, (s, d) => s.Functions.Values
+                    .Where(f => string.Equals(f.DeviceId, d.Id, StringComparison.OrdinalIgnoreCase))
+                    .SelectMany(f => f.AccessPointIds)
+                    .Distinct()
+                    .Where(s.AccessPoints.ContainsKey)
+                    .Select(id => AccessPointRoutes.Overview(s, s.AccessPoints[id]))
+                    .OrderBy(a => a.Name)
+                    .ToList()));
 
             devices.MapGet("{deviceId}/relays", (HttpContext context, CloudStore store, Guid systemId, string deviceId) =>
                 ReadDevice(context, store, systemId, deviceId, (s, d) => Enumerable.Range(1, d.NumOfRelays)
