@@ -85,6 +85,31 @@ namespace CloudApi
         }
 
         /// <summary>
+        /// The backend address for a given listening address: its own path if it has one, else
+        /// the path of the configured address (or the root when no configuration is found).
+        /// </summary>
+        public static string WithAddress(string urls)
+        {
+            var listen = new Uri(urls);
+            if (listen.AbsolutePath != "/")
+            {
+                return listen.ToString();
+            }
+
+            string path;
+            try
+            {
+                path = new Uri(UrlFromReleaseConfig()).AbsolutePath;
+            }
+            catch (FileNotFoundException)
+            {
+                path = "/";
+            }
+
+            return new UriBuilder(listen) { Path = path }.Uri.ToString();
+        }
+
+        /// <summary>
         /// ApplicationApiBackendUri of the release configuration, found from the current folder
         /// or the program's folder upwards.
         /// </summary>
