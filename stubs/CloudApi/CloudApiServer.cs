@@ -58,6 +58,7 @@ namespace CloudApi
             PushRoutes.Map(api);
             WebhookRoutes.Map(api);
             SupportRoutes.Map(api);
+            AccessPropertyRoutes.Map(api);
             InvitationRoutes.Map(api);
             ProfileImageRoutes.Map(app);
             return app;

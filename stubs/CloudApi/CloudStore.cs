@@ -199,6 +199,11 @@ namespace CloudApi
         /// </summary>
         public Dictionary<string, DeviceTypeInfoDto> DeviceTypeInfos { get; } = new Dictionary<string, DeviceTypeInfoDto>(StringComparer.OrdinalIgnoreCase);
 
+        /// <summary>
+        /// The members' access properties (enrolled fingers and other media), by id.
+        /// </summary>
+        public Dictionary<Guid, AccessPropertyRecord> AccessProperties { get; } = new Dictionary<Guid, AccessPropertyRecord>();
+
         public bool IsOnboarded => Devices.Count > 0;
     }
 
@@ -301,5 +306,26 @@ namespace CloudApi
         public AccessPointTypeEnum Type { get; set; }
 
         public int LocationId { get; set; }
+    }
+}
+
+namespace CloudApi
+{
+    using callerio.biOnyx.Shared.Models.DTO.AccessProperty;
+
+    /// <summary>
+    /// A member's access property and the functions it may run, each at an access point.
+    /// </summary>
+    public class AccessPropertyRecord
+    {
+        public Guid Id { get; set; }
+
+        public Guid UserId { get; set; }
+
+        public AccessPropertyTypeEnum Type { get; set; }
+
+        public FingerIdentifier? Finger { get; set; }
+
+        public HashSet<(int FunctionId, int AccessPointId)> Assignments { get; } = new HashSet<(int, int)>();
     }
 }

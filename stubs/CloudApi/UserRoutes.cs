@@ -398,8 +398,14 @@ namespace CloudApi
                     {
                         User = Dto.User(store, store.Users[userId]),
                         UserRole = member.Role,
-                        AccessProperties = new List<callerio.biOnyx.Shared.Models.DTO.AccessProperty.AccessPropertyOverviewDTO>(),
-                        AccessPoints = new List<callerio.biOnyx.Shared.Models.DTO.AccessPoint.AccessPointOverviewDTO>(),
+                        AccessProperties = AccessPropertyRoutes.Overview(system, userId),
+                        AccessPoints = system.AccessProperties.Values
+                            .Where(p => p.UserId == userId)
+                            .SelectMany(p => p.Assignments.Select(a => a.AccessPointId))
+                            .Distinct()
+                            .Where(system.AccessPoints.ContainsKey)
+                            .Select(id => AccessPointRoutes.Overview(system, system.AccessPoints[id]))
+                            .ToList(),
                         IsTimeScheduleAssigned = system.TimeScheduleUserIds.Contains(userId),
                     });
                 }
