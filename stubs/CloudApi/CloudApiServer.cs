@@ -30,7 +30,8 @@ namespace CloudApi
             var builder = WebApplication.CreateSlimBuilder();
             builder.WebHost.UseUrls(uri.GetLeftPart(UriPartial.Authority));
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
-            builder.Services.AddSingleton(store ?? new CloudStore());
+            store ??= new CloudStore();
+            builder.Services.AddSingleton(store);
 
             var app = builder.Build();
             string prefix = uri.AbsolutePath.TrimEnd('/');
@@ -39,6 +40,15 @@ namespace CloudApi
                 if (context.Request.Path.StartsWithSegments(prefix) && Caller.ObjectIdOf(context) == null)
                 {
                     context.Response.StatusCode = StatusCodes.Status401Unauthorized;
+                    return;
+                }
+
+                // The outdated-API route answers every version: the app asks it after a mismatch.
+                if (!context.Request.Path.StartsWithSegments(prefix + "/OutdatedApi")
+                    && Version.TryParse(context.Request.Query["api-version"], out Version asked)
+                    && (asked.Major != store.ApiVersion.Major || asked.Minor > store.ApiVersion.Minor))
+                {
+                    context.Response.StatusCode = StatusCodes.Status400BadRequest;
                     return;
                 }
 
@@ -67,16 +77,21 @@ namespace CloudApi
         /// <summary>
         /// The value of a "--urls" argument (or "--urls=…"), or null.
         /// </summary>
-        public static string UrlsFromArguments(string[] args)
+        public static string UrlsFromArguments(string[] args) => Argument(args, "--urls");
+
+        /// <summary>
+        /// The value of the named argument, given as "--name value" or "--name=value", or null.
+        /// </summary>
+        public static string Argument(string[] args, string name)
         {
             for (int i = 0; i < args.Length; i++)
             {
-                if (args[i].StartsWith("--urls=", StringComparison.Ordinal))
+                if (args[i].StartsWith(name + "=", StringComparison.Ordinal))
                 {
-                    return args[i].Substring("--urls=".Length);
+                    return args[i].Substring(name.Length + 1);
                 }
 
-                if (args[i] == "--urls" && i + 1 < args.Length)
+                if (args[i] == name && i + 1 < args.Length)
                 {
                     return args[i + 1];
                 }

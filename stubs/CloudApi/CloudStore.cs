@@ -51,6 +51,13 @@ namespace CloudApi
         public Dictionary<Guid, (byte[] Content, string ContentType)> ProfileImages { get; } = new Dictionary<Guid, (byte[], string)>();
 
         /// <summary>
+        /// The API version this server speaks: a request asking for another major version, or a
+        /// newer minor one, is answered 400 (Bad Request), as the app expects of a backend that
+        /// does not match it.
+        /// </summary>
+        public Version ApiVersion { get; set; } = new Version(6, 2);
+
+        /// <summary>
         /// The lowest app versions the API still serves (reported by the outdated-API route).
         /// </summary>
         public Version MinVersionAndroid { get; set; } = new Version(1, 0);

@@ -2,6 +2,9 @@
 // 002_calleriobiOnyxMobile/src/Resources/Config/ReleaseConfig.json names
 // (DataAccessConfiguration.ApplicationApiBackendUri). "--urls <address>" listens elsewhere; the
 // routes keep the path of the configured address unless the given address has a path of its own.
+// "--api-version <major.minor>" sets the API version served (6.2 by default) and
+// "--min-app-version <version>" the lowest app version it accepts (1.0 by default), to try the
+// app's version guards.
 using System;
 
 namespace CloudApi
@@ -12,8 +15,20 @@ namespace CloudApi
         {
             string urls = CloudApiServer.UrlsFromArguments(args);
             string backend = urls == null ? CloudApiServer.UrlFromReleaseConfig() : CloudApiServer.WithAddress(urls);
-            Console.Out.WriteLine($"Cloud API stand-in listening on {backend}");
-            CloudApiServer.Create(backend).Run();
+            var store = new CloudStore();
+            if (CloudApiServer.Argument(args, "--api-version") is string apiVersion)
+            {
+                store.ApiVersion = Version.Parse(apiVersion);
+            }
+
+            if (CloudApiServer.Argument(args, "--min-app-version") is string minAppVersion)
+            {
+                store.MinVersionAndroid = Version.Parse(minAppVersion);
+                store.MinVersionIos = Version.Parse(minAppVersion);
+            }
+
+            Console.Out.WriteLine($"Cloud API stand-in listening on {backend} (API version {store.ApiVersion})");
+            CloudApiServer.Create(backend, store).Run();
         }
     }
 }
