@@ -69,6 +69,7 @@ namespace CloudApi
             WebhookRoutes.Map(api);
             SupportRoutes.Map(api);
             AccessPropertyRoutes.Map(api);
+            DeviceRulesRoutes.Map(api);
             InvitationRoutes.Map(api);
             ProfileImageRoutes.Map(app);
             return app;
