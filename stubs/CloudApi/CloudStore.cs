@@ -58,6 +58,23 @@ namespace CloudApi
         public Version ApiVersion { get; set; } = new Version(6, 2);
 
         /// <summary>
+        /// The plan of the systems kept here: its limits are reported to the app and held to by
+        /// the routes that add time windows, fingerprint devices and memberships of other systems.
+        /// Chargeable devices are not let through.
+        /// </summary>
+        public SystemLimitsDto Limits { get; set; } = new SystemLimitsDto
+        {
+            MaxAdminAndUsersCount = 100,
+            MaxAdminCount = 10,
+            MaxFingerprintDeviceCount = 10,
+            MaxFpCountPerUser = 10,
+            MaxFunctionWebhookCount = 10,
+            MaxTimeWindowCount = 20,
+            MaxForeignSystemsCount = 5,
+            IgnoreChargeablePlusMode = false,
+        };
+
+        /// <summary>
         /// The lowest app versions the API still serves (reported by the outdated-API route).
         /// </summary>
         public Version MinVersionAndroid { get; set; } = new Version(1, 0);

@@ -307,6 +307,13 @@ namespace CloudApi
                 return CreateDeviceResult.DeviceInUseOrBeingDeleted;
             }
 
+            int fingerprintDevices = system.Devices.Values.Count(d => d.DeviceType.IsFingerprint())
+                + create.CreateDeviceDTOs.Count(d => d.DeviceType.IsFingerprint() && !system.Devices.ContainsKey(d.SerialNumber));
+            if (fingerprintDevices > store.Limits.MaxFingerprintDeviceCount)
+            {
+                return CreateDeviceResult.DeviceLimitReached;
+            }
+
             string primary = string.IsNullOrEmpty(create.PrimaryDeviceId) ? create.CreateDeviceDTOs[0].SerialNumber : create.PrimaryDeviceId;
             foreach (CreateDeviceDTO part in create.CreateDeviceDTOs)
             {

@@ -188,6 +188,10 @@ namespace CloudApi
             {
                 result.AcceptanceStatus = AcceptInvitationStatus.WrongEmail;
             }
+            else if (store.Systems.Values.Count(s => s.OwnerUserId != me.UserId && s.Members.ContainsKey(me.UserId)) >= store.Limits.MaxForeignSystemsCount)
+            {
+                result.AcceptanceStatus = AcceptInvitationStatus.TooManyForeignSystems;
+            }
             else if (invitation.EncryptedSysKeys.Count > 0 && keys.Count == 0)
             {
                 result.AcceptanceStatus = AcceptInvitationStatus.WrongClient;

@@ -32,6 +32,9 @@ namespace CloudApi
                     (accessPointId == null || d.AccessPointId == accessPointId) && (deviceType == null || d.DeviceType == deviceType)));
             });
 
+            system.MapGet("limits", (HttpContext context, CloudStore store, Guid systemId) =>
+                Read(context, store, systemId, s => store.Limits));
+
             system.MapGet("hasFunctions", (HttpContext context, CloudStore store, Guid systemId) =>
                 Read(context, store, systemId, s => s.Functions.Count > 0));
 

@@ -37,6 +37,11 @@ namespace CloudApi
                         return Json.Reply(CreateTimeWindowResult.Error);
                     }
 
+                    if (s.TimeWindows.Count >= store.Limits.MaxTimeWindowCount)
+                    {
+                        return Json.Reply(CreateTimeWindowResult.MaximumTimeWindowCountReached);
+                    }
+
                     int id = store.NextTimeWindowId();
                     s.TimeWindows[id] = new TimeWindowDTO { Id = id, Weekdays = create.Weekdays, Start = create.Start, End = create.End };
                     return Json.Reply(CreateTimeWindowResult.Success);
