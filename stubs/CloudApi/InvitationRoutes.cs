@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using callerio.biOnyx.Shared.Models.DTO.Invitation;
+using callerio.biOnyx.Shared.Models.DTO.Notification;
 using callerio.biOnyx.Shared.Models.DTO.User;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -157,6 +158,12 @@ namespace CloudApi
                 };
                 store.Invitations.RemoveAll(i => i.Id == invitation.Id);
                 store.Invitations.Add(invitation);
+                if (invited?.OwnSystemId is Guid ownSystemId && store.Systems.TryGetValue(ownSystemId, out CloudSystem invitedOwnSystem))
+                {
+                    UserRoutes.Notify(invitedOwnSystem, invited.UserId, NotificationCategoryEnum.Invitation,
+                        $"{me.DisplayName ?? me.Email} invited you to {system.Location?.Name ?? "their system"}.",
+                        new Dictionary<string, string> { ["invitationId"] = invitation.Id.ToString() });
+                }
                 return Json.Reply(invitation.Id);
             }
         }

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using callerio.biOnyx.Shared.Models.DTO.Invitation;
+using callerio.biOnyx.Shared.Models.DTO.Notification;
 using callerio.biOnyx.Shared.Models.DTO.SystemKeyRecovery;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -37,6 +38,9 @@ namespace CloudApi
 
                     var recoveryRequest = new KeyRecoveryDTO(system.SystemId, request.SystemAdminUserId, me.UserId, Guid.NewGuid(), KeyRecoveryStatusEnum.Requested);
                     store.KeyRecoveries.Add((recoveryRequest, new List<InvitationSystemKeyDTO>()));
+                    UserRoutes.Notify(system, request.SystemAdminUserId, NotificationCategoryEnum.KeyRecoveryRequest,
+                        $"{me.DisplayName ?? me.Email} asks you for the system key.",
+                        new Dictionary<string, string> { ["requestId"] = recoveryRequest.RequestId.ToString() });
                     return Json.Reply(recoveryRequest.RequestId);
                 }
             });

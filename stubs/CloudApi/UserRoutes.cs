@@ -433,7 +433,7 @@ namespace CloudApi
             {
                 lock (store.Gate)
                 {
-                    IResult error = OwnNotifications(context, store, systemId, userId, out CloudSystem system);
+                    IResult error = OwnNotifications(context, store, systemId, ref userId, out CloudSystem system);
                     if (error != null)
                     {
                         return error;
@@ -448,7 +448,7 @@ namespace CloudApi
             {
                 lock (store.Gate)
                 {
-                    IResult error = OwnNotifications(context, store, systemId, userId, out CloudSystem system);
+                    IResult error = OwnNotifications(context, store, systemId, ref userId, out CloudSystem system);
                     if (error != null)
                     {
                         return error;
@@ -463,7 +463,7 @@ namespace CloudApi
             {
                 lock (store.Gate)
                 {
-                    IResult error = OwnNotifications(context, store, systemId, userId, out CloudSystem system);
+                    IResult error = OwnNotifications(context, store, systemId, ref userId, out CloudSystem system);
                     if (error != null)
                     {
                         return error;
@@ -625,18 +625,34 @@ namespace CloudApi
         }
 
         /// <summary>
-        /// Notifications are the caller's own.
+        /// Notifications are the caller's own; the app names the caller by user id or by object id.
         /// </summary>
-        private static IResult OwnNotifications(HttpContext context, CloudStore store, Guid systemId, Guid userId, out CloudSystem system)
+        private static IResult OwnNotifications(HttpContext context, CloudStore store, Guid systemId, ref Guid userId, out CloudSystem system)
         {
             IResult error = Access.Member(context, store, systemId, out UserAccount me, out system);
-            if (error == null && userId != me.UserId)
+            if (error == null && userId != me.UserId && userId != me.ObjectId)
             {
                 system = null;
                 return Results.StatusCode(StatusCodes.Status403Forbidden);
             }
 
+            userId = me.UserId;
             return error;
+        }
+
+        /// <summary>
+        /// Leaves a notification for a user in the notification center of the given system, with
+        /// its text in English ("message_en"), the server's language.
+        /// </summary>
+        public static void Notify(CloudSystem system, Guid userId, NotificationCategoryEnum category, string message, IDictionary<string, string> properties)
+        {
+            if (!system.Notifications.TryGetValue(userId, out List<NotificationOverviewDTO> notifications))
+            {
+                notifications = system.Notifications[userId] = new List<NotificationOverviewDTO>();
+            }
+
+            var all = new Dictionary<string, string>(properties) { ["message_en"] = message, ["systemId"] = system.SystemId.ToString() };
+            notifications.Add(new NotificationOverviewDTO { Id = Guid.NewGuid().ToString(), Category = category, Timestamp = DateTime.UtcNow, Properties = all });
         }
     }
 }
