@@ -14,5 +14,11 @@ namespace callerio.biOnyx.Device.DeviceCommunication
         Task<bool> SendAsync(byte[] data);
 
         Task ConnectAsync();
+
+        /// <summary>
+        /// The logic channel this communication carries; <see cref="LogicChannelType.None"/> for a
+        /// link that is not split into channels.
+        /// </summary>
+        LogicChannelType LogicChannelType => LogicChannelType.None;
     }
 }

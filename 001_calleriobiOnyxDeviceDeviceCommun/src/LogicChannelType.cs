@@ -65,6 +65,13 @@ namespace callerio.biOnyx.Device.DeviceCommunication {
         JsonRpcUpdateV1    = 0x5200,
         RawUpdateV1        = 0x5201,
 
+        /// <summary>
+        /// Encrypted JSON-RPC to the controller's outer (backup) firmware, which takes a firmware
+        /// update for a device behind it while the update image goes on that device's update
+        /// channel (<see cref="UpdateLc2"/> to <see cref="UpdateLc4"/>).
+        /// </summary>
+        OuterBackUpFirmware = 0x5202,
+
         UpdateDeviceSplitterChannel0 = 0x6000,
         UpdateDeviceSplitterChannel1 = 0x6001,
         UpdateDeviceSplitterChannel2 = 0x6002,

@@ -137,7 +137,18 @@ namespace callerio.biOnyx.Device.DeviceCommunication
         public async Task ConnectAsync()
         {
             await splitter.ConnectAsync().ConfigureAwait(false);
+            IsConnected = true;
         }
+
+        /// <summary>
+        /// True once a <see cref="ConnectAsync"/> has brought the link under this channel up.
+        /// </summary>
+        public bool IsConnected { get; private set; }
+
+        /// <summary>
+        /// see <see cref="ICommunication.LogicChannelType"/>: the channel is <see cref="Cmd"/>.
+        /// </summary>
+        public LogicChannelType LogicChannelType => Cmd;
 
         #region IDisposable implementation
 
@@ -155,6 +166,7 @@ namespace callerio.biOnyx.Device.DeviceCommunication
                 {
                     splitter.Dispose();
                     DataReceivedHandler = null;
+                    IsConnected = false;
                 }
                 disposedValue = true;
             }

@@ -10,6 +10,7 @@ namespace callerio.biOnyx.Device.DeviceCommunication.Clients
         private readonly ILogger<Client> logger;
         private readonly ICommunication connection;
         private bool disposedValue;
+        private bool connected;
 
         public event EventHandler<DataReceivedEventArgs>? DataReceivedHandler;
 
@@ -56,7 +57,19 @@ namespace callerio.biOnyx.Device.DeviceCommunication.Clients
         public async Task ConnectAsync()
         {
             await connection.ConnectAsync().ConfigureAwait(false);
+            connected = true;
         }
+
+        /// <summary>
+        /// True once the link under the client is up: its own <see cref="ConnectAsync"/> or one on
+        /// its channel (<see cref="Decorators.IConnectionBuilder.ConnectToChannel"/>) has completed.
+        /// </summary>
+        public bool IsClientConnected => !disposedValue && (connected || connection is LogicConnection { IsConnected: true });
+
+        /// <summary>
+        /// The channel of the connection the client sends on.
+        /// </summary>
+        public LogicChannelType LogicChannelType => connection.LogicChannelType;
 
         protected virtual void Dispose(bool disposing)
         {

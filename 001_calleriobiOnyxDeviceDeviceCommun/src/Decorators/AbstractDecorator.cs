@@ -125,6 +125,11 @@ namespace callerio.biOnyx.Device.DeviceCommunication.Decorators
         }
 
         /// <summary>
+        /// The channel of the encapsulated <see cref="ICommunication">communication interface</see>.
+        /// </summary>
+        public LogicChannelType LogicChannelType => this.connection?.LogicChannelType ?? LogicChannelType.None;
+
+        /// <summary>
         /// Must be called by underlying connection if a data message is received.
         /// Handles the processing of <see cref="ProcessReceivedData">received data by a decorator</see> if registered and calls subsequent decorators received data method.
         /// </summary>

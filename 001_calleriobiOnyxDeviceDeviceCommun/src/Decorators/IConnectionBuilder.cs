@@ -52,6 +52,19 @@ namespace callerio.biOnyx.Device.DeviceCommunication.Decorators
 
         IJsonRpcChannelClient CreateJsonRpcChannel();
 
+        /// <summary>
+        /// The JSON-RPC client on the command channel; <paramref name="useSemaphore"/> makes its
+        /// commands wait for each other's answers (across all such clients).
+        /// </summary>
+        IJsonRpcChannelClient CreateJsonRpcChannel(bool useSemaphore);
+
+        /// <summary>
+        /// Starts bringing up the link under <paramref name="channel"/> (registering the channel if
+        /// needed) without waiting for it; its clients report <see cref="Client.IsClientConnected"/>
+        /// once it is up.
+        /// </summary>
+        void ConnectToChannel(LogicChannelType channel);
+
         NotificationChannel<T> CreateNotificationChannel<T>(LogicChannelType channel);
 
         IJsonRpcChannelClient CreateJsonRpcChannelSecure(IEncryptionKeyProvider encryptionKeyFactory,

@@ -208,6 +208,32 @@ namespace callerio.biOnyx.Device.DeviceCommunication.Decorators
             return JsonRpcChannelClient;
         }
 
+        public virtual IJsonRpcChannelClient CreateJsonRpcChannel(bool useSemaphore)
+        {
+            var logicConnection = GetOrCreateLogicConnection(LogicChannelType.JsonRpcToSlaveServer);
+
+            JsonRpcChannelClient = new JsonRpcChannelClient(loggerFactory, logicConnection, useSemaphore);
+            return JsonRpcChannelClient;
+        }
+
+        /// <summary>
+        /// A channel whose link is already up is left as it is; a failed connect is logged, and
+        /// the channel's clients stay unconnected.
+        /// </summary>
+        public virtual void ConnectToChannel(LogicChannelType channel)
+        {
+            var logicConnection = GetOrCreateLogicConnection(channel);
+            if (logicConnection.IsConnected)
+            {
+                return;
+            }
+
+            logicConnection.ConnectAsync().ContinueWith(
+                task => loggerFactory.CreateLogger<StandardConnectionBuilder>()
+                                     .LogWarning(task.Exception, $"Connecting channel {channel} failed"),
+                TaskContinuationOptions.OnlyOnFaulted);
+        }
+
         public virtual NotificationChannel<T> CreateNotificationChannel<T>(LogicChannelType channel)
         {
             return new NotificationChannel<T>(GetOrCreateLogicConnection(channel),

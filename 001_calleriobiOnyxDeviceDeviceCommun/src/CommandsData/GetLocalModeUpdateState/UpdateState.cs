@@ -29,4 +29,12 @@ public enum UpdateState
     /// The whole image is there and checked; the device asks to be restarted to install it.
     /// </summary>
     AskRestart = 4,
+    /// <summary>
+    /// The update may not be authorized or restarted: nothing is pending for it.
+    /// </summary>
+    InsufficientAuthorization = 5,
+    /// <summary>
+    /// The update ended for another reason than the states above (e.g. it was cancelled).
+    /// </summary>
+    OtherError = 6,
 }
