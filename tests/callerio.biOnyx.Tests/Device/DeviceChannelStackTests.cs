@@ -104,5 +104,44 @@ namespace callerio.biOnyx.Tests.Device
             Assert.Equal(ssids, result.Networks.Select(network => network.Ssid));
             await deviceHandshake;
         }
+
+        /// <summary>
+        /// As a firmware update over Bluetooth LE sets up its channel to the controller's backup
+        /// firmware: ConnectToChannel does not wait, the client reports when the link is up.
+        /// </summary>
+        [Fact]
+        public async Task ConnectToChannelBringsTheClientOfTheChannelUp()
+        {
+            ILoggerFactory loggerFactory = NullLoggerFactory.Instance;
+            var appEnd = new LoopbackEnd();
+            var deviceEnd = new LoopbackEnd { Peer = appEnd };
+            appEnd.Peer = deviceEnd;
+            using var rsa = RSA.Create(2048);
+            var request = new CertificateRequest("CN=FP-0001", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            using var certificate = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
+            var device = CommunicationManager.AddStandardDecorators(new StandardConnectionBuilder(new IStreamToICommunicationMiniProtocol(
+                new TlsStreamDecoratorServer(deviceEnd, new X509Certificate2Collection(certificate), null, loggerFactory.CreateLogger<TlsStreamDecoratorBase>())),
+                loggerFactory), ApiVersion);
+            using var deviceChannel = device.RegisterClientChannel(LogicChannelType.OuterBackUpFirmware);
+            var received = new TaskCompletionSource<byte[]>();
+            deviceChannel.DataReceivedHandler += (sender, e) => received.TrySetResult(e.Payload);
+            var deviceHandshake = deviceChannel.ConnectAsync();
+
+            var app = CommunicationManager.CreateBleConnection(ApiVersion, loggerFactory, appEnd, null, null);
+            using var clientOuter = app.RegisterClientChannel(LogicChannelType.OuterBackUpFirmware);
+            Assert.False(clientOuter.IsClientConnected);
+
+            app.ConnectToChannel(LogicChannelType.OuterBackUpFirmware);
+            await deviceHandshake.WaitAsync(TimeSpan.FromSeconds(20));
+            for (int i = 0; i < 200 && !clientOuter.IsClientConnected; i++)
+            {
+                await Task.Delay(50);
+            }
+
+            Assert.True(clientOuter.IsClientConnected);
+            Assert.Equal(LogicChannelType.OuterBackUpFirmware, clientOuter.LogicChannelType);
+            await clientOuter.SendAsync(new byte[] { 1, 2, 3 });
+            Assert.Equal(new byte[] { 1, 2, 3 }, await received.Task.WaitAsync(TimeSpan.FromSeconds(20)));
+        }
     }
 }
