@@ -26,30 +26,26 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
             switch (DevLine)
             {
                 case DeviceLine.Xline:
-                    return controller ? DeviceTypeEnum.XLineController : DeviceTypeEnum.XLineFingerPrint;
+                    return controller ? DeviceTypeEnum.DoorController : DeviceTypeEnum.Fingerscanner;
                 case DeviceLine.Dline:
                     if (controller)
                     {
-                        return DeviceTypeEnum.DLineController;
+                        return DeviceTypeEnum.WallController;
                     }
 
                     return DevVar == DeviceVariant.Torredex || DevVar == DeviceVariant.torredexFingerprint
                         ? DeviceTypeEnum.TorredexFingerPrint
-                        : DeviceTypeEnum.DLineFingerprint;
+                        : DeviceTypeEnum.Fingerscanner;
                 case DeviceLine.Sline:
-                    return controller ? DeviceTypeEnum.SLineGateway : DeviceTypeEnum.SLineFs;
+                    return controller ? DeviceTypeEnum.LockController : DeviceTypeEnum.Fingerscanner;
                 case DeviceLine.Gateway:
                     return DeviceTypeEnum.GATEWAY;
                 case DeviceLine.Modules:
-                    return controller ? DeviceTypeEnum.ControlUnit : DeviceTypeEnum.IdentificationUnit;
                 case DeviceLine.DeviceLineBeemProfessional:
-                    return controller ? DeviceTypeEnum.ControllerProfessional : DeviceTypeEnum.ReaderIpProfessional;
                 case DeviceLine.DeviceLineBeemEssential:
-                    return controller ? DeviceTypeEnum.ControllerEssential : DeviceTypeEnum.ReaderIpCoin;
                 case DeviceLine.DeviceLineBeemLite:
-                    return controller ? DeviceTypeEnum.ControllerWalli : DeviceTypeEnum.ReaderIpLite;
                 case DeviceLine.DeviceLineNfc:
-                    return controller ? DeviceTypeEnum.Controller : DeviceTypeEnum.IdentificationUnit;
+                    return controller ? DeviceTypeEnum.LockController : DeviceTypeEnum.ReaderController;
                 default:
                     return DeviceTypeEnum.Unknown;
             }

@@ -21,13 +21,13 @@ namespace callerio.biOnyx.Shared.Device
         /// </summary>
         private static readonly IReadOnlyDictionary<uint, DeviceTypeEnum> KnownArticlenumbers = new Dictionary<uint, DeviceTypeEnum>
         {
-            { 450007u, DeviceTypeEnum.XLineFingerPrint },
-            { 450008u, DeviceTypeEnum.XLineController },
-            { 450012u, DeviceTypeEnum.SLineFs },
+            { 450007u, DeviceTypeEnum.Fingerscanner },
+            { 450008u, DeviceTypeEnum.DoorController },
+            { 450012u, DeviceTypeEnum.ReaderController },
             { 450015u, DeviceTypeEnum.IdentificationUnitRelay },
-            { 450016u, DeviceTypeEnum.ControlUnit },
-            { 450019u, DeviceTypeEnum.DLineFingerprint },
-            { 450020u, DeviceTypeEnum.DLineController },
+            { 450016u, DeviceTypeEnum.LockController },
+            { 450019u, DeviceTypeEnum.TorredexFingerPrint },
+            { 450020u, DeviceTypeEnum.WallController },
         };
 
         private DeviceSerialnumber(string serialnumber, uint articlenumber, byte version, byte week, byte year, ushort postfix)

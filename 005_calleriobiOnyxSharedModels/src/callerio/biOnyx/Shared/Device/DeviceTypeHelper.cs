@@ -46,7 +46,6 @@ namespace callerio.biOnyx.Shared.Device
                 case DeviceTypeEnum.LockController:
                 case DeviceTypeEnum.WallController:
                 case DeviceTypeEnum.GateController:
-                case DeviceTypeEnum.ReaderController:
                 case DeviceTypeEnum.FingerprintController:
                 case DeviceTypeEnum.ObdDlineCt:
                 case DeviceTypeEnum.ObdXlineCt:
@@ -76,6 +75,7 @@ namespace callerio.biOnyx.Shared.Device
                 case DeviceTypeEnum.FingerScanner_FPC:
                 case DeviceTypeEnum.FaceBase:
                 case DeviceTypeEnum.TerminalXpro:
+                case DeviceTypeEnum.ReaderController:
                 case DeviceTypeEnum.ObdDlineFp:
                 case DeviceTypeEnum.ObdXlineFp:
                 case DeviceTypeEnum.ObdSlineFp:
@@ -115,6 +115,7 @@ namespace callerio.biOnyx.Shared.Device
                 case DeviceTypeEnum.TorredexFingerPrint:
                 case DeviceTypeEnum.ObdDlineFp:
                 case DeviceTypeEnum.ObdDlineCt:
+                case DeviceTypeEnum.WallController:
                     return true;
                 default:
                     return false;
@@ -133,6 +134,7 @@ namespace callerio.biOnyx.Shared.Device
                 case DeviceTypeEnum.Core:
                 case DeviceTypeEnum.ObdXlineFp:
                 case DeviceTypeEnum.ObdXlineCt:
+                case DeviceTypeEnum.DoorController:
                     return true;
                 default:
                     return false;
@@ -141,7 +143,7 @@ namespace callerio.biOnyx.Shared.Device
 
         public static bool IsSline(this DeviceTypeEnum type)
         {
-            return type == DeviceTypeEnum.SLineFs || type == DeviceTypeEnum.SLineGateway || type == DeviceTypeEnum.ObdSlineFp;
+            return type == DeviceTypeEnum.SLineFs || type == DeviceTypeEnum.SLineGateway || type == DeviceTypeEnum.ObdSlineFp || type == DeviceTypeEnum.LockController;
         }
 
         /// <summary>
@@ -196,9 +198,9 @@ namespace callerio.biOnyx.Shared.Device
                 case OnboardingDeviceType.xLineHospital:
                 case OnboardingDeviceType.Home:
                 case OnboardingDeviceType.Comfort:
-                    return DeviceTypeEnum.XLineController;
+                    return DeviceTypeEnum.DoorController;
                 case OnboardingDeviceType.XLineFingerprint:
-                    return DeviceTypeEnum.XLineFingerPrint;
+                    return DeviceTypeEnum.Fingerscanner;
                 case OnboardingDeviceType.XLineCombi:
                     return DeviceTypeEnum.XLineCombi;
                 case OnboardingDeviceType.XBase:
@@ -211,7 +213,7 @@ namespace callerio.biOnyx.Shared.Device
                 case OnboardingDeviceType.DLineWithButtons:
                 case OnboardingDeviceType.DController:
                 case OnboardingDeviceType.DNode:
-                    return DeviceTypeEnum.DLineController;
+                    return DeviceTypeEnum.WallController;
                 case OnboardingDeviceType.DLineCombi:
                     return DeviceTypeEnum.DLineCombi;
                 case OnboardingDeviceType.SLineFs:
@@ -219,7 +221,7 @@ namespace callerio.biOnyx.Shared.Device
                 case OnboardingDeviceType.sLineEntry:
                 case OnboardingDeviceType.sLineEntryHospital:
                 case OnboardingDeviceType.Fs10:
-                    return DeviceTypeEnum.SLineFs;
+                    return DeviceTypeEnum.Fingerscanner;
                 case OnboardingDeviceType.Gateway:
                 case OnboardingDeviceType.GatewayPremiumMode:
                     return DeviceTypeEnum.GATEWAY;
@@ -240,7 +242,7 @@ namespace callerio.biOnyx.Shared.Device
                 case OnboardingDeviceType.Unknown:
                     return DeviceTypeEnum.Unknown;
                 default:
-                    return DeviceTypeEnum.Controller;
+                    return DeviceTypeEnum.LockController;
             }
         }
     }
