@@ -13,9 +13,9 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
         Lan = 20,
         None = 30,
         LAN = Lan,
-        NoConnection = 31,
+        NoConnection = None,
         Online = 32,
-        WLAN = 33,
+        WLAN = Wifi,
         WifiSetup = 34,
         Bluetooth = 100,
     }

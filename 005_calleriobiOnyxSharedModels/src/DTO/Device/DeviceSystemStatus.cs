@@ -24,10 +24,10 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
         Blocked = 61,
         BlockedDueToMissingEmergencyUser = 62,
         BlockingUpdateInProgress = 63,
-        DeviceReset_Required = 64,
+        DeviceReset_Required = ResetRequired,
         HasUpdate = 65,
         NoConnection = 66,
-        Ok = 67,
+        Ok = Active,
         PeriodicUpdateInProgress = 68,
         UpdateAvailable = 69,
     }

@@ -17,6 +17,6 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
         NotSynchronized = 2,
         SynchronizationInProgress = 3,
         SynchronizationFailed = 4,
-        Synchronizing = 5,
+        Synchronizing = SynchronizationInProgress,
     }
 }

@@ -14,6 +14,6 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
         Error = 5,
         FailedRetryAllowed = 6,
         SessionExpired = 7,
-        Synchronizing = 8,
+        Synchronizing = SynchronizationInProgress,
     }
 }

@@ -15,8 +15,8 @@ namespace callerio.biOnyx.Shared.Models.DTO.ThirdParty
         
         [EnumMember(Value = "OAuth2IssuedRefreshToken")]
         OAuth2IssuedRefreshToken = 30,
-        OAuth2AccessToken = 31,
-        OAuth2RefreshToken = 32,
+        OAuth2AccessToken = OAuth2IssuedAccessToken,
+        OAuth2RefreshToken = OAuth2IssuedRefreshToken,
         Unknown = 33,
     }
 
@@ -36,9 +36,9 @@ namespace callerio.biOnyx.Shared.Models.DTO.ThirdParty
 
         [EnumMember(Value = "TlsPinnedCertificate")]
         TlsPinnedCertificate = 40,
-        Http = 41,
+        Http = AllowHttp,
         None = 42,
-        Paranoid = 43,
+        Paranoid = TlsPinnedCertificate,
     }
     
     /// <summary>
