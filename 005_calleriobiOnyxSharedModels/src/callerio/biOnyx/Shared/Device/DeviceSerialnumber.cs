@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using Newtonsoft.Json;
 
 namespace callerio.biOnyx.Shared.Device
@@ -62,28 +63,20 @@ namespace callerio.biOnyx.Shared.Device
         public DeviceTypeEnum DeviceType { get; }
 
         /// <summary>
-        /// Parses a serial number. Returns null when the text is not a serial number, or, with
-        /// <paramref name="knownArticlenumberOnly"/> set, when its article number is not a known product.
+        /// Parses a serial number. Text that is not 16 digits (spaces and dashes between the groups are
+        /// ignored) gives null, or an <see cref="ArgumentException"/> with <paramref name="throwIfInvalid"/> set.
         /// </summary>
-        public static DeviceSerialnumber Create(string serialnumber, bool knownArticlenumberOnly = true)
+        public static DeviceSerialnumber Create(string serialnumber, bool throwIfInvalid = false)
         {
-            if (string.IsNullOrWhiteSpace(serialnumber))
+            var digits = serialnumber?.Trim().Replace("-", string.Empty).Replace(" ", string.Empty);
+            if (digits == null || digits.Length != SerialnumberLength || digits.Any(c => c < '0' || c > '9'))
             {
-                return null;
-            }
-
-            var digits = serialnumber.Trim().Replace("-", string.Empty).Replace(" ", string.Empty);
-            if (digits.Length != SerialnumberLength)
-            {
-                return null;
-            }
-
-            foreach (var c in digits)
-            {
-                if (c < '0' || c > '9')
+                if (throwIfInvalid)
                 {
-                    return null;
+                    throw new ArgumentException($"'{serialnumber}' is no device serial number.", nameof(serialnumber));
                 }
+
+                return null;
             }
 
             var articlenumber = uint.Parse(digits.Substring(0, ArticlenumberLength), CultureInfo.InvariantCulture);
@@ -92,30 +85,23 @@ namespace callerio.biOnyx.Shared.Device
             var year = byte.Parse(digits.Substring(10, 2), CultureInfo.InvariantCulture);
             var postfix = ushort.Parse(digits.Substring(12, 4), CultureInfo.InvariantCulture);
 
-            var result = new DeviceSerialnumber(digits, articlenumber, version, week, year, postfix);
-            return result.IsValid(knownArticlenumberOnly) ? result : null;
+            return new DeviceSerialnumber(digits, articlenumber, version, week, year, postfix);
         }
 
         /// <summary>
-        /// Whether the text is a serial number (see <see cref="Create"/>). Null is not.
+        /// Whether the text is a serial number (see <see cref="Create"/>); null is not.
         /// </summary>
-        public static bool IsValid(string serialnumber, bool knownArticlenumberOnly = true)
+        public static bool IsValid(string serialnumber, bool throwIfInvalid = false)
         {
-            return Create(serialnumber, knownArticlenumberOnly) != null;
+            return Create(serialnumber, throwIfInvalid) != null;
         }
 
         /// <summary>
-        /// Checks the production week (0 to 53) and, with <paramref name="knownArticlenumberOnly"/> set,
-        /// that the article number is a known product.
+        /// Whether this instance holds 16 digits (a deserialized instance may not).
         /// </summary>
-        public bool IsValid(bool knownArticlenumberOnly = true)
+        public bool IsValid(bool throwIfInvalid = false)
         {
-            if (Serialnumber == null || Serialnumber.Length != SerialnumberLength || Week > 53)
-            {
-                return false;
-            }
-
-            return !knownArticlenumberOnly || DeviceType.IsValidType();
+            return IsValid(Serialnumber, throwIfInvalid);
         }
 
         public bool IsController()
