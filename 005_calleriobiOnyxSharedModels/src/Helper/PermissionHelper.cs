@@ -11,7 +11,7 @@ namespace callerio.biOnyx.Shared.Models.Helper
         /// A missing system id always denies. Only the first role matching the system is
         /// considered; with no matching role the result is false.
         /// </summary>
-        public static bool CheckPermissionForUser(IEnumerable<SystemRoleDTO> userSystemRoles, Guid? systemId, PermissionGroupEnum group, PermissionTypeEnum type)
+        public static bool CheckPermissionForUser(this IEnumerable<SystemRoleDTO> userSystemRoles, Guid? systemId, PermissionGroupEnum group, PermissionTypeEnum type)
         {
             if (!systemId.HasValue) { return false;  }
 

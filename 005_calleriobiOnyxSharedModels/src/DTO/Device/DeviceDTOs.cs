@@ -28,7 +28,7 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
         public bool IsAccessPointAssigned { get; set; }
         public bool IsDummy { get; set; }
         public DeviceOverviewDTO SecondaryDevice { get; set; }
-        public IList<string> ConnectedDevicesIds { get; set; }
+        public List<string> ConnectedDevicesIds { get; set; }
         public int? LocationId { get; set; }
         public string LocationName { get; set; }
         public int? AreaId { get; set; }

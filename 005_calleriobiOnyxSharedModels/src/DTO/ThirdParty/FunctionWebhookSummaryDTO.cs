@@ -77,7 +77,27 @@ namespace callerio.biOnyx.Shared.Models.DTO.ThirdParty
             /// Enum DeleteRequested for "DeleteRequested"
             /// </summary>
             [EnumMember(Value = "DeleteRequested")]
-            DeleteRequested = 30
+            DeleteRequested = 30,
+
+            /// <summary>
+            /// No modification is pending, so the webhook may be edited.
+            /// </summary>
+            EditingMode = None,
+
+            /// <summary>
+            /// Deletion was requested.
+            /// </summary>
+            DeleteWebhook = DeleteRequested,
+
+            /// <summary>
+            /// An update was requested.
+            /// </summary>
+            AnyUpdated = UpdateRequested,
+
+            /// <summary>
+            /// The function was removed, so the webhook is to be deleted.
+            /// </summary>
+            FunctionRemoved = DeleteRequested
         }
 
         /// <summary>
