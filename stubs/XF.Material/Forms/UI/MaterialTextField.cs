@@ -1,12 +1,13 @@
 // Stands in for XF.Material's XF.Material.Forms.UI.MaterialTextField: a Forms view (no renderer)
-// holding an Entry that shows and edits Text.
+// holding an Entry that shows and edits Text, and a label with the error text while HasError.
 using Xamarin.Forms;
 
 namespace XF.Material.Forms.UI
 {
     /// <summary>
     /// A text field with a floating placeholder, an underline and an error text. The text is
-    /// edited in an inner <see cref="Entry"/> bound two ways to <see cref="Text"/>.
+    /// edited in an inner <see cref="Entry"/> bound two ways to <see cref="Text"/>; below it a
+    /// label shows <see cref="ErrorText"/> while <see cref="HasError"/> is set.
     /// </summary>
     public class MaterialTextField : ContentView
     {
@@ -73,8 +74,12 @@ namespace XF.Material.Forms.UI
             entry.SetBinding(Entry.IsPasswordProperty, nameof(InputType), converter: new PasswordInputTypeConverter());
             entry.Focused += (s, e) => this.OnFocusChanged(true);
             entry.Unfocused += (s, e) => this.OnFocusChanged(false);
+            var errorLabel = new Label { BindingContext = this };
+            errorLabel.SetBinding(Label.TextProperty, nameof(ErrorText));
+            errorLabel.SetBinding(IsVisibleProperty, nameof(HasError));
+            errorLabel.SetBinding(Label.TextColorProperty, nameof(ErrorColor));
             this.Entry = entry;
-            this.Content = entry;
+            this.Content = new StackLayout { Spacing = 0, Children = { entry, errorLabel } };
         }
 
         /// <summary>Gets the inner entry that edits <see cref="Text"/>.</summary>
