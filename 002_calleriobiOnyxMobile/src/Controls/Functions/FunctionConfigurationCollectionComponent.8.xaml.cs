@@ -5,7 +5,6 @@ using callerio.biOnyx.Mobile.Controls.Cards;
 using callerio.biOnyx.Mobile.Extensions;
 using callerio.biOnyx.Mobile.Helpers;
 using callerio.biOnyx.Mobile.Interfaces;
-using callerio.biOnyx.Mobile.Services;
 using callerio.biOnyx.Mobile.ViewModels.Functions;
 using callerio.biOnyx.Mobile.XamlExtensions;
 using callerio.biOnyx.Shared.Models.DTO.Function;

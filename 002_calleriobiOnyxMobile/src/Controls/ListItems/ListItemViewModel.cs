@@ -1,6 +1,5 @@
 using callerio.biOnyx.Mobile.Controls.Cards;
 using callerio.biOnyx.Mobile.Controls.Chips;
-using callerio.biOnyx.Mobile.Services;
 using callerio.biOnyx.Mobile.Views.Device.Details;
 using callerio.biOnyx.Mobile.XamlExtensions;
 using callerio.biOnyx.Shared.Models.DTO.User;
