@@ -11,7 +11,6 @@ using callerio.biOnyx.Mobile.Helper;
 using Prism.Mvvm;
 using Prism.Navigation;
 using Shiny;
-using Shiny.Net;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
@@ -59,7 +58,7 @@ namespace callerio.biOnyx.Mobile.Common.PageViewModels
         /// page templates then show the no-cloud banner instead of the content.
         /// </summary>
         public virtual bool HasNoInternetButRequired =>
-            this.IsBionyxMode && this.BaseServices.connectivity != null && this.BaseServices.connectivity.Access != NetworkAccess.Internet;
+            this.IsBionyxMode && this.BaseServices.connectivity != null && this.BaseServices.connectivity.Access != Shiny.Net.NetworkAccess.Internet;
 
         /// <summary>
         /// The colour the status bar takes while the page is shown; pages override it.

@@ -1,6 +1,6 @@
 using System;
 
-using callerio.biOnyx.Device.DeviceCommunication.CommandsData;
+using SetOnboardingMode = callerio.biOnyx.Device.DeviceCommunication.CommandsData.SetOnboardingMode;
 using callerio.biOnyx.Mobile.Core.AppState;
 using callerio.biOnyx.Mobile.FormsServices.GlobalApplication;
 

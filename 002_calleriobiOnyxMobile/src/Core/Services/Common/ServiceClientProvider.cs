@@ -1,5 +1,5 @@
 using System;
-using callerio.biOnyx.Device.DeviceCommunication.CommandsData;
+using SetOnboardingMode = callerio.biOnyx.Device.DeviceCommunication.CommandsData.SetOnboardingMode;
 using callerio.biOnyx.Mobile.Core.AppState;
 using callerio.biOnyx.Mobile.FormsServices.GlobalApplication;
 using Prism.Ioc;
