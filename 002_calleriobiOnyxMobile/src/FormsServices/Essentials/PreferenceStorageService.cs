@@ -1,4 +1,3 @@
-using Callerio.Essential.Interfaces.Services;
 using Newtonsoft.Json;
 using Xamarin.Essentials;
 using IPreferenceStorageService = callerio.biOnyx.Mobile.Core.PlatformServices.IPreferenceStorageService;
