@@ -4,14 +4,10 @@ using callerio.biOnyx.Mobile.Core.Alexa;
 using callerio.biOnyx.Mobile.Core.Services.Common;
 using callerio.biOnyx.Mobile.Core.Services.Device;
 using callerio.biOnyx.Shared.Constants;
-using callerio.biOnyx.Shared.Infrastructure.Extensions;
-using callerio.biOnyx.Shared.Models.Api;
 using callerio.biOnyx.Shared.Models.Device;
 using callerio.biOnyx.Shared.Models.DTO.Device;
 using callerio.biOnyx.Shared.Models.DTO.System;
 using callerio.biOnyx.Shared.Models.Extensions;
-using callerio.biOnyx.Shared.Models.Message;
-
 namespace callerio.biOnyx.Mobile.FormsServices.DeviceDelete
 {
     public class DeviceDeleteService : IDeviceDeleteService

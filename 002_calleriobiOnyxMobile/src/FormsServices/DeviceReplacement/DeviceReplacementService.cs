@@ -15,7 +15,6 @@ using callerio.biOnyx.Shared.Easemate;
 using callerio.biOnyx.Shared.Models.Device;
 using callerio.biOnyx.Shared.Models.DTO.Device;
 using callerio.biOnyx.Shared.Models.Extensions;
-using callerio.biOnyx.Shared.Models.Message;
 using static callerio.biOnyx.Shared.Device.DeviceTypeHelper;
 using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Shared.Constants;

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using callerio.biOnyx.Shared.Models.DTO.Device;
-using callerio.biOnyx.Shared.Models.DTO.GpsEntries;
-
 namespace callerio.biOnyx.Mobile.FormsServices.DeviceReplacement
 {
     /// <summary>

@@ -1,7 +1,4 @@
 using System.Threading.Tasks;
-
-using callerio.biOnyx.Device.DeviceCommunication.CommandsData.EventLogHandling;
-
 namespace callerio.biOnyx.Mobile.FormsServices.DeviceUpdate
 {
     /// <summary>

@@ -1,5 +1,4 @@
 using System;
-using callerio.biOnyx.Mobile.Core.GlobalApplication;
 using Prism;
 using Prism.Ioc;
 using Prism.Navigation;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using AsyncAwaitBestPractices;
 using Microsoft.Extensions.Logging;
-using callerio.biOnyx.Mobile.Core.ViewModels;
 using Prism.Navigation;
 using callerio.biOnyx.Mobile.FormsServices.Startup;
 using callerio.biOnyx.Mobile.FormsServices.GlobalApplication;

@@ -5,7 +5,6 @@ using callerio.biOnyx.Mobile.Core.Events;
 using callerio.biOnyx.Mobile.Core.Localization;
 using callerio.biOnyx.Mobile.Core.PlatformServices;
 using callerio.biOnyx.Mobile.Core.PushNotification;
-using callerio.biOnyx.Mobile.Core.ViewModels;
 using callerio.biOnyx.Shared.Models.Encryption;
 using callerio.biOnyx.Shared.Models.Encryption.Enricher;
 using callerio.biOnyx.Shared.Models.IoT.Messages.AccessLog;

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using AsyncAwaitBestPractices;
 using callerio.biOnyx.Mobile.Core;
 using callerio.biOnyx.Mobile.Core.AppState;
-using callerio.biOnyx.Mobile.Core.Infrastructure;
 using callerio.biOnyx.Mobile.Core.Localization;
 using callerio.biOnyx.Mobile.Core.Exceptions;
 using callerio.biOnyx.Mobile.Core.Security.SystemKey;

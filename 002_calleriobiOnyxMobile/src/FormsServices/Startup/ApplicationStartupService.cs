@@ -25,7 +25,6 @@ using callerio.biOnyx.Mobile.Core.Services.User;
 using callerio.biOnyx.Mobile.FormsServices.ExternalLinks;
 using callerio.biOnyx.Mobile.FormsServices.Invitation;
 using callerio.biOnyx.Mobile.FormsServices.Navigation;
-using callerio.biOnyx.Mobile.Views.Onboarding.FutureCosts;
 using callerio.biOnyx.Mobile.Views.Onboarding.Wizard;
 using callerio.biOnyx.Mobile.FormsServices.BackgroundWorker;
 using callerio.biOnyx.Shared.Exceptions;

@@ -4,16 +4,13 @@ using Prism.Services;
 using System.Threading.Tasks;
 using callerio.biOnyx.Mobile.Core.Localization;
 using callerio.biOnyx.Mobile.Core.PlatformServices;
-using callerio.biOnyx.Shared.Models.Exceptions;
 using Microsoft.Extensions.Logging;
 using callerio.biOnyx.Mobile.Core.UserInteraction;
-using callerio.biOnyx.Mobile.Core.UserInteraction.Custom;
 using callerio.biOnyx.Mobile.Core.UserInteraction.UserDialog;
 using System.Collections.Immutable;
 using System.Diagnostics.CodeAnalysis;
 using callerio.biOnyx.Mobile.Core.Device;
 using callerio.biOnyx.Mobile.Core.AppState;
-using callerio.biOnyx.Mobile.Common.Helper;
 using Device = Xamarin.Forms.Device;
 using Xamarin.Essentials;
 

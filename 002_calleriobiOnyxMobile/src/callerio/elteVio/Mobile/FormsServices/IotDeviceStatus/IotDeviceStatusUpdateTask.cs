@@ -1,6 +1,5 @@
 using callerio.biOnyx.Device.DeviceCommunication;
 using callerio.biOnyx.Shared.Extensions;
-using callerio.biOnyx.Shared.Helper;
 using System;
 using System.Threading;
 using callerio.biOnyx.Shared.Models.DTO.Device;
