@@ -1,6 +1,4 @@
 using callerio.biOnyx.Mobile.Common.Pages;
-using callerio.biOnyx.Shared.Theme;
-using callerio.biOnyx.Shared.Theme.Typography;
 using Prism.Navigation;
 using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Forms;

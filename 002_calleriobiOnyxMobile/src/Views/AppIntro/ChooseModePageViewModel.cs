@@ -1,9 +1,6 @@
 using callerio.biOnyx.Mobile.Common.Commands;
 using callerio.biOnyx.Mobile.Common.PageViewModels;
-using callerio.biOnyx.Mobile.Common.PageViewModels.Attributes;
 using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
-using callerio.biOnyx.Mobile.Validators;
-using callerio.biOnyx.Shared.Models.Commands;
 using Prism.AppModel;
 using Prism.Navigation;
 using System;

@@ -5,7 +5,6 @@ using callerio.biOnyx.Mobile.Controls.Components;
 using callerio.biOnyx.Mobile.XamlExtensions;
 using Xamarin.CommunityToolkit.Converters;
 using Xamarin.CommunityToolkit.Effects;
-using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -8,7 +8,6 @@ using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
 using callerio.biOnyx.Mobile.Core.AppState;
 using callerio.biOnyx.Mobile.Core.Authentication;
 
-using callerio.biOnyx.Shared.Models.Common;
 
 namespace callerio.biOnyx.Mobile.Views.Migration
 {

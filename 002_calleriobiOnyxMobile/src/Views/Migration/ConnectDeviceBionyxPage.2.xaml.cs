@@ -6,7 +6,6 @@ using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
 using callerio.biOnyx.Mobile.Core.AppState;
 using callerio.biOnyx.Mobile.Core.Authentication;
 using callerio.biOnyx.Mobile.Core.Localization;
-using callerio.biOnyx.Mobile.Core.Navigation;
 using callerio.biOnyx.Mobile.Views.Onboarding.Wizard;
 using Prism.Navigation;
 using Xamarin.Essentials;

@@ -19,8 +19,6 @@ using callerio.biOnyx.Mobile.Core.Services.Reconnect;
 using callerio.biOnyx.Shared.Models.DTO.Location;
 using callerio.biOnyx.Mobile.Core.Localization;
 using callerio.biOnyx.Shared.Models.DTO.System;
-using callerio.biOnyx.Mobile.Common.Controls.NonCloseablePopup;
-using callerio.biOnyx.Mobile.Common.Controls;
 using Xamarin.Forms;
 using callerio.biOnyx.Device.DeviceCommunication.CommandsData;
 

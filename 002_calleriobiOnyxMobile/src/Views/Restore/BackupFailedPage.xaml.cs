@@ -1,6 +1,4 @@
 using callerio.biOnyx.Mobile.Common.Pages;
-using callerio.biOnyx.Mobile.Effects;
-using callerio.biOnyx.Mobile.Services.Localization;
 using Prism;
 using Prism.Ioc;
 using System.Diagnostics.CodeAnalysis;

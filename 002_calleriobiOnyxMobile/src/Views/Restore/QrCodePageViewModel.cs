@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using callerio.biOnyx.Mobile.Common.PageViewModels;
 using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
-using callerio.biOnyx.Mobile.Common.Services;
 using callerio.biOnyx.Mobile.Core.AppState;
 using callerio.biOnyx.Mobile.Core.Restore;
 using callerio.biOnyx.Shared.Models.DTO.User;

@@ -34,7 +34,6 @@ using callerio.biOnyx.Mobile.Core.Services.KnownDevices;
 using callerio.biOnyx.Mobile.Core.Services.System;
 using callerio.biOnyx.Mobile.Core.Services.User;
 using callerio.biOnyx.Mobile.Core.UserInteraction;
-using callerio.biOnyx.Mobile.Core.Utils;
 using callerio.biOnyx.Mobile.FormsServices.DeviceUpdate;
 using callerio.biOnyx.Mobile.Views.Onboarding.Wizard;
 using callerio.biOnyx.Mobile.Views.Users.NewAdmin.Wizard;

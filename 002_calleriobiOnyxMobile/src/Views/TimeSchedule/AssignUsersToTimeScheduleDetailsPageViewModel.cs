@@ -1,7 +1,6 @@
 #nullable enable
 using AsyncAwaitBestPractices;
 using callerio.biOnyx.Mobile.Common.Commands;
-using callerio.biOnyx.Mobile.Common.Extensions;
 using callerio.biOnyx.Mobile.Common.PageViewModels;
 using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
 using callerio.biOnyx.Mobile.Common.ViewModels;

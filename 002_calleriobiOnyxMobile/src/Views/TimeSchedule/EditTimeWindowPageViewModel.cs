@@ -22,7 +22,6 @@ using callerio.biOnyx.Shared.Helpers;
 using callerio.biOnyx.Shared.Models.DTO.TimeSchedule;
 using Prism.Events;
 using Prism.Navigation;
-using Xamarin.CommunityToolkit.Helpers;
 
 namespace callerio.biOnyx.Mobile.Views.TimeSchedule
 {

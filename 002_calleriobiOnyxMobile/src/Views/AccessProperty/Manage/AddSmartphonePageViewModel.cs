@@ -5,10 +5,6 @@ using callerio.biOnyx.Mobile.Common.Commands;
 using callerio.biOnyx.Mobile.Common.PageViewModels;
 using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
 using callerio.biOnyx.Mobile.Common.Validation;
-using callerio.biOnyx.Mobile.FluentValidations;
-using callerio.biOnyx.Mobile.I18n;
-using callerio.biOnyx.Mobile.Repositories;
-using Essential.Interfaces;
 using Prism.Common;
 using Prism.Navigation;
 

@@ -14,7 +14,6 @@ using callerio.biOnyx.Mobile.Controls.ListItems;
 using callerio.biOnyx.Mobile.Converters;
 using callerio.biOnyx.Mobile.Core.Authentication.Exceptions;
 using callerio.biOnyx.Mobile.Core.AppState;
-using callerio.biOnyx.Mobile.Core.Connection;
 using callerio.biOnyx.Mobile.Core.IotDeviceStatus;
 using callerio.biOnyx.Mobile.Core.Localization;
 using callerio.biOnyx.Mobile.Core.Services.Common;
@@ -24,7 +23,6 @@ using callerio.biOnyx.Mobile.Core.UserInteraction;
 using callerio.biOnyx.Mobile.Core.UserInteraction.UserDialog;
 using callerio.biOnyx.Shared.Models.DTO.Function;
 using callerio.biOnyx.Mobile.Helper;
-using callerio.biOnyx.Mobile.FormsServices.Device;
 using callerio.biOnyx.Mobile.FormsServices.DeviceReset;
 using callerio.biOnyx.Mobile.FormsServices.ResetAndDeleteDevice;
 using callerio.biOnyx.Mobile.FormsServices.DeviceSynchronization;
@@ -42,7 +40,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using callerio.biOnyx.Mobile.Common.Errors;
 using callerio.biOnyx.Mobile.Common.Commands;
-using callerio.biOnyx.Mobile.Common.Constants;
 
 namespace callerio.biOnyx.Mobile.Views.Device.Details
 {

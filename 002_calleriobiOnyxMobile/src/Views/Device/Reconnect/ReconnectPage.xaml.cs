@@ -1,6 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
 using callerio.biOnyx.Mobile.Common.Pages;
-using callerio.biOnyx.Shared.Common;
 using Xamarin.Essentials;
 using Xamarin.Forms.Xaml;
 

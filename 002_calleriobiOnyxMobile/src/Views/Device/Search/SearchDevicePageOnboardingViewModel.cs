@@ -12,7 +12,6 @@ using callerio.biOnyx.Mobile.Core.Services.Common;
 using callerio.biOnyx.Mobile.Core.Services.Device;
 using callerio.biOnyx.Mobile.Core.Services.Reconnect;
 using callerio.biOnyx.Mobile.FormsServices.Integrity;
-using callerio.biOnyx.Mobile.FormsServices.Popups.Loading;
 using callerio.biOnyx.Mobile.Views.Onboarding.Wizard;
 using Microsoft.Extensions.Logging;
 using Prism.Navigation;

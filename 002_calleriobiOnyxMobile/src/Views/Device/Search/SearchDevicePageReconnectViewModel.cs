@@ -11,7 +11,6 @@ using callerio.biOnyx.Mobile.Core.LocalMode.DataModel;
 using callerio.biOnyx.Mobile.Core.PlatformServices;
 using callerio.biOnyx.Mobile.Core.Services.Common;
 using callerio.biOnyx.Mobile.Core.Services.Reconnect;
-using callerio.biOnyx.Mobile.FormsServices.Popups.Loading;
 using Microsoft.Extensions.Logging;
 using Prism.Navigation;
 using Xamarin.CommunityToolkit.ObjectModel;

@@ -8,7 +8,6 @@ using callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection;
 using callerio.biOnyx.Mobile.Core.DeviceCommunication.Scan;
 using callerio.biOnyx.Mobile.Core.PlatformServices;
 using callerio.biOnyx.Mobile.FormsServices.Integrity;
-using callerio.biOnyx.Mobile.FormsServices.Popups.Loading;
 using callerio.biOnyx.Mobile.Views.Onboarding.Wizard;
 using Microsoft.Extensions.Logging;
 using Prism.Navigation;

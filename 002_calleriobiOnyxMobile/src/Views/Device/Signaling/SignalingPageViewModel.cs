@@ -12,7 +12,6 @@ using callerio.biOnyx.Mobile.Core.Services.Device;
 using callerio.biOnyx.Mobile.Core.Services.EncryptedCommands;
 using callerio.biOnyx.Mobile.Core.SessionStorage;
 using callerio.biOnyx.Mobile.Core.UserInteraction;
-using callerio.biOnyx.Mobile.UX;
 using callerio.biOnyx.Shared.Models.DTO.Device;
 using Prism.Navigation;
 using System;

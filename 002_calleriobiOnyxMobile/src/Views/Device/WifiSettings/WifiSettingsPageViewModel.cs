@@ -22,7 +22,6 @@ using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Shared.IoT.Device;
 using callerio.biOnyx.Shared.Models.DTO.Device;
 using callerio.biOnyx.Shared.Models.IoT;
-using callerio.biOnyx.Mobile.Common.Commands.Collections;
 
 namespace callerio.biOnyx.Mobile.Views.Device.WifiSettings
 {

@@ -1,6 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
 using callerio.biOnyx.Mobile.Common.Pages;
-using Sharpnado.Shadows;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

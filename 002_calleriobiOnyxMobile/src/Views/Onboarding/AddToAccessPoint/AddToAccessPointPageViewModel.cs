@@ -11,7 +11,6 @@ using callerio.biOnyx.Mobile.Core.Services.AccessPoint;
 using callerio.biOnyx.Mobile.Core.Services.Common;
 using callerio.biOnyx.Mobile.Core.Services.Device;
 using callerio.biOnyx.Mobile.Core.Services.Function;
-using callerio.biOnyx.Mobile.Core.Services.Onboarding;
 using callerio.biOnyx.Mobile.Core.UserInteraction;
 using callerio.biOnyx.Mobile.Helper;
 using callerio.biOnyx.Mobile.Views.Onboarding.Wizard;

@@ -1,5 +1,4 @@
 using callerio.biOnyx.Mobile.Common.Pages;
-using callerio.biOnyx.Mobile.Onboarding;
 using System.Diagnostics.CodeAnalysis;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,6 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
 using callerio.biOnyx.Mobile.Common.Pages;
-using Xamarin.CommunityToolkit.UI.Views.Options;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,8 +1,6 @@
 using callerio.biOnyx.Mobile.Common.Commands;
 using callerio.biOnyx.Mobile.Common.PageViewModels;
 using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
-using callerio.biOnyx.Mobile.Common.Restore;
-using callerio.biOnyx.Mobile.Common.Security.SystemKey;
 using callerio.biOnyx.Mobile.Core.AppState;
 using callerio.biOnyx.Mobile.Core.DeviceCommunication.Onboarding;
 using callerio.biOnyx.Mobile.Core.PlatformServices;

@@ -1,6 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
 using callerio.biOnyx.Mobile.Common.Pages;
-using callerio.biOnyx.Mobile.Output;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

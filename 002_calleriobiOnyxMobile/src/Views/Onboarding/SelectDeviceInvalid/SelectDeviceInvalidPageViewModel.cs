@@ -7,12 +7,9 @@ using Prism.Commands;
 using callerio.biOnyx.Mobile.Common.Pages;
 using callerio.biOnyx.Mobile.Common.PageViewModels;
 using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
-using callerio.biOnyx.Mobile.Output;
 using callerio.biOnyx.Mobile.Views.Onboarding.Wizard;
 using System.Windows.Input;
 using callerio.biOnyx.Mobile.Common.Commands;
-using callerio.biOnyx.Shared.Models.Payload.Devices;
-using callerio.biOnyx.Mobile.Shared;
 using callerio.biOnyx.Mobile.Constants;
 
 namespace callerio.biOnyx.Mobile.Views.Onboarding.SelectDeviceInvalid

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using callerio.biOnyx.Shared.Device;
-using callerio.biOnyx.Device.DeviceCommunication.Remote.Common;
 using callerio.biOnyx.Mobile.Common;
 using callerio.biOnyx.Mobile.Common.Wizard;
 using callerio.biOnyx.Mobile.Constants;

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using callerio.biOnyx.Mobile.Common.Commands;
 using callerio.biOnyx.Mobile.Common.Errors;
-using callerio.biOnyx.Mobile.Common.MVVM;
 using callerio.biOnyx.Mobile.Common.PageViewModels;
 using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
 using callerio.biOnyx.Mobile.Core.Localization;

@@ -14,7 +14,6 @@ namespace callerio.biOnyx.Mobile.Views.Restore.FromAdmin
     using callerio.biOnyx.Mobile.Core.Services.User;
     using callerio.biOnyx.Mobile.Core.UserInteraction;
     using callerio.biOnyx.Shared.Models.DTO.User;
-    using callerio.biOnyx.Shared.Models.ErrorHandling;
     using Microsoft.Extensions.Logging;
     using Prism.Navigation;
 

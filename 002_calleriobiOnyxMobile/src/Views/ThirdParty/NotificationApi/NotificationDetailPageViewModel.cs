@@ -8,7 +8,6 @@ using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
 using callerio.biOnyx.Mobile.Core.Authentication.ThirdParty;
 using callerio.biOnyx.Mobile.Core.Authentication.ThirdParty.Models;
 using callerio.biOnyx.Mobile.Core.Localization;
-using callerio.biOnyx.Mobile.Core.PageViewModels.ThirdParty.NotificationApi;
 using callerio.biOnyx.Mobile.Core.Services.DeviceRules;
 using callerio.biOnyx.Mobile.Core.Services.NotificationApi;
 using callerio.biOnyx.Mobile.Core.Services.System;

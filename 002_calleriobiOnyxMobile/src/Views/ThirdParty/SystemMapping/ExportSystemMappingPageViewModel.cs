@@ -7,16 +7,13 @@ using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
 using callerio.biOnyx.Mobile.Core.Localization;
 using callerio.biOnyx.Mobile.Core.Services.Common;
 using callerio.biOnyx.Mobile.Core.Services.Device;
-using callerio.biOnyx.Mobile.Core.Services.MetaData;
 using callerio.biOnyx.Mobile.Core.Services.User;
-using callerio.biOnyx.Mobile.FormsServices.Core;
 using callerio.biOnyx.Mobile.FormsServices.Invitation;
 using callerio.biOnyx.Shared.CryptUtils;
 using callerio.biOnyx.Shared.Models;
 using callerio.biOnyx.Shared.Models.DTO.Device;
 using callerio.biOnyx.Shared.Models.DTO.SystemMapping;
 using Newtonsoft.Json;
-using XF.Material.Forms.UI.Dialogs;
 
 namespace callerio.biOnyx.Mobile.Views.ThirdParty.SystemMapping
 {

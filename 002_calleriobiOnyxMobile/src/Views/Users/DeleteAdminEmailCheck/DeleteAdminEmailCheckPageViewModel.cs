@@ -10,7 +10,6 @@ namespace callerio.biOnyx.Mobile.Views.Users.DeleteAdminEmailCheck
     using callerio.biOnyx.Mobile.Core.Localization;
     using callerio.biOnyx.Mobile.Core.Services.Common;
     using callerio.biOnyx.Mobile.Core.Services.Device;
-    using callerio.biOnyx.Mobile.Core.Services.Properties;
     using callerio.biOnyx.Mobile.Core.Services.User;
     using callerio.biOnyx.Mobile.Core.UserInteraction;
     using callerio.biOnyx.Mobile.Helper;

@@ -23,7 +23,6 @@ using callerio.biOnyx.Mobile.Core.Services.DeviceRules;
 using callerio.biOnyx.Mobile.Core.Services.System;
 using callerio.biOnyx.Mobile.Core.Services.User;
 using callerio.biOnyx.Mobile.Core.UserInteraction;
-using callerio.biOnyx.Mobile.Core.View;
 using callerio.biOnyx.Mobile.Helper;
 using callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.Wizard;
 using Prism.Navigation;

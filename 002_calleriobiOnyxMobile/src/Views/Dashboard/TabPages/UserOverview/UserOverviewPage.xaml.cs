@@ -1,9 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using callerio.biOnyx.Mobile.Common.Pages;
 using callerio.biOnyx.Shared.Models;
-using callerio.biOnyx.Shared.Models.CloudServices;
-using callerio.biOnyx.Shared.Models.ListItems;
-using callerio.biOnyx.Shared.Properties;
 using Prism.Navigation;
 using Xamarin.CommunityToolkit.Markup;
 using Xamarin.Forms;

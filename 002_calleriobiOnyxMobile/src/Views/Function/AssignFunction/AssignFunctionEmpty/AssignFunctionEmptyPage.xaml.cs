@@ -1,7 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
 using callerio.biOnyx.Mobile.Common.Pages;
-using callerio.biOnyx.Mobile.Controls.Resources;
-using Sharpnado.Shadows;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

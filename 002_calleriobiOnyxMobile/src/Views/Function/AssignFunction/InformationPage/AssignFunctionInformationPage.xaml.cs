@@ -1,11 +1,8 @@
 using callerio.biOnyx.Mobile.Common.Pages;
 using callerio.biOnyx.Mobile.Controls.FingerSelection;
-using callerio.biOnyx.Shared.Models.Modules.AssignUser.RequestModels;
-using callerio.biOnyx.Shared.Models.Modules.AssignUser.ResponseModels;
 using System.Diagnostics.CodeAnalysis;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static callerio.biOnyx.Mobile.ValueConverters.FingerColorsToAssignCanvasValueConverter;
 
 namespace callerio.biOnyx.Mobile.Views.Function.AssignFunction.InformationPage
 {

@@ -4,7 +4,6 @@ namespace callerio.biOnyx.Mobile.Views.Users.NewAdmin.InvitationCodeLM
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
 
-    using Common.Pages;
 
     [ExcludeFromCodeCoverage]
     [XamlCompilation(XamlCompilationOptions.Compile)]

@@ -1,7 +1,5 @@
 namespace callerio.biOnyx.Mobile.Views.Users.NewPerson.Add
 {
-    using Common.Pages;
-    using Xamarin.CommunityToolkit.UI.Views;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
     public partial class AddNewPersonPage : WizardStepPage

@@ -1,6 +1,5 @@
 using callerio.biOnyx.Mobile.Common.ViewModels;
 using callerio.biOnyx.Mobile.Common.Validation;
-using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;
 
 namespace callerio.biOnyx.Mobile.Views.Users.NewUser.Add

@@ -1,6 +1,5 @@
 using callerio.biOnyx.Mobile.Common.PageViewModels;
 using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
-using callerio.biOnyx.Mobile.Core.Extensions;
 using callerio.biOnyx.Mobile.Core.Services.AccessProperty;
 using callerio.biOnyx.Mobile.Core.Services.DeviceRules;
 using callerio.biOnyx.Mobile.Core.UserInteraction;

@@ -2,7 +2,6 @@ namespace callerio.biOnyx.Mobile.Views.Device.AccessPoint
 {
     using callerio.biOnyx.Mobile.Common.Commands;
     using callerio.biOnyx.Mobile.Common.Errors;
-    using callerio.biOnyx.Mobile.Common.Models;
     using callerio.biOnyx.Mobile.Common.PageViewModels;
     using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
     using callerio.biOnyx.Mobile.Core.Authentication.Exceptions;

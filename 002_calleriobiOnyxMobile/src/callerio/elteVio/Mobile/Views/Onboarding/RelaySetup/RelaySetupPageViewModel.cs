@@ -23,7 +23,6 @@ using callerio.biOnyx.Mobile.Core.Services.Device;
 using callerio.biOnyx.Mobile.Core.Services.DeviceRules;
 using callerio.biOnyx.Mobile.Core.Services.Function;
 using callerio.biOnyx.Mobile.Core.UserInteraction;
-using callerio.biOnyx.Mobile.Exceptions;
 using callerio.biOnyx.Mobile.Helper;
 using callerio.biOnyx.Mobile.Views.Onboarding.Wizard;
 using callerio.biOnyx.Shared.Device;

@@ -4,9 +4,7 @@ using System.Windows.Input;
 using callerio.biOnyx.Mobile.Common.Commands;
 using callerio.biOnyx.Mobile.Common.PageViewModels;
 using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
-using callerio.biOnyx.Mobile.Common.PageViewModels.ValidationHelper;
 using callerio.biOnyx.Mobile.Common.Validation;
-using callerio.biOnyx.Mobile.Handlers;
 using Prism.Navigation;
 
 namespace callerio.biOnyx.Mobile.Views.Onboarding.Restore

@@ -9,7 +9,6 @@ using callerio.biOnyx.Mobile.Core.Security.SystemKey;
 using callerio.biOnyx.Mobile.Core.Services.Common;
 using callerio.biOnyx.Mobile.Core.Services.System;
 using callerio.biOnyx.Mobile.Helper;
-using callerio.biOnyx.Mobile.Localization;
 using callerio.biOnyx.Mobile.Models;
 using callerio.biOnyx.Mobile.Views.Onboarding.Wizard;
 using Prism.Common;

@@ -1,5 +1,4 @@
 using callerio.biOnyx.Mobile.Common.Commands;
-using callerio.biOnyx.Mobile.Common.Logging;
 using callerio.biOnyx.Mobile.Common.PageViewModels;
 using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
 using callerio.biOnyx.Mobile.Core.Localization;

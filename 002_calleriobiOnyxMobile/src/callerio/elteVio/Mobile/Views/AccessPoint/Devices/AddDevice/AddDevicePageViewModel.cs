@@ -8,7 +8,6 @@ using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Mobile.Common.Commands;
 using callerio.biOnyx.Mobile.Common.Errors;
 using callerio.biOnyx.Mobile.Core.Authentication.Exceptions;
-using callerio.biOnyx.Mobile.Core.Helper;
 using callerio.biOnyx.Mobile.Core.Localization;
 using callerio.biOnyx.Mobile.Core.Services.AccessPoint;
 using callerio.biOnyx.Mobile.Core.Services.AccessPropertySharing;

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using callerio.biOnyx.Mobile.Common.Errors;
-using callerio.biOnyx.Mobile.Common.Models.DataClasses.UtilityClasses.UnifiedReturn;
 using callerio.biOnyx.Mobile.Common.PageViewModels;
 using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
 using callerio.biOnyx.Mobile.Core.Localization;

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using callerio.biOnyx.Mobile.AsyncHelpers.ErrorHandler;
 using callerio.biOnyx.Mobile.Common.Errors;
 using callerio.biOnyx.Mobile.Common.PageViewModels;
 using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
