@@ -22,6 +22,7 @@ using callerio.biOnyx.Shared.Helpers;
 using callerio.biOnyx.Shared.Models.DTO.TimeSchedule;
 using Prism.Events;
 using Prism.Navigation;
+using Xamarin.CommunityToolkit.ObjectModel;
 
 namespace callerio.biOnyx.Mobile.Views.TimeSchedule
 {

@@ -7,6 +7,7 @@ using callerio.biOnyx.Mobile.Controls.Cards;
 using callerio.biOnyx.Mobile.Controls.Chips;
 using callerio.biOnyx.Mobile.Controls.Components;
 using callerio.biOnyx.Mobile.Converters;
+using callerio.biOnyx.Mobile.Converters.Multi;
 using callerio.biOnyx.Mobile.Resources;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,6 +1,7 @@
 namespace callerio.biOnyx.Mobile.Views.Users.NewAdmin.InvitationCodeLM
 {
     using System.Diagnostics.CodeAnalysis;
+    using callerio.biOnyx.Mobile.Common.Pages;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
 
