@@ -26,7 +26,10 @@ namespace FingerprintDevice
             using X509Certificate2 ca = X509Certificate2.CreateFromPem(Read("device-ca-cert.pem"), Read("device-ca-key.pem"));
             using ECDsa key = ECDsa.Create(ECCurve.NamedCurves.nistP256);
             var request = new CertificateRequest(new X500DistinguishedName($"O=callerio biOnyx, CN={serialNumber}"), key, HashAlgorithmName.SHA256);
-            DateTimeOffset notBefore = DateTimeOffset.UtcNow.AddDays(-1);
+            // Valid from a day ago (or from when the CA became valid), for ten years at most and never
+            // beyond the CA.
+            DateTimeOffset caNotBefore = new DateTimeOffset(ca.NotBefore.ToUniversalTime());
+            DateTimeOffset notBefore = DateTimeOffset.UtcNow.AddDays(-1) > caNotBefore ? DateTimeOffset.UtcNow.AddDays(-1) : caNotBefore;
             DateTimeOffset notAfter = notBefore.AddYears(10) < ca.NotAfter ? notBefore.AddYears(10) : new DateTimeOffset(ca.NotAfter.ToUniversalTime());
             using X509Certificate2 signed = request.Create(ca, notBefore, notAfter, RandomNumberGenerator.GetBytes(16));
             using X509Certificate2 withKey = signed.CopyWithPrivateKey(key);

@@ -8,16 +8,17 @@ namespace FingerprintDevice
 {
     /// <summary>
     /// What the device is when it leaves the factory. The defaults describe a D-line fingerprint
-    /// unit combined with its controller, with the serial number of the device certificate that
-    /// comes with the project.
+    /// unit combined with its controller (article number 450020, the D-line controller, which
+    /// leads the combination).
     /// </summary>
     public class FingerprintDeviceOptions
     {
         /// <summary>
-        /// The 16-digit serial number; the first eight digits travel in the manufacturer data, the
-        /// last eight as the advertised local name.
+        /// The 16-digit serial number (article number, version, week, year, postfix); the first eight
+        /// digits travel in the manufacturer data, the last eight as the advertised local name. The
+        /// device certificate is made for it, signed by the device CA.
         /// </summary>
-        public string SerialNumber { get; set; } = "1000000000000001";
+        public string SerialNumber { get; set; } = "4500200125260001";
 
         /// <summary>
         /// The GAP name of the peripheral.
