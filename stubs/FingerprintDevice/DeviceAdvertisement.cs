@@ -65,7 +65,8 @@ namespace FingerprintDevice
         private static byte[] CreateManufacturerData(DeviceState state)
         {
             var data = new byte[26];
-            var flags = DeviceOnboardingBleFlags.None;
+            // The device offers its firmware update services, so an update over Bluetooth is possible.
+            var flags = DeviceOnboardingBleFlags.BleUpdatePossible;
             if (state.Options.CombinedWithController)
             {
                 flags |= DeviceOnboardingBleFlags.DLineCombiFingerprint;

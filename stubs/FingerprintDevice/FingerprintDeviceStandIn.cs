@@ -43,6 +43,7 @@ namespace FingerprintDevice
             SimulatedGattService service = Peripheral.AddService(SerialLinkServiceUuid);
             writeCharacteristic = service.AddCharacteristic(WriteCharacteristicUuid);
             notifyCharacteristic = service.AddCharacteristic(NotifyCharacteristicUuid);
+            FirmwareUpdateService.AddTo(Peripheral, State);
             Peripheral.Connected += OnConnected;
             Peripheral.Disconnected += OnDisconnected;
             State.AdvertisedStateChanged += (sender, e) => Peripheral.Advertisement = DeviceAdvertisement.Create(State);
