@@ -21,6 +21,7 @@ using callerio.biOnyx.Device.DeviceCommunication.CommandsData.IssueToken;
 using callerio.biOnyx.Device.DeviceCommunication.CommandsData.QuitAccessPropertyEnrollment;
 using callerio.biOnyx.Device.DeviceCommunication.CommandsData.SetOnboardingMode;
 using callerio.biOnyx.Device.DeviceCommunication.CommandsData.StartLocalUpdate;
+using callerio.biOnyx.Shared.Encryption;
 using callerio.biOnyx.Shared.JsonRpc;
 using callerio.biOnyx.Shared.Models.IoT.Messages.Enrollment.Responses;
 using Microsoft.Extensions.Logging;
@@ -86,12 +87,7 @@ namespace FingerprintDevice
                     Rssi = VisibleNetwork(state.WifiSsid)?.Rssi,
                 }),
                 ["getConnectionInfo"] = (p, a, c) => Result(GetConnectionInfo()),
-                ["setSystemKey"] = (p, a, c) =>
-                {
-                    state.EncryptedKey = Str(p, "enckey");
-                    state.SystemKey = Str(p, "syskey");
-                    return Ok();
-                },
+                ["setSystemKey"] = SetSystemKey,
                 ["setOnboardingMode"] = (p, a, c) =>
                 {
                     state.OnboardingMode = (OnboardingMode)Int(p, "onmode");
@@ -368,6 +364,32 @@ namespace FingerprintDevice
         {
             byte[] hash = SHA256.HashData(System.Text.Encoding.ASCII.GetBytes(state.SerialNumber));
             return string.Join(":", new[] { (byte)0x02, kind, hash[0], hash[1], hash[2], hash[3] }.Select(b => b.ToString("X2", CultureInfo.InvariantCulture)));
+        }
+
+        /// <summary>
+        /// Opens the system key the app sent: the AES key encrypted with the device's public key
+        /// (PKCS#1), and with it the system key document (AES-GCM).
+        /// </summary>
+        private JToken SetSystemKey(JObject p, IssuedToken auth, ICommandContext context)
+        {
+            string encryptedKey = Str(p, "enckey");
+            string systemKey = Str(p, "syskey");
+            JToken document;
+            try
+            {
+                byte[] aesKey = deviceKey.Decrypt(Convert.FromBase64String(encryptedKey ?? string.Empty), RSAEncryptionPadding.Pkcs1);
+                byte[] plain = AesGcmEncrypter.AesGcmDecrypt(Convert.FromBase64String(systemKey ?? string.Empty), aesKey);
+                document = JToken.Parse(System.Text.Encoding.UTF8.GetString(plain));
+            }
+            catch (Exception e) when (e is CryptographicException || e is FormatException || e is JsonException || e is ArgumentException)
+            {
+                return Fail(JsonRpcErrorCode.InvalidParams, "The system key cannot be opened with this device's key");
+            }
+
+            state.EncryptedKey = encryptedKey;
+            state.SystemKey = systemKey;
+            state.SystemKeyDocument = document;
+            return Ok();
         }
 
         private JToken FinishOnboarding(bool localMode)

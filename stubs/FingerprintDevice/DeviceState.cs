@@ -82,6 +82,11 @@ namespace FingerprintDevice
 
         public string EncryptedKey { get; set; }
 
+        /// <summary>
+        /// The system key as the device opened it from what the app sent.
+        /// </summary>
+        public JToken SystemKeyDocument { get; set; }
+
         public OnboardingMode OnboardingMode { get; set; } = OnboardingMode.NotSet;
 
         /// <summary>
@@ -174,6 +179,7 @@ namespace FingerprintDevice
             WifiConnected = false;
             SystemKey = null;
             EncryptedKey = null;
+            SystemKeyDocument = null;
             OnboardingMode = OnboardingMode.NotSet;
             IsOnboarded = false;
             IsLocalMode = false;
