@@ -11,6 +11,7 @@ using callerio.biOnyx.Device.DeviceCommunication;
 using callerio.biOnyx.Device.DeviceCommunication.Clients;
 using callerio.biOnyx.Device.DeviceCommunication.Decorators;
 using callerio.biOnyx.Device.DeviceCommunication.Streams;
+using callerio.biOnyx.Shared.Models.Encryption;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json.Linq;
 using Shiny.BluetoothLE.Radio;
@@ -24,6 +25,7 @@ namespace FingerprintDevice
         private readonly IConnectionBuilder controllerStack;
         private readonly ChannelEndpoint controller;
         private readonly ChannelEndpoint fingerprintUnit;
+        private readonly ChannelEndpoint secure;
         private readonly Client[] updateChannels;
         private readonly Client sharedDocuments;
         private readonly DeviceCommandHandler commands;
@@ -40,6 +42,16 @@ namespace FingerprintDevice
             controllerStack = CommunicationManager.AddStandardDecorators(
                 new StandardConnectionBuilder(new IStreamToICommunicationMiniProtocol(tls), loggerFactory), state.Options.ApiVersion);
             controller = new ChannelEndpoint(controllerStack, commands, loggerFactory);
+
+            // A device that holds a system key also answers end-to-end encrypted commands on the
+            // secure JSON-RPC channel (as the app reaches a device that lost its Wi-Fi).
+            var systemKeys = new DeviceSystemKeys(state);
+            if (systemKeys.HasKeys)
+            {
+                var encrypted = new Encrypter(controllerStack.RegisterClientChannel(LogicChannelType.JsonRpcToSlaveServerSecure), systemKeys,
+                    EncryptionDataProvider.CreateEncryptionData(state.SerialNumber), loggerFactory.CreateLogger<Encrypter>(), true);
+                secure = new ChannelEndpoint(encrypted, null, commands, loggerFactory);
+            }
 
             // The fingerprint unit of the combination answers inside the controller's channel to it,
             // with its own protocol version header and splitter.
@@ -91,6 +103,7 @@ namespace FingerprintDevice
 
             sharedDocuments.DataReceivedHandler -= OnSharedDocument;
             fingerprintUnit.Dispose();
+            secure?.Dispose();
             controller.Dispose();
             controllerStack.Splitter?.Dispose();
         }
@@ -128,31 +141,48 @@ namespace FingerprintDevice
         private sealed class ChannelEndpoint : ICommandContext, IDisposable
         {
             private readonly object queueGate = new object();
-            private readonly Client jsonRpc;
-            private readonly Client enrollmentNotifications;
+            private readonly ICommunication jsonRpc;
+            private readonly ICommunication enrollmentNotifications;
             private readonly DeviceCommandHandler commands;
             private readonly ILogger logger;
             private Task queue = Task.CompletedTask;
 
             public ChannelEndpoint(IConnectionBuilder stack, DeviceCommandHandler commands, ILoggerFactory loggerFactory)
+                : this(stack.RegisterClientChannel(LogicChannelType.JsonRpcToSlaveServer), stack.RegisterClientChannel(LogicChannelType.EnrollmentNotifications), commands, loggerFactory)
+            {
+            }
+
+            /// <summary>
+            /// Without an enrollment channel, enrollment progress is only polled.
+            /// </summary>
+            public ChannelEndpoint(ICommunication jsonRpc, ICommunication enrollmentNotifications, DeviceCommandHandler commands, ILoggerFactory loggerFactory)
             {
                 this.commands = commands;
                 logger = loggerFactory.CreateLogger("FingerprintDevice.JsonRpc");
-                jsonRpc = stack.RegisterClientChannel(LogicChannelType.JsonRpcToSlaveServer);
-                enrollmentNotifications = stack.RegisterClientChannel(LogicChannelType.EnrollmentNotifications);
+                this.jsonRpc = jsonRpc;
+                this.enrollmentNotifications = enrollmentNotifications;
                 jsonRpc.DataReceivedHandler += OnRequest;
             }
 
             public Task ConnectAsync() => jsonRpc.ConnectAsync();
 
             public void SendEnrollmentNotification(string json)
-                => Enqueue(() => enrollmentNotifications.SendAsync(Encoding.UTF8.GetBytes(json)));
+            {
+                if (enrollmentNotifications != null)
+                {
+                    Enqueue(() => enrollmentNotifications.SendAsync(Encoding.UTF8.GetBytes(json)));
+                }
+            }
 
             public void Dispose()
             {
                 jsonRpc.DataReceivedHandler -= OnRequest;
-                jsonRpc.Dispose();
-                enrollmentNotifications.Dispose();
+                if (jsonRpc is Client client)
+                {
+                    client.Dispose();
+                }
+
+                (enrollmentNotifications as Client)?.Dispose();
             }
 
             private void OnRequest(object sender, DataReceivedEventArgs e)
