@@ -39,6 +39,11 @@ namespace FingerprintDevice
         /// Sends an enrollment progress notification on the enrollment channel of this link.
         /// </summary>
         void SendEnrollmentNotification(string json);
+
+        /// <summary>
+        /// Reboots the device once the answer is out: the link drops and the app connects anew.
+        /// </summary>
+        void RestartAfterAnswer();
     }
 
     internal sealed class DeviceCommandHandler
@@ -211,6 +216,7 @@ namespace FingerprintDevice
                         state.Update = null;
                     }
 
+                    c.RestartAfterAnswer();
                     return Ok();
                 },
                 ["resetFactoryDefault"] = (p, a, c) =>
@@ -220,6 +226,7 @@ namespace FingerprintDevice
                     files.Clear();
                     state.ResetToFactory();
                     state.RaiseAdvertisedStateChanged();
+                    c.RestartAfterAnswer();
                     return new JObject { ["success"] = true };
                 },
             };

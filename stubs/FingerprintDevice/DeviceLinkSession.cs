@@ -20,6 +20,11 @@ namespace FingerprintDevice
 {
     internal sealed class DeviceLinkSession : IDisposable
     {
+        /// <summary>
+        /// How long the device still keeps the link after answering a restart.
+        /// </summary>
+        private static readonly TimeSpan RestartDelay = TimeSpan.FromMilliseconds(500);
+
         private readonly ILogger logger;
         private readonly GattLink link;
         private readonly IConnectionBuilder controllerStack;
@@ -41,7 +46,7 @@ namespace FingerprintDevice
             var tls = new TlsStreamDecoratorServer(link, new X509Certificate2Collection(certificate), null, loggerFactory.CreateLogger<TlsStreamDecoratorBase>());
             controllerStack = CommunicationManager.AddStandardDecorators(
                 new StandardConnectionBuilder(new IStreamToICommunicationMiniProtocol(tls), loggerFactory), state.Options.ApiVersion);
-            controller = new ChannelEndpoint(controllerStack, commands, loggerFactory);
+            controller = new ChannelEndpoint(controllerStack, commands, loggerFactory) { Restart = () => Restart(peripheral) };
 
             // A device that holds a system key also answers end-to-end encrypted commands on the
             // secure JSON-RPC channel (as the app reaches a device that lost its Wi-Fi).
@@ -50,7 +55,7 @@ namespace FingerprintDevice
             {
                 var encrypted = new Encrypter(controllerStack.RegisterClientChannel(LogicChannelType.JsonRpcToSlaveServerSecure), systemKeys,
                     EncryptionDataProvider.CreateEncryptionData(state.SerialNumber), loggerFactory.CreateLogger<Encrypter>(), true);
-                secure = new ChannelEndpoint(encrypted, null, commands, loggerFactory);
+                secure = new ChannelEndpoint(encrypted, null, commands, loggerFactory) { Restart = () => Restart(peripheral) };
             }
 
             // The fingerprint unit of the combination answers inside the controller's channel to it,
@@ -58,7 +63,7 @@ namespace FingerprintDevice
             var fingerprintStack = new StandardConnectionBuilder(controllerStack.RegisterClientChannel(LogicChannelType.VirtualBleFingerprint), loggerFactory);
             fingerprintStack.AddVersion(state.Options.ApiVersion);
             fingerprintStack.AddProtocolSplitter();
-            fingerprintUnit = new ChannelEndpoint(fingerprintStack, commands, loggerFactory);
+            fingerprintUnit = new ChannelEndpoint(fingerprintStack, commands, loggerFactory) { Restart = () => Restart(peripheral) };
 
             updateChannels = new[]
             {
@@ -107,6 +112,12 @@ namespace FingerprintDevice
             controller.Dispose();
             controllerStack.Splitter?.Dispose();
         }
+
+        /// <summary>
+        /// The device reboots a moment after its answer went out, which drops the link.
+        /// </summary>
+        private static void Restart(SimulatedPeripheral peripheral)
+            => _ = Task.Delay(RestartDelay).ContinueWith(_ => peripheral.Disconnect(), TaskScheduler.Default);
 
         private void OnUpdateChunk(object sender, DataReceivedEventArgs e) => commands.ReceiveUpdateChunk(e.Payload);
 
@@ -164,7 +175,18 @@ namespace FingerprintDevice
                 jsonRpc.DataReceivedHandler += OnRequest;
             }
 
+            /// <summary>
+            /// What a restart command does to the link.
+            /// </summary>
+            public Action Restart { get; set; }
+
             public Task ConnectAsync() => jsonRpc.ConnectAsync();
+
+            public void RestartAfterAnswer() => Enqueue(() =>
+            {
+                Restart?.Invoke();
+                return Task.CompletedTask;
+            });
 
             public void SendEnrollmentNotification(string json)
             {
