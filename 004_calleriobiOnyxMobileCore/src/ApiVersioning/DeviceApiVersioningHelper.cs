@@ -11,7 +11,7 @@ namespace callerio.biOnyx.Mobile.Core.ApiVersioning
         /// device is used. Otherwise the device's own version is used. Each path makes two service
         /// calls.
         /// </summary>
-        public static async Task<int> GetFirmwareAppApiVersionOfConnectedControllerAsync(IDeviceServiceClient deviceClient, string deviceId)
+        public static async Task<int> GetFirmwareAppApiVersionOfConnectedControllerAsync(this IDeviceServiceClient deviceClient, string deviceId)
         {
             var deviceInformation = await deviceClient.GetDeviceInformationAsync(deviceId).ConfigureAwait(true);
 

@@ -2,7 +2,6 @@ using System;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using callerio.biOnyx.Mobile.Core.PlatformServices;
-using callerio.biOnyx.Shared.Models.Bluetooth;
 using Microsoft.Extensions.Logging;
 using Polly;
 using Shiny.BluetoothLE;

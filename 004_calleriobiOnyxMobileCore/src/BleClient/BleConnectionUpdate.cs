@@ -3,7 +3,6 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using callerio.biOnyx.Mobile.Core.PlatformServices;
 using callerio.biOnyx.Shared.Models;
-using callerio.biOnyx.Shared.Models.Bluetooth;
 using Microsoft.Extensions.Logging;
 using Shiny.BluetoothLE;
 using System.Threading;

@@ -3,7 +3,6 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using callerio.biOnyx.Device.DeviceCommunication.Queue;
 using callerio.biOnyx.Mobile.Core.PlatformServices;
 using Microsoft.Extensions.Logging;
 using Shiny.BluetoothLE;

@@ -5,7 +5,7 @@ namespace callerio.biOnyx.Mobile.Core.CloudApiDeviceCommunication
     /// </summary>
     public enum CloudApiDeviceConnectionType
     {
-        Cloud2Device,
+        Cloud2DeviceMessage,
         DirectMethod,
     }
 }

@@ -16,7 +16,7 @@ namespace callerio.biOnyx.Mobile.Core.LocalMode
         /// <summary>
         /// Exchange a recovery token created by CreateRecoveryTokenAsync.
         /// </summary>
-        Task ExchangeRecoveryTokenAsync(Token recoveryToken, CancellationToken cancellationToken);
+        Task ExchangeRecoveryTokenAsync(Token recoveryToken, CancellationToken cancellationToken = default);
 
         Task<Token> CreateInvitationTokenAsync(Guid userId, CancellationToken cancellationToken);
 
@@ -25,7 +25,7 @@ namespace callerio.biOnyx.Mobile.Core.LocalMode
         /// <summary>
         /// An invitation token must be created for a user before it can be exchanged.
         /// </summary>
-        Task<Token> ExchangeInvitationTokenAsync(Token invitationToken, CancellationToken cancellationToken);
+        Task<Token> ExchangeInvitationTokenAsync(Token invitationToken, CancellationToken cancellationToken = default);
 
         Task UpdateUserAsync(Guid userId, UserRole newRole, CancellationToken cancellationToken);
     }

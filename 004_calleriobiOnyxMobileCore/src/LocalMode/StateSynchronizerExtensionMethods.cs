@@ -16,7 +16,7 @@ namespace callerio.biOnyx.Mobile.Core.LocalMode
             return stateSynchronizer.AccessToken ?? throw new InvalidOperationException("Not logged in.");
         }
 
-        public static async Task<(User User, LocalModeSystem System)> GetCurrentUserAsync(this IStateSynchronizer stateSynchronizer, CancellationToken cancellationToken)
+        public static async Task<(User User, LocalModeSystem System)> GetCurrentUserAsync(this IStateSynchronizer stateSynchronizer, CancellationToken cancellationToken = default)
         {
             // Checks for cancellation before any cache load begins.
             cancellationToken.ThrowIfCancellationRequested();

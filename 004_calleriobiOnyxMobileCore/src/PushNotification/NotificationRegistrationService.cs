@@ -188,7 +188,7 @@ namespace callerio.biOnyx.Mobile.Core.PushNotification
             {
                 if (authenticationService.IsUserLoggedIn())
                 {
-                    UserDTO currentUser = await UserClient.GetCurrentUserAsync(throwExceptionOnUserNullOrMenuNull: false).ConfigureAwait(true);
+                    UserDTO currentUser = await UserClient.GetCurrentUserAsync(false).ConfigureAwait(true);
                     if (currentUser.PushNotificationSettings == PushNotificationSettingsEnum.Off)
                     {
                         await UnregisterDeviceAsync().ConfigureAwait(true);

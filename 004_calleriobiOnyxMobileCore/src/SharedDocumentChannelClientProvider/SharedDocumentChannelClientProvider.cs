@@ -5,6 +5,7 @@ using callerio.biOnyx.Device.DeviceCommunication.Decorators;
 using callerio.biOnyx.Mobile.Core.CloudApiDeviceCommunication;
 using callerio.biOnyx.Mobile.Core.Services.DirectMessagingToDevice;
 using callerio.biOnyx.Shared.Models.Encryption;
+using callerio.biOnyx.Shared.Models.IoT.Messages.SharedDocuments;
 using Microsoft.Extensions.Logging;
 
 namespace callerio.biOnyx.Mobile.Core.SharedDocumentChannelClientProvider

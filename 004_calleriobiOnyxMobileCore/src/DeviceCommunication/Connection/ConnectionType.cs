@@ -13,6 +13,18 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection
     public enum ConnectionType
     {
         Wireless,
-        Wired
+        Wired,
+
+        /// <summary>
+        /// The names the scan parsers and onboarding pages give the same two links: a device that
+        /// is put on the network over Bluetooth (Wi-Fi credentials are sent to it) is wireless; a
+        /// device on a cable is wired, and the onboarding wizard takes it (as Wifi) straight to
+        /// the network connect page without a Wi-Fi scan.
+        /// </summary>
+        AdHocWifi = Wireless,
+        BlueLan = Wireless,
+        Bluetooth = Wireless,
+        Ethernet = Wired,
+        Wifi = Wired
     }
 }

@@ -3,17 +3,12 @@ using System.Threading;
 using System.Threading.Tasks;
 using callerio.biOnyx.Device.DeviceCommunication;
 using callerio.biOnyx.Device.DeviceCommunication.Clients;
-using callerio.biOnyx.Device.DeviceCommunication.CommandsData.CommandsEnrollmentCommandDataDTO;
 using callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection;
 using callerio.biOnyx.Shared.Constants;
 using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Shared.Models.CommandsData.BaseCommandData;
-using callerio.biOnyx.Shared.Models.CommandsData.GetLogEntryCount;
-using callerio.biOnyx.Shared.Models.CommandsData.RelayStateNotification;
-using callerio.biOnyx.Shared.Models.CommandsData.RpcGetImmediateOpenType;
 using callerio.biOnyx.Shared.Models.Device;
 using callerio.biOnyx.Shared.Models.DTO.Device;
-using callerio.biOnyx.Shared.Models.IoT.Commands;
 using callerio.biOnyx.Shared.Models.IoT.Messages.Enrollment;
 using Shiny.BluetoothLE;
 using JsonRpcChannelClientMock = callerio.biOnyx.Mobile.Core.DeviceCommunication.MockService.JsonRpcChannelClientMock;
@@ -71,6 +66,41 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.MockService
             return Task.CompletedTask;
         }
 
+        public Task ConnectForUpdateInfoAsync(CancellationToken cancelToken = default)
+        {
+            IsConnected = true;
+            return Task.CompletedTask;
+        }
+
+        public Task ConnectForOnboardingAsync(CancellationToken cancelToken = default)
+        {
+            IsConnected = true;
+            return Task.CompletedTask;
+        }
+
+        public Task ConnectForWifiLostAsync(CancellationToken cancelToken = default)
+        {
+            IsConnected = true;
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// A simulated device has no raw update channel, so only the (mocked) secure client is
+        /// returned.
+        /// </summary>
+        public Task<(IJsonRpcChannelClient, Client)> ConnectForUpdateAsync(LogicChannelType logicChannelForDevice, CancellationToken cancelToken = default)
+        {
+            IsConnected = true;
+            return Task.FromResult<(IJsonRpcChannelClient, Client)>((JsonRpcClientSecure, null));
+        }
+
+        /// <summary>
+        /// A simulated device sends no enrollment notifications: the channel listens on a link
+        /// that never receives data.
+        /// </summary>
+        public NotificationChannel<BaseNotificationDto<NotifyEnrollmentParams>> CreateEnrollmentNotificationChannel()
+            => new NotificationChannel<BaseNotificationDto<NotifyEnrollmentParams>>(new SilentCommunication());
+
         public Task DisconnectAsync()
         {
             IsConnected = false;
@@ -88,5 +118,27 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.MockService
         }
 
         public OnboardingDeviceType OnboardingType { get; set; } = OnboardingDeviceType.Distributor;
+
+        /// <summary>
+        /// The link of a simulated device: it accepts what is sent and never receives anything.
+        /// </summary>
+        private sealed class SilentCommunication : ICommunication
+        {
+            public event System.EventHandler<DataReceivedEventArgs> DataReceivedHandler
+            {
+                add { }
+                remove { }
+            }
+
+            public bool Send(byte[] data) => true;
+
+            public Task<bool> SendAsync(byte[] data) => Task.FromResult(true);
+
+            public Task ConnectAsync() => Task.CompletedTask;
+
+            public void Dispose()
+            {
+            }
+        }
     }
 }

@@ -5,7 +5,6 @@ using callerio.biOnyx.Mobile.Core.Services.Common;
 using callerio.biOnyx.Mobile.Core.Services.Device;
 using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Shared.Models.DTO.Device;
-using callerio.Essential.Interfaces;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
@@ -497,6 +496,11 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Onboarding
             return await DeviceClient.CreateCombinationDeviceAsync(dto).ConfigureAwait(true)
                 ? CreateDeviceResult.Success
                 : CreateDeviceResult.Failed;
+        }
+
+        public async Task<CreateDeviceResult> ReplaceCombinationDeviceAsync(ReplaceCombinationDeviceDTO dto)
+        {
+            return await DeviceClient.ReplaceCombinationDeviceAsync(dto).ConfigureAwait(true);
         }
 
         public WifiState GetWifiState(IDeviceConnection selectedDevice, GetConnectionInfoDTO connectionInfo, bool isWiredConnection = false)

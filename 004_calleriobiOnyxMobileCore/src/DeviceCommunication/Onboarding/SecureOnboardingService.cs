@@ -166,7 +166,7 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Onboarding
 
                 using var randomAes = System.Security.Cryptography.Aes.Create();
 
-                var encryptedRandom = CryptUtils.RsaEncrypter.RsaEncryptDataPkcs1(randomAes.Key, rsaPublicKey);
+                var encryptedRandom = Shared.CryptUtils.RsaEncrypter.RsaEncryptDataPkcs1(randomAes.Key, rsaPublicKey);
 
                 var encryptedSystemKey = AesGcmEncrypter.AesGcmEncrypt(systemKeyBytes, randomAes.Key);
 
@@ -216,12 +216,12 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Onboarding
             return await deviceCommands.GetOwningChallengeAsync(deviceConnection).ConfigureAwait(true);
         }
 
-        public async Task<CreateDeviceResult?> CreateCombinationDeviceAsync(CreateCombinationDeviceDTO dto)
+        public async Task<CreateDeviceResult> CreateCombinationDeviceAsync(CreateCombinationDeviceDTO dto)
         {
             return await DeviceClient.CreateCombinationDeviceSecureAsync(dto).ConfigureAwait(true);
         }
 
-        public async Task<CreateDeviceResult?> ReplaceCombinationDeviceAsync(ReplaceCombinationDeviceDTO dto)
+        public async Task<CreateDeviceResult> ReplaceCombinationDeviceAsync(ReplaceCombinationDeviceDTO dto)
         {
             return await DeviceClient.ReplaceCombinationDeviceAsync(dto).ConfigureAwait(true);
         }

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Callerio.Xamarin.EssentialsService.Bluetooth;
-using Callerio.Xamarin.EssentialsService.Bluetooth.Scan;
 using callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection;
 using callerio.biOnyx.Shared.Models.DTO.Device;
-using Callerio.Xamarin.EssentialsService.Bluetooth.Comm.Impl;
 using Microsoft.Extensions.Logging;
 using callerio.biOnyx.Shared.Models.Encryption;
 using callerio.biOnyx.Mobile.Core.PlatformServices;
@@ -62,7 +59,7 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Scan
         /// <summary>
         /// Reads two bytes high byte first, so the bytes 0x01 0x02 give 258 on any platform.
         /// </summary>
-        protected bool ReadInt16BigEndian(byte[] array, int index, out short val)
+        protected static bool ReadInt16BigEndian(byte[] array, int index, out short val)
         {
             val = 0;
 
@@ -97,7 +94,7 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Scan
             return true;
         }
 
-        protected bool ReadByte(byte[] array, int index, out byte val)
+        protected static bool ReadByte(byte[] array, int index, out byte val)
         {
             val = 0;
 

@@ -131,17 +131,17 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Scan
                                  IsConnectable = sc.IsConnectable.GetValueOrDefault(),
 
                                  // only paired valores -> if primary wired Ethernet - like LineBase, ...
-                                 ConnectionType = dto.IsPrimaryDeviceWiredConnected() ? ConnectionType.Wired : ConnectionType.BlueLan,
+                                 ConnectionType = dto.IsPrimaryDeviceWiredConnected ? ConnectionType.Wired : ConnectionType.BlueLan,
 
                                  IsSimulated = false,
 
                                  // BleUpdate possible if not 0xFF for all devices
-                                 IsBleUpdatePossible = dto.IsBleUpdatePossible(),
+                                 IsBleUpdatePossible = dto.IsBleUpdatePossible,
 
-                                 IsBleUpdateRequired = dto.IsBleUpdateRequired(),
+                                 IsBleUpdateRequired = dto.IsBleUpdateRequired,
 
                                  // (callerioFacePlus onboarding)
-                                 IsChargeablePlusMode = dto.IsChargeablePlusMode(),
+                                 IsChargeablePlusMode = dto.IsChargeablePlusMode,
 
                                  // specific device onboarding type
                                  OnboardingType = onbordingTyp,

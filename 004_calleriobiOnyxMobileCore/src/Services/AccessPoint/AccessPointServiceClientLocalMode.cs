@@ -16,6 +16,7 @@ using callerio.biOnyx.Mobile.Core.LocalMode.DataModel;
 namespace callerio.biOnyx.Mobile.Core.Services.AccessPoint
 {
 	using Function = callerio.biOnyx.Mobile.Core.LocalMode.DataModel.Function;
+	using RelayOperation = callerio.biOnyx.Shared.Models.DTO.Relay.RelayOperationEnum;
 	/// <summary>
 	/// Offline access point client backed by the locally synchronized state, which holds at most
 	/// one access point.
@@ -73,7 +74,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.AccessPoint
 			if (hasAccessPoint)
 			{
 				var accessPointOverview = new AccessPointOverviewDTO(localModeSystem.AccessPoint.Id, localModeSystem.AccessPoint.Name, 0, 0, callerio.biOnyx.Shared.Models.IoT.Messages.Status.AccessPointStatus.None, localModeSystem.AccessPoint.AccessPointType);
-				List<Function> functions = localModeSystem.Functions;
+				List<Function> functions = localModeSystem.Functions.ToList();
 				// Functions whose relay operation is None are left out; every remaining function
 				// is reported as online on the connected device's serial number.
 				List<FunctionOverviewDTO> functionOverviews = functions.Where(f => f.RelayOperation != RelayOperation.None).Select(f => new FunctionOverviewDTO()
@@ -151,7 +152,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.AccessPoint
 		public async Task<IEnumerable<FunctionOverviewDTO>> GetFunctionsForAccessPointAsync(int accessPointId)
 		{
 			LocalModeSystem localModeSystem = await StateSynchronizer.LoadFromCacheAsync().ConfigureAwait(true);
-			List<Function> functions = localModeSystem.Functions;
+			List<Function> functions = localModeSystem.Functions.ToList();
 			// Returns the same filtered list as the detail view, whatever the access point id.
 			List<FunctionOverviewDTO> functionOverviews = functions.Where(f => f.RelayOperation != RelayOperation.None).Select(f => new FunctionOverviewDTO()
 			{

@@ -11,10 +11,7 @@ using callerio.biOnyx.Mobile.Core.Services.Common;
 using callerio.biOnyx.Shared.Models.DTO;
 using callerio.biOnyx.Shared.Models.DTO.AccessPoint;
 using callerio.biOnyx.Shared.Models.DTO.AccessProperty;
-using callerio.biOnyx.Shared.Models.DTO.Capability;
-using callerio.biOnyx.Shared.Models.DTO.Facility;
 using callerio.biOnyx.Shared.Models.DTO.Function;
-using callerio.biOnyx.Shared.Models.IoT.Commands;
 using callerio.biOnyx.Shared.Models.IoT.Messages.Status;
 using AccessPropertyTypeEnum = callerio.biOnyx.Shared.Models.DTO.AccessProperty.AccessPropertyTypeEnum;
 
@@ -110,6 +107,32 @@ namespace callerio.biOnyx.Mobile.Core.Services.AccessProperty
             }
         }
 
+        /// <summary>
+        /// Replaces the set of fingers assigned to the function: listed fingers get the function,
+        /// all other fingers lose it. Other credential types keep their assignments.
+        /// </summary>
+        public async Task AssignAccessPropertiesAsync(FunctionAccessPropertiesAssignmentDTO assignments)
+        {
+            var localModeModel = await StateSynchronizer.LoadAsync(reload: false).ConfigureAwait(true);
+
+            if (localModeModel != null)
+            {
+                foreach (var accessProperty in localModeModel.AccessProperties.Where(ap => ap.Type == AccessPropertyTypeEnum.Finger))
+                {
+                    if (assignments.AccessPropertyIds != null && assignments.AccessPropertyIds.Contains(accessProperty.Id))
+                    {
+                        accessProperty.AssignedFunctions.Add(assignments.FunctionId);
+                    }
+                    else
+                    {
+                        accessProperty.AssignedFunctions.Remove(assignments.FunctionId);
+                    }
+                }
+
+                await StateSynchronizer.SaveAsync(localModeModel).ConfigureAwait(true);
+            }
+        }
+
         public AccessPropertyServiceClientLocalMode(IServiceClientProvider<IStateSynchronizer> stateSynchronizer, IAppStateService appStateService)
         {
             stateSynchronizerProvider = stateSynchronizer ?? throw new ArgumentNullException(nameof(stateSynchronizer));
@@ -191,7 +214,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.AccessProperty
                         0,
                         0,
                         AccessPointStatus.Online,
-                        accessPointType: localModelSystem.AccessPoint.AccessPointType);
+                        type: localModelSystem.AccessPoint.AccessPointType);
                     accessPointList.Add(accessPointOverview);
                 }
 
@@ -217,6 +240,16 @@ namespace callerio.biOnyx.Mobile.Core.Services.AccessProperty
             }
 
             return Enumerable.Empty<FunctionOverviewAccessPointDTO>();
+        }
+
+        /// <summary>
+        /// Single lookup over the batch form; an id that is not in the model gives null.
+        /// </summary>
+        public async Task<AccessPropertyDetailsDTO> GetAccessPropertyDetailsAsync(IDataAccess dataAccessGoodNature, Guid accessPropertyId)
+        {
+            var details = await GetAccessPropertyDetailsAsync(dataAccessGoodNature, new HashSet<Guid> { accessPropertyId }).ConfigureAwait(true);
+
+            return details.TryGetValue(accessPropertyId, out var accessPropertyDetails) ? accessPropertyDetails : null;
         }
 
         /// <summary>

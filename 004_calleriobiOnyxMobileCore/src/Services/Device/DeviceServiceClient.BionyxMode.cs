@@ -21,6 +21,7 @@ using callerio.biOnyx.Shared.Models.DTO.Log;
 using callerio.biOnyx.Shared.Models.DTO.Relay;
 using callerio.biOnyx.Shared.Models.Encryption;
 using callerio.biOnyx.Shared.Models.IoT.Messages;
+using callerio.biOnyx.Shared.Models.IoT.Messages.Device.Management;
 using callerio.biOnyx.Shared.Models.IoT.Messages.TemporaryAccess;
 using callerio.biOnyx.Shared.Models.IoT.Messages.TemporaryAccess.Remove.Responses;
 using callerio.biOnyx.Shared.Models.IoT.Messages.TemporaryAccess.Unlock.Responses;

@@ -231,7 +231,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.DeviceRules
             // Firmware at Api8 or later takes the rule set directly as a rule-logic command with a
             // fresh Guid on each call. Older firmware gets the same rules converted to the
             // shared-document format and sent over that channel.
-            if (deviceVersion.FirmwareAppApiVersion >= FirmwareAppApiVersion.Api8)
+            if ((FirmwareAppApiVersion)deviceVersion.FirmwareAppApiVersion >= FirmwareAppApiVersion.Api8)
             {
                 return await encryptedCommandsProvider.ServiceClient.SetRuleLogicAsync(deviceVersion.FirmwareAppApiVersion, 
                     deviceId, ruleSetDto, Guid.NewGuid().ToString(), null).ConfigureAwait(true);

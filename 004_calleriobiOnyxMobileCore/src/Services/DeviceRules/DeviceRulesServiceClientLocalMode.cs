@@ -18,7 +18,6 @@ using callerio.biOnyx.Shared.Models.RuleSets.Filters;
 using callerio.biOnyx.Shared.Models.RuleSets.Inputs;
 using callerio.biOnyx.Shared.Models.RuleSets.Outputs;
 using callerio.biOnyx.Shared.Models.RuleSets.Serialization;
-using callerio.biOnyx.Shared.Shared.JsonRpc;
 
 namespace callerio.biOnyx.Mobile.Core.Services.DeviceRules
 {
@@ -65,7 +64,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.DeviceRules
             await appStateService.CurrentDeviceConnection.JsonRpcClient.SetRuleLogicAsync(ruleSetDto,
                 requestId,
                 null,
-                accessToken: StateSynchronizer.GetAccessToken().Value).ConfigureAwait(false);
+                authToken: StateSynchronizer.GetAccessToken().Value).ConfigureAwait(false);
         }
 
         /// <summary>
