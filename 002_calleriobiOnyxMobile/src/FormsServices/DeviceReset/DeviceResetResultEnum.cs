@@ -14,7 +14,6 @@ using callerio.biOnyx.Mobile.FormsServices.FirmwareUpdate;
 using callerio.biOnyx.Mobile.Core.Services;
 using System.Linq;
 using System.Collections.Immutable;
-using static callerio.biOnyx.Mobile.Core.Logging.LogEvents;
 using callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection;
 using callerio.biOnyx.Mobile.FormsServices.DeviceSynchronization;
 

@@ -22,7 +22,7 @@ using System.Text;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
-using static callerio.biOnyx.Device.DeviceCommunication.CommandsData.SetOnboardingMode;
+using callerio.biOnyx.Device.DeviceCommunication.CommandsData.SetOnboardingMode;
 
 namespace callerio.biOnyx.Mobile.FormsServices.Restore
 {

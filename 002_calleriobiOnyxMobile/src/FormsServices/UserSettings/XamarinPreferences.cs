@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using callerio.biOnyx.Mobile.Core.UserSettings;
 using Xamarin.Essentials;
 
@@ -38,6 +39,33 @@ namespace callerio.biOnyx.Mobile.FormsServices.UserSettings
             
 
             return Preferences.ContainsKey(key);
+        }
+
+        /// <summary>
+        /// Stores a bool, string or int under the key, the types TryLoadValue reads back. Any
+        /// other type throws.
+        /// </summary>
+        public Task SetValueAsync<T>(string key, T value)
+        {
+            switch (value)
+            {
+                case bool boolValue:
+                    Preferences.Set(key, boolValue);
+                    break;
+                case string stringValue:
+                    Preferences.Set(key, stringValue);
+                    break;
+                case null when typeof(T) == typeof(string):
+                    Preferences.Set(key, (string)null);
+                    break;
+                case int intValue:
+                    Preferences.Set(key, intValue);
+                    break;
+                default:
+                    throw new ArgumentException("The current type " + typeof(T).Name + " is not supported!");
+            }
+
+            return Task.CompletedTask;
         }
     }
 }
