@@ -21,7 +21,7 @@ namespace callerio.biOnyx.Mobile.Views.Dashboard.TabPages.FunctionOverview
                 card.HeightRequest = 100d;
 
                 var content = new NotificationCardContent();
-                content.SetValue(Layout.PaddingProperty, new Thickness(8d, 0d, 20d, 0d));
+                content.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(8d, 0d, 20d, 0d));
                 // The converter turns the whole connection into the warning header text.
                 content.SetBinding(NotificationCardContent.HeaderProperty, new Binding(".", converter: (IValueConverter)LookupStaticResource("InvalidWebhookInfoConverter")));
                 content.ImageSource = (ImageSource)LookupStaticResource("SmartHomeConnectIcon");

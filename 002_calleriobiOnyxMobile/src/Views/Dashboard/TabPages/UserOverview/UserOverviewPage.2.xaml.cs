@@ -60,15 +60,15 @@ namespace callerio.biOnyx.Mobile.Views.Dashboard.TabPages.UserOverview
 			headerComponent.SetBinding(DashboardHeaderComponent.SearchCommandProperty, "FilteredUsersViewModel.FilterCommand");
 			headerComponent.SetBinding(DashboardHeaderComponent.SearchTextProperty, "FilteredUsersViewModel.FilterText");
 			headerComponent.SearchTextPlaceholder = Translate("UserSearch");
-			headerComponent.SetValue(Layout.PaddingProperty,
-				Device.RuntimePlatform == Device.iOS ? new Thickness(0, -1, 0, 0) : new Thickness(0));
+			headerComponent.SetValue(Xamarin.Forms.Layout.PaddingProperty,
+				Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.iOS ? new Thickness(0, -1, 0, 0) : new Thickness(0));
 			SetValue(BasePage.HeaderProperty, headerComponent);
 
 			var blockingOverlayContainer = new BusyIndicatorOverlayContainer();
 			blockingOverlayContainer.SetBinding(BusyIndicatorOverlayContainer.IsBusyProperty, "IsBusy");
 
 			var grid = new Grid();
-			grid.SetValue(Layout.PaddingProperty, new Thickness(12.0, 0.0));
+			grid.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(12.0, 0.0));
 			grid.SetValue(Grid.RowSpacingProperty, 12.0);
 			grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
 			grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });

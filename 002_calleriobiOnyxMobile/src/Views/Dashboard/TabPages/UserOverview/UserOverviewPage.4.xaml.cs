@@ -55,7 +55,7 @@ namespace callerio.biOnyx.Mobile.Views.Dashboard.TabPages.UserOverview {
                 chipsLayout.Children.Add(appFunctionsChip);
 
                 var invitedChip = new Chip();
-                invitedChip.SetValue(Layout.PaddingProperty, new Thickness(10d, 0d));
+                invitedChip.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(10d, 0d));
                 invitedChip.SetBinding(Chip.IsBusyProperty, new Binding("IsDummy"));
                 invitedChip.SetValue(Chip.IsCheckedProperty, false);
                 invitedChip.SetBinding(VisualElement.IsVisibleProperty, new Binding("IsInvitedUser"));
