@@ -11,6 +11,7 @@ using callerio.biOnyx.Device.DeviceCommunication;
 using callerio.biOnyx.Device.DeviceCommunication.Clients;
 using callerio.biOnyx.Device.DeviceCommunication.Decorators;
 using callerio.biOnyx.Device.DeviceCommunication.Streams;
+using callerio.biOnyx.Shared.Models.Encryption;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json.Linq;
 using Shiny.BluetoothLE.Radio;
@@ -19,11 +20,17 @@ namespace FingerprintDevice
 {
     internal sealed class DeviceLinkSession : IDisposable
     {
+        /// <summary>
+        /// How long the device still keeps the link after answering a restart.
+        /// </summary>
+        private static readonly TimeSpan RestartDelay = TimeSpan.FromMilliseconds(500);
+
         private readonly ILogger logger;
         private readonly GattLink link;
         private readonly IConnectionBuilder controllerStack;
         private readonly ChannelEndpoint controller;
         private readonly ChannelEndpoint fingerprintUnit;
+        private readonly ChannelEndpoint secure;
         private readonly Client[] updateChannels;
         private readonly Client sharedDocuments;
         private readonly DeviceCommandHandler commands;
@@ -39,14 +46,24 @@ namespace FingerprintDevice
             var tls = new TlsStreamDecoratorServer(link, new X509Certificate2Collection(certificate), null, loggerFactory.CreateLogger<TlsStreamDecoratorBase>());
             controllerStack = CommunicationManager.AddStandardDecorators(
                 new StandardConnectionBuilder(new IStreamToICommunicationMiniProtocol(tls), loggerFactory), state.Options.ApiVersion);
-            controller = new ChannelEndpoint(controllerStack, commands, loggerFactory);
+            controller = new ChannelEndpoint(controllerStack, commands, loggerFactory) { Restart = () => Restart(peripheral) };
+
+            // A device that holds a system key also answers end-to-end encrypted commands on the
+            // secure JSON-RPC channel (as the app reaches a device that lost its Wi-Fi).
+            var systemKeys = new DeviceSystemKeys(state);
+            if (systemKeys.HasKeys)
+            {
+                var encrypted = new Encrypter(controllerStack.RegisterClientChannel(LogicChannelType.JsonRpcToSlaveServerSecure), systemKeys,
+                    EncryptionDataProvider.CreateEncryptionData(state.SerialNumber), loggerFactory.CreateLogger<Encrypter>(), true);
+                secure = new ChannelEndpoint(encrypted, null, commands, loggerFactory) { Restart = () => Restart(peripheral) };
+            }
 
             // The fingerprint unit of the combination answers inside the controller's channel to it,
             // with its own protocol version header and splitter.
             var fingerprintStack = new StandardConnectionBuilder(controllerStack.RegisterClientChannel(LogicChannelType.VirtualBleFingerprint), loggerFactory);
             fingerprintStack.AddVersion(state.Options.ApiVersion);
             fingerprintStack.AddProtocolSplitter();
-            fingerprintUnit = new ChannelEndpoint(fingerprintStack, commands, loggerFactory);
+            fingerprintUnit = new ChannelEndpoint(fingerprintStack, commands, loggerFactory) { Restart = () => Restart(peripheral) };
 
             updateChannels = new[]
             {
@@ -91,9 +108,16 @@ namespace FingerprintDevice
 
             sharedDocuments.DataReceivedHandler -= OnSharedDocument;
             fingerprintUnit.Dispose();
+            secure?.Dispose();
             controller.Dispose();
             controllerStack.Splitter?.Dispose();
         }
+
+        /// <summary>
+        /// The device reboots a moment after its answer went out, which drops the link.
+        /// </summary>
+        private static void Restart(SimulatedPeripheral peripheral)
+            => _ = Task.Delay(RestartDelay).ContinueWith(_ => peripheral.Disconnect(), TaskScheduler.Default);
 
         private void OnUpdateChunk(object sender, DataReceivedEventArgs e) => commands.ReceiveUpdateChunk(e.Payload);
 
@@ -128,31 +152,59 @@ namespace FingerprintDevice
         private sealed class ChannelEndpoint : ICommandContext, IDisposable
         {
             private readonly object queueGate = new object();
-            private readonly Client jsonRpc;
-            private readonly Client enrollmentNotifications;
+            private readonly ICommunication jsonRpc;
+            private readonly ICommunication enrollmentNotifications;
             private readonly DeviceCommandHandler commands;
             private readonly ILogger logger;
             private Task queue = Task.CompletedTask;
 
             public ChannelEndpoint(IConnectionBuilder stack, DeviceCommandHandler commands, ILoggerFactory loggerFactory)
+                : this(stack.RegisterClientChannel(LogicChannelType.JsonRpcToSlaveServer), stack.RegisterClientChannel(LogicChannelType.EnrollmentNotifications), commands, loggerFactory)
+            {
+            }
+
+            /// <summary>
+            /// Without an enrollment channel, enrollment progress is only polled.
+            /// </summary>
+            public ChannelEndpoint(ICommunication jsonRpc, ICommunication enrollmentNotifications, DeviceCommandHandler commands, ILoggerFactory loggerFactory)
             {
                 this.commands = commands;
                 logger = loggerFactory.CreateLogger("FingerprintDevice.JsonRpc");
-                jsonRpc = stack.RegisterClientChannel(LogicChannelType.JsonRpcToSlaveServer);
-                enrollmentNotifications = stack.RegisterClientChannel(LogicChannelType.EnrollmentNotifications);
+                this.jsonRpc = jsonRpc;
+                this.enrollmentNotifications = enrollmentNotifications;
                 jsonRpc.DataReceivedHandler += OnRequest;
             }
 
+            /// <summary>
+            /// What a restart command does to the link.
+            /// </summary>
+            public Action Restart { get; set; }
+
             public Task ConnectAsync() => jsonRpc.ConnectAsync();
 
+            public void RestartAfterAnswer() => Enqueue(() =>
+            {
+                Restart?.Invoke();
+                return Task.CompletedTask;
+            });
+
             public void SendEnrollmentNotification(string json)
-                => Enqueue(() => enrollmentNotifications.SendAsync(Encoding.UTF8.GetBytes(json)));
+            {
+                if (enrollmentNotifications != null)
+                {
+                    Enqueue(() => enrollmentNotifications.SendAsync(Encoding.UTF8.GetBytes(json)));
+                }
+            }
 
             public void Dispose()
             {
                 jsonRpc.DataReceivedHandler -= OnRequest;
-                jsonRpc.Dispose();
-                enrollmentNotifications.Dispose();
+                if (jsonRpc is Client client)
+                {
+                    client.Dispose();
+                }
+
+                (enrollmentNotifications as Client)?.Dispose();
             }
 
             private void OnRequest(object sender, DataReceivedEventArgs e)
