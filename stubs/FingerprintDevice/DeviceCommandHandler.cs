@@ -23,6 +23,7 @@ using callerio.biOnyx.Device.DeviceCommunication.CommandsData.SetOnboardingMode;
 using callerio.biOnyx.Device.DeviceCommunication.CommandsData.StartLocalUpdate;
 using callerio.biOnyx.Shared.Encryption;
 using callerio.biOnyx.Shared.JsonRpc;
+using callerio.biOnyx.Shared.Models.CommandsData.ExecApiCall;
 using callerio.biOnyx.Shared.Models.IoT.Messages.Enrollment.Responses;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
@@ -48,6 +49,8 @@ namespace FingerprintDevice
 
     internal sealed class DeviceCommandHandler
     {
+        private const string ExecApiCallMethod = "execApiCall";
+
         private readonly DeviceState state;
         private readonly DeviceTokens tokens;
         private readonly ILogger logger;
@@ -145,7 +148,7 @@ namespace FingerprintDevice
                     },
                 },
                 ["issueToken"] = IssueToken,
-                ["updateTokenList"] = UpdateTokenList,
+                ["updateTokenLists"] = UpdateTokenList,
                 ["getReplaceTokenList"] = (p, a, c) => new JObject { ["replaceList"] = JObject.FromObject(state.ReplaceTokenList) },
                 ["startAPEnroll"] = StartEnrollment,
                 ["getAPEnrollState"] = GetEnrollmentState,
@@ -206,6 +209,7 @@ namespace FingerprintDevice
                     return new JObject();
                 },
                 ["fileServerRequest"] = FileServerRequest,
+                [ExecApiCallMethod] = (p, a, c) => Result(DeviceWebhookCaller.Call((p?["apiCall"] ?? throw new ArgumentException("The API call is missing")).ToObject<ApiCallDTO>())),
                 ["restartDevice"] = (p, a, c) =>
                 {
                     state.Restarts++;
@@ -270,16 +274,28 @@ namespace FingerprintDevice
             try
             {
                 JToken result;
+                IssuedToken caller;
                 lock (state.Gate)
                 {
                     string auth = call.Value<string>("auth");
-                    IssuedToken caller = tokens.Verify(auth);
+                    caller = tokens.Verify(auth);
                     if (!string.IsNullOrEmpty(auth) && caller == null)
                     {
                         return id == null ? null : Error(id, JsonRpcErrorCode.Unauthorized, "The token is not valid on this device");
                     }
+                }
 
+                if (method == ExecApiCallMethod)
+                {
+                    // The device's own HTTP call takes its time and touches none of the device's state.
                     result = command(call["params"] as JObject, caller, context);
+                }
+                else
+                {
+                    lock (state.Gate)
+                    {
+                        result = command(call["params"] as JObject, caller, context);
+                    }
                 }
 
                 if (id == null)
@@ -456,8 +472,8 @@ namespace FingerprintDevice
             {
                 foreach (JObject entry in reevaluations.OfType<JObject>())
                 {
-                    string id = (string)(entry["tokenId"] ?? entry["TokenId"]);
-                    JToken scopes = entry["scopes"] ?? entry["Scopes"];
+                    string id = entry.Value<string>("jti");
+                    JToken scopes = entry["scope"];
                     if (id != null && scopes is JArray list && state.Tokens.TryGetValue(id, out IssuedToken token))
                     {
                         token.Scopes = list.Select(s => EnumValue<IssueScope>(s)).Distinct().ToList();
