@@ -8,47 +8,47 @@ namespace callerio.biOnyx.Shared.Models.Device
         /// Every check here is a minimum version: a feature stays enabled for every later firmware
         /// version.
         /// </summary>
-        public static bool RequiresSystemKey(FirmwareAppApiVersion version)
+        public static bool RequiresSystemKey(this FirmwareAppApiVersion version)
         {
             return version >= FirmwareAppApiVersion.RequiresSystemKey;
         }
-        public static bool RequiresEncryptedResetCommand(FirmwareAppApiVersion version)
+        public static bool RequiresEncryptedResetCommand(this FirmwareAppApiVersion version)
         {
             return version >= FirmwareAppApiVersion.EncryptedResetCommand;
         }
-        public static bool RequiresEncryptedDeviceRulesSyncCommand(FirmwareAppApiVersion version)
+        public static bool RequiresEncryptedDeviceRulesSyncCommand(this FirmwareAppApiVersion version)
         {
             return version >= FirmwareAppApiVersion.EncryptedDeviceRulesSyncCommand;
         }
-        public static bool SupportsFpTemplateSync(FirmwareAppApiVersion version)
+        public static bool SupportsFpTemplateSync(this FirmwareAppApiVersion version)
         {
             return version >= FirmwareAppApiVersion.ApplyFpTemplateToDevice;
         }
 
-        public static bool RequiresEncryptedStartEnrollmentCommand(FirmwareAppApiVersion version)
+        public static bool RequiresEncryptedStartEnrollmentCommand(this FirmwareAppApiVersion version)
         {
             return version >= FirmwareAppApiVersion.EncryptedStartEnrollmentCommand;
         }
-        public static bool RequiresEncryptedExecuteFunctionCommand(FirmwareAppApiVersion version)
+        public static bool RequiresEncryptedExecuteFunctionCommand(this FirmwareAppApiVersion version)
         {
             // This uses the general encrypting version, not a separate execute-function threshold.
             return version >= FirmwareAppApiVersion.EncryptingFirmwareAppApiVersion;
         }
-        public static bool SupportsGetStatusCommand(FirmwareAppApiVersion version)
+        public static bool SupportsGetStatusCommand(this FirmwareAppApiVersion version)
         {
             return version >= FirmwareAppApiVersion.GetStatusFirmwareAppApiVersion;
         }
         /// <summary>
         /// Supported versions: FirmwareAppApiVersion (I >= 6)
         /// </summary>
-        public static bool SupportsSignalingChanges(FirmwareAppApiVersion version)
+        public static bool SupportsSignalingChanges(this FirmwareAppApiVersion version)
         {
             return version >= FirmwareAppApiVersion.SignalingChanges;
         }
         /// <summary>
         /// Supported versions: FirmwareAppApiVersion (I >= 7)
         /// </summary>
-        public static bool SupportsAlexaLockStatusReport(FirmwareAppApiVersion version)
+        public static bool SupportsAlexaLockStatusReport(this FirmwareAppApiVersion version)
         {
             return version >= FirmwareAppApiVersion.AlexaLockStatusReport;
         }
@@ -57,7 +57,7 @@ namespace callerio.biOnyx.Shared.Models.Device
         /// Support Alexa notification about unexpected status change and klog creation on device
         /// Supported versions FirmwareCloudApiVersion (I >= 6)
         /// </summary>
-        public static bool SupportsAlexaRoutineNotificationAndAccessLogCreation(FirmwareCloudApiVersion version)
+        public static bool SupportsAlexaRoutineNotificationAndAccessLogCreation(this FirmwareCloudApiVersion version)
         {
             return version >= FirmwareCloudApiVersion.AlexaRoutineNotificationAndAccessLogCreation;
         }
@@ -65,7 +65,7 @@ namespace callerio.biOnyx.Shared.Models.Device
         /// <summary>
         /// Supported versions: FirmwareAppApiVersion (I >= 8)
         /// </summary>
-        public static bool SupportsBleUpdate(FirmwareAppApiVersion version)
+        public static bool SupportsBleUpdate(this FirmwareAppApiVersion version)
         {
             return version >= FirmwareAppApiVersion.BleUpdate;
         }
@@ -73,7 +73,7 @@ namespace callerio.biOnyx.Shared.Models.Device
         /// <summary>
         /// Supported versions: FirmwareAppApiVersion (I >= 9)
         /// </summary>
-        public static bool SupportsLocalMode(FirmwareAppApiVersion version)
+        public static bool SupportsLocalMode(this FirmwareAppApiVersion version)
         {
             return version >= FirmwareAppApiVersion.LocalMode;
         } 
@@ -82,7 +82,7 @@ namespace callerio.biOnyx.Shared.Models.Device
         /// <summary>
         /// Supported versions: FirmwareAppApiVersion (I >= 10)
         /// </summary>
-        public static bool SupportsTimeSchedule(FirmwareAppApiVersion version)
+        public static bool SupportsTimeSchedule(this FirmwareAppApiVersion version)
         {
             return version >= FirmwareAppApiVersion.TimeSchedule;
         } 
@@ -90,7 +90,7 @@ namespace callerio.biOnyx.Shared.Models.Device
         /// <summary>
         /// Supported versions: FirmwareAppApiVersion (I >= 11)
         /// </summary>
-        public static bool SupportsNotificationApi(FirmwareAppApiVersion version)
+        public static bool SupportsNotificationApi(this FirmwareAppApiVersion version)
         {
             return version >= FirmwareAppApiVersion.NotificationApi;
         }
@@ -98,7 +98,7 @@ namespace callerio.biOnyx.Shared.Models.Device
         /// <summary>
         /// Supported versions: FirmwareAppApiVersion (I >= 99)
         /// </summary>
-        public static bool SupportsXBaseOnboarding(FirmwareAppApiVersion version)
+        public static bool SupportsXBaseOnboarding(this FirmwareAppApiVersion version)
         {
             return version >= FirmwareAppApiVersion.XBaseOnboarding;
         }

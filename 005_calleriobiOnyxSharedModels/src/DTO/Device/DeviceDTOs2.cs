@@ -105,8 +105,11 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
         public string FirmwareVersion { get; set; }
         public bool IsAlexaEnabled { get; set; }
         public ApiAccessDTO AlexaApiAccess { get; set; }
-        public SignalingState Signaling { get; set; }
-        public uint StandbyBrightness { get; set; }
+
+        /// <summary>
+        /// The signaling (LED) settings the device reported last; null when it never reported them.
+        /// </summary>
+        public DeviceSignalingDTO Signaling { get; set; }
         public string Timezone { get; set; }
         public DeviceReplacementInfoDTO ReplacementInfo { get; set; }
         public IList<string> ConnectedDevicesIds { get; set; } = new List<string>();

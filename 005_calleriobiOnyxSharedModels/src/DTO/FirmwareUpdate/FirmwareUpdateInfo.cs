@@ -136,6 +136,15 @@ namespace callerio.biOnyx.Shared.Models.DTO.FirmwareUpdate
             ChipVersionMismatch = chipVersionMismatch;
         }
 
+        /// <summary>
+        /// The version as the device reports it ("1.2.3"); text that is no version gives a null
+        /// <see cref="Version"/>.
+        /// </summary>
+        public SingleDeviceFirmwareUpdateInfoRequest(string version, string productionNumber, bool chipVersionMismatch)
+            : this(FirmwareVersionUpdateInfo.ParseVersion(version), productionNumber, chipVersionMismatch)
+        {
+        }
+
         public Version Version { get; }
 
         /// <summary>

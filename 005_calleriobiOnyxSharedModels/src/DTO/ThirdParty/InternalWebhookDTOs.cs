@@ -18,7 +18,7 @@ namespace callerio.biOnyx.Shared.Models.DTO.ThirdParty
         public string ActorDeviceId { get; set; }
 
         [DataMember(Name = "accessPropertyIds", EmitDefaultValue = true)]
-        public List<Guid> AccessPropertyIds { get; set; }
+        public List<Guid?> AccessPropertyIds { get; set; }
 
         [DataMember(Name = "symbol", EmitDefaultValue = true)]
         public FunctionWebhookSymbol Symbol { get; set; }
@@ -59,7 +59,7 @@ namespace callerio.biOnyx.Shared.Models.DTO.ThirdParty
         public string ActorDeviceId { get; set; }
 
         [DataMember(Name = "accessPropertyIds", EmitDefaultValue = true)]
-        public List<Guid> AccessPropertyIds { get; set; }
+        public List<Guid?> AccessPropertyIds { get; set; }
 
         [DataMember(Name = "symbol", EmitDefaultValue = true)]
         public ActionWebhookSymbol Symbol { get; set; }

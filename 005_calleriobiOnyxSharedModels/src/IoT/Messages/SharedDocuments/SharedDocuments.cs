@@ -52,5 +52,10 @@ namespace callerio.biOnyx.Shared.Models.IoT.Messages.SharedDocuments
     public static class SharedDocumentConstants
     {
         public const string DeviceRules = "deviceRules";
+
+        /// <summary>
+        /// The IoT message type that carries shared-document messages between cloud and device.
+        /// </summary>
+        public const IoTMessageType SharedDocumentMessageType = IoTMessageType.SharedDocument;
     }
 }

@@ -12,9 +12,10 @@ namespace callerio.biOnyx.Shared.Debugging
     public static class DebugMonitor
     {
         /// <summary>
-        /// Monitors a method; dispose the result when the method ends.
+        /// Monitors a method; optionally call Complete with the outcome, and dispose the result when
+        /// the method ends.
         /// </summary>
-        public static IDisposable ForThisMethod([CallerMemberName] string methodName = "")
+        public static MethodMonitor ForThisMethod([CallerMemberName] string methodName = "")
         {
             return new MethodMonitor(methodName);
         }
@@ -26,30 +27,47 @@ namespace callerio.biOnyx.Shared.Debugging
         {
             return new HttpRequestMonitor(request);
         }
+    }
 
-        private sealed class MethodMonitor : IDisposable
+    /// <summary>
+    /// Timing of one method; the outcome (if any) is written when it is disposed.
+    /// </summary>
+    public sealed class MethodMonitor : IDisposable
+    {
+        private readonly string methodName;
+        private readonly Stopwatch stopwatch = Stopwatch.StartNew();
+        private string outcome;
+        private bool disposed;
+
+        internal MethodMonitor(string methodName)
         {
-            private readonly string methodName;
-            private readonly Stopwatch stopwatch = Stopwatch.StartNew();
-            private bool disposed;
+            this.methodName = methodName;
+            Trace.WriteLine($"[DebugMonitor] {methodName} started");
+        }
 
-            public MethodMonitor(string methodName)
+        public TimeSpan Elapsed => stopwatch.Elapsed;
+
+        /// <summary>
+        /// Records how the method ended (e.g. "Success"); the time is taken here.
+        /// </summary>
+        public void Complete(string result)
+        {
+            stopwatch.Stop();
+            outcome = result;
+        }
+
+        public void Dispose()
+        {
+            if (disposed)
             {
-                this.methodName = methodName;
-                Trace.WriteLine($"[DebugMonitor] {methodName} started");
+                return;
             }
 
-            public void Dispose()
-            {
-                if (disposed)
-                {
-                    return;
-                }
-
-                disposed = true;
-                stopwatch.Stop();
-                Trace.WriteLine($"[DebugMonitor] {methodName} took {stopwatch.ElapsedMilliseconds} ms");
-            }
+            disposed = true;
+            stopwatch.Stop();
+            Trace.WriteLine(outcome == null
+                ? $"[DebugMonitor] {methodName} took {stopwatch.ElapsedMilliseconds} ms"
+                : $"[DebugMonitor] {methodName} -> {outcome} in {stopwatch.ElapsedMilliseconds} ms");
         }
     }
 
