@@ -47,7 +47,11 @@ namespace FingerprintDevice
             }
         }
 
-        private static string GetServiceUuid(DeviceState state)
+        /// <summary>
+        /// The service of the device's state: onboarding, local mode or cloud mode. Call under the
+        /// state's lock.
+        /// </summary>
+        public static string GetServiceUuid(DeviceState state)
         {
             if (!state.IsOnboarded)
             {

@@ -30,6 +30,7 @@ namespace FingerprintDevice
         private readonly SimulatedGattCharacteristic writeCharacteristic;
         private readonly SimulatedGattCharacteristic notifyCharacteristic;
         private DeviceLinkSession session;
+        private string stateServiceUuid;
 
         private FingerprintDeviceStandIn(BleRadio radio, FingerprintDeviceOptions options, ILoggerFactory loggerFactory)
         {
@@ -46,7 +47,9 @@ namespace FingerprintDevice
             FirmwareUpdateService.AddTo(Peripheral, State);
             Peripheral.Connected += OnConnected;
             Peripheral.Disconnected += OnDisconnected;
-            State.AdvertisedStateChanged += (sender, e) => Peripheral.Advertisement = DeviceAdvertisement.Create(State);
+            stateServiceUuid = DeviceAdvertisement.GetServiceUuid(State);
+            Peripheral.AddService(stateServiceUuid);
+            State.AdvertisedStateChanged += OnAdvertisedStateChanged;
         }
 
         /// <summary>
@@ -94,6 +97,26 @@ namespace FingerprintDevice
         }
 
         private void OnDisconnected(object sender, EventArgs e) => EndSession();
+
+        /// <summary>
+        /// A change of mode changes what the device advertises and the service of its state in its
+        /// GATT table (the app waits for the local mode service after local-mode onboarding, on the
+        /// same connection).
+        /// </summary>
+        private void OnAdvertisedStateChanged(object sender, EventArgs e)
+        {
+            lock (State.Gate)
+            {
+                Peripheral.Advertisement = DeviceAdvertisement.Create(State);
+                string serviceUuid = DeviceAdvertisement.GetServiceUuid(State);
+                if (serviceUuid != stateServiceUuid)
+                {
+                    Peripheral.RemoveService(stateServiceUuid);
+                    Peripheral.AddService(serviceUuid);
+                    stateServiceUuid = serviceUuid;
+                }
+            }
+        }
 
         private void EndSession()
         {
