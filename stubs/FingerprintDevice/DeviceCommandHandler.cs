@@ -51,6 +51,11 @@ namespace FingerprintDevice
     {
         private const string ExecApiCallMethod = "execApiCall";
 
+        /// <summary>
+        /// getProvisioningDevice's type for the fingerprint unit (10 is the controller).
+        /// </summary>
+        private const int FingerprintUnitProvisioning = 20;
+
         private readonly DeviceState state;
         private readonly DeviceTokens tokens;
         private readonly ILogger logger;
@@ -109,7 +114,7 @@ namespace FingerprintDevice
                     return new JObject { ["challenge"] = state.OwningChallenge };
                 },
                 ["getPublicKey"] = (p, a, c) => new JObject { ["key"] = Convert.ToBase64String(deviceKey.ExportRSAPublicKey()) },
-                ["getProvisioningDevice"] = (p, a, c) => new JObject { ["provId"] = state.SerialNumber + "-" + Int(p, "provTyp").ToString(CultureInfo.InvariantCulture) },
+                ["getProvisioningDevice"] = (p, a, c) => new JObject { ["provId"] = ProvisioningId(Int(p, "provTyp")) },
                 ["getProductionConfig"] = (p, a, c) => new JObject { ["prodDevConf"] = state.ProductionConfig?.DeepClone() },
                 ["setProductionConfig"] = (p, a, c) =>
                 {
@@ -414,6 +419,15 @@ namespace FingerprintDevice
             state.SystemKeyDocument = document;
             return Ok();
         }
+
+        /// <summary>
+        /// The id a unit of the device is provisioned under: its serial number (the fingerprint
+        /// unit of a combination has its own).
+        /// </summary>
+        private string ProvisioningId(int provisioningType)
+            => provisioningType == FingerprintUnitProvisioning && state.Options.CombinedWithController && !string.IsNullOrEmpty(state.Options.FingerprintUnitSerialNumber)
+                ? state.Options.FingerprintUnitSerialNumber
+                : state.SerialNumber;
 
         private JToken FinishOnboarding(bool localMode)
         {

@@ -21,6 +21,12 @@ namespace FingerprintDevice
         public string SerialNumber { get; set; } = "4500200125260001";
 
         /// <summary>
+        /// The serial number of the fingerprint unit of the combination (article number 450019, the
+        /// D-line fingerprint unit); the device's own serial number when it is not combined.
+        /// </summary>
+        public string FingerprintUnitSerialNumber { get; set; } = "4500190125260001";
+
+        /// <summary>
         /// The GAP name of the peripheral.
         /// </summary>
         public string Name { get; set; } = "biOnyx Fingerprint";
