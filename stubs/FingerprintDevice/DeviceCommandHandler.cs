@@ -24,6 +24,8 @@ using callerio.biOnyx.Device.DeviceCommunication.CommandsData.StartLocalUpdate;
 using callerio.biOnyx.Shared.Encryption;
 using callerio.biOnyx.Shared.JsonRpc;
 using callerio.biOnyx.Shared.Models.CommandsData.ExecApiCall;
+using callerio.biOnyx.Shared.Models.DTO.Device;
+using callerio.biOnyx.Shared.Models.IoT.Messages.Device.State;
 using callerio.biOnyx.Shared.Models.IoT.Messages.Enrollment.Responses;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
@@ -141,17 +143,17 @@ namespace FingerprintDevice
                 },
                 ["getNumOfRelais"] = (p, a, c) => Result(new GetNumRelaisResult { NrOfRelais = state.Relays.Length }),
                 ["execAction"] = ExecAction,
-                ["getStatus"] = (p, a, c) => new JObject
+                ["getStatus"] = (p, a, c) => Result(new GetStatusResponse
                 {
-                    ["success"] = true,
-                    ["result"] = new JObject
+                    IsSuccessful = true,
+                    Result = new GetStatusResult
                     {
-                        ["deviceId"] = state.SerialNumber,
-                        ["onlineStatus"] = state.WifiConnected && !state.IsLocalMode ? 10 : 20,
-                        ["fwVersion"] = state.SoftwareVersion,
-                        ["wifiState"] = state.WifiConnected ? 40 : 0,
+                        DeviceId = state.SerialNumber,
+                        OnlineStatus = state.IsOnboarded && !state.IsLocalMode && state.WifiConnected ? DeviceOnlineStatus.Online : DeviceOnlineStatus.Offline,
+                        FirmwareVersion = state.SoftwareVersion,
+                        WifiState = state.WifiSsid == null ? WifiState.NotConnected : state.WifiConnected ? WifiState.ConnectionToWifiSuccessfull : WifiState.ConnectionFailed,
                     },
-                },
+                }),
                 ["issueToken"] = IssueToken,
                 ["updateTokenLists"] = UpdateTokenList,
                 ["getReplaceTokenList"] = (p, a, c) => new JObject { ["replaceList"] = JObject.FromObject(state.ReplaceTokenList) },
