@@ -24,6 +24,8 @@ using callerio.biOnyx.Device.DeviceCommunication.CommandsData.StartLocalUpdate;
 using callerio.biOnyx.Shared.Encryption;
 using callerio.biOnyx.Shared.JsonRpc;
 using callerio.biOnyx.Shared.Models.CommandsData.ExecApiCall;
+using callerio.biOnyx.Shared.Models.DTO.Device;
+using callerio.biOnyx.Shared.Models.IoT.Messages.Device.State;
 using callerio.biOnyx.Shared.Models.IoT.Messages.Enrollment.Responses;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
@@ -50,6 +52,11 @@ namespace FingerprintDevice
     internal sealed class DeviceCommandHandler
     {
         private const string ExecApiCallMethod = "execApiCall";
+
+        /// <summary>
+        /// getProvisioningDevice's type for the fingerprint unit (10 is the controller).
+        /// </summary>
+        private const int FingerprintUnitProvisioning = 20;
 
         private readonly DeviceState state;
         private readonly DeviceTokens tokens;
@@ -109,7 +116,7 @@ namespace FingerprintDevice
                     return new JObject { ["challenge"] = state.OwningChallenge };
                 },
                 ["getPublicKey"] = (p, a, c) => new JObject { ["key"] = Convert.ToBase64String(deviceKey.ExportRSAPublicKey()) },
-                ["getProvisioningDevice"] = (p, a, c) => new JObject { ["provId"] = state.SerialNumber + "-" + Int(p, "provTyp").ToString(CultureInfo.InvariantCulture) },
+                ["getProvisioningDevice"] = (p, a, c) => new JObject { ["provId"] = ProvisioningId(Int(p, "provTyp")) },
                 ["getProductionConfig"] = (p, a, c) => new JObject { ["prodDevConf"] = state.ProductionConfig?.DeepClone() },
                 ["setProductionConfig"] = (p, a, c) =>
                 {
@@ -136,17 +143,17 @@ namespace FingerprintDevice
                 },
                 ["getNumOfRelais"] = (p, a, c) => Result(new GetNumRelaisResult { NrOfRelais = state.Relays.Length }),
                 ["execAction"] = ExecAction,
-                ["getStatus"] = (p, a, c) => new JObject
+                ["getStatus"] = (p, a, c) => Result(new GetStatusResponse
                 {
-                    ["success"] = true,
-                    ["result"] = new JObject
+                    IsSuccessful = true,
+                    Result = new GetStatusResult
                     {
-                        ["deviceId"] = state.SerialNumber,
-                        ["onlineStatus"] = state.WifiConnected && !state.IsLocalMode ? 10 : 20,
-                        ["fwVersion"] = state.SoftwareVersion,
-                        ["wifiState"] = state.WifiConnected ? 40 : 0,
+                        DeviceId = state.SerialNumber,
+                        OnlineStatus = state.IsOnboarded && !state.IsLocalMode && state.WifiConnected ? DeviceOnlineStatus.Online : DeviceOnlineStatus.Offline,
+                        FirmwareVersion = state.SoftwareVersion,
+                        WifiState = state.WifiSsid == null ? WifiState.NotConnected : state.WifiConnected ? WifiState.ConnectionToWifiSuccessfull : WifiState.ConnectionFailed,
                     },
-                },
+                }),
                 ["issueToken"] = IssueToken,
                 ["updateTokenLists"] = UpdateTokenList,
                 ["getReplaceTokenList"] = (p, a, c) => new JObject { ["replaceList"] = JObject.FromObject(state.ReplaceTokenList) },
@@ -414,6 +421,15 @@ namespace FingerprintDevice
             state.SystemKeyDocument = document;
             return Ok();
         }
+
+        /// <summary>
+        /// The id a unit of the device is provisioned under: its serial number (the fingerprint
+        /// unit of a combination has its own).
+        /// </summary>
+        private string ProvisioningId(int provisioningType)
+            => provisioningType == FingerprintUnitProvisioning && state.Options.CombinedWithController && !string.IsNullOrEmpty(state.Options.FingerprintUnitSerialNumber)
+                ? state.Options.FingerprintUnitSerialNumber
+                : state.SerialNumber;
 
         private JToken FinishOnboarding(bool localMode)
         {
