@@ -5,21 +5,11 @@ using Xamarin.Forms.Xaml;
 
 namespace callerio.biOnyx.Mobile.Controls.ListItems
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ListItemView : ContentView
     {
-        #region Lifecycle
-
-        public ListItemView()
-        {
-            InitializeComponent();
-        }
-
-        #endregion
-
         #region Templates
 
-        private static DataTemplate CreateItemTemplate()
+        private static DataTemplate CreateSelectionCardTemplate()
         {
             // The factory runs once per realized item. Each item gets its own card tree, and its
             // bindings resolve against that item's ListItemViewModel.
@@ -56,5 +46,7 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
         }
 
         #endregion
+
+        private static object LoadSelectionCardTemplate() => CreateSelectionCardTemplate().CreateContent();
     }
 }

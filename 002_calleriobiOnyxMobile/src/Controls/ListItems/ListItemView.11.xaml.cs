@@ -5,14 +5,8 @@ using Xamarin.Forms.Xaml;
 
 namespace callerio.biOnyx.Mobile.Controls.ListItems
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ListItemView : ContentView
     {
-        public ListItemView()
-        {
-            InitializeComponent();
-        }
-
         private static DataTemplate CreateAccessPropertyTemplate()
         {
             // The factory runs once per realized item, so every item gets its own content and
@@ -57,5 +51,9 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
                 return card;
             });
         }
+
+        private static object LoadAccessPropertyClickCardTemplate() => CreateAccessPropertyTemplate().CreateContent();
+
+        private static object LoadIdentificationCardTemplate() => CreateIdentificationTemplate().CreateContent();
     }
 }

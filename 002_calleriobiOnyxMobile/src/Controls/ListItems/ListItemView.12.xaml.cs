@@ -10,7 +10,7 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
         /// Builds one card per item; every card property comes from a binding to the item, so
         /// nothing is fixed at template creation and recycled cells update when their item changes.
         /// </summary>
-        internal static DataTemplate CreateItemTemplate()
+        internal static DataTemplate CreateImageTextTwoLinesTemplate()
         {
             return new DataTemplate(() =>
             {
@@ -39,5 +39,7 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
                 return card;
             });
         }
+
+        private static object LoadImageTextTwoLinesTemplate() => CreateImageTextTwoLinesTemplate().CreateContent();
     }
 }

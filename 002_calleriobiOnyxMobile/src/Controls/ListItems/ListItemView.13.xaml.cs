@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace callerio.biOnyx.Mobile.Controls.ListItems
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ListItemView : ContentView
     {
         /// <summary>
@@ -50,5 +49,9 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
                 return card;
             });
         }
+
+        private static object LoadSwitchCardTemplate() => CreateSwitchCardTemplate().CreateContent();
+
+        private static object LoadSliderCardTemplate() => CreateSliderCardTemplate().CreateContent();
     }
 }

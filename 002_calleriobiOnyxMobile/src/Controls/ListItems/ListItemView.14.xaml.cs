@@ -51,5 +51,11 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
                 return textField;
             });
         }
+
+        private static object LoadCustomAccessPointCardTemplate() => CreateAccessPointCardTemplate().CreateContent();
+
+        private static object LoadAlexaComponentTemplate() => CreateAlexaComponentTemplate().CreateContent();
+
+        private static object LoadCustomMaterialTextFieldTemplate() => CreateTextFieldTemplate().CreateContent();
     }
 }

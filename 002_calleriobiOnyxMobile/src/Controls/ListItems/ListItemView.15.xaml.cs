@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace callerio.biOnyx.Mobile.Controls.ListItems
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ListItemView : ContentView
     {
         /// <summary>
@@ -29,5 +28,7 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
                 return image;
             });
         }
+
+        private static object LoadImageTemplate() => CreateIconTemplate().CreateContent();
     }
 }

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace callerio.biOnyx.Mobile.Controls.ListItems
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ListItemView : ContentView
     {
         /// <summary>
@@ -11,7 +10,7 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
         /// bindings are path-only, so they resolve against whatever BindingContext the label
         /// inherits, expected to be a ListItemViewModel.
         /// </summary>
-        private object LoadDataTemplate()
+        private object LoadLabelTemplate()
         {
             Label label = new Label();
 

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace callerio.biOnyx.Mobile.Controls.ListItems
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ListItemView : ContentView
     {
         private static DataTemplate CreateButtonItemTemplate()
@@ -43,5 +42,9 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
                 return card;
             });
         }
+
+        private static object LoadButtonTemplate() => CreateButtonItemTemplate().CreateContent();
+
+        private static object LoadPlusCardTemplate() => CreatePlusCardItemTemplate().CreateContent();
     }
 }

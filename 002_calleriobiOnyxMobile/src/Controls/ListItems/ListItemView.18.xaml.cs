@@ -1,6 +1,5 @@
 using System.Runtime.CompilerServices;
 using callerio.biOnyx.Mobile.Controls.Cards;
-using callerio.biOnyx.Mobile.ViewModels.Cards;
 using callerio.biOnyx.Shared.Extensions;
 using Prism.Navigation;
 using Xamarin.Essentials;
@@ -9,14 +8,8 @@ using Xamarin.Forms.Xaml;
 
 namespace callerio.biOnyx.Mobile.Controls.ListItems
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class ListItemView : ContentView
 	{
-		public ListItemView()
-		{
-			InitializeComponent();
-		}
-
 		/// <summary>
 		/// Builds the template for the "add" card shown in a list. Each AddCard it creates takes
 		/// its button size, corner radius, layout, visibility and command from the
@@ -45,5 +38,7 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
 				return addCard;
 			});
 		}
-	}
+
+		private static object LoadAddCardTemplate() => CreateAddCardTemplate().CreateContent();
+    }
 }

@@ -54,5 +54,9 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
 				}
 			}
 		}
+
+		private static object LoadAddCardLargeTemplate() => new TemplateLoaders.AddCardTemplate().LoadDataTemplate();
+
+		private static object LoadDefaultTemplate() => new TemplateLoaders.DataReadErrorTemplate().LoadDataTemplate();
 	}
 }

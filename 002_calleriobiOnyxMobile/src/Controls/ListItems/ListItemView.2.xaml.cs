@@ -12,7 +12,7 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
         /// bound by path to the inherited BindingContext, so the same object graph works for any
         /// ListItemViewModel assigned later.
         /// </summary>
-        private static object LoadDataTemplate()
+        private static object LoadClickCardTemplate()
         {
             var content = new ListCardContent();
             content.SetBinding(View.MarginProperty, nameof(ListItemViewModel.InnerMargin));

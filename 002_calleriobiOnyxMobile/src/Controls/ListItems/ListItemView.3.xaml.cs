@@ -12,7 +12,7 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
         /// but sets no source, so the values resolve against whatever BindingContext the row
         /// inherits, usually the list item it represents.
         /// </summary>
-        object LoadDataTemplate()
+        object LoadClickCardWithUserRoleChipTemplate()
         {
             // Margin and padding bind twice: InnerMargin and InnerPadding space the content inside
             // the card, while Margin and Padding space the card itself. IsEnabled and IsVisible

@@ -9,7 +9,7 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
         /// Builds one list entry as a ClickCard wrapping a ListCardContent whose content is a
         /// BleConnectedChip. It returns object so it can serve as a DataTemplate factory.
         /// </summary>
-        object LoadDataTemplate()
+        object LoadClickCardWithBleConnectedChipTemplate()
         {
             var card = new Cards.ClickCard();
 

@@ -5,7 +5,6 @@ using callerio.biOnyx.Mobile.Controls.Components;
 
 namespace callerio.biOnyx.Mobile.Controls.ListItems
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ListItemView : Xamarin.Forms.ContentView
     {
         /// <summary>
@@ -13,7 +12,7 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
         /// each one resolves against the entry's BindingContext, which is expected to be a
         /// ListItemViewModel.
         /// </summary>
-        private static DataTemplate CreateItemTemplate()
+        private static DataTemplate CreateExpandingClickCardTemplate()
         {
             // The factory runs once per realized entry, so every entry gets its own card and
             // content rather than sharing view instances.
@@ -47,6 +46,19 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
                 card.Content = content;
                 return card;
             });
+        }
+
+        private static object LoadExpandingClickCardTemplate() => CreateExpandingClickCardTemplate().CreateContent();
+
+        /// <summary>
+        /// The expanding card with the device badge of the entry beside its image.
+        /// </summary>
+        private static object LoadExpandingClickCardWithDeviceBadgeTemplate()
+        {
+            var card = (ExpandingClickCard)CreateExpandingClickCardTemplate().CreateContent();
+            card.Content.SetBinding(ListCardContent.BadgeImageSourceProperty, nameof(ListItemViewModel.BadgeImageSource));
+            card.Content.SetBinding(ListCardContent.HasBadgeProperty, nameof(ListItemViewModel.HasDeviceBadge));
+            return card;
         }
     }
 }

@@ -11,7 +11,7 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
         /// Builds the template for one list entry; the nested views are bound by property name to a
         /// ListItemViewModel, so renaming one of its properties breaks the binding silently.
         /// </summary>
-        private static DataTemplate CreateItemTemplate()
+        private static DataTemplate CreateClickCardWithIconChipTemplate()
         {
             // The factory runs once per realized cell, so every cell gets its own chip, content
             // and card instances.
@@ -51,5 +51,7 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
                 return card;
             });
         }
+
+        private static object LoadClickCardWithIconChipTemplate() => CreateClickCardWithIconChipTemplate().CreateContent();
     }
 }

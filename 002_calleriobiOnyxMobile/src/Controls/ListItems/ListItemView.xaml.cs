@@ -45,6 +45,10 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
             // Applies the XAML control template that holds the StackLayout these properties bind
             // to.
             InitializeComponent();
+
+            // The same StackLayout as the XAML's, with the item template selector over the list
+            // item loaders, so each entry gets the card its type asks for.
+            ControlTemplate = new ControlTemplate(LoadDataTemplate);
         }
     }
 }

@@ -11,7 +11,7 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
         /// Builds a fresh card per call, so every list row gets its own view tree; all values come
         /// from bindings to the row's BindingContext, which is expected to be a ListItemViewModel.
         /// </summary>
-        public object LoadDataTemplate()
+        public object LoadClickCardWithComfortModeChipTemplate()
         {
             var comfortModeChip = new ComfortModeChip();
             comfortModeChip.SetBinding(VisualElement.IsVisibleProperty, nameof(ListItemViewModel.HasComfortModeChip));
