@@ -30,7 +30,8 @@ namespace CloudApi
             var builder = WebApplication.CreateSlimBuilder();
             builder.WebHost.UseUrls(uri.GetLeftPart(UriPartial.Authority));
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
-            builder.Services.AddSingleton(store ?? new CloudStore());
+            store ??= new CloudStore();
+            builder.Services.AddSingleton(store);
 
             var app = builder.Build();
             string prefix = uri.AbsolutePath.TrimEnd('/');
@@ -42,6 +43,15 @@ namespace CloudApi
                     return;
                 }
 
+                // The outdated-API route answers every version: the app asks it after a mismatch.
+                if (!context.Request.Path.StartsWithSegments(prefix + "/OutdatedApi")
+                    && Version.TryParse(context.Request.Query["api-version"], out Version asked)
+                    && (asked.Major != store.ApiVersion.Major || asked.Minor > store.ApiVersion.Minor))
+                {
+                    context.Response.StatusCode = StatusCodes.Status400BadRequest;
+                    return;
+                }
+
                 await next().ConfigureAwait(false);
             });
 
@@ -50,6 +60,16 @@ namespace CloudApi
             SystemRoutes.Map(api);
             MobileClientRoutes.Map(api);
             LocationRoutes.Map(api);
+            DeviceRoutes.Map(api);
+            FunctionRoutes.Map(api);
+            AccessPointRoutes.Map(api);
+            TimeScheduleRoutes.Map(api);
+            KeyRecoveryRoutes.Map(api);
+            PushRoutes.Map(api);
+            WebhookRoutes.Map(api);
+            SupportRoutes.Map(api);
+            AccessPropertyRoutes.Map(api);
+            DeviceRulesRoutes.Map(api);
             InvitationRoutes.Map(api);
             ProfileImageRoutes.Map(app);
             return app;
@@ -58,22 +78,52 @@ namespace CloudApi
         /// <summary>
         /// The value of a "--urls" argument (or "--urls=…"), or null.
         /// </summary>
-        public static string UrlsFromArguments(string[] args)
+        public static string UrlsFromArguments(string[] args) => Argument(args, "--urls");
+
+        /// <summary>
+        /// The value of the named argument, given as "--name value" or "--name=value", or null.
+        /// </summary>
+        public static string Argument(string[] args, string name)
         {
             for (int i = 0; i < args.Length; i++)
             {
-                if (args[i].StartsWith("--urls=", StringComparison.Ordinal))
+                if (args[i].StartsWith(name + "=", StringComparison.Ordinal))
                 {
-                    return args[i].Substring("--urls=".Length);
+                    return args[i].Substring(name.Length + 1);
                 }
 
-                if (args[i] == "--urls" && i + 1 < args.Length)
+                if (args[i] == name && i + 1 < args.Length)
                 {
                     return args[i + 1];
                 }
             }
 
             return null;
+        }
+
+        /// <summary>
+        /// The backend address for a given listening address: its own path if it has one, else
+        /// the path of the configured address (or the root when no configuration is found).
+        /// </summary>
+        public static string WithAddress(string urls)
+        {
+            var listen = new Uri(urls);
+            if (listen.AbsolutePath != "/")
+            {
+                return listen.ToString();
+            }
+
+            string path;
+            try
+            {
+                path = new Uri(UrlFromReleaseConfig()).AbsolutePath;
+            }
+            catch (FileNotFoundException)
+            {
+                path = "/";
+            }
+
+            return new UriBuilder(listen) { Path = path }.Uri.ToString();
         }
 
         /// <summary>

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using callerio.biOnyx.Shared.Models.DTO.Device;
 using callerio.biOnyx.Shared.Models.DTO.Group;
 using callerio.biOnyx.Shared.Models.DTO.Invitation;
 using callerio.biOnyx.Shared.Models.DTO.Location;
@@ -10,8 +11,11 @@ using callerio.biOnyx.Shared.Models.DTO.Log;
 using callerio.biOnyx.Shared.Models.DTO.MobileClient;
 using callerio.biOnyx.Shared.Models.DTO.Notification;
 using callerio.biOnyx.Shared.Models.DTO.NotificationAPI;
+using callerio.biOnyx.Shared.Models.DTO.PushNotification;
 using callerio.biOnyx.Shared.Models.DTO.System;
+using callerio.biOnyx.Shared.Models.DTO.SystemKeyRecovery;
 using callerio.biOnyx.Shared.Models.DTO.ThirdParty;
+using callerio.biOnyx.Shared.Models.DTO.TimeSchedule;
 using callerio.biOnyx.Shared.Models.DTO.User;
 
 namespace CloudApi
@@ -34,7 +38,41 @@ namespace CloudApi
         /// </summary>
         public Dictionary<Guid, (Guid UserId, string NewEmail)> EmailChanges { get; } = new Dictionary<Guid, (Guid, string)>();
 
+        /// <summary>
+        /// Key recovery requests with the keys a system administrator sent in answer.
+        /// </summary>
+        public List<(KeyRecoveryDTO Request, List<InvitationSystemKeyDTO> Keys)> KeyRecoveries { get; } = new List<(KeyRecoveryDTO, List<InvitationSystemKeyDTO>)>();
+
+        /// <summary>
+        /// The phones registered for push notifications, by installation id.
+        /// </summary>
+        public Dictionary<string, DeviceInstallationDTO> Installations { get; } = new Dictionary<string, DeviceInstallationDTO>();
+
         public Dictionary<Guid, (byte[] Content, string ContentType)> ProfileImages { get; } = new Dictionary<Guid, (byte[], string)>();
+
+        /// <summary>
+        /// The API version this server speaks: a request asking for another major version, or a
+        /// newer minor one, is answered 400 (Bad Request), as the app expects of a backend that
+        /// does not match it.
+        /// </summary>
+        public Version ApiVersion { get; set; } = new Version(6, 2);
+
+        /// <summary>
+        /// The plan of the systems kept here: its limits are reported to the app and held to by
+        /// the routes that add time windows, fingerprint devices and memberships of other systems.
+        /// Chargeable devices are not let through.
+        /// </summary>
+        public SystemLimitsDto Limits { get; set; } = new SystemLimitsDto
+        {
+            MaxAdminAndUsersCount = 100,
+            MaxAdminCount = 10,
+            MaxFingerprintDeviceCount = 10,
+            MaxFpCountPerUser = 10,
+            MaxFunctionWebhookCount = 10,
+            MaxTimeWindowCount = 20,
+            MaxForeignSystemsCount = 5,
+            IgnoreChargeablePlusMode = false,
+        };
 
         /// <summary>
         /// The lowest app versions the API still serves (reported by the outdated-API route).
@@ -44,8 +82,17 @@ namespace CloudApi
         public Version MinVersionIos { get; set; } = new Version(1, 0);
 
         private int lastLocationId;
+        private int lastFunctionId;
+        private int lastAccessPointId;
+        private int lastTimeWindowId;
 
         public int NextLocationId() => ++lastLocationId;
+
+        public int NextFunctionId() => ++lastFunctionId;
+
+        public int NextAccessPointId() => ++lastAccessPointId;
+
+        public int NextTimeWindowId() => ++lastTimeWindowId;
 
         public UserAccount UserByObjectId(Guid objectId) => Users.Values.FirstOrDefault(u => u.ObjectId == objectId);
 
@@ -141,11 +188,47 @@ namespace CloudApi
         public Dictionary<int, GroupOverviewDTO> Groups { get; } = new Dictionary<int, GroupOverviewDTO>();
 
         /// <summary>
-        /// Device ids of the devices onboarded into this system.
+        /// The devices onboarded into this system, by device id (serial number).
         /// </summary>
-        public HashSet<string> DeviceIds { get; } = new HashSet<string>();
+        public Dictionary<string, DeviceRecord> Devices { get; } = new Dictionary<string, DeviceRecord>(StringComparer.OrdinalIgnoreCase);
 
-        public bool IsOnboarded => DeviceIds.Count > 0;
+        public Dictionary<int, FunctionRecord> Functions { get; } = new Dictionary<int, FunctionRecord>();
+
+        public Dictionary<int, AccessPointRecord> AccessPoints { get; } = new Dictionary<int, AccessPointRecord>();
+
+        /// <summary>
+        /// The system's time schedule: its time windows by id and the users it applies to.
+        /// </summary>
+        public Dictionary<int, TimeWindowDTO> TimeWindows { get; } = new Dictionary<int, TimeWindowDTO>();
+
+        public HashSet<Guid> TimeScheduleUserIds { get; } = new HashSet<Guid>();
+
+        /// <summary>
+        /// Third-party webhooks of the system's functions, by id, with the user who made them.
+        /// </summary>
+        public Dictionary<Guid, (InternalFunctionWebhookDTO Webhook, Guid CreatorUserId)> FunctionWebhooks { get; } = new Dictionary<Guid, (InternalFunctionWebhookDTO, Guid)>();
+
+        /// <summary>
+        /// Notification API hooks by id.
+        /// </summary>
+        public Dictionary<Guid, NotificationHookDto> NotificationHooks { get; } = new Dictionary<Guid, NotificationHookDto>();
+
+        /// <summary>
+        /// App logs sent to support, by support transaction.
+        /// </summary>
+        public Dictionary<Guid, byte[]> SupportAppLogs { get; } = new Dictionary<Guid, byte[]>();
+
+        /// <summary>
+        /// Production data (unit, line, variant) the app read from devices it onboards, by device id.
+        /// </summary>
+        public Dictionary<string, DeviceTypeInfoDto> DeviceTypeInfos { get; } = new Dictionary<string, DeviceTypeInfoDto>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>
+        /// The members' access properties (enrolled fingers and other media), by id.
+        /// </summary>
+        public Dictionary<Guid, AccessPropertyRecord> AccessProperties { get; } = new Dictionary<Guid, AccessPropertyRecord>();
+
+        public bool IsOnboarded => Devices.Count > 0;
     }
 
     public class Membership
@@ -174,5 +257,99 @@ namespace CloudApi
         public CreateNonceForMobileClientDTO LastNonce { get; set; }
 
         public IntegrityResultDTO IntegrityState { get; set; }
+    }
+}
+
+namespace CloudApi
+{
+    using callerio.biOnyx.Shared.Device;
+    using callerio.biOnyx.Shared.Models.Device;
+    using callerio.biOnyx.Shared.Models.DTO.AccessPoint;
+    using callerio.biOnyx.Shared.Models.DTO.Device;
+    using callerio.biOnyx.Shared.Models.DTO.Function;
+    using callerio.biOnyx.Shared.Models.DTO.Relay;
+
+    /// <summary>
+    /// A device of a system; the parts of a combination device name their primary device.
+    /// </summary>
+    public class DeviceRecord
+    {
+        public string Id { get; set; }
+
+        public string Name { get; set; }
+
+        public DeviceTypeEnum DeviceType { get; set; }
+
+        public DeviceVariant DeviceVariant { get; set; }
+
+        public int FirmwareAppApiVersion { get; set; }
+
+        public int NumOfRelays { get; set; }
+
+        public int LocationId { get; set; }
+
+        public string PrimaryDeviceId { get; set; }
+
+        public int? AccessPointId { get; set; }
+
+        public bool IsAlexaEnabled { get; set; }
+
+        public string Timezone { get; set; }
+
+        public DeviceReplacementInfoDTO ReplacementInfo { get; set; }
+    }
+
+    /// <summary>
+    /// A function: a relay operation of a device, reachable from access points.
+    /// </summary>
+    public class FunctionRecord
+    {
+        public int Id { get; set; }
+
+        public string Name { get; set; }
+
+        public FunctionTypeEnum Type { get; set; }
+
+        public string DeviceId { get; set; }
+
+        public int RelayId { get; set; }
+
+        public RelayOperationEnum Operation { get; set; }
+
+        public int Duration { get; set; }
+
+        public HashSet<int> AccessPointIds { get; } = new HashSet<int>();
+    }
+
+    public class AccessPointRecord
+    {
+        public int Id { get; set; }
+
+        public string Name { get; set; }
+
+        public AccessPointTypeEnum Type { get; set; }
+
+        public int LocationId { get; set; }
+    }
+}
+
+namespace CloudApi
+{
+    using callerio.biOnyx.Shared.Models.DTO.AccessProperty;
+
+    /// <summary>
+    /// A member's access property and the functions it may run, each at an access point.
+    /// </summary>
+    public class AccessPropertyRecord
+    {
+        public Guid Id { get; set; }
+
+        public Guid UserId { get; set; }
+
+        public AccessPropertyTypeEnum Type { get; set; }
+
+        public FingerIdentifier? Finger { get; set; }
+
+        public HashSet<(int FunctionId, int AccessPointId)> Assignments { get; } = new HashSet<(int, int)>();
     }
 }

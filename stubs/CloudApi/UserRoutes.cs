@@ -398,12 +398,24 @@ namespace CloudApi
                     {
                         User = Dto.User(store, store.Users[userId]),
                         UserRole = member.Role,
-                        AccessProperties = new List<callerio.biOnyx.Shared.Models.DTO.AccessProperty.AccessPropertyOverviewDTO>(),
-                        AccessPoints = new List<callerio.biOnyx.Shared.Models.DTO.AccessPoint.AccessPointOverviewDTO>(),
-                        IsTimeScheduleAssigned = false,
+                        AccessProperties = AccessPropertyRoutes.Overview(system, userId),
+                        AccessPoints = system.AccessProperties.Values
+                            .Where(p => p.UserId == userId)
+                            .SelectMany(p => p.Assignments.Select(a => a.AccessPointId))
+                            .Distinct()
+                            .Where(system.AccessPoints.ContainsKey)
+                            .Select(id => AccessPointRoutes.Overview(system, system.AccessPoints[id]))
+                            .ToList(),
+                        IsTimeScheduleAssigned = system.TimeScheduleUserIds.Contains(userId),
                     });
                 }
             });
+
+            inSystem.MapGet("{userId:guid}/functions", (HttpContext context, CloudStore store, Guid systemId, Guid userId) =>
+                FunctionsOfUser(context, store, systemId, userId, (s, f) => FunctionRoutes.Overview(f)));
+
+            inSystem.MapGet("{userId:guid}/functions/accessproperties", (HttpContext context, CloudStore store, Guid systemId, Guid userId) =>
+                FunctionsOfUser(context, store, systemId, userId, FunctionRoutes.WithAccessPoints));
 
             inSystem.MapGet("{userId:guid}/logs", (HttpContext context, CloudStore store, Guid systemId, Guid userId) =>
             {
@@ -421,7 +433,7 @@ namespace CloudApi
             {
                 lock (store.Gate)
                 {
-                    IResult error = OwnNotifications(context, store, systemId, userId, out CloudSystem system);
+                    IResult error = OwnNotifications(context, store, systemId, ref userId, out CloudSystem system);
                     if (error != null)
                     {
                         return error;
@@ -436,7 +448,7 @@ namespace CloudApi
             {
                 lock (store.Gate)
                 {
-                    IResult error = OwnNotifications(context, store, systemId, userId, out CloudSystem system);
+                    IResult error = OwnNotifications(context, store, systemId, ref userId, out CloudSystem system);
                     if (error != null)
                     {
                         return error;
@@ -451,7 +463,7 @@ namespace CloudApi
             {
                 lock (store.Gate)
                 {
-                    IResult error = OwnNotifications(context, store, systemId, userId, out CloudSystem system);
+                    IResult error = OwnNotifications(context, store, systemId, ref userId, out CloudSystem system);
                     if (error != null)
                     {
                         return error;
@@ -565,6 +577,33 @@ namespace CloudApi
             user.SentToMarketing = update.SentToMarketing ?? user.SentToMarketing;
         }
 
+        /// <summary>
+        /// The functions a member may run from the app: all of the system's for its
+        /// administrators, none for others (their access runs through their fingers).
+        /// </summary>
+        private static IResult FunctionsOfUser<T>(HttpContext context, CloudStore store, Guid systemId, Guid userId, Func<CloudSystem, FunctionRecord, T> shape)
+        {
+            lock (store.Gate)
+            {
+                IResult error = Access.Member(context, store, systemId, out _, out CloudSystem system);
+                if (error != null)
+                {
+                    return error;
+                }
+
+                if (!system.Members.TryGetValue(userId, out Membership member))
+                {
+                    return Results.NotFound();
+                }
+
+                return Json.Reply(system.Functions.Values
+                    .Where(f => Dto.IsAdministrator(member.Role) && !member.IsDisabled)
+                    .OrderBy(f => f.Name)
+                    .Select(f => shape(system, f))
+                    .ToList());
+            }
+        }
+
         private static IResult SetDisabled(HttpContext context, CloudStore store, Guid systemId, Guid userId, bool disabled)
         {
             lock (store.Gate)
@@ -586,18 +625,34 @@ namespace CloudApi
         }
 
         /// <summary>
-        /// Notifications are the caller's own.
+        /// Notifications are the caller's own; the app names the caller by user id or by object id.
         /// </summary>
-        private static IResult OwnNotifications(HttpContext context, CloudStore store, Guid systemId, Guid userId, out CloudSystem system)
+        private static IResult OwnNotifications(HttpContext context, CloudStore store, Guid systemId, ref Guid userId, out CloudSystem system)
         {
             IResult error = Access.Member(context, store, systemId, out UserAccount me, out system);
-            if (error == null && userId != me.UserId)
+            if (error == null && userId != me.UserId && userId != me.ObjectId)
             {
                 system = null;
                 return Results.StatusCode(StatusCodes.Status403Forbidden);
             }
 
+            userId = me.UserId;
             return error;
+        }
+
+        /// <summary>
+        /// Leaves a notification for a user in the notification center of the given system, with
+        /// its text in English ("message_en"), the server's language.
+        /// </summary>
+        public static void Notify(CloudSystem system, Guid userId, NotificationCategoryEnum category, string message, IDictionary<string, string> properties)
+        {
+            if (!system.Notifications.TryGetValue(userId, out List<NotificationOverviewDTO> notifications))
+            {
+                notifications = system.Notifications[userId] = new List<NotificationOverviewDTO>();
+            }
+
+            var all = new Dictionary<string, string>(properties) { ["message_en"] = message, ["systemId"] = system.SystemId.ToString() };
+            notifications.Add(new NotificationOverviewDTO { Id = Guid.NewGuid().ToString(), Category = category, Timestamp = DateTime.UtcNow, Properties = all });
         }
     }
 }

@@ -21,7 +21,9 @@ using callerio.biOnyx.Device.DeviceCommunication.CommandsData.IssueToken;
 using callerio.biOnyx.Device.DeviceCommunication.CommandsData.QuitAccessPropertyEnrollment;
 using callerio.biOnyx.Device.DeviceCommunication.CommandsData.SetOnboardingMode;
 using callerio.biOnyx.Device.DeviceCommunication.CommandsData.StartLocalUpdate;
+using callerio.biOnyx.Shared.Encryption;
 using callerio.biOnyx.Shared.JsonRpc;
+using callerio.biOnyx.Shared.Models.CommandsData.ExecApiCall;
 using callerio.biOnyx.Shared.Models.IoT.Messages.Enrollment.Responses;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
@@ -38,10 +40,17 @@ namespace FingerprintDevice
         /// Sends an enrollment progress notification on the enrollment channel of this link.
         /// </summary>
         void SendEnrollmentNotification(string json);
+
+        /// <summary>
+        /// Reboots the device once the answer is out: the link drops and the app connects anew.
+        /// </summary>
+        void RestartAfterAnswer();
     }
 
     internal sealed class DeviceCommandHandler
     {
+        private const string ExecApiCallMethod = "execApiCall";
+
         private readonly DeviceState state;
         private readonly DeviceTokens tokens;
         private readonly ILogger logger;
@@ -86,12 +95,7 @@ namespace FingerprintDevice
                     Rssi = VisibleNetwork(state.WifiSsid)?.Rssi,
                 }),
                 ["getConnectionInfo"] = (p, a, c) => Result(GetConnectionInfo()),
-                ["setSystemKey"] = (p, a, c) =>
-                {
-                    state.EncryptedKey = Str(p, "enckey");
-                    state.SystemKey = Str(p, "syskey");
-                    return Ok();
-                },
+                ["setSystemKey"] = SetSystemKey,
                 ["setOnboardingMode"] = (p, a, c) =>
                 {
                     state.OnboardingMode = (OnboardingMode)Int(p, "onmode");
@@ -144,7 +148,7 @@ namespace FingerprintDevice
                     },
                 },
                 ["issueToken"] = IssueToken,
-                ["updateTokenList"] = UpdateTokenList,
+                ["updateTokenLists"] = UpdateTokenList,
                 ["getReplaceTokenList"] = (p, a, c) => new JObject { ["replaceList"] = JObject.FromObject(state.ReplaceTokenList) },
                 ["startAPEnroll"] = StartEnrollment,
                 ["getAPEnrollState"] = GetEnrollmentState,
@@ -205,6 +209,7 @@ namespace FingerprintDevice
                     return new JObject();
                 },
                 ["fileServerRequest"] = FileServerRequest,
+                [ExecApiCallMethod] = (p, a, c) => Result(DeviceWebhookCaller.Call((p?["apiCall"] ?? throw new ArgumentException("The API call is missing")).ToObject<ApiCallDTO>())),
                 ["restartDevice"] = (p, a, c) =>
                 {
                     state.Restarts++;
@@ -215,6 +220,7 @@ namespace FingerprintDevice
                         state.Update = null;
                     }
 
+                    c.RestartAfterAnswer();
                     return Ok();
                 },
                 ["resetFactoryDefault"] = (p, a, c) =>
@@ -224,6 +230,7 @@ namespace FingerprintDevice
                     files.Clear();
                     state.ResetToFactory();
                     state.RaiseAdvertisedStateChanged();
+                    c.RestartAfterAnswer();
                     return new JObject { ["success"] = true };
                 },
             };
@@ -267,16 +274,28 @@ namespace FingerprintDevice
             try
             {
                 JToken result;
+                IssuedToken caller;
                 lock (state.Gate)
                 {
                     string auth = call.Value<string>("auth");
-                    IssuedToken caller = tokens.Verify(auth);
+                    caller = tokens.Verify(auth);
                     if (!string.IsNullOrEmpty(auth) && caller == null)
                     {
                         return id == null ? null : Error(id, JsonRpcErrorCode.Unauthorized, "The token is not valid on this device");
                     }
+                }
 
+                if (method == ExecApiCallMethod)
+                {
+                    // The device's own HTTP call takes its time and touches none of the device's state.
                     result = command(call["params"] as JObject, caller, context);
+                }
+                else
+                {
+                    lock (state.Gate)
+                    {
+                        result = command(call["params"] as JObject, caller, context);
+                    }
                 }
 
                 if (id == null)
@@ -370,6 +389,32 @@ namespace FingerprintDevice
             return string.Join(":", new[] { (byte)0x02, kind, hash[0], hash[1], hash[2], hash[3] }.Select(b => b.ToString("X2", CultureInfo.InvariantCulture)));
         }
 
+        /// <summary>
+        /// Opens the system key the app sent: the AES key encrypted with the device's public key
+        /// (PKCS#1), and with it the system key document (AES-GCM).
+        /// </summary>
+        private JToken SetSystemKey(JObject p, IssuedToken auth, ICommandContext context)
+        {
+            string encryptedKey = Str(p, "enckey");
+            string systemKey = Str(p, "syskey");
+            JToken document;
+            try
+            {
+                byte[] aesKey = deviceKey.Decrypt(Convert.FromBase64String(encryptedKey ?? string.Empty), RSAEncryptionPadding.Pkcs1);
+                byte[] plain = AesGcmEncrypter.AesGcmDecrypt(Convert.FromBase64String(systemKey ?? string.Empty), aesKey);
+                document = JToken.Parse(System.Text.Encoding.UTF8.GetString(plain));
+            }
+            catch (Exception e) when (e is CryptographicException || e is FormatException || e is JsonException || e is ArgumentException)
+            {
+                return Fail(JsonRpcErrorCode.InvalidParams, "The system key cannot be opened with this device's key");
+            }
+
+            state.EncryptedKey = encryptedKey;
+            state.SystemKey = systemKey;
+            state.SystemKeyDocument = document;
+            return Ok();
+        }
+
         private JToken FinishOnboarding(bool localMode)
         {
             state.IsOnboarded = true;
@@ -427,8 +472,8 @@ namespace FingerprintDevice
             {
                 foreach (JObject entry in reevaluations.OfType<JObject>())
                 {
-                    string id = (string)(entry["tokenId"] ?? entry["TokenId"]);
-                    JToken scopes = entry["scopes"] ?? entry["Scopes"];
+                    string id = entry.Value<string>("jti");
+                    JToken scopes = entry["scope"];
                     if (id != null && scopes is JArray list && state.Tokens.TryGetValue(id, out IssuedToken token))
                     {
                         token.Scopes = list.Select(s => EnumValue<IssueScope>(s)).Distinct().ToList();
