@@ -88,7 +88,7 @@ namespace callerio.biOnyx.Mobile.Views.AppIntro
             {
                 // Set before navigating so the reconnect page starts in normal operation rather
                 // than onboarding; it is set again below for the path that does not navigate.
-                appStateService.OnboardingMode = Device.DeviceCommunication.CommandsData.SetOnboardingMode.OnboardingMode.NormalOperation;
+                appStateService.OnboardingMode = callerio.biOnyx.Device.DeviceCommunication.CommandsData.SetOnboardingMode.OnboardingMode.NormalOperation;
 
                 this.logger.LogInformation($"Found device: \"{lastDevice.Id}\" for autoreconnect.");
 
@@ -100,7 +100,7 @@ namespace callerio.biOnyx.Mobile.Views.AppIntro
                 await NavigationService.NavigateAsync("ReconnectPage", parameter).ConfigureAwait(true);
             }
             DeactivateBusyDelayed();
-            appStateService.OnboardingMode = Device.DeviceCommunication.CommandsData.SetOnboardingMode.OnboardingMode.NormalOperation;
+            appStateService.OnboardingMode = callerio.biOnyx.Device.DeviceCommunication.CommandsData.SetOnboardingMode.OnboardingMode.NormalOperation;
         }
 
         #endregion

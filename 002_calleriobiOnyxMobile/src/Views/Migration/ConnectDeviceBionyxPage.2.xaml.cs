@@ -58,7 +58,7 @@ public class ConnectDeviceBionyxPageViewModel : PageViewModel
     {
         // Onboarding mode is reset first so nothing after cancel still treats the app as
         // onboarding.
-        appStateService.OnboardingMode = Device.DeviceCommunication.CommandsData.SetOnboardingMode.OnboardingMode.NotSet;
+        appStateService.OnboardingMode = callerio.biOnyx.Device.DeviceCommunication.CommandsData.SetOnboardingMode.OnboardingMode.NotSet;
         await authenticationService.SignOutAsync().ConfigureAwait(true);
         // Sign-out runs before the system ID is switched, so the migration target's session is
         // ended first and the dashboard then loads for the restored system.

@@ -3,7 +3,6 @@ namespace callerio.biOnyx.Mobile.Views.Migration {
     using Xamarin.Forms.Xaml;
     
     
-    [XamlFilePathAttribute("Views\\Migration\\ConnectDeviceBionyxPage.xaml")]
     [XamlCompilationAttribute(XamlCompilationOptions.Compile)]
     public partial class ConnectDeviceBionyxPage : callerio.biOnyx.Mobile.Common.Pages.TitlebarPage {
         

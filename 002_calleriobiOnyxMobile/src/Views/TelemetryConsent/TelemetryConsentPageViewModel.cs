@@ -80,7 +80,7 @@ namespace callerio.biOnyx.Mobile.Views.TelemetryConsent
             try
             {
                 var user = await UserClient
-                    .GetCurrentUserAsync(forceRefresh: false)
+                    .GetCurrentUserAsync(refresh: false)
                     .ConfigureAwait(true);
 
                 // Assigned after the await so a failed load leaves any earlier value in place.

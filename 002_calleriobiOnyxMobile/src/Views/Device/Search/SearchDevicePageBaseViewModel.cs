@@ -8,6 +8,7 @@ using System.Windows.Input;
 using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Device.DeviceCommunication.Clients;
 using callerio.biOnyx.Device.DeviceCommunication.CommandsData;
+using SetOnboardingMode = callerio.biOnyx.Device.DeviceCommunication.CommandsData.SetOnboardingMode;
 using callerio.biOnyx.Mobile.Common.Commands;
 using callerio.biOnyx.Mobile.Common.PageViewModels;
 using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
@@ -51,6 +52,8 @@ namespace callerio.biOnyx.Mobile.Views.Device.Search
             IsDeviceSearchPageActive = true;
             ExitCommand = this.CreateCommand(OnExitAsync);
         }
+
+        public bool IsDeviceSearchPageActive { get; set; }
 
         protected IDeviceScanService DeviceScanService { get; }
 

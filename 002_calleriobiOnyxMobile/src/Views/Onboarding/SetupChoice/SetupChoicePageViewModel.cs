@@ -111,7 +111,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.SetupChoice
             }
             catch (ForbiddenException)
             {
-                await NavigationService.NavigateAsync(nameof(Users.SignInOut.UserLoggedOutPage)).ConfigureAwait(true);
+                await NavigationService.NavigateAsync(nameof(SystemChoice.SystemForbidden.UserLoggedOutPage)).ConfigureAwait(true);
             }
             catch (Exception e)
             {
@@ -207,12 +207,12 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.SetupChoice
                 }
                 else
                 {
-                    nextRoute = $"/{nameof(Dashboard.DashboardMainPage)}?selectedTab={nameof(Dashboard.DeviceOverviewPage)}";
+                    nextRoute = $"/{nameof(Dashboard.DashboardMainPage)}?selectedTab={nameof(Dashboard.TabPages.DeviceOverview.DeviceOverviewPage)}";
                 }
             }
             catch (ForbiddenException)
             {
-                await NavigationService.NavigateAsync(nameof(Users.SignInOut.UserLoggedOutPage)).ConfigureAwait(true);
+                await NavigationService.NavigateAsync(nameof(SystemChoice.SystemForbidden.UserLoggedOutPage)).ConfigureAwait(true);
             }
             catch (Exception e)
             {

@@ -86,7 +86,7 @@ namespace callerio.biOnyx.Mobile.Views.Restore.FromAdmin
         {
             await ExceptionHelper.HandleForbiddenAndShowDataAccessErrorOnExceptionAsync(
                 async () =>
-                await this.UserClient.GetCurrentUserAsync(forceReload: false).ConfigureAwait(true),
+                await this.UserClient.GetCurrentUserAsync(refresh: false).ConfigureAwait(true),
                 this.NavigationService,
                 this.userInteractionService).ConfigureAwait(true);
         }

@@ -105,7 +105,7 @@ namespace callerio.biOnyx.Mobile.Views.Settings.AccessLogs
 
             // The user is reloaded with forceUpdate so CurrentUser reflects the saved setting
             // rather than a cached copy.
-            var userData = await UserClient.GetCurrentUserAsync(forceUpdate: true).ConfigureAwait(true);
+            var userData = await UserClient.GetCurrentUserAsync(refresh: true).ConfigureAwait(true);
             CurrentUser = userData;
         }
 
@@ -119,7 +119,7 @@ namespace callerio.biOnyx.Mobile.Views.Settings.AccessLogs
 
         public async Task InitializeAsync(INavigationParameters parameters)
         {
-            var userData = await UserClient.GetCurrentUserAsync(forceUpdate: false).ConfigureAwait(true);
+            var userData = await UserClient.GetCurrentUserAsync(refresh: false).ConfigureAwait(true);
             CurrentUser = userData;
             ShowAccessLogs = CurrentUser.IsAccessLogEnabled;
 

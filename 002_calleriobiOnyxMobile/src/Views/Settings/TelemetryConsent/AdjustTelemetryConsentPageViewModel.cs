@@ -79,7 +79,7 @@ namespace callerio.biOnyx.Mobile.Views.Settings.TelemetryConsent
             {
                 // Forbidden is not logged and does not sign out here; the user is sent to the
                 // logged-out page instead.
-                await this.NavigationService.NavigateAsync(nameof(Views.UserManagement.UserLoggedOut.UserLoggedOutPage)).ConfigureAwait(true);
+                await this.NavigationService.NavigateAsync(nameof(Views.SystemChoice.SystemForbidden.UserLoggedOutPage)).ConfigureAwait(true);
             }
             catch (Exception e)
             {

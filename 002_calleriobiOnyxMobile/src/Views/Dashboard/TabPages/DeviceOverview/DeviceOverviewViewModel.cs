@@ -38,7 +38,7 @@ namespace callerio.biOnyx.Mobile.Views.Dashboard.TabPages.DeviceOverview
         /// Reads DeviceOverview on every get, so it throws if DeviceOverview has been set to null
         /// after construction.
         /// </summary>
-        public bool IsAlexaActionRequiredVisible { get => IsUserAllowedToModifyAlexaIntegration && DeviceOverview.AlexaActionRequiredType != AlexaActionRequiredType.None; }
+        public bool IsAlexaActionRequiredVisible { get => IsUserAllowedToModifyAlexaIntegration && DeviceOverview.AlexaActionRequiredType != AlexaActionRequiredTypeEnum.None; }
 
         public bool IsFingerPrint { get => DeviceTypeHelper.IsFingerprint(DeviceOverview.DeviceType); }
 

@@ -125,7 +125,7 @@ namespace callerio.biOnyx.Mobile.Views.Users.NewPerson.Add
             set => this.SetProperty(ref this.canAddUser, value);
         }
 
-        public bool ProfilePictureEnabled => this.appState.OnboardingMode == Device.DeviceCommunication.CommandsData.SetOnboardingMode.OnboardingMode.OnBoarding;
+        public bool ProfilePictureEnabled => this.appState.OnboardingMode == callerio.biOnyx.Device.DeviceCommunication.CommandsData.SetOnboardingMode.OnboardingMode.OnBoarding;
 
         private NewUserViewModel newUser;
         public NewUserViewModel NewUser

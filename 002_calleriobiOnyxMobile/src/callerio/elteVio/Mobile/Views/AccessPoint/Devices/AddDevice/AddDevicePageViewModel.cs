@@ -194,7 +194,7 @@ namespace callerio.biOnyx.Mobile.Views.AccessPoint.Devices.AddDevice
             catch (ForbiddenException)
             {
                 IsRefreshing = false;
-                await this.NavigationService.NavigateAsync(nameof(callerio.biOnyx.Mobile.Views.UserLoggedOutPage)).ConfigureAwait(true);
+                await this.NavigationService.NavigateAsync(nameof(callerio.biOnyx.Mobile.Views.SystemChoice.SystemForbidden.UserLoggedOutPage)).ConfigureAwait(true);
             }
             catch (Exception ex)
             {
@@ -276,7 +276,7 @@ namespace callerio.biOnyx.Mobile.Views.AccessPoint.Devices.AddDevice
             catch (ForbiddenException)
             {
                 this.IsBusy = false;
-                await this.NavigationService.NavigateAsync(nameof(callerio.biOnyx.Mobile.Views.UserLoggedOutPage)).ConfigureAwait(true);
+                await this.NavigationService.NavigateAsync(nameof(callerio.biOnyx.Mobile.Views.SystemChoice.SystemForbidden.UserLoggedOutPage)).ConfigureAwait(true);
             }
             catch (Exception ex)
             {
