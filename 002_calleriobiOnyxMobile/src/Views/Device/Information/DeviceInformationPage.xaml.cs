@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 namespace callerio.biOnyx.Mobile.Views.Device.Information
 {
     [ExcludeFromCodeCoverage]
-    [XamlFilePath("Views\\Device\\Information\\DeviceInformationPage.xaml")]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DeviceInformationPage : TitlebarPage
     {
