@@ -84,14 +84,14 @@ namespace callerio.biOnyx.Mobile.Views.Restore.Base
             {
                 if (this.isBackupActivated == true)
                 {
-                    // Looks up the colour resource by the property's name. If the key is missing,
+                    // Looks up the colour resource by its key. If the key is missing,
                     // the cast of the null result throws.
-                    Application.Current.Resources.TryGetValue(nameof(this.ErrorColor), out var errorColor);
+                    Application.Current.Resources.TryGetValue("ErrorColor", out var errorColor);
                     return (Color)errorColor;
                 }
                 else
                 {
-                    Application.Current.Resources.TryGetValue(nameof(this.DeviceOnlineColor), out var successColor);
+                    Application.Current.Resources.TryGetValue("DeviceOnlineColor", out var successColor);
                     return (Color)successColor;
                 }
             }

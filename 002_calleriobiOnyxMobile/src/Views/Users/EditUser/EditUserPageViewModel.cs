@@ -83,7 +83,7 @@ namespace callerio.biOnyx.Mobile.Views.Users.EditUser
         {
             try
             {
-                UserDTO user = await UserClient.GetCurrentUserAsync(throwOnForbidden: false)
+                UserDTO user = await UserClient.GetCurrentUserAsync(refresh: false)
                     .ConfigureAwait(true);
 
                 SystemRoleDTO currentSystemRole = user.SystemRoles

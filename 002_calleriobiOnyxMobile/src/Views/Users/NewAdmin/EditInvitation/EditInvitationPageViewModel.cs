@@ -4,6 +4,7 @@ using callerio.biOnyx.Mobile.Core.LocalMode;
 using Prism.Common;
 using Prism.Navigation;
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
 
@@ -59,7 +60,7 @@ namespace callerio.biOnyx.Mobile.Views.Users.NewAdmin.EditInvitation
         private async Task OnRevokeInvitationAsync()
         {
             //revoke invitation code
-            await TokenManager.RemoveInvitationTokenAsync(userId).ConfigureAwait(true);
+            await TokenManager.RemoveInvitationTokenAsync(userId, CancellationToken.None).ConfigureAwait(true);
 
             var navigationParameters = new NavigationParameters();
             navigationParameters.Add("SelectedUserId", userId);

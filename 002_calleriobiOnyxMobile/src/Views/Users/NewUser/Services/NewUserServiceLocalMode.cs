@@ -46,7 +46,7 @@ namespace callerio.biOnyx.Mobile.Views.Users.NewUser.Services
             system.Users.Add(user);
 
             // create Navigator Finger access property
-            system.AccessProperties.Add(new AccessProperty(Guid.NewGuid(), user.Id, AccessPropertyTypeEnum.NavigatorFinger));
+            system.AccessProperties.Add(new Core.LocalMode.DataModel.AccessProperty(Guid.NewGuid(), user.Id, AccessPropertyTypeEnum.NavigatorFinger));
             AssignFirstFunction(system, user);
             await this.StateSynchronizer.SaveAsync(system).ConfigureAwait(false);
             return user.Id;
