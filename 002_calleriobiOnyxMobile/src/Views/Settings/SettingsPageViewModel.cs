@@ -600,7 +600,7 @@ namespace callerio.biOnyx.Mobile.Views.Settings
             return DefaultPermissionConstants.DefaultPermissionGrouping.SelectMany(permissionGroup =>
             {
                 var group = new PermissionTypeGroupViewModel(permissionGroup.Key);
-                return permissionGroup.Value.Select(permission => new PermissionTypeViewModel(permission, group: group)).ToList();
+                return permissionGroup.Value.Select(permission => new PermissionTypeViewModel(permission, permissionGroup: group)).ToList();
             }).GroupBy(permissions => permissions.PermissionGroup).ToList();
         }
 

@@ -119,7 +119,7 @@ namespace callerio.biOnyx.Mobile.Views.Users.EditPermissions
                 {
                     var group = new PermissionTypeGroupViewModel(permissionGroup.Key, PermissionGroupPropertyChanged);
                     return permissionGroup.Value
-                        .Select(permission => new PermissionTypeViewModel(permission, PermissionPropertyChanged, group: group))
+                        .Select(permission => new PermissionTypeViewModel(permission, PermissionPropertyChanged, permissionGroup: group))
                         .ToList();
                 })
                 .GroupBy(permissions => permissions.PermissionGroup);
