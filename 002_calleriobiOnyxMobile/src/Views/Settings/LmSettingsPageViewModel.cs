@@ -36,7 +36,6 @@ using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Essentials.Interfaces;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
-using IEventAggregator = callerio.biOnyx.Mobile.Core.Services.EventAggregator.IEventAggregator;
 
 namespace callerio.biOnyx.Mobile.Views.Settings
 {
