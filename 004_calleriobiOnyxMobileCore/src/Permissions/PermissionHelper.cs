@@ -38,5 +38,14 @@ namespace callerio.biOnyx.Mobile.Core.Permissions
 
             return result.AsReadOnly();
         }
+
+        /// <summary>
+        /// Checks the user's role in the given system, as the shared helper does for a list of
+        /// system roles.
+        /// </summary>
+        public static bool CheckPermissionForUser(UserDTO user, Guid? systemId, PermissionGroupEnum group, PermissionTypeEnum type)
+        {
+            return callerio.biOnyx.Shared.Models.Helper.PermissionHelper.CheckPermissionForUser(user.SystemRoles, systemId, group, type);
+        }
     }
 }

@@ -22,7 +22,7 @@ namespace callerio.biOnyx.Mobile.Core.UserInteraction
         /// <summary>
         /// Shows the data access error and drops a Bluetooth connection that the app needs.
         /// </summary>
-        Task DisplayAndHandleConnectionErrorAsync(Exception exception);
+        Task DisplayAndHandleConnectionErrorAsync(Exception exception = null);
 
         /// <summary>
         /// Returns true when the user accepts.
