@@ -147,7 +147,7 @@ namespace CloudApi
 
                     if (!system.Devices.TryGetValue(deviceId, out DeviceRecord device))
                     {
-                        device = system.Devices[deviceId] = new DeviceRecord { Id = deviceId, DeviceType = create.DeviceType, DeviceVariant = create.DeviceVariant, FirmwareAppApiVersion = create.FirmwareAppApiVersion, NumOfRelays = create.NumOfRelays };
+                        device = system.Devices[deviceId] = new DeviceRecord { Id = deviceId, DeviceType = create.DeviceType, DeviceVariant = create.DeviceVariant, FirmwareAppApiVersion = create.FirmwareAppApiVersion ?? 0, NumOfRelays = create.NumOfRelays };
                     }
 
                     device.Name = create.Name ?? device.Name;
@@ -323,7 +323,7 @@ namespace CloudApi
                     Name = part.Name,
                     DeviceType = part.DeviceType,
                     DeviceVariant = part.DeviceVariant,
-                    FirmwareAppApiVersion = part.FirmwareAppApiVersion,
+                    FirmwareAppApiVersion = part.FirmwareAppApiVersion ?? 0,
                     NumOfRelays = part.NumOfRelays,
                     LocationId = part.LocationId,
                     PrimaryDeviceId = string.Equals(part.SerialNumber, primary, StringComparison.OrdinalIgnoreCase) ? null : primary,

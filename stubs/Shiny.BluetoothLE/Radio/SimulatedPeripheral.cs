@@ -188,9 +188,10 @@ namespace Shiny.BluetoothLE.Radio
                     return Observable.Throw<IList<IGattService>>(new InvalidOperationException($"Peripheral {Uuid} is not connected."));
                 }
 
+                // Like a radio, the discovered services arrive later on another thread.
                 lock (gate)
                 {
-                    return Observable.Return<IList<IGattService>>(services.Cast<IGattService>().ToList());
+                    return Observable.Return<IList<IGattService>>(services.Cast<IGattService>().ToList(), System.Reactive.Concurrency.TaskPoolScheduler.Default);
                 }
             });
 

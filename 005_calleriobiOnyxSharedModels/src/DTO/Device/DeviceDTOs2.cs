@@ -125,7 +125,7 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
         public string Name { get; set; }
         public DeviceTypeEnum DeviceType { get; set; }
         public DeviceVariant DeviceVariant { get; set; }
-        public int FirmwareAppApiVersion { get; set; }
+        public int? FirmwareAppApiVersion { get; set; }
         public int NumOfRelays { get; set; }
         public int LocationId { get; set; }
     }
