@@ -61,6 +61,10 @@ namespace callerio.biOnyx.Shared.Models.DTO.User
         user = User,
         Partner = CallerioPartner,
         Electrician = 100,
+        BuildingManager = 101,
+        Mobileuser = 102,
+        AppFunctionsMarker = 103,
+        AppFunctions = 104,
         anonymous = None,
     }
 }

@@ -9,5 +9,8 @@ namespace callerio.biOnyx.Shared.Models.IoT.Messages.Status
         Online = 10,
         Offline = 20,
         PartiallyOnline = 30,
+        Error = 40,
+        EmergencyRelease = 50,
+        Releasing = 60,
     }
 }
