@@ -145,3 +145,25 @@ namespace callerio.biOnyx.Mobile.Droid.PlatformServices
         public void CloseApp() => Xamarin.Forms.Device.PlatformServices.QuitApplication();
     }
 }
+
+namespace callerio.biOnyx.Mobile.FormsServices.QrCodeImage
+{
+    /// <summary>Reads an image file with SkiaSharp into ZXing's luminance source, as the phone does with its bitmaps.</summary>
+    public class RgbLuminanceSourceReader : IRgbLuminanceSourceReader
+    {
+        public ZXing.RGBLuminanceSource GetRGBLuminanceSource(string path)
+        {
+            using var bitmap = SkiaSharp.SKBitmap.Decode(path);
+            var bytes = new byte[bitmap.Width * bitmap.Height * 4];
+            int i = 0;
+            foreach (var pixel in bitmap.Pixels)
+            {
+                bytes[i++] = pixel.Blue;
+                bytes[i++] = pixel.Green;
+                bytes[i++] = pixel.Red;
+                bytes[i++] = pixel.Alpha;
+            }
+            return new ZXing.RGBLuminanceSource(bytes, bitmap.Width, bitmap.Height, ZXing.RGBLuminanceSource.BitmapFormat.BGRA32);
+        }
+    }
+}
