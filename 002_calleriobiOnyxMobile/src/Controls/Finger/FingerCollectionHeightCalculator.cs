@@ -13,7 +13,7 @@ namespace callerio.biOnyx.Mobile.Controls.Finger
                 return 0.0;
             }
 
-            switch (Device.Idiom) {
+            switch (Xamarin.Forms.Device.Idiom) {
                 case TargetIdiom.Phone:
                     // Two columns on phones; for example, 5 fingers give ceil(2.5) = 3 rows, which
                     // is 453.

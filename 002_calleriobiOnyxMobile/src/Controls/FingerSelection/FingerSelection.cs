@@ -276,7 +276,7 @@ namespace callerio.biOnyx.Mobile.Controls.FingerSelection
 				SKMatrix flipMatrix = new SKMatrix();
 				if (IsRightHand)
 				{
-					flipMatrix = SKMatrix.MakeScale(-1, 1, HandPath.Bounds.Width / 2, 0);
+					flipMatrix = SKMatrix.CreateScale(-1, 1, HandPath.Bounds.Width / 2, 0);
 					ThumbPath.Transform(flipMatrix);
 				}
 				SKRegion thumbRegion = new SKRegion();
