@@ -1,6 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
 using callerio.biOnyx.Shared.Models.DTO.Device;
-using Xamarin.CommunityToolkit.UI.Views.Options;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

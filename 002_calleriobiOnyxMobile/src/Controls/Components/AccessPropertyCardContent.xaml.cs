@@ -1,5 +1,4 @@
 using System.Diagnostics.CodeAnalysis;
-using callerio.biOnyx.Mobile.Core.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

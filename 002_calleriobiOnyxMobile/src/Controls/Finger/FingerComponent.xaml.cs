@@ -24,9 +24,9 @@ namespace callerio.biOnyx.Mobile.Controls.Finger
         }
 
 
-        public IEnumerable<Views.Device.DeviceFunction.DeviceFunctionDetail.DeviceFunctionAssignments.FingerViewModel> FingerItemSource
+        public IEnumerable<Mobile.Views.Device.DeviceFunction.DeviceFunctionDetail.DeviceFunctionAssignments.FingerViewModel> FingerItemSource
         {
-            get => (IEnumerable<Views.Device.DeviceFunction.DeviceFunctionDetail.DeviceFunctionAssignments.FingerViewModel>)GetValue(FingerItemSourceProperty);
+            get => (IEnumerable<Mobile.Views.Device.DeviceFunction.DeviceFunctionDetail.DeviceFunctionAssignments.FingerViewModel>)GetValue(FingerItemSourceProperty);
             set => SetValue(FingerItemSourceProperty, value);
         } 
 
@@ -35,7 +35,7 @@ namespace callerio.biOnyx.Mobile.Controls.Finger
         /// creates one child per item.
         /// </summary>
         public static readonly BindableProperty FingerItemSourceProperty =
-            BindableProperty.Create(nameof(FingerItemSource), typeof(IEnumerable<Views.Device.DeviceFunction.DeviceFunctionDetail.DeviceFunctionAssignments.FingerViewModel>), typeof(FingerComponent), null);
+            BindableProperty.Create(nameof(FingerItemSource), typeof(IEnumerable<Mobile.Views.Device.DeviceFunction.DeviceFunctionDetail.DeviceFunctionAssignments.FingerViewModel>), typeof(FingerComponent), null);
 
         public ICommand AddFingerCommand
         {

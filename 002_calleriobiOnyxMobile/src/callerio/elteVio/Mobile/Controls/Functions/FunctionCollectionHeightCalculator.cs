@@ -1,5 +1,4 @@
 using System;
-using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;
 
 namespace callerio.biOnyx.Mobile.Controls.Functions
@@ -10,7 +9,7 @@ namespace callerio.biOnyx.Mobile.Controls.Functions
         {
             if (collectionCount == 0)
                 return 0;
-            switch (Device.Idiom)
+            switch (Xamarin.Forms.Device.Idiom)
             {
                 case TargetIdiom.Tablet:
                     // A partial row still counts as a full row: 5 tiles make 3 rows, or 453 units.
