@@ -21,7 +21,7 @@ namespace callerio.biOnyx.Mobile.XamlExtensions
         {
             // For example "logo" gives "Assets/Images/logo.png" on UWP and "logo.png" on every
             // other platform.
-            return Device.RuntimePlatform switch
+            return Xamarin.Forms.Device.RuntimePlatform switch
             {
                 "UWP" => "Assets/Images/" + assetName + ".png",
                 _ => assetName + ".png",
