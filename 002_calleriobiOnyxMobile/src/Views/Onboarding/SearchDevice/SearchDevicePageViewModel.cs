@@ -218,7 +218,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.SearchDevice
             // Cancelling first stops a running scan from navigating after the exit navigation
             // below.
             deviceScanCTS?.Cancel();
-            var navResult = onboardingWizard.ExitOnboarding();
+            var navResult = await onboardingWizard.ExitOnboardingAsync().ConfigureAwait(true);
             await NavigationService.NavigateAsync(navResult).ConfigureAwait(true);
         }
     }

@@ -66,7 +66,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.SelectDeviceInvalid
         /// </summary>
         private async Task NavigateUserWelcomePageAsync()
         {
-            var navigationResult = onboardingWizard.ExitOnboarding();
+            var navigationResult = await onboardingWizard.ExitOnboardingAsync().ConfigureAwait(true);
             await NavigationService.NavigateAsync(navigationResult).ConfigureAwait(true);
         }
         #endregion
