@@ -126,19 +126,19 @@ namespace callerio.biOnyx.Mobile.Views.Device.Search
             // page and, if integrity fails, the stored warning-page continuation.
             if (this.FilterForController)
             {
-                _ = stepResult.Parameters.Add(nameof(this.FilterForController), this.FilterForController);
+                stepResult.Parameters.Add(nameof(this.FilterForController), this.FilterForController);
             }
 
             if (this.FilterForDevices != null)
             {
-                _ = stepResult.Parameters.Add("FilterForDeviceType", this.FilterForDevices);
+                stepResult.Parameters.Add("FilterForDeviceType", this.FilterForDevices);
             }
 
             if (this.FilterForDeviceIds != null)
             {
                 // Only the first filtered id is passed on. An empty list gives null here, not an
                 // exception.
-                _ = stepResult.Parameters.Add("DeviceId", this.FilterForDeviceIds.FirstOrDefault());
+                stepResult.Parameters.Add("DeviceId", this.FilterForDeviceIds.FirstOrDefault());
             }
 
             // --- INTEGRITY CHECK ---

@@ -117,17 +117,17 @@ namespace callerio.biOnyx.Mobile.Views.Device.Search
 
             if (this.FilterForController)
             {
-                _ = stepResult.Parameters.Add(nameof(this.FilterForController), this.FilterForController);
+                stepResult.Parameters.Add(nameof(this.FilterForController), this.FilterForController);
             }
 
             if (this.FilterForDevices != null)
             {
-                _ = stepResult.Parameters.Add("FilterForDeviceType", this.FilterForDevices);
+                stepResult.Parameters.Add("FilterForDeviceType", this.FilterForDevices);
             }
 
             if (this.FilterForDeviceIds != null)
             {
-                _ = stepResult.Parameters.Add("DeviceId", this.FilterForDeviceIds.FirstOrDefault());
+                stepResult.Parameters.Add("DeviceId", this.FilterForDeviceIds.FirstOrDefault());
             }
 
             // --- INTEGRITY CHECK ---

@@ -101,7 +101,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.NameLocation
             SaveLocationCommand = CreateCommand(OnSaveLocationAsync, CanSave)
                 .ObservesProperty(() => Location);
 
-            ToggleDefaultNameCommand = CreateCommand(OnToggleDefaultName);
+            ToggleDefaultNameCommand = CreateCommand<object>(OnToggleDefaultName);
 
             BackCommand = CreateCommand(GoBackAsync);
         }

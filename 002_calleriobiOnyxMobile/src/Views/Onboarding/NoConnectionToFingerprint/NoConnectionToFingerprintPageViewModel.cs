@@ -23,7 +23,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.NoConnectionToFingerprint
             // ConfigureAwait(true) resumes on the captured UI context, so any code added after
             // this await can still touch bound properties. The null argument passes no navigation
             // parameters to the search page.
-            await NavigationService.NavigateAsync(new WizardNavigationResult(nameof(SearchDeviceForOnboardingPage), null)).ConfigureAwait(true);
+            await NavigationService.NavigateAsync(new WizardNavigationResult(nameof(Device.Search.SearchDeviceForOnboardingPage), null)).ConfigureAwait(true);
         }
     }
 }
