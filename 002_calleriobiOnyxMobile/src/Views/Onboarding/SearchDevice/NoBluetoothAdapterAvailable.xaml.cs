@@ -45,7 +45,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.SearchDevice
 		{
 			var navParams = new NavigationParameters
 			{
-				{ nameof(SearchDevicesPageViewModel.SearchFromBluetooth), true }
+				{ "SearchFromBluetooth", true }
 			};
 
 			// Retrying goes forward to BackNavigationPath rather than back, so it stays null when
