@@ -446,7 +446,7 @@ namespace callerio.biOnyx.Mobile.Views.Settings.SmartHome
         private async Task CheckIsNotificationApiAllowedAsync()
         {
             var deviceDtoVersion = await this.DeviceClient
-                .GetDeviceVersionsAsync(requestFromCache: true)
+                .GetDeviceVersionsAsync(refresh: false)
                 .ConfigureAwait(false);
 
             // Allowed only for system admins, and only when at least one device's firmware app API
