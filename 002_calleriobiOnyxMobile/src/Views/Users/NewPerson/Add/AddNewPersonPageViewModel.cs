@@ -166,7 +166,7 @@ namespace callerio.biOnyx.Mobile.Views.Users.NewPerson.Add
 
             this.InitializePermissions();
 
-            this.SelectUserRoleCommand = this.CreateCommand(payLoad => this.SelectUserRoleAsync((RoleTypeViewModel)payLoad));
+            this.SelectUserRoleCommand = this.CreateCommand<object>(payLoad => this.SelectUserRoleAsync((RoleTypeViewModel)payLoad));
 
             this.NewUser = new NewUserViewModel();
             // Validation changes in the form re-evaluate the wizard buttons. The handler is

@@ -25,8 +25,12 @@ namespace callerio.biOnyx.Mobile.Views.Users.NewUser.Wizard
 
         void CompleteAddGroupStep(int groupId);
 
-        WizardNavigationResult CreatedNewUser(bool createdUser, Guid? userId, bool allowBluetoothOpening,
-            bool allowDevicesPersons, IDeviceConnection device = null);
+        /// <summary>
+        /// Leads on from the user's creation; callers that set no rights (the group step, or the
+        /// person page with a single group) give neither Bluetooth opening nor device persons.
+        /// </summary>
+        WizardNavigationResult CreatedNewUser(bool createdUser, Guid? userId, bool allowBluetoothOpening = false,
+            bool allowDevicesPersons = false, IDeviceConnection device = null);
 
         WizardNavigationResult AssignedFunctionForUser(Guid? userId);
 
