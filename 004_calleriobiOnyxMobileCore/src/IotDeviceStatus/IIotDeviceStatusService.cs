@@ -1,4 +1,3 @@
-using callerio.biOnyx.Mobile.FormsServices.IotDeviceStatus;
 using callerio.biOnyx.Shared.Models.DTO.Device;
 using System;
 using System.Threading.Tasks;

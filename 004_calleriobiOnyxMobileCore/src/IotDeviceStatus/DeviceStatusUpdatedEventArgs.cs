@@ -3,7 +3,7 @@ using System;
 using callerio.biOnyx.Shared.Models.DTO.Device;
 using callerio.biOnyx.Shared.Models.IoT.Messages.Device.State;
 
-namespace callerio.biOnyx.Mobile.FormsServices.IotDeviceStatus
+namespace callerio.biOnyx.Mobile.Core.IotDeviceStatus
 {
     /// <summary>
     /// Puts a device id, its online status and its status result in one object, so a single event
