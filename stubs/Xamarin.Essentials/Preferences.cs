@@ -45,5 +45,7 @@ namespace Xamarin.Essentials
         }
 
         public static void Set(string key, bool value) => Storage.Set(key, value);
+
+        public static void Set(string key, int value) => Storage.Set(key, value);
     }
 }

@@ -6,6 +6,9 @@ namespace callerio.biOnyx.Mobile.Core.Device
     public enum VibrationType
     {
         normal,
-        lengthy
+        lengthy,
+        None,
+        Weak,
+        Strong
     }
 }

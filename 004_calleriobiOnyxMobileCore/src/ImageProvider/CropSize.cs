@@ -10,7 +10,12 @@ namespace callerio.biOnyx.Mobile.Core.ImageProvider
         Full,
         Half,
         Third,
-        Quarter
+        Quarter,
+        Small,
+        Medium,
+        Large,
+        TooLarge,
+        Square
     }
 
 }
