@@ -83,13 +83,13 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.GoToDevice
                 // declaration disposes the source when the try block ends.
                 using var deviceScanCTS = new CancellationTokenSource(Timeouts.BleScanTimeout);
                 var devices = await deviceScanService
-                    .ScanDevicesAsync(deviceScanCTS.Token)
+                    .ScanDevicesAsync(cancellationToken: deviceScanCTS.Token)
                     .ConfigureAwait(true);
 
                 // Lazy query: it is enumerated once by Count() for the log and again by whatever
                 // the wizard does with it, so the filter runs on each pass.
                 var controllers = devices
-                    .Where(device => device.Type.ToDeviceType().IsController());
+                    .Where(device => device.OnboardingType.ToDeviceType().IsController());
 
                 // The count is logged as a string inside a dictionary keyed "Devices Found"; zero
                 // controllers is still logged and still navigates.

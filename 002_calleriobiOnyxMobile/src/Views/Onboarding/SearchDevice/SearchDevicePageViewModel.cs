@@ -168,7 +168,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.SearchDevice
 
         private async Task<IEnumerable<IDeviceConnection>> GetAvailableDevicesAsync(bool filterForController, OnboardingDeviceType[] filterForDevices)
         {
-            var availableDevices = await deviceScanService.ScanDevicesAsync(deviceScanCTS.Token).ConfigureAwait(true);
+            var availableDevices = await deviceScanService.ScanDevicesAsync(cancellationToken: deviceScanCTS.Token).ConfigureAwait(true);
 
             // Each filter narrows the result of the previous one, so a controller filter combined
             // with a device type filter keeps only devices matching both.
@@ -176,12 +176,12 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.SearchDevice
             {
                 // ToList materialises the result so later filters and Count do not run the query
                 // again.
-                availableDevices = availableDevices.Where(d => DeviceTypeHelper.IsController(d.Type)).ToList();
+                availableDevices = availableDevices.Where(d => DeviceTypeHelper.IsController(d.OnboardingType)).ToList();
             }
 
             if (filterForDevices != null)
             {
-                availableDevices = availableDevices.Where(d => filterForDevices.Contains(d.Type)).ToList();
+                availableDevices = availableDevices.Where(d => filterForDevices.Contains(d.OnboardingType)).ToList();
             }
 
             // In replacement mode only devices whose article number matches the replaced primary
