@@ -10,7 +10,17 @@ namespace callerio.biOnyx.Mobile.Core.ImageProvider
         Full,
         Half,
         Third,
-        Quarter
+        Quarter,
+
+        /// <summary>
+        /// The names the UI uses: Small takes the whole shorter side (a square of it), TooLarge a
+        /// quarter of it.
+        /// </summary>
+        Small = Full,
+        Medium = Half,
+        Large = Third,
+        TooLarge = Quarter,
+        Square = Full
     }
 
 }

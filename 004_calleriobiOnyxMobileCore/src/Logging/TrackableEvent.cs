@@ -60,6 +60,12 @@ namespace callerio.biOnyx.Mobile.Core.Logging
         UploadImageNoImageSelected,
         UserConfirmCommand,
         UserPermissionsEdited,
-        WizardStepLoaded
+        WizardStepLoaded,
+        ONX_Admin_SaveButtonTapped,
+        ONX_Admin_SaveButtonSucceeded,
+        ONX_Admin_ResetPasswordButtonTapped,
+        ONX_Admin_EditPermissionsButtonTapped,
+        ONX_Auth_EditEmailButtonTapped,
+        OnboardingStep15
     }
 }

@@ -12,5 +12,7 @@ namespace callerio.biOnyx.Mobile.Core.Security.SystemKey
         BackupKeysFromCloud,
         MissingBackupKey,
         NoCloudBackup,
+        Failed,
+        SaveFailed,
     }
 }
