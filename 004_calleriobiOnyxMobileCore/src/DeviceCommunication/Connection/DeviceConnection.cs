@@ -180,6 +180,12 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection
             CommunicatorConnectionBuilder = new Lazy<IConnectionBuilder>(() => CommunicationManager.CreateBleConnection(ApiVersion, loggerFactory, new BleConnection(peripheral, runtimePlatform, this.ApiVersion, loggerFactory), caChartChain, serialNumbers));
             WifiLostBleConnectionBuilder = new Lazy<IConnectionBuilder>(() => CommunicationManager.CreateWifiLostBleConnection(ApiVersion, loggerFactory, new BleConnectionWifiLost(peripheral, runtimePlatform, this.ApiVersion, loggerFactory), caChartChain, serialNumbers));
 
+            // The command clients of the regular link, built on first use; the update and Wi-Fi
+            // lost paths replace them with their own.
+            jsonRpcClient = new Lazy<IJsonRpcChannelClient>(() => CommunicatorConnectionBuilder.Value.CreateJsonRpcChannel());
+            jsonRpcClientSecure = new Lazy<IJsonRpcChannelClient>(() => CommunicatorConnectionBuilder.Value.CreateJsonRpcChannelSecure(EncryptionKeyFactory, EncryptionDataProvider.CreateEncryptionData(SerialNumber)));
+            SecondaryDeviceDeviceConnection = new VirtualDeviceConnection(this, new Lazy<IConnectionBuilder>(CreateVirtualFingerprintConnectionBuilder));
+
             logger = loggerFactory.CreateLogger("DeviceConnection");
             this.loggerFactory = loggerFactory;
         }

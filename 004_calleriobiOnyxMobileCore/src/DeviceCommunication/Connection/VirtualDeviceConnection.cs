@@ -24,6 +24,17 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection
         private readonly Lazy<IConnectionBuilder> communicatorConnectionBuilder;
 
         /// <summary>
+        /// The device behind a channel of the parent's link (the fingerprint unit of a
+        /// combination); its JSON-RPC client runs on the builder of that channel.
+        /// </summary>
+        public VirtualDeviceConnection(IDeviceConnection parent, Lazy<IConnectionBuilder> communicatorConnectionBuilder)
+        {
+            this.parent = parent ?? throw new ArgumentNullException(nameof(parent));
+            this.communicatorConnectionBuilder = communicatorConnectionBuilder ?? throw new ArgumentNullException(nameof(communicatorConnectionBuilder));
+            this.jsonRpcClient = new Lazy<IJsonRpcChannelClient>(() => this.communicatorConnectionBuilder.Value.CreateJsonRpcChannel());
+        }
+
+        /// <summary>
         /// The lazy fields are public and have no guard. The getters below throw
         /// NullReferenceException if a field was never assigned.
         /// </summary>
