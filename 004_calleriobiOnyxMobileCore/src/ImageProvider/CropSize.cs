@@ -11,11 +11,16 @@ namespace callerio.biOnyx.Mobile.Core.ImageProvider
         Half,
         Third,
         Quarter,
-        Small,
-        Medium,
-        Large,
-        TooLarge,
-        Square
+
+        /// <summary>
+        /// The names the UI uses: Small takes the whole shorter side (a square of it), TooLarge a
+        /// quarter of it.
+        /// </summary>
+        Small = Full,
+        Medium = Half,
+        Large = Third,
+        TooLarge = Quarter,
+        Square = Full
     }
 
 }
