@@ -14,5 +14,7 @@ namespace Xamarin.Essentials
         public string FullPath { get; }
 
         public string FileName { get; }
+
+        public System.Threading.Tasks.Task<Stream> OpenReadAsync() => System.Threading.Tasks.Task.FromResult<Stream>(File.OpenRead(FullPath));
     }
 }
