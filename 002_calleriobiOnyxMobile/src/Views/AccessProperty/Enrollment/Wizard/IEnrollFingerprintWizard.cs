@@ -30,5 +30,10 @@ namespace callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.Wizard
         WizardNavigationResult FinishEnrollment();
 
         WizardNavigationResult RetryEnrollment();
+
+        /// <summary>
+        /// Leaves the enrollment hint for the fingerprint scan.
+        /// </summary>
+        WizardNavigationResult StartScanFingerprint();
     }
 }

@@ -1,0 +1,48 @@
+using System;
+using System.Threading.Tasks;
+using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
+using callerio.biOnyx.Mobile.Common.Wizard;
+using callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.Wizard;
+
+namespace callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.EnrollmentHint
+{
+    /// <summary>
+    /// Step of the fingerprint enrollment wizard that shows how to lay the finger on the reader
+    /// before the scan starts.
+    /// </summary>
+    public class EnrollmentHintPageViewModel : WizardStepPageViewModel
+    {
+        private readonly IEnrollFingerprintWizard enrollFingerprintWizard;
+        private bool canContinue = true;
+
+        public EnrollmentHintPageViewModel(IBaseServices baseServices, IEnrollFingerprintWizard enrollFingerprintWizard)
+            : base(baseServices)
+        {
+            this.enrollFingerprintWizard = enrollFingerprintWizard ?? throw new ArgumentNullException(nameof(enrollFingerprintWizard));
+        }
+
+        /// <summary>
+        /// False while the scan page is being opened, so a second tap does not start it twice.
+        /// </summary>
+        public bool CanContinue
+        {
+            get => this.canContinue;
+            private set => this.SetProperty(ref this.canContinue, value);
+        }
+
+        internal override async Task GoForwardAsync(object payload)
+        {
+            this.CanContinue = false;
+            try
+            {
+                // The wizard decides the next step, and this page only navigates to the result.
+                WizardNavigationResult result = this.enrollFingerprintWizard.StartScanFingerprint();
+                await this.NavigationService.NavigateAsync(result).ConfigureAwait(true);
+            }
+            finally
+            {
+                this.CanContinue = true;
+            }
+        }
+    }
+}
