@@ -16,6 +16,7 @@ namespace callerio.biOnyx.Shared.Constants
         ApplyFpTemplateToDevice = 5,
         SignalingChanges = 6,
         AlexaLockStatusReport = 7,
+        V7 = AlexaLockStatusReport,
         BleUpdate = 8,
         Api8 = 8,
         LocalMode = 9,
