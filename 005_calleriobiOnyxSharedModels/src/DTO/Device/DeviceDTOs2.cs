@@ -84,6 +84,14 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
     public class UpdateReplacementInfoDTO : DeviceReplacementInfoDTO
     {
         public string DeviceId { get; set; }
+
+        /// <summary>
+        /// The replacement flags of a device to write back after a post-replacement step.
+        /// </summary>
+        public static UpdateReplacementInfoDTO Create(string deviceId, bool ruleSetApplied, bool flipRotationApplied, bool signalInfoApplied)
+        {
+            return new UpdateReplacementInfoDTO { DeviceId = deviceId, RuleSetApplied = ruleSetApplied, FlipRoationApplied = flipRotationApplied, SignalInfoApplied = signalInfoApplied };
+        }
     }
 
     /// <summary>
