@@ -21,6 +21,7 @@ using callerio.biOnyx.Mobile.Core.Localization;
 using callerio.biOnyx.Shared.Models.DTO.System;
 using Xamarin.Forms;
 using callerio.biOnyx.Device.DeviceCommunication.CommandsData;
+using SetOnboardingMode = callerio.biOnyx.Device.DeviceCommunication.CommandsData.SetOnboardingMode;
 
 namespace callerio.biOnyx.Mobile.Views.Migration
 {

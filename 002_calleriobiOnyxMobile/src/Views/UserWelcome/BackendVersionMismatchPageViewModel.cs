@@ -77,12 +77,12 @@ namespace callerio.biOnyx.Mobile.Views.UserWelcome
         {
             // Only Android and iOS open a store page; on any other platform the command does
             // nothing.
-            switch (Device.RuntimePlatform)
+            switch (Xamarin.Forms.Device.RuntimePlatform)
             {
-                case Device.Android:
+                case Xamarin.Forms.Device.Android:
                     await this.runtimePlatform.OpenUriAsync("https://play.google.com/store/apps/details?id=net.callerio.bionyx").ConfigureAwait(true);
                     break;
-                case Device.iOS:
+                case Xamarin.Forms.Device.iOS:
                     await this.runtimePlatform.OpenUriAsync("https://apps.apple.com/de/app/callerio-bionyx/idAPP_STORE_ID").ConfigureAwait(true);
                     break;
                 default:
