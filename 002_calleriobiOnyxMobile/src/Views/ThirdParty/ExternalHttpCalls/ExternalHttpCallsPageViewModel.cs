@@ -102,7 +102,7 @@ namespace callerio.biOnyx.Mobile.Views.ThirdParty.ExternalHttpCalls
             var answer = await userInteractionService.DisplayDialogAsync(Translations.FunctionNotAvailableTitle,
                                                                 Translations.FunctionNotAvailableInfo,
                                                                 Translations.Cancel,
-                                                                removeText)
+                                                                removeText, Array.Empty<string>())
                 .ConfigureAwait(true);
             // Only the remove button deletes. Cancel, or any other returned text, leaves the call
             // untouched.
