@@ -427,7 +427,7 @@ namespace callerio.biOnyx.Mobile.FormsServices.Startup {
 							? systemKeyHandlingService.CreateAndSaveSystemKeyAsync(systemId)
 							: systemKeyHandlingService.LoadSystemKeyFromCloudAsync(systemId);
 			var result = await task.ConfigureAwait(true);
-			return result == SysKeyCreatedStatus.BackupKeyMissing;
+			return result == SysKeyCreatedStatus.MissingBackupKey;
 		}
 
 		/// <summary>

@@ -79,11 +79,11 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.Wizard
                 // In replacement mode the device is linked to the cloud in place of an existing
                 // one, so the regular connect-to-network page is skipped.
                 return stateService.ReplacementMode
-                    ? new WizardNavigationResult(NavigationConstants.Onboarding.Device.Connectivity.ConnectAndReplaceToCloudPage)
+                    ? new WizardNavigationResult(NavigationConstants.Onboarding.Device.Connectivity.ConnectAndReplaceToCloud)
                     : new WizardNavigationResult(NavigationConstants.Onboarding.Device.Connectivity.GetConnectToNetwork(stateService.SelectedDevice));
             }
 
-            return new WizardNavigationResult(NavigationConstants.Onboarding.Device.Connectivity.ScanWifiPage);
+            return new WizardNavigationResult(NavigationConstants.Onboarding.Device.Connectivity.ScanWifi);
         }
 
         /// <summary>
@@ -123,10 +123,10 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.Wizard
                 && stateService.SelectedDevice.OnboardingType.ToDeviceType().IsController()
                 && stateService.SelectedDevice.OnboardingType != OnboardingDeviceType.Gateway)
             {
-                return new WizardNavigationResult(NavigationConstants.Onboarding.Device.Network.RelaySetupPage, param);
+                return new WizardNavigationResult(NavigationConstants.Onboarding.Device.RelaySetup, param);
             }
 
-            return new WizardNavigationResult(NavigationConstants.Onboarding.Device.OnboardingSuccessPage, param);
+            return new WizardNavigationResult(NavigationConstants.Onboarding.Device.OnboardingSuccess, param);
         }
 
         /// <summary>
@@ -162,10 +162,10 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.Wizard
             if (stateService.SelectedDevice.OnboardingType != OnboardingDeviceType.TwoDevicesCombi
                 && stateService.SelectedDevice.OnboardingType.ToDeviceType().IsController())
             {
-                return new WizardNavigationResult(NavigationConstants.Onboarding.Device.Network.RelaySetupPage, param);
+                return new WizardNavigationResult(NavigationConstants.Onboarding.Device.RelaySetup, param);
             }
 
-            return new WizardNavigationResult(NavigationConstants.Onboarding.Device.OnboardingSuccessPage, param);
+            return new WizardNavigationResult(NavigationConstants.Onboarding.Device.OnboardingSuccess, param);
         }
 
         /// <summary>
@@ -186,7 +186,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.Wizard
 
             NavigationParameters param = new NavigationParameters
             {
-                {NavigationConstants.Onboarding.Device.Network.ChoosenAccessPointForNamingDevice, accessPoint}
+                {NavigationConstants.Onboarding.Device.Parameters.ChoosenAccessPointForNamingDevice, accessPoint}
             };
             // The device is optional. The naming page only receives it when the caller has one.
             if (selectedDevice != null)
@@ -196,7 +196,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.Wizard
 
             // Always asks the naming page to prefill suggested names.
             param.Add("UseSuggestedDeviceNames", true);
-            return new WizardNavigationResult(NavigationConstants.Onboarding.Device.Network.NameDevicePage, param);
+            return new WizardNavigationResult(NavigationConstants.Onboarding.Device.NameDevice, param);
         }
 
         /// <summary>
@@ -247,7 +247,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.Wizard
                 return new WizardNavigationResult("MoveNearXLinePage");
             }
 
-            return new WizardNavigationResult(NavigationConstants.Onboarding.Device.NoDeviceFoundPage);
+            return new WizardNavigationResult(NavigationConstants.Onboarding.Device.NoDeviceFound);
         }
 
         /// <summary>
@@ -269,9 +269,9 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.Wizard
 
             NavigationParameters param = new NavigationParameters
             {
-                { NavigationConstants.Onboarding.Device.Network.MoveNearXLine, true }
+                { NavigationConstants.Onboarding.Device.Parameters.MoveNearXLine, true }
             };
-            return new WizardNavigationResult(NavigationConstants.Onboarding.Device.SearchDeviceForOnboardingPage, param);
+            return new WizardNavigationResult(NavigationConstants.Device.SearchDeviceForOnboarding, param);
         }
 
         /// <summary>
@@ -280,7 +280,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.Wizard
         /// <param name="parameters">The navigation parameters.</param>
         public WizardNavigationResult SearchDevices(INavigationParameters parameters = null)
         {
-            return new WizardNavigationResult(NavigationConstants.Onboarding.Device.SearchDeviceForOnboardingPage, parameters);
+            return new WizardNavigationResult(NavigationConstants.Device.SearchDeviceForOnboarding, parameters);
         }
 
         /// <summary>
@@ -290,7 +290,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.Wizard
         {
             // The controller search is also a regular onboarding, not a replacement.
             stateService.ReplacementMode = false;
-            return new WizardNavigationResult(NavigationConstants.Onboarding.Device.SearchDeviceForOnboardingPage);
+            return new WizardNavigationResult(NavigationConstants.Device.SearchDeviceForOnboarding);
         }
 
         /// <summary>
@@ -314,7 +314,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.Wizard
         /// <returns></returns>
         public WizardNavigationResult ActOnUserConfirmedActorConnection()
         {
-            return new WizardNavigationResult(NavigationConstants.Onboarding.Device.Connectivity.ActivateActorCommissioningModePage);
+            return new WizardNavigationResult(NavigationConstants.Onboarding.Device.ActivateActorCommissioningMode);
         }
 
         /// <summary>
@@ -325,7 +325,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.Wizard
         {
             NavigationParameters param = new NavigationParameters();
 
-            return new WizardNavigationResult(NavigationConstants.Onboarding.Device.SearchDeviceForOnboardingPage, param);
+            return new WizardNavigationResult(NavigationConstants.Device.SearchDeviceForOnboarding, param);
         }
 
         /// <summary>
@@ -356,7 +356,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.Wizard
         {
             // Subclasses override this to insert their own page after selection. The base class
             // always goes to the onboarding mode page.
-            return NavigationConstants.Onboarding.Device.OnboardingModePage;
+            return NavigationConstants.Onboarding.Device.OnboardingMode;
         }
 
         /// <summary>
@@ -388,7 +388,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.Wizard
                             { FirmwareUpdateConstants.DeviceConnection, stateService.SelectedDevice },
                             { FirmwareUpdateConstants.FirmwareUpdateType, FirmwareUpdateType.Minimal }
                         };
-                        return new WizardNavigationResult(NavigationConstants.Onboarding.Device.OnboardingModePage, param2);
+                        return new WizardNavigationResult(NavigationConstants.Onboarding.Device.OnboardingMode, param2);
                     }
 
                     // The state records whether the fingerprint is paired after a controller, or
@@ -416,7 +416,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.Wizard
                         stateService.CurrentOnboardingState = OnboardingState.Controller;
                     }
 
-                    return new WizardNavigationResult(NavigationConstants.Onboarding.Device.NoConnectionToFingerprintPage);
+                    return new WizardNavigationResult(NavigationConstants.Onboarding.Device.NoConnectionToFingerprint);
 
                 case OnboardingDeviceType.TwoDevicesCombi:
 
@@ -427,7 +427,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.Wizard
                     // pair, so the user is sent to the no-connection page.
                     if (stateService.SelectedDevice.ProductionDeviceTypeInfo?.SecondaryDevice == null)
                     {
-                        return new WizardNavigationResult(NavigationConstants.Onboarding.Device.NoConnectionToFingerprintPage);
+                        return new WizardNavigationResult(NavigationConstants.Onboarding.Device.NoConnectionToFingerprint);
                     }
 
                     // Combi units check IsBleUpdateRequired, while fingerprint types check
@@ -440,7 +440,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.Wizard
                             { FirmwareUpdateConstants.DeviceConnection, stateService.SelectedDevice },
                             { FirmwareUpdateConstants.FirmwareUpdateType, FirmwareUpdateType.Minimal }
                         };
-                        return new WizardNavigationResult(NavigationConstants.Onboarding.Device.OnboardingModePage, param2);
+                        return new WizardNavigationResult(NavigationConstants.Onboarding.Device.OnboardingMode, param2);
                     }
 
                     return new WizardNavigationResult(GetAfterDeviceSelectedPage(device));
@@ -456,7 +456,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.Wizard
                             { FirmwareUpdateConstants.DeviceConnection, stateService.SelectedDevice },
                             { FirmwareUpdateConstants.FirmwareUpdateType, FirmwareUpdateType.Minimal }
                         };
-                        return new WizardNavigationResult(NavigationConstants.Onboarding.Device.OnboardingModePage, param2);
+                        return new WizardNavigationResult(NavigationConstants.Onboarding.Device.OnboardingMode, param2);
                     }
 
                     return new WizardNavigationResult(GetAfterDeviceSelectedPage(device));
@@ -532,7 +532,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.Wizard
             {
                 NavigationParameters param = new NavigationParameters
                 {
-                    { BackupCodeConstants.OverrideInfoText, Translations.SecureBackupCodeMessage }
+                    { NavigationConstants.Backup.Parameters.OverrideInfoText, Translations.SecureBackupCodeMessage }
                 };
                 result = new WizardNavigationResult("WriteDownBackupCodePage", param);
             }
