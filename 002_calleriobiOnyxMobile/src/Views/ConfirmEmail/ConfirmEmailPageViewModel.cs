@@ -162,9 +162,9 @@ namespace callerio.biOnyx.Mobile.Views.ConfirmEmail
                 if (user.PendingConfirmation != callerio.biOnyx.Shared.Models.DTO.User.EmailConfirmationTypeEnum.Confirmed)
                 {
                     this.applicationStartupService.EmailWasConfirmed = true;
-                    var nextPageUrl = await this.applicationStartupService.HandleDefaultSystemAsync(user, isCurrentUser: true).ConfigureAwait(true);
+                    var nextPageUrl = await this.applicationStartupService.HandleDefaultSystemAsync(user, checkForPendingInvitations: true).ConfigureAwait(true);
 
-                    await this.NavigationService.NavigateAsync(nextPageUrl, navigationParameters: null).ConfigureAwait(true);
+                    await this.NavigationService.NavigateAsync(nextPageUrl, parameters: null).ConfigureAwait(true);
                 }
             }
             catch (Exception ex)
@@ -246,7 +246,7 @@ namespace callerio.biOnyx.Mobile.Views.ConfirmEmail
                         // page changes.
                         this.runMonitor = false;
 
-                        await this.NavigationService.NavigateAsync(nextPageUrl, navigationParameters: null).ConfigureAwait(true);
+                        await this.NavigationService.NavigateAsync(nextPageUrl, parameters: null).ConfigureAwait(true);
                     }
                 }
                 catch (Exception ex)

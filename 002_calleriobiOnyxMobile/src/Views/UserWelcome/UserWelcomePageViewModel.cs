@@ -207,7 +207,7 @@ namespace callerio.biOnyx.Mobile.Views.UserWelcome
 
         private async Task SignInFromCacheAsync(bool forceDirectLogin)
         {
-            AuthenticationResultEnum isLoggedIn = AuthenticationResultEnum.NotLoggedIn;
+            AuthenticationResultEnum isLoggedIn = AuthenticationResultEnum.None;
             const int maxRetry = 3;
             // Tries the cache up to 3 times, waiting 1000 ms after each miss. The last result, not
             // necessarily a failure, goes on to the handler. Three misses take about 3 seconds in
@@ -215,7 +215,7 @@ namespace callerio.biOnyx.Mobile.Views.UserWelcome
             for (var retry = 0; retry < maxRetry; retry++)
             {
                 isLoggedIn = await authenticationService.TrySignInFromCacheAsync().ConfigureAwait(true);
-                if(isLoggedIn == AuthenticationResultEnum.LoginSuccessful)
+                if(isLoggedIn == AuthenticationResultEnum.Success)
                 {
                     break;
                 }
@@ -232,7 +232,7 @@ namespace callerio.biOnyx.Mobile.Views.UserWelcome
             {
                 await NavigationService.NavigateAsync("NoCloudConnectionPage").ConfigureAwait(true);
             }
-            else if (isLoggedIn == AuthenticationResultEnum.LoginSuccessful)
+            else if (isLoggedIn == AuthenticationResultEnum.Success)
             {
                 if (!runtimePlatform.IsConnectedToInternet())
                 {
@@ -320,7 +320,7 @@ namespace callerio.biOnyx.Mobile.Views.UserWelcome
                 try
                 {
                     var loginResult = await authenticationService.SignInAsync().ConfigureAwait(true);
-                    if (loginResult == AuthenticationResultEnum.LoginSuccessful)
+                    if (loginResult == AuthenticationResultEnum.Success)
                     {
                         // A failed or cancelled SignInAsync result does not navigate here; only
                         // exceptions reach the failure handling.
@@ -348,7 +348,7 @@ namespace callerio.biOnyx.Mobile.Views.UserWelcome
                 try
                 {
                     var result = await authenticationService.SignUpAsync().ConfigureAwait(true);
-                    if (result == AuthenticationResultEnum.LoginSuccessful)
+                    if (result == AuthenticationResultEnum.Success)
                     {
                         // After a successful sign-up the e-mail confirmation id is reset. Startup
                         // then runs with newLogin set, which triggers client secret handling.
@@ -386,7 +386,7 @@ namespace callerio.biOnyx.Mobile.Views.UserWelcome
                 try
                 {
                     var result = await authenticationService.SignUpSignInAsync().ConfigureAwait(true);
-                    if (result == AuthenticationResultEnum.LoginSuccessful)
+                    if (result == AuthenticationResultEnum.Success)
                     {
                         applicationStartupService.ResetEmailConfirmationId();
                         await HandleStartupAsync(true).ConfigureAwait(true);
