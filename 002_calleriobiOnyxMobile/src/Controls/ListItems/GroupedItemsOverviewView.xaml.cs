@@ -17,7 +17,7 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
         public static readonly BindableProperty GroupedItemsOverviewProperty =
                             BindableProperty.Create(
                                   propertyName: nameof(GroupedItemsOverview),
-                                  propertyType: typeof(GroupedItemsOverviewViewModel),
+                                  returnType: typeof(GroupedItemsOverviewViewModel),
                                   declaringType: typeof(GroupedItemsOverviewView),
                                   defaultValue: null);
 
@@ -27,14 +27,14 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
         public static readonly BindableProperty GroupedItemsProperty =
                     BindableProperty.Create(
                           propertyName: nameof(GroupedItems),
-                          propertyType: typeof(IEnumerable<GroupedItemViewModel>),
+                          returnType: typeof(IEnumerable<GroupedItemViewModel>),
                           declaringType: typeof(GroupedItemsOverviewView),
                           defaultValue: null);
 
         public static readonly BindableProperty SpacingProperty =
                     BindableProperty.Create(
                           propertyName: nameof(Spacing),
-                          propertyType: typeof(double),
+                          returnType: typeof(double),
                           declaringType: typeof(GroupedItemsOverviewView),
                           defaultValue: null);
 

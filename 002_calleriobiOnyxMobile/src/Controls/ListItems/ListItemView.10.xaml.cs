@@ -35,7 +35,7 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
                 // Layout, command and state bindings sit on the outermost ClickCard, so a disabled
                 // or hidden item disables or hides its whole card and content.
                 clickCard.SetBinding(View.MarginProperty, nameof(ListItemViewModel.Margin));
-                clickCard.SetBinding(Layout.PaddingProperty, nameof(ListItemViewModel.Padding));
+                clickCard.SetBinding(Xamarin.Forms.Layout.PaddingProperty, nameof(ListItemViewModel.Padding));
                 clickCard.SetBinding(ClickCard.CommandProperty, nameof(ListItemViewModel.Command));
                 clickCard.SetBinding(ClickCard.CommandParameterProperty, nameof(ListItemViewModel.CommandParameter));
                 clickCard.SetBinding(VisualElement.IsEnabledProperty, nameof(ListItemViewModel.IsEnabled));

@@ -1,4 +1,5 @@
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using callerio.biOnyx.Mobile.Controls.Cards;
 using callerio.biOnyx.Mobile.Controls.Components;
 
@@ -20,7 +21,7 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
                 NameScope.SetNameScope(card, new NameScope());
 
                 card.SetBinding(View.MarginProperty, nameof(ListItemViewModel.Margin));
-                card.SetBinding(Layout.PaddingProperty, nameof(ListItemViewModel.Padding));
+                card.SetBinding(Xamarin.Forms.Layout.PaddingProperty, nameof(ListItemViewModel.Padding));
                 card.SetBinding(ClickCard.CommandProperty, nameof(ListItemViewModel.Command));
                 card.SetBinding(ClickCard.CommandParameterProperty, nameof(ListItemViewModel.CommandParameter));
                 card.SetBinding(VisualElement.IsEnabledProperty, nameof(ListItemViewModel.IsEnabled));

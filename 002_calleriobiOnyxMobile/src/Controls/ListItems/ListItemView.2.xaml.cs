@@ -16,7 +16,7 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
         {
             var content = new ListCardContent();
             content.SetBinding(View.MarginProperty, nameof(ListItemViewModel.InnerMargin));
-            content.SetBinding(Layout.PaddingProperty, nameof(ListItemViewModel.InnerPadding));
+            content.SetBinding(Xamarin.Forms.Layout.PaddingProperty, nameof(ListItemViewModel.InnerPadding));
             content.SetBinding(ListCardContent.HeaderProperty, nameof(ListItemViewModel.Header));
             content.SetBinding(ListCardContent.ImageShapeProperty, nameof(ListItemViewModel.ImageShape));
             content.SetBinding(ListCardContent.ImageSourceProperty, nameof(ListItemViewModel.ImageSource));
@@ -26,7 +26,7 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
             // InnerMargin and InnerPadding space the content inside it.
             var card = new ClickCard();
             card.SetBinding(View.MarginProperty, nameof(ListItemViewModel.Margin));
-            card.SetBinding(Layout.PaddingProperty, nameof(ListItemViewModel.Padding));
+            card.SetBinding(Xamarin.Forms.Layout.PaddingProperty, nameof(ListItemViewModel.Padding));
             card.SetBinding(ClickCard.CommandProperty, nameof(ListItemViewModel.Command));
             card.SetBinding(ClickCard.CommandParameterProperty, nameof(ListItemViewModel.CommandParameter));
             card.SetBinding(VisualElement.IsEnabledProperty, nameof(ListItemViewModel.IsEnabled));

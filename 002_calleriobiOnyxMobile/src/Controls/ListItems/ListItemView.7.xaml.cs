@@ -21,7 +21,7 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
                 var card = new ExpandingClickCard();
                 // nameof keeps these paths in step with property renames on ListItemViewModel.
                 card.SetBinding(View.MarginProperty, nameof(ListItemViewModel.Margin));
-                card.SetBinding(Layout.PaddingProperty, nameof(ListItemViewModel.Padding));
+                card.SetBinding(Xamarin.Forms.Layout.PaddingProperty, nameof(ListItemViewModel.Padding));
                 card.SetBinding(ExpandingClickCard.CommandProperty, nameof(ListItemViewModel.Command));
                 card.SetBinding(ExpandingClickCard.CommandParameterProperty, nameof(ListItemViewModel.CommandParameter));
                 card.SetBinding(VisualElement.IsEnabledProperty, nameof(ListItemViewModel.IsEnabled));

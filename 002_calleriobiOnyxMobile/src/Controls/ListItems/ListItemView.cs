@@ -29,7 +29,7 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
 
                 var content = new ListCardContent();
                 content.SetBinding(View.MarginProperty, nameof(ListItemViewModel.InnerMargin));
-                content.SetBinding(Layout.PaddingProperty, nameof(ListItemViewModel.InnerPadding));
+                content.SetBinding(Xamarin.Forms.Layout.PaddingProperty, nameof(ListItemViewModel.InnerPadding));
                 content.SetBinding(ListCardContent.HeaderProperty, nameof(ListItemViewModel.Header));
                 content.SetBinding(ListCardContent.ImageShapeProperty, nameof(ListItemViewModel.ImageShape));
                 content.SetBinding(ListCardContent.ImageSourceProperty, nameof(ListItemViewModel.ImageSource), BindingMode.OneWay);
@@ -40,7 +40,7 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
 
                 var card = new ClickCard();
                 card.SetBinding(View.MarginProperty, nameof(ListItemViewModel.Margin));
-                card.SetBinding(Layout.PaddingProperty, nameof(ListItemViewModel.Padding));
+                card.SetBinding(Xamarin.Forms.Layout.PaddingProperty, nameof(ListItemViewModel.Padding));
                 card.SetBinding(ClickCard.CommandProperty, nameof(ListItemViewModel.Command));
                 card.SetBinding(ClickCard.CommandParameterProperty, nameof(ListItemViewModel.CommandParameter));
                 // Disabling the card blocks the tap command.

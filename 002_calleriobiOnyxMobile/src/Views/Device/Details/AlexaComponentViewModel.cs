@@ -415,7 +415,7 @@ namespace callerio.biOnyx.Mobile.Views.Device.Details
             {
                 logger.LogError(e, "HandleActivateAlexaToggleDeactivationAsync - Error while deactivating Alexa");
                 isSuccess = false;
-                await deviceCommunicationFailureService.HandleDeviceCommunicationTimedOutAsync(CurrentDeviceDetails.Id, onlyShowProblemSending: true, e)
+                await deviceCommunicationFailureService.HandleDeviceCommunicationTimedOutAsync(CurrentDeviceDetails.Id, showInfoPopup: true, e)
                     .ConfigureAwait(true);
                 return isSuccess;
             }
@@ -470,7 +470,7 @@ namespace callerio.biOnyx.Mobile.Views.Device.Details
             {
                 logger.LogError(e, "HandleOpeningViaAlexaToggleActivationAsync - Error while handling activation of opening via Alexa");
                 isSuccess = false;
-                await deviceCommunicationFailureService.HandleDeviceCommunicationTimedOutAsync(CurrentDeviceDetails.Id, onlyShowProblemSending: true, e)
+                await deviceCommunicationFailureService.HandleDeviceCommunicationTimedOutAsync(CurrentDeviceDetails.Id, showInfoPopup: true, e)
                     .ConfigureAwait(true);
                 return isSuccess;
             }
@@ -511,7 +511,7 @@ namespace callerio.biOnyx.Mobile.Views.Device.Details
             {
                 logger.LogError(e, "HandleOpeningViaAlexaToggleActivationAsync - Error while handling deactivation of opening via Alexa");
                 isSuccess = false;
-                await deviceCommunicationFailureService.HandleDeviceCommunicationTimedOutAsync(CurrentDeviceDetails.Id, onlyShowProblemSending: true, e)
+                await deviceCommunicationFailureService.HandleDeviceCommunicationTimedOutAsync(CurrentDeviceDetails.Id, showInfoPopup: true, e)
                     .ConfigureAwait(true);
                 return isSuccess;
             }
@@ -586,7 +586,7 @@ namespace callerio.biOnyx.Mobile.Views.Device.Details
             catch (Exception e)
             {
                 logger.LogError(e, "Error while extending Alexa activation");
-                await deviceCommunicationFailureService.HandleDeviceCommunicationTimedOutAsync(CurrentDeviceDetails.Id, onlyShowProblemSending: true, e)
+                await deviceCommunicationFailureService.HandleDeviceCommunicationTimedOutAsync(CurrentDeviceDetails.Id, showInfoPopup: true, e)
                     .ConfigureAwait(true);
                 return;
             }

@@ -20,7 +20,7 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
             // Inner margin and padding space the content inside the card, separate from the card's
             // own Margin and Padding below.
             content.SetBinding(View.MarginProperty, nameof(ListItemViewModel.InnerMargin));
-            content.SetBinding(Layout.PaddingProperty, nameof(ListItemViewModel.InnerPadding));
+            content.SetBinding(Xamarin.Forms.Layout.PaddingProperty, nameof(ListItemViewModel.InnerPadding));
             content.SetBinding(ListCardContent.HeaderProperty, nameof(ListItemViewModel.Header));
             content.SetBinding(ListCardContent.ImageShapeProperty, nameof(ListItemViewModel.ImageShape));
             content.SetBinding(ListCardContent.ImageSourceProperty, nameof(ListItemViewModel.ImageSource));
@@ -31,7 +31,7 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
 
             var card = new ClickCard();
             card.SetBinding(View.MarginProperty, nameof(ListItemViewModel.Margin));
-            card.SetBinding(Layout.PaddingProperty, nameof(ListItemViewModel.Padding));
+            card.SetBinding(Xamarin.Forms.Layout.PaddingProperty, nameof(ListItemViewModel.Padding));
             card.SetBinding(ClickCard.CommandProperty, nameof(ListItemViewModel.Command));
             card.SetBinding(ClickCard.CommandParameterProperty, nameof(ListItemViewModel.CommandParameter));
             // Disabling the card stops taps on the whole row, chip included.
