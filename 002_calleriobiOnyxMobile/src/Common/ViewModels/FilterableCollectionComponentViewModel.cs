@@ -9,9 +9,8 @@ using Prism.Mvvm;
 namespace callerio.biOnyx.Mobile.Common.ViewModels
 {
     /// <summary>
-    /// A list with a search text: FilteredCollection holds the items the filter accepts for the
-    /// current FilterText. The filter runs when it is built, when the text changes and when
-    /// FilterCommand is executed; afterwards the changed action is called.
+    /// A list with a search text: FilteredCollection first holds all items; FilterCommand keeps
+    /// those the filter accepts for the current FilterText and then calls the changed action.
     /// </summary>
     public class FilterableCollectionComponentViewModel<T> : BindableBase
     {
@@ -27,7 +26,7 @@ namespace callerio.biOnyx.Mobile.Common.ViewModels
             this.filter = filter ?? throw new ArgumentNullException(nameof(filter));
             this.changed = changed;
             FilterCommand = new DelegateCommand(Filter);
-            Filter();
+            filteredCollection = new ObservableCollection<T>(this.items);
         }
 
         public ICommand FilterCommand { get; set; }
@@ -35,13 +34,7 @@ namespace callerio.biOnyx.Mobile.Common.ViewModels
         public string FilterText
         {
             get => filterText;
-            set
-            {
-                if (SetProperty(ref filterText, value))
-                {
-                    Filter();
-                }
-            }
+            set => SetProperty(ref filterText, value);
         }
 
         public ObservableCollection<T> FilteredCollection
