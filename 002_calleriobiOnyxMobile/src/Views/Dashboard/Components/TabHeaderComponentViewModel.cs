@@ -328,8 +328,8 @@ namespace callerio.biOnyx.Mobile.Views.Dashboard.Components
                     var deviceSynchronizationState = deviceSynchronizationStatesWithError.FirstOrDefault();
                     var navigationParameter = new NavigationParameters
                     {
-                        { $"{nameof(DeviceDetailPage.SelectedDeviceId)}", deviceSynchronizationState.DeviceId },
-                        { $"{nameof(DeviceDetailPage.DeviceSynchronizationState)}", deviceSynchronizationState }
+                        { "SelectedDeviceId", deviceSynchronizationState.DeviceId },
+                        { "DeviceSynchronizationState", deviceSynchronizationState }
                     };
 
                     await navigationService.NavigateAsync(nameof(DeviceDetailPage), navigationParameter).ConfigureAwait(true);

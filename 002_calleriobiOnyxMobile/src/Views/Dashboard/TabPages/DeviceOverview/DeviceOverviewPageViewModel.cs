@@ -32,6 +32,7 @@ using callerio.biOnyx.Mobile.Core.Services.User;
 using callerio.biOnyx.Mobile.Core.UserInteraction;
 using callerio.biOnyx.Mobile.Core.UserInteraction.UserDialog;
 using callerio.biOnyx.Mobile.FormsServices.DeviceReset;
+using callerio.biOnyx.Mobile.FormsServices.ResetAndDeleteDevice;
 using callerio.biOnyx.Mobile.FormsServices.DeviceUpdate;
 using callerio.biOnyx.Mobile.FormsServices.GlobalCommands;
 using callerio.biOnyx.Mobile.FormsServices.ResetAndDeleteDevice;

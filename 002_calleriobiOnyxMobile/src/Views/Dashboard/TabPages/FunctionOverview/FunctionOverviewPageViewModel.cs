@@ -14,6 +14,7 @@ using callerio.biOnyx.Mobile.Core.Services.Function;
 using callerio.biOnyx.Mobile.Core.Services.User;
 using callerio.biOnyx.Mobile.Core.UserInteraction;
 using callerio.biOnyx.Mobile.FormsServices.DeviceReset;
+using callerio.biOnyx.Mobile.FormsServices.ResetAndDeleteDevice;
 using callerio.biOnyx.Mobile.FormsServices.DeviceUpdate;
 using callerio.biOnyx.Mobile.FormsServices.Security;
 using callerio.biOnyx.Mobile.Views.Dashboard.Components;
