@@ -19,6 +19,7 @@ using callerio.biOnyx.Mobile.FormsServices.DeviceUpdate;
 using callerio.biOnyx.Mobile.FormsServices.Security;
 using callerio.biOnyx.Mobile.Views.Dashboard.Components;
 using callerio.biOnyx.Shared.Models.DTO.Function;
+using callerio.biOnyx.Shared.Models.DTO.Relay;
 using callerio.biOnyx.Shared.Models.DTO.User;
 using Microsoft.Extensions.Logging;
 using Prism.Navigation;
@@ -146,7 +147,7 @@ namespace callerio.biOnyx.Mobile.Views.Dashboard.TabPages.FunctionOverview
                 // Functions without an operation cannot be triggered, so they get no card. Each
                 // card reloads the tab after it ran, since running may change the list.
                 Functions = functionOverview
-                    .Where(function => function.Operation != FunctionOperation.None)
+                    .Where(function => function.Operation != RelayOperationEnum.None)
                     .Select(function => new FunctionViewModel(function, FunctionClient, userInteractionService, hapticFeedback,
                         deviceUpdateService, deviceResetService, noBackupKeyManager, statusCodeAlertService, deviceCommunicationFailureService)
                     {
