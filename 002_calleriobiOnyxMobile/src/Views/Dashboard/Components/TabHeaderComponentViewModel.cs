@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using AsyncAwaitBestPractices;
 using callerio.biOnyx.Device.DeviceCommunication.CommandsData;
+using SetOnboardingMode = callerio.biOnyx.Device.DeviceCommunication.CommandsData.SetOnboardingMode;
 using callerio.biOnyx.Mobile.Common.Commands;
 using callerio.biOnyx.Mobile.Common.PageViewModels;
 using callerio.biOnyx.Mobile.Core.AppLifecycle;
@@ -25,6 +26,8 @@ using callerio.biOnyx.Mobile.FormsServices.Navigation;
 using callerio.biOnyx.Mobile.FormsServices.Support;
 using callerio.biOnyx.Mobile.Helper;
 using callerio.biOnyx.Mobile.Views.Dashboard.TabPages;
+using callerio.biOnyx.Mobile.Views.Dashboard.TabPages.DeviceOverview;
+using callerio.biOnyx.Mobile.Views.Device.Details;
 using callerio.biOnyx.Shared.Models;
 using callerio.biOnyx.Shared.Models.DTO.Device;
 using callerio.biOnyx.Shared.Models.DTO.Location;
@@ -325,8 +328,8 @@ namespace callerio.biOnyx.Mobile.Views.Dashboard.Components
                     var deviceSynchronizationState = deviceSynchronizationStatesWithError.FirstOrDefault();
                     var navigationParameter = new NavigationParameters
                     {
-                        { $"{nameof(DeviceDetailPage.SelectedDeviceId)}", deviceSynchronizationState.DeviceId },
-                        { $"{nameof(DeviceDetailPage.DeviceSynchronizationState)}", deviceSynchronizationState }
+                        { "SelectedDeviceId", deviceSynchronizationState.DeviceId },
+                        { "DeviceSynchronizationState", deviceSynchronizationState }
                     };
 
                     await navigationService.NavigateAsync(nameof(DeviceDetailPage), navigationParameter).ConfigureAwait(true);

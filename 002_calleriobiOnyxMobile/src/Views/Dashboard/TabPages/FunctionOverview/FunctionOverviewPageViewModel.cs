@@ -14,10 +14,12 @@ using callerio.biOnyx.Mobile.Core.Services.Function;
 using callerio.biOnyx.Mobile.Core.Services.User;
 using callerio.biOnyx.Mobile.Core.UserInteraction;
 using callerio.biOnyx.Mobile.FormsServices.DeviceReset;
+using callerio.biOnyx.Mobile.FormsServices.ResetAndDeleteDevice;
 using callerio.biOnyx.Mobile.FormsServices.DeviceUpdate;
 using callerio.biOnyx.Mobile.FormsServices.Security;
 using callerio.biOnyx.Mobile.Views.Dashboard.Components;
 using callerio.biOnyx.Shared.Models.DTO.Function;
+using callerio.biOnyx.Shared.Models.DTO.Relay;
 using callerio.biOnyx.Shared.Models.DTO.User;
 using Microsoft.Extensions.Logging;
 using Prism.Navigation;
@@ -145,7 +147,7 @@ namespace callerio.biOnyx.Mobile.Views.Dashboard.TabPages.FunctionOverview
                 // Functions without an operation cannot be triggered, so they get no card. Each
                 // card reloads the tab after it ran, since running may change the list.
                 Functions = functionOverview
-                    .Where(function => function.Operation != FunctionOperation.None)
+                    .Where(function => function.Operation != RelayOperationEnum.None)
                     .Select(function => new FunctionViewModel(function, FunctionClient, userInteractionService, hapticFeedback,
                         deviceUpdateService, deviceResetService, noBackupKeyManager, statusCodeAlertService, deviceCommunicationFailureService)
                     {
