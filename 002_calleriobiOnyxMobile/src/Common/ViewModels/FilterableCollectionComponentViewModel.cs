@@ -37,6 +37,9 @@ namespace callerio.biOnyx.Mobile.Common.ViewModels
             set => SetProperty(ref filterText, value);
         }
 
+        /// <summary>All items, whatever the filter shows.</summary>
+        public IReadOnlyList<T> Collection => items;
+
         public ObservableCollection<T> FilteredCollection
         {
             get => filteredCollection;
