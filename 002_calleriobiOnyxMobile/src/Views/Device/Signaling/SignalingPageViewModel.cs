@@ -201,7 +201,7 @@ namespace callerio.biOnyx.Mobile.Views.Device.Signaling
                 // A timeout is handed to the communication failure service with a popup. Control
                 // then falls through to the final return of true, and nothing is stored in session
                 // storage.
-                await deviceCommunicationFailureService.HandleDeviceCommunicationTimedOutAsync(deviceDetails.Id, showPopup: true, ex);
+                await deviceCommunicationFailureService.HandleDeviceCommunicationTimedOutAsync(deviceDetails.Id, showInfoPopup: true, ex);
             }
 
             // Reached only after a handled timeout.

@@ -1,3 +1,4 @@
+using callerio.biOnyx.Shared.Models.DTO.Relay;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -339,7 +340,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.OnboardingSuccess
             }
 
             return createdFunctions
-                .Where(function => function.Operation != FunctionOperation.None)
+                .Where(function => function.Operation != RelayOperationEnum.None)
                 .Select(function => new FunctionViewModel(function, FunctionClient, userInteractionService, hapticFeedback, default(IDeviceUpdateService), default(IDeviceResetService), default(INoBackupKeyManager), default(IStatusCodeAlertService), default(IDeviceCommunicationFailureService), IsTorredex))
                 .ToList();
         }
