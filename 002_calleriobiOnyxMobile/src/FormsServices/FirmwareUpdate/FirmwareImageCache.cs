@@ -98,7 +98,7 @@ namespace callerio.biOnyx.Mobile.FormsServices.FirmwareUpdate
             var relCachePath = FwRolloutDbPathHelper.GetCacheName(acquisitionType, controllerType, false);
             // The path is built from local app data, the prefix, the cache name from the device
             // types, the unit type and the file name. The folder depth follows that order.
-            var absCachePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), FirmwareImageCacheFolderPrefix, relCachePath, deviceUnitType.ToString(), firmwareImageName);
+            var absCachePath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), FirmwareImageCacheFolderPrefix, relCachePath, deviceUnitType.ToString(), firmwareImageName);
             return absCachePath;
         }
 

@@ -13,6 +13,7 @@ using callerio.biOnyx.Device.DeviceCommunication.CommandsData.RestartDevice;
 using callerio.biOnyx.Device.DeviceCommunication.CommandsData.StartLocalUpdate;
 using callerio.biOnyx.Mobile.Core;
 using callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection;
+using callerio.biOnyx.Mobile.Core.DeviceCommunication.Scan;
 using callerio.biOnyx.Mobile.Core.Exceptions;
 using callerio.biOnyx.Mobile.Core.Events;
 using callerio.biOnyx.Shared.Models.DTO.Device;

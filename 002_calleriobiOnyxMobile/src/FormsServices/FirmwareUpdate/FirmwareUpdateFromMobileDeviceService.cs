@@ -16,6 +16,7 @@ using callerio.biOnyx.Shared.Models.DTO.FirmwareUpdate;
 using callerio.biOnyx.Shared.Device;
 
 using Microsoft.Extensions.Logging;
+using Shiny.BluetoothLE;
 
 namespace callerio.biOnyx.Mobile.FormsServices.FirmwareUpdate
 {

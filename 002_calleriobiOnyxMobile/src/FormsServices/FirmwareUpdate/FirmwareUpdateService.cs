@@ -24,7 +24,7 @@ using callerio.biOnyx.Mobile.FormsServices.Integrity;
 using BlePairingException = callerio.biOnyx.Device.DeviceCommunication.Exceptions.BlePairingException;
 
 
-using static callerio.biOnyx.Device.DeviceCommunication.Models.BleFirmwareUpdateMode;
+using callerio.biOnyx.Mobile.Core.DeviceCommunication.Scan;
 
 namespace callerio.biOnyx.Mobile.FormsServices.FirmwareUpdate
 {
@@ -34,7 +34,9 @@ namespace callerio.biOnyx.Mobile.FormsServices.FirmwareUpdate
     public enum FirmwareUpdateType
     {
         Minimal,
-        Full
+        Full,
+        BleUpdate,
+        BleEmergencyUpdate
     }
 
     /// <summary>

@@ -41,7 +41,7 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Scan
         /// <param name="logger">ILogger.</param>
         /// <param name="token">CancellationToken.</param>
         /// <returns>BleFirmwareUpdateInformation.</returns>
-        public static async Task<BleFirmwareUpdateInformation> ReadFirmwareUpdateServiceCharacteristicsAsync(IList<IGattService> services,
+        public static async Task<BleFirmwareUpdateInformation> ReadFirmwareUpdateServiceCharacteristicsAsync(this IList<IGattService> services,
                                                                                                                   ILogger logger,
                                                                                                                   CancellationToken token = default)
         {
