@@ -145,7 +145,7 @@ namespace callerio.biOnyx.Mobile.FormsServices.Integrity
 
             try
             {
-                var user = await UserClient.GetCurrentUserAsync(offline: false).ConfigureAwait(true);
+                var user = await UserClient.GetCurrentUserAsync(refresh: false).ConfigureAwait(true);
                 // The nonce is bound to the user's own system and this device's id, so the backend
                 // can match the returned token to this request.
                 var nonceDto = await mobileClientService.CreateNonceForMobileClientAsync(user.OwnSystemId!.Value, deviceInstallationService.GetDeviceId()).ConfigureAwait(true);
@@ -197,7 +197,7 @@ namespace callerio.biOnyx.Mobile.FormsServices.Integrity
 
             try
             {
-                var user = await UserClient.GetCurrentUserAsync(offline: false).ConfigureAwait(true);
+                var user = await UserClient.GetCurrentUserAsync(refresh: false).ConfigureAwait(true);
 
                 var result = await mobileClientService.GetIntegrityStateForMobileClientAsync(user.OwnSystemId!.Value, deviceInstallationService.GetDeviceId()).ConfigureAwait(true);
 
@@ -228,7 +228,7 @@ namespace callerio.biOnyx.Mobile.FormsServices.Integrity
         {
             try
             {
-                var systems = await UserClient.GetSystemsForCurrentUserAsync(offline: false).ConfigureAwait(true);
+                var systems = await UserClient.GetSystemsForCurrentUserAsync(refresh: false).ConfigureAwait(true);
 
                 foreach (var system in systems)
                 {
@@ -261,7 +261,7 @@ namespace callerio.biOnyx.Mobile.FormsServices.Integrity
             integrityState = IntegrityResultDTO.CreateIgnoringIntegrityResult();
 
             // Cancel all open integrity issues
-            var user = await UserClient.GetCurrentUserAsync(offline: false).ConfigureAwait(true);
+            var user = await UserClient.GetCurrentUserAsync(refresh: false).ConfigureAwait(true);
             // The backend call is not awaited, so errors from it do not reach the caller.
             mobileClientService.IgnoreUnkownIntegrityStateForMobileClientAsync(user.OwnSystemId!.Value, deviceInstallationService.GetDeviceId()).SafeFireAndForget();
         }

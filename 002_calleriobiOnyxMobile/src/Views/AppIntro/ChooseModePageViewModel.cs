@@ -1,6 +1,8 @@
 using callerio.biOnyx.Mobile.Common.Commands;
 using callerio.biOnyx.Mobile.Common.PageViewModels;
 using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
+using callerio.biOnyx.Mobile.Views.Device.Search;
+using callerio.biOnyx.Mobile.Views.UserWelcome;
 using Prism.AppModel;
 using Prism.Navigation;
 using System;

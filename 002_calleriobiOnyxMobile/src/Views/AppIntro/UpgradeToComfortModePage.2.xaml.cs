@@ -10,19 +10,6 @@ namespace callerio.biOnyx.Mobile.Views.AppIntro
 {
     public partial class UpgradeToComfortModePage : Common.Pages.TitlebarPage
     {
-        #region Constructors
-
-        /// <summary>
-        /// The view model becomes the binding context through the base page, so every binding path
-        /// here must exist on it.
-        /// </summary>
-        public UpgradeToComfortModePage(UpgradeToComfortModePageViewModel viewModel) : base(viewModel)
-        {
-            InitializeComponent();
-        }
-
-        #endregion
-
         #region Methods
 
         private void InitializeComponent()

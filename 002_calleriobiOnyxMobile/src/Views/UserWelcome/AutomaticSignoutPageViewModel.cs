@@ -79,12 +79,12 @@ namespace callerio.biOnyx.Mobile.Views.UserWelcome
             SpinnerIsVisible = true;
             ButtonIsEnabled = false;
             if (await biometricAuthenticationService.IsPinCodeSetOnDeviceAsync().ConfigureAwait(true) ==
-                    PinCodeState.PinCodeSetAndPermitted)
+                    UsePinStatusEnum.Available)
             {
                 if (await biometricAuthenticationService.AuthenticateBiometricAsync().ConfigureAwait(true))
                 {
                     var result = await authenticationService.TrySignInFromCacheAsync().ConfigureAwait(true);
-                    if (result == AuthenticationResultEnum.NoHostNoCacheCredentials)
+                    if (result == AuthenticationResultEnum.NoCloudConnection)
                     {
                         await NavigationService.NavigateAsync("NoCloudConnectionPage").ConfigureAwait(true);
                     }

@@ -51,7 +51,7 @@ namespace callerio.biOnyx.Mobile.Views.UserWelcome
             var pinCodeStatus = await biometricAuthenticationService.IsPinCodeSetOnDeviceAsync().ConfigureAwait(true);
             // DisabledInApp counts as resolved too, because the app no longer needs a device PIN
             // in that case.
-            if (pinCodeStatus is UsePinStatusEnum.Set or UsePinStatusEnum.DisabledInApp)
+            if (pinCodeStatus is UsePinStatusEnum.Available or UsePinStatusEnum.DisabledInApp)
             {
                 var parameters = new NavigationParameters()
                 {
