@@ -411,7 +411,7 @@ namespace callerio.biOnyx.Mobile
             containerRegistry.Register<UserServiceClientBionyxMode>();
             containerRegistry.Register<UserServiceClientLocalMode>();
             containerRegistry.Register<SystemServiceClientBionyxMode>();
-            containerRegistry.Register<SystemServiceClientBionyxMode>();
+            containerRegistry.Register<SystemServiceClientLocalMode>();
             containerRegistry.Register<InvitationServiceClientBionyxMode>();
             containerRegistry.Register<InvitationServiceClientLocalMode>();
             containerRegistry.Register<DeviceServiceClientBionyxMode>();
@@ -567,8 +567,6 @@ namespace callerio.biOnyx.Mobile
                 IDirectMessagingToDeviceServiceClient, DirectMessagingToDeviceServiceClientBionyxMode, DirectMessagingToDeviceServiceClientLocalMode>>();
             containerRegistry.RegisterSingleton<IServiceClientProvider<IFunctionServiceClient>, ServiceClientProvider<
                 IFunctionServiceClient, FunctionServiceClientBionyxMode, FunctionServiceClientLocalMode>>();
-            containerRegistry.RegisterSingleton<IServiceClientProvider<IDeviceRulesServiceClient>, ServiceClientProvider<
-                IDeviceRulesServiceClient, DeviceRulesServiceClientBionyxMode, DeviceRulesServiceClientLocalMode>>();
             containerRegistry.RegisterSingleton<IServiceClientProvider<IGroupServiceClient>, ServiceClientProvider<
                 IGroupServiceClient, GroupServiceClientBionyxMode, GroupServiceClientLocalMode>>();
             containerRegistry.RegisterSingleton<IServiceClientProvider<IUserServiceClient>, ServiceClientProvider<
@@ -730,8 +728,6 @@ namespace callerio.biOnyx.Mobile
             containerRegistry.RegisterForNavigation<ConnectWithKnownWifiPage, ConnectWithKnownWifiPageViewModel>();
 
             containerRegistry.RegisterForNavigation<AddToAccessPointPage, AddToAccessPointPageViewModel>();
-
-            containerRegistry.RegisterForNavigation<EnterWifiPasswordPage, EnterWifiPasswordPageViewModel>();
 
             containerRegistry.RegisterForNavigation<RelaySetupPage, RelaySetupPageViewModel>();
             containerRegistry.RegisterForNavigation<EditRelayFunctionPage, EditRelayFunctionPageViewModel>();

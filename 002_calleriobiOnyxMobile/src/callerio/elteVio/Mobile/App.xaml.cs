@@ -1,12 +1,13 @@
 using callerio.biOnyx.Mobile.Common.PageViewModels;
 using callerio.biOnyx.Mobile.Controls.Components;
+using callerio.biOnyx.Mobile.Helper.Extensions;
 using callerio.biOnyx.Mobile.Core.AppLifecycle;
 using callerio.biOnyx.Mobile.Core.AppState;
 using callerio.biOnyx.Mobile.Core.Environment;
 using callerio.biOnyx.Mobile.Core.PlatformServices;
 using callerio.biOnyx.Mobile.FormsServices.Startup;
 using AsyncAwaitBestPractices;
-using callerio.biOnyx.Device.DeviceCommunication.CommandsData;
+using SetOnboardingMode = callerio.biOnyx.Device.DeviceCommunication.CommandsData.SetOnboardingMode;
 using Prism.Common;
 using Prism.Ioc;
 using Prism.Mvvm;
