@@ -1,4 +1,5 @@
 using DryIoc;
+using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
 using callerio.biOnyx.Mobile.Core.Alexa;
 using callerio.biOnyx.Mobile.Core.ApiVersioning;
 using callerio.biOnyx.Mobile.Core.AppState;
@@ -358,6 +359,7 @@ namespace callerio.biOnyx.Mobile
 
             //Settings
             containerRegistry.Register<IUserSettings, XamarinPreferences>();
+            containerRegistry.Register<IBaseServices, BaseServices>();
 
             //bt
             containerRegistry.RegisterSingleton<IBleCentralService, BleCentralService>();
