@@ -43,19 +43,8 @@ namespace callerio.biOnyx.Host
         public static void Main()
         {
             var loop = new MainLoop();
-            Device.PlatformServices = new ConsolePlatformServices(loop);
-            Device.SetIdiom(TargetIdiom.Phone);
-            DependencyService.Register<ISystemResourcesProvider, ConsoleSystemResources>();
+            Start(loop);
             var view = new PageText();
-
-            loop.Enqueue(() =>
-            {
-                ShinyHost.Init(new HostPlatform(), new AppShinyStartup(), NativeServices);
-                new XCTInitCaller().CallInit();
-                Application.Current = new App();
-                Application.Current.SendStart();
-                RequestPushToken();
-            });
 
             new Thread(() =>
             {
@@ -84,6 +73,22 @@ namespace callerio.biOnyx.Host
                 }
             }) { IsBackground = true }.Start();
             loop.Run();
+        }
+
+        /// <summary>Gives Forms this machine's platform and queues the start of the App on the loop.</summary>
+        public static void Start(MainLoop loop)
+        {
+            Device.PlatformServices = new ConsolePlatformServices(loop);
+            Device.SetIdiom(TargetIdiom.Phone);
+            DependencyService.Register<ISystemResourcesProvider, ConsoleSystemResources>();
+            loop.Enqueue(() =>
+            {
+                ShinyHost.Init(new HostPlatform(), new AppShinyStartup(), NativeServices);
+                new XCTInitCaller().CallInit();
+                Application.Current = new App();
+                Application.Current.SendStart();
+                RequestPushToken();
+            });
         }
 
         /// <summary>What the head does with the push service's token once the App is loaded.</summary>
