@@ -8,8 +8,11 @@ using callerio.biOnyx.Mobile.Core.QrCode;
 using callerio.biOnyx.Mobile.Core.Restore;
 using callerio.biOnyx.Mobile.Droid.PlatformServices;
 using callerio.biOnyx.Mobile.FormsServices.QrCodeImage;
+using FingerprintDevice;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using Shiny;
+using Shiny.BluetoothLE.Radio;
 using Shiny.Push;
 using Xamarin.CommunityToolkit.Initializer;
 using Xamarin.Forms;
@@ -84,6 +87,8 @@ namespace callerio.biOnyx.Host
             loop.Enqueue(() =>
             {
                 ShinyHost.Init(new HostPlatform(), new AppShinyStartup(), NativeServices);
+                // The fingerprint device in range of this machine's radio.
+                FingerprintDeviceStandIn.PlugIn(BleRadio.Current, null, ShinyHost.Resolve<ILoggerFactory>());
                 new XCTInitCaller().CallInit();
                 Application.Current = new App();
                 Application.Current.SendStart();
