@@ -8,6 +8,25 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Scan
         Onboarding,
         ChangeWifi,
         LocalMode,
-        ChangeLmDevice
+        ChangeLmDevice,
+
+        /// <summary>
+        /// Scans without a service filter, so a device in any state is found by its serial.
+        /// </summary>
+        EmergencyUpdate,
+
+        Wifi = ChangeWifi,
+
+        /// <summary>
+        /// A known local-mode device.
+        /// </summary>
+        Reconnect = LocalMode,
+        Invitation = LocalMode,
+        ConnectBionyx = LocalMode,
+
+        /// <summary>
+        /// Any new or local-mode device.
+        /// </summary>
+        Local = ChangeLmDevice
     }
 }

@@ -290,10 +290,11 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Scan
             // must be strictly stronger, so on a tie the first one seen stays. Under Fingerprint
             // any new entry replaces an old DoorController. Under Controller any new entry
             // replaces an old Fingerscanner or ReaderController. The new entry's type is never
-            // checked.
+            // checked. Under ConnectedFirst a connected new entry replaces an unconnected old one.
             bool isCorrectConnection = ((scanPreference == ScanPreference.Rssi && oldConnection.Rssi < newConnection.Rssi)
                         || (scanPreference == ScanPreference.Fingerprint && oldConnection.DeviceType == DeviceTypeEnum.DoorController)
-                        || (scanPreference == ScanPreference.Controller && (oldConnection.DeviceType == DeviceTypeEnum.Fingerscanner || oldConnection.DeviceType == DeviceTypeEnum.ReaderController)));
+                        || (scanPreference == ScanPreference.Controller && (oldConnection.DeviceType == DeviceTypeEnum.Fingerscanner || oldConnection.DeviceType == DeviceTypeEnum.ReaderController))
+                        || (scanPreference == ScanPreference.ConnectedFirst && newConnection.IsConnected && !oldConnection.IsConnected));
 
             if (isCorrectConnection)
             {

@@ -24,7 +24,13 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Scan
     public enum ScanPreference
     {
         Rssi = 0,
+
+        /// <summary>
+        /// A duplicate serial that is already connected replaces one that is not.
+        /// </summary>
+        ConnectedFirst = 1,
         Controller = 10,
-        Fingerprint = 20
+        Fingerprint = 20,
+        LeScan = Rssi
     }
 }

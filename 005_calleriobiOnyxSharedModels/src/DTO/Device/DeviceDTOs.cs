@@ -44,6 +44,8 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
         public string DeviceId { get; set; }
         public string Name { get; set; }
         public DeviceTypeEnum DeviceType { get; set; }
+        public DeviceOnlineStatus OnlineStatus { get; set; }
+        public DeviceSystemStatus SystemStatus { get; set; }
     }
 
     public class DeviceOverviewShortDTOValidator : AbstractValidator<DeviceOverviewShortDTO>

@@ -20,7 +20,7 @@ public partial class DeviceDetailPage
 
     private void CloseModalPopup()
     {
-        // The returned task is not awaited, so this method returns before the page is closed.
-        OnBackPressedAsync();
+        // The back navigation is not awaited, so this method returns before the page is closed.
+        OnBackButtonPressed();
     }
 }

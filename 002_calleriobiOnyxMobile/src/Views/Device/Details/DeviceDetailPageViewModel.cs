@@ -33,6 +33,18 @@ using callerio.biOnyx.Shared.Models.Device;
 using callerio.biOnyx.Shared.Models.DTO.Device;
 using callerio.biOnyx.Shared.Models.Extensions;
 using callerio.biOnyx.Mobile.Views.Dashboard.TabPages.DeviceOverview;
+using callerio.biOnyx.Mobile.Views.AppIntro;
+using callerio.biOnyx.Mobile.Views.Dashboard;
+using callerio.biOnyx.Mobile.Views.Device.DeviceFunction;
+using callerio.biOnyx.Mobile.Views.Device.DeviceFunction.DeviceFunctionDetail;
+using callerio.biOnyx.Mobile.Views.Device.Edit;
+using callerio.biOnyx.Mobile.Views.Device.Information;
+using callerio.biOnyx.Mobile.Views.Device.Search;
+using callerio.biOnyx.Mobile.Views.Device.WifiSettings;
+using callerio.biOnyx.Mobile.Views.Logs;
+using callerio.biOnyx.Mobile.Views.Onboarding.MoveNearXLine;
+using callerio.biOnyx.Mobile.Views.Replace;
+using callerio.biOnyx.Mobile.Views.SystemChoice.SystemForbidden;
 using Microsoft.Extensions.Logging;
 using Prism.Navigation;
 using Xamarin.CommunityToolkit.Extensions;
@@ -275,7 +287,7 @@ namespace callerio.biOnyx.Mobile.Views.Device.Details
         /// placeholder is filled with an empty string.
         /// </summary>
         public string DeviceSynchronizationStatusText => String.Format(CultureInfo.CurrentCulture, Translations.LastSynchronization,
-            CurrentDeviceDetails?.OnlineStatus?.LastHeartbeatReceivedUtc.ToLocalTime().ToString(CultureInfo.CurrentCulture));
+            CurrentDeviceDetails?.OnlineStatus?.LastHeartbeatReceivedUtc?.ToLocalTime().ToString(CultureInfo.CurrentCulture));
         
         public bool IsOnline
         {
@@ -885,8 +897,8 @@ namespace callerio.biOnyx.Mobile.Views.Device.Details
             var resetConfirmed = await userInteractionService.DisplayDialogAsync(
                 title: Translations.DeleteAndResetDeviceConfirmationTitle,
                 message: Translations.DeleteAndResetDeviceConfirmationText,
-                cancel: Translations.Cancel,
-                accept: Translations.DeleteAndResetDevice).ConfigureAwait(true);
+                cancelButton: Translations.Cancel,
+                destroyButton: Translations.DeleteAndResetDevice).ConfigureAwait(true);
 
             if (resetConfirmed != Translations.DeleteAndResetDevice)
             {

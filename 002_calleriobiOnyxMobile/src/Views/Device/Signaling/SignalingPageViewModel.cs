@@ -216,12 +216,12 @@ namespace callerio.biOnyx.Mobile.Views.Device.Signaling
         /// <param name="parameters">Navigation parameters</param>
         private void ReadParameters(INavigationParameters parameters)
         {
-            if (parameters.TryGetValue(Constants.NavigationParameters.DeviceDetails, out DeviceDetailsDTO deviceDetails))
+            if (parameters.TryGetValue(Constants.NavigationConstants.Device.Parameters.DeviceDetails, out DeviceDetailsDTO deviceDetails))
             {
                 this.deviceDetails = deviceDetails;
                 return;
             }
-            ExceptionHelper.ThrowNewArgumentNullException(nameof(parameters), Constants.NavigationParameters.DeviceDetails);
+            ExceptionHelper.ThrowNewArgumentNullException(nameof(parameters), Constants.NavigationConstants.Device.Parameters.DeviceDetails);
         }
 
         /// <summary>
@@ -247,7 +247,7 @@ namespace callerio.biOnyx.Mobile.Views.Device.Signaling
         {
             INavigationParameters navigationParameters = new NavigationParameters
             {
-                { Constants.NavigationParameters.SelectedDeviceId, deviceDetails.Id },
+                { Constants.NavigationConstants.Device.Parameters.SelectedDeviceID, deviceDetails.Id },
             };
             await NavigationService.GoBackAsync(navigationParameters);
         }
@@ -313,7 +313,7 @@ namespace callerio.biOnyx.Mobile.Views.Device.Signaling
         /// <returns>The last-set standby brightness slider value for device</returns>
         public uint GetStandbyBrightnessSliderValueFromSessionStorage(string deviceId, uint fallbackValue)
         {
-            return sessionStorageService.Get(GenerateStandbyBrightnessSliderValueSessionStorageKey(deviceId, StandbyBrightnessSliderStorageKey), fallbackValue);
+            return (uint)sessionStorageService.Get(GenerateStandbyBrightnessSliderValueSessionStorageKey(deviceId, StandbyBrightnessSliderStorageKey), fallbackValue);
         }
 
         /// <summary>
