@@ -623,6 +623,38 @@ namespace callerio.biOnyx.Mobile.Core.Services.Device
 
         #endregion
 
+        #region Device Update Center
+
+        public Task<DeviceUpdateSettingsDTO> GetDeviceUpdateSettingsAsync()
+        {
+            var url = $"System/{this.appStateService.GetCurrentSystemId()}/{RestController}/updateSettings";
+            return this.dataAccess.GetAsync<DeviceUpdateSettingsDTO>(url);
+        }
+
+        public async Task CreateOrUpdateDeviceUpdateSettingsAsync(DeviceUpdateSettingsDTO deviceUpdateSettings)
+        {
+            var url = $"System/{this.appStateService.GetCurrentSystemId()}/{RestController}/updateSettings";
+            await this.dataAccess
+                      .PostAsync(url, deviceUpdateSettings)
+                      .ConfigureAwait(true);
+        }
+
+        public Task<IEnumerable<DeviceReadyForUpdateDTO>> GetDevicesReadyForUpdateAsync()
+        {
+            var url = $"System/{this.appStateService.GetCurrentSystemId()}/{RestController}/readyForUpdate";
+            return this.dataAccess.GetAsync<IEnumerable<DeviceReadyForUpdateDTO>>(url);
+        }
+
+        public async Task AuthorizeDevicesUpdateAsync(IEnumerable<DeviceUpdateAuthorizeDTO> deviceUpdates)
+        {
+            var url = $"System/{this.appStateService.GetCurrentSystemId()}/{RestController}/authorizeUpdate";
+            await this.dataAccess
+                      .PostAsync(url, deviceUpdates)
+                      .ConfigureAwait(true);
+        }
+
+        #endregion
+
         public async Task<CreateDeviceResult> ReplaceCombinationDeviceAsync(ReplaceCombinationDeviceDTO replaceDeviceDTO)
         {
             string url = this.ReplaceCreateDeviceSecureUrl();

@@ -614,5 +614,29 @@ namespace callerio.biOnyx.Mobile.Core.Services.Device
             // Answer is true means always use PlusMode4 in this respective scenario in C011
             return Task.FromResult(true);
         }
+
+        public Task<DeviceUpdateSettingsDTO> GetDeviceUpdateSettingsAsync()
+        {
+            // Not needed in Local Mode
+            throw new NotImplementedException();
+        }
+
+        public Task CreateOrUpdateDeviceUpdateSettingsAsync(DeviceUpdateSettingsDTO deviceUpdateSettings)
+        {
+            // Not needed in Local Mode
+            throw new NotImplementedException();
+        }
+
+        public Task<IEnumerable<DeviceReadyForUpdateDTO>> GetDevicesReadyForUpdateAsync()
+        {
+            // Not needed in Local Mode
+            throw new NotImplementedException();
+        }
+
+        public Task AuthorizeDevicesUpdateAsync(IEnumerable<DeviceUpdateAuthorizeDTO> deviceUpdates)
+        {
+            // Not needed in Local Mode
+            throw new NotImplementedException();
+        }
     }
 }

@@ -178,5 +178,19 @@ namespace callerio.biOnyx.Mobile.Core.Services.Device
             string secDevId = null);
 
         Task<bool> GetIgnoreChargeablePlusMode4CurrentSystemAsync();
+
+        /// <summary>
+        /// When the devices of the current system update automatically.
+        /// </summary>
+        Task<DeviceUpdateSettingsDTO> GetDeviceUpdateSettingsAsync();
+        Task CreateOrUpdateDeviceUpdateSettingsAsync(DeviceUpdateSettingsDTO deviceUpdateSettings);
+        /// <summary>
+        /// The devices of the current system with a newer firmware to install.
+        /// </summary>
+        Task<IEnumerable<DeviceReadyForUpdateDTO>> GetDevicesReadyForUpdateAsync();
+        /// <summary>
+        /// Lets the listed devices update to the given versions now.
+        /// </summary>
+        Task AuthorizeDevicesUpdateAsync(IEnumerable<DeviceUpdateAuthorizeDTO> deviceUpdates);
     }
 }

@@ -47,4 +47,16 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
         public string DeviceId { get; set; }
         public string DesiredVersion { get; set; }
     }
+
+    /// <summary>
+    /// A device whose firmware can be updated: the version it runs and the version it gets.
+    /// </summary>
+    [TypewriterEnabled]
+    public class DeviceReadyForUpdateDTO
+    {
+        public string DeviceId { get; set; }
+        public string DeviceName { get; set; }
+        public string CurrentVersion { get; set; }
+        public string DesiredVersion { get; set; }
+    }
 }

@@ -119,7 +119,7 @@ namespace callerio.biOnyx.Mobile.Views.Device.Update
             }
             catch (ForbiddenException)
             {
-                await this.NavigationService.NavigateAsync(UriMap.UserLoggedOutPage).ConfigureAwait(true);
+                await this.NavigationService.NavigateAsync(Constants.NavigationConstants.UserLoggedOut).ConfigureAwait(true);
             }
             catch (Exception exc)
             {
@@ -176,7 +176,7 @@ namespace callerio.biOnyx.Mobile.Views.Device.Update
             }
             catch (ForbiddenException)
             {
-                await this.NavigationService.NavigateAsync(UriMap.UserLoggedOutPage).ConfigureAwait(true);
+                await this.NavigationService.NavigateAsync(Constants.NavigationConstants.UserLoggedOut).ConfigureAwait(true);
             }
             catch (Exception exc)
             {
@@ -204,7 +204,7 @@ namespace callerio.biOnyx.Mobile.Views.Device.Update
             // does not navigate to the background update page.
             await this.DeviceClient.AuthorizeDevicesUpdateAsync(deviceUpdateDtos).ConfigureAwait(true);
 
-            await this.NavigationService.NavigateAsync(UriMap.BackgroundUpdatePage).ConfigureAwait(true);
+            await this.NavigationService.NavigateAsync(Constants.NavigationConstants.Device.BackgroundUpdatePage).ConfigureAwait(true);
         }
 
         private double CalculateCollectionHeight()
