@@ -159,6 +159,11 @@ namespace CloudApi
 
         public int? MinimumFirmwareVersion { get; set; }
 
+        /// <summary>
+        /// When the system's devices update automatically (off until an administrator sets it).
+        /// </summary>
+        public DeviceUpdateSettingsDTO DeviceUpdateSettings { get; set; } = new DeviceUpdateSettingsDTO();
+
         public List<LogOverviewDTO> Logs { get; } = new List<LogOverviewDTO>();
 
         /// <summary>

@@ -48,6 +48,35 @@ namespace CloudApi
                 return Read(context, store, systemId, s => s.Devices.Values.Any(d => string.Equals(d.Name, name, StringComparison.CurrentCultureIgnoreCase)));
             });
 
+            devices.MapGet("updateSettings", (HttpContext context, CloudStore store, Guid systemId) =>
+                Read(context, store, systemId, s => s.DeviceUpdateSettings));
+
+            devices.MapPost("updateSettings", async (HttpContext context, CloudStore store, Guid systemId) =>
+            {
+                var settings = await Json.ReadAsync<DeviceUpdateSettingsDTO>(context.Request).ConfigureAwait(false);
+                lock (store.Gate)
+                {
+                    IResult error = Access.Administrator(context, store, systemId, out _, out CloudSystem system);
+                    if (error != null)
+                    {
+                        return error;
+                    }
+
+                    if (settings == null)
+                    {
+                        return Results.BadRequest();
+                    }
+
+                    system.DeviceUpdateSettings = settings;
+                    return Results.Ok();
+                }
+            });
+
+            // No firmware rollout is published on this server and no device reports its version
+            // to it, so no device has a newer firmware waiting.
+            devices.MapGet("readyForUpdate", (HttpContext context, CloudStore store, Guid systemId) =>
+                Read(context, store, systemId, s => new List<DeviceReadyForUpdateDTO>()));
+
             devices.MapGet("version-info", (HttpContext context, CloudStore store, Guid systemId) =>
             {
                 var filter = context.Request.Query["deviceIdFilter"].ToArray();
