@@ -39,6 +39,16 @@ namespace callerio.biOnyx.Mobile.Controls
         }
 
         /// <summary>
+        /// Colour of the bar at SelectedIndex.
+        /// </summary>
+        public Color SelectedIndicatorColor { get; set; }
+
+        /// <summary>
+        /// Colour of every other bar.
+        /// </summary>
+        public Color IndicatorColor { get; set; }
+
+        /// <summary>
         /// Needs Application.Current to be set. Each resource must be a Color if present, otherwise
         /// the cast throws.
         /// </summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Mobile.Views.Device.ChangeDeviceConnection;
 using Xamarin.Forms;
 

@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using callerio.biOnyx.Mobile.Common.PageViewModels;
+using callerio.biOnyx.Mobile.Constants;
 using callerio.biOnyx.Mobile.Core.Authentication;
 using callerio.biOnyx.Mobile.Core.UserInteraction;
 using callerio.biOnyx.Mobile.Common.Commands;
@@ -56,20 +57,20 @@ namespace callerio.biOnyx.Mobile.Controls.Components
             {
                 // Keeps the continuation on the captured context, because navigation follows.
                 var result = await this.authenticationService.TrySignInFromCacheAsync().ConfigureAwait(true);
-                successfullSigned = result == AuthenticationResultEnum.Successful;
+                successfullSigned = result == AuthenticationResultEnum.Success;
             }
 
             if (successfullSigned)
             {
                 var pageNavParameters = new NavigationParameters()
                 {
-                    { nameof(NoCloudConnectionPageViewModel.IgnoreNoCloudConnection), true }
+                    { nameof(NavigationConstants.Parameters.IgnoreNoCloudConnection), true }
                 };
 
                 // The leading slash makes this an absolute Prism navigation that resets the stack,
                 // so the user cannot go back to this screen. IgnoreNoCloudConnection tells the
                 // welcome screen to skip its no-connection check.
-                await this.NavigationService.NavigateAsync($"/{nameof(Views.UserWelcomePage)}", pageNavParameters).ConfigureAwait(true);
+                await this.NavigationService.NavigateAsync($"/{nameof(Mobile.Views.UserWelcome.UserWelcomePage)}", pageNavParameters).ConfigureAwait(true);
             }
         }
 
@@ -84,11 +85,11 @@ namespace callerio.biOnyx.Mobile.Controls.Components
                 // LoggedOut lets the welcome screen tell a sign-out apart from a resume.
                 var pageNavParameters = new NavigationParameters()
                 {
-                    { nameof(NoCloudConnectionPageViewModel.IgnoreNoCloudConnection), true },
-                    { nameof(NoCloudConnectionPageViewModel.LoggedOut), true }
+                    { nameof(NavigationConstants.Parameters.IgnoreNoCloudConnection), true },
+                    { nameof(NavigationConstants.Parameters.LoggedOut), true }
                 };
 
-                await this.NavigationService.NavigateAsync($"/{nameof(Views.UserWelcomePage)}", pageNavParameters).ConfigureAwait(true);
+                await this.NavigationService.NavigateAsync($"/{nameof(Mobile.Views.UserWelcome.UserWelcomePage)}", pageNavParameters).ConfigureAwait(true);
             }
             catch (Exception exc)
             {

@@ -6,12 +6,9 @@ using System.Windows.Input;
 
 using callerio.biOnyx.Mobile.Controls.Cards;
 using callerio.biOnyx.Mobile.Controls.Components;
-using callerio.biOnyx.Mobile.Localization;
 
 namespace callerio.biOnyx.Mobile.Controls.Functions
 {
-   [XamlCompilation(XamlCompilationOptions.Compile)]
-   [ExcludeFromCodeCoverage]
    public partial class FunctionConfigurationCollectionComponent : FlexLayout
    {
 
@@ -27,36 +24,12 @@ namespace callerio.biOnyx.Mobile.Controls.Functions
                                       typeof(FunctionConfigurationCollectionComponent));
 
       /// <summary>
-      /// The remove function command bindable property.
+      /// Gets or sets the set status icon command.
       /// </summary>
-      public static readonly BindableProperty RemoveFunctionCommandProperty =
-              BindableProperty.Create(nameof(RemoveFunctionCommand),
-                                      typeof(ICommand),
-                                      typeof(FunctionConfigurationCollectionComponent));
-
-      // --------------------------------------------------------------------------
-      // Properties
-
-      /// <summary>
-      /// Gets or sets the function configuration collection.
-      /// </summary>
-      public FunctionConfigurationCollection? FunctionConfigurationCollection
+      public ICommand SetStatusIconCommand
       {
-         get => this.BindingContext as FunctionConfigurationCollection;
-         // Assigning null still leaves a collection as the binding context, created from an empty
-         // string, so the cards' bindings always have a source.
-         set => this.BindingContext = value ?? FunctionConfigurationCollection.Create("");
-      }
-
-      // --------------------------------------------------------------------------
-      // Constructors
-
-      public FunctionConfigurationCollectionComponent()
-      {
-         InitializeComponent();
-         // The template is set after InitializeComponent, so the resources it looks up are already
-         // loaded.
-         BindableLayout.SetItemTemplate(this, this.CreateFunctionTemplate());
+         get => (ICommand)this.GetValue(SetStatusIconCommandProperty);
+         set => this.SetValue(SetStatusIconCommandProperty, value);
       }
 
       // --------------------------------------------------------------------------
@@ -108,7 +81,7 @@ namespace callerio.biOnyx.Mobile.Controls.Functions
          card.WidthRequest = 135d;
 
          var content = new FunctionCardContent();
-         content.SetValue(Layout.PaddingProperty, new Thickness(12d, 8d, 0d, 28d));
+         content.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(12d, 8d, 0d, 28d));
          content.SetValue(FunctionCardContent.BusyTextVisibleProperty, false);
          // Webhook functions take their image from the webhook symbol; other functions take it
          // from the function type.
@@ -123,21 +96,6 @@ namespace callerio.biOnyx.Mobile.Controls.Functions
 
          card.Content = content;
          return card;
-      }
-
-      /// <summary>
-      /// Looks up a resource on this component first, then on the application.
-      /// </summary>
-      private object FindResource(string key)
-      {
-         // Resources declared on this component override application resources with the same key;
-         // a key found in neither place makes the indexer throw.
-         if (this.Resources.TryGetValue(key, out object value))
-         {
-            return value;
-         }
-
-         return Application.Current.Resources[key];
       }
 
       // --------------------------------------------------------------------------

@@ -7,8 +7,6 @@ namespace callerio.biOnyx.Mobile.Controls.Functions;
 /// <summary>
 /// Function configuration overview collection.
 /// </summary>
-[ExcludeFromCodeCoverage]
-[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class FunctionConfigurationCollectionComponent : FlexLayout
 {
 }

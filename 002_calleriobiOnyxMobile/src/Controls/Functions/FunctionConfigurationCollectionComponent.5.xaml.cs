@@ -7,8 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace callerio.biOnyx.Mobile.Controls.Functions
 {
-    [ExcludeFromCodeCoverage]
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FunctionConfigurationCollectionComponent : FlexLayout
     {
         /// <summary>
@@ -45,7 +43,7 @@ namespace callerio.biOnyx.Mobile.Controls.Functions
             card.WidthRequest = 135;
 
             var content = new FunctionCardContent();
-            content.SetValue(Layout.PaddingProperty, new Thickness(12, 8, 0, 28));
+            content.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(12, 8, 0, 28));
             content.SetValue(FunctionCardContent.BusyTextVisibleProperty, false);
             content.SetBinding(FunctionCardContent.FunctionImageProperty,
                 new Binding("Function.Type", converter: (IValueConverter)FindResource("FunctionTypeToImageConverter")));

@@ -1,16 +1,8 @@
-using Download.Common.Events;
-using callerio.biOnyx.Mobile.Behaviors;
 using callerio.biOnyx.Mobile.Constants;
 using callerio.biOnyx.Mobile.Controls.Cards;
-using callerio.biOnyx.Mobile.Extensions;
-using callerio.biOnyx.Mobile.Helpers;
-using callerio.biOnyx.Mobile.Interfaces;
-using callerio.biOnyx.Mobile.ViewModels.Functions;
 using callerio.biOnyx.Mobile.XamlExtensions;
 using callerio.biOnyx.Shared.Models.DTO.Function;
 using callerio.biOnyx.Shared.Models.DTO.Group;
-using callerio.biOnyx.Shared.Models.DTO.Integration;
-using FFImageLoading.Svg.Forms;
 using Microsoft.Extensions.DependencyInjection;
 using ReactiveUI;
 using System.Diagnostics.CodeAnalysis;
@@ -21,16 +13,9 @@ using TextAlignment = Xamarin.Forms.TextAlignment;
 
 namespace callerio.biOnyx.Mobile.Controls.Functions
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [ExcludeFromCodeCoverage]
     public partial class FunctionConfigurationCollectionComponent : FlexLayout
     {
         private Command _selectEditModeItemCommand;
-
-        public FunctionConfigurationCollectionComponent()
-        {
-            InitializeComponent();
-        }
 
         /// <summary>
         /// The template factory runs for every realized item, so each use gets its own icon, label

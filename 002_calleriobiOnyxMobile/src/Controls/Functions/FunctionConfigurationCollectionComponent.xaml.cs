@@ -5,15 +5,14 @@ using Xamarin.Forms.Xaml;
 
 namespace callerio.biOnyx.Mobile.Controls.Functions
 {
-    [ExcludeFromCodeCoverage]
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FunctionConfigurationCollectionComponent : FlexLayout
     {
         /// <summary>
         /// Registers the five tile templates with the selector, then binds ItemsSource to this
-        /// component's own FunctionItemSource so tiles wrap in rows.
+        /// component's own FunctionItemSource so tiles wrap in rows. The view tile is the item
+        /// template of the XAML, which is cleared so that the selector chooses per item.
         /// </summary>
-        private void InitializeComponent()
+        private void InitializeItemTemplates()
         {
             if (StyleId == null)
             {
@@ -25,18 +24,19 @@ namespace callerio.biOnyx.Mobile.Controls.Functions
             Resources = resources;
             resources.Add("FunctionTypeToImageConverter", new FunctionTypeToImageConverter());
             resources.Add("BooleanInverterConverter", ((IMarkupExtension)new BooleanInverterConverter()).ProvideValue(null));
-            resources.Add("WebhookWarningTextConverter", new WebhookWarningTextConverter());
+            resources.Add("WebhookWarningTextConverter", new InvalidWebhookInfoConverter());
             resources.Add("FunctionWebhookSymbolTypeToImageConverter", new FunctionWebhookSymbolTypeToImageConverter());
 
-            var removeFunctionTemplate = new DataTemplate(CreateRemoveFunctionTemplate);
+            var removeFunctionTemplate = CreateFunctionTemplate();
             resources.Add("RemoveFunctionTemplate", removeFunctionTemplate);
-            var editFunctionTemplate = new DataTemplate(CreateEditFunctionTemplate);
+            var editFunctionTemplate = CreateFunctionCardTemplate();
             resources.Add("EditFunctionTemplate", editFunctionTemplate);
-            var addFunctionTemplate = new DataTemplate(CreateAddFunctionTemplate);
+            var addFunctionTemplate = CreateAddFunctionTemplate();
             resources.Add("AddFunctionTemplate", addFunctionTemplate);
-            var viewFunctionTemplate = new DataTemplate(CreateViewFunctionTemplate);
+            var viewFunctionTemplate = BindableLayout.GetItemTemplate(this);
+            BindableLayout.SetItemTemplate(this, null);
             resources.Add("ViewFunctionTemplate", viewFunctionTemplate);
-            var placeholderTemplate = new DataTemplate(CreatePlaceholderTemplate);
+            var placeholderTemplate = CreateSelectFunctionHintTemplate();
             resources.Add("PlaceholderTemplate", placeholderTemplate);
 
             var functionTemplateSelector = new FunctionTemplateSelector

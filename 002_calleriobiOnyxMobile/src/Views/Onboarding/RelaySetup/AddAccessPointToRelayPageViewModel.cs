@@ -5,6 +5,7 @@ using callerio.biOnyx.Mobile.Core.Authentication.Exceptions;
 using callerio.biOnyx.Mobile.Core.Services.AccessPoint;
 using callerio.biOnyx.Mobile.Core.Services.Common;
 using callerio.biOnyx.Mobile.Core.UserInteraction;
+using callerio.biOnyx.Mobile.Views.SystemChoice.SystemForbidden;
 using callerio.biOnyx.Shared.Models.DTO.AccessPoint;
 using Microsoft.Extensions.Logging;
 using Prism.Navigation;

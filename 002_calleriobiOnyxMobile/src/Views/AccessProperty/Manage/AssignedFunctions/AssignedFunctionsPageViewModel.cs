@@ -216,7 +216,7 @@ namespace callerio.biOnyx.Mobile.Views.AccessProperty.Manage.AssignedFunctions
         private async Task BackToUserDetailsAsync()
         {
             var navigationParameters = new NavigationParameters {{"SelectedUserId", UserId}};
-            await NavigationService.NavigateAsync(nameof(Views.Users.UserDetailPage), navigationParameters);
+            await NavigationService.NavigateAsync(nameof(Views.Users.UserDetail.UserDetailPage), navigationParameters);
         }
 
         public override async void OnNavigatedTo(INavigationParameters parameters)
@@ -275,7 +275,7 @@ namespace callerio.biOnyx.Mobile.Views.AccessProperty.Manage.AssignedFunctions
             catch (ForbiddenException)
             {
                 IsBusy = false;
-                await NavigationService.NavigateAsync(nameof(Views.UserLoggedOutPage));
+                await NavigationService.NavigateAsync(nameof(Views.SystemChoice.SystemForbidden.UserLoggedOutPage));
             }
             catch (Exception ex)
             {
@@ -737,7 +737,7 @@ namespace callerio.biOnyx.Mobile.Views.AccessProperty.Manage.AssignedFunctions
                     { "SelectedAccessPointId", AddSelectedAccessPointId.Value }
                 };
 
-                await NavigationService.NavigateAsync(nameof(Views.AccessProperty.Manage.AssignFunctionsListPage), navigationParameters);
+                await NavigationService.NavigateAsync(nameof(Views.Function.AssignFunction.List.AssignFunctionsListPage), navigationParameters);
             }
             finally
             {

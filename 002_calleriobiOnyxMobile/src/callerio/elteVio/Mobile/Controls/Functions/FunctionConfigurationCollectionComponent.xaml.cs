@@ -18,7 +18,7 @@ namespace callerio.biOnyx.Mobile.Controls.Functions
 			BindableProperty.Create(nameof(IsBusyTextVisible), typeof(bool), typeof(FunctionConfigurationCollectionComponent));
         
 		public static readonly BindableProperty IsFunctionExecutionAllowedProperty =
-			BindableProperty.Create(nameof(IsFunctionExecutionAllowed), typeof(bool), typeof(FunctionConfigurationCollectionComponent));
+			BindableProperty.Create(nameof(IsFunctionExecutionAllowed), typeof(bool), typeof(FunctionConfigurationCollectionComponent), true);
 		
 		public static readonly BindableProperty AddFunctionCommandProperty =
 			BindableProperty.Create(nameof(AddFunctionCommand), typeof(ICommand), typeof(FunctionConfigurationCollectionComponent));
@@ -76,6 +76,7 @@ namespace callerio.biOnyx.Mobile.Controls.Functions
 		public FunctionConfigurationCollectionComponent()
 		{
 			InitializeComponent();
+			InitializeItemTemplates();
 		}
 
 		/// <summary>

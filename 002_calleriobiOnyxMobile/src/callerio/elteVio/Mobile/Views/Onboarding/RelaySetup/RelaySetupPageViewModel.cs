@@ -119,7 +119,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.RelaySetup
             this.BackCommand = this.CreateCommand(this.BackAsync);
 
             this.AddAccessPointCommand = this.CreateCommand(this.AddAccessPointAsync);
-            this.RemoveAccessPointCommand = this.CreateCommand(this.RemoveAccessPoint);
+            this.RemoveAccessPointCommand = this.CreateCommand<object>(this.RemoveAccessPoint);
 
             this.PropertyChanged += this.RelaySetupPageViewModel_PropertyChanged;
         }
@@ -466,7 +466,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.RelaySetup
                             Name = await FunctionHelper.CreateValidFunctionNameAsync(
                                 (relay.Number == 0 ? Translations.RelayDefaultName : Translations.RelayNoFunction),
                                 this.FunctionClient,
-                                type: functionType).ConfigureAwait(true),
+                                functionType: functionType).ConfigureAwait(true),
                             FunctionType = functionType,
                             RelayOperation = relay.Number == 0 ? RelayOperationEnum.Momentary : RelayOperationEnum.Undefined,
                             RelayId = relay.Id,
