@@ -347,7 +347,7 @@ namespace callerio.biOnyx.Mobile.Views
                 UserRole = UserRole.administrator;
             }
 
-            await tokenManager.UpdateUserAsync(UserId, UserRole).ConfigureAwait(true);
+            await tokenManager.UpdateUserAsync(UserId, UserRole, default).ConfigureAwait(true);
             await ReconnectIfCurrentUserChangedAsync().ConfigureAwait(true);
 
             IsBusy = false;
@@ -377,7 +377,7 @@ namespace callerio.biOnyx.Mobile.Views
 
             // Removing the phone is done by downgrading the user to unregistered rather than by
             // deleting the client.
-            await tokenManager.UpdateUserAsync(UserId, UserRole.unregistered).ConfigureAwait(true);
+            await tokenManager.UpdateUserAsync(UserId, UserRole.unregistered, default).ConfigureAwait(true);
 
             // After a reconnect the navigation has already left this page, so going back to the
             // user details only happens when another user was changed.

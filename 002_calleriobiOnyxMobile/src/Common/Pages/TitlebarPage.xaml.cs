@@ -54,6 +54,22 @@ public partial class TitlebarPage : BaseEnhancedPage
         set => SetValue(FooterHeightRequestProperty, value);
     }
 
+    public static readonly BindableProperty RightButtonIsVisibleProperty = BindableProperty.Create(
+        nameof(RightButtonIsVisible),
+        typeof(bool),
+        typeof(TitlebarPage),
+        true,
+        BindingMode.OneWay);
+
+    /// <summary>
+    /// Whether the button on the right of the title bar is shown.
+    /// </summary>
+    public bool RightButtonIsVisible
+    {
+        get => (bool)GetValue(RightButtonIsVisibleProperty);
+        set => SetValue(RightButtonIsVisibleProperty, value);
+    }
+
     public TitlebarPage()
     {
         InitializeComponent();

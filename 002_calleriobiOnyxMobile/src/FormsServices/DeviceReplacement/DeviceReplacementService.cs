@@ -123,8 +123,8 @@ namespace callerio.biOnyx.Mobile.FormsServices.DeviceReplacement
                 logger.LogInformation($"DeleteUnusedDevicesAsync: Do not need to delete primary device  [{dto.OldPrimaryDeviceId}].");
             }
 
-            var newFingerprints = dto.CreateDeviceDTOs.Where(d => IsFingerprint(d.DeviceType)).ToList();
-            var oldFingerprints = dto.OldCreateDeviceDTOs.Where(d => IsFingerprint(d.DeviceType)).ToList();
+            var newFingerprints = dto.CreateDeviceDTOs.Where(d => d.DeviceType.IsFingerprint()).ToList();
+            var oldFingerprints = dto.OldCreateDeviceDTOs.Where(d => d.DeviceType.IsFingerprint()).ToList();
 
             // An old fingerprint is kept only if a new fingerprint has the same serial number; the
             // match is exact and case-sensitive. An empty old list leaves the secondary flag

@@ -120,13 +120,13 @@ namespace callerio.biOnyx.Mobile.Views.Replace
             switch (deviceType) {
                 case DeviceTypeEnum.DE:
                 case DeviceTypeEnum.DI:
-                    OnboardingImage = ImageSource.FromFile("replace_device_start".ParseAssetName());
+                    OnboardingImage = ImageSource.FromFile(AssetLocalizerExtension.ParseAssetName("replace_device_start"));
                     break;
                 case DeviceTypeEnum.DigitalLineController:
-                    OnboardingImage = ImageSource.FromFile("dLineController".ParseAssetName());
+                    OnboardingImage = ImageSource.FromFile(AssetLocalizerExtension.ParseAssetName("dLineController"));
                     break;
                 default:
-                    OnboardingImage = ImageSource.FromFile("xline_white".ParseAssetName());
+                    OnboardingImage = ImageSource.FromFile(AssetLocalizerExtension.ParseAssetName("xline_white"));
                     break;
             }
 
@@ -136,7 +136,7 @@ namespace callerio.biOnyx.Mobile.Views.Replace
         }
 
         /// <summary>
-        /// Any reset result other than Success and BackupKeyMissing shows an error, navigates back
+        /// Any reset result other than Ok and BackupKeyMissing shows an error, navigates back
         /// and returns. After the backup-key dialog closes, the flow does not return: it goes on to
         /// load the device details and start the wizard.
         /// </summary>
@@ -154,7 +154,7 @@ namespace callerio.biOnyx.Mobile.Views.Replace
                     await this.GoToAskForBackupKeyAsync(this.deviceId)
                               .ConfigureAwait(true);
                 }
-                else if (resetResult != DeviceResetResultEnum.Success)
+                else if (resetResult != DeviceResetResultEnum.Ok)
                 {
                     string title = Translations.DeleteDeviceFailed;
                     // The detail text reads, for example, "<label>: 'Front door' [42]" for the

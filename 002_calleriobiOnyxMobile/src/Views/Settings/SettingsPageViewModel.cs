@@ -19,6 +19,7 @@ using callerio.biOnyx.Mobile.Controls.Permissions;
 using callerio.biOnyx.Shared.Models.DTO.Device;
 using callerio.biOnyx.Shared.Models.DTO.System;
 using callerio.biOnyx.Shared.Models.DTO.User;
+using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Mobile.Converters;
 using callerio.biOnyx.Mobile.Core.Authentication;
 using callerio.biOnyx.Mobile.Core.AppState;

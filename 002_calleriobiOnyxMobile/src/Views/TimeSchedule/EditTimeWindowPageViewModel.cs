@@ -147,7 +147,7 @@ namespace callerio.biOnyx.Mobile.Views.TimeSchedule
 
             // The command parameter is cast straight to bool and throws if the view binds anything
             // else.
-            OnAllDaySwitchToggledCommand = CreateCommand(isAllDaySwitchToggled => IsAllDaySwitchToggled = (bool) isAllDaySwitchToggled);
+            OnAllDaySwitchToggledCommand = CreateCommand<object>(isAllDaySwitchToggled => IsAllDaySwitchToggled = (bool) isAllDaySwitchToggled);
             SaveCommand = CreateCommand(SaveAsync, CanExecuteSaveCommand)
                 .ObservesProperty(() => IsBusy);
             DeleteCommand = CreateCommand(DeleteAsync, CanExecuteDeleteCommand)

@@ -22,6 +22,9 @@ namespace Prism.Navigation.Xaml
 
         public bool Animated { get; set; } = true;
 
+        /// <summary>The page to navigate from, when the extension is built in code rather than provided by XAML.</summary>
+        public Page SourcePage { get; set; }
+
         public ICommand ProvideValue(IServiceProvider serviceProvider)
         {
             var valueTarget = serviceProvider?.GetService(typeof(IProvideValueTarget)) as IProvideValueTarget;
@@ -35,7 +38,7 @@ namespace Prism.Navigation.Xaml
 
         public async void Execute(object parameter)
         {
-            var navigationService = Navigation.GetNavigationService(sourceElement);
+            var navigationService = Navigation.GetNavigationService(SourcePage ?? sourceElement);
             SetIsNavigating(true);
             try
             {

@@ -13,6 +13,7 @@ using callerio.biOnyx.Mobile.Core.Services.Device;
 using callerio.biOnyx.Mobile.Core.Services.Function;
 using callerio.biOnyx.Mobile.Core.UserInteraction;
 using callerio.biOnyx.Mobile.Helper;
+using callerio.biOnyx.Mobile.Views.AccessPoint.Add.SelectIcon;
 using callerio.biOnyx.Mobile.Views.Onboarding.Wizard;
 using callerio.biOnyx.Shared.Models.DTO.AccessPoint;
 using callerio.biOnyx.Shared.Models.DTO.Device;

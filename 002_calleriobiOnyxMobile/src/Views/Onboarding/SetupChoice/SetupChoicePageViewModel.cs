@@ -155,7 +155,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.SetupChoice
                 {
                     var groupPermissions = new PermissionTypeGroupViewModel(permissionGroup.Key, null, true);
 
-                    return permissionGroup.Value.Select(permission => new PermissionTypeViewModel(permission, null, initialValue: true, fixedValue: true, groupPermissions)).ToList();
+                    return permissionGroup.Value.Select(permission => new PermissionTypeViewModel(permission, null, isEnabled: true, permitted: true, groupPermissions)).ToList();
                 }).GroupBy(permissions => permissions.PermissionGroup).ToList();
         }
 

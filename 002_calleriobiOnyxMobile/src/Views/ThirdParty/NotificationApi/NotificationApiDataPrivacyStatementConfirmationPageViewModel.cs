@@ -33,7 +33,7 @@ namespace callerio.biOnyx.Mobile.Views.ThirdParty.NotificationApi
             this.thirdPartyService = thirdPartyService ?? throw new ArgumentNullException(nameof(thirdPartyService));
             this.deviceRulesServiceClient = deviceRulesServiceClient ?? throw new ArgumentNullException(nameof(deviceRulesServiceClient));
             // The command parameter must be a bool or the cast throws.
-            OnAcceptDataPrivacyStatementToggledCommand = this.CreateCommand((toggleValue) => { IsAcceptDataPrivacyStatementToggled = (bool)toggleValue; });
+            OnAcceptDataPrivacyStatementToggledCommand = this.CreateCommand<object>((toggleValue) => { IsAcceptDataPrivacyStatementToggled = (bool)toggleValue; });
             ConfirmCommand = this.CreateCommand(ConfirmAsync, CanExecuteConfirmCommand).ObservesProperty(() => IsBusy);
             CancelCommand = this.CreateCommand(NavigateBackAndForceRefresh);
             OpenDataPrivacyStatementCommand = this.CreateCommand(OpenDataPrivacyStatementAsync);

@@ -266,7 +266,7 @@ namespace callerio.biOnyx.Mobile.FormsServices.DeviceReset
                     Translations.ResetDeviceFailureTitle, 
                     Translations.ResetDeviceFailureOnlyDeleteDevicePossible, 
                     Translations.Cancel, 
-                    Translations.DeleteDevice)
+                    destroyButton: Translations.DeleteDevice)
                     .ConfigureAwait(true);
 
                 // From here on, an exception reports DeleteDeviceFailed rather than the combined
