@@ -1,24 +1,27 @@
-using callerio.biOnyx.Mobile.Views.AccessPoint;
-using callerio.biOnyx.Mobile.Views.AccessPoint.Add;
+using Prism.Ioc;
 using callerio.biOnyx.Mobile.Views.AccessPoint.Add.AddAccessPointFailed;
 using callerio.biOnyx.Mobile.Views.AccessPoint.Add.AddAccessPointSuccess;
+using callerio.biOnyx.Mobile.Views.AccessPoint.Add;
 using callerio.biOnyx.Mobile.Views.AccessPoint.Details;
+using callerio.biOnyx.Mobile.Views.AccessPoint.Devices.AddDevice;
 using callerio.biOnyx.Mobile.Views.AccessPoint.Edit;
+using callerio.biOnyx.Mobile.Views.AccessPoint;
 using callerio.biOnyx.Mobile.Views.AppIntro;
-using callerio.biOnyx.Mobile.Views.Dashboard;
 using callerio.biOnyx.Mobile.Views.Dashboard.TabPages.AccessPointOverview;
 using callerio.biOnyx.Mobile.Views.Dashboard.TabPages.FunctionOverview;
 using callerio.biOnyx.Mobile.Views.Dashboard.TabPages.UserOverview;
+using callerio.biOnyx.Mobile.Views.Dashboard;
 using callerio.biOnyx.Mobile.Views.Error.NoCloudConnection;
 using callerio.biOnyx.Mobile.Views.Function.AssignFunction.AssignFunctionEmpty;
 using callerio.biOnyx.Mobile.Views.Function.AssignFunction.AssignFunctionFailed;
 using callerio.biOnyx.Mobile.Views.Function.AssignFunction.AssignFunctionSuccess;
 using callerio.biOnyx.Mobile.Views.Function.AssignFunction.InformationPage;
+using callerio.biOnyx.Mobile.Views.Function.AssignFunction.List;
 using callerio.biOnyx.Mobile.Views.Integrity;
 using callerio.biOnyx.Mobile.Views.Logs;
 using callerio.biOnyx.Mobile.Views.Migration;
-using callerio.biOnyx.Mobile.Views.NotificationCenter;
 using callerio.biOnyx.Mobile.Views.NotificationCenter.Settings;
+using callerio.biOnyx.Mobile.Views.NotificationCenter;
 using callerio.biOnyx.Mobile.Views.Onboarding.ChooseDeviceType;
 using callerio.biOnyx.Mobile.Views.Onboarding.ContactElectrician;
 using callerio.biOnyx.Mobile.Views.Onboarding.ContinueOnboarding;
@@ -26,23 +29,27 @@ using callerio.biOnyx.Mobile.Views.Onboarding.GoToDevice;
 using callerio.biOnyx.Mobile.Views.Onboarding.MoveNearXLine;
 using callerio.biOnyx.Mobile.Views.ProhibitedSystem;
 using callerio.biOnyx.Mobile.Views.Replace;
-using callerio.biOnyx.Mobile.Views.Restore;
 using callerio.biOnyx.Mobile.Views.Restore.FromAdmin;
 using callerio.biOnyx.Mobile.Views.Restore.SendCode;
-using callerio.biOnyx.Mobile.Views.Settings;
+using callerio.biOnyx.Mobile.Views.Restore;
 using callerio.biOnyx.Mobile.Views.Settings.AboutUs;
 using callerio.biOnyx.Mobile.Views.Settings.AccessLogs;
 using callerio.biOnyx.Mobile.Views.Settings.Security;
 using callerio.biOnyx.Mobile.Views.Settings.SmartHome;
 using callerio.biOnyx.Mobile.Views.Settings.Support;
 using callerio.biOnyx.Mobile.Views.Settings.TelemetryConsent;
+using callerio.biOnyx.Mobile.Views.Settings;
 using callerio.biOnyx.Mobile.Views.SystemChoice.SystemForbidden;
 using callerio.biOnyx.Mobile.Views.TelemetryConsent;
 using callerio.biOnyx.Mobile.Views.ThirdParty.ExternalHttpCalls.ConfirmUpdate;
 using callerio.biOnyx.Mobile.Views.ThirdParty.ExternalHttpCalls.EditExternal;
+using callerio.biOnyx.Mobile.Views.ThirdParty.ExternalHttpCalls;
 using callerio.biOnyx.Mobile.Views.ThirdParty.NotificationApi;
+using callerio.biOnyx.Mobile.Views.ThirdParty.OwnHttpCalls;
 using callerio.biOnyx.Mobile.Views.ThirdParty.SystemMapping;
 using callerio.biOnyx.Mobile.Views.ThirdParty.ThirdPartyIntegrations;
+using callerio.biOnyx.Mobile.Views.ThirdParty.WebhookDetail.RequestBody;
+using callerio.biOnyx.Mobile.Views.ThirdParty.WebhookDetail.RequestHeader;
 using callerio.biOnyx.Mobile.Views.ThirdParty.WebhookDetail;
 using callerio.biOnyx.Mobile.Views.ThirdParty.WebhookDevice;
 using callerio.biOnyx.Mobile.Views.TimeSchedule;
@@ -69,7 +76,6 @@ using callerio.biOnyx.Mobile.Views.Users.NewUser.AddUserFailed;
 using callerio.biOnyx.Mobile.Views.Users.NewUser.AddUserSuccess;
 using callerio.biOnyx.Mobile.Views.Users.NewUser.SetRights;
 using callerio.biOnyx.Mobile.Views.Users.UserDetail;
-using Prism.Ioc;
 
 namespace callerio.biOnyx.Mobile
 {
@@ -149,11 +155,13 @@ namespace callerio.biOnyx.Mobile
             containerRegistry.RegisterForNavigation<AddAccessPointFailedPage, AddAccessPointFailedPageViewModel>();
             containerRegistry.RegisterForNavigation<AddAccessPointSuccessPage, AddAccessPointSuccessPageViewModel>();
             containerRegistry.RegisterForNavigation<EditAccessPointPage, EditAccessPointPageViewModel>();
+            containerRegistry.RegisterForNavigation<AddDevicePage, AddDevicePageViewModel>();
 
             containerRegistry.RegisterForNavigation<AssignFunctionEmptyPage, AssignFunctionEmptyPageViewModel>();
             containerRegistry.RegisterForNavigation<AssignFunctionFailedPage, AssignFunctionFailedPageViewModel>();
             containerRegistry.RegisterForNavigation<AssignFunctionSuccessPage, AssignFunctionSuccessPageViewModel>();
             containerRegistry.RegisterForNavigation<AssignFunctionInformationPage, AssignFunctionInformationPageViewModel>();
+            containerRegistry.RegisterForNavigation<AssignFunctionsListPage, AssignFunctionsListPageViewModel>();
 
             containerRegistry.RegisterForNavigation<ReplaceDeviceStartPage, ReplaceDeviceStartPageViewModel>();
 
@@ -202,11 +210,15 @@ namespace callerio.biOnyx.Mobile
 
             containerRegistry.RegisterForNavigation<ConfirmUpdateRequestPage, ConfirmUpdateRequestPageViewModel>();
             containerRegistry.RegisterForNavigation<EditExternalWebhookPage, EditExternalWebhookPageViewModel>();
+            containerRegistry.RegisterForNavigation<ExternalHttpCallsPage, ExternalHttpCallsPageViewModel>();
+            containerRegistry.RegisterForNavigation<OwnHttpCallsPage, OwnHttpCallsPageViewModel>();
             containerRegistry.RegisterForNavigation<NotificationApiDataPrivacyStatementConfirmationPage, NotificationApiDataPrivacyStatementConfirmationPageViewModel>();
             containerRegistry.RegisterForNavigation<NotificationDetailPage, NotificationDetailPageViewModel>();
             containerRegistry.RegisterForNavigation<ExportSystemMappingPage, ExportSystemMappingPageViewModel>();
             containerRegistry.RegisterForNavigation<IntegrationWebhooksPage, IntegrationWebhooksPageViewModel>();
             containerRegistry.RegisterForNavigation<WebhookDetailPage, WebhookDetailPageViewModel>();
+            containerRegistry.RegisterForNavigation<RequestBodyPage, RequestBodyPageViewModel>();
+            containerRegistry.RegisterForNavigation<RequestHeaderPage, RequestHeaderPageViewModel>();
             containerRegistry.RegisterForNavigation<WebhookSelectDevicePage, WebhookSelectDevicePageViewModel>();
         }
     }
