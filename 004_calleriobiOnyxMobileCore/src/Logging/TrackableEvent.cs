@@ -66,6 +66,8 @@ namespace callerio.biOnyx.Mobile.Core.Logging
         ONX_Admin_ResetPasswordButtonTapped,
         ONX_Admin_EditPermissionsButtonTapped,
         ONX_Auth_EditEmailButtonTapped,
-        OnboardingStep15
+        OnboardingStep15,
+        DELETE_USER_ABORTED_BY_USER = RemoveUserFromSystemCancelled,
+        DELETE_USER_SUCCESSFULLY = RemoveUserFromSystem
     }
 }

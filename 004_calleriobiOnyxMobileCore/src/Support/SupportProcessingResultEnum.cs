@@ -7,6 +7,9 @@ namespace callerio.biOnyx.Mobile.Core.Support
     {
         Success,
         Failed,
-        AllowSupportFailed
+        AllowSupportFailed,
+        Successful = Success,
+        Error = Failed,
+        UserDecline = AllowSupportFailed
     }
 }

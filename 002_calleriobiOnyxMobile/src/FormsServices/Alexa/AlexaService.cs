@@ -12,6 +12,7 @@ using callerio.biOnyx.Shared.Models.DTO.User;
 using callerio.biOnyx.Shared.Models.IoT.Messages.TemporaryAccess;
 using callerio.biOnyx.Shared.Models.IoT.Messages.TemporaryAccess.Remove.Responses;
 using callerio.biOnyx.Shared.Models.IoT.Messages.TemporaryAccess.Unlock.Responses;
+using callerio.biOnyx.Shared.Device;
 
 namespace callerio.biOnyx.Mobile.FormsServices.Alexa
 {

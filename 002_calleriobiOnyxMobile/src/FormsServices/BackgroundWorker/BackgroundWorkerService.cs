@@ -3,6 +3,7 @@ using System.Reactive.Concurrency;
 using System.Threading.Tasks;
 using AsyncAwaitBestPractices;
 using callerio.biOnyx.Device.DeviceCommunication.CommandsData;
+using SetOnboardingMode = callerio.biOnyx.Device.DeviceCommunication.CommandsData.SetOnboardingMode;
 using callerio.biOnyx.Mobile.Core.AppState;
 using callerio.biOnyx.Mobile.Core.Events;
 using callerio.biOnyx.Mobile.Core.PlatformServices;

@@ -15,7 +15,6 @@ using callerio.biOnyx.Shared.Models.Device;
 using Microsoft.Extensions.Logging;
 using callerio.biOnyx.Shared.Device;
 using CoreConstants = callerio.biOnyx.Shared.Constants;
-using DeviceStatus = callerio.biOnyx.Shared.Models.IoT.Messages.Device.State.DeviceStatus;
 using OnboardingMode = callerio.biOnyx.Device.DeviceCommunication.CommandsData.SetOnboardingMode.OnboardingMode;
 
 namespace callerio.biOnyx.Mobile.FormsServices.IotDeviceStatus

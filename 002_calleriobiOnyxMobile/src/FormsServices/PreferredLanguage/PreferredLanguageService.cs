@@ -6,6 +6,7 @@ using callerio.biOnyx.Mobile.Core.Services.User;
 using callerio.biOnyx.Shared;
 using callerio.biOnyx.Shared.Models.DTO.User;
 using Xamarin.Essentials;
+using CryptUtils = callerio.biOnyx.Shared.CryptUtils;
 
 namespace callerio.biOnyx.Mobile.FormsServices.PreferredLanguage;
 

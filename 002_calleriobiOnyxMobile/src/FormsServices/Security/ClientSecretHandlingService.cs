@@ -62,11 +62,11 @@ namespace callerio.biOnyx.Mobile.FormsServices.Security
                 var generatedRsaKeyPair = RsaKeyGeneration.SetupRsaPublicKey();
 
                 var createClientSecret = new CreateMobileClientDTO(
-                    mobileDeviceId: _deviceInstallationService.GetDeviceId(),
-                    mobileDeviceType: _deviceInfo.DeviceType.ToString(),
-                    mobileDeviceName: _deviceInfo.Name,
+                    deviceId: _deviceInstallationService.GetDeviceId(),
+                    deviceTyp: _deviceInfo.DeviceType.ToString(),
+                    deviceName: _deviceInfo.Name,
                     publicKey: generatedRsaKeyPair.PublicKey,
-                    utcNow: DateTime.Now);
+                    created: DateTime.Now);
 
                 // The private key is written before the DTO. If the second write fails, the next
                 // call finds no DTO and makes a new pair, so there is never a DTO without its

@@ -60,7 +60,7 @@ namespace callerio.biOnyx.Mobile.FormsServices.Security
             }
 
             // If there is no backup code on the device, then the user was most likely reinstalled or restored the backup on another device
-            var answer = await userInteractionService.DisplayDialogAsync(Translations.SetBackBackupCodeTitle, Translations.SetBackBackupCodeMessage, Translations.Cancel, Translations.ResetBackupCode).ConfigureAwait(true);
+            var answer = await userInteractionService.DisplayDialogAsync(Translations.SetBackBackupCodeTitle, Translations.SetBackBackupCodeMessage, Translations.Cancel, Translations.ResetBackupCode, Array.Empty<string>()).ConfigureAwait(true);
 
             // Only an explicit reset choice proceeds. Cancel or dismissing the dialog returns
             // false.

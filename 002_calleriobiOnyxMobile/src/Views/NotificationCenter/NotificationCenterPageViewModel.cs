@@ -219,9 +219,9 @@ namespace callerio.biOnyx.Mobile.Views.NotificationCenter
             // id.
             var rawNotifications = await this.UserClient
                 .GetNotificationsForUserAsync(this.currentUser.UserObjectId.Value,
-                    sortedByTimestampDesc: true, onlyUnread: false).ConfigureAwait(true);
+                    refresh: true).ConfigureAwait(true);
 
-            await ParseNotifcationDtosAsync(rawNotifications).ConfigureAwait(true);
+            await ParseNotifcationDtosAsync(rawNotifications.OrderByDescending(n => n.Timestamp)).ConfigureAwait(true);
         }
 
         /// <summary>

@@ -14,5 +14,8 @@ namespace callerio.biOnyx.Mobile.Core.Security.SystemKey
         NoCloudBackup,
         Failed,
         SaveFailed,
+        CreatedOnCloud = Created,
+        LoadedFromCloud = BackupKeysFromCloud,
+        HasNoMatchingBackupKey = MissingBackupKey,
     }
 }

@@ -14,6 +14,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
 using callerio.biOnyx.Shared.Models.DTO.User;
+using callerio.biOnyx.Shared.Models.DTO.Device;
 using callerio.biOnyx.Mobile.Core.AppState;
 using callerio.biOnyx.Mobile.Core.Device;
 

@@ -159,7 +159,7 @@ namespace callerio.biOnyx.Mobile.Views.Invitation.ConfirmInvitation
 		/// </summary>
 		public override async void OnBackButtonPressed()
 		{
-			var currentUser = await UserClient.GetCurrentUserAsync(manualUpdate: false).ConfigureAwait(true);
+			var currentUser = await UserClient.GetCurrentUserAsync(refresh: false).ConfigureAwait(true);
 
 			var systemPageName = await applicationStartupService.HandleDefaultSystemAsync(currentUser).ConfigureAwait(true);
 			await NavigationService.NavigateAsync(systemPageName).ConfigureAwait(true);

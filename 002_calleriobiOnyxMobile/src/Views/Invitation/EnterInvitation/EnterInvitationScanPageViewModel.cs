@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using callerio.biOnyx.Device.DeviceCommunication.CommandsData;
+using SetOnboardingMode = callerio.biOnyx.Device.DeviceCommunication.CommandsData.SetOnboardingMode;
 using callerio.biOnyx.Mobile.Common.Commands;
 using callerio.biOnyx.Mobile.Common.PageViewModels;
 using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
@@ -36,6 +37,7 @@ namespace callerio.biOnyx.Mobile.Views.Invitation.EnterInvitation
         private string titleText;
         private string descriptionText;
         private bool isScanning = true;
+        private Result result;
         private Guid? invitationId;
         private IDeviceConnection? deviceConnection;
 
@@ -151,6 +153,8 @@ namespace callerio.biOnyx.Mobile.Views.Invitation.EnterInvitation
                 this.SetProperty(ref descriptionText, value);
             }
         }
+
+        public Result Result { get => result; set => SetProperty(ref result, value); }
 
         public bool IsScanning
         {

@@ -1,6 +1,7 @@
 using callerio.biOnyx.Mobile.Common.Commands;
 using callerio.biOnyx.Mobile.Common.PageViewModels;
 using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
+using callerio.biOnyx.Mobile.Constants;
 using callerio.biOnyx.Mobile.Core.Localization;
 using callerio.biOnyx.Mobile.Core.UserInteraction;
 using callerio.biOnyx.Mobile.FormsServices.QrCodeImage;
@@ -63,7 +64,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.Restore
 
             var navigationParameters = new NavigationParameters
             {
-                { GlobalConstants.NavigationParameterConstants.QrcodeResult, result.Text }
+                { NavigationConstants.Onboarding.Backup.Parameters.QrcodeResult, result.Text }
             };
             await NavigationService.NavigateAsync(nameof(RestoreBackupPage), navigationParameters).ConfigureAwait(true);
         }
@@ -101,7 +102,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.Restore
 
                 var parameters = new NavigationParameters
                 {
-                    { GlobalConstants.NavigationParameterConstants.QrcodeResult, code }
+                    { NavigationConstants.Onboarding.Backup.Parameters.QrcodeResult, code }
                 };
                 await NavigationService.NavigateAsync(nameof(RestoreBackupPage), parameters).ConfigureAwait(true);
             }

@@ -1,4 +1,5 @@
 using callerio.biOnyx.Device.DeviceCommunication.CommandsData;
+using SetOnboardingMode = callerio.biOnyx.Device.DeviceCommunication.CommandsData.SetOnboardingMode;
 using callerio.biOnyx.Mobile.Common.Commands;
 using callerio.biOnyx.Mobile.Common.PageViewModels;
 using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
@@ -27,6 +28,7 @@ using callerio.biOnyx.Mobile.Helper;
 using callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.Wizard;
 using Prism.Navigation;
 using callerio.biOnyx.Shared.Device;
+using callerio.biOnyx.Shared.Models.DTO.AccessProperty;
 using callerio.biOnyx.Shared.Models.DTO.User;
 using Microsoft.Extensions.Logging;
 using System;
@@ -799,6 +801,15 @@ namespace callerio.biOnyx.Mobile.Views.Users.UserDetail
             if (currentUser.UserId == UserDetail.User.UserId) return true;
             
             return false;
+        }
+
+        /// <summary>
+        /// Functions can be assigned to the user's fingerprints only where the user may be
+        /// modified, and not in comfort mode, where no functions are granted through the app.
+        /// </summary>
+        private bool CheckIfFunctionsAssignmentIsAllowed()
+        {
+            return IsModificationAllowed && !IsComfortMode;
         }
 
         private async Task ShowEnrollNewFingerPrintErrorDialogAsync()

@@ -20,6 +20,7 @@ using callerio.biOnyx.Mobile.Core.AppState;
 using callerio.biOnyx.Mobile.Core.Services.System;
 using callerio.biOnyx.Mobile.FormsServices.Invitation;
 using callerio.biOnyx.Mobile.Views.Users.NewAdmin.Wizard;
+using callerio.biOnyx.Mobile.Views.UserWelcome;
 using callerio.biOnyx.Shared.Models.DTO.Invitation;
 using callerio.biOnyx.Shared.Models.DTO.User;
 using Microsoft.Extensions.Logging;
@@ -47,7 +48,7 @@ namespace callerio.biOnyx.Mobile.Views.Users.NewAdmin.SendInvitation
         public bool FirmwareCheckPassed { get; set; }
         public ICommand ExitCommand { get; set; }
 
-        public static string RuntimePlatform { get; } = Device.RuntimePlatform;
+        public static string RuntimePlatform { get; } = Xamarin.Forms.Device.RuntimePlatform;
 
         private string invitationAddress;
         public string InvitationAddress

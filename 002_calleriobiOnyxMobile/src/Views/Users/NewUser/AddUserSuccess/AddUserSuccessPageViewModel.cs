@@ -110,7 +110,7 @@ namespace callerio.biOnyx.Mobile.Views.Users.NewUser.AddUserSuccess
                 // The user id comes from navigation; if no "SelectedUserId" parameter arrived it
                 // is still Guid.Empty here. Access rights are skipped and the right index finger
                 // is preset.
-                var enrollmentData = new FingerEnrollmentData(selectedUserId, afterSuccess: true, isDoorEnabled: true, shouldSkipAccessRights: true, fingerIdentifier: FingerIdentifier.RightIndex);
+                var enrollmentData = new FingerEnrollmentData(selectedUserId, isNewUser: true, returnToUserDetails: true, assignFunction: false, fid: FingerIdentifier.RightIndex);
                 result = await EnrollAccessPropertyWizard.StartEnrollNewAccessPropertyAsync(enrollmentData).ConfigureAwait(true);
             }
             // Every branch ends in exactly one navigation, to the wizard exit or to the enrollment

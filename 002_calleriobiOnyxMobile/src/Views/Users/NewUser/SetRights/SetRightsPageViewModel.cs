@@ -187,7 +187,7 @@ namespace callerio.biOnyx.Mobile.Views.Users.NewUser.SetRights
             this.bluetoothOpening = new ListItemViewModel()
             {
                 Type = typeof(Controls.Cards.SwitchCard),
-                Command = this.CreateCommand((obj) => { this.AllowBluetoothOpening = (bool)obj; }),
+                Command = this.CreateCommand<object>((obj) => { this.AllowBluetoothOpening = (bool)obj; }),
                 Header = Translations.AllowBTOpening,
                 StyleKey = "MediumTextStyle",
                 IsToggled = this.AllowBluetoothOpening,
@@ -197,7 +197,7 @@ namespace callerio.biOnyx.Mobile.Views.Users.NewUser.SetRights
             var devicesPerson = new ListItemViewModel()
             {
                 Type = typeof(Controls.Cards.SwitchCard),
-                Command = this.CreateCommand(OnAllowDevicesPersons),
+                Command = this.CreateCommand<object>(OnAllowDevicesPersons),
                 Header = Translations.AllowDevicesPersons,
                 StyleKey = "MediumTextStyle",
                 IsToggled = this.AllowDevicesPersons
