@@ -8,8 +8,11 @@ using callerio.biOnyx.Mobile.Core.QrCode;
 using callerio.biOnyx.Mobile.Core.Restore;
 using callerio.biOnyx.Mobile.Droid.PlatformServices;
 using callerio.biOnyx.Mobile.FormsServices.QrCodeImage;
+using FingerprintDevice;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using Shiny;
+using Shiny.BluetoothLE.Radio;
 using Shiny.Push;
 using Xamarin.CommunityToolkit.Initializer;
 using Xamarin.Forms;
@@ -43,19 +46,8 @@ namespace callerio.biOnyx.Host
         public static void Main()
         {
             var loop = new MainLoop();
-            Device.PlatformServices = new ConsolePlatformServices(loop);
-            Device.SetIdiom(TargetIdiom.Phone);
-            DependencyService.Register<ISystemResourcesProvider, ConsoleSystemResources>();
+            Start(loop);
             var view = new PageText();
-
-            loop.Enqueue(() =>
-            {
-                ShinyHost.Init(new HostPlatform(), new AppShinyStartup(), NativeServices);
-                new XCTInitCaller().CallInit();
-                Application.Current = new App();
-                Application.Current.SendStart();
-                RequestPushToken();
-            });
 
             new Thread(() =>
             {
@@ -84,6 +76,24 @@ namespace callerio.biOnyx.Host
                 }
             }) { IsBackground = true }.Start();
             loop.Run();
+        }
+
+        /// <summary>Gives Forms this machine's platform and queues the start of the App on the loop.</summary>
+        public static void Start(MainLoop loop)
+        {
+            Device.PlatformServices = new ConsolePlatformServices(loop);
+            Device.SetIdiom(TargetIdiom.Phone);
+            DependencyService.Register<ISystemResourcesProvider, ConsoleSystemResources>();
+            loop.Enqueue(() =>
+            {
+                ShinyHost.Init(new HostPlatform(), new AppShinyStartup(), NativeServices);
+                // The fingerprint device in range of this machine's radio.
+                FingerprintDeviceStandIn.PlugIn(BleRadio.Current, null, ShinyHost.Resolve<ILoggerFactory>());
+                new XCTInitCaller().CallInit();
+                Application.Current = new App();
+                Application.Current.SendStart();
+                RequestPushToken();
+            });
         }
 
         /// <summary>What the head does with the push service's token once the App is loaded.</summary>
