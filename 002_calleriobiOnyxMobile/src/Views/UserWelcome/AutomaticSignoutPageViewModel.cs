@@ -111,7 +111,7 @@ namespace callerio.biOnyx.Mobile.Views.UserWelcome
                         // one here.
                         var navigationParameters = new NavigationParameters
                         {
-                            { "SkipBiometricLoginAndLoginDirectly", true }
+                            { "AutomaticLogin", true }
                         };
                         await NavigationService.NavigateAsync("/UserWelcomePage", navigationParameters).ConfigureAwait(true);
                     }
