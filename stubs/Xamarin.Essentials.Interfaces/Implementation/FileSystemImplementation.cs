@@ -5,5 +5,8 @@ namespace Xamarin.Essentials.Implementation
 {
     public class FileSystemImplementation : IFileSystem
     {
+        public string AppDataDirectory => FileSystem.AppDataDirectory;
+
+        public string CacheDirectory => FileSystem.CacheDirectory;
     }
 }

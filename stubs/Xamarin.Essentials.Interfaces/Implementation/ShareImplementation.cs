@@ -7,5 +7,7 @@ namespace Xamarin.Essentials.Implementation
     public class ShareImplementation : IShare
     {
         public Task RequestAsync(ShareTextRequest request) => Share.RequestAsync(request);
+
+        public Task RequestAsync(ShareFileRequest request) => Share.RequestAsync(request);
     }
 }

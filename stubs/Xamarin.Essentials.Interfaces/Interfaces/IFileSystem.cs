@@ -3,5 +3,8 @@ namespace Xamarin.Essentials.Interfaces
 {
     public interface IFileSystem
     {
+        string AppDataDirectory { get; }
+
+        string CacheDirectory { get; }
     }
 }

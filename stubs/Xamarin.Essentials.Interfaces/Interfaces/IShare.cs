@@ -6,5 +6,7 @@ namespace Xamarin.Essentials.Interfaces
     public interface IShare
     {
         Task RequestAsync(ShareTextRequest request);
+
+        Task RequestAsync(ShareFileRequest request);
     }
 }
