@@ -97,6 +97,7 @@ using callerio.biOnyx.Mobile.Core.LocalMode;
 using callerio.biOnyx.Mobile.FormsServices.TimeSchedule;
 using callerio.biOnyx.Mobile.Views;
 using callerio.biOnyx.Mobile.Views.AccessPoint.Add.SelectIcon;
+using callerio.biOnyx.Mobile.Views.AccessPoint.Add.Wizard;
 using callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.ChooseAccessPoint;
 using callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.ChooseAccessPropertyType;
 using callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.EnrollmentHint;
@@ -502,7 +503,7 @@ namespace callerio.biOnyx.Mobile
 
             containerRegistry.RegisterSingleton<INewUserWizard, NewUserWizard>();
             containerRegistry.RegisterSingleton<INewAdminWizard, NewAdminWizard>();
-            
+            containerRegistry.RegisterSingleton<IAddAccessPointWizard, AddAccessPointWizard>();
             
             containerRegistry.RegisterSingleton<IAssignFunctionWizard, AssignFunctionWizard>(); 
 

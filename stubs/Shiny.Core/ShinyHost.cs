@@ -13,7 +13,7 @@ namespace Shiny
         public static IServiceProvider ServiceProvider { get; private set; }
 
         /// <summary>
-        /// Starts the host: the platform, logging, the startup's services, then the platform's
+        /// Starts the host: the platform, its connectivity, logging, the startup's services, then the platform's
         /// services; the service provider is the startup's, or else Microsoft's built from the
         /// collection.
         /// </summary>
@@ -25,6 +25,7 @@ namespace Shiny
                 services.AddSingleton(platform);
             }
 
+            services.AddSingleton<Net.IConnectivity, Net.Connectivity>();
             services.AddLogging(builder => startup?.ConfigureLogging(builder));
             startup?.ConfigureServices(services);
             platformBuild?.Invoke(services);
