@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using callerio.biOnyx.Mobile.Common.Pages;
 using callerio.biOnyx.Mobile.Controls.Cards;
 using callerio.biOnyx.Mobile.Controls.Components;
@@ -181,9 +182,9 @@ namespace callerio.biOnyx.Mobile.Views.Settings.SmartHome
 
 		private static T GetResource<T>(string key)
 		{
-			// Throws KeyNotFoundException if the key is absent from application resources, and
-			// InvalidCastException if the entry is not of type T.
-			return (T)Application.Current.Resources[key];
+			// Throws KeyNotFoundException if the key is absent from application resources (their
+			// merged dictionaries included), and InvalidCastException if the entry is not of type T.
+			return Application.Current.Resources.TryGetValue(key, out var value) ? (T)value : throw new KeyNotFoundException(key);
 		}
 	}
 }
