@@ -164,6 +164,7 @@ using callerio.biOnyx.Mobile.Views.Onboarding.Wizard.LocalMode;
 using callerio.biOnyx.Mobile.Views.Onboarding.WifiNetworkRequired;
 using callerio.biOnyx.Mobile.Views.ConfirmEmail;
 using callerio.biOnyx.Mobile.Views.SystemChoice;
+using callerio.biOnyx.Mobile.Views.Users.NewUser.Services;
 using callerio.biOnyx.Mobile.Views.Users.NewUser.Wizard;
 using callerio.biOnyx.Mobile.Views.Users.NewAdmin.Wizard;
 using callerio.biOnyx.Shared.DateProvider;
@@ -606,6 +607,8 @@ namespace callerio.biOnyx.Mobile
 
             containerRegistry.RegisterSingleton<IServiceClientProvider<IEnrollAccessPropertyWizard>, ServiceClientProvider<
                 IEnrollAccessPropertyWizard, EnrollAccessPropertyWizard, LmEnrollAccessPropertyWizard>>();
+            containerRegistry.RegisterSingleton<IServiceClientProvider<INewUserService>, ServiceClientProvider<
+                INewUserService, NewUserServiceBionyxMode, NewUserServiceLocalMode>>();
 
             containerRegistry.RegisterSingleton<IServiceClientProvider<ITimeScheduleServiceClient>, ServiceClientProvider<
                 ITimeScheduleServiceClient, TimeScheduleServiceClientBionyxMode, TimeScheduleServiceClientLocalMode>>();

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using callerio.biOnyx.Mobile.Common.Pages;
 using callerio.biOnyx.Mobile.Controls.Cards;
@@ -80,7 +81,7 @@ namespace callerio.biOnyx.Mobile.Views.Dashboard.TabPages.FunctionOverview
 
             // Throws KeyNotFoundException when neither dictionary holds the key, so every resource
             // used above must be defined.
-            return Application.Current.Resources[key];
+            return (Application.Current.Resources.TryGetValue(key, out var appResource) ? appResource : throw new KeyNotFoundException(key));
         }
 
         #endregion // Templates

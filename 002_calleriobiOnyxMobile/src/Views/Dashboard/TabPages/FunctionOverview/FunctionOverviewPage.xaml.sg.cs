@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using callerio.biOnyx.Mobile.Controls.Cards;
 using callerio.biOnyx.Mobile.Controls.Components;
 using Xamarin.Forms;
@@ -47,7 +48,7 @@ namespace callerio.biOnyx.Mobile.Views.Dashboard.TabPages.FunctionOverview
                 return value;
             }
 
-            return Application.Current.Resources[key];
+            return (Application.Current.Resources.TryGetValue(key, out var appResource) ? appResource : throw new KeyNotFoundException(key));
         }
     }
 }

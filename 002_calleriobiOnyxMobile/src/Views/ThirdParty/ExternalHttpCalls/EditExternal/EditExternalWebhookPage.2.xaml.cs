@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using callerio.biOnyx.Mobile.Common.Pages;
 using callerio.biOnyx.Mobile.Controls.Cards;
 using callerio.biOnyx.Mobile.Controls.Components;
@@ -229,7 +230,7 @@ namespace callerio.biOnyx.Mobile.Views.ThirdParty.ExternalHttpCalls.EditExternal
                 return value;
             }
 
-            return Application.Current.Resources[key];
+            return (Application.Current.Resources.TryGetValue(key, out var appResource) ? appResource : throw new KeyNotFoundException(key));
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using callerio.biOnyx.Mobile.Common.Pages;
 using callerio.biOnyx.Mobile.Views.Users.NewUser.NewAdmin.AddAdmin;
 using FFImageLoading.Forms;
@@ -107,6 +108,6 @@ public partial class AddNewPersonPage : WizardStepPage
             return value;
         }
 
-        return Application.Current.Resources[key];
+        return (Application.Current.Resources.TryGetValue(key, out var appResource) ? appResource : throw new KeyNotFoundException(key));
     }
 }
