@@ -65,7 +65,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.GoToDevice
                 onboardingWizard.StateService.SelectedDevice
             };
 
-            WizardNavigationResult navigation = onboardingWizard.Device.GoToDevice(navigationParams, false);
+            WizardNavigationResult navigation = onboardingWizard.Device.FinishSearchDevices(navigationParams, false);
             await NavigationService.NavigateAsync(navigation).ConfigureAwait(true);
         }
 
@@ -104,7 +104,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.GoToDevice
 
                 // The filtered controllers may be empty; the wizard step receives them
                 // unmaterialized, with true.
-                WizardNavigationResult navigation = onboardingWizard.Device.GoToDevice(controllers, true);
+                WizardNavigationResult navigation = onboardingWizard.Device.FinishSearchDevices(controllers, true);
                 await NavigationService.NavigateAsync(navigation).ConfigureAwait(true);
                 IsBusy = false;
             }
