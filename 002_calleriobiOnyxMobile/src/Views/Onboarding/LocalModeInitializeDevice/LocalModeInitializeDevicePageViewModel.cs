@@ -193,7 +193,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.LocalModeInitializeDevice
             var containsIdentificationDevice = onboardingWizard.StateService.SelectedDevice?.ProductionDeviceTypeInfo?.PrimaryDevice.IsIdentificationDevice() ?? false;
             var isCombiDevice = onboardingWizard.StateService.SelectedDevice?.IsCombi ?? false;
 
-            var navigationResult = this.onboardingWizard.Connectivity.ConnectWithNetwork(waitForSyncCompleted: true, withDeviceName: true, withWifiSettings: false, withEstablishTrust: containsIdentificationDevice || isCombiDevice);
+            var navigationResult = this.onboardingWizard.Connectivity.ConnectWithNetwork(networkConnectionSuccess: true, networkTestSuccess: true, isWifiSettingsRequest: false, isCombiOrIdentificationDevice: containsIdentificationDevice || isCombiDevice);
 
             var parameters = new NavigationParameters();
             // The suggested-names parameter is only added, as false, for non-combi devices; combi

@@ -46,7 +46,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.OnboardingActor
 
         private async Task OnContinueAsync()
         {
-            var navigationResult = this.onboardingWizard.OnboardingActor();
+            var navigationResult = this.onboardingWizard.ActOnUserConfirmedActorConnection();
             await this.NavigationService.NavigateAsync(navigationResult)
                 .ConfigureAwait(true);
         }

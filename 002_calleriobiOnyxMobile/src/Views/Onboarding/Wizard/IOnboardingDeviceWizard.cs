@@ -40,6 +40,12 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.Wizard
         WizardNavigationResult GoToDeviceSelection();
 
         /// <summary>
+        /// The user confirmed that the actor shows its green light: its commissioning mode is
+        /// activated next.
+        /// </summary>
+        WizardNavigationResult ActOnUserConfirmedActorConnection();
+
+        /// <summary>
         /// The device kept for a local-mode onboarding that can be continued, or null.
         /// </summary>
         IDeviceConnection GetSelectedLMDevice();

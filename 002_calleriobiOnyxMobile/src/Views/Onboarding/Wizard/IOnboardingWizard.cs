@@ -31,6 +31,11 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.Wizard
 
         WizardNavigationResult StartSetupSelf();
 
+        /// <summary>
+        /// The user who does not know the actor continues without an electrician.
+        /// </summary>
+        WizardNavigationResult ContactElectrician();
+
         WizardNavigationResult MoveNearXLineInfo(INavigationParameters parameters = null);
 
         WizardNavigationResult SearchDevices(INavigationParameters parameters = null);

@@ -133,6 +133,15 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.Wizard
             return new WizardNavigationResult("WelcomePage", null);
         }
 
+        /// <summary>
+        /// Continuing alone after the hint to contact an electrician searches the controllers, as
+        /// a regular onboarding.
+        /// </summary>
+        public WizardNavigationResult ContactElectrician()
+        {
+            return Device.GoToSearchControllers();
+        }
+
         public WizardNavigationResult MoveNearXLineInfo(INavigationParameters parameters = null)
         {
             return new WizardNavigationResult("MoveNearXLinePage", parameters);
