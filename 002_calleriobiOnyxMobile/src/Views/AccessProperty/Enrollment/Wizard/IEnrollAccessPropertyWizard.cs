@@ -13,6 +13,8 @@ namespace callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.Wizard
     {
         ChooseAccessPointResult ChooseAccessPointResult { get; }
 
+        EnrollmentData EnrollData { get; }
+
         Task<WizardNavigationResult> StartEnrollNewAccessPropertyAsync(EnrollmentData data);
 
         WizardNavigationResult CompleteMoveToAccessPointStep();
