@@ -100,6 +100,7 @@ using callerio.biOnyx.Mobile.Views.AccessPoint.Add.SelectIcon;
 using callerio.biOnyx.Mobile.Views.AccessPoint.Add.Wizard;
 using callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.ChooseAccessPoint;
 using callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.ChooseAccessPropertyType;
+using callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.ChooseFinger;
 using callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.EnrollmentHint;
 using callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.FingerPrintEnrollment;
 using callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.FingerPrintEnrollmentFailed;

@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
 using callerio.biOnyx.Mobile.Common.Wizard;
 using callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.Wizard;
+using Prism.Navigation;
 
 namespace callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.EnrollmentHint
 {
@@ -28,6 +29,19 @@ namespace callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.EnrollmentHint
         {
             get => this.canContinue;
             private set => this.SetProperty(ref this.canContinue, value);
+        }
+
+        /// <summary>
+        /// The enrollment wizard and the finger choice hand the data of the finger to enroll to
+        /// this page; the fingerprint wizard starts with it.
+        /// </summary>
+        public override void OnNavigatedTo(INavigationParameters parameters)
+        {
+            base.OnNavigatedTo(parameters);
+            if (parameters.TryGetValue("EnrollmentData", out FingerEnrollmentData enrollmentData))
+            {
+                this.enrollFingerprintWizard.StartEnrollment(enrollmentData);
+            }
         }
 
         internal override async Task GoForwardAsync(object payload)

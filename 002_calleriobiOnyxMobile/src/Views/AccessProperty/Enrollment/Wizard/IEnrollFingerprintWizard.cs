@@ -32,6 +32,11 @@ namespace callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.Wizard
         WizardNavigationResult RetryEnrollment();
 
         /// <summary>
+        /// Starts enrolling the finger that the data names; the data stays for the later steps.
+        /// </summary>
+        WizardNavigationResult StartEnrollment(FingerEnrollmentData data);
+
+        /// <summary>
         /// Leaves the enrollment hint for the fingerprint scan.
         /// </summary>
         WizardNavigationResult StartScanFingerprint();
