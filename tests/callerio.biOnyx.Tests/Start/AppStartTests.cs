@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Input;
+using callerio.biOnyx.Host;
+using callerio.biOnyx.Mobile;
+using callerio.biOnyx.Mobile.Common.Wizard;
+using callerio.biOnyx.Mobile.Constants;
+using Prism.Ioc;
+using Prism.Mvvm;
+using Xamarin.Forms;
+using Xunit;
+
+namespace callerio.biOnyx.Tests.Start
+{
+    /// <summary>The App, started as the host starts it, on its own main loop, with an empty data folder (a first start).</summary>
+    public sealed class StartedApp
+    {
+        public StartedApp()
+        {
+            var dataFolder = Path.Combine(Path.GetTempPath(), "callerio-start-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataFolder);
+            Loop = new MainLoop();
+            new Thread(Loop.Run) { IsBackground = true }.Start();
+            Program.Start(Loop);
+            Loop.WaitIdle(1000, 30000);
+        }
+
+        public MainLoop Loop { get; }
+
+        public T OnMainThread<T>(Func<T> work)
+        {
+            T result = default;
+            Loop.Send(_ => result = work(), null);
+            return result;
+        }
+    }
+
+    public class AppStartTests : IClassFixture<StartedApp>
+    {
+        readonly StartedApp app;
+
+        public AppStartTests(StartedApp app) => this.app = app;
+
+        /// <summary>On a first start the welcome chain ends on the intro page, whose buttons are bound to its view model's commands.</summary>
+        [Fact]
+        public void FirstStartShowsTheIntroWithItsCommands()
+        {
+            var (name, commands) = app.OnMainThread(() =>
+            {
+                var page = PageText.CurrentPage();
+                var buttons = page.LogicalChildren.OfType<Element>().SelectMany(Descendants).OfType<Button>().ToList();
+                return (page.GetType().Name, buttons.Select(b => b.Command).ToList());
+            });
+            Assert.Equal("BionyxWelcomePage", name);
+            Assert.NotEmpty(commands);
+            Assert.All(commands, Assert.NotNull);
+        }
+
+        /// <summary>Every page that the code navigates to by name is registered, loads its XAML and gets its view model, as navigation builds it.</summary>
+        [Fact]
+        public void EveryPageNavigatedToByNameLoadsWithItsViewModel()
+        {
+            var names = typeof(NavigationConstants).GetNestedTypes().Prepend(typeof(NavigationConstants)).Append(typeof(PageNames))
+                .SelectMany(t => t.GetFields())
+                .Where(f => f.IsLiteral && f.FieldType == typeof(string))
+                .SelectMany(f => ((string)f.GetRawConstantValue()).Split('?')[0].Split('/'))
+                .Where(s => s.EndsWith("Page", StringComparison.Ordinal) && s != nameof(NavigationPage))
+                .Distinct().OrderBy(s => s).ToList();
+            // Parameter keys and names kept for pages that don't exist are no navigation targets.
+            var pageTypes = typeof(App).Assembly.GetTypes().Where(t => typeof(Page).IsAssignableFrom(t)).Select(t => t.Name).ToHashSet();
+            names = names.Where(pageTypes.Contains).ToList();
+            var failures = app.OnMainThread(() =>
+            {
+                var found = new List<string>();
+                foreach (var name in names)
+                {
+                    try
+                    {
+                        var page = (Page)ContainerLocator.Container.Resolve(typeof(object), name);
+                        foreach (var shown in page is TabbedPage tabs ? tabs.Children : new[] { page })
+                        {
+                            if (ViewModelLocator.GetAutowireViewModel(shown) == null)
+                            {
+                                ViewModelLocator.SetAutowireViewModel(shown, true);
+                            }
+                            if (shown.BindingContext == null)
+                            {
+                                found.Add(name + ": no view model for " + shown.GetType().Name);
+                            }
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        found.Add(name + ": " + e.GetBaseException().Message);
+                    }
+                }
+                return found;
+            });
+            Assert.True(names.Count > 50, "page names found: " + names.Count);
+            Assert.True(failures.Count == 0, string.Join("\n", failures));
+        }
+
+        static IEnumerable<Element> Descendants(Element element)
+            => new[] { element }.Concat(element.LogicalChildren.OfType<Element>().SelectMany(Descendants));
+    }
+}
