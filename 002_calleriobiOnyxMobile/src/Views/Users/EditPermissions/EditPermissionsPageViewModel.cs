@@ -45,10 +45,10 @@ namespace callerio.biOnyx.Mobile.Views.Users.EditPermissions
             this.appState = appStateService ?? throw new ArgumentNullException(nameof(appStateService));
             this.logger = logger ?? throw new ArgumentNullException(nameof(logger));
 
-            InitializePermissions();
-
             SaveCommand = this.CreateCommand(SaveAndNavigateBackAsync, CanSave);
             BackCommand = this.CreateCommand(GoBackAsync);
+
+            InitializePermissions();
         }
 
         /// <summary>
