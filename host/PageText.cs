@@ -141,7 +141,11 @@ namespace callerio.biOnyx.Host
             }
             if (page is ContentPage content)
             {
-                Walk(content.Content, text);
+                // A page with a control template shows its content inside the template (title bar and the like).
+                foreach (var child in content.ControlTemplate == null ? new Element[] { content.Content } : ((IElementController)content).LogicalChildren.ToArray())
+                {
+                    Walk(child, text);
+                }
             }
             return text.ToString();
         }
@@ -259,7 +263,7 @@ namespace callerio.biOnyx.Host
         static IEnumerable<Element> Children(Element element) => element switch
         {
             ScrollView scroll => new Element[] { scroll.Content },
-            ContentView contentView => new Element[] { contentView.Content },
+            ContentView contentView when contentView.ControlTemplate == null => new Element[] { contentView.Content },
             Layout<View> layout => layout.Children,
             Layout layout => ((IElementController)layout).LogicalChildren,
             _ => ((IElementController)element).LogicalChildren,
