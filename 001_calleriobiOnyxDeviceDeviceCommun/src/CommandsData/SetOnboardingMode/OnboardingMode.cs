@@ -20,6 +20,7 @@ public enum OnboardingMode
     NormalOperation = BionyxMode,
     Normal = BionyxMode,
     Default = BionyxMode,
+    SetupStart = BionyxMode,
 
     /// <summary>
     /// Local mode: the app talks to the device over its local link, without the cloud.
@@ -38,7 +39,6 @@ public enum OnboardingMode
     Mode7A = 6,
     Mobile = 7,
 
-    SetupStart = 10,
     Setup = 11,
     BasicOnboarding = 12,
     FullOnboarding = 13,

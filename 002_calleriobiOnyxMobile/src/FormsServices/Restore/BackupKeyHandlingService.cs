@@ -67,7 +67,7 @@ namespace callerio.biOnyx.Mobile.FormsServices.Restore
 
         public void SetBackupKey(Guid userId, string backupKey)
         {
-            var prefBackupKey = preferenceStorageService.GetPreference<string>(GetPreferenceKey(userId));
+            var prefBackupKey = preferenceStorageService.GetPreference(GetPreferenceKey(userId), string.Empty);
             if(string.IsNullOrEmpty(prefBackupKey))
             {
                 preferenceStorageService.SetPreferenceByValue(GetPreferenceKey(userId), backupKey);
@@ -116,7 +116,7 @@ namespace callerio.biOnyx.Mobile.FormsServices.Restore
             // platform backup whenever one exists, before the read below.
             backupService.RestoreBackupKeyIos(userId);
 
-            var prefBackupKey = preferenceStorageService.GetPreference<string>(GetPreferenceKey(userId));
+            var prefBackupKey = preferenceStorageService.GetPreference(GetPreferenceKey(userId), string.Empty);
 
             if (string.IsNullOrEmpty(prefBackupKey)) { return new List<string>(); }
             return prefBackupKey.Split(BackupKeySeperator).ToList();

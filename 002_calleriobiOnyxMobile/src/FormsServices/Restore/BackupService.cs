@@ -63,7 +63,7 @@ namespace callerio.biOnyx.Mobile.FormsServices.Restore
                 return !string.IsNullOrEmpty(backupKey);
             }
             // Off iOS this restores nothing and only reports whether a local key exists.
-            var prefBackupKey = preferenceStorageService.GetPreference<string>(CoreConstants.PreferenceKeys.GetBackupKey(userId));
+            var prefBackupKey = preferenceStorageService.GetPreference(CoreConstants.PreferenceKeys.GetBackupKey(userId), string.Empty);
             return !string.IsNullOrEmpty(prefBackupKey);
         }
     }
