@@ -21,7 +21,7 @@ namespace callerio.biOnyx.Shared.Models.DTO.User
         App = 32,
         Callerio = CallerioPartner,
         Deactivated = 34,
-        DeviceAdmin = 35,
+        DeviceAdmin = SystemAdministrator,
         FloorAdmin = 36,
         General = 37,
         Guest = 38,
