@@ -522,8 +522,8 @@ namespace CloudApi
         }
 
         /// <summary>
-        /// The caller's user record, created on first onboarding with the own system (and its
-        /// location, when a name is given) that the caller administers.
+        /// The caller's user record, created on first onboarding with the own system and its
+        /// location (named as given, else unnamed until the app names it) that the caller administers.
         /// </summary>
         private static UserAccount Onboard(HttpContext context, CloudStore store, OnboardUserDTO onboard)
         {
@@ -547,10 +547,7 @@ namespace CloudApi
             me.PreferredLanguage = onboard?.TwoLetterIsoLangCode;
 
             var system = new CloudSystem { SystemId = Guid.NewGuid(), OwnerUserId = me.UserId, Created = DateTime.UtcNow, Started = DateTime.UtcNow };
-            if (!string.IsNullOrEmpty(onboard?.LocationName))
-            {
-                system.Location = new LocationDTO { Id = store.NextLocationId(), SystemId = system.SystemId, Name = onboard.LocationName };
-            }
+            system.Location = new LocationDTO { Id = store.NextLocationId(), SystemId = system.SystemId, Name = onboard?.LocationName ?? string.Empty };
 
             UserRole role = onboard != null && onboard.UserRole != UserRole.None ? onboard.UserRole : UserRole.SystemAdministrator;
             system.Members[me.UserId] = new Membership { UserId = me.UserId, Role = role, Permissions = Dto.IsAdministrator(role) ? Dto.AllPermissions() : new List<UserPermissionDTO>() };
