@@ -164,6 +164,11 @@ namespace CloudApi
         /// </summary>
         public DeviceUpdateSettingsDTO DeviceUpdateSettings { get; set; } = new DeviceUpdateSettingsDTO();
 
+        /// <summary>
+        /// What the app last reported of each device's synchronization, by device id.
+        /// </summary>
+        public Dictionary<string, DeviceSynchronizationStateDTO> Synchronization { get; } = new Dictionary<string, DeviceSynchronizationStateDTO>(StringComparer.OrdinalIgnoreCase);
+
         public List<LogOverviewDTO> Logs { get; } = new List<LogOverviewDTO>();
 
         /// <summary>

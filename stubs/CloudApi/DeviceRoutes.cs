@@ -72,6 +72,48 @@ namespace CloudApi
                 }
             });
 
+            devices.MapGet("synchronization", (HttpContext context, CloudStore store, Guid systemId) =>
+                Read(context, store, systemId, s => new SystemSynchronizationStateDTO(s.Devices.Keys.Select(id =>
+                    s.Synchronization.TryGetValue(id, out DeviceSynchronizationStateDTO state) ? state : new DeviceSynchronizationStateDTO { DeviceId = id }))));
+
+            devices.MapPost("synchronization", async (HttpContext context, CloudStore store, Guid systemId) =>
+            {
+                var update = await Json.ReadAsync<CreateOrUpdateDeviceSynchronizationStateDTO>(context.Request).ConfigureAwait(false);
+                lock (store.Gate)
+                {
+                    IResult error = Access.Member(context, store, systemId, out _, out CloudSystem system);
+                    if (error != null)
+                    {
+                        return error;
+                    }
+
+                    if (update == null)
+                    {
+                        return Results.BadRequest();
+                    }
+
+                    foreach (string deviceId in update.DeviceIds)
+                    {
+                        if (!system.Synchronization.TryGetValue(deviceId, out DeviceSynchronizationStateDTO state))
+                        {
+                            state = system.Synchronization[deviceId] = new DeviceSynchronizationStateDTO { DeviceId = deviceId };
+                        }
+
+                        if (update.DeviceRuleSynchronizationState.HasValue)
+                        {
+                            state.DeviceRuleSynchronization = new SynchronizationDTO { SynchronizationState = update.DeviceRuleSynchronizationState.Value, LastChangeUtc = DateTime.UtcNow };
+                        }
+
+                        if (update.FingerTemplateSynchronizationState.HasValue)
+                        {
+                            state.FingerTemplateSynchronization = new SynchronizationDTO { SynchronizationState = update.FingerTemplateSynchronizationState.Value, LastChangeUtc = DateTime.UtcNow };
+                        }
+                    }
+
+                    return Results.Ok();
+                }
+            });
+
             // No firmware rollout is published on this server and no device reports its version
             // to it, so no device has a newer firmware waiting.
             devices.MapGet("readyForUpdate", (HttpContext context, CloudStore store, Guid systemId) =>
