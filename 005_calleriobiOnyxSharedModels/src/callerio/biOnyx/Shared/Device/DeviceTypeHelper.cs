@@ -167,7 +167,6 @@ namespace callerio.biOnyx.Shared.Device
                 case OnboardingDeviceType.DLineCombi:
                 case OnboardingDeviceType.DLineCombidUL:
                 case OnboardingDeviceType.SLineCombi:
-                case OnboardingDeviceType.TwoDevicesCombi:
                 case OnboardingDeviceType.VSystemCombi:
                 case OnboardingDeviceType.OperaCombi:
                 case OnboardingDeviceType.eAssistCombi:
@@ -194,7 +193,6 @@ namespace callerio.biOnyx.Shared.Device
                 case OnboardingDeviceType.XLineController:
                 case OnboardingDeviceType.XLineCombidFingerprint:
                 case OnboardingDeviceType.xLineWithButtons:
-                case OnboardingDeviceType.xLineWithButtonsDisplay:
                 case OnboardingDeviceType.xLineHospital:
                 case OnboardingDeviceType.Home:
                 case OnboardingDeviceType.Comfort:
