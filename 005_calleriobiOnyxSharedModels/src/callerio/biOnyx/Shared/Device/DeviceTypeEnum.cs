@@ -27,7 +27,7 @@ namespace callerio.biOnyx.Shared.Device
         DLineCombi = 22,
         DLineLegacyController = 23,
         DLineFs = 24,
-        DLineBp = 25,
+        DLineBp = DLineController,
         DLine2StateBp = 26,
         D_LINE_PAIRED = 27,
         D_LINE_UNPAIRED = 28,

@@ -28,7 +28,6 @@ namespace callerio.biOnyx.Shared.Device
                 case DeviceTypeEnum.Core:
                 case DeviceTypeEnum.DLineController:
                 case DeviceTypeEnum.DLineLegacyController:
-                case DeviceTypeEnum.DLineBp:
                 case DeviceTypeEnum.DLine2StateBp:
                 case DeviceTypeEnum.D_LINE_PAIRED:
                 case DeviceTypeEnum.D_LINE_UNPAIRED:
@@ -107,7 +106,6 @@ namespace callerio.biOnyx.Shared.Device
                 case DeviceTypeEnum.DLineCombi:
                 case DeviceTypeEnum.DLineLegacyController:
                 case DeviceTypeEnum.DLineFs:
-                case DeviceTypeEnum.DLineBp:
                 case DeviceTypeEnum.DLine2StateBp:
                 case DeviceTypeEnum.D_LINE_PAIRED:
                 case DeviceTypeEnum.D_LINE_UNPAIRED:
@@ -211,7 +209,7 @@ namespace callerio.biOnyx.Shared.Device
                 case OnboardingDeviceType.DLineWithButtons:
                 case OnboardingDeviceType.DController:
                 case OnboardingDeviceType.DNode:
-                    return DeviceTypeEnum.WallController;
+                    return DeviceTypeEnum.DLineController;
                 case OnboardingDeviceType.DLineCombi:
                     return DeviceTypeEnum.DLineCombi;
                 case OnboardingDeviceType.SLineFs:
