@@ -44,7 +44,7 @@ namespace callerio.biOnyx.Shared.Device
         SensorBox = 55,
         Distributor = 56,
         Master2 = 57,
-        IpCore = 58,
+        IpCore = DLineCombidUL,
         IpCoreFactory = 59,
         InverseControllerCombined = 60,
         InverseControllerIdentCards = 61,
