@@ -8,8 +8,12 @@ using callerio.biOnyx.Host;
 using callerio.biOnyx.Mobile;
 using callerio.biOnyx.Mobile.Common.Wizard;
 using callerio.biOnyx.Mobile.Constants;
+using callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.EnrollmentHint;
+using callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.Wizard;
+using callerio.biOnyx.Shared.Models.DTO.AccessProperty;
 using Prism.Ioc;
 using Prism.Mvvm;
+using Prism.Navigation;
 using Xamarin.Forms;
 using Xunit;
 
@@ -101,6 +105,20 @@ namespace callerio.biOnyx.Tests.Start
             });
             Assert.True(names.Count > 50, "page names found: " + names.Count);
             Assert.True(failures.Count == 0, string.Join("\n", failures));
+        }
+
+        /// <summary>The finger that the enrollment wizard or the finger choice hands to the hint page is the one the fingerprint wizard enrolls.</summary>
+        [Fact]
+        public void EnrollmentHintStartsTheFingerprintWizardWithTheHandedFinger()
+        {
+            var data = new FingerEnrollmentData(Guid.NewGuid(), false, fid: FingerIdentifier.RightIndex, accessPointId: 3);
+            var enrolled = app.OnMainThread(() =>
+            {
+                var hint = ContainerLocator.Container.Resolve<EnrollmentHintPageViewModel>();
+                hint.OnNavigatedTo(new NavigationParameters { { "EnrollmentData", data } });
+                return ContainerLocator.Container.Resolve<IEnrollFingerprintWizard>().FingerPrintEnrollmentData;
+            });
+            Assert.Same(data, enrolled);
         }
 
         static IEnumerable<Element> Descendants(Element element)
