@@ -40,6 +40,7 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
                 content.SetBinding(IdentificationCardContent.IdentificationImageProperty, nameof(ListItemViewModel.ImageSource));
                 content.SetBinding(IdentificationCardContent.IdentificationSubTextProperty, nameof(ListItemViewModel.SubText));
                 content.SetBinding(IdentificationCardContent.IdentificationTextProperty, nameof(ListItemViewModel.Header));
+                content.SetBinding(IdentificationCardContent.CommandProperty, nameof(ListItemViewModel.Command));
 
                 var card = new ClickCard();
                 card.SetBinding(ClickCard.CommandProperty, nameof(ListItemViewModel.Command));
