@@ -2,7 +2,10 @@ using System;
 using System.Threading.Tasks;
 using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
 using callerio.biOnyx.Mobile.Common.Wizard;
+using callerio.biOnyx.Mobile.Core.Services.Common;
+using callerio.biOnyx.Mobile.Core.Services.Enrollment;
 using callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.Wizard;
+using callerio.biOnyx.Shared.Models.DTO.Enrollment;
 using Prism.Navigation;
 
 namespace callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.EnrollmentHint
@@ -14,11 +17,13 @@ namespace callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.EnrollmentHint
     public class EnrollmentHintPageViewModel : WizardStepPageViewModel
     {
         private readonly IEnrollFingerprintWizard enrollFingerprintWizard;
+        private readonly IServiceClientProvider<IEnrollmentServiceClient> enrollmentClientProvider;
         private bool canContinue = true;
 
-        public EnrollmentHintPageViewModel(IBaseServices baseServices, IEnrollFingerprintWizard enrollFingerprintWizard)
+        public EnrollmentHintPageViewModel(IBaseServices baseServices, IEnrollFingerprintWizard enrollFingerprintWizard, IServiceClientProvider<IEnrollmentServiceClient> enrollmentClientProvider)
             : base(baseServices)
         {
+            this.enrollmentClientProvider = enrollmentClientProvider ?? throw new ArgumentNullException(nameof(enrollmentClientProvider));
             this.enrollFingerprintWizard = enrollFingerprintWizard ?? throw new ArgumentNullException(nameof(enrollFingerprintWizard));
         }
 
@@ -49,9 +54,25 @@ namespace callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.EnrollmentHint
             this.CanContinue = false;
             try
             {
+                // The enrollment is initialized for the chosen finger: the access property id goes
+                // to the wizard, the session and notification connection to the scan page.
+                var data = this.enrollFingerprintWizard.FingerPrintEnrollmentData;
+                var init = await this.enrollmentClientProvider.ServiceClient.InitEnrollmentAsync(new InitEnrollmentRequestDTO
+                {
+                    UserId = data.UserId,
+                    FingerId = data.Finger,
+                    IsReEnrollment = data.IsReEnrollment,
+                }).ConfigureAwait(true);
+                this.enrollFingerprintWizard.AccessPropertyId = init.AccessPropertyId;
+
                 // The wizard decides the next step, and this page only navigates to the result.
                 WizardNavigationResult result = this.enrollFingerprintWizard.StartScanFingerprint();
-                await this.NavigationService.NavigateAsync(result).ConfigureAwait(true);
+                var parameters = new NavigationParameters
+                {
+                    { "SessionId", 0 },
+                    { "NotificationConnectionInfo", init.NotificationConnectionInfo },
+                };
+                await this.NavigationService.NavigateAsync(result.NavigationUrl, parameters).ConfigureAwait(true);
             }
             finally
             {

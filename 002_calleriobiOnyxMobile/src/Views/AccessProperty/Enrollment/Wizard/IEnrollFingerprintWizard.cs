@@ -12,7 +12,7 @@ namespace callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.Wizard
     {
         FingerEnrollmentData FingerPrintEnrollmentData { get; }
 
-        Guid AccessPropertyId { get; }
+        Guid AccessPropertyId { get; set; }
 
         /// <summary>
         /// The highest progress shown so far, so the progress never moves backwards.
