@@ -128,7 +128,9 @@ namespace callerio.biOnyx.Mobile.Core.Services.Enrollment.Monitoring
 
                     if (notification.State == NotifyEnrollmentState.Success)
                     {
-                        await RaiseAsync(EnrollmentCompleted, new EnrollmentResponseDTO(accessPropertyId, true)).ConfigureAwait(false);
+                        // Raised after the loop has ended: the completion handler disables this
+                        // monitor, which awaits the loop.
+                        _ = Task.Run(() => RaiseAsync(EnrollmentCompleted, new EnrollmentResponseDTO(accessPropertyId, true)));
                         return;
                     }
                 }
