@@ -323,7 +323,7 @@ namespace callerio.biOnyx.Mobile.FormsServices.Invitation
         {
             if (IsPlusModeInvitationCode(invitationCode))
             {
-                return OnboardingMode.Comfort;
+                return OnboardingMode.BionyxMode;
             }
 
             if (IsLocalModeInvitationCode(invitationCode))

@@ -30,10 +30,8 @@ namespace callerio.biOnyx.Mobile.Core.LocalMode.DataModel
 		public string AdditionalInfo { get; set; }
 
 		/// <summary>
-		/// Only values defined in UserRole pass validation, and the role must not be the enum's
-		/// default value.
+		/// Only values defined in UserRole pass validation.
 		/// </summary>
-		[NotDefaultValue(typeof(UserRole))]
 		[MustBeDefined(typeof(UserRole))]
 		public UserRole Role { get; set; }
 
@@ -51,8 +49,6 @@ namespace callerio.biOnyx.Mobile.Core.LocalMode.DataModel
 		{
 			this.Name = string.Empty;
 			this.AdditionalInfo = string.Empty;
-			// Starts deactivated, so a new user has no scopes until a role is set.
-			this.Role = UserRole.Deactivated;
 			this.MobileClients = new HashSet<MobileClient>();
 		}
 	}

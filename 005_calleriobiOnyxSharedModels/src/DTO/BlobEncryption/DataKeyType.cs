@@ -7,6 +7,6 @@ namespace callerio.biOnyx.Shared.Models.DTO.BlobEncryption
         /// </summary>
         AES = 10,
         RSA = 20,
-        PlainTextOnlyForTesting = 21,
+        PlainTextOnlyForTesting = AES,
     }
 }

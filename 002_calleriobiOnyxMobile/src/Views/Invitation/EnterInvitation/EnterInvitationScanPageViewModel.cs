@@ -89,7 +89,7 @@ namespace callerio.biOnyx.Mobile.Views.Invitation.EnterInvitation
             {
                 // The derived mode is stored in app state, so later onboarding pages see it too.
                 BaseServices.appStateService.OnboardingMode = invitationService.GetOnboardingModeFromInvitationCode(qrCodeResult);
-                if (BaseServices.appStateService.OnboardingMode == SetOnboardingMode.OnboardingMode.Comfort)
+                if (BaseServices.appStateService.OnboardingMode == SetOnboardingMode.OnboardingMode.BionyxMode)
                 {
                     NavigationParameters navigationParameters = new NavigationParameters();
                     navigationParameters.Add("StartComfortMode", true);

@@ -1,0 +1,54 @@
+using System;
+using callerio.biOnyx.Device.DeviceCommunication.CommandsData.SetOnboardingMode;
+using callerio.biOnyx.Mobile.Core.AppState;
+using callerio.biOnyx.Mobile.Core.Services.Common;
+using callerio.biOnyx.Mobile.FormsServices.Essentials;
+using callerio.biOnyx.Mobile.FormsServices.GlobalApplication;
+using Prism.DryIoc;
+using Prism.Ioc;
+using Prism.Navigation;
+using Xunit;
+
+namespace callerio.biOnyx.Tests.SharedModels
+{
+    public class EnumJoinTests
+    {
+        [Fact]
+        public void ModesSetOnReconnectAndSignInResolveTheirClients()
+        {
+            var appState = new AppStateService(new PreferenceStorageService());
+            appState.SetActiveUser(Guid.NewGuid());
+            var container = new DryIocContainerExtension();
+            container.RegisterSingleton<CloudClient>();
+            container.RegisterSingleton<LocalClient>();
+            var provider = new ServiceClientProvider<object, CloudClient, LocalClient>(appState, new Application(container));
+
+            appState.OnboardingMode = OnboardingMode.ValidFactoryProduced;
+            var afterReconnect = provider.ServiceClient;
+            appState.OnboardingMode = OnboardingMode.WaitingForCommand;
+            var afterSignIn = provider.ServiceClient;
+
+            Assert.IsType<LocalClient>(afterReconnect);
+            Assert.IsType<CloudClient>(afterSignIn);
+        }
+
+        public sealed class CloudClient
+        {
+        }
+
+        public sealed class LocalClient
+        {
+        }
+
+        private sealed class Application : IGlobalApplicationProvider
+        {
+            private readonly IContainerProvider container;
+
+            public Application(IContainerProvider container) => this.container = container;
+
+            public IContainerProvider GetContainer() => this.container;
+
+            public INavigationService GetNavigationServiceFromApplication() => throw new NotSupportedException();
+        }
+    }
+}
