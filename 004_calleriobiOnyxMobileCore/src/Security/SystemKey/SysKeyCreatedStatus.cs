@@ -12,7 +12,7 @@ namespace callerio.biOnyx.Mobile.Core.Security.SystemKey
         BackupKeysFromCloud,
         MissingBackupKey,
         NoCloudBackup,
-        Failed,
+        Failed = MissingBackupKey,
         SaveFailed,
         CreatedOnCloud = Created,
         LoadedFromCloud = BackupKeysFromCloud,

@@ -15,6 +15,6 @@ namespace callerio.biOnyx.Shared.Models.DTO.AccessPoint
         /// than testing for zero.
         /// </summary>
         Valid = 40,
-        NameAlreadyUsed = 41,
+        NameAlreadyUsed = NameExists,
     }
 }

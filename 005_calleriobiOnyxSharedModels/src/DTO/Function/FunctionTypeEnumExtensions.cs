@@ -13,10 +13,6 @@ namespace callerio.biOnyx.Shared.Models.DTO.Function
                 case FunctionTypeEnum.Garage:
                 case FunctionTypeEnum.Gate:
                 case FunctionTypeEnum.Alarm:
-                case FunctionTypeEnum.Lock:
-                case FunctionTypeEnum.GarageDoor:
-                case FunctionTypeEnum.AlarmSystem:
-                case FunctionTypeEnum.Relay:
                     return true;
                 default:
                     return false;

@@ -23,9 +23,9 @@ namespace callerio.biOnyx.Shared.Models.DTO.Relay
         Undefined = None,
         ActivateAndDeactivate = ActivateDeactivate,
         Deactivated = Deactivate,
-        OpenLatchPermanently = 50,
-        ImpulseOpenLatch = 51,
-        Impulse3 = 52,
-        Output = 53,
+        OpenLatchPermanently = Activate,
+        ImpulseOpenLatch = ActivateDeactivate,
+        Impulse3 = ActivateDeactivate,
+        Output = None,
     }
 }

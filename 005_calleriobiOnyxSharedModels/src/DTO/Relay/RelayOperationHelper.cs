@@ -52,7 +52,6 @@ namespace callerio.biOnyx.Shared.Models.DTO.Relay
                 case RelayOperationEnum.OpenLatchPermanently:
                     return 1;
                 case RelayOperationEnum.ImpulseOpenLatch:
-                case RelayOperationEnum.Impulse3:
                     return 2;
                 default:
                     throw new InvalidOperationException($"RelayOperationHelper.GetDeviceFunctionAction: RelayOperation: {relayOperation} is not supported!");

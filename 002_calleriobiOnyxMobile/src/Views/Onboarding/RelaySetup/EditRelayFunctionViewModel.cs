@@ -247,7 +247,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.RelaySetup
 
         public void InitRelayFunctionsFromParameters()
         {
-            RelayFunctionTypes = new ObservableCollection<FunctionTypeViewModel>(Enum.GetValues(typeof(FunctionTypeEnum)).Cast<FunctionTypeEnum>().Where(value => value.IsRelayFunction()).Select(functionType => new FunctionTypeViewModel(functionType)));
+            RelayFunctionTypes = new ObservableCollection<FunctionTypeViewModel>(Enum.GetValues(typeof(FunctionTypeEnum)).Cast<FunctionTypeEnum>().Where(value => value.IsRelayFunction()).Distinct().Select(functionType => new FunctionTypeViewModel(functionType)));
             // The first enum value found is moved to the end of the list, so the remaining relay
             // types come first in the picker.
             RelayFunctionTypes.Move(0, RelayFunctionTypes.Count - 1);
@@ -412,7 +412,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.RelaySetup
 
             // Only ActivateDeactivate passes the filter, so every relay type other than NoFunction
             // offers exactly this one operation.
-            relayOperations = new ObservableCollection<RelayOperationViewModel>(Enum.GetValues(typeof(callerio.biOnyx.Shared.Models.DTO.Relay.RelayOperationEnum)).Cast<callerio.biOnyx.Shared.Models.DTO.Relay.RelayOperationEnum>().Where(relayOperation => relayOperation == callerio.biOnyx.Shared.Models.DTO.Relay.RelayOperationEnum.ActivateDeactivate).Select(relayOperation => new RelayOperationViewModel(relayOperation, functionId, functionServiceClient, userInteractionService)));
+            relayOperations = new ObservableCollection<RelayOperationViewModel>(Enum.GetValues(typeof(callerio.biOnyx.Shared.Models.DTO.Relay.RelayOperationEnum)).Cast<callerio.biOnyx.Shared.Models.DTO.Relay.RelayOperationEnum>().Where(relayOperation => relayOperation == callerio.biOnyx.Shared.Models.DTO.Relay.RelayOperationEnum.ActivateDeactivate).Distinct().Select(relayOperation => new RelayOperationViewModel(relayOperation, functionId, functionServiceClient, userInteractionService)));
 
             // set correct localized names for relay operations
             foreach (var relayOperation in relayOperations)

@@ -27,8 +27,6 @@ namespace callerio.biOnyx.Shared.Device
                 case DeviceTypeEnum.XLineBp:
                 case DeviceTypeEnum.Core:
                 case DeviceTypeEnum.DLineController:
-                case DeviceTypeEnum.DLineLegacyController:
-                case DeviceTypeEnum.DLine2StateBp:
                 case DeviceTypeEnum.D_LINE_PAIRED:
                 case DeviceTypeEnum.D_LINE_UNPAIRED:
                 case DeviceTypeEnum.DigitalLineController:
@@ -62,10 +60,7 @@ namespace callerio.biOnyx.Shared.Device
             switch (type)
             {
                 case DeviceTypeEnum.XLineFingerPrint:
-                case DeviceTypeEnum.XLineFs:
                 case DeviceTypeEnum.DLineFingerprint:
-                case DeviceTypeEnum.DLineFs:
-                case DeviceTypeEnum.TorredexFingerPrint:
                 case DeviceTypeEnum.SLineFs:
                 case DeviceTypeEnum.Fingerprint:
                 case DeviceTypeEnum.FP:
@@ -104,13 +99,9 @@ namespace callerio.biOnyx.Shared.Device
                 case DeviceTypeEnum.DLineController:
                 case DeviceTypeEnum.DLineFingerprint:
                 case DeviceTypeEnum.DLineCombi:
-                case DeviceTypeEnum.DLineLegacyController:
-                case DeviceTypeEnum.DLineFs:
-                case DeviceTypeEnum.DLine2StateBp:
                 case DeviceTypeEnum.D_LINE_PAIRED:
                 case DeviceTypeEnum.D_LINE_UNPAIRED:
                 case DeviceTypeEnum.DigitalLineController:
-                case DeviceTypeEnum.TorredexFingerPrint:
                 case DeviceTypeEnum.ObdDlineFp:
                 case DeviceTypeEnum.ObdDlineCt:
                 case DeviceTypeEnum.WallController:
@@ -127,7 +118,6 @@ namespace callerio.biOnyx.Shared.Device
                 case DeviceTypeEnum.XLineController:
                 case DeviceTypeEnum.XLineFingerPrint:
                 case DeviceTypeEnum.XLineCombi:
-                case DeviceTypeEnum.XLineFs:
                 case DeviceTypeEnum.XLineBp:
                 case DeviceTypeEnum.Core:
                 case DeviceTypeEnum.ObdXlineFp:
