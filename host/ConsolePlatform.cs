@@ -85,6 +85,30 @@ namespace callerio.biOnyx.Host
         }
     }
 
+    /// <summary>The console's input as the app reads it: the lines the host hands on while something reads there.</summary>
+    public sealed class ConsoleInput : TextReader
+    {
+        readonly BlockingCollection<string> lines = new BlockingCollection<string>();
+        int readers;
+
+        public bool Asking => Volatile.Read(ref readers) > 0;
+
+        public void Answer(string line) => lines.Add(line);
+
+        public override string ReadLine()
+        {
+            Interlocked.Increment(ref readers);
+            try
+            {
+                return lines.Take();
+            }
+            finally
+            {
+                Interlocked.Decrement(ref readers);
+            }
+        }
+    }
+
     /// <summary>
     /// Forms' platform services for the console: the main thread is <see cref="MainLoop"/>; there is no renderer.
     /// </summary>
@@ -132,7 +156,7 @@ namespace callerio.biOnyx.Host
             return new MemoryStream(await client.GetByteArrayAsync(uri, cancellationToken).ConfigureAwait(false));
         }
 
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+        public IIsolatedStorageFile GetUserStoreForApplication() => new UserStore(IsolatedStorageFile.GetUserStoreForApplication());
 
         public void OpenUriAction(Uri uri) => Console.WriteLine("(open " + uri + ")");
 
@@ -161,6 +185,30 @@ namespace callerio.biOnyx.Host
 
             protected override void DisableTimer() => timer?.Dispose();
         }
+    }
+
+    /// <summary>The application's isolated storage, as Forms' platforms hand it on (e.g. the image cache of UriImageSource).</summary>
+    sealed class UserStore : IIsolatedStorageFile
+    {
+        readonly IsolatedStorageFile store;
+
+        public UserStore(IsolatedStorageFile store) => this.store = store;
+
+        public Task CreateDirectoryAsync(string path)
+        {
+            store.CreateDirectory(path);
+            return Task.CompletedTask;
+        }
+
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(store.DirectoryExists(path));
+
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(store.FileExists(path));
+
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(store.GetLastWriteTime(path));
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => Task.FromResult<Stream>(store.OpenFile(path, mode, access));
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(store.OpenFile(path, mode, access, share));
     }
 
     /// <summary>The system styles Forms asks its platform for.</summary>

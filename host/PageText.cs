@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Windows.Input;
+using callerio.biOnyx.Mobile.Controls.Cards;
+using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -52,6 +54,7 @@ namespace callerio.biOnyx.Host
             public string Text;
             public Action Tap;
             public Action<string> Type;
+            public Element Element;
         }
 
         /// <summary>The page on top: the last modal page, else the main page, followed into navigation and tabs.</summary>
@@ -88,10 +91,15 @@ namespace callerio.biOnyx.Host
 
         /// <summary>
         /// What a renderer does when a page comes on screen: the page and its parents become platform-enabled (so
-        /// pending alerts are sent) and the page gets its Appearing, the one before it its Disappearing.
+        /// pending alerts are sent), as does the application's main page, through which pages pushed on top raise
+        /// theirs; the page gets its Appearing, the one before it its Disappearing.
         /// </summary>
         void Show(Page page)
         {
+            if (Application.Current?.MainPage != null)
+            {
+                IsPlatformEnabled.SetValue(Application.Current.MainPage, true);
+            }
             for (Element element = page; element is Page parent; element = element.Parent)
             {
                 IsPlatformEnabled.SetValue(parent, true);
@@ -150,9 +158,9 @@ namespace callerio.biOnyx.Host
             return text.ToString();
         }
 
-        void Add(StringBuilder text, string kind, string caption, Action tap, Action<string> type)
+        void Add(StringBuilder text, string kind, string caption, Action tap, Action<string> type, Element element = null)
         {
-            items.Add(new Item { Text = caption, Tap = tap, Type = type });
+            items.Add(new Item { Text = caption, Tap = tap, Type = type, Element = element });
             text.AppendLine($"{items.Count,3}. [{kind}] {caption}");
         }
 
@@ -169,14 +177,17 @@ namespace callerio.biOnyx.Host
                     var labelText = label.FormattedText?.ToString() ?? label.Text;
                     if (!string.IsNullOrWhiteSpace(labelText))
                     {
-                        Add(text, "label", labelText, TapAction(label), null);
+                        Add(text, "label", labelText, TapAction(label), null, label);
                     }
                     return;
                 case Button button:
-                    Add(text, "button", button.Text, () => ((IButtonController)button).SendClicked(), null);
+                    Add(text, "button", button.Text, () => ((IButtonController)button).SendClicked(), null, button);
+                    return;
+                case ImageButton imageButton:
+                    Add(text, "imagebutton", imageButton.Source?.ToString(), () => ((IButtonController)imageButton).SendClicked(), null, imageButton);
                     return;
                 case Entry entry:
-                    Add(text, "entry", $"{entry.Placeholder}: {entry.Text}", TapAction(entry), s => { entry.Text = s; ((IEntryController)entry).SendCompleted(); });
+                    Add(text, "entry", $"{entry.Placeholder}: {entry.Text}", TapAction(entry), s => { entry.Text = s; ((IEntryController)entry).SendCompleted(); }, entry);
                     return;
                 case Editor editor:
                     Add(text, "editor", $"{editor.Placeholder}: {editor.Text}", null, s => editor.Text = s);
@@ -193,6 +204,15 @@ namespace callerio.biOnyx.Host
                 case Picker picker:
                     Add(text, "picker", $"{picker.Title}: {picker.SelectedItem} (type the number of one of: {string.Join(", ", picker.Items.Select((s, i) => $"{i + 1} {s}"))})", null,
                         s => picker.SelectedIndex = int.Parse(s) - 1);
+                    return;
+                case TimePicker timePicker:
+                    Add(text, "time", $"{timePicker.Time:hh\\:mm} (type hh:mm)", null, s => timePicker.Time = TimeSpan.Parse(s, System.Globalization.CultureInfo.InvariantCulture), timePicker);
+                    return;
+                case Slider slider:
+                    Add(text, "slider", $"{slider.Value} ({slider.Minimum} to {slider.Maximum}; type a value)", null, s => slider.Value = double.Parse(s, System.Globalization.CultureInfo.InvariantCulture), slider);
+                    return;
+                case ZXing.Net.Mobile.Forms.ZXingScannerView scanner:
+                    Add(text, "scanner", "camera (scan N text)", null, null, scanner);
                     return;
                 case ListView list:
                     var cells = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
@@ -221,26 +241,30 @@ namespace callerio.biOnyx.Host
                     }
                     return;
                 case ItemsView itemsView:
+                    var structured = itemsView as StructuredItemsView;
+                    WalkTemplated(structured?.Header, structured?.HeaderTemplate, itemsView, text);
+                    bool empty = true;
                     foreach (var data in itemsView.ItemsSource ?? Array.Empty<object>())
                     {
-                        var template = itemsView.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(data, itemsView) : itemsView.ItemTemplate;
-                        var view = template?.CreateContent() as View;
-                        int first = items.Count;
-                        if (view != null)
+                        empty = false;
+                        if (itemsView is GroupableItemsView { IsGrouped: true } grouped)
                         {
-                            view.BindingContext = data;
-                            view.Parent = itemsView;
-                            Walk(view, text);
+                            WalkTemplated(data, grouped.GroupHeaderTemplate, itemsView, text);
+                            foreach (var entry in data as IEnumerable ?? Array.Empty<object>())
+                            {
+                                WalkItem(itemsView, entry, text);
+                            }
+                            WalkTemplated(grouped.GroupFooterTemplate == null ? null : data, grouped.GroupFooterTemplate, itemsView, text);
                         }
-                        if (items.Count == first)
+                        else
                         {
-                            Add(text, "item", data?.ToString(), null, null);
+                            WalkItem(itemsView, data, text);
                         }
-                        if (itemsView is SelectableItemsView selectable)
-                        {
-                            var item = data;
-                            items[first].Tap ??= () => selectable.SelectedItem = item;
-                        }
+                    }
+                    WalkTemplated(structured?.Footer, structured?.FooterTemplate, itemsView, text);
+                    if (empty)
+                    {
+                        WalkTemplated(itemsView.EmptyView, itemsView.EmptyViewTemplate, itemsView, text);
                     }
                     return;
             }
@@ -257,6 +281,49 @@ namespace callerio.biOnyx.Host
             else if (gesture != null)
             {
                 Add(text, "tap", element.GetType().Name, gesture, null);
+            }
+        }
+
+        /// <summary>An item of a list, as its renderer shows it: a tap selects it (when the list selects) and runs its own tap.</summary>
+        void WalkItem(ItemsView itemsView, object data, StringBuilder text)
+        {
+            int first = items.Count;
+            WalkTemplated(data, itemsView.ItemTemplate, itemsView, text);
+            if (items.Count == first)
+            {
+                Add(text, "item", data?.ToString(), null, null);
+            }
+            if (itemsView is SelectableItemsView selectable && selectable.SelectionMode != SelectionMode.None)
+            {
+                var own = items[first].Tap;
+                items[first].Tap = () =>
+                {
+                    selectable.SelectedItem = data;
+                    own?.Invoke();
+                };
+            }
+        }
+
+        /// <summary>A header, footer, group header, empty view or item: a view as it is, else the template's view for the data, else the data as text.</summary>
+        void WalkTemplated(object data, DataTemplate template, ItemsView itemsView, StringBuilder text)
+        {
+            var view = data as View;
+            if (view == null && template != null)
+            {
+                view = (template is DataTemplateSelector selector ? selector.SelectTemplate(data, itemsView) : template).CreateContent() as View;
+                if (view != null)
+                {
+                    view.BindingContext = data;
+                }
+            }
+            if (view != null)
+            {
+                view.Parent = itemsView;
+                Walk(view, text);
+            }
+            else if (data != null)
+            {
+                Add(text, "label", data.ToString(), null, null);
             }
         }
 
@@ -313,6 +380,37 @@ namespace callerio.biOnyx.Host
                     }
                     items[n - 1].Tap();
                     return null;
+                case "hold" when parts.Length > 1 && int.TryParse(parts[1], out int h) && h >= 1 && h <= items.Count:
+                    for (var element = items[h - 1].Element; element != null; element = element.Parent)
+                    {
+                        if (element is FunctionCard card && card.LongPressCommand != null)
+                        {
+                            if (!card.IsBusy && card.IsEnabled && card.LongPressCommand.CanExecute(null))
+                            {
+                                card.LongPressCommand.Execute(null);
+                            }
+                            return null;
+                        }
+                        if (TouchEffect.GetLongPressCommand(element) != null)
+                        {
+                            TouchEffect.RaiseLongPress(element);
+                            return null;
+                        }
+                    }
+                    return "nothing to hold there";
+                case "scan" when parts.Length > 2 && int.TryParse(parts[1], out int c) && c >= 1 && c <= items.Count:
+                    if (!(items[c - 1].Element is ZXing.Net.Mobile.Forms.ZXingScannerView scanner))
+                    {
+                        return "no camera there";
+                    }
+                    scanner.RaiseScanResult(new ZXing.Result(parts[2], null, null, ZXing.BarcodeFormat.QR_CODE));
+                    return null;
+                case "sleep":
+                    Application.Current?.SendSleep();
+                    return null;
+                case "resume":
+                    Application.Current?.SendResume();
+                    return null;
                 case "type" when parts.Length > 2 && int.TryParse(parts[1], out int m) && m >= 1 && m <= items.Count:
                     if (items[m - 1].Type == null)
                     {
@@ -321,7 +419,7 @@ namespace callerio.biOnyx.Host
                     items[m - 1].Type(parts[2]);
                     return null;
                 default:
-                    return "commands: tap N | type N text | back | quit";
+                    return "commands: tap N | hold N | type N text | scan N text | back | sleep | resume | quit";
             }
         }
     }

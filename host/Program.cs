@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Threading;
 using callerio.biOnyx.Mobile;
 using callerio.biOnyx.Mobile.Core.Integrity;
@@ -45,6 +46,16 @@ namespace callerio.biOnyx.Host
 
         public static void Main()
         {
+            // A phone always has a language: where this machine's culture is invariant (LANG=C), English.
+            if (string.IsNullOrEmpty(CultureInfo.CurrentCulture.Name))
+            {
+                CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = CultureInfo.DefaultThreadCurrentCulture =
+                    CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("en-US");
+            }
+            // Lines typed while a part of the app asks on the console (the sign-in stand-in) go to it.
+            var console = Console.In;
+            var input = new ConsoleInput();
+            Console.SetIn(input);
             var loop = new MainLoop();
             Start(loop);
             var view = new PageText();
@@ -54,13 +65,22 @@ namespace callerio.biOnyx.Host
                 loop.WaitIdle();
                 while (true)
                 {
-                    string shown = null;
-                    loop.Send(_ => view.Render(), null);
-                    loop.WaitIdle();
-                    loop.Send(_ => shown = view.Render(), null);
-                    Console.Write(shown);
+                    if (!input.Asking)
+                    {
+                        string shown = null;
+                        loop.Send(_ => view.Render(), null);
+                        loop.WaitIdle();
+                        loop.Send(_ => shown = view.Render(), null);
+                        Console.Write(shown);
+                    }
                     Console.Write("> ");
-                    var line = Console.ReadLine();
+                    var line = console.ReadLine();
+                    if (line != null && input.Asking)
+                    {
+                        input.Answer(line);
+                        loop.WaitIdle();
+                        continue;
+                    }
                     if (line == null || line.Trim() == "quit")
                     {
                         loop.Stop();
