@@ -238,6 +238,11 @@ namespace CloudApi
         /// </summary>
         public Dictionary<Guid, AccessPropertyRecord> AccessProperties { get; } = new Dictionary<Guid, AccessPropertyRecord>();
 
+        /// <summary>
+        /// The devices the app is provisioning into this system (joining them to the network).
+        /// </summary>
+        public HashSet<string> Provisioning { get; } = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+
         public bool IsOnboarded => Devices.Count > 0;
     }
 
@@ -307,6 +312,11 @@ namespace CloudApi
         public string Timezone { get; set; }
 
         public DeviceReplacementInfoDTO ReplacementInfo { get; set; }
+
+        /// <summary>
+        /// The firmware version the device runs, once known to the server.
+        /// </summary>
+        public string FirmwareVersion { get; set; }
     }
 
     /// <summary>

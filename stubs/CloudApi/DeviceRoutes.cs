@@ -1,7 +1,8 @@
 // Stands in for the cloud API's device routes ("System/{systemId}/Device/…"), as
 // DeviceServiceClientBionyxMode calls them. No device reaches this server over the internet (the
 // device stand-in speaks Bluetooth only), so every device is reported offline and the routes that
-// would relay a command to a device are not answered.
+// would relay a command to a device are not answered. The overview lists every device; the app
+// pairs the parts of a combination itself.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,6 +11,7 @@ using callerio.biOnyx.Shared.Models.DTO.AccessPoint;
 using callerio.biOnyx.Shared.Models.DTO.Device;
 using callerio.biOnyx.Shared.Models.DTO.Function;
 using callerio.biOnyx.Shared.Models.DTO.Relay;
+using callerio.biOnyx.Shared.Models.IoT;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Routing;
@@ -28,7 +30,7 @@ namespace CloudApi
             RouteGroupBuilder devices = api.MapGroup("System/{systemId:guid}/Device");
 
             devices.MapGet("overview", (HttpContext context, CloudStore store, Guid systemId) =>
-                Read(context, store, systemId, s => s.Devices.Values.Where(d => d.PrimaryDeviceId == null).OrderBy(d => d.Name).Select(d => Overview(s, d)).ToList()));
+                Read(context, store, systemId, s => s.Devices.Values.OrderBy(d => d.Name).Select(d => Overview(s, d)).ToList()));
 
             devices.MapGet("unadministrable", (HttpContext context, CloudStore store, Guid systemId) =>
                 Read(context, store, systemId, s => s.Devices.Values
@@ -180,6 +182,48 @@ namespace CloudApi
                 }
             });
 
+            // The app marks the devices it is provisioning (the device's own and, as the third
+            // value, its secondary part) before and after it joins them to the network.
+            devices.MapPost("provisioningState", async (HttpContext context, CloudStore store, Guid systemId) =>
+            {
+                var provisioning = await Json.ReadAsync<ProvisioningStateDTO>(context.Request).ConfigureAwait(false);
+                lock (store.Gate)
+                {
+                    IResult error = Access.Administrator(context, store, systemId, out _, out CloudSystem system);
+                    if (error != null)
+                    {
+                        return error;
+                    }
+
+                    if (string.IsNullOrEmpty(provisioning?.DeviceId) || InOtherSystem(store, systemId, provisioning.DeviceId))
+                    {
+                        return Json.Reply(false);
+                    }
+
+                    foreach (string id in new[] { provisioning.DeviceId, provisioning.ErrorMessage }.Where(id => !string.IsNullOrEmpty(id)))
+                    {
+                        if (provisioning.IsProvisioned)
+                        {
+                            system.Provisioning.Add(id);
+                        }
+                        else
+                        {
+                            system.Provisioning.Remove(id);
+                        }
+                    }
+
+                    return Json.Reply(true);
+                }
+            });
+
+            devices.MapGet("firmware-version", (HttpContext context, CloudStore store, Guid systemId) =>
+            {
+                var filter = context.Request.Query["deviceIdFilter"].ToArray();
+                return Read(context, store, systemId, s => s.Devices.Values
+                    .Where(d => d.FirmwareVersion != null && (filter.Length == 0 || filter.Contains(d.Id, StringComparer.OrdinalIgnoreCase)))
+                    .ToDictionary(d => d.Id, d => d.FirmwareVersion));
+            });
+
             devices.MapPost("createCombinationDeviceSecure", async (HttpContext context, CloudStore store, Guid systemId) =>
             {
                 var create = await Json.ReadAsync<CreateCombinationDeviceDTO>(context.Request).ConfigureAwait(false);
@@ -211,14 +255,16 @@ namespace CloudApi
                         return error;
                     }
 
-                    if (create == null || InOtherSystem(store, systemId, deviceId))
-                    {
-                        return Results.BadRequest();
-                    }
-
+                    // Only names and places a device the system has; devices are created by the
+                    // routes above, so no other POST of this group ends here as a new device.
                     if (!system.Devices.TryGetValue(deviceId, out DeviceRecord device))
                     {
-                        device = system.Devices[deviceId] = new DeviceRecord { Id = deviceId, DeviceType = create.DeviceType, DeviceVariant = create.DeviceVariant, FirmwareAppApiVersion = create.FirmwareAppApiVersion ?? 0, NumOfRelays = create.NumOfRelays };
+                        return Results.NotFound();
+                    }
+
+                    if (create == null)
+                    {
+                        return Results.BadRequest();
                     }
 
                     device.Name = create.Name ?? device.Name;
@@ -236,11 +282,38 @@ namespace CloudApi
                     DeviceType = d.DeviceType,
                     DeviceVariant = d.DeviceVariant,
                     OnlineStatus = new DeviceOnlineStatusDTO { Status = DeviceOnlineStatus.Offline },
+                    SystemStatus = DeviceSystemStatus.NoConnection,
+                    ConnectionStatus = Connection(d),
                     FirmwareAppApiVersion = d.FirmwareAppApiVersion,
+                    FirmwareVersion = d.FirmwareVersion,
                     IsAlexaEnabled = d.IsAlexaEnabled,
                     Timezone = d.Timezone,
                     ReplacementInfo = d.ReplacementInfo,
                     ConnectedDevicesIds = Combination(s, d).Where(c => c.Id != d.Id).Select(c => c.Id).ToList(),
+                }));
+
+            devices.MapGet("{deviceId}/information", (HttpContext context, CloudStore store, Guid systemId, string deviceId) =>
+                ReadDevice(context, store, systemId, deviceId, (s, d) => new DeviceInformationDTO
+                {
+                    Name = d.Name,
+                    Type = d.DeviceType,
+                    FirmwareVersion = d.FirmwareVersion,
+                    FirmwareAppApiVersion = d.FirmwareAppApiVersion,
+                    WLanConnectionStatus = Connection(d).Type == ConnectionTypeEnum.Wifi ? DeviceConnectionStatus.Offline : DeviceConnectionStatus.NotConfigured,
+                    EthConnectionStatus = DeviceConnectionStatus.NotConfigured,
+                    AnonymDeviceId = d.Id,
+                    ConnectedDevices = Combination(s, d).Where(c => c.Id != d.Id)
+                        .Select(c => new DeviceOverviewShortDTO { DeviceId = c.Id, Name = c.Name, DeviceType = c.DeviceType, OnlineStatus = DeviceOnlineStatus.Offline, SystemStatus = DeviceSystemStatus.NoConnection })
+                        .ToList(),
+                    SysKeyHashes = s.SystemKeyHashes.ToList(),
+                }));
+
+            // The device reports its network only when it is online, which it never is here.
+            devices.MapGet("{deviceId}/connection", (HttpContext context, CloudStore store, Guid systemId, string deviceId) =>
+                ReadDevice(context, store, systemId, deviceId, (s, d) => new WifiConnectionInfoDTO
+                {
+                    ConnectionStrength = ConnectionStrength.None,
+                    OnlineStatus = DeviceOnlineStatus.Offline,
                 }));
 
             devices.MapGet("{deviceId}/version", (HttpContext context, CloudStore store, Guid systemId, string deviceId) =>
@@ -301,6 +374,16 @@ namespace CloudApi
                     }
 
                     return Json.Reply(Update(system, deviceId, update));
+                }
+            });
+
+            devices.MapPatch("{deviceId}/accessPoint", async (HttpContext context, CloudStore store, Guid systemId, string deviceId) =>
+            {
+                var request = await Json.ReadAsync<UpdateDeviceAndAccessPointRequest>(context.Request).ConfigureAwait(false);
+                lock (store.Gate)
+                {
+                    IResult error = Access.Administrator(context, store, systemId, out _, out CloudSystem system);
+                    return error ?? Json.Reply(new UpdateDeviceAndAccessPointResponse { Result = UpdateWithAccessPoint(store, system, deviceId, request) });
                 }
             });
 
@@ -420,6 +503,62 @@ namespace CloudApi
             return CreateDeviceResult.Success;
         }
 
+        private static UpdateDeviceAndAccessPointResultEnum UpdateWithAccessPoint(CloudStore store, CloudSystem system, string deviceId, UpdateDeviceAndAccessPointRequest request)
+        {
+            if (request == null || !system.Devices.TryGetValue(deviceId, out DeviceRecord device))
+            {
+                return UpdateDeviceAndAccessPointResultEnum.InvalidParameter;
+            }
+
+            if (request.UpdateDevice != null && !Update(system, deviceId, request.UpdateDevice).Success)
+            {
+                return UpdateDeviceAndAccessPointResultEnum.ErrorUpdatingDevice;
+            }
+
+            int? accessPointId = request.MoveDeviceToAccessPoint?.AccessPointId;
+            if (request.CreateAccessPoint != null)
+            {
+                if (string.IsNullOrWhiteSpace(request.CreateAccessPoint.Name) || system.AccessPoints.Values.Any(a => string.Equals(a.Name, request.CreateAccessPoint.Name, StringComparison.CurrentCultureIgnoreCase)))
+                {
+                    return UpdateDeviceAndAccessPointResultEnum.ErrorCreatingAccessPoint;
+                }
+
+                var created = new AccessPointRecord { Id = store.NextAccessPointId(), Name = request.CreateAccessPoint.Name, Type = request.CreateAccessPoint.AccessPointType, LocationId = system.Location?.Id ?? 0 };
+                system.AccessPoints[created.Id] = created;
+                accessPointId = created.Id;
+                foreach (int functionId in request.CreateAccessPoint.FunctionIds ?? new List<int>())
+                {
+                    if (system.Functions.TryGetValue(functionId, out FunctionRecord function))
+                    {
+                        function.AccessPointIds.Add(created.Id);
+                    }
+                }
+            }
+
+            if (accessPointId.HasValue)
+            {
+                if (!system.AccessPoints.ContainsKey(accessPointId.Value))
+                {
+                    return UpdateDeviceAndAccessPointResultEnum.ErrorMovingAccessPoint;
+                }
+
+                DeviceCategoryEnum category = request.MoveDeviceToAccessPoint?.DeviceCategoryForAssignment ?? DeviceCategoryEnum.Unknown;
+                if (category == DeviceCategoryEnum.Controller || category == DeviceCategoryEnum.Actor)
+                {
+                    foreach (FunctionRecord function in system.Functions.Values.Where(f => string.Equals(f.DeviceId, device.Id, StringComparison.OrdinalIgnoreCase)))
+                    {
+                        function.AccessPointIds.Add(accessPointId.Value);
+                    }
+                }
+                else
+                {
+                    device.AccessPointId = accessPointId;
+                }
+            }
+
+            return UpdateDeviceAndAccessPointResultEnum.Success;
+        }
+
         private static UpdateDeviceResultDTO Update(CloudSystem system, string deviceId, UpdateDeviceDTO update)
         {
             if (update == null || !system.Devices.TryGetValue(deviceId ?? string.Empty, out DeviceRecord device))
@@ -471,6 +610,15 @@ namespace CloudApi
 
                 return Json.Reply(DeleteDeviceResult.Success);
             }
+        }
+
+        /// <summary>
+        /// A primary device holds the network link (Wi-Fi, as the app onboards it); the other
+        /// parts of a combination reach the cloud through it.
+        /// </summary>
+        private static ConnectionOverviewDTO Connection(DeviceRecord device)
+        {
+            return new ConnectionOverviewDTO { Type = device.PrimaryDeviceId == null ? ConnectionTypeEnum.Wifi : ConnectionTypeEnum.None, ConnectionStrength = ConnectionStrength.None };
         }
 
         /// <summary>

@@ -1,7 +1,8 @@
 // Stands in for the cloud API's key recovery routes ("System/{systemId}/keyRecovery/…"), as
-// KeyRecoveryServiceBionyxMode calls them: an administrator who lost the system key asks the
-// system administrator for it; the system administrator answers with the key encrypted for the
-// asker's phones, and the asker collects it.
+// KeyRecoveryServiceBionyxMode calls them: an administrator who lost the system key (the request's
+// SystemAdminUserId, as the app sends it) asks another administrator (its AdminUserId) for it; that
+// administrator answers with the key encrypted under a password he hands on, and the asker collects
+// it, as often as it takes to type the password right, then deletes the request.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -31,14 +32,14 @@ namespace CloudApi
                         return error;
                     }
 
-                    if (request == null || request.AdminUserId != me.UserId || !system.Members.ContainsKey(request.SystemAdminUserId))
+                    if (request == null || request.SystemAdminUserId != me.UserId || !system.Members.ContainsKey(request.AdminUserId))
                     {
                         return Results.BadRequest();
                     }
 
-                    var recoveryRequest = new KeyRecoveryDTO(system.SystemId, request.SystemAdminUserId, me.UserId, Guid.NewGuid(), KeyRecoveryStatusEnum.Requested);
+                    var recoveryRequest = new KeyRecoveryDTO(system.SystemId, me.UserId, request.AdminUserId, Guid.NewGuid(), KeyRecoveryStatusEnum.Requested);
                     store.KeyRecoveries.Add((recoveryRequest, new List<InvitationSystemKeyDTO>()));
-                    UserRoutes.Notify(system, request.SystemAdminUserId, NotificationCategoryEnum.KeyRecoveryRequest,
+                    UserRoutes.Notify(system, request.AdminUserId, NotificationCategoryEnum.KeyRecoveryRequest,
                         $"{me.DisplayName ?? me.Email} asks you for the system key.",
                         new Dictionary<string, string> { ["requestId"] = recoveryRequest.RequestId.ToString() });
                     return Json.Reply(recoveryRequest.RequestId);
@@ -46,10 +47,10 @@ namespace CloudApi
             });
 
             recovery.MapGet("pending4Requester", (HttpContext context, CloudStore store, Guid systemId) =>
-                Pending(context, store, systemId, (r, me) => r.AdminUserId == me && (r.Status == KeyRecoveryStatusEnum.Requested || r.Status == KeyRecoveryStatusEnum.Responded)));
+                Pending(context, store, systemId, (r, me) => r.SystemAdminUserId == me && (r.Status == KeyRecoveryStatusEnum.Requested || r.Status == KeyRecoveryStatusEnum.Responded)));
 
             recovery.MapGet("pending4Responder", (HttpContext context, CloudStore store, Guid systemId) =>
-                Pending(context, store, systemId, (r, me) => r.SystemAdminUserId == me && r.Status == KeyRecoveryStatusEnum.Requested));
+                Pending(context, store, systemId, (r, me) => r.AdminUserId == me && r.Status == KeyRecoveryStatusEnum.Requested));
 
             recovery.MapGet("{requestId:guid}", (HttpContext context, CloudStore store, Guid systemId, Guid requestId) =>
             {
@@ -75,7 +76,7 @@ namespace CloudApi
                 {
                     UserAccount me = Access.Me(context, store);
                     var found = store.KeyRecoveries.FirstOrDefault(r => r.Request.RequestId == requestId);
-                    if (me == null || found.Request == null || found.Request.SystemAdminUserId != me.UserId || found.Request.Status != KeyRecoveryStatusEnum.Requested
+                    if (me == null || found.Request == null || found.Request.AdminUserId != me.UserId || found.Request.Status != KeyRecoveryStatusEnum.Requested
                         || response?.EncryptedSysKeys == null || response.EncryptedSysKeys.Count == 0)
                     {
                         return Json.Reply(false);
@@ -101,7 +102,7 @@ namespace CloudApi
                     }
 
                     var result = new KeyRecoveryResultDTO { SystemId = found.Request.SystemId };
-                    if (found.Request.AdminUserId != me.UserId)
+                    if (found.Request.SystemAdminUserId != me.UserId)
                     {
                         result.Status = KeyRecoveryResultStatus.WrongUser;
                     }
@@ -124,11 +125,29 @@ namespace CloudApi
                     else
                     {
                         result.Status = KeyRecoveryResultStatus.None;
+                        // The keys open only with the password; the request stays answered until the
+                        // asker, having opened them, deletes it.
                         result.EncryptedSysKeys = found.Keys.ToList();
-                        found.Request.Status = KeyRecoveryStatusEnum.Completed;
                     }
 
                     return Json.Reply(result);
+                }
+            });
+
+            recovery.MapDelete("{requestId:guid}", (HttpContext context, CloudStore store, Guid requestId) =>
+            {
+                lock (store.Gate)
+                {
+                    UserAccount me = Access.Me(context, store);
+                    var found = store.KeyRecoveries.FirstOrDefault(r => r.Request.RequestId == requestId);
+                    if (me == null || found.Request == null || found.Request.SystemAdminUserId != me.UserId)
+                    {
+                        return Json.Reply(false);
+                    }
+
+                    found.Request.Status = KeyRecoveryStatusEnum.Completed;
+                    found.Keys.Clear();
+                    return Json.Reply(true);
                 }
             });
 

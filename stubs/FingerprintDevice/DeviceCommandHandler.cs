@@ -387,6 +387,11 @@ namespace FingerprintDevice
                 },
                 Bt = new BluetoothInfo { ConnectionState = ConnectionStateInfo.state_up, Mac = MacAddress(0x02) },
                 inet = new InternetInfo { ConnectionState = state.WifiConnected ? ConnectionStateInfo.state_up : ConnectionStateInfo.state_down },
+                // Each part of the device (the controller, and the fingerprint unit when combined)
+                // keeps its own cloud link, up once the Wi-Fi is joined.
+                Cloud = new[] { state.SerialNumber, ProvisioningId(FingerprintUnitProvisioning) }.Distinct()
+                    .Select(id => new CloudInfo { Id = id, ConnectionState = state.WifiConnected ? ConnectionStateInfo.state_up : ConnectionStateInfo.state_down })
+                    .ToArray(),
             };
         }
 
