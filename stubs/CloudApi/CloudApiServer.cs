@@ -67,6 +67,7 @@ namespace CloudApi
             KeyRecoveryRoutes.Map(api);
             PushRoutes.Map(api);
             WebhookRoutes.Map(api);
+            ThirdPartyRoutes.Map(api);
             SupportRoutes.Map(api);
             AccessPropertyRoutes.Map(api);
             DeviceRulesRoutes.Map(api);

@@ -219,6 +219,11 @@ namespace CloudApi
         public Dictionary<Guid, (InternalFunctionWebhookDTO Webhook, Guid CreatorUserId)> FunctionWebhooks { get; } = new Dictionary<Guid, (InternalFunctionWebhookDTO, Guid)>();
 
         /// <summary>
+        /// Updates third parties asked for, by webhook id, until a member confirms them.
+        /// </summary>
+        public Dictionary<Guid, InternalFunctionWebhookDTO> RequestedWebhookUpdates { get; } = new Dictionary<Guid, InternalFunctionWebhookDTO>();
+
+        /// <summary>
         /// Notification API hooks by id.
         /// </summary>
         public Dictionary<Guid, NotificationHookDto> NotificationHooks { get; } = new Dictionary<Guid, NotificationHookDto>();

@@ -1,8 +1,11 @@
 // Stands in for the cloud API's device rule routes ("System/{systemId}/DeviceRules…"), as
 // DeviceRulesServiceClientBionyxMode reads them: the rules the devices get, one per access
-// property and function it may run, and the access properties that may run none.
+// property and function it may run, the access properties that may run none, and a device's Alexa
+// credential.
 using System;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using callerio.biOnyx.Shared.Models.DTO.Device;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -41,6 +44,35 @@ namespace CloudApi
                         .ToList());
                 }
             });
+
+            api.MapGet("System/{systemId:guid}/DeviceRules/{deviceId}/alexa", (HttpContext context, CloudStore store, Guid systemId, string deviceId) =>
+            {
+                lock (store.Gate)
+                {
+                    IResult error = Access.Member(context, store, systemId, out _, out CloudSystem system);
+                    if (error != null)
+                    {
+                        return error;
+                    }
+
+                    return system.Devices.TryGetValue(deviceId, out DeviceRecord device) ? Json.Reply(AlexaRule(system, device)) : Results.NotFound();
+                }
+            });
+        }
+
+        /// <summary>
+        /// The credential a device reports its locks to Alexa with: one per system and device,
+        /// while Alexa is enabled for the device (null otherwise, so the rules get no Alexa output).
+        /// </summary>
+        private static AlexaDeviceRuleDTO AlexaRule(CloudSystem system, DeviceRecord device)
+        {
+            if (!device.IsAlexaEnabled)
+            {
+                return null;
+            }
+
+            byte[] hash = SHA256.HashData(Encoding.UTF8.GetBytes(system.SystemId + "/" + device.Id));
+            return new AlexaDeviceRuleDTO(Convert.ToHexString(hash, 0, 12).ToLowerInvariant());
         }
 
         private static DeviceRuleDTO Rule(CloudStore store, AccessPropertyRecord property, FunctionRecord function)

@@ -121,16 +121,34 @@ namespace CloudApi
             system.MapPost("notificationApi", async (HttpContext context, CloudStore store, Guid systemId) =>
             {
                 var enable = await Json.ReadAsync<EnableNotificationApiDto>(context.Request).ConfigureAwait(false);
-                if (enable?.KeyPairDto == null || !enable.UserConfirmedDataPrivacyStatement)
+                if (enable?.KeyPairDto == null)
                 {
                     return Results.BadRequest();
                 }
 
-                return Write(context, store, systemId, s =>
+                // The data privacy statement is confirmed once; later enables need no new
+                // confirmation.
+                lock (store.Gate)
                 {
+                    IResult error = Access.Administrator(context, store, systemId, out _, out CloudSystem s);
+                    if (error != null)
+                    {
+                        return error;
+                    }
+
+                    if (enable.UserConfirmedDataPrivacyStatement)
+                    {
+                        s.NotificationApiPrivacyConfirmed ??= DateTime.UtcNow;
+                    }
+
+                    if (!s.NotificationApiPrivacyConfirmed.HasValue)
+                    {
+                        return Results.BadRequest();
+                    }
+
                     s.NotificationApiKey = enable.KeyPairDto;
-                    s.NotificationApiPrivacyConfirmed = DateTime.UtcNow;
-                }, administrator: true);
+                    return Results.Ok();
+                }
             });
 
             system.MapDelete("notificationApi", (HttpContext context, CloudStore store, Guid systemId) =>

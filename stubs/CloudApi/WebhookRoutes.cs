@@ -36,14 +36,7 @@ namespace CloudApi
                         return error;
                     }
 
-                    if (webhook?.Definition == null || system.ThirdPartyKey == null)
-                    {
-                        return Results.BadRequest();
-                    }
-
-                    webhook.FunctionWebhookId = Guid.NewGuid();
-                    system.FunctionWebhooks[webhook.FunctionWebhookId.Value] = (webhook, me.UserId);
-                    return Json.Reply(webhook);
+                    return Add(system, webhook, me.UserId);
                 }
             });
 
@@ -73,20 +66,42 @@ namespace CloudApi
                 }
             });
 
-            webhooks.MapPut("{webhookId:guid}/update", async (HttpContext context, CloudStore store, Guid systemId, Guid webhookId) =>
+            // Saving a webhook, or confirming the update its third party asked for, replaces it;
+            // a pending update request is settled by it.
+            webhooks.MapPut("{webhookId:guid}", async (HttpContext context, CloudStore store, Guid systemId, Guid webhookId) =>
             {
                 var update = await Json.ReadAsync<InternalFunctionWebhookDTO>(context.Request).ConfigureAwait(false);
                 return ChangeWebhook(context, store, systemId, webhookId, (s, w) =>
                 {
-                    if (update?.Definition == null)
+                    if (update == null || !Validator.Validate(update).IsValid)
                     {
                         return Results.BadRequest();
                     }
 
                     update.FunctionWebhookId = webhookId;
+                    update.ThirdPartyClientId = w.Webhook.ThirdPartyClientId;
+                    update.IntegrationName = w.Webhook.IntegrationName;
                     s.FunctionWebhooks[webhookId] = (update, w.CreatorUserId);
+                    s.RequestedWebhookUpdates.Remove(webhookId);
                     return Results.Ok();
                 });
+            });
+
+            // The update a third party asked for, encrypted as the webhook itself is read.
+            webhooks.MapGet("{webhookId:guid}/update", (HttpContext context, CloudStore store, Guid systemId, Guid webhookId) =>
+            {
+                lock (store.Gate)
+                {
+                    IResult error = Access.Member(context, store, systemId, out _, out CloudSystem system);
+                    if (error != null)
+                    {
+                        return error;
+                    }
+
+                    return system.RequestedWebhookUpdates.TryGetValue(webhookId, out InternalFunctionWebhookDTO update)
+                        ? Json.Reply(Encrypted(system, (update, Guid.Empty)))
+                        : Results.NotFound();
+                }
             });
 
             webhooks.MapDelete("{webhookId:guid}", (HttpContext context, CloudStore store, Guid systemId, Guid webhookId) =>
@@ -163,6 +178,28 @@ namespace CloudApi
         }
 
         /// <summary>
+        /// Checks a webhook as the server does: the shared models' validator of internal function
+        /// webhooks (name patterns, actor device id, URL, headers, body, authentication).
+        /// </summary>
+        public static readonly InternalFunctionWebhookDTOValidator Validator = new InternalFunctionWebhookDTOValidator();
+
+        /// <summary>
+        /// Stores a new webhook of the system under a new id; 400 when it is invalid or the
+        /// system's third-party integration is off (no key to encrypt it for).
+        /// </summary>
+        public static IResult Add(CloudSystem system, InternalFunctionWebhookDTO webhook, Guid creatorUserId)
+        {
+            if (webhook == null || system.ThirdPartyKey == null || !Validator.Validate(webhook).IsValid)
+            {
+                return Results.BadRequest();
+            }
+
+            webhook.FunctionWebhookId = Guid.NewGuid();
+            system.FunctionWebhooks[webhook.FunctionWebhookId.Value] = (webhook, creatorUserId);
+            return Json.Reply(Summary((webhook, creatorUserId)));
+        }
+
+        /// <summary>
         /// The definition as JSON, encrypted for the key's public half and Base64-encoded.
         /// </summary>
         private static string Encrypt(object definition, ThirdPartyKeyDto key)
@@ -193,7 +230,7 @@ namespace CloudApi
             };
         }
 
-        private static EncryptedFunctionWebhookDTO Encrypted(CloudSystem system, (InternalFunctionWebhookDTO Webhook, Guid CreatorUserId) entry)
+        public static EncryptedFunctionWebhookDTO Encrypted(CloudSystem system, (InternalFunctionWebhookDTO Webhook, Guid CreatorUserId) entry)
         {
             InternalFunctionWebhookDTO w = entry.Webhook;
             return new EncryptedFunctionWebhookDTO

@@ -162,6 +162,56 @@ namespace callerio.biOnyx.Mobile.Views.ThirdParty.ThirdPartyBase
         public IEnumerable<KeyValuePair<string, string>> AdditionalHeaders =>
             Webhook?.Definition?.AdditionalHttpHeaders?.ToList() ?? new List<KeyValuePair<string, string>>();
 
+        /// <summary>
+        /// The authentication fields of the page: a typed access token makes the webhook's
+        /// authentication an issued access token, a refresh token, token endpoint, scope or
+        /// authorization address an issued refresh token.
+        /// </summary>
+        public string AccessToken
+        {
+            get => (Webhook?.Definition?.Authentication as OAuth2IssuedAccessTokenAuthenticationMethodDTO)?.AccessToken;
+            set => SetAuthentication<OAuth2IssuedAccessTokenAuthenticationMethodDTO>(value, a => a.AccessToken = value);
+        }
+
+        public string RefreshToken
+        {
+            get => RefreshTokenAuthentication?.RefreshToken;
+            set => SetAuthentication<OAuth2IssuedRefreshTokenAuthenticationMethodDTO>(value, a => a.RefreshToken = value);
+        }
+
+        public string TokenEndpoint
+        {
+            get => RefreshTokenAuthentication?.TokenEndpoint;
+            set => SetAuthentication<OAuth2IssuedRefreshTokenAuthenticationMethodDTO>(value, a => a.TokenEndpoint = value);
+        }
+
+        public string Scope
+        {
+            get => RefreshTokenAuthentication?.Scope;
+            set => SetAuthentication<OAuth2IssuedRefreshTokenAuthenticationMethodDTO>(value, a => a.Scope = value);
+        }
+
+        public string AuthorizationEndpoint
+        {
+            get => RefreshTokenAuthentication?.AuthorizationEndpoint;
+            set => SetAuthentication<OAuth2IssuedRefreshTokenAuthenticationMethodDTO>(value, a => a.AuthorizationEndpoint = value);
+        }
+
+        public int? ExpiresIn
+        {
+            get => Webhook?.Definition?.Authentication?.ExpiresIn;
+            set
+            {
+                if (Webhook?.Definition?.Authentication != null)
+                {
+                    Webhook.Definition.Authentication.ExpiresIn = value;
+                }
+            }
+        }
+
+        private OAuth2IssuedRefreshTokenAuthenticationMethodDTO RefreshTokenAuthentication =>
+            Webhook?.Definition?.Authentication as OAuth2IssuedRefreshTokenAuthenticationMethodDTO;
+
         public ICommand EditDeviceCommand => LoadingCommand(OnEditDeviceAsync);
 
         public ICommand TestCommand => LoadingCommand(OnTestAsync);
@@ -213,7 +263,33 @@ namespace callerio.biOnyx.Mobile.Views.ThirdParty.ThirdPartyBase
             Symbol = Webhook.Symbol;
             ExpiresAtDisplayText = SetExpiresAtDisplayTextFromExpiresAt();
             RaisePropertyChanged(nameof(AdditionalHeaders));
+            foreach (var name in new[] { nameof(AccessToken), nameof(RefreshToken), nameof(TokenEndpoint), nameof(Scope), nameof(AuthorizationEndpoint), nameof(ExpiresIn) })
+            {
+                RaisePropertyChanged(name);
+            }
+
             await LoadDeviceNameAsync().ConfigureAwait(true);
+        }
+
+        /// <summary>
+        /// Writes a typed authentication value; the webhook's authentication becomes the method
+        /// the value belongs to (keeping its expiry). An empty value changes no method.
+        /// </summary>
+        private void SetAuthentication<T>(string value, Action<T> set)
+            where T : AuthenticationMethodDTO, new()
+        {
+            if (Webhook?.Definition == null || (string.IsNullOrEmpty(value) && Webhook.Definition.Authentication is not T))
+            {
+                return;
+            }
+
+            if (Webhook.Definition.Authentication is not T method)
+            {
+                method = new T { ExpiresIn = Webhook.Definition.Authentication?.ExpiresIn };
+                Webhook.Definition.Authentication = method;
+            }
+
+            set(method);
         }
 
         /// <summary>
@@ -349,10 +425,12 @@ namespace callerio.biOnyx.Mobile.Views.ThirdParty.ThirdPartyBase
         }
 
         /// <summary>
-        /// A new webhook: a POST without authentication, named after nothing yet.
+        /// A new webhook of the app's own integration: a POST without authentication, named after
+        /// nothing yet.
         /// </summary>
         private static InternalFunctionWebhookDTO DefaultWebhook() => new InternalFunctionWebhookDTO
         {
+            IntegrationName = "callerio bionyx",
             Definition = new FunctionWebhookDefinitionDTO
             {
                 Method = HttpMethod.Post,

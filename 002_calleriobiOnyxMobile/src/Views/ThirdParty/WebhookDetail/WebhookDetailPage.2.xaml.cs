@@ -41,6 +41,13 @@ namespace callerio.biOnyx.Mobile.Views.ThirdParty.WebhookDetail
             urlTextField.SetBinding(
                 MaterialTextField.TextProperty,
                 "Webhook.Definition.Url");
+
+            accessTokenTextField.SetBinding(MaterialTextField.TextProperty, nameof(WebhookDetailPageViewModel.AccessToken));
+            refreshTokenTextField.SetBinding(MaterialTextField.TextProperty, nameof(WebhookDetailPageViewModel.RefreshToken));
+            tokenEndpointTextField.SetBinding(MaterialTextField.TextProperty, nameof(WebhookDetailPageViewModel.TokenEndpoint));
+            scopeTextField.SetBinding(MaterialTextField.TextProperty, nameof(WebhookDetailPageViewModel.Scope));
+            expiresInTextField.SetBinding(MaterialTextField.TextProperty, nameof(WebhookDetailPageViewModel.ExpiresIn));
+            oauthAuthorizationUrlTextField.SetBinding(MaterialTextField.TextProperty, nameof(WebhookDetailPageViewModel.AuthorizationEndpoint));
         }
     }
 }
