@@ -10,9 +10,9 @@ namespace callerio.biOnyx.Device.DeviceCommunication.Streams
     /// <summary>
     /// Presents an <see cref="IStreamInterface"/> as a <see cref="Stream"/>, so an
     /// <see cref="System.Net.Security.SslStream"/> can run over it: writes are sent as they are,
-    /// received chunks are buffered until read. A read waits until bytes arrive, the read timeout
-    /// passes (IOException) or the stream is disposed (0 bytes, end of stream). The inner stream
-    /// stays open when this one is disposed.
+    /// received chunks are buffered until read. A read waits until bytes arrive or the stream is
+    /// disposed (0 bytes, end of stream); an idle link stays up. The inner stream stays open when
+    /// this one is disposed.
     /// </summary>
     public class StreamFromIStreamInferface : Stream
     {
@@ -125,10 +125,8 @@ namespace callerio.biOnyx.Device.DeviceCommunication.Streams
                     return n;
                 }
 
-                if (!dataAvailable.Wait(ReadTimeout))
-                {
-                    throw new IOException("No data received within the read timeout.");
-                }
+                // An idle link stays up: the read timeout only paces the wait.
+                dataAvailable.Wait(ReadTimeout);
             }
         }
 
@@ -152,10 +150,7 @@ namespace callerio.biOnyx.Device.DeviceCommunication.Streams
                     return n;
                 }
 
-                if (!await dataAvailable.WaitAsync(ReadTimeout, cancellationToken).ConfigureAwait(false))
-                {
-                    throw new IOException("No data received within the read timeout.");
-                }
+                await dataAvailable.WaitAsync(ReadTimeout, cancellationToken).ConfigureAwait(false);
             }
         }
 

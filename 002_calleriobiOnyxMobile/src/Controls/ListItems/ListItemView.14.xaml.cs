@@ -18,9 +18,8 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
                 card.SetBinding(CustomAccessPointCard.ImageSourceProperty, nameof(ListItemViewModel.ImageSource));
                 card.SetBinding(CustomAccessPointCard.PlaceholderProperty, nameof(ListItemViewModel.Placeholder));
                 card.SetBinding(CustomAccessPointCard.SelectIconCommandProperty, nameof(ListItemViewModel.Command));
-                // Header is bound one-way, so the card only displays it; changes made on the card
-                // never write back to the view model.
-                card.SetBinding(CustomAccessPointCard.TextProperty, nameof(ListItemViewModel.Header), BindingMode.OneWay);
+                // Header is bound two-way, so a name typed on the card reaches the view model.
+                card.SetBinding(CustomAccessPointCard.TextProperty, nameof(ListItemViewModel.Header), BindingMode.TwoWay);
                 return card;
             });
         }
@@ -45,9 +44,8 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
                 textField.SetBinding(MaterialTextField.InputTypeProperty, nameof(ListItemViewModel.InputType));
                 textField.SetBinding(MaterialTextField.PlaceholderProperty, nameof(ListItemViewModel.Placeholder));
                 textField.SetBinding(VisualElement.StyleProperty, nameof(ListItemViewModel.Style));
-                // One-way binding means text the user types is not pushed back into Header; the
-                // field only starts from the view model's value.
-                textField.SetBinding(MaterialTextField.TextProperty, nameof(ListItemViewModel.Header), BindingMode.OneWay);
+                // Two-way binding pushes the text the user types back into Header.
+                textField.SetBinding(MaterialTextField.TextProperty, nameof(ListItemViewModel.Header), BindingMode.TwoWay);
                 return textField;
             });
         }

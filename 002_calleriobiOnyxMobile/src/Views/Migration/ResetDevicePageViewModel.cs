@@ -75,13 +75,14 @@ namespace callerio.biOnyx.Mobile.Views.Migration
                 // current app state, because the first pass captured them before the connection
                 // cleanup.
                 this.appStateService.Migrate = false;
-                this.appStateService.CurrentLocation = parameters.GetValue<LocationDTO>("Location");
+                var location = parameters.GetValue<LocationDTO>("Location");
                 this.appStateService.CurrentSystemId = parameters.GetValue<Guid>("CurrentSystemId");
 
                 // The existing site is kept but renamed to the suggested name and saved before
                 // scanning, so it exists under that name even if the device is never found.
-                this.appStateService.CurrentLocation.Name = Translations.LocationNameSuggestion;
-                await locationService.ServiceClient.CreateOrUpdateLocationAsync(this.appStateService.CurrentLocation).ConfigureAwait(true);
+                location.Name = Translations.LocationNameSuggestion;
+                this.appStateService.CurrentLocation = location;
+                await locationService.ServiceClient.CreateOrUpdateLocationAsync(location).ConfigureAwait(true);
 
                 int foundCount = 0;
                 // At most 15 scans. If none of them matches the serial number, or only one does,

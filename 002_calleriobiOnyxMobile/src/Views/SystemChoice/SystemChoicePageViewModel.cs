@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using callerio.biOnyx.Mobile.Common.PageViewModels;
 using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
+using callerio.biOnyx.Mobile.Constants;
 using callerio.biOnyx.Mobile.Core.Services.User;
 using callerio.biOnyx.Mobile.FormsServices.Startup;
 using callerio.biOnyx.Mobile.Models;
@@ -14,12 +15,14 @@ namespace callerio.biOnyx.Mobile.Views.SystemChoice
 {
     /// <summary>
     /// Lists the systems of the current user. Choosing one makes it the current system and goes
-    /// on to the page the startup service names for it.
+    /// on to the page the startup service names for it; coming from the backup wizard, a system
+    /// whose key is still missing goes on to the restore pages.
     /// </summary>
     public class SystemChoicePageViewModel : PageViewModel
     {
         private readonly IUserServiceClient userServiceClient;
         private readonly ApplicationStartupService applicationStartupService;
+        private bool commingFromBackupWizard;
 
         public ObservableCollection<SystemCardContainer> Systems { get; } = new ObservableCollection<SystemCardContainer>();
 
@@ -36,6 +39,7 @@ namespace callerio.biOnyx.Mobile.Views.SystemChoice
         public override async void OnNavigatedTo(INavigationParameters parameters)
         {
             base.OnNavigatedTo(parameters);
+            parameters.TryGetValue(NavigationConstants.Onboarding.Parameters.CommingFromBackupWizardBool, out commingFromBackupWizard);
             await LoadSystemsAsync().ConfigureAwait(true);
         }
 
@@ -65,6 +69,10 @@ namespace callerio.biOnyx.Mobile.Views.SystemChoice
             try
             {
                 string nextPage = await applicationStartupService.HandleChosenSystemAsync(e.SystemId).ConfigureAwait(true);
+                if (commingFromBackupWizard && nextPage == NavigationConstants.SystemChoiceForBackupWizardFlow)
+                {
+                    nextPage = "QrTransferPage";
+                }
                 await NavigationService.NavigateAsync(nextPage).ConfigureAwait(true);
             }
             finally

@@ -312,7 +312,7 @@ namespace callerio.biOnyx.Mobile.Views.Device.Edit
             }
             else
                 //move device to different accesspoint
-                if (SelectedAccessPoint.AccessPoint.Id != IntialSelectedAccessPointId)
+                if (SelectedAccessPoint != null && SelectedAccessPoint.AccessPoint.Id != IntialSelectedAccessPointId)
             {
                 var accessPointDetails = await AccessPointClient.GetDevicesForAccessPointAsync(SelectedAccessPoint.AccessPoint.Id).ConfigureAwait(true);
 
