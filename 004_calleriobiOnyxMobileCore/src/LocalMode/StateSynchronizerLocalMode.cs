@@ -198,6 +198,24 @@ namespace callerio.biOnyx.Mobile.Core.LocalMode
                 throw new ArgumentNullException(nameof(localModeSystem));
             }
 
+            try
+            {
+                await this.WriteAsync(localModeSystem, cancellationToken).ConfigureAwait(false);
+            }
+            catch when (ReferenceEquals(localModeSystem, this.currentSystem))
+            {
+                // A change that was not saved leaves the kept system: the next load reads the
+                // system from the device again.
+                this.currentSystem = null;
+                throw;
+            }
+
+            this.currentSystem = localModeSystem;
+            this.StoreOnPhone(localModeSystem);
+        }
+
+        private async Task WriteAsync(LocalModeSystem localModeSystem, CancellationToken cancellationToken)
+        {
             localModeSystem.Validate();
 
             var tokenReferences = localModeSystem.Users
@@ -223,9 +241,6 @@ namespace callerio.biOnyx.Mobile.Core.LocalMode
             {
                 throw new LocalModeDataModelException($"The device did not take the local mode system (status {fileResult?.StatusCode}, token list updated: {tokenListUpdated}).");
             }
-
-            this.currentSystem = localModeSystem;
-            this.StoreOnPhone(localModeSystem);
         }
 
         /// <summary>

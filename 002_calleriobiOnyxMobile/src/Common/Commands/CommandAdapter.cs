@@ -61,12 +61,12 @@ namespace callerio.biOnyx.Mobile.Common.Commands
         }
 
         /// <summary>
-        /// Runs the handler and completes when it has finished. The can-execute condition is not
-        /// checked here (handlers guard themselves); only a run already in progress is refused.
+        /// Runs the handler and completes when it has finished; nothing runs while the command
+        /// cannot execute, which includes a run already in progress.
         /// </summary>
         public async Task ExecuteAsync(object parameter)
         {
-            if (this.IsExecuting)
+            if (!this.CanExecute(parameter))
             {
                 return;
             }

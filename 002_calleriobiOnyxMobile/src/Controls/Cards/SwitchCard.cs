@@ -5,7 +5,7 @@ namespace callerio.biOnyx.Mobile.Controls.Cards
 {
     /// <summary>
     /// A card with a header and a switch; toggling runs the command with CommandParameter, or with
-    /// the toggle's event arguments when no parameter is set.
+    /// the switch's new state when no parameter is set.
     /// </summary>
     public class SwitchCard : ContentCard
     {
@@ -33,7 +33,7 @@ namespace callerio.biOnyx.Mobile.Controls.Cards
             toggle.SetBinding(Switch.IsToggledProperty, new Binding(nameof(this.IsToggled), BindingMode.TwoWay, source: this));
             toggle.Toggled += (sender, e) =>
             {
-                var parameter = this.CommandParameter ?? e;
+                var parameter = this.CommandParameter ?? e.Value;
                 if (this.Command?.CanExecute(parameter) == true)
                 {
                     this.Command.Execute(parameter);
