@@ -1,6 +1,7 @@
 #nullable disable
 
 using callerio.biOnyx.Mobile.Common.Pages;
+using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace callerio.biOnyx.Mobile.Views.Users.NewPerson.Add
@@ -16,6 +17,7 @@ namespace callerio.biOnyx.Mobile.Views.Users.NewPerson.Add
         public AddNewPersonPage()
         {
             InitializeComponent();
+            BindableLayout.SetItemTemplate(RoleTypesLayout, CreateRoleTypeTemplate());
         }
     }
 }
