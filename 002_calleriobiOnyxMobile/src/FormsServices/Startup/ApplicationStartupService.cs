@@ -211,11 +211,13 @@ namespace callerio.biOnyx.Mobile.FormsServices.Startup {
 
 			// The code is tried against each pending invitation until one accepts it. It is
 			// cleared only on success, so a code that fits none stays pending for the next start.
+			// The invitation is answered from the own system; the joined system becomes the current one.
 			if (PendingComfortmodeInvitationCode != null && user.PendingConfirmation != EmailConfirmationTypeEnum.Email) {
+				appState.CurrentSystemId = user.OwnSystemId!.Value;
 				var invitations = await InvitationClient.GetAllPendingInvitationsForUserAsync().ConfigureAwait(true);
 				foreach (var invitation in invitations) {
 					try {
-						await invitationService.HandleAcceptInvitationAsync(invitation.Id, PendingComfortmodeInvitationCode).ConfigureAwait(true);
+						appState.CurrentSystemId = await invitationService.HandleAcceptInvitationAsync(invitation.Id, PendingComfortmodeInvitationCode).ConfigureAwait(true);
 						PendingComfortmodeInvitationCode = null;
 						break;
 					} catch (Exception e) {
