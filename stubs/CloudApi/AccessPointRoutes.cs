@@ -242,14 +242,10 @@ namespace CloudApi
             switch (category)
             {
                 case DeviceCategoryEnum.Controller:
-                case DeviceCategoryEnum.Actor:
                     return device.NumOfRelays > 0 || device.DeviceType.IsController();
                 case DeviceCategoryEnum.CombinationDevice:
                     return device.DeviceType.IsCombiDevice();
                 case DeviceCategoryEnum.Fingerprint:
-                case DeviceCategoryEnum.FingerScanner:
-                case DeviceCategoryEnum.Identification:
-                case DeviceCategoryEnum.IdentificationDevice:
                     return device.DeviceType.IsFingerprint();
                 default:
                     return true;

@@ -1,5 +1,7 @@
 using System;
 using System.Globalization;
+using System.Linq;
+using System.Reflection;
 using callerio.biOnyx.Mobile.Core.Localization;
 using Xamarin.Forms;
 
@@ -18,7 +20,10 @@ namespace callerio.biOnyx.Mobile.Converters
                 return null;
             }
 
-            string key = value.ToString();
+            // An enum value that several names share is translated by the name declared first.
+            string key = (value is Enum
+                ? value.GetType().GetFields(BindingFlags.Public | BindingFlags.Static).FirstOrDefault(field => field.GetValue(null).Equals(value))?.Name
+                : null) ?? value.ToString();
             return Translations.ResourceManager.GetString(key, CultureInfo.CurrentUICulture) ?? key;
         }
 

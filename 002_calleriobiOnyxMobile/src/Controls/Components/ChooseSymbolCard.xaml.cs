@@ -23,7 +23,7 @@ namespace callerio.biOnyx.Mobile.Controls.Components
                 nameof(Symbols),
                 typeof(List<FunctionWebhookSymbol>),
                 typeof(ChooseSymbolCard),
-                Enum.GetValues(typeof(FunctionWebhookSymbol)).Cast<FunctionWebhookSymbol>().ToList(),
+                Enum.GetValues(typeof(FunctionWebhookSymbol)).Cast<FunctionWebhookSymbol>().Distinct().ToList(),
                 BindingMode.OneWay);
 
         public List<FunctionWebhookSymbol> Symbols

@@ -246,7 +246,6 @@ namespace callerio.biOnyx.Mobile.FormsServices.Invitation
                 case AcceptInvitationStatus.None:
                     return (string.Empty, string.Empty);
                 case AcceptInvitationStatus.WrongEmail:
-                case AcceptInvitationStatus.EmailMismatch:
                     return (Translations.InvitationAcceptErrorWrongEmailTitle, Translations.InvitationAcceptErrorWrongEmailMessage);
                 case AcceptInvitationStatus.TooManyForeignSystems:
                     return (Translations.MaximumNumberOfInvitationsReachedTitle, Translations.MaximumNumberOfInvitationsReachedMessage);

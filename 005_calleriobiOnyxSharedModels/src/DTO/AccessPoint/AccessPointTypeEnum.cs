@@ -12,9 +12,9 @@ namespace callerio.biOnyx.Shared.Models.DTO.AccessPoint
         Entrance = 10,
         GarageDoor = 20,
         Gate = 30,
-        Garage = 31,
-        Home = 32,
-        Private = 33,
+        Garage = GarageDoor,
+        Home = Entrance,
+        Private = Entrance,
         VirtualAccessPoint = 34,
     }
 }

@@ -9,6 +9,6 @@ namespace callerio.biOnyx.Shared.Models.DTO.AccessPropertySharing
         SuccessMissingEntries = 1,
         NoApIdsInCloud = 2,
         OwnerSystemNotOnboarded = 3,
-        NoTemplatesFound = 4,
+        NoTemplatesFound = NoApIdsInCloud,
     }
 }

@@ -13,6 +13,6 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
         Failed = Error,
         OK = Success,
         Ok = OK,
-        ProblemWithEncryption = 5,
+        ProblemWithEncryption = FactoryResetError,
     }
 }

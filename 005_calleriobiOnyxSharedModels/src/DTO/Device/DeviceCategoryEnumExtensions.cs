@@ -12,13 +12,8 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
             switch (category)
             {
                 case DeviceCategoryEnum.Fingerprint:
-                case DeviceCategoryEnum.FingerScanner:
-                case DeviceCategoryEnum.Identification:
-                case DeviceCategoryEnum.IdentificationDevice:
-                case DeviceCategoryEnum.IdentMedium:
                     return deviceType.IsFingerprint();
                 case DeviceCategoryEnum.Controller:
-                case DeviceCategoryEnum.Actor:
                     return deviceType.IsController();
                 case DeviceCategoryEnum.CombinationDevice:
                     return deviceType.IsCombiDevice();

@@ -10,12 +10,12 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
         Unknown = 0,
         Online = 10,
         Offline = 20,
-        Confirmed = 21,
-        LocalConfigRequired = 22,
-        NewlyOnboarded = 23,
+        Confirmed = Online,
+        LocalConfigRequired = Offline,
+        NewlyOnboarded = Online,
         None = Unknown,
         OFFLINE = Offline,
-        StillLoadingStatus = 25,
-        Unavailable = 26,
+        StillLoadingStatus = Unknown,
+        Unavailable = Offline,
     }
 }

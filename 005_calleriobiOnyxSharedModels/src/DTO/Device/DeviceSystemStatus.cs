@@ -23,12 +23,12 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
         ResetRequired = 60,
         Blocked = 61,
         BlockedDueToMissingEmergencyUser = 62,
-        BlockingUpdateInProgress = 63,
+        BlockingUpdateInProgress = UpdateRequired,
         DeviceReset_Required = ResetRequired,
-        HasUpdate = 65,
+        HasUpdate = UpdatePending,
         NoConnection = 66,
         Ok = Active,
-        PeriodicUpdateInProgress = 68,
-        UpdateAvailable = 69,
+        PeriodicUpdateInProgress = Updating,
+        UpdateAvailable = UpdatePending,
     }
 }

@@ -26,7 +26,7 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
         /// updating the device was successful but moving a device to another access point failed
         /// </summary>
         ErrorMovingAccessPoint = 3,
-        InvalidParameter = 4,
-        Ok = 5,
+        InvalidParameter = ErrorUpdatingDevice,
+        Ok = Success,
     }
 }

@@ -15,6 +15,6 @@ namespace callerio.biOnyx.Shared.Models.DTO.Enrollment
         TooManyTries = 2,
         User = 3,
         DuplicateFound = 4,
-        InternalFailure = 5,
+        InternalFailure = DeviceFailure,
     }
 }

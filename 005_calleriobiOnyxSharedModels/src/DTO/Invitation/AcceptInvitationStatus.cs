@@ -14,7 +14,7 @@ namespace callerio.biOnyx.Shared.Models.DTO.Invitation
         WrongClient = 40,
         TooManyForeignSystems = 50,
         Error = 1000,
-        ClientUnknown = 1001,
-        EmailMismatch = 1002,
+        ClientUnknown = WrongClient,
+        EmailMismatch = WrongEmail,
     }
 }

@@ -9,7 +9,7 @@ namespace callerio.biOnyx.Shared.Models.DTO.PushNotification
         UpdateAvailable = 1,
         UpdateDoneSuccess = 2,
         UpdateDoneError = 3,
-        UpdateFailed = 4,
-        UpdateSuccessful = 5,
+        UpdateFailed = UpdateDoneError,
+        UpdateSuccessful = UpdateDoneSuccess,
     }
 }

@@ -21,12 +21,12 @@ namespace callerio.biOnyx.Shared.Models.DTO.ThirdParty
 
         [EnumMember(Value = "Alarm")]
         Alarm = 50,
-        Alarmanlage = 51,
-        GarageDoor = 52,
-        Garagentor = 53,
-        HTTP = 54,
-        QR = 55,
-        Tor = 56,
-        Tür = 57,
+        Alarmanlage = Alarm,
+        GarageDoor = Garage,
+        Garagentor = Garage,
+        HTTP = FunctionWebhook,
+        QR = FunctionWebhook,
+        Tor = Gate,
+        Tür = Door,
     }
 }

@@ -8,6 +8,6 @@ namespace callerio.biOnyx.Shared.Models.DTO.TimeSchedule
         Success = 0,
         TimeWindowLimitReached = 1,
         Error = 2,
-        MaximumTimeWindowCountReached = 3,
+        MaximumTimeWindowCountReached = TimeWindowLimitReached,
     }
 }

@@ -10,7 +10,7 @@ namespace callerio.biOnyx.Shared.Models.DTO.User
         None = 0,
         Onboarding = 10,
         Change = 20,
-        Confirmed = 21,
-        Email = 22,
+        Confirmed = None,
+        Email = Change,
     }
 }
