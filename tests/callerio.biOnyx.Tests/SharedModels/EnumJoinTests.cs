@@ -4,6 +4,9 @@ using callerio.biOnyx.Mobile.Core.AppState;
 using callerio.biOnyx.Mobile.Core.Services.Common;
 using callerio.biOnyx.Mobile.FormsServices.Essentials;
 using callerio.biOnyx.Mobile.FormsServices.GlobalApplication;
+using callerio.biOnyx.Mobile.Views.Onboarding.RelaySetup;
+using callerio.biOnyx.Shared.Models.DTO.Function;
+using callerio.biOnyx.Shared.Models.DTO.Relay;
 using Prism.DryIoc;
 using Prism.Ioc;
 using Prism.Navigation;
@@ -30,6 +33,14 @@ namespace callerio.biOnyx.Tests.SharedModels
 
             Assert.IsType<LocalClient>(afterReconnect);
             Assert.IsType<CloudClient>(afterSignIn);
+        }
+
+        [Fact]
+        public void TheRelayOperationOfferedForADoorIsListedOnceAndIsAnImpulse()
+        {
+            var offered = Assert.Single(new FunctionTypeViewModel(FunctionTypeEnum.Door).GetPossibleOperations(1, null, null));
+
+            Assert.Equal(32, RelayOperationHelper.GetActionId(3, offered.RelayOperation));
         }
 
         public sealed class CloudClient
