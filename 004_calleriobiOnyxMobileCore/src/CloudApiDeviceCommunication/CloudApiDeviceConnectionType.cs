@@ -5,7 +5,8 @@ namespace callerio.biOnyx.Mobile.Core.CloudApiDeviceCommunication
     /// </summary>
     public enum CloudApiDeviceConnectionType
     {
-        Cloud2DeviceMessage,
+        Cloud2Device,
+        Cloud2DeviceMessage = Cloud2Device,
         DirectMethod,
     }
 }

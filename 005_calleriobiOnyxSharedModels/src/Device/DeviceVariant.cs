@@ -11,7 +11,7 @@ namespace callerio.biOnyx.Shared.Models.Device
         Ralvanix = 30,
         Torredex = 40,
         Soltera = 50,
-        torredexFingerprint = 51,
+        torredexFingerprint = Torredex,
 
     }
 }

@@ -13,7 +13,7 @@ namespace callerio.biOnyx.Mobile.Core.Security.SystemKey
         MissingBackupKey,
         NoCloudBackup,
         Failed = MissingBackupKey,
-        SaveFailed,
+        SaveFailed = 7,
         CreatedOnCloud = Created,
         LoadedFromCloud = BackupKeysFromCloud,
         HasNoMatchingBackupKey = MissingBackupKey,

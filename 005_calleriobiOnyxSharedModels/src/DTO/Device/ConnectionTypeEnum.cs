@@ -16,7 +16,7 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
         NoConnection = None,
         Online = 32,
         WLAN = Wifi,
-        WifiSetup = 34,
-        Bluetooth = 100,
+        WifiSetup = Wifi,
+        Bluetooth = None,
     }
 }

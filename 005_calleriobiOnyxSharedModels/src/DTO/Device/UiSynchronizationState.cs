@@ -10,7 +10,7 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
         NotVisible = 1,
         SynchronizationInProgress = 2,
         NotSynchronized = 3,
-        ActionInProgress = 4,
+        ActionInProgress = SynchronizationInProgress,
         Error = 5,
         FailedRetryAllowed = 6,
         SessionExpired = 7,

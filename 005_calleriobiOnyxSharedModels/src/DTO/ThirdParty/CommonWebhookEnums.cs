@@ -17,7 +17,7 @@ namespace callerio.biOnyx.Shared.Models.DTO.ThirdParty
         OAuth2IssuedRefreshToken = 30,
         OAuth2AccessToken = OAuth2IssuedAccessToken,
         OAuth2RefreshToken = OAuth2IssuedRefreshToken,
-        Unknown = 33,
+        Unknown = None,
     }
 
     public enum CallSecurityLevel
@@ -37,7 +37,7 @@ namespace callerio.biOnyx.Shared.Models.DTO.ThirdParty
         [EnumMember(Value = "TlsPinnedCertificate")]
         TlsPinnedCertificate = 40,
         Http = AllowHttp,
-        None = 42,
+        None = TlsWithCACheck,
         Paranoid = TlsPinnedCertificate,
     }
     

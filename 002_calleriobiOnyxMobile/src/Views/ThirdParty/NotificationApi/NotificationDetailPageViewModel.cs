@@ -369,7 +369,7 @@ namespace callerio.biOnyx.Mobile.Views.ThirdParty.NotificationApi
                     {Title = Translations.OAuthAuthentication, Enum = null}
             };
 
-            SecurityLevels = Enum.GetValues(typeof(CallSecurityLevel)).OfType<CallSecurityLevel>().ToList();
+            SecurityLevels = Enum.GetValues(typeof(CallSecurityLevel)).OfType<CallSecurityLevel>().Distinct().ToList();
             RaisePropertyChanged(nameof(SecurityLevels));
             RaisePropertyChanged(nameof(AuthenticationMethods));
         }
