@@ -161,7 +161,7 @@ namespace CloudApi
                 if (invited?.OwnSystemId is Guid ownSystemId && store.Systems.TryGetValue(ownSystemId, out CloudSystem invitedOwnSystem))
                 {
                     UserRoutes.Notify(invitedOwnSystem, invited.UserId, NotificationCategoryEnum.Invitation,
-                        $"{me.DisplayName ?? me.Email} invited you to {system.Location?.Name ?? "their system"}.",
+                        $"{me.DisplayName ?? me.Email} invited you to {(string.IsNullOrEmpty(system.Location?.Name) ? "their system" : system.Location.Name)}.",
                         new Dictionary<string, string> { ["invitationId"] = invitation.Id.ToString() });
                 }
                 return Json.Reply(invitation.Id);
