@@ -219,6 +219,11 @@ namespace CloudApi
         public Dictionary<Guid, (InternalFunctionWebhookDTO Webhook, Guid CreatorUserId)> FunctionWebhooks { get; } = new Dictionary<Guid, (InternalFunctionWebhookDTO, Guid)>();
 
         /// <summary>
+        /// Updates third parties asked for, by webhook id, until a member confirms them.
+        /// </summary>
+        public Dictionary<Guid, InternalFunctionWebhookDTO> RequestedWebhookUpdates { get; } = new Dictionary<Guid, InternalFunctionWebhookDTO>();
+
+        /// <summary>
         /// Notification API hooks by id.
         /// </summary>
         public Dictionary<Guid, NotificationHookDto> NotificationHooks { get; } = new Dictionary<Guid, NotificationHookDto>();
@@ -237,6 +242,11 @@ namespace CloudApi
         /// The members' access properties (enrolled fingers and other media), by id.
         /// </summary>
         public Dictionary<Guid, AccessPropertyRecord> AccessProperties { get; } = new Dictionary<Guid, AccessPropertyRecord>();
+
+        /// <summary>
+        /// The devices the app is provisioning into this system (joining them to the network).
+        /// </summary>
+        public HashSet<string> Provisioning { get; } = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
         public bool IsOnboarded => Devices.Count > 0;
     }
@@ -307,6 +317,11 @@ namespace CloudApi
         public string Timezone { get; set; }
 
         public DeviceReplacementInfoDTO ReplacementInfo { get; set; }
+
+        /// <summary>
+        /// The firmware version the device runs, once known to the server.
+        /// </summary>
+        public string FirmwareVersion { get; set; }
     }
 
     /// <summary>
