@@ -22,7 +22,8 @@ namespace callerio.biOnyx.Mobile.Core.Localization
         }
 
         /// <summary>
-        /// The cached ResourceManager instance used by this class.
+        /// The cached ResourceManager instance used by this class; it ignores case, since enum names
+        /// that differ from a key only in case (GATEWAY, Gateway) share the one text.
         /// </summary>
         public static ResourceManager ResourceManager
         {
@@ -30,7 +31,7 @@ namespace callerio.biOnyx.Mobile.Core.Localization
             {
                 if (resourceMan is null)
                 {
-                    resourceMan = new ResourceManager("callerio.biOnyx.Mobile.Core.Localization.Translations", typeof(Translations).Assembly);
+                    resourceMan = new ResourceManager("callerio.biOnyx.Mobile.Core.Localization.Translations", typeof(Translations).Assembly) { IgnoreCase = true };
                 }
                 return resourceMan;
             }
