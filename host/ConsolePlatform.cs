@@ -88,23 +88,41 @@ namespace callerio.biOnyx.Host
     /// <summary>The console's input as the app reads it: the lines the host hands on while something reads there.</summary>
     public sealed class ConsoleInput : TextReader
     {
-        readonly BlockingCollection<string> lines = new BlockingCollection<string>();
-        int readers;
+        readonly object gate = new object();
+        bool asking;
+        string answer;
 
-        public bool Asking => Volatile.Read(ref readers) > 0;
+        public bool Asking
+        {
+            get
+            {
+                lock (gate)
+                {
+                    return asking;
+                }
+            }
+        }
 
-        public void Answer(string line) => lines.Add(line);
+        public void Answer(string line)
+        {
+            lock (gate)
+            {
+                answer = line;
+                asking = false;
+                Monitor.PulseAll(gate);
+            }
+        }
 
         public override string ReadLine()
         {
-            Interlocked.Increment(ref readers);
-            try
+            lock (gate)
             {
-                return lines.Take();
-            }
-            finally
-            {
-                Interlocked.Decrement(ref readers);
+                asking = true;
+                while (asking)
+                {
+                    Monitor.Wait(gate);
+                }
+                return answer;
             }
         }
     }
