@@ -87,8 +87,8 @@ namespace callerio.biOnyx.Host
             loop.Enqueue(() =>
             {
                 ShinyHost.Init(new HostPlatform(), new AppShinyStartup(), NativeServices);
-                // The fingerprint device in range of this machine's radio.
-                FingerprintDeviceStandIn.PlugIn(BleRadio.Current, null, ShinyHost.Resolve<ILoggerFactory>());
+                // The fingerprint device in range of this machine's radio, with the memory it kept.
+                FingerprintDeviceStandIn.PlugIn(BleRadio.Current, new FingerprintDeviceOptions { StateFile = FingerprintDeviceOptions.DefaultStateFile }, ShinyHost.Resolve<ILoggerFactory>());
                 new XCTInitCaller().CallInit();
                 Application.Current = new App();
                 Application.Current.SendStart();

@@ -97,7 +97,7 @@ namespace FingerprintDevice
                 ["setWifiSettingsForce"] = (p, a, c) => SetWifi(Str(p, "ssid"), Str(p, "password"), state.WifiEncStandard),
                 ["getWifiConnectionInfo"] = (p, a, c) => Result(new GetWifiConnectionInfoResult
                 {
-                    Wifistate = (int)WifiConnectionState(),
+                    Wifistate = (int)WifiStateOfLastSettings(),
                     Ssid = state.WifiSsid,
                     Rssi = VisibleNetwork(state.WifiSsid)?.Rssi,
                 }),
@@ -302,6 +302,7 @@ namespace FingerprintDevice
                     lock (state.Gate)
                     {
                         result = command(call["params"] as JObject, caller, context);
+                        DeviceStateFile.Save(state);
                     }
                 }
 
@@ -336,7 +337,8 @@ namespace FingerprintDevice
         }
 
         /// <summary>
-        /// Keeps the settings and joins the network when the device can see it.
+        /// Keeps the settings and joins the network when the device can see it and the password is
+        /// the network's.
         /// </summary>
         private JToken SetWifi(string ssid, string password, int encStandard)
         {
@@ -348,12 +350,33 @@ namespace FingerprintDevice
             state.WifiSsid = ssid;
             state.WifiPassword = password;
             state.WifiEncStandard = encStandard;
-            state.WifiConnected = VisibleNetwork(ssid) != null;
+            state.WifiConnected = VisibleNetwork(ssid) != null
+                && (!state.Options.WifiPasswords.TryGetValue(ssid, out string expected) || expected == password);
             return Ok();
         }
 
         private Network VisibleNetwork(string ssid)
             => ssid == null ? null : state.VisibleWifiNetworks.FirstOrDefault(n => string.Equals(n.Ssid, ssid, StringComparison.Ordinal));
+
+        /// <summary>
+        /// The Wi-Fi state getWifiConnectionInfo reports: not connected without settings, failed
+        /// for a network out of reach, the invalid password for a network in reach that refused
+        /// the password, else connected (on to the cloud once onboarded in cloud mode).
+        /// </summary>
+        private WifiState WifiStateOfLastSettings()
+        {
+            if (state.WifiSsid == null)
+            {
+                return WifiState.NotConnected;
+            }
+
+            if (!state.WifiConnected)
+            {
+                return VisibleNetwork(state.WifiSsid) == null ? WifiState.ConnectionFailed : WifiState.InvalidWifiPassword;
+            }
+
+            return state.IsOnboarded && !state.IsLocalMode ? WifiState.ConnectionToAzureSuccessfull : WifiState.ConnectionToWifiSuccessfull;
+        }
 
         private ConnectionStateInfo WifiConnectionState()
         {

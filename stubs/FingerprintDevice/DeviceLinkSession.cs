@@ -137,6 +137,7 @@ namespace FingerprintDevice
                     }
 
                     state.SharedDocumentChecksum = message.Value<string>("checksum");
+                    DeviceStateFile.Save(state);
                 }
             }
             catch (Exception ex)

@@ -1,11 +1,13 @@
 // Stands in for the fingerprint device's memory: what it was made with and everything the app sets
 // on it (Wi-Fi, system key, onboarding mode, tokens, access properties, rules, relays, update
-// chunks), kept for as long as the stand-in runs and reported back from here.
+// chunks), reported back from here and kept in the device's state file (DeviceStateFile).
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security.Cryptography;
 using callerio.biOnyx.Device.DeviceCommunication.CommandsData.GetAvailableWifiNetworks;
 using callerio.biOnyx.Device.DeviceCommunication.CommandsData.SetOnboardingMode;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace FingerprintDevice
@@ -36,9 +38,16 @@ namespace FingerprintDevice
         /// </summary>
         public event EventHandler AdvertisedStateChanged;
 
+        [JsonIgnore]
         public object Gate { get; } = new object();
 
+        [JsonIgnore]
         public FingerprintDeviceOptions Options { get; }
+
+        /// <summary>
+        /// The secret the device signs its tokens with.
+        /// </summary>
+        public byte[] TokenSecret { get; set; } = RandomNumberGenerator.GetBytes(32);
 
         public string SerialNumber { get; set; }
 
@@ -65,6 +74,7 @@ namespace FingerprintDevice
 
         public int ProductionState { get; set; }
 
+        [JsonIgnore]
         public IList<Network> VisibleWifiNetworks => Options.VisibleWifiNetworks;
 
         public string WifiSsid { get; set; }
@@ -74,7 +84,8 @@ namespace FingerprintDevice
         public int WifiEncStandard { get; set; }
 
         /// <summary>
-        /// Whether the device joined the network last set (it joins networks it can see).
+        /// Whether the device joined the network last set (it joins networks it can see, with their
+        /// password).
         /// </summary>
         public bool WifiConnected { get; set; }
 
@@ -164,6 +175,7 @@ namespace FingerprintDevice
         /// <summary>
         /// The device's own DateTime (this machine's clock with the offset the app set).
         /// </summary>
+        [JsonIgnore]
         public DateTime Now => DateTime.Now + ClockOffset;
 
         internal void RaiseAdvertisedStateChanged() => AdvertisedStateChanged?.Invoke(this, EventArgs.Empty);

@@ -25,7 +25,6 @@ namespace FingerprintDevice
         private static readonly int[] AllScopes = { 0, 1, 2 };
 
         private readonly DeviceState state;
-        private readonly byte[] secret = RandomNumberGenerator.GetBytes(32);
 
         public DeviceTokens(DeviceState state)
         {
@@ -169,7 +168,7 @@ namespace FingerprintDevice
                 ? ((callerio.biOnyx.Device.DeviceCommunication.CommandsData.IssueToken.IssueScope)scope).ToString()
                 : scope.ToString();
 
-        private byte[] Sign(string text) => HMACSHA256.HashData(secret, Encoding.ASCII.GetBytes(text));
+        private byte[] Sign(string text) => HMACSHA256.HashData(state.TokenSecret, Encoding.ASCII.GetBytes(text));
 
         private static string ToBase64Url(byte[] data) => Convert.ToBase64String(data).TrimEnd('=').Replace('+', '-').Replace('/', '_');
 

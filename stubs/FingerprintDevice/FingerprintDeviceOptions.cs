@@ -2,6 +2,7 @@
 // and the surroundings it sees (Wi-Fi networks in reach), from which the stand-in starts.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using callerio.biOnyx.Device.DeviceCommunication.CommandsData.GetAvailableWifiNetworks;
 
 namespace FingerprintDevice
@@ -83,6 +84,30 @@ namespace FingerprintDevice
             new Network { Ssid = "callerio-guest", Security = "WPA2", Rssi = "-63" },
             new Network { Ssid = "Hallway", Security = "WPA", Rssi = "-77" },
         };
+
+        /// <summary>
+        /// The networks' passwords by their SSID; the device joins a network only with its password.
+        /// </summary>
+        public IDictionary<string, string> WifiPasswords { get; set; } = new Dictionary<string, string>
+        {
+            ["callerio-office"] = "secret-1234",
+            ["callerio-guest"] = "guest-5678",
+            ["Hallway"] = "hallway-9012",
+        };
+
+        /// <summary>
+        /// The file the device keeps its memory in (see DeviceStateFile); null keeps it in memory only.
+        /// </summary>
+        public string StateFile { get; set; }
+
+        /// <summary>
+        /// The state file named by the environment variable FINGERPRINT_DEVICE_STATE, else
+        /// FingerprintDevice/state.json under the user's data folder.
+        /// </summary>
+        public static string DefaultStateFile
+            => Environment.GetEnvironmentVariable("FINGERPRINT_DEVICE_STATE") is string path && path.Length > 0
+                ? path
+                : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "FingerprintDevice", "state.json");
 
         /// <summary>
         /// How many finger placements an enrollment takes.

@@ -37,6 +37,7 @@ namespace FingerprintDevice
             this.radio = radio ?? throw new ArgumentNullException(nameof(radio));
             this.loggerFactory = loggerFactory ?? NullLoggerFactory.Instance;
             State = new DeviceState(options ?? new FingerprintDeviceOptions());
+            DeviceStateFile.Load(State);
             certificate = DeviceCertificates.CreateDeviceCertificate(State.SerialNumber);
             commands = new DeviceCommandHandler(State, this.loggerFactory);
 

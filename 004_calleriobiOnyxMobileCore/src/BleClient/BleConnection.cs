@@ -16,12 +16,9 @@ namespace callerio.biOnyx.Mobile.Core.BleClient
     /// </summary>
     public class BleConnection : BleConnectionBase
     {
-        private readonly ILogger<BleConnection> logger;
-        
         public BleConnection(IPeripheral peripheral, IRuntimePlatform runtimePlatform, int firmwareApiVersion, ILoggerFactory loggerFactory)
             : base(peripheral, runtimePlatform, firmwareApiVersion, loggerFactory)
         {
-            logger = loggerFactory.CreateLogger<BleConnection>();
         }
 
         protected override void GetCharacteristics()

@@ -21,7 +21,11 @@ namespace callerio.biOnyx.Mobile.Core.BleClient
         IDisposable,
         IStreamInterface
     {
-        private readonly ILogger<BleConnectionBase> logger;
+        /// <summary>
+        /// The logger of the connection's own type, set before the constructor looks up the
+        /// characteristics, whose callbacks log.
+        /// </summary>
+        protected readonly ILogger logger;
         private readonly int firmwareApiVersion;
 
         /// <summary>
@@ -72,7 +76,7 @@ namespace callerio.biOnyx.Mobile.Core.BleClient
         protected BleConnectionBase(IPeripheral peripheral, IRuntimePlatform runtimePlatform, 
             int firmwareApiVersion, ILoggerFactory loggerFactory)
         {
-            logger = loggerFactory.CreateLogger<BleConnection>();
+            logger = loggerFactory.CreateLogger(GetType());
             Peripheral = peripheral;
             this.RuntimePlatform = runtimePlatform;
             this.firmwareApiVersion = firmwareApiVersion;

@@ -17,7 +17,6 @@ namespace callerio.biOnyx.Mobile.Core.BleClient
     /// </summary>
     public class BleConnectionUpdate: BleConnectionBase
     {
-        private readonly ILogger<BleConnectionUpdate> logger;
         /// <summary>
         /// Private lock object, so outside code locking on this instance cannot block sends.
         /// </summary>
@@ -26,7 +25,6 @@ namespace callerio.biOnyx.Mobile.Core.BleClient
         public BleConnectionUpdate(IPeripheral peripheral, IRuntimePlatform runtimePlatform, int firmwareApiVersion, ILoggerFactory loggerFactory) 
             : base(peripheral, runtimePlatform, firmwareApiVersion, loggerFactory)
         {
-            logger = loggerFactory.CreateLogger<BleConnectionUpdate>();
         }
 
         protected override void GetCharacteristics()

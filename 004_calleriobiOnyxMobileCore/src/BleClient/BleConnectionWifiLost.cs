@@ -15,8 +15,6 @@ namespace callerio.biOnyx.Mobile.Core.BleClient
     /// </summary>
     public class BleConnectionWifiLost : BleConnectionBase
     {
-        readonly ILogger<BleConnectionWifiLost> logger;
-
         public BleConnectionWifiLost(
             IPeripheral peripheral,
             IRuntimePlatform runtimePlatform,
@@ -24,7 +22,6 @@ namespace callerio.biOnyx.Mobile.Core.BleClient
             ILoggerFactory loggerFactory)
             : base(peripheral, runtimePlatform, firmwareApiVersion, loggerFactory)
         {
-            this.logger = loggerFactory.CreateLogger<BleConnectionWifiLost>();
         }
 
         protected override void GetCharacteristics()

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using callerio.biOnyx.Mobile.Controls.Cards;
 using callerio.biOnyx.Mobile.Converters;
 using Xamarin.Forms;
@@ -16,7 +17,7 @@ namespace callerio.biOnyx.Mobile.Controls.Functions
                 var addCard = new AddCard
                 {
                     Margin = new Thickness(12d, 8d),
-                    CardColor = (Color)Application.Current.Resources["SurfaceDarkColor"]
+                    CardColor = Application.Current.Resources.TryGetValue("SurfaceDarkColor", out var color) ? (Color)color : throw new KeyNotFoundException("SurfaceDarkColor")
                 };
 
                 // The command comes from the element named "Instance", not the item, because the

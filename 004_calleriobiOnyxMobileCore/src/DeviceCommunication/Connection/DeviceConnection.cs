@@ -507,14 +507,16 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection
             => await Peripheral.ConnectAsync(new ConnectionConfig { AutoConnect = false, AndroidConnectionPriority = ConnectionPriority.LowPower }, cancelToken).ConfigureAwait(true);
 
         /// <summary>
-        /// Clearing tryToConnect first makes any running retry loop stop at its next check. Reading
-        /// Value here builds a client that was never created before disposing it.
+        /// Clearing tryToConnect first makes any running retry loop stop at its next check. Only the
+        /// clients that were created are disposed.
         /// </summary>
         public Task DisconnectAsync()
         {
             tryToConnect = false;
-            jsonRpcClient?.Value?.Dispose();
-            jsonRpcClientSecure?.Value?.Dispose();
+            if (jsonRpcClient?.IsValueCreated == true)
+                jsonRpcClient.Value?.Dispose();
+            if (jsonRpcClientSecure?.IsValueCreated == true)
+                jsonRpcClientSecure.Value?.Dispose();
 
             if (UpdateConnectionBuilder != null)
                 if (UpdateConnectionBuilder.Value.RemoteEndConnectionStream is BleConnectionUpdate bleConnection)

@@ -468,10 +468,12 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Onboarding
                 DeviceTypeEnum.Fingerprint => ProvisioningDeviceType.Fingerprint,
                 DeviceTypeEnum.SpotzaiV1 => ProvisioningDeviceType.Fingerprint,
                 DeviceTypeEnum.Bavariny => ProvisioningDeviceType.Fingerprint,
+                DeviceTypeEnum.DLineFs => ProvisioningDeviceType.Fingerprint,
 
                 DeviceTypeEnum.Bonyx => ProvisioningDeviceType.Controller,
                 DeviceTypeEnum.Kapalini => ProvisioningDeviceType.Controller,
                 DeviceTypeEnum.Koniki => ProvisioningDeviceType.Controller,
+                DeviceTypeEnum.WallController => ProvisioningDeviceType.Controller,
                 _ => throw new InvalidEnumArgumentException($"The type {deviceType} is not supported!"),
             };
         }

@@ -183,8 +183,8 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Scan
         }
 
         /// <summary>
-        /// Only the combined onboarding types get a placeholder secondary device; every other type
-        /// leaves SecondaryDevice unset.
+        /// Only the combined onboarding types (the D-line combination's fingerprint unit among them)
+        /// get a placeholder secondary device; every other type leaves SecondaryDevice unset.
         /// </summary>
         private void SetSecondaryDevice(
             DeviceConnection dc, 
@@ -194,6 +194,9 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Scan
             {
                 case OnboardingDeviceType.XFaceBaseDocked:
                     dc.SecondaryDevice = new DeviceOverviewShortDTO() { DeviceType = DeviceTypeEnum.FaceBase };
+                    break;
+                case OnboardingDeviceType.DLineCombidUL:
+                    dc.SecondaryDevice = new DeviceOverviewShortDTO() { DeviceType = DeviceTypeEnum.DLineFs };
                     break;
                 case OnboardingDeviceType.TypicalControllerCombined:
                     // The advertising unit may be either half of the pair, so the secondary is

@@ -398,7 +398,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.User
         }
 
         /// <summary>
-        /// Admin gets scope, user and credential management and function rights. Guest gets the two
+        /// Admin gets scope, user and credential management, function and device editing rights. Guest gets the two
         /// scope rights only. Any other role, including SystemAdmin, gets an empty list, never
         /// null.
         /// </summary>
@@ -416,6 +416,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.User
                 permissions.Add(new UserPermissionDTO(PermissionGroupEnum.Functions, PermissionTypeEnum.Manage));
                 permissions.Add(new UserPermissionDTO(PermissionGroupEnum.Functions, PermissionTypeEnum.Use));
                 permissions.Add(new UserPermissionDTO(PermissionGroupEnum.Functions, PermissionTypeEnum.ProgramSchedules));
+                permissions.Add(new UserPermissionDTO(PermissionGroupEnum.SystemManagement, PermissionTypeEnum.Modify));
             }
             else if (userRole == UserRole.Guest)
             {

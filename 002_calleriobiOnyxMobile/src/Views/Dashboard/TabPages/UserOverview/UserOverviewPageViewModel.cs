@@ -176,7 +176,8 @@ namespace callerio.biOnyx.Mobile.Views.Dashboard.TabPages.UserOverview
                     OrderUsers(users.Select(user => new UserOverviewViewModel(user, false, isComfortMode))),
                     FilterUser);
 
-                HasSystemKey = await TabHeaderViewModel.HasSystemKeyAsync(appStateService.CurrentSystemId).ConfigureAwait(true);
+                // A local-mode system keeps no system key; its users are given access by the device.
+                HasSystemKey = IsLocalMode || await TabHeaderViewModel.HasSystemKeyAsync(appStateService.CurrentSystemId).ConfigureAwait(true);
                 IsAddButtonVisible = IsLocalMode
                                      || PermissionHelper.CheckPermissionForUser(CurrentUser.SystemRoles, appStateService.CurrentSystemId, PermissionGroupEnum.SystemManagement, PermissionTypeEnum.Create);
 
