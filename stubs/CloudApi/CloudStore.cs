@@ -85,6 +85,7 @@ namespace CloudApi
         private int lastFunctionId;
         private int lastAccessPointId;
         private int lastTimeWindowId;
+        private int lastGroupId;
 
         public int NextLocationId() => ++lastLocationId;
 
@@ -93,6 +94,8 @@ namespace CloudApi
         public int NextAccessPointId() => ++lastAccessPointId;
 
         public int NextTimeWindowId() => ++lastTimeWindowId;
+
+        public int NextGroupId() => ++lastGroupId;
 
         public UserAccount UserByObjectId(Guid objectId) => Users.Values.FirstOrDefault(u => u.ObjectId == objectId);
 

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using callerio.biOnyx.Shared.Models.DTO.Group;
 using callerio.biOnyx.Shared.Models.DTO.Location;
 using callerio.biOnyx.Shared.Models.DTO.Log;
 using callerio.biOnyx.Shared.Models.DTO.Notification;
@@ -548,6 +549,10 @@ namespace CloudApi
 
             var system = new CloudSystem { SystemId = Guid.NewGuid(), OwnerUserId = me.UserId, Created = DateTime.UtcNow, Started = DateTime.UtcNow };
             system.Location = new LocationDTO { Id = store.NextLocationId(), SystemId = system.SystemId, Name = onboard?.LocationName ?? string.Empty };
+
+            // Every system starts with its default group.
+            var group = new GroupOverviewDTO { Id = store.NextGroupId(), Name = "Default" };
+            system.Groups[group.Id] = group;
 
             UserRole role = onboard != null && onboard.UserRole != UserRole.None ? onboard.UserRole : UserRole.SystemAdministrator;
             system.Members[me.UserId] = new Membership { UserId = me.UserId, Role = role, Permissions = Dto.IsAdministrator(role) ? Dto.AllPermissions() : new List<UserPermissionDTO>() };

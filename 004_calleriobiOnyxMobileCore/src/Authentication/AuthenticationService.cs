@@ -167,24 +167,38 @@ namespace callerio.biOnyx.Mobile.Core.Authentication
 
         public async Task<AuthenticationResultEnum> SignUpSignInAsync()
         {
-            try
+            string authority = configFunc().SignUpSignInAuthority;
+            while (true)
             {
-                await AuthenticateAsync(configFunc().SignUpSignInAuthority).ConfigureAwait(true);
-            }
-            catch (MsalClientException e)
-            {
-                if (e.ErrorCode == "authentication_canceled")
+                try
                 {
-                    // Cancelling the combined flow is logged as a sign-up cancel.
-                    logger.LogInformation(TrackableEvent.SignUpCancelled.ToString());
-                    return AuthenticationResultEnum.Cancelled;
+                    await AuthenticateAsync(authority).ConfigureAwait(true);
+                    break;
                 }
-
-                logger.LogError(e, "Failed to Sign in or Sign Up", new Dictionary<string, string>
+                catch (MsalException e)
                 {
-                    { nameof(e.ErrorCode), e.ErrorCode }
-                });
-                throw;
+                    if (e.ErrorCode == "authentication_canceled")
+                    {
+                        // Cancelling the combined flow is logged as a sign-up cancel.
+                        logger.LogInformation(TrackableEvent.SignUpCancelled.ToString());
+                        return AuthenticationResultEnum.Cancelled;
+                    }
+
+                    // The page's password-forgotten link: as in SignInAsync, the reset policy
+                    // takes over interactively.
+                    if (e is MsalServiceException && e.Message.StartsWith(PasswordForgottenErrorCode))
+                    {
+                        authority = configFunc().ResetPasswordAuthority;
+                        logger.LogInformation(TrackableEvent.ResetPasswordTriggered.ToString());
+                        continue;
+                    }
+
+                    logger.LogError(e, "Failed to Sign in or Sign Up", new Dictionary<string, string>
+                    {
+                        { nameof(e.ErrorCode), e.ErrorCode }
+                    });
+                    throw;
+                }
             }
 
             RaiseUserSignedIn();
@@ -247,6 +261,7 @@ namespace callerio.biOnyx.Mobile.Core.Authentication
                     Tuple.Create(configFunc().SignInPolicy, configFunc().Authority),
                     Tuple.Create(configFunc().SignUpSignInPolicy, configFunc().SignUpSignInAuthority),
                     Tuple.Create(configFunc().SignUpPolicy, configFunc().SignUpAuthority),
+                    Tuple.Create(configFunc().ResetPasswordPolicy, configFunc().ResetPasswordAuthority),
                 };
 
                 foreach (var policy in signInPolicies)

@@ -1,6 +1,7 @@
 // Stands in for Shiny's connectivity implementation: the network of this machine. The services the
 // app talks to (its cloud API) are reached through this machine's network interfaces, the loopback
-// one included, so any interface that is up counts as Internet.
+// one included, so any interface that is up counts as Internet. The environment variable
+// NETWORK_AVAILABLE ("false", "0", "no" or "off") makes it a phone without any network.
 using System;
 using System.Linq;
 using System.Net.NetworkInformation;
@@ -16,6 +17,12 @@ namespace Shiny.Net
         {
             get
             {
+                string setting = Environment.GetEnvironmentVariable("NETWORK_AVAILABLE")?.Trim().ToLowerInvariant();
+                if (setting is "false" or "0" or "no" or "off")
+                {
+                    return NetworkAccess.None;
+                }
+
                 try
                 {
                     return NetworkInterface.GetAllNetworkInterfaces().Any(i => i.OperationalStatus == OperationalStatus.Up

@@ -56,7 +56,12 @@ namespace callerio.biOnyx.Mobile.Views.Users.NewAdmin.SendInvitation
             get => invitationAddress;
             set
             {
-                SetProperty(ref invitationAddress, value);
+                // Another address has not been checked yet, whatever the last one was.
+                if (SetProperty(ref invitationAddress, value))
+                {
+                    alreadyInvited = false;
+                }
+
                 StepForwardCommand.RaiseCanExecuteChanged();
             }
         }
