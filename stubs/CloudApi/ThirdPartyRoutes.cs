@@ -70,7 +70,7 @@ namespace CloudApi
                 var update = await Json.ReadAsync<InternalFunctionWebhookDTO>(context.Request).ConfigureAwait(false);
                 return Request(context, store, systemId, clientId, webhookId, (system, webhook) =>
                 {
-                    if (update == null || !WebhookRoutes.Validator.Validate(update).IsValid)
+                    if (update == null)
                     {
                         return Results.BadRequest();
                     }
@@ -78,6 +78,11 @@ namespace CloudApi
                     update.FunctionWebhookId = webhookId;
                     update.ThirdPartyClientId = clientId;
                     update.IntegrationName = webhook.IntegrationName;
+                    if (!WebhookRoutes.Validator.Validate(update).IsValid)
+                    {
+                        return Results.BadRequest();
+                    }
+
                     system.RequestedWebhookUpdates[webhookId] = update;
                     webhook.ModificationState = "UpdateRequested";
                     return Results.Ok();

@@ -73,7 +73,7 @@ namespace CloudApi
                 var update = await Json.ReadAsync<InternalFunctionWebhookDTO>(context.Request).ConfigureAwait(false);
                 return ChangeWebhook(context, store, systemId, webhookId, (s, w) =>
                 {
-                    if (update == null || !Validator.Validate(update).IsValid)
+                    if (update == null)
                     {
                         return Results.BadRequest();
                     }
@@ -81,6 +81,11 @@ namespace CloudApi
                     update.FunctionWebhookId = webhookId;
                     update.ThirdPartyClientId = w.Webhook.ThirdPartyClientId;
                     update.IntegrationName = w.Webhook.IntegrationName;
+                    if (!Validator.Validate(update).IsValid)
+                    {
+                        return Results.BadRequest();
+                    }
+
                     s.FunctionWebhooks[webhookId] = (update, w.CreatorUserId);
                     s.RequestedWebhookUpdates.Remove(webhookId);
                     return Results.Ok();
