@@ -1,0 +1,234 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading.Tasks;
+using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
+using callerio.biOnyx.Mobile.Core.ApiVersioning;
+using callerio.biOnyx.Mobile.Core.AppState;
+using callerio.biOnyx.Mobile.Core.Authentication;
+using callerio.biOnyx.Mobile.Core.Caching;
+using callerio.biOnyx.Mobile.Core.DataAccess;
+using callerio.biOnyx.Mobile.Core.DataAccess.Polly;
+using callerio.biOnyx.Mobile.Core.Environment;
+using callerio.biOnyx.Mobile.Core.HttpClientProvider;
+using callerio.biOnyx.Mobile.Core.PlatformServices;
+using callerio.biOnyx.Mobile.Core.Services.Common;
+using callerio.biOnyx.Mobile.Core.Services.Device;
+using callerio.biOnyx.Mobile.Core.Services.DeviceRules;
+using callerio.biOnyx.Mobile.Core.Services.Function;
+using callerio.biOnyx.Mobile.Core.Services.System;
+using callerio.biOnyx.Mobile.Core.Services.ThirdParty;
+using callerio.biOnyx.Mobile.Core.Services.User;
+using callerio.biOnyx.Mobile.Core.UserInteraction;
+using callerio.biOnyx.Mobile.Views.ThirdParty.ExternalHttpCalls.EditExternal;
+using callerio.biOnyx.Mobile.Views.ThirdParty.ThirdPartyBase;
+using callerio.biOnyx.Mobile.Views.ThirdParty.WebhookDetail;
+using callerio.biOnyx.Shared.CryptUtils;
+using callerio.biOnyx.Shared.Device;
+using callerio.biOnyx.Shared.Models.DTO.Device;
+using callerio.biOnyx.Shared.Models.DTO.System;
+using callerio.biOnyx.Shared.Models.DTO.ThirdParty;
+using callerio.biOnyx.Shared.Models.Extensions;
+using CloudApi;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.Logging.Abstractions;
+using Prism.Navigation;
+using Xunit;
+using HttpMethod = callerio.biOnyx.Shared.Models.DTO.ThirdParty.HttpMethod;
+
+namespace callerio.biOnyx.Tests.Cloud
+{
+    /// <summary>
+    /// Webhook jobs of cloud mode: the webhook pages' view models with the app's own cloud clients
+    /// against the cloud API stand-in on a free port of 127.0.0.1, for a signed-in administrator
+    /// whose system has a controller and the smart-home connection switched on.
+    /// </summary>
+    public sealed class WebhookJobTests : IAsyncLifetime
+    {
+        private const string DeviceId = "1234567890123456";
+
+        private WebApplication server;
+        private IAuthenticationService authentication;
+        private AppStateService appState;
+        private IDataAccess dataAccess;
+        private FunctionWebhookServiceClientBionyxMode webhooks;
+        private SystemServiceClientBionyxMode systems;
+        private DeviceServiceClientBionyxMode devices;
+        private Guid systemId;
+
+        [Fact]
+        public async Task OwnWebhookIsSavedListedAndReadBackWithItsDeviceAndToken()
+        {
+            var created = Page<WebhookDetailPageViewModel>();
+            await created.InitializeAsync(new NavigationParameters());
+            created.FunctionName = "Garage";
+            created.Webhook.Definition.Url = "https://hub.example.org/garage";
+            created.AccessToken = "token-1";
+            created.OnNavigatedTo(new NavigationParameters { { "ActorDeviceId", new DeviceOverviewDTO { Id = DeviceId, Name = "Front door" } } });
+            await SaveAsync(created);
+
+            var own = (await webhooks.EnumerateFunctionWebhookAsync()).WhereOwnFunctionWebhooks().Single();
+            var read = Page<WebhookDetailPageViewModel>();
+            await read.InitializeAsync(new NavigationParameters { { "InternalFunctionWebhookSummaryDTOObject", own } });
+
+            Assert.Equal(("Garage", "Front door", "token-1"), (read.FunctionName, read.DeviceName, read.AccessToken));
+        }
+
+        [Fact]
+        public async Task WebhookWithInvalidUrlIsNotStored()
+        {
+            var created = Page<WebhookDetailPageViewModel>();
+            await created.InitializeAsync(new NavigationParameters());
+            created.FunctionName = "Garage";
+            created.Webhook.Definition.Url = "hub.example.org/garage";
+            created.OnNavigatedTo(new NavigationParameters { { "ActorDeviceId", new DeviceOverviewDTO { Id = DeviceId } } });
+            await SaveAsync(created);
+
+            Assert.Empty(await webhooks.EnumerateFunctionWebhookAsync());
+        }
+
+        [Fact]
+        public async Task ThirdPartyWebhookIsListedEditedAndDeletedOnItsRequest()
+        {
+            // The third party registers its client and webhook with the cloud for the administrator.
+            string clients = $"System/{systemId}/thirdParty/client";
+            var client = await dataAccess.PostWithResultAsync<ThirdPartyClientDTO, ThirdPartyClientDTO>(clients, new ThirdPartyClientDTO { ClientName = "Home Hub" });
+            await dataAccess.PostAsync($"{clients}/{client.ClientId}/function-webhooks", new InternalFunctionWebhookDTO
+            {
+                FunctionName = "Gate",
+                ActorDeviceId = DeviceId,
+                Definition = new FunctionWebhookDefinitionDTO { Method = HttpMethod.Post, Url = "https://hub.example.org/gate", SecurityLevel = CallSecurityLevel.TlsWithCACheck, Authentication = new NoAuthenticationMethodDTO() },
+            });
+
+            var listed = (await webhooks.EnumerateFunctionWebhookAsync()).WhereExternalFunctionWebhooks().Single();
+            Assert.Equal("Home Hub", (await systems.GetThirdPartyClientsAsync(systemId)).Single(c => c.ClientId == listed.ThirdPartyClientId).ClientName);
+            var edit = Page<EditExternalWebhookPageViewModel>();
+            await edit.InitializeAsync(new NavigationParameters { { "InternalFunctionWebhookSummaryDTOObject", listed } });
+            edit.Symbol = FunctionWebhookSymbol.Gate;
+            await SaveAsync(edit);
+            Assert.Equal(FunctionWebhookSymbol.Gate, (await webhooks.EnumerateFunctionWebhookAsync()).Single().Symbol);
+
+            await dataAccess.DeleteAsync($"{clients}/{client.ClientId}/function-webhooks/{listed.FunctionWebhookId}");
+            var requested = (await webhooks.EnumerateFunctionWebhookAsync()).Single();
+            Assert.Equal(FunctionWebhookSummaryDTO.ModificationStateEnum.DeleteRequested, requested.IsModificationRequested());
+            await webhooks.DeleteFunctionWebhookAsync(requested.FunctionWebhookId);
+            Assert.Empty(await webhooks.EnumerateFunctionWebhookAsync());
+        }
+
+        public async Task InitializeAsync()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var backend = new Uri($"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/api/");
+            probe.Stop();
+            server = CloudApiServer.Create(backend.ToString());
+            await server.StartAsync();
+
+            appState = new AppStateService(DispatchProxy.Create<IPreferenceStorageService, PreferencesProxy>());
+            authentication = DispatchProxy.Create<IAuthenticationService, SignedInProxy>();
+            var configuration = new DataAccessConfiguration { ApplicationApiBackendUri = backend };
+            var caching = new CachingService(new MemoryCache(), appState);
+            dataAccess = new DataAccess(new HttpClientSingletonProvider(authentication, new ApiVersioningService(), new CertPinningConfiguration { CaCertificateHashes = Array.Empty<string>() }),
+                configuration, NullLogger<DataAccess>.Instance, new DataAccessPostErrorActionService(caching), new PolicyService());
+            webhooks = new FunctionWebhookServiceClientBionyxMode(dataAccess, caching, appState);
+            systems = new SystemServiceClientBionyxMode(dataAccess, appState, caching);
+            devices = new DeviceServiceClientBionyxMode(dataAccess, appState, caching, NullLoggerFactory.Instance, Nothing<callerio.biOnyx.Shared.Models.Encryption.IEncryptionKeyProvider>(),
+                Nothing<callerio.biOnyx.Mobile.Core.Services.EncryptedCommands.IEncryptedCommandsServiceClient>(), null, Nothing<IServiceClientProvider<ISystemServiceClient>>());
+
+            appState.SetActiveUser(SignedInProxy.ObjectId);
+            var users = new UserServiceClientBionyxMode(dataAccess, authentication, caching, NullLogger<UserServiceClientBionyxMode>.Instance, configuration, appState);
+            systemId = (await users.OnboardUserAsync("de")).OwnSystemId.Value;
+            appState.CurrentSystemId = systemId;
+            await dataAccess.PostAsync($"System/{systemId}/Device/{DeviceId}", new CreateDeviceDTO { Name = "Front door", DeviceType = DeviceTypeEnum.XLineController, FirmwareAppApiVersion = 8, NumOfRelays = 2 });
+            RsaKeyPair key = RsaKeyGeneration.SetupRsaPublicKey();
+            await systems.EnabledThirdPartyIntegrationAsync(systemId, new ThirdPartyKeyDto { PublicKey = key.PublicKey, PrivateKey = key.PrivateKey });
+        }
+
+        public Task DisposeAsync() => server.StopAsync();
+
+        /// <summary>
+        /// A webhook page's view model with the app's cloud clients; navigation, dialogs, function
+        /// runs and device rule updates do nothing here.
+        /// </summary>
+        private T Page<T>() where T : WebhookDetailBaseViewModel =>
+            (T)Activator.CreateInstance(typeof(T), Nothing<IBaseServices>(), webhooks, Nothing<IFunctionServiceClient>(), systems, appState,
+                Nothing<IUserInteractionService>(), devices, Nothing<IDeviceRulesServiceClient>(), Nothing<IStatusCodeAlertService>());
+
+        private static Task SaveAsync(WebhookDetailBaseViewModel page) =>
+            (Task)typeof(WebhookDetailBaseViewModel).GetMethod("OnSaveAsync", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(page, null);
+
+        private static T Nothing<T>() => (T)Nothing(typeof(T));
+
+        private static object Nothing(Type type) => DispatchProxy.Create(type, typeof(NothingProxy));
+
+        /// <summary>
+        /// The signed-in administrator as the sign-in stand-in describes her: an unsigned token with
+        /// her object id, address and name.
+        /// </summary>
+        public class SignedInProxy : NothingProxy
+        {
+            public static readonly Guid ObjectId = Guid.NewGuid();
+
+            private static readonly string Token = "e30." + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(
+                $"{{\"oid\":\"{ObjectId}\",\"emails\":[\"erika.muster@example.org\"],\"name\":\"Erika Muster\"}}")).TrimEnd('=').Replace('+', '-').Replace('/', '_') + ".x";
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args) => targetMethod.Name switch
+            {
+                nameof(IAuthenticationService.GetUserContext) => new UserContext { AccessToken = Token },
+                nameof(IAuthenticationService.TrySignInFromCacheAsync) => Task.FromResult(AuthenticationResultEnum.Success),
+                nameof(IAuthenticationService.IsUserLoggedIn) => true,
+                _ => base.Invoke(targetMethod, args),
+            };
+        }
+
+        /// <summary>
+        /// Preferences kept in memory: what is set under a key is got back, else the given default.
+        /// </summary>
+        public class PreferencesProxy : DispatchProxy
+        {
+            private readonly Dictionary<string, object> values = new Dictionary<string, object>();
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                string key = (string)args[0];
+                if (targetMethod.Name.StartsWith("Set", StringComparison.Ordinal))
+                {
+                    values[key] = args[1];
+                }
+                else if (targetMethod.Name.StartsWith("Remove", StringComparison.Ordinal))
+                {
+                    values.Remove(key);
+                }
+
+                return targetMethod.ReturnType == typeof(void) ? null : values.TryGetValue(key, out object value) ? value : args.ElementAtOrDefault(1);
+            }
+        }
+
+        /// <summary>
+        /// An interface whose members do nothing: tasks complete with default results, interfaces
+        /// are again such objects, other values are their defaults.
+        /// </summary>
+        public class NothingProxy : DispatchProxy
+        {
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                Type type = targetMethod.ReturnType;
+                if (type == typeof(Task))
+                {
+                    return Task.CompletedTask;
+                }
+
+                if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Task<>))
+                {
+                    Type result = type.GetGenericArguments()[0];
+                    return typeof(Task).GetMethod(nameof(Task.FromResult)).MakeGenericMethod(result).Invoke(null, new[] { result.IsValueType ? Activator.CreateInstance(result) : null });
+                }
+
+                return type.IsInterface ? Nothing(type) : type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+            }
+        }
+    }
+}
