@@ -62,7 +62,6 @@ namespace FingerprintDevice
         private readonly DeviceTokens tokens;
         private readonly ILogger logger;
         private readonly Dictionary<string, Func<JObject, IssuedToken, ICommandContext, JToken>> commands;
-        private readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>(StringComparer.Ordinal);
         private readonly RSA deviceKey = RSA.Create(2048);
         private EnrollmentRun enrollment;
         private int nextSessionId = 1;
@@ -234,7 +233,7 @@ namespace FingerprintDevice
                 {
                     enrollment?.Quit();
                     enrollment = null;
-                    files.Clear();
+                    state.Files.Clear();
                     state.ResetToFactory();
                     state.RaiseAdvertisedStateChanged();
                     c.RestartAfterAnswer();
@@ -714,16 +713,16 @@ namespace FingerprintDevice
             switch (method)
             {
                 case "GET":
-                    return files.TryGetValue(uri, out byte[] stored)
+                    return state.Files.TryGetValue(uri, out byte[] stored)
                         ? new JObject { ["statusCode"] = 200, ["content"] = Convert.ToBase64String(stored) }
                         : new JObject { ["statusCode"] = 404 };
                 case "PUT":
                 case "POST":
-                    bool existed = files.ContainsKey(uri);
-                    files[uri] = content ?? Array.Empty<byte>();
+                    bool existed = state.Files.ContainsKey(uri);
+                    state.Files[uri] = content ?? Array.Empty<byte>();
                     return new JObject { ["statusCode"] = existed ? 200 : 201 };
                 case "DELETE":
-                    return new JObject { ["statusCode"] = files.Remove(uri) ? 204 : 404 };
+                    return new JObject { ["statusCode"] = state.Files.Remove(uri) ? 204 : 404 };
                 default:
                     return new JObject { ["statusCode"] = 405 };
             }

@@ -160,6 +160,11 @@ namespace FingerprintDevice
 
         public string SharedDocumentChecksum { get; set; }
 
+        /// <summary>
+        /// The device's file store (fileServerRequest), by URI.
+        /// </summary>
+        public Dictionary<string, byte[]> Files { get; } = new Dictionary<string, byte[]>(StringComparer.Ordinal);
+
         public bool[] Relays { get; }
 
         public int[] RelayActivations { get; }

@@ -13,6 +13,7 @@ namespace FingerprintDevice
         private static readonly JsonSerializerSettings Settings = new JsonSerializerSettings
         {
             Formatting = Formatting.Indented,
+            NullValueHandling = NullValueHandling.Ignore,
             Converters = { new VersionConverter() },
         };
 
