@@ -58,6 +58,11 @@ namespace FingerprintDevice
         /// </summary>
         private const int FingerprintUnitProvisioning = 20;
 
+        /// <summary>
+        /// The secret the app seals the Wi-Fi password with in its secure onboarding.
+        /// </summary>
+        private const string SecureOnboardingSecret = "Callerio bionx app secure onboarding";
+
         private readonly DeviceState state;
         private readonly DeviceTokens tokens;
         private readonly ILogger logger;
@@ -351,8 +356,25 @@ namespace FingerprintDevice
             state.WifiPassword = password;
             state.WifiEncStandard = encStandard;
             state.WifiConnected = VisibleNetwork(ssid) != null
-                && (!state.Options.WifiPasswords.TryGetValue(ssid, out string expected) || expected == password);
+                && (!state.Options.WifiPasswords.TryGetValue(ssid, out string expected) || expected == password || expected == OpenedPassword(password));
             return Ok();
+        }
+
+        /// <summary>
+        /// The password as the app's secure onboarding sends it: sealed (AES-GCM, Base64) with the
+        /// onboarding secret app and device share; null when it is not sealed so.
+        /// </summary>
+        private static string OpenedPassword(string password)
+        {
+            try
+            {
+                byte[] plain = AesGcmEncrypter.AesGcmDecrypt(Convert.FromBase64String(password ?? string.Empty), System.Text.Encoding.UTF8.GetBytes(SecureOnboardingSecret));
+                return System.Text.Encoding.UTF8.GetString(plain);
+            }
+            catch (Exception e) when (e is FormatException || e is CryptographicException || e is ArgumentException)
+            {
+                return null;
+            }
         }
 
         private Network VisibleNetwork(string ssid)
