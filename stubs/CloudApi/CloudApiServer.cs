@@ -72,6 +72,7 @@ namespace CloudApi
             DeviceRulesRoutes.Map(api);
             InvitationRoutes.Map(api);
             ProfileImageRoutes.Map(app);
+            FirmwareRolloutRoutes.Map(app, api);
             return app;
         }
 

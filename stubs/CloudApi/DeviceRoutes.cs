@@ -114,11 +114,6 @@ namespace CloudApi
                 }
             });
 
-            // No firmware rollout is published on this server and no device reports its version
-            // to it, so no device has a newer firmware waiting.
-            devices.MapGet("readyForUpdate", (HttpContext context, CloudStore store, Guid systemId) =>
-                Read(context, store, systemId, s => new List<DeviceReadyForUpdateDTO>()));
-
             devices.MapGet("version-info", (HttpContext context, CloudStore store, Guid systemId) =>
             {
                 var filter = context.Request.Query["deviceIdFilter"].ToArray();
@@ -149,6 +144,11 @@ namespace CloudApi
                     foreach (DeviceTypeInfoDto part in new[] { info.PrimaryDevice, info.SecondaryDevice }.Where(p => p?.DeviceId != null))
                     {
                         system.DeviceTypeInfos[part.DeviceId] = part;
+                        if (system.Devices.TryGetValue(part.DeviceId, out DeviceRecord device))
+                        {
+                            // The firmware API version the device advertised to the app.
+                            device.FirmwareAppApiVersion = info.ApiVersion;
+                        }
                     }
 
                     return Json.Reply(true);

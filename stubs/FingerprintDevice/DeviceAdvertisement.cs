@@ -76,6 +76,11 @@ namespace FingerprintDevice
                 flags |= DeviceOnboardingBleFlags.DLineCombiFingerprint;
             }
 
+            if (FirmwareUpdateService.IsBleUpdateRequired(state))
+            {
+                flags |= DeviceOnboardingBleFlags.BleUpdateRequired;
+            }
+
             var line = (DeviceLine)state.ProdDevLine;
             var variant = (DeviceVariant)state.ProdDevVar;
             BinaryPrimitives.WriteUInt16BigEndian(data.AsSpan(0), (ushort)flags);

@@ -220,13 +220,6 @@ namespace FingerprintDevice
                 ["restartDevice"] = (p, a, c) =>
                 {
                     state.Restarts++;
-                    if (state.Update != null && state.Update.Authorized)
-                    {
-                        // The authorized image becomes the running firmware.
-                        state.SoftwareVersion = state.Update.Version?.ToString() ?? state.SoftwareVersion;
-                        state.Update = null;
-                    }
-
                     c.RestartAfterAnswer();
                     return Ok();
                 },
@@ -676,7 +669,12 @@ namespace FingerprintDevice
                 return Fail(JsonRpcErrorCode.InvalidParams, $"The update is version {update.Version}, not {version}");
             }
 
-            update.Authorized = true;
+            // The device installs the authorized image and reboots into it once the answer is out.
+            state.SoftwareVersion = update.Version?.ToString() ?? state.SoftwareVersion;
+            state.Update = null;
+            state.Restarts++;
+            state.RaiseAdvertisedStateChanged();
+            context.RestartAfterAnswer();
             return Ok();
         }
 

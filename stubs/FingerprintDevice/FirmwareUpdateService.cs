@@ -1,5 +1,5 @@
 // Stands in for the fingerprint device's firmware update GATT services: the update information
-// service the app reads before a Bluetooth update (BLE generation, API and firmware versions,
+// service the app reads before a Bluetooth update (BLE generation, the firmware version it runs,
 // production parameters, flash layout) and the firmware loader service it checks for.
 using System;
 using System.Buffers.Binary;
@@ -32,7 +32,7 @@ namespace FingerprintDevice
         {
             SimulatedGattService information = peripheral.AddService(InformationServiceUuid);
             information.AddCharacteristic("3ed1b701-c0c9-4674-91f9-c2f0afce273c").ReadHandler = () => new[] { BleGenerationRevision };
-            information.AddCharacteristic("3ed1b702-c0c9-4674-91f9-c2f0afce273c").ReadHandler = () => Ascii(state, s => s.Options.ApiVersion.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            information.AddCharacteristic("3ed1b702-c0c9-4674-91f9-c2f0afce273c").ReadHandler = () => Ascii(state, s => s.SoftwareVersion);
             information.AddCharacteristic("3ed1b703-c0c9-4674-91f9-c2f0afce273c").ReadHandler = () => ProductionParameters(state);
             information.AddCharacteristic("3ed1b704-c0c9-4674-91f9-c2f0afce273c").ReadHandler = () => Ascii(state, s => s.SoftwareVersion);
             information.AddCharacteristic("3ed1b705-c0c9-4674-91f9-c2f0afce273c").ReadHandler = () => Int16(MinimalBleRevision);
@@ -44,6 +44,17 @@ namespace FingerprintDevice
             SimulatedGattService loader = peripheral.AddService(LoaderServiceUuid);
             loader.AddCharacteristic(LoaderWriteCharacteristicUuid);
             loader.AddCharacteristic(LoaderNotifyCharacteristicUuid);
+        }
+
+        /// <summary>
+        /// Whether the device advertises that it needs an update over Bluetooth (see
+        /// <see cref="FingerprintDeviceOptions.BleUpdateRequired"/>). Call under the state's lock.
+        /// </summary>
+        public static bool IsBleUpdateRequired(DeviceState state)
+        {
+            string required = state.Options.BleUpdateRequired?.Trim().ToLowerInvariant();
+            bool factoryFirmware = state.SoftwareVersion == state.Options.SoftwareVersion;
+            return factoryFirmware && (required == "yes" || (required == "onboarded" && state.IsOnboarded));
         }
 
         private static byte[] Ascii(DeviceState state, Func<DeviceState, string> read)

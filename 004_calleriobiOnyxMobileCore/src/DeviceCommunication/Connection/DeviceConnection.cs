@@ -415,8 +415,8 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection
                             .CreateNotificationChannel<BaseNotificationDto<NotifyEnrollmentParams>>(LogicChannelType.FingerEnrollmentNotification);
 
         /// <summary>
-        /// Returns the secure client and the raw client for logicChannelForDevice. It returns
-        /// (null, null) only when DisconnectAsync stopped the retries.
+        /// Returns the JSON-RPC client it builds for the update and the raw client for
+        /// logicChannelForDevice. It returns (null, null) only when DisconnectAsync stopped the retries.
         /// </summary>
         public async Task<(IJsonRpcChannelClient, Client)> ConnectForUpdateAsync(LogicChannelType logicChannelForDevice, CancellationToken cancelToken = default)
         {
@@ -467,7 +467,7 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection
                     // up the update stream.
                     UpdateConnectionBuilder = new Lazy<IConnectionBuilder>(() => CommunicationManager.CreateFirmwareUpdateConnection(ApiVersion, this.loggerFactory, new BleConnectionUpdate(Peripheral, runtimePlatform, this.ApiVersion, loggerFactory)));
 
-                    return (JsonRpcClientSecure, client);
+                    return (JsonRpcClient, client);
                 }
                 catch (Exception e)
                 {
