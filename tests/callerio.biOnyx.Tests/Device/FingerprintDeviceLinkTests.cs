@@ -25,7 +25,7 @@ namespace callerio.biOnyx.Tests.Device
         /// <summary>
         /// The phone the app runs on, as the BLE link asks for it.
         /// </summary>
-        private sealed class AndroidPhone : IRuntimePlatform
+        internal sealed class AndroidPhone : IRuntimePlatform
         {
             public string Idiom => "Phone";
 
