@@ -97,7 +97,7 @@ namespace FingerprintDevice
                 ["setWifiSettingsForce"] = (p, a, c) => SetWifi(Str(p, "ssid"), Str(p, "password"), state.WifiEncStandard),
                 ["getWifiConnectionInfo"] = (p, a, c) => Result(new GetWifiConnectionInfoResult
                 {
-                    Wifistate = (int)WifiConnectionState(),
+                    Wifistate = (int)WifiStateOfLastSettings(),
                     Ssid = state.WifiSsid,
                     Rssi = VisibleNetwork(state.WifiSsid)?.Rssi,
                 }),
@@ -295,6 +295,7 @@ namespace FingerprintDevice
                     lock (state.Gate)
                     {
                         result = command(call["params"] as JObject, caller, context);
+                        DeviceStateFile.Save(state);
                     }
                 }
 
@@ -329,7 +330,8 @@ namespace FingerprintDevice
         }
 
         /// <summary>
-        /// Keeps the settings and joins the network when the device can see it.
+        /// Keeps the settings and joins the network when the device can see it and the password is
+        /// the network's.
         /// </summary>
         private JToken SetWifi(string ssid, string password, int encStandard)
         {
@@ -341,12 +343,33 @@ namespace FingerprintDevice
             state.WifiSsid = ssid;
             state.WifiPassword = password;
             state.WifiEncStandard = encStandard;
-            state.WifiConnected = VisibleNetwork(ssid) != null;
+            state.WifiConnected = VisibleNetwork(ssid) != null
+                && (!state.Options.WifiPasswords.TryGetValue(ssid, out string expected) || expected == password);
             return Ok();
         }
 
         private Network VisibleNetwork(string ssid)
             => ssid == null ? null : state.VisibleWifiNetworks.FirstOrDefault(n => string.Equals(n.Ssid, ssid, StringComparison.Ordinal));
+
+        /// <summary>
+        /// The Wi-Fi state getWifiConnectionInfo reports: not connected without settings, failed
+        /// for a network out of reach, the invalid password for a network in reach that refused
+        /// the password, else connected (on to the cloud once onboarded in cloud mode).
+        /// </summary>
+        private WifiState WifiStateOfLastSettings()
+        {
+            if (state.WifiSsid == null)
+            {
+                return WifiState.NotConnected;
+            }
+
+            if (!state.WifiConnected)
+            {
+                return VisibleNetwork(state.WifiSsid) == null ? WifiState.ConnectionFailed : WifiState.InvalidWifiPassword;
+            }
+
+            return state.IsOnboarded && !state.IsLocalMode ? WifiState.ConnectionToAzureSuccessfull : WifiState.ConnectionToWifiSuccessfull;
+        }
 
         private ConnectionStateInfo WifiConnectionState()
         {
@@ -380,6 +403,11 @@ namespace FingerprintDevice
                 },
                 Bt = new BluetoothInfo { ConnectionState = ConnectionStateInfo.state_up, Mac = MacAddress(0x02) },
                 inet = new InternetInfo { ConnectionState = state.WifiConnected ? ConnectionStateInfo.state_up : ConnectionStateInfo.state_down },
+                // Each part of the device (the controller, and the fingerprint unit when combined)
+                // keeps its own cloud link, up once the Wi-Fi is joined.
+                Cloud = new[] { state.SerialNumber, ProvisioningId(FingerprintUnitProvisioning) }.Distinct()
+                    .Select(id => new CloudInfo { Id = id, ConnectionState = state.WifiConnected ? ConnectionStateInfo.state_up : ConnectionStateInfo.state_down })
+                    .ToArray(),
             };
         }
 
