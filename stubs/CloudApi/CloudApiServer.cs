@@ -73,6 +73,7 @@ namespace CloudApi
             DeviceRulesRoutes.Map(api);
             InvitationRoutes.Map(api);
             ProfileImageRoutes.Map(app);
+            FirmwareRolloutRoutes.Map(app, api);
             return app;
         }
 
