@@ -8,6 +8,9 @@ using callerio.biOnyx.Device.DeviceCommunication.SerialProtocol;
 using callerio.biOnyx.Device.DeviceCommunication.Streams;
 using callerio.biOnyx.Mobile.Controls.ListItems;
 using callerio.biOnyx.Mobile.Views.Device.Edit;
+using callerio.biOnyx.Mobile.Views.Onboarding.Wizard;
+using callerio.biOnyx.Shared.Device;
+using callerio.biOnyx.Shared.Models.DTO.Device;
 using callerio.biOnyx.Tests.Start;
 using Prism.Ioc;
 using Xamarin.Forms;
@@ -43,6 +46,19 @@ namespace callerio.biOnyx.Tests.Mobile
                 return viewModel.DeviceName;
             });
             Assert.Equal("Garden gate", deviceName);
+        }
+
+        /// <summary>A replacement started after a Wi-Fi change left by Back searches the device to replace, not the one of the Wi-Fi change.</summary>
+        [Fact]
+        public void ReplacementAfterAnAbandonedWifiChangeSearchesForOnboarding()
+        {
+            var url = app.OnMainThread(() =>
+            {
+                var wizard = ContainerLocator.Container.Resolve<IOnboardingWizard>();
+                wizard.StateService.ChangeWifiViaBleMode = true;
+                return wizard.StartDeviceReplacement("Front door", "4500200125260001", new DeviceInformationDTO { Type = DeviceTypeEnum.DE }).NavigationUrl;
+            });
+            Assert.Equal("SearchDeviceForOnboardingPage", url);
         }
 
         /// <summary>A link that stays idle past the read timeout still delivers what arrives afterwards.</summary>

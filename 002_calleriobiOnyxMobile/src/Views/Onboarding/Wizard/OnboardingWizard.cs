@@ -190,6 +190,8 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.Wizard
         /// </summary>
         public WizardNavigationResult StartDeviceReplacement(string name, string serialNumber, DeviceInformationDTO deviceInfo)
         {
+            // As every start of the wizard: a Wi-Fi change left by Back leaves its mode set.
+            StateService.Reset();
             var lis = new List<CreateDeviceDTO>();
 
             var device = new CreateDeviceDTO()
