@@ -22,7 +22,7 @@ namespace callerio.biOnyx.Shared.Models.DTO.AccessProperty
         MANUAL_INPUT = DigitalInput,
         MobileAccessApp = Smartphone,
         MobileId = Smartphone,
-        NavigatorFinger = Finger,
+        NavigatorFinger = 61,
         Owner = Smartphone,
         PinCode = Smartphone,
         SmartphoneDongle = Smartphone,
