@@ -22,7 +22,7 @@ namespace callerio.biOnyx.Shared.Models.DTO.AccessProperty
         MANUAL_INPUT = DigitalInput,
         MobileAccessApp = Smartphone,
         MobileId = Smartphone,
-        NavigatorFinger = 61,
+        NavigatorFinger = Smartphone,
         Owner = Smartphone,
         PinCode = Smartphone,
         SmartphoneDongle = Smartphone,

@@ -192,7 +192,11 @@ namespace callerio.biOnyx.Mobile.Views.Users.UserDetail
 
         public double GoToEnrollNewFingerPrintOpacity => CanAddNewFingerprint ? 1 : 0.5;
 
-        public bool IsComfortMode => stateService.OnboardingMode == SetOnboardingMode.OnboardingMode.ComfortMode;
+        /// <summary>
+        /// As on the dashboard's header: every mode but the local one (which the onboarding mode
+        /// names Comfort).
+        /// </summary>
+        public bool IsComfortMode => stateService.OnboardingMode != SetOnboardingMode.OnboardingMode.ComfortMode;
 
         public UserRoleMode UserRoleMode => UserDetail != null
             ? new UserRoleMode { IsComfortMode = IsComfortMode, UserRole = UserDetail.UserDetails.UserRole }
