@@ -211,13 +211,16 @@ namespace callerio.biOnyx.Mobile.FormsServices.Startup {
 
 			// The code is tried against each pending invitation until one accepts it. It is
 			// cleared only on success, so a code that fits none stays pending for the next start.
-			// The invitation is answered from the own system; the joined system becomes the current one.
+			// The invitation is answered from the own system; the joined system becomes the current
+			// one, also while the telemetry consent is asked.
+			Guid? joinedSystemId = null;
 			if (PendingComfortmodeInvitationCode != null && user.PendingConfirmation != EmailConfirmationTypeEnum.Email) {
 				appState.CurrentSystemId = user.OwnSystemId!.Value;
 				var invitations = await InvitationClient.GetAllPendingInvitationsForUserAsync().ConfigureAwait(true);
 				foreach (var invitation in invitations) {
 					try {
-						appState.CurrentSystemId = await invitationService.HandleAcceptInvitationAsync(invitation.Id, PendingComfortmodeInvitationCode).ConfigureAwait(true);
+						joinedSystemId = await invitationService.HandleAcceptInvitationAsync(invitation.Id, PendingComfortmodeInvitationCode).ConfigureAwait(true);
+						appState.CurrentSystemId = joinedSystemId;
 						PendingComfortmodeInvitationCode = null;
 						break;
 					} catch (Exception e) {
@@ -265,7 +268,7 @@ namespace callerio.biOnyx.Mobile.FormsServices.Startup {
 			}
 			if (user.TelemetryConsent == TelemetryConsentEnum.NotAsked) {
 				logger.LogDebug("StartupAsync: Ask for telemetry consent");
-				appState.CurrentSystemId = user.OwnSystemId!.Value;
+				appState.CurrentSystemId = joinedSystemId ?? user.OwnSystemId!.Value;
 				return new ApplicationStartupResult("TelemetryConsentPage", ApplicationStartupResultEnum.Ok);
 			}
 
