@@ -96,6 +96,11 @@ namespace callerio.biOnyx.Host
             {
                 IsPlatformEnabled.SetValue(parent, true);
             }
+            // A modal page's parent is not the main page, which stays on screen under it (its alerts are shown too).
+            if (Application.Current?.MainPage is Page main)
+            {
+                IsPlatformEnabled.SetValue(main, true);
+            }
             if (page != shownPage)
             {
                 shownPage?.SendDisappearing();

@@ -160,9 +160,18 @@ namespace CloudApi
                 store.Invitations.Add(invitation);
                 if (invited?.OwnSystemId is Guid ownSystemId && store.Systems.TryGetValue(ownSystemId, out CloudSystem invitedOwnSystem))
                 {
-                    UserRoutes.Notify(invitedOwnSystem, invited.UserId, NotificationCategoryEnum.Invitation,
-                        $"{me.DisplayName ?? me.Email} invited you to {system.Location?.Name ?? "their system"}.",
-                        new Dictionary<string, string> { ["invitationId"] = invitation.Id.ToString() });
+                    // Support is invited to look into the system: its notification asks to confirm
+                    // that access (with the app logs it may collect).
+                    bool support = invite.InvitedUserRole == UserRole.Support;
+                    var properties = new Dictionary<string, string> { ["invitationId"] = invitation.Id.ToString() };
+                    if (support)
+                    {
+                        properties["dataType"] = "CollectAppLogs";
+                    }
+
+                    UserRoutes.Notify(invitedOwnSystem, invited.UserId, support ? NotificationCategoryEnum.Support : NotificationCategoryEnum.Invitation,
+                        $"{me.DisplayName ?? me.Email} invited you to {system.Location?.Name ?? "their system"}{(support ? " as support" : string.Empty)}.",
+                        properties);
                 }
                 return Json.Reply(invitation.Id);
             }
