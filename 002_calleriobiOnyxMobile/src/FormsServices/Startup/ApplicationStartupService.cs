@@ -212,6 +212,8 @@ namespace callerio.biOnyx.Mobile.FormsServices.Startup {
 			// The code is tried against each pending invitation until one accepts it. It is
 			// cleared only on success, so a code that fits none stays pending for the next start.
 			if (PendingComfortmodeInvitationCode != null && user.PendingConfirmation != EmailConfirmationTypeEnum.Email) {
+				// The invitation routes go under the current system, as for the deep link above.
+				appState.CurrentSystemId = user.OwnSystemId!.Value;
 				var invitations = await InvitationClient.GetAllPendingInvitationsForUserAsync().ConfigureAwait(true);
 				foreach (var invitation in invitations) {
 					try {
