@@ -1,0 +1,184 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading.Tasks;
+using callerio.biOnyx.Mobile.Core.ApiVersioning;
+using callerio.biOnyx.Mobile.Core.AppState;
+using callerio.biOnyx.Mobile.Core.Authentication;
+using callerio.biOnyx.Mobile.Core.Caching;
+using callerio.biOnyx.Mobile.Core.DataAccess;
+using callerio.biOnyx.Mobile.Core.DataAccess.Polly;
+using callerio.biOnyx.Mobile.Core.Environment;
+using callerio.biOnyx.Mobile.Core.HttpClientProvider;
+using callerio.biOnyx.Mobile.Core.PlatformServices;
+using callerio.biOnyx.Mobile.Core.Services.Common;
+using callerio.biOnyx.Mobile.Core.Services.Device;
+using callerio.biOnyx.Mobile.Core.Services.EncryptedCommands;
+using callerio.biOnyx.Mobile.Core.Services.Group;
+using callerio.biOnyx.Mobile.Core.Services.System;
+using callerio.biOnyx.Mobile.Core.Services.User;
+using callerio.biOnyx.Shared.Device;
+using callerio.biOnyx.Shared.Models.DTO.Device;
+using callerio.biOnyx.Shared.Models.Encryption;
+using CloudApi;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.Logging.Abstractions;
+using Prism.Events;
+using Xunit;
+
+namespace callerio.biOnyx.Tests.Cloud
+{
+    /// <summary>
+    /// Cloud-mode jobs through the app's own sign-in and service clients against the cloud API
+    /// stand-in, started on a free port of 127.0.0.1.
+    /// </summary>
+    public sealed class CloudJobTests : IAsyncLifetime
+    {
+        private readonly AppStateService appState = new AppStateService(new PreferencesInMemory());
+        private WebApplication server;
+        private AuthenticationService authentication;
+        private DataAccess dataAccess;
+
+        public async Task InitializeAsync()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var backend = new Uri($"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/api/");
+            probe.Stop();
+            server = CloudApiServer.Create(backend.ToString());
+            await server.StartAsync();
+
+            var b2c = new B2CConfiguration
+            {
+                ClientId = new Guid("7e570000-0000-4000-8000-00000000c10d"),
+                Tenant = "localsignin",
+                SignInPolicy = "B2C_1_SignIn",
+                SignUpPolicy = "B2C_1_SignUp",
+                SignUpSignInPolicy = "B2C_1_SignUpSignIn",
+                ResetPasswordPolicy = "B2C_1_PasswordReset",
+                Scopes = new[] { "api://localsignin/user_impersonation" },
+            };
+            authentication = new AuthenticationService(new NoWindow(), appState, new EventAggregator(), NullLogger<AuthenticationService>.Instance, () => b2c);
+            var httpClientProvider = new HttpClientSingletonProvider(authentication, new ApiVersioningService(), new CertPinningConfiguration { CaCertificateHashes = Array.Empty<string>() });
+            dataAccess = new DataAccess(httpClientProvider, new DataAccessConfiguration { ApplicationApiBackendUri = backend }, NullLogger<DataAccess>.Instance,
+                new DataAccessPostErrorActionService(new CachingService(new MemoryCache(), appState)), new PolicyService());
+        }
+
+        public async Task DisposeAsync()
+        {
+            appState.CurrentSystemId = null;
+            await authentication.SignOutAsync();
+            await server.StopAsync();
+        }
+
+        [Fact]
+        public async Task ForgotInTheCombinedSignInResetsThePasswordAndSignsIn()
+        {
+            Assert.Equal(AuthenticationResultEnum.Success, await SignUpSignInAsync("forgot", "erika.muster@example.org"));
+            Assert.NotNull(authentication.GetUserContext().UserObjectId);
+        }
+
+        [Fact]
+        public async Task DeviceOnboardedInCloudModeIsListedWithBothPartsAndOpensItsPages()
+        {
+            await OnboardUserAsync("erika.muster@example.org");
+            var caching = new CachingService(new MemoryCache(), appState);
+            var devices = new DeviceServiceClientBionyxMode(dataAccess, appState, caching, NullLoggerFactory.Instance, Unused<IEncryptionKeyProvider>(),
+                Unused<IEncryptedCommandsServiceClient>(), Unused<IServiceClientProvider<IDeviceServiceClient>>(), Unused<IServiceClientProvider<ISystemServiceClient>>());
+
+            Assert.True(await devices.SetProvisioningStateAsync(new ProvisioningStateDTO(true, "4500200125260001", "4500190125260001")));
+            Assert.True(await devices.CreateCombinationDeviceAsync(new CreateCombinationDeviceDTO
+            {
+                PrimaryDeviceId = "4500200125260001",
+                OwningChallenge = "challenge",
+                CreateDeviceDTOs = new List<CreateDeviceDTO>
+                {
+                    new CreateDeviceDTO { SerialNumber = "4500200125260001", Name = "Controller", DeviceType = DeviceTypeEnum.DLineController, NumOfRelays = 2 },
+                    new CreateDeviceDTO { SerialNumber = "4500190125260001", Name = "Reader", DeviceType = DeviceTypeEnum.DLineFingerprint },
+                },
+            }));
+
+            var overview = (await devices.GetDeviceOverviewForCurrentSystemAsync()).ToList();
+            DeviceDetailsDTO details = await devices.GetDeviceDetailsAsync("4500190125260001");
+            DeviceInformationDTO information = await devices.GetDeviceInformationAsync("4500190125260001");
+
+            Assert.Equal(new[] { "Controller", "Reader" }, overview.Select(d => d.Name));
+            Assert.Equal(new[] { "4500200125260001" }, overview.Single(d => d.Name == "Reader").ConnectedDevicesIds);
+            Assert.NotNull(details.ConnectionStatus);
+            Assert.Equal("Reader", information.Name);
+            Assert.Equal("4500200125260001", information.ConnectedDevices.Single().DeviceId);
+        }
+
+        [Fact]
+        public async Task NewSystemHasTheGroupThePartnerSetupTakes()
+        {
+            await OnboardUserAsync("erika.muster@example.org");
+
+            var groups = await new GroupServiceClientBionyxMode(dataAccess, appState).GetGroupOverviewForCurrentSystemAsync();
+
+            Assert.Single(groups);
+        }
+
+        private async Task<AuthenticationResultEnum> SignUpSignInAsync(params string[] answers)
+        {
+            TextReader input = Console.In;
+            try
+            {
+                // The sign-in page of the stand-in asks for the address on standard input.
+                Console.SetIn(new StringReader(string.Join(Environment.NewLine, answers) + Environment.NewLine));
+                return await authentication.SignUpSignInAsync();
+            }
+            finally
+            {
+                Console.SetIn(input);
+            }
+        }
+
+        private async Task OnboardUserAsync(string email)
+        {
+            await SignUpSignInAsync(email);
+            appState.SetActiveUser(authentication.GetUserContext().UserObjectId.Value);
+            var users = new UserServiceClientBionyxMode(dataAccess, authentication, new CachingService(new MemoryCache(), appState), NullLogger<UserServiceClientBionyxMode>.Instance,
+                new DataAccessConfiguration(), appState);
+            appState.CurrentSystemId = (await users.OnboardUserAsync("de")).OwnSystemId;
+        }
+
+        /// <summary>
+        /// A dependency the job does not reach.
+        /// </summary>
+        private static T Unused<T>() => DispatchProxy.Create<T, UnusedProxy>();
+
+        public class UnusedProxy : DispatchProxy
+        {
+            protected override object Invoke(MethodInfo targetMethod, object[] args) => throw new NotSupportedException(targetMethod?.Name);
+        }
+
+        private sealed class NoWindow : IUiRootObject
+        {
+            public object UiRootObject => null;
+        }
+
+        private sealed class PreferencesInMemory : IPreferenceStorageService
+        {
+            private readonly Dictionary<string, object> values = new Dictionary<string, object>();
+
+            public T GetPreference<T>(string key, T defaultValue = default) => values.TryGetValue(key, out object value) ? (T)value : defaultValue;
+
+            public string GetPreference(string key, string defaultValue) => GetPreference<string>(key, defaultValue);
+
+            public bool GetPreferenceByValue(string key, bool defaultValue) => GetPreference<bool>(key, defaultValue);
+
+            public void RemovePreference(string key) => values.Remove(key);
+
+            public void SetPreference<T>(string key, T value) => values[key] = value;
+
+            public void SetPreferenceByValue(string key, string value) => values[key] = value;
+
+            public void SetPreferenceByValue(string key, bool value) => values[key] = value;
+        }
+    }
+}
