@@ -246,6 +246,12 @@ namespace CloudApi
         /// </summary>
         public HashSet<string> Provisioning { get; } = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
+        /// <summary>
+        /// The commands the app sent to the system's devices through the cloud: accepted and kept
+        /// here, as no device is reached from this server.
+        /// </summary>
+        public List<(string DeviceId, string Command, DateTime Time)> DeviceCommands { get; } = new List<(string, string, DateTime)>();
+
         public bool IsOnboarded => Devices.Count > 0;
     }
 

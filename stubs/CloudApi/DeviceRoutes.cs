@@ -12,6 +12,7 @@ using callerio.biOnyx.Shared.Models.DTO.Device;
 using callerio.biOnyx.Shared.Models.DTO.Function;
 using callerio.biOnyx.Shared.Models.DTO.Relay;
 using callerio.biOnyx.Shared.Models.IoT;
+using callerio.biOnyx.Shared.Models.IoT.Messages;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Routing;
@@ -315,6 +316,28 @@ namespace CloudApi
                     ConnectionStrength = ConnectionStrength.None,
                     OnlineStatus = DeviceOnlineStatus.Offline,
                 }));
+
+            // A direct message is accepted and kept; the device is not reached, so it gives no answer.
+            devices.MapPost("{deviceId}/directMessageToDevice", async (HttpContext context, CloudStore store, Guid systemId, string deviceId) =>
+            {
+                var message = await Json.ReadAsync<SendDirectMessageToDeviceDTO>(context.Request).ConfigureAwait(false);
+                lock (store.Gate)
+                {
+                    IResult error = Access.Member(context, store, systemId, out _, out CloudSystem system);
+                    if (error != null)
+                    {
+                        return error;
+                    }
+
+                    if (message == null || !system.Devices.ContainsKey(deviceId))
+                    {
+                        return Results.NotFound();
+                    }
+
+                    system.DeviceCommands.Add((deviceId, $"{message.Method} on channel {message.Payload?.Channel}", DateTime.UtcNow));
+                    return Json.Reply(new SendDirectMessageToDeviceResultDTO { DeviceId = deviceId, QueryMsgResponse = new QueryMsgResponse { IsSuccessful = false } });
+                }
+            });
 
             devices.MapGet("{deviceId}/version", (HttpContext context, CloudStore store, Guid systemId, string deviceId) =>
                 ReadDevice(context, store, systemId, deviceId, (s, d) => new DeviceVersionDTO { FirmwareAppApiVersion = d.FirmwareAppApiVersion }));

@@ -131,7 +131,14 @@ namespace CloudApi
                         return error;
                     }
 
-                    return system.Functions.ContainsKey(functionId) ? Json.Reply(false) : Results.NotFound();
+                    if (!system.Functions.TryGetValue(functionId, out FunctionRecord function))
+                    {
+                        return Results.NotFound();
+                    }
+
+                    // Accepted for the device; it is not reached from here, so the command is kept.
+                    system.DeviceCommands.Add((function.DeviceId, $"execute function {function.Id} (relay {function.RelayId})", DateTime.UtcNow));
+                    return Json.Reply(true);
                 }
             });
 
