@@ -22,7 +22,11 @@ namespace callerio.biOnyx.Shared.Models.DTO.AccessProperty
         MANUAL_INPUT = DigitalInput,
         MobileAccessApp = Smartphone,
         MobileId = Smartphone,
-        NavigatorFinger = Finger,
+        /// <summary>
+        /// The local-mode user's finger entry before any finger is enrolled: it has no finger id,
+        /// which a Finger must have, so it is a value of its own.
+        /// </summary>
+        NavigatorFinger = 61,
         Owner = Smartphone,
         PinCode = Smartphone,
         SmartphoneDongle = Smartphone,
