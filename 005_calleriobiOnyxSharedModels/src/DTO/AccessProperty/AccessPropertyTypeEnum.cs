@@ -22,6 +22,10 @@ namespace callerio.biOnyx.Shared.Models.DTO.AccessProperty
         MANUAL_INPUT = DigitalInput,
         MobileAccessApp = Smartphone,
         MobileId = Smartphone,
+        /// <summary>
+        /// The local-mode user's finger entry before any finger is enrolled: it has no finger id,
+        /// which a Finger must have, so it is a value of its own.
+        /// </summary>
         NavigatorFinger = 61,
         Owner = Smartphone,
         PinCode = Smartphone,
