@@ -142,7 +142,11 @@ namespace callerio.biOnyx.Tests.Cloud
             var users = new UserServiceClientBionyxMode(dataAccess, authentication, caching, NullLogger<UserServiceClientBionyxMode>.Instance, configuration, appState);
             systemId = (await users.OnboardUserAsync("de")).OwnSystemId.Value;
             appState.CurrentSystemId = systemId;
-            await dataAccess.PostAsync($"System/{systemId}/Device/{DeviceId}", new CreateDeviceDTO { Name = "Front door", DeviceType = DeviceTypeEnum.XLineController, FirmwareAppApiVersion = 8, NumOfRelays = 2 });
+            await dataAccess.PostAsync($"System/{systemId}/Device", new CreateCombinationDeviceDTO
+            {
+                OwningChallenge = "onboarding",
+                CreateDeviceDTOs = { new CreateDeviceDTO { SerialNumber = DeviceId, Name = "Front door", DeviceType = DeviceTypeEnum.XLineController, FirmwareAppApiVersion = 8, NumOfRelays = 2 } },
+            });
             RsaKeyPair key = RsaKeyGeneration.SetupRsaPublicKey();
             await systems.EnabledThirdPartyIntegrationAsync(systemId, new ThirdPartyKeyDto { PublicKey = key.PublicKey, PrivateKey = key.PrivateKey });
         }
