@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using System.Threading.Tasks;
 using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
 using callerio.biOnyx.Mobile.Core.ApiVersioning;
@@ -15,6 +16,8 @@ using callerio.biOnyx.Mobile.Core.DataAccess.Polly;
 using callerio.biOnyx.Mobile.Core.Environment;
 using callerio.biOnyx.Mobile.Core.HttpClientProvider;
 using callerio.biOnyx.Mobile.Core.PlatformServices;
+using callerio.biOnyx.Mobile.Core.Services.AccessLog;
+using callerio.biOnyx.Mobile.Core.Services.AccessProperty;
 using callerio.biOnyx.Mobile.Core.Services.Common;
 using callerio.biOnyx.Mobile.Core.Services.Device;
 using callerio.biOnyx.Mobile.Core.Services.DeviceRules;
@@ -28,13 +31,20 @@ using callerio.biOnyx.Mobile.Views.ThirdParty.ThirdPartyBase;
 using callerio.biOnyx.Mobile.Views.ThirdParty.WebhookDetail;
 using callerio.biOnyx.Shared.CryptUtils;
 using callerio.biOnyx.Shared.Device;
+using callerio.biOnyx.Shared.Models.DTO.AccessPoint;
 using callerio.biOnyx.Shared.Models.DTO.Device;
+using callerio.biOnyx.Shared.Models.DTO.Log;
 using callerio.biOnyx.Shared.Models.DTO.System;
 using callerio.biOnyx.Shared.Models.DTO.ThirdParty;
+using callerio.biOnyx.Shared.Models.Encryption;
+using callerio.biOnyx.Shared.Models.Encryption.BlobEncrypter;
+using callerio.biOnyx.Shared.Models.Encryption.Enricher;
 using callerio.biOnyx.Shared.Models.Extensions;
+using callerio.biOnyx.Shared.Models.IoT.Messages.AccessLog;
 using CloudApi;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.Logging.Abstractions;
+using Newtonsoft.Json;
 using Prism.Navigation;
 using Xunit;
 using HttpMethod = callerio.biOnyx.Shared.Models.DTO.ThirdParty.HttpMethod;
@@ -42,8 +52,8 @@ using HttpMethod = callerio.biOnyx.Shared.Models.DTO.ThirdParty.HttpMethod;
 namespace callerio.biOnyx.Tests.Cloud
 {
     /// <summary>
-    /// Webhook jobs of cloud mode: the webhook pages' view models with the app's own cloud clients
-    /// against the cloud API stand-in on a free port of 127.0.0.1, for a signed-in administrator
+    /// Webhook and access log jobs of cloud mode: the webhook pages' view models and the app's own
+    /// cloud clients against the cloud API stand-in on a free port of 127.0.0.1, for a signed-in administrator
     /// whose system has a controller and the smart-home connection switched on.
     /// </summary>
     public sealed class WebhookJobTests : IAsyncLifetime
@@ -58,6 +68,10 @@ namespace callerio.biOnyx.Tests.Cloud
         private SystemServiceClientBionyxMode systems;
         private DeviceServiceClientBionyxMode devices;
         private Guid systemId;
+        private HttpClientSingletonProvider httpClients;
+        private DataAccessConfiguration configuration;
+        private CachingService caching;
+        private UserServiceClientBionyxMode users;
 
         [Fact]
         public async Task OwnWebhookIsSavedListedAndReadBackWithItsDeviceAndToken()
@@ -118,6 +132,31 @@ namespace callerio.biOnyx.Tests.Cloud
             Assert.Empty(await webhooks.EnumerateFunctionWebhookAsync());
         }
 
+        [Fact]
+        public async Task AppWrittenAccessLogIsListedForItsUserWithItsAccessPointAndDeletedWithAll()
+        {
+            // The entry the app writes after running a function, encrypted for the system key (an
+            // RSA key stands for it here).
+            await dataAccess.PostAsync($"System/{systemId}/AccessPoint/configure", new AccessPointCreationAndConfigurationDTO { Name = "Entrance", AccessPointType = AccessPointTypeEnum.Entrance, IdentificationDeviceIds = { DeviceId } });
+            RsaKeyPair pair = RsaKeyGeneration.SetupRsaPublicKey();
+            var keys = DispatchProxy.Create<IEncryptionKeyProvider, SystemKeyProxy>();
+            ((SystemKeyProxy)(object)keys).Key = new SimpleRsaKeyProvider(pair.PublicKey, pair.PrivateKey);
+            Guid userId = (await users.GetCurrentUserAsync()).UserId;
+            var entry = AccessLogBuilder.BuildRelayAccessLog(12, "Door<op>Open", userId, "Erika Muster");
+            byte[] blob = new CryptoEnricher(keys, EncryptionDataProvider.CreateForAccessLog(DeviceId), NullLogger<CryptoEnricher>.Instance).CreateBlob(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(entry)));
+            await systems.CreateEncryptedLogAsync(new CreateEnryptedLogDTO { DeviceId = DeviceId, EncryptedLog = Convert.ToBase64String(blob) });
+
+            // As the logs page lists a user's entries and opens one.
+            var good = new GoodNaturedDataAccess(httpClients, configuration, NullLogger<DataAccess>.Instance, new DataAccessPostErrorActionService(caching), new PolicyService());
+            var logs = new AccessLogServiceClientBionyxMode(NullLoggerFactory.Instance, keys, devices, Nothing<IAccessPropertyServiceClient>(), users, systems, Nothing<IFunctionServiceClient>(), good);
+            LogOverviewDTO listed = await logs.ParseLogForUserAsync(userId, (await logs.GetRawLogDtosForSystemAsync(DateTime.MaxValue)).Single());
+            LogOverviewDTO details = await logs.ParseLogForLogDetailsAsync(listed.DeviceId, listed.EventTime, listed, listed.IsAlexaRoutineNotification, listed.IsSmartHomeConnectionCall);
+            Assert.Equal(("Door", "Erika Muster", "Entrance"), (details.FunctionName, details.UserInfo.Name, details.AccessPointName));
+
+            await systems.DeleteAccessLogsForSystemAsync(systemId);
+            Assert.Empty(await logs.GetRawLogDtosForSystemAsync(DateTime.MaxValue));
+        }
+
         public async Task InitializeAsync()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -129,17 +168,17 @@ namespace callerio.biOnyx.Tests.Cloud
 
             appState = new AppStateService(DispatchProxy.Create<IPreferenceStorageService, PreferencesProxy>());
             authentication = DispatchProxy.Create<IAuthenticationService, SignedInProxy>();
-            var configuration = new DataAccessConfiguration { ApplicationApiBackendUri = backend };
-            var caching = new CachingService(new MemoryCache(), appState);
-            dataAccess = new DataAccess(new HttpClientSingletonProvider(authentication, new ApiVersioningService(), new CertPinningConfiguration { CaCertificateHashes = Array.Empty<string>() }),
-                configuration, NullLogger<DataAccess>.Instance, new DataAccessPostErrorActionService(caching), new PolicyService());
+            configuration = new DataAccessConfiguration { ApplicationApiBackendUri = backend };
+            caching = new CachingService(new MemoryCache(), appState);
+            httpClients = new HttpClientSingletonProvider(authentication, new ApiVersioningService(), new CertPinningConfiguration { CaCertificateHashes = Array.Empty<string>() });
+            dataAccess = new DataAccess(httpClients, configuration, NullLogger<DataAccess>.Instance, new DataAccessPostErrorActionService(caching), new PolicyService());
             webhooks = new FunctionWebhookServiceClientBionyxMode(dataAccess, caching, appState);
             systems = new SystemServiceClientBionyxMode(dataAccess, appState, caching);
-            devices = new DeviceServiceClientBionyxMode(dataAccess, appState, caching, NullLoggerFactory.Instance, Nothing<callerio.biOnyx.Shared.Models.Encryption.IEncryptionKeyProvider>(),
+            devices = new DeviceServiceClientBionyxMode(dataAccess, appState, caching, NullLoggerFactory.Instance, Nothing<IEncryptionKeyProvider>(),
                 Nothing<callerio.biOnyx.Mobile.Core.Services.EncryptedCommands.IEncryptedCommandsServiceClient>(), null, Nothing<IServiceClientProvider<ISystemServiceClient>>());
 
             appState.SetActiveUser(SignedInProxy.ObjectId);
-            var users = new UserServiceClientBionyxMode(dataAccess, authentication, caching, NullLogger<UserServiceClientBionyxMode>.Instance, configuration, appState);
+            users = new UserServiceClientBionyxMode(dataAccess, authentication, caching, NullLogger<UserServiceClientBionyxMode>.Instance, configuration, appState);
             systemId = (await users.OnboardUserAsync("de")).OwnSystemId.Value;
             appState.CurrentSystemId = systemId;
             await dataAccess.PostAsync($"System/{systemId}/Device", new CreateCombinationDeviceDTO
@@ -167,6 +206,17 @@ namespace callerio.biOnyx.Tests.Cloud
         private static T Nothing<T>() => (T)Nothing(typeof(T));
 
         private static object Nothing(Type type) => DispatchProxy.Create(type, typeof(NothingProxy));
+
+        /// <summary>
+        /// The system key: an RSA key pair that needs no loading.
+        /// </summary>
+        public class SystemKeyProxy : DispatchProxy
+        {
+            public IEncryptionKeyProvider Key { get; set; }
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args) =>
+                targetMethod.Name == nameof(IEncryptionKeyProvider.InitKeyProviderAsync) ? Task.CompletedTask : targetMethod.Invoke(Key, args);
+        }
 
         /// <summary>
         /// The signed-in administrator as the sign-in stand-in describes her: an unsigned token with
