@@ -49,7 +49,7 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
         InAccess = ConnectionToAzureSuccessfull,
         InProgress = TryingToConnect,
         LookingForAccessPoints = NotConnected,
-        NetworkNotFound = NotConnected,
+        NetworkNotFound = InvalidWifiPassword,
         NoFunctionalInternet = ConnectionToWifiSuccessfull,
         None = Unknown,
         RequestingBioCertificate = CertificateRequetsRunning,
