@@ -22,11 +22,7 @@ namespace callerio.biOnyx.Shared.Models.DTO.AccessProperty
         MANUAL_INPUT = DigitalInput,
         MobileAccessApp = Smartphone,
         MobileId = Smartphone,
-        /// <summary>
-        /// The local-mode user's finger entry before any finger is enrolled: it has no finger id,
-        /// which a Finger must have, so it is a value of its own.
-        /// </summary>
-        NavigatorFinger = 61,
+        NavigatorFinger = Smartphone,
         Owner = Smartphone,
         PinCode = Smartphone,
         SmartphoneDongle = Smartphone,
