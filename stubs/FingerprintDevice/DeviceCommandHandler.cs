@@ -350,8 +350,30 @@ namespace FingerprintDevice
             state.WifiPassword = password;
             state.WifiEncStandard = encStandard;
             state.WifiConnected = VisibleNetwork(ssid) != null
-                && (!state.Options.WifiPasswords.TryGetValue(ssid, out string expected) || expected == password);
+                && (!state.Options.WifiPasswords.TryGetValue(ssid, out string expected) || expected == WifiPassword(password, encStandard));
             return Ok();
+        }
+
+        /// <summary>
+        /// The password as typed: encryption standard 1 is AES-GCM with the key of the secure
+        /// onboarding, in Base64; anything else is the password itself.
+        /// </summary>
+        private static string WifiPassword(string sent, int encStandard)
+        {
+            if (encStandard != 1 || sent == null)
+            {
+                return sent;
+            }
+
+            try
+            {
+                byte[] key = System.Text.Encoding.UTF8.GetBytes("Callerio bionx app secure onboarding");
+                return System.Text.Encoding.UTF8.GetString(AesGcmEncrypter.AesGcmDecrypt(Convert.FromBase64String(sent), key));
+            }
+            catch (Exception e) when (e is CryptographicException || e is FormatException || e is ArgumentException)
+            {
+                return null;
+            }
         }
 
         private Network VisibleNetwork(string ssid)
