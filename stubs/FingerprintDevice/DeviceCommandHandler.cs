@@ -58,6 +58,11 @@ namespace FingerprintDevice
         /// </summary>
         private const int FingerprintUnitProvisioning = 20;
 
+        /// <summary>
+        /// The secret the app seals the Wi-Fi password with in its secure onboarding.
+        /// </summary>
+        private const string SecureOnboardingSecret = "Callerio bionx app secure onboarding";
+
         private readonly DeviceState state;
         private readonly DeviceTokens tokens;
         private readonly ILogger logger;
@@ -219,13 +224,6 @@ namespace FingerprintDevice
                 ["restartDevice"] = (p, a, c) =>
                 {
                     state.Restarts++;
-                    if (state.Update != null && state.Update.Authorized)
-                    {
-                        // The authorized image becomes the running firmware.
-                        state.SoftwareVersion = state.Update.Version?.ToString() ?? state.SoftwareVersion;
-                        state.Update = null;
-                    }
-
                     c.RestartAfterAnswer();
                     return Ok();
                 },
@@ -350,27 +348,22 @@ namespace FingerprintDevice
             state.WifiPassword = password;
             state.WifiEncStandard = encStandard;
             state.WifiConnected = VisibleNetwork(ssid) != null
-                && (!state.Options.WifiPasswords.TryGetValue(ssid, out string expected) || expected == WifiPassword(password, encStandard));
+                && (!state.Options.WifiPasswords.TryGetValue(ssid, out string expected) || expected == password || expected == OpenedPassword(password));
             return Ok();
         }
 
         /// <summary>
-        /// The password as typed: encryption standard 1 is AES-GCM with the key of the secure
-        /// onboarding, in Base64; anything else is the password itself.
+        /// The password as the app's secure onboarding sends it: sealed (AES-GCM, Base64) with the
+        /// onboarding secret app and device share; null when it is not sealed so.
         /// </summary>
-        private static string WifiPassword(string sent, int encStandard)
+        private static string OpenedPassword(string password)
         {
-            if (encStandard != 1 || sent == null)
-            {
-                return sent;
-            }
-
             try
             {
-                byte[] key = System.Text.Encoding.UTF8.GetBytes("Callerio bionx app secure onboarding");
-                return System.Text.Encoding.UTF8.GetString(AesGcmEncrypter.AesGcmDecrypt(Convert.FromBase64String(sent), key));
+                byte[] plain = AesGcmEncrypter.AesGcmDecrypt(Convert.FromBase64String(password ?? string.Empty), System.Text.Encoding.UTF8.GetBytes(SecureOnboardingSecret));
+                return System.Text.Encoding.UTF8.GetString(plain);
             }
-            catch (Exception e) when (e is CryptographicException || e is FormatException || e is ArgumentException)
+            catch (Exception e) when (e is FormatException || e is CryptographicException || e is ArgumentException)
             {
                 return null;
             }
@@ -725,7 +718,12 @@ namespace FingerprintDevice
                 return Fail(JsonRpcErrorCode.InvalidParams, $"The update is version {update.Version}, not {version}");
             }
 
-            update.Authorized = true;
+            // The device installs the authorized image and reboots into it once the answer is out.
+            state.SoftwareVersion = update.Version?.ToString() ?? state.SoftwareVersion;
+            state.Update = null;
+            state.Restarts++;
+            state.RaiseAdvertisedStateChanged();
+            context.RestartAfterAnswer();
             return Ok();
         }
 
