@@ -67,11 +67,13 @@ namespace CloudApi
             KeyRecoveryRoutes.Map(api);
             PushRoutes.Map(api);
             WebhookRoutes.Map(api);
+            ThirdPartyRoutes.Map(api);
             SupportRoutes.Map(api);
             AccessPropertyRoutes.Map(api);
             DeviceRulesRoutes.Map(api);
             InvitationRoutes.Map(api);
             ProfileImageRoutes.Map(app);
+            FirmwareRolloutRoutes.Map(app, api);
             return app;
         }
 

@@ -170,7 +170,7 @@ namespace CloudApi
                     }
 
                     UserRoutes.Notify(invitedOwnSystem, invited.UserId, support ? NotificationCategoryEnum.Support : NotificationCategoryEnum.Invitation,
-                        $"{me.DisplayName ?? me.Email} invited you to {system.Location?.Name ?? "their system"}{(support ? " as support" : string.Empty)}.",
+                        $"{me.DisplayName ?? me.Email} invited you to {(string.IsNullOrEmpty(system.Location?.Name) ? "their system" : system.Location.Name)}{(support ? " as support" : string.Empty)}.",
                         properties);
                 }
                 return Json.Reply(invitation.Id);
