@@ -34,8 +34,10 @@ namespace callerio.biOnyx.Tests.Cloud
 {
     /// <summary>
     /// Cloud-mode jobs through the app's own sign-in and service clients against the cloud API
-    /// stand-in, started on a free port of 127.0.0.1.
+    /// stand-in, started on a free port of 127.0.0.1. The sign-in page reads the console, so the
+    /// tests that sign in share one collection.
     /// </summary>
+    [Collection("Sign-in console")]
     public sealed class CloudJobTests : IAsyncLifetime
     {
         private readonly AppStateService appState = new AppStateService(new PreferencesInMemory());

@@ -29,6 +29,7 @@ namespace callerio.biOnyx.Tests.Cloud
     /// The user client of cloud mode through the app's own sign-in and DataAccess against the
     /// cloud API stand-in, started on a free port of 127.0.0.1.
     /// </summary>
+    [Collection("Sign-in console")]
     public sealed class UserServiceClientBionyxModeTests
     {
         [Fact]
