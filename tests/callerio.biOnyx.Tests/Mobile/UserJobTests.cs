@@ -1,16 +1,23 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using callerio.biOnyx.Mobile.Common.Commands;
+using callerio.biOnyx.Mobile.Controls.Cards;
 using callerio.biOnyx.Mobile.Core.AppState;
 using callerio.biOnyx.Mobile.Core.DeviceCommunication.MockService;
 using callerio.biOnyx.Mobile.Core.LocalMode;
 using callerio.biOnyx.Mobile.Core.LocalMode.DataModel;
 using callerio.biOnyx.Mobile.FormsServices.Essentials;
+using callerio.biOnyx.Shared.Models.DTO.AccessProperty;
 using callerio.biOnyx.Shared.Models.DTO.User;
+using callerio.biOnyx.Tests.Start;
 using Microsoft.Extensions.Logging.Abstractions;
 using Newtonsoft.Json;
+using Prism.Ioc;
 using Prism.Mvvm;
 using Xamarin.Essentials.Implementation;
+using Xamarin.Forms;
 using Xunit;
 
 namespace callerio.biOnyx.Tests.Mobile
@@ -49,8 +56,68 @@ namespace callerio.biOnyx.Tests.Mobile
             Assert.Equal("Anna", Assert.Single((await synchronizer.LoadFromCacheAsync()).Users).Name);
         }
 
+        [Fact]
+        public void LocalUserAddedAndJoinedWithAnInvitationValidates()
+        {
+            var system = new LocalModeSystem(Guid.NewGuid()) { SchemaVersion = LocalModeSystem.LatestSchemaVersion };
+            foreach (var (name, role, type) in new[] { ("Anna", UserRole.Administrator, AccessPropertyTypeEnum.Smartphone), ("Carla", UserRole.User, AccessPropertyTypeEnum.NavigatorFinger) })
+            {
+                var user = new User(Guid.NewGuid()) { Name = name, Role = role };
+                user.MobileClients.Add(new MobileClient(Guid.NewGuid()) { DeviceName = "Phone", DeviceType = "Phone", AccessToken = new TokenReference(Guid.NewGuid().ToString("N")) });
+                system.Users.Add(user);
+                system.AccessProperties.Add(new AccessProperty(Guid.NewGuid(), user.Id, type));
+            }
+
+            system.Validate();
+        }
+
         private sealed class Step : BindableBase, ICommandExecutionContext
         {
         }
+    }
+
+    /// <summary>Runs apart from the other tests, since it starts an App of its own.</summary>
+    [CollectionDefinition(nameof(UserPageJobTests), DisableParallelization = true)]
+    public class UserPageJobCollection
+    {
+    }
+
+    [Collection(nameof(UserPageJobTests))]
+    public class UserPageJobTests : IClassFixture<StartedApp>
+    {
+        readonly StartedApp app;
+
+        public UserPageJobTests(StartedApp app) => this.app = app;
+
+        [Fact]
+        public void EveryRoleTileOfThePersonPageCanBeTappedAndIsNamed()
+        {
+            var tiles = app.OnMainThread(() =>
+            {
+                var page = (Page)ContainerLocator.Container.Resolve(typeof(object), "AddNewPersonPage");
+                ViewModelLocator.SetAutowireViewModel(page, true);
+                return Descendants(page).OfType<FlexLayout>().First().Children
+                    .Select(tile => tile.GestureRecognizers.OfType<TapGestureRecognizer>().Any() && Descendants(tile).OfType<Label>().Any(l => !string.IsNullOrEmpty(l.Text)))
+                    .ToList();
+            });
+            Assert.NotEmpty(tiles);
+            Assert.All(tiles, Assert.True);
+        }
+
+        [Fact]
+        public void RightsSwitchHandsOnItsNewState()
+        {
+            var handed = app.OnMainThread(() =>
+            {
+                object state = null;
+                var card = new SwitchCard { Command = new Command<object>(s => state = s) };
+                ((StackLayout)card.Content).Children.OfType<Switch>().Single().IsToggled = true;
+                return state;
+            });
+            Assert.Equal(true, handed);
+        }
+
+        static IEnumerable<Element> Descendants(Element element)
+            => new[] { element }.Concat(element.LogicalChildren.OfType<Element>().SelectMany(Descendants));
     }
 }
