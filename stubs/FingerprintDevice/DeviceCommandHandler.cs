@@ -461,6 +461,9 @@ namespace FingerprintDevice
             state.EncryptedKey = encryptedKey;
             state.SystemKey = systemKey;
             state.SystemKeyDocument = document;
+
+            // A device that holds its system's key counts as onboarded in what it advertises.
+            state.RaiseAdvertisedStateChanged();
             return Ok();
         }
 

@@ -47,8 +47,8 @@ namespace FingerprintDevice
         /// <summary>
         /// When the device, while it runs the firmware it left the factory with, advertises that it
         /// needs an update over Bluetooth: "yes" from the start (the app updates it at onboarding),
-        /// "onboarded" once it is onboarded (as after a failed update over the internet, which the
-        /// cloud's emergency update mends); never otherwise. Taken from DEVICE_BLE_UPDATE_REQUIRED.
+        /// "onboarded" once it is onboarded or holds its system's key, as in cloud mode (as after a
+        /// failed update over the internet, which the cloud's emergency update mends); never otherwise. Taken from DEVICE_BLE_UPDATE_REQUIRED.
         /// </summary>
         public string BleUpdateRequired { get; set; } = Environment.GetEnvironmentVariable("DEVICE_BLE_UPDATE_REQUIRED");
 

@@ -54,7 +54,8 @@ namespace FingerprintDevice
         {
             string required = state.Options.BleUpdateRequired?.Trim().ToLowerInvariant();
             bool factoryFirmware = state.SoftwareVersion == state.Options.SoftwareVersion;
-            return factoryFirmware && (required == "yes" || (required == "onboarded" && state.IsOnboarded));
+            bool onboarded = state.IsOnboarded || state.SystemKey != null;
+            return factoryFirmware && (required == "yes" || (required == "onboarded" && onboarded));
         }
 
         private static byte[] Ascii(DeviceState state, Func<DeviceState, string> read)
