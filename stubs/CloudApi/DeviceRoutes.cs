@@ -5,6 +5,7 @@
 // pairs the parts of a combination itself.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Shared.Models.DTO.AccessPoint;
@@ -589,15 +590,43 @@ namespace CloudApi
                 return new UpdateDeviceResultDTO { Success = false, Message = "Device not found" };
             }
 
-            if (string.IsNullOrWhiteSpace(update.Name))
+            // The app also sends partial updates without a name (the time zone, and that it reached
+            // the device); the name and the Alexa switch come with the edit page's full update.
+            if (update.Name != null && string.IsNullOrWhiteSpace(update.Name))
             {
                 return new UpdateDeviceResultDTO { Success = false, Message = "A device needs a name" };
             }
 
-            device.Name = update.Name;
-            device.IsAlexaEnabled = update.IsAlexaEnabled;
+            if (update.Name != null)
+            {
+                device.Name = update.Name;
+                device.IsAlexaEnabled = update.IsAlexaEnabled;
+            }
+
             device.Timezone = update.Timezone ?? device.Timezone;
-            return new UpdateDeviceResultDTO { Success = true };
+            return new UpdateDeviceResultDTO { Success = true, Posix = Posix(device.Timezone) };
+        }
+
+        /// <summary>
+        /// The POSIX rule of a time zone, which the app hands on to the device: the footer line of
+        /// the zone's TZif file (version 2 and later); null for a zone this machine does not know.
+        /// </summary>
+        private static string Posix(string timeZoneId)
+        {
+            try
+            {
+                if (string.IsNullOrEmpty(timeZoneId) || !TimeZoneInfo.TryFindSystemTimeZoneById(timeZoneId, out TimeZoneInfo zone) || !zone.HasIanaId)
+                {
+                    return null;
+                }
+
+                string[] lines = System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(Path.Combine("/usr/share/zoneinfo", zone.Id))).Split('\n');
+                return lines.Length > 2 && lines[^1].Length == 0 && lines[^2].Length > 0 ? lines[^2] : null;
+            }
+            catch (IOException)
+            {
+                return null;
+            }
         }
 
         private static IResult Delete(HttpContext context, CloudStore store, Guid systemId, string deviceId, bool wholeCombination)

@@ -17,6 +17,10 @@ namespace callerio.biOnyx.Shared.Models.DTO.Device
                     return deviceType.IsController();
                 case DeviceCategoryEnum.CombinationDevice:
                     return deviceType.IsCombiDevice();
+                // The device overview's "All" chip: its other categories (actors, finger scanners)
+                // are now the controller and fingerprint values, which get chips of their own.
+                case DeviceCategoryEnum.Unknown:
+                    return true;
                 default:
                     return false;
             }
