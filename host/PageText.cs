@@ -403,6 +403,16 @@ namespace callerio.biOnyx.Host
                         }
                     }
                     return "nothing to hold there";
+                case "pull" when parts.Length > 1 && int.TryParse(parts[1], out int r) && r >= 1 && r <= items.Count:
+                    for (var element = items[r - 1].Element; element != null; element = element.Parent)
+                    {
+                        if (element is RefreshView refreshView && refreshView.IsEnabled && refreshView.Command != null)
+                        {
+                            refreshView.Command.Execute(refreshView.CommandParameter);
+                            return null;
+                        }
+                    }
+                    return "nothing to pull there";
                 case "scan" when parts.Length > 2 && int.TryParse(parts[1], out int c) && c >= 1 && c <= items.Count:
                     if (!(items[c - 1].Element is ZXing.Net.Mobile.Forms.ZXingScannerView scanner))
                     {
@@ -424,7 +434,7 @@ namespace callerio.biOnyx.Host
                     items[m - 1].Type(parts[2]);
                     return null;
                 default:
-                    return "commands: tap N | hold N | type N text | scan N text | back | sleep | resume | quit";
+                    return "commands: tap N | hold N | pull N | type N text | scan N text | back | sleep | resume | quit";
             }
         }
     }

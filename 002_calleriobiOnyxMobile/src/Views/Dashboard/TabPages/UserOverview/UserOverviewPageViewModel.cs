@@ -168,6 +168,12 @@ namespace callerio.biOnyx.Mobile.Views.Dashboard.TabPages.UserOverview
                 IsAddButtonVisible = false;
                 CreateBusyDummyUsers();
 
+                if (refresh)
+                {
+                    // As on the devices tab, a forced refresh clears the cached list first.
+                    UserClient.InvalidateOverviewCache();
+                }
+
                 CurrentUser = await UserClient.GetCurrentUserAsync(refresh).ConfigureAwait(true);
                 var users = await UserClient.GetUserOverviewForCurrentSystemAsync().ConfigureAwait(true);
 
