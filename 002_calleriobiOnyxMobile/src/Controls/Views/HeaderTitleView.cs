@@ -94,13 +94,18 @@ namespace callerio.biOnyx.Mobile.Controls.Views
         }
 
         /// <summary>
-        /// Runs the back command when it can execute.
+        /// Runs the back command when it can execute; where none is bound, the page's view model
+        /// handles the back press, as for a page without this header.
         /// </summary>
         public void OnBackButtonPressed()
         {
             if (this.BackCommand?.CanExecute(this.BackCommandParameter) == true)
             {
                 this.BackCommand.Execute(this.BackCommandParameter);
+            }
+            else if (this.BackCommand == null && this.BindingContext is IBackNavigationAware viewModel)
+            {
+                viewModel.OnBackButtonPressed();
             }
         }
     }
