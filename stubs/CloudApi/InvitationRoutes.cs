@@ -87,7 +87,10 @@ namespace CloudApi
                         return Results.NotFound();
                     }
 
-                    IResult error = Access.Administrator(context, store, invitation.SystemId, out _, out _);
+                    // The inviting system's administrator cancels it; the invited user declines it.
+                    UserAccount me = Access.Me(context, store);
+                    bool invited = me != null && string.Equals(invitation.InvitedEmail, me.Email, StringComparison.OrdinalIgnoreCase);
+                    IResult error = invited ? null : Access.Administrator(context, store, invitation.SystemId, out _, out _);
                     if (error != null)
                     {
                         return error;

@@ -478,10 +478,13 @@ namespace callerio.biOnyx.Mobile.Views.Device.Edit
             {
                 a.IsSelected = false;
             });
-            // IndexOf returns -1 when no access point is selected, and then this indexer throws.
-            // The loaded list must contain the device's access point, and
-            // AccessPointsGroup.ListItems must be built from AccessPoints in the same order.
-            AccessPointsGroup.ListItems[index].IsSelected = true;
+            // IndexOf returns -1 when no access point is selected (a device without one); then no
+            // card is selected. AccessPointsGroup.ListItems must be built from AccessPoints in the
+            // same order.
+            if (index >= 0)
+            {
+                AccessPointsGroup.ListItems[index].IsSelected = true;
+            }
         }
 
         private async Task OnNavigatingBackAsync()
