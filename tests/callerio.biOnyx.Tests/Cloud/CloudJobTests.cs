@@ -40,7 +40,7 @@ namespace callerio.biOnyx.Tests.Cloud
     [Collection("Sign-in console")]
     public sealed class CloudJobTests : IAsyncLifetime
     {
-        private readonly AppStateService appState = new AppStateService(new PreferencesInMemory());
+        private readonly AppStateService appState = new AppStateService(new UserServiceClientBionyxModeTests.PreferencesInMemory());
         private WebApplication server;
         private AuthenticationService authentication;
         private DataAccess dataAccess;
@@ -64,7 +64,7 @@ namespace callerio.biOnyx.Tests.Cloud
                 ResetPasswordPolicy = "B2C_1_PasswordReset",
                 Scopes = new[] { "api://localsignin/user_impersonation" },
             };
-            authentication = new AuthenticationService(new NoWindow(), appState, new EventAggregator(), NullLogger<AuthenticationService>.Instance, () => b2c);
+            authentication = new AuthenticationService(new UserServiceClientBionyxModeTests.NoWindow(), appState, new EventAggregator(), NullLogger<AuthenticationService>.Instance, () => b2c);
             var httpClientProvider = new HttpClientSingletonProvider(authentication, new ApiVersioningService(), new CertPinningConfiguration { CaCertificateHashes = Array.Empty<string>() });
             dataAccess = new DataAccess(httpClientProvider, new DataAccessConfiguration { ApplicationApiBackendUri = backend }, NullLogger<DataAccess>.Instance,
                 new DataAccessPostErrorActionService(new CachingService(new MemoryCache(), appState)), new PolicyService());
@@ -157,30 +157,6 @@ namespace callerio.biOnyx.Tests.Cloud
         public class UnusedProxy : DispatchProxy
         {
             protected override object Invoke(MethodInfo targetMethod, object[] args) => throw new NotSupportedException(targetMethod?.Name);
-        }
-
-        private sealed class NoWindow : IUiRootObject
-        {
-            public object UiRootObject => null;
-        }
-
-        private sealed class PreferencesInMemory : IPreferenceStorageService
-        {
-            private readonly Dictionary<string, object> values = new Dictionary<string, object>();
-
-            public T GetPreference<T>(string key, T defaultValue = default) => values.TryGetValue(key, out object value) ? (T)value : defaultValue;
-
-            public string GetPreference(string key, string defaultValue) => GetPreference<string>(key, defaultValue);
-
-            public bool GetPreferenceByValue(string key, bool defaultValue) => GetPreference<bool>(key, defaultValue);
-
-            public void RemovePreference(string key) => values.Remove(key);
-
-            public void SetPreference<T>(string key, T value) => values[key] = value;
-
-            public void SetPreferenceByValue(string key, string value) => values[key] = value;
-
-            public void SetPreferenceByValue(string key, bool value) => values[key] = value;
         }
     }
 }

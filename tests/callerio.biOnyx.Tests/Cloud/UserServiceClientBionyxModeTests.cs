@@ -90,12 +90,12 @@ namespace callerio.biOnyx.Tests.Cloud
             }
         }
 
-        private sealed class NoWindow : IUiRootObject
+        internal sealed class NoWindow : IUiRootObject
         {
             public object UiRootObject => null;
         }
 
-        private sealed class PreferencesInMemory : IPreferenceStorageService
+        internal sealed class PreferencesInMemory : IPreferenceStorageService
         {
             private readonly Dictionary<string, object> values = new Dictionary<string, object>();
 
