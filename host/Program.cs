@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Threading;
 using callerio.biOnyx.Mobile;
+using callerio.biOnyx.Mobile.Core.Environment;
 using callerio.biOnyx.Mobile.Core.Integrity;
 using callerio.biOnyx.Mobile.Core.PlatformServices;
 using callerio.biOnyx.Mobile.Core.PushNotification;
@@ -108,9 +109,11 @@ namespace callerio.biOnyx.Host
             {
                 ShinyHost.Init(new HostPlatform(), new AppShinyStartup(), NativeServices);
                 // The fingerprint device in range of this machine's radio, with the memory it kept.
-                FingerprintDeviceStandIn.PlugIn(BleRadio.Current, new FingerprintDeviceOptions { StateFile = FingerprintDeviceOptions.DefaultStateFile }, ShinyHost.Resolve<ILoggerFactory>());
+                var device = FingerprintDeviceStandIn.PlugIn(BleRadio.Current, new FingerprintDeviceOptions { StateFile = FingerprintDeviceOptions.DefaultStateFile }, ShinyHost.Resolve<ILoggerFactory>());
                 new XCTInitCaller().CallInit();
                 Application.Current = new App();
+                // Its cloud link reaches the cloud where the app's backend is.
+                device.State.Options.CloudUri = new Uri(ShinyHost.Resolve<DataAccessConfiguration>().ApplicationApiBackendUri, "/");
                 Application.Current.SendStart();
                 RequestPushToken();
             });

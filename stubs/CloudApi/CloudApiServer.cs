@@ -32,6 +32,7 @@ namespace CloudApi
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
             store ??= new CloudStore();
             builder.Services.AddSingleton(store);
+            builder.Services.AddSingleton<DeviceLinks>();
 
             var app = builder.Build();
             string prefix = uri.AbsolutePath.TrimEnd('/');
@@ -73,6 +74,7 @@ namespace CloudApi
             DeviceRulesRoutes.Map(api);
             InvitationRoutes.Map(api);
             ProfileImageRoutes.Map(app);
+            DeviceLinks.Map(app);
             FirmwareRolloutRoutes.Map(app, api);
             return app;
         }

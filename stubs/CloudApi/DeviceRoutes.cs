@@ -1,14 +1,15 @@
 // Stands in for the cloud API's device routes ("System/{systemId}/Device/…"), as
-// DeviceServiceClientBionyxMode calls them. No device reaches this server over the internet (the
-// device stand-in speaks Bluetooth only), so every device is reported offline and the routes that
-// would relay a command to a device are not answered. The overview lists every device; the app
-// pairs the parts of a combination itself.
+// DeviceServiceClientBionyxMode calls them. Direct messages are handed on to the device over its
+// link (DeviceLinkRoutes.cs); every device is reported offline and the routes that would relay
+// other commands to a device are not answered. The overview lists every device; the app pairs the
+// parts of a combination itself.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Shared.Models.DTO.AccessPoint;
+using callerio.biOnyx.Shared.Models.DTO.Alexa;
 using callerio.biOnyx.Shared.Models.DTO.Device;
 using callerio.biOnyx.Shared.Models.DTO.Function;
 using callerio.biOnyx.Shared.Models.DTO.Relay;
@@ -318,8 +319,9 @@ namespace CloudApi
                     OnlineStatus = DeviceOnlineStatus.Offline,
                 }));
 
-            // A direct message is accepted and kept; the device is not reached, so it gives no answer.
-            devices.MapPost("{deviceId}/directMessageToDevice", async (HttpContext context, CloudStore store, Guid systemId, string deviceId) =>
+            // A direct message is kept and handed to the device over its link; the device's answer
+            // is passed back, or an unsuccessful one when it gave none in time (it is offline).
+            devices.MapPost("{deviceId}/directMessageToDevice", async (HttpContext context, CloudStore store, DeviceLinks links, Guid systemId, string deviceId) =>
             {
                 var message = await Json.ReadAsync<SendDirectMessageToDeviceDTO>(context.Request).ConfigureAwait(false);
                 lock (store.Gate)
@@ -336,9 +338,15 @@ namespace CloudApi
                     }
 
                     system.DeviceCommands.Add((deviceId, $"{message.Method} on channel {message.Payload?.Channel}", DateTime.UtcNow));
-                    return Json.Reply(new SendDirectMessageToDeviceResultDTO { DeviceId = deviceId, QueryMsgResponse = new QueryMsgResponse { IsSuccessful = false } });
                 }
+
+                QueryMsgResponse answer = await links.SendAsync(deviceId, message).ConfigureAwait(false);
+                return Json.Reply(new SendDirectMessageToDeviceResultDTO { DeviceId = deviceId, QueryMsgResponse = answer ?? new QueryMsgResponse { IsSuccessful = false } });
             });
+
+            // The lock state would be reported to Alexa, which is not reached from here: no state is updated.
+            devices.MapPatch("{deviceId}/notifyAlexa", (HttpContext context, CloudStore store, Guid systemId, string deviceId) =>
+                ReadDevice(context, store, systemId, deviceId, (s, d) => new UpdateAlexaSmartLockStateResponseDTO { DidUpdateSmartLockState = false }));
 
             devices.MapGet("{deviceId}/version", (HttpContext context, CloudStore store, Guid systemId, string deviceId) =>
                 ReadDevice(context, store, systemId, deviceId, (s, d) => new DeviceVersionDTO { FirmwareAppApiVersion = d.FirmwareAppApiVersion }));

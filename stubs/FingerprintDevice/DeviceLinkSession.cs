@@ -147,10 +147,10 @@ namespace FingerprintDevice
         }
 
         /// <summary>
-        /// The JSON-RPC channel and the enrollment notification channel of one stack; requests are
-        /// answered one after another, in the order they came.
+        /// The JSON-RPC channel and the enrollment notification channel of one stack (also of the
+        /// cloud link's messages); requests are answered one after another, in the order they came.
         /// </summary>
-        private sealed class ChannelEndpoint : ICommandContext, IDisposable
+        internal sealed class ChannelEndpoint : ICommandContext, IDisposable
         {
             private readonly object queueGate = new object();
             private readonly ICommunication jsonRpc;

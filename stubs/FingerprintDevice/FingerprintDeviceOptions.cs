@@ -118,6 +118,12 @@ namespace FingerprintDevice
                 : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "FingerprintDevice", "state.json");
 
         /// <summary>
+        /// Where the device's cloud link reaches the cloud (the cloud stand-in's address); while null,
+        /// the device has no cloud link.
+        /// </summary>
+        public Uri CloudUri { get; set; }
+
+        /// <summary>
         /// How many finger placements an enrollment takes.
         /// </summary>
         public int EnrollmentPlacements { get; set; } = 4;

@@ -1,7 +1,8 @@
 // Stands in for the fingerprint device as the phone's Bluetooth radio sees it: a peripheral that
 // advertises its serial number and state, offers the device's serial-link GATT service and, on
-// each connection, speaks the device side of the app's protocol over it. The host plugs it into
-// the radio with PlugIn.
+// each connection, speaks the device side of the app's protocol over it; once it knows the cloud's
+// address, it answers the app's direct messages through the cloud too. The host plugs it into the radio
+// with PlugIn.
 using System;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -29,6 +30,7 @@ namespace FingerprintDevice
         private readonly DeviceCommandHandler commands;
         private readonly SimulatedGattCharacteristic writeCharacteristic;
         private readonly SimulatedGattCharacteristic notifyCharacteristic;
+        private readonly DeviceCloudLink cloudLink;
         private DeviceLinkSession session;
         private string stateServiceUuid;
 
@@ -51,6 +53,7 @@ namespace FingerprintDevice
             stateServiceUuid = DeviceAdvertisement.GetServiceUuid(State);
             Peripheral.AddService(stateServiceUuid);
             State.AdvertisedStateChanged += OnAdvertisedStateChanged;
+            cloudLink = new DeviceCloudLink(State, commands, this.loggerFactory);
         }
 
         /// <summary>
@@ -84,6 +87,7 @@ namespace FingerprintDevice
             Peripheral.Connected -= OnConnected;
             Peripheral.Disconnected -= OnDisconnected;
             EndSession();
+            cloudLink.Dispose();
             certificate.Dispose();
         }
 

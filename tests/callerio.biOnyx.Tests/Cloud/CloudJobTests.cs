@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Security.Cryptography;
 using System.Threading.Tasks;
 using callerio.biOnyx.Mobile.Core.ApiVersioning;
 using callerio.biOnyx.Mobile.Core.AppState;
@@ -14,20 +15,28 @@ using callerio.biOnyx.Mobile.Core.DataAccess;
 using callerio.biOnyx.Mobile.Core.DataAccess.Polly;
 using callerio.biOnyx.Mobile.Core.Environment;
 using callerio.biOnyx.Mobile.Core.HttpClientProvider;
+using callerio.biOnyx.Mobile.Core.JsonRpcChannelClientProvider;
 using callerio.biOnyx.Mobile.Core.PlatformServices;
 using callerio.biOnyx.Mobile.Core.Services.Common;
+using callerio.biOnyx.Mobile.Core.Security.EndToEnd;
+using callerio.biOnyx.Mobile.Core.Security.SystemKey;
 using callerio.biOnyx.Mobile.Core.Services.Device;
+using callerio.biOnyx.Mobile.Core.Services.DirectMessagingToDevice;
 using callerio.biOnyx.Mobile.Core.Services.EncryptedCommands;
 using callerio.biOnyx.Mobile.Core.Services.Group;
 using callerio.biOnyx.Mobile.Core.Services.System;
 using callerio.biOnyx.Mobile.Core.Services.User;
 using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Shared.Models.DTO.Device;
+using callerio.biOnyx.Mobile.FormsServices.Security;
 using callerio.biOnyx.Shared.Models.Encryption;
 using CloudApi;
+using FingerprintDevice;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.Logging.Abstractions;
+using Newtonsoft.Json.Linq;
 using Prism.Events;
+using Shiny.BluetoothLE.Radio;
 using Xunit;
 
 namespace callerio.biOnyx.Tests.Cloud
@@ -116,6 +125,39 @@ namespace callerio.biOnyx.Tests.Cloud
         }
 
         [Fact]
+        public async Task FunctionRunInCloudModeReachesTheDeviceThroughTheCloudAndItsAnswerComesBack()
+        {
+            await OnboardUserAsync("erika.muster@example.org");
+            var caching = new CachingService(new MemoryCache(), appState);
+            var devices = new DeviceServiceClientBionyxMode(dataAccess, appState, caching, NullLoggerFactory.Instance, Unused<IEncryptionKeyProvider>(),
+                Unused<IEncryptedCommandsServiceClient>(), Unused<IServiceClientProvider<IDeviceServiceClient>>(), Unused<IServiceClientProvider<ISystemServiceClient>>());
+            Assert.True(await devices.CreateCombinationDeviceAsync(new CreateCombinationDeviceDTO
+            {
+                PrimaryDeviceId = "4500200125260001",
+                OwningChallenge = "challenge",
+                CreateDeviceDTOs = new List<CreateDeviceDTO> { new CreateDeviceDTO { SerialNumber = "4500200125260001", Name = "Controller", DeviceType = DeviceTypeEnum.DLineController, NumOfRelays = 2 } },
+            }));
+
+            // The system's key, kept by the phone and set on the device, which is on Wi-Fi.
+            var systemKey = new SysKey { Keys = { new SysKeyDetail(0, Convert.ToBase64String(RandomNumberGenerator.GetBytes(32)), "2100-01-01T00:00:00.000") } };
+            var storage = new SecureStorageInMemory();
+            await storage.SetAsync("SysKey" + appState.CurrentSystemId, System.Text.Json.JsonSerializer.Serialize(systemKey));
+            using var device = FingerprintDeviceStandIn.PlugIn(new BleRadio(), new FingerprintDeviceOptions { CloudUri = new Uri(server.Urls.First()) });
+            lock (device.State.Gate)
+            {
+                device.State.SystemKey = "set";
+                device.State.SystemKeyDocument = JToken.FromObject(systemKey);
+                device.State.WifiConnected = true;
+            }
+
+            var keys = new SystemKeyProvider(new GetSystemKeyOnDeviceService(storage), () => appState, NullLogger<SystemKeyProvider>.Instance);
+            var commands = new EncryptedCommandsServiceClientBionyxMode(new JsonRpcChannelClientProvider(new DirectMessagingToDeviceServiceClientBionyxMode(dataAccess, appState), NullLoggerFactory.Instance, keys));
+
+            Assert.True((await commands.ExecuteActionAsync(11, "4500200125260001", 12)).IsSuccessful);
+            Assert.Equal(1, device.State.RelayActivations[0]);
+        }
+
+        [Fact]
         public async Task NewSystemHasTheGroupThePartnerSetupTakes()
         {
             await OnboardUserAsync("erika.muster@example.org");
@@ -147,6 +189,21 @@ namespace callerio.biOnyx.Tests.Cloud
             var users = new UserServiceClientBionyxMode(dataAccess, authentication, new CachingService(new MemoryCache(), appState), NullLogger<UserServiceClientBionyxMode>.Instance,
                 new DataAccessConfiguration(), appState);
             appState.CurrentSystemId = (await users.OnboardUserAsync("de")).OwnSystemId;
+        }
+
+        private sealed class SecureStorageInMemory : ISecureStorageService
+        {
+            private readonly Dictionary<string, string> values = new Dictionary<string, string>();
+
+            public Task<string> GetAsync(string key) => Task.FromResult(values.TryGetValue(key, out string value) ? value : null);
+
+            public Task SetAsync(string key, string value)
+            {
+                values[key] = value;
+                return Task.CompletedTask;
+            }
+
+            public bool Remove(string key) => values.Remove(key);
         }
 
         /// <summary>

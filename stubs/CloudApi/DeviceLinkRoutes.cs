@@ -1,0 +1,90 @@
+// Part of the cloud API stand-in: the devices' side of direct messages (the IoT hub's direct
+// methods). A direct message the app sends to a device waits here until the device, over its own
+// link (the device stand-in asks "devices/{deviceId}/messages" while it is online), takes it and
+// posts its answer, or until the message's timeout has passed. The cloud only passes the message
+// and the answer on; what they carry is end-to-end encrypted between the app and the device.
+using System;
+using System.Collections.Concurrent;
+using System.Threading;
+using System.Threading.Channels;
+using System.Threading.Tasks;
+using callerio.biOnyx.Shared.Models.DTO.Device;
+using callerio.biOnyx.Shared.Models.IoT.Messages;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+
+namespace CloudApi
+{
+    public sealed class DeviceLinks
+    {
+        /// <summary>
+        /// How long a device's request for its next message is held open.
+        /// </summary>
+        private static readonly TimeSpan PollTime = TimeSpan.FromSeconds(20);
+
+        private readonly ConcurrentDictionary<string, Channel<DeviceMessage>> queues = new ConcurrentDictionary<string, Channel<DeviceMessage>>(StringComparer.OrdinalIgnoreCase);
+        private readonly ConcurrentDictionary<Guid, TaskCompletionSource<QueryMsgResponse>> waiting = new ConcurrentDictionary<Guid, TaskCompletionSource<QueryMsgResponse>>();
+
+        /// <summary>
+        /// Hands the message to the device and waits for its answer; null when none came in time.
+        /// </summary>
+        public async Task<QueryMsgResponse> SendAsync(string deviceId, SendDirectMessageToDeviceDTO message)
+        {
+            var answer = new TaskCompletionSource<QueryMsgResponse>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var pending = new DeviceMessage { Id = Guid.NewGuid(), Method = message.Method, Payload = message.Payload };
+            waiting[pending.Id] = answer;
+            Queue(deviceId).Writer.TryWrite(pending);
+            int timeout = message.Payload?.Timeout > 0 ? message.Payload.Timeout : 5000;
+            Task done = await Task.WhenAny(answer.Task, Task.Delay(timeout)).ConfigureAwait(false);
+            waiting.TryRemove(pending.Id, out _);
+            return done == answer.Task ? answer.Task.Result : null;
+        }
+
+        public static void Map(WebApplication app)
+        {
+            var device = app.MapGroup("devices/{deviceId}");
+
+            // The device's next message still waited for, or 204 when none came within the poll time.
+            device.MapGet("messages", async (DeviceLinks links, string deviceId, CancellationToken aborted) =>
+            {
+                ChannelReader<DeviceMessage> reader = links.Queue(deviceId).Reader;
+                using var poll = CancellationTokenSource.CreateLinkedTokenSource(aborted);
+                poll.CancelAfter(PollTime);
+                try
+                {
+                    while (await reader.WaitToReadAsync(poll.Token).ConfigureAwait(false))
+                    {
+                        if (reader.TryRead(out DeviceMessage message) && links.waiting.ContainsKey(message.Id))
+                        {
+                            return Json.Reply(message);
+                        }
+                    }
+                }
+                catch (OperationCanceledException)
+                {
+                }
+
+                return Results.NoContent();
+            });
+
+            device.MapPost("messages/{messageId:guid}", async (HttpContext context, DeviceLinks links, Guid messageId) =>
+            {
+                var response = await Json.ReadAsync<QueryMsgResponse>(context.Request).ConfigureAwait(false);
+                return response != null && links.waiting.TryRemove(messageId, out var answer) && answer.TrySetResult(response)
+                    ? Results.Ok()
+                    : Results.NotFound();
+            });
+        }
+
+        private Channel<DeviceMessage> Queue(string deviceId) => queues.GetOrAdd(deviceId, _ => Channel.CreateUnbounded<DeviceMessage>());
+
+        public sealed class DeviceMessage
+        {
+            public Guid Id { get; set; }
+
+            public string Method { get; set; }
+
+            public QueryMsgCommandDTO Payload { get; set; }
+        }
+    }
+}

@@ -1,0 +1,165 @@
+// Stands in for the fingerprint device's link to the cloud (its IoT hub connection): while the
+// device is set up for cloud mode and on Wi-Fi, each unit of the combination (the controller and
+// the fingerprint unit, by serial number) takes the direct messages the app sent it through the
+// cloud ("devices/{serial}/messages" of the cloud stand-in) and posts its answer. A "queryMsg" on
+// the cloud channel is read with 001's protocol version for the cloud and Encrypter (the system
+// keys the device holds, the unit's serial number) and answered by the device's JSON-RPC handler.
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using callerio.biOnyx.Device.DeviceCommunication;
+using callerio.biOnyx.Device.DeviceCommunication.Decorators;
+using callerio.biOnyx.Shared.Models.DTO.Device;
+using callerio.biOnyx.Shared.Models.Encryption;
+using callerio.biOnyx.Shared.Models.IoT.Messages;
+using Microsoft.Extensions.Logging;
+using Newtonsoft.Json;
+
+namespace FingerprintDevice
+{
+    internal sealed class DeviceCloudLink : IDisposable
+    {
+        private static readonly TimeSpan AnswerTime = TimeSpan.FromSeconds(10);
+        private static readonly TimeSpan OfflineWait = TimeSpan.FromSeconds(1);
+
+        private readonly DeviceState state;
+        private readonly DeviceCommandHandler commands;
+        private readonly ILoggerFactory loggerFactory;
+        private readonly ILogger logger;
+        private readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromMinutes(1) };
+        private readonly CancellationTokenSource stop = new CancellationTokenSource();
+
+        public DeviceCloudLink(DeviceState state, DeviceCommandHandler commands, ILoggerFactory loggerFactory)
+        {
+            this.state = state;
+            this.commands = commands;
+            this.loggerFactory = loggerFactory;
+            logger = loggerFactory.CreateLogger("FingerprintDevice.Cloud");
+            foreach (string unit in new[] { state.SerialNumber, state.Options.FingerprintUnitSerialNumber }.Distinct())
+            {
+                _ = Task.Run(() => RunAsync(unit, stop.Token));
+            }
+        }
+
+        public void Dispose()
+        {
+            stop.Cancel();
+            http.Dispose();
+        }
+
+        /// <summary>
+        /// The cloud's address while the device is online (on Wi-Fi, onboarded or holding its
+        /// system's key, not in local mode), else null.
+        /// </summary>
+        private Uri Cloud
+        {
+            get
+            {
+                lock (state.Gate)
+                {
+                    return (state.IsOnboarded || state.SystemKey != null) && !state.IsLocalMode && state.WifiConnected ? state.Options.CloudUri : null;
+                }
+            }
+        }
+
+        private async Task RunAsync(string unit, CancellationToken token)
+        {
+            while (!token.IsCancellationRequested)
+            {
+                try
+                {
+                    Uri cloud = Cloud;
+                    if (cloud == null)
+                    {
+                        await Task.Delay(OfflineWait, token).ConfigureAwait(false);
+                        continue;
+                    }
+
+                    using HttpResponseMessage response = await http.GetAsync(new Uri(cloud, $"devices/{unit}/messages"), token).ConfigureAwait(false);
+                    if (response.StatusCode != HttpStatusCode.OK)
+                    {
+                        continue;
+                    }
+
+                    var message = JsonConvert.DeserializeObject<Message>(await response.Content.ReadAsStringAsync(token).ConfigureAwait(false));
+                    QueryMsgResponse answer = await AnswerAsync(unit, message).ConfigureAwait(false);
+                    using var content = new StringContent(JsonConvert.SerializeObject(answer), Encoding.UTF8, "application/json");
+                    (await http.PostAsync(new Uri(cloud, $"devices/{unit}/messages/{message.Id}"), content, token).ConfigureAwait(false)).Dispose();
+                }
+                catch (OperationCanceledException) when (token.IsCancellationRequested)
+                {
+                    return;
+                }
+                catch (Exception e)
+                {
+                    // The cloud is out of reach: the device tries again a moment later.
+                    logger.LogDebug(e, "Cloud link of {Unit} failed", unit);
+                    await Task.Delay(OfflineWait, token).ContinueWith(_ => { }, TaskScheduler.Default).ConfigureAwait(false);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The command travels as Base64 of the Base64 text of the channel's bytes; the answer goes
+        /// back the same way, the text ending in the device's zero byte.
+        /// </summary>
+        private async Task<QueryMsgResponse> AnswerAsync(string unit, Message message)
+        {
+            if (message.Method != "queryMsg" || message.Payload?.Channel != (int)IoTMessageType.CloudApi)
+            {
+                return new QueryMsgResponse { IsSuccessful = false };
+            }
+
+            var link = new MessageLink();
+            var version = ProtocolVersion.CreateProtocolVersion4Cloud(link, state.Options.ApiVersion, loggerFactory.CreateLogger<ProtocolVersion>());
+            var encrypted = new Encrypter(version, new DeviceSystemKeys(state), EncryptionDataProvider.CreateEncryptionData(unit), loggerFactory.CreateLogger<Encrypter>(), true);
+            using var endpoint = new DeviceLinkSession.ChannelEndpoint(encrypted, null, commands, loggerFactory);
+            byte[] command = Convert.FromBase64String(Encoding.UTF8.GetString(Convert.FromBase64String(message.Payload.CommandData)));
+            link.Receive(command);
+            if (await Task.WhenAny(link.Answer, Task.Delay(AnswerTime)).ConfigureAwait(false) != link.Answer)
+            {
+                return new QueryMsgResponse { IsSuccessful = false };
+            }
+
+            byte[] text = Encoding.UTF8.GetBytes(Convert.ToBase64String(link.Answer.Result) + "\0");
+            return new QueryMsgResponse { IsSuccessful = true, Result = new QueryMsgResult { msgResult = Convert.ToBase64String(text) } };
+        }
+
+        private sealed class Message
+        {
+            public Guid Id { get; set; }
+
+            public string Method { get; set; }
+
+            public QueryMsgCommandDTO Payload { get; set; }
+        }
+
+        /// <summary>
+        /// One direct message: the command it carried in, the first bytes sent back as its answer.
+        /// </summary>
+        private sealed class MessageLink : ICommunication
+        {
+            private readonly TaskCompletionSource<byte[]> answer = new TaskCompletionSource<byte[]>(TaskCreationOptions.RunContinuationsAsynchronously);
+
+            public event EventHandler<DataReceivedEventArgs> DataReceivedHandler;
+
+            public Task<byte[]> Answer => answer.Task;
+
+            public void Receive(byte[] data) => DataReceivedHandler?.Invoke(this, new DataReceivedEventArgs { Payload = data });
+
+            public bool Send(byte[] data) => answer.TrySetResult(data);
+
+            public Task<bool> SendAsync(byte[] data) => Task.FromResult(Send(data));
+
+            public Task ConnectAsync() => Task.CompletedTask;
+
+            public void Dispose()
+            {
+            }
+        }
+    }
+}
