@@ -53,7 +53,8 @@ namespace FingerprintDevice
         /// </summary>
         public static string GetServiceUuid(DeviceState state)
         {
-            if (!state.IsOnboarded)
+            // Cloud onboarding ends with the system key; the app sends no finishOnboarding then.
+            if (!state.IsOnboarded && state.SystemKey == null)
             {
                 return OnboardingServiceUuid;
             }
