@@ -180,10 +180,10 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection
             CommunicatorConnectionBuilder = new Lazy<IConnectionBuilder>(() => CommunicationManager.CreateBleConnection(ApiVersion, loggerFactory, new BleConnection(peripheral, runtimePlatform, this.ApiVersion, loggerFactory), caChartChain, serialNumbers));
             WifiLostBleConnectionBuilder = new Lazy<IConnectionBuilder>(() => CommunicationManager.CreateWifiLostBleConnection(ApiVersion, loggerFactory, new BleConnectionWifiLost(peripheral, runtimePlatform, this.ApiVersion, loggerFactory), caChartChain, serialNumbers));
 
-            // The command clients of the regular link, built on first use; the update and Wi-Fi
-            // lost paths replace them with their own.
+            // The command client of the regular link, built on first use; the update path replaces
+            // it with its own. The secure client stays null until the update or Wi-Fi lost path
+            // opens its link, which the Wi-Fi change pages test for.
             jsonRpcClient = new Lazy<IJsonRpcChannelClient>(() => CommunicatorConnectionBuilder.Value.CreateJsonRpcChannel());
-            jsonRpcClientSecure = new Lazy<IJsonRpcChannelClient>(() => CommunicatorConnectionBuilder.Value.CreateJsonRpcChannelSecure(EncryptionKeyFactory, EncryptionDataProvider.CreateEncryptionData(SerialNumber)));
             SecondaryDeviceDeviceConnection = new VirtualDeviceConnection(this, new Lazy<IConnectionBuilder>(CreateVirtualFingerprintConnectionBuilder));
 
             logger = loggerFactory.CreateLogger("DeviceConnection");
@@ -381,6 +381,9 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection
                     // reading Value would otherwise build a client just to dispose it.
                     if (jsonRpcClientSecure?.IsValueCreated ?? false)
                         jsonRpcClientSecure?.Value?.Dispose();
+                    // Both command clients go over this link: a second link on the same
+                    // characteristics would break its TLS session.
+                    jsonRpcClient = new Lazy<IJsonRpcChannelClient>(() => WifiLostBleConnectionBuilder.Value.CreateJsonRpcChannel());
                     jsonRpcClientSecure = new Lazy<IJsonRpcChannelClient>(
                                                                                          WifiLostBleConnectionBuilder.Value
                                                                                                                        .CreateJsonRpcChannelSecure(
