@@ -1,0 +1,51 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using callerio.biOnyx.Mobile.Core.BleClient;
+using callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection;
+using callerio.biOnyx.Shared.Models.Encryption.BlobEncrypter;
+using callerio.biOnyx.Tests.Device;
+using FingerprintDevice;
+using Microsoft.Extensions.Logging.Abstractions;
+using Shiny.BluetoothLE;
+using Shiny.BluetoothLE.Managed;
+using Shiny.BluetoothLE.Radio;
+using Xunit;
+
+namespace callerio.biOnyx.Tests.Mobile
+{
+    public class WifiChangeJobTests
+    {
+        /// <summary>
+        /// A Wi-Fi change over Bluetooth opens the Wi-Fi lost link for the device it found, as the
+        /// Wi-Fi scan page does, and reads the device's version over that link, as the change page does.
+        /// </summary>
+        [Fact]
+        public async Task WifiChangeOverBluetoothReadsTheDeviceOverTheWifiLostLink()
+        {
+            var radio = new BleRadio();
+            using var device = FingerprintDeviceStandIn.PlugIn(radio);
+            using IManagedScan scan = new BleManager(radio).CreateManagedScanner();
+            _ = scan.Start(new ScanConfig());
+            ManagedScanResult found = scan.Peripherals.Single();
+            scan.Stop();
+            string caChain;
+            using (var reader = new StreamReader(typeof(BleConnection).Assembly.GetManifestResourceStream("callerio.biOnyx.Mobile.Core.Resources.Certificates.prod.Fingerscanner-chain-cert.pem")))
+            {
+                caChain = reader.ReadToEnd();
+            }
+
+            var keys = new SimpleAesKeyProvider(new byte[32]);
+            var connection = new DeviceConnection(found.Peripheral, new FingerprintDeviceLinkTests.AndroidPhone(), keys, NullLoggerFactory.Instance, caChain, device.SerialNumber, null) { ApiVersion = 11 };
+            if (connection.JsonRpcClientSecure == null)
+            {
+                await connection.ConnectForWifiLostAsync();
+            }
+
+            string version = await connection.JsonRpcClient.GetSwVersionAsync().WaitAsync(TimeSpan.FromSeconds(30));
+
+            Assert.Equal("3.11.0.0", version);
+        }
+    }
+}
