@@ -53,8 +53,7 @@ namespace FingerprintDevice
         /// </summary>
         public static string GetServiceUuid(DeviceState state)
         {
-            // Cloud onboarding ends with the system key; the app sends no finishOnboarding then.
-            if (!state.IsOnboarded && state.SystemKey == null)
+            if (!state.IsOnboarded)
             {
                 return OnboardingServiceUuid;
             }
