@@ -1,5 +1,5 @@
 // Stands in for the fingerprint device's link to the cloud (its IoT hub connection): while the
-// device is set up for cloud mode and on Wi-Fi, each unit of the combination (the controller and
+// device is onboarded in cloud mode and on Wi-Fi, each unit of the combination (the controller and
 // the fingerprint unit, by serial number) takes the direct messages the app sent it through the
 // cloud ("devices/{serial}/messages" of the cloud stand-in) and posts its answer. A "queryMsg" on
 // the cloud channel is read with 001's protocol version for the cloud and Encrypter (the system
@@ -52,8 +52,8 @@ namespace FingerprintDevice
         }
 
         /// <summary>
-        /// The cloud's address while the device is online (on Wi-Fi, onboarded or holding its
-        /// system's key, not in local mode), else null.
+        /// The cloud's address while the device is online (on Wi-Fi, onboarded, not in local
+        /// mode), else null.
         /// </summary>
         private Uri Cloud
         {
@@ -61,7 +61,7 @@ namespace FingerprintDevice
             {
                 lock (state.Gate)
                 {
-                    return (state.IsOnboarded || state.SystemKey != null) && !state.IsLocalMode && state.WifiConnected ? state.Options.CloudUri : null;
+                    return state.IsOnboarded && !state.IsLocalMode && state.WifiConnected ? state.Options.CloudUri : null;
                 }
             }
         }

@@ -461,8 +461,10 @@ namespace FingerprintDevice
             state.EncryptedKey = encryptedKey;
             state.SystemKey = systemKey;
             state.SystemKeyDocument = document;
+            state.IsOnboarded = true;
 
-            // A device that holds its system's key counts as onboarded in what it advertises.
+            // Cloud onboarding ends with the system key (the app sends no finishOnboarding then):
+            // the device counts as onboarded.
             state.RaiseAdvertisedStateChanged();
             return Ok();
         }

@@ -101,7 +101,7 @@ namespace FingerprintDevice
         public OnboardingMode OnboardingMode { get; set; } = OnboardingMode.NotSet;
 
         /// <summary>
-        /// Set by finishOnboarding (cloud mode) or finishLocalmodeOnboarding (local mode).
+        /// Set by finishOnboarding or setSystemKey (cloud mode) or finishLocalmodeOnboarding (local mode).
         /// </summary>
         public bool IsOnboarded { get; set; }
 

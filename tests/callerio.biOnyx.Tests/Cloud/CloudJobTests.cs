@@ -138,14 +138,14 @@ namespace callerio.biOnyx.Tests.Cloud
                 CreateDeviceDTOs = new List<CreateDeviceDTO> { new CreateDeviceDTO { SerialNumber = "4500200125260001", Name = "Controller", DeviceType = DeviceTypeEnum.DLineController, NumOfRelays = 2 } },
             }));
 
-            // The system's key, kept by the phone and set on the device, which is on Wi-Fi.
+            // The system's key, kept by the phone and set on the onboarded device, which is on Wi-Fi.
             var systemKey = new SysKey { Keys = { new SysKeyDetail(0, Convert.ToBase64String(RandomNumberGenerator.GetBytes(32)), "2100-01-01T00:00:00.000") } };
             var storage = new SecureStorageInMemory();
             await storage.SetAsync("SysKey" + appState.CurrentSystemId, System.Text.Json.JsonSerializer.Serialize(systemKey));
             using var device = FingerprintDeviceStandIn.PlugIn(new BleRadio(), new FingerprintDeviceOptions { CloudUri = new Uri(server.Urls.First()) });
             lock (device.State.Gate)
             {
-                device.State.SystemKey = "set";
+                device.State.IsOnboarded = true;
                 device.State.SystemKeyDocument = JToken.FromObject(systemKey);
                 device.State.WifiConnected = true;
             }
