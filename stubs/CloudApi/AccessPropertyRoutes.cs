@@ -2,13 +2,16 @@
 // "System/{systemId}/AccessPropertyAssignment"), as AccessPropertyServiceClientBionyxMode and
 // AccessPropertyAssignmentServiceClientBionyxMode call them: reading, assigning and deleting the
 // members' access properties. They come into being by enrollment on a device through the cloud,
-// which no device reaches here.
+// which no device reaches here; so no fingerprint template data is held, and
+// "System/{systemId}/AccessPropertySharing/Transcode" (AccessPropertySharingServiceClientBionyxMode)
+// finds none to hand on to a joined system.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using callerio.biOnyx.Shared.Models.DTO;
 using callerio.biOnyx.Shared.Models.DTO.AccessProperty;
 using callerio.biOnyx.Shared.Models.DTO.AccessPropertyAssignments;
+using callerio.biOnyx.Shared.Models.DTO.AccessPropertySharing;
 using callerio.biOnyx.Shared.Models.DTO.Function;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -146,6 +149,21 @@ namespace CloudApi
                     return Results.Ok();
                 }
             });
+
+            // The caller's templates, read to share them between the caller's own system and
+            // this one: none is held (above), so none is listed.
+            api.MapGet("System/{systemId:guid}/AccessPropertySharing/Transcode", (HttpContext context, CloudStore store, Guid systemId) =>
+                Read(context, store, systemId, s =>
+                {
+                    UserAccount me = Access.Me(context, store);
+                    bool ownOnboarded = me.OwnSystemId.HasValue && store.Systems.TryGetValue(me.OwnSystemId.Value, out CloudSystem own) && own.IsOnboarded;
+                    return new ApSharingUpdateRequestDto
+                    {
+                        Result = ownOnboarded ? ApSharingResult.NoTemplatesFound : ApSharingResult.OwnerSystemNotOnboarded,
+                        OwningSystem = me.OwnSystemId ?? Guid.Empty,
+                        CurrentSystem = systemId,
+                    };
+                }));
 
             api.MapPost("System/{systemId:guid}/AccessPropertyAssignment", async (HttpContext context, CloudStore store, Guid systemId) =>
             {

@@ -154,14 +154,15 @@ namespace callerio.biOnyx.Mobile.Views.Invitation.ConfirmInvitation
 
 		/// <summary>
 		/// Also used after a decline. It resolves the user's default system page and goes there
-		/// rather than popping the stack. As async void it has no handler, so a failing user lookup
+		/// rather than popping the stack; a pending invitation would lead back to this page, so
+		/// none is looked for. As async void it has no handler, so a failing user lookup
 		/// is not caught here.
 		/// </summary>
 		public override async void OnBackButtonPressed()
 		{
 			var currentUser = await UserClient.GetCurrentUserAsync(refresh: false).ConfigureAwait(true);
 
-			var systemPageName = await applicationStartupService.HandleDefaultSystemAsync(currentUser).ConfigureAwait(true);
+			var systemPageName = await applicationStartupService.HandleDefaultSystemAsync(currentUser, checkForPendingInvitations: false).ConfigureAwait(true);
 			await NavigationService.NavigateAsync(systemPageName).ConfigureAwait(true);
 		}
 
