@@ -1,0 +1,97 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using callerio.biOnyx.Device.DeviceCommunication.CommandsData.SetOnboardingMode;
+using callerio.biOnyx.Host;
+using callerio.biOnyx.Mobile.Constants;
+using callerio.biOnyx.Mobile.Core.AppState;
+using callerio.biOnyx.Mobile.Core.Authentication;
+using callerio.biOnyx.Mobile.Core.Environment;
+using callerio.biOnyx.Mobile.Core.Services.Common;
+using callerio.biOnyx.Mobile.Core.Services.Invitation;
+using callerio.biOnyx.Mobile.Core.Services.User;
+using callerio.biOnyx.Mobile.FormsServices.Navigation;
+using callerio.biOnyx.Shared.Models.DTO.Invitation;
+using callerio.biOnyx.Shared.Models.DTO.User;
+using callerio.biOnyx.Tests.Start;
+using CloudApi;
+using Prism.Ioc;
+using Xunit;
+
+namespace callerio.biOnyx.Tests.Mobile
+{
+    /// <summary>Runs apart from the other tests, since it starts an App of its own and signs in on the console.</summary>
+    [CollectionDefinition(nameof(InvitationJobTests), DisableParallelization = true)]
+    public class InvitationJobCollection
+    {
+    }
+
+    [Collection(nameof(InvitationJobTests))]
+    public class InvitationJobTests : IClassFixture<StartedApp>
+    {
+        readonly StartedApp app;
+
+        public InvitationJobTests(StartedApp app) => this.app = app;
+
+        /// <summary>An invited user who leaves the invitation page with Back reaches the own system; the invitation stays pending.</summary>
+        [Fact]
+        public async Task InvitedUserLeavesTheInvitationPageWithBack()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string backend = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/api/";
+            probe.Stop();
+            var server = CloudApiServer.Create(backend);
+            await server.StartAsync();
+            TextReader input = Console.In;
+            try
+            {
+                var container = ContainerLocator.Container;
+                container.Resolve<DataAccessConfiguration>().ApplicationApiBackendUri = new Uri(backend);
+                var authentication = container.Resolve<IAuthenticationService>();
+                var appState = container.Resolve<IAppStateService>();
+                var users = container.Resolve<IServiceClientProvider<IUserServiceClient>>();
+
+                async Task<UserDTO> SignInAsync(string address)
+                {
+                    Console.SetIn(new StringReader(address + Environment.NewLine));
+                    Assert.Equal(AuthenticationResultEnum.Success, await authentication.SignInAsync());
+                    appState.SetActiveUser(authentication.GetUserContext().UserObjectId.Value);
+                    appState.OnboardingMode = OnboardingMode.BionyxMode;
+                    UserDTO user = await users.ServiceClient.OnboardUserAsync("en");
+                    appState.CurrentSystemId = user.OwnSystemId;
+                    return user;
+                }
+
+                UserDTO anna = await SignInAsync("anna@example.com");
+                var invitations = container.Resolve<IServiceClientProvider<IInvitationServiceClient>>();
+                await invitations.ServiceClient.SendInvitationSecureAsync(new InviteUserDTO("dora@example.com", UserRole.UserWithAppFunctions, anna.OwnSystemId.Value));
+                await authentication.SignOutAsync();
+
+                await SignInAsync("dora@example.com");
+                Guid invitationId = (await invitations.ServiceClient.GetAllPendingInvitationsForUserAsync()).Single().Id;
+                var navigation = container.Resolve<INavigationServiceExt>();
+                string shown = await app.OnMainThread(async () =>
+                {
+                    await navigation.NavigateAsync(NavigationConstants.Invitation.GetConfirmInvitationPage(invitationId));
+                    return PageText.CurrentPage().GetType().Name;
+                });
+                app.Loop.WaitIdle(1000, 30000);
+                Assert.Equal("ConfirmInvitationPage", shown);
+
+                app.OnMainThread(() => PageText.CurrentPage().SendBackButtonPressed());
+                app.Loop.WaitIdle(1000, 30000);
+                Assert.NotEqual("ConfirmInvitationPage", app.OnMainThread(() => PageText.CurrentPage().GetType().Name));
+                Assert.Single(await invitations.ServiceClient.GetAllPendingInvitationsForUserAsync());
+            }
+            finally
+            {
+                Console.SetIn(input);
+                await server.StopAsync();
+            }
+        }
+    }
+}
