@@ -109,7 +109,8 @@ namespace CloudApi
                 .Where(i => i.SystemId == system.SystemId && i.Status == callerio.biOnyx.Shared.Models.DTO.Invitation.InvitationStatusEnum.Created)
                 .Select(i => new UserOverviewDTO
                 {
-                    UserId = i.InvitedUserId,
+                    // Not a member yet: the app marks an invitee by an empty user id.
+                    UserId = Guid.Empty,
                     Name = i.InvitedEmail,
                     UserRole = i.InvitedUserRole,
                     IsInvited = true,
