@@ -245,6 +245,7 @@ namespace callerio.biOnyx.Mobile.Views.Logs
                     // LogEntries.Any() check always see a sequence.
                     LogEntries = ConstructLogEntriesCollection(new List<LogOverviewDTO>());
                     SetNoEntriesText(false);
+                    HasMore = false;
                     return;
                 }
 
@@ -287,6 +288,7 @@ namespace callerio.biOnyx.Mobile.Views.Logs
                 DeactivateBusyDelayed();
                 LogEntries = ConstructLogEntriesCollection(new List<LogOverviewDTO>());
                 SetNoEntriesText(false);
+                HasMore = false;
                 return;
             }
 
