@@ -47,22 +47,29 @@ namespace callerio.biOnyx.Mobile.Common.Errors
         }
 
         /// <summary>
-        /// As above for an action without a result: returns true when it finished and null when
-        /// an exception was handled.
+        /// As above for an action without a result: returns the exception it handled, or null when
+        /// the action finished.
         /// </summary>
-        public static Task<bool?> HandleForbiddenAndShowDataAccessErrorOnExceptionAsync(
+        public static async Task<Exception?> HandleForbiddenAndShowDataAccessErrorOnExceptionAsync(
             Func<Task> action,
             INavigationServiceExt navigationService,
             IUserInteractionService userInteractionService)
         {
-            return HandleForbiddenAndShowDataAccessErrorOnExceptionAsync<bool?>(
-                async () =>
-                {
-                    await action().ConfigureAwait(true);
-                    return true;
-                },
-                navigationService,
-                userInteractionService);
+            try
+            {
+                await action().ConfigureAwait(true);
+                return null;
+            }
+            catch (ForbiddenException exception)
+            {
+                await navigationService.NavigateAsync("UserLoggedOutPage", null).ConfigureAwait(true);
+                return exception;
+            }
+            catch (Exception exception)
+            {
+                await userInteractionService.DisplayErrorAsync(Translations.DataAccessErrorTitle, Translations.DataAccessErrorMessage, exception).ConfigureAwait(true);
+                return exception;
+            }
         }
     }
 }

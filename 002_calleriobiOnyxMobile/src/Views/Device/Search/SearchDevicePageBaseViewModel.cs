@@ -213,6 +213,13 @@ namespace callerio.biOnyx.Mobile.Views.Device.Search
             catch (TaskCanceledException cancelException)
             {
                 Logger.LogDebug(cancelException, "Scan canceled");
+                // The scan is cancelled only where the page is left (the exit command, another
+                // way on); as with a result arriving after the cancel, nothing more is done.
+                if (DeviceScanCTS.IsCancellationRequested)
+                {
+                    return;
+                }
+
                 await OnExitAsync().ConfigureAwait(true);
             }
             catch (JsonRPCException ex)

@@ -557,7 +557,7 @@ namespace callerio.biOnyx.Mobile.Views.AccessProperty.Manage.AssignedFunctions
                 }
                 
                 // In the user wizard, Back skips saving. Elsewhere, the page goes back only when
-                // the save returned false, meaning the list was never loaded or the save failed.
+                // the save returned false: the list was never loaded or the save went through.
                 if (!await AssignFunctionsToAccessPropertyAsync(showAlertWhenNoFunctions: true).ConfigureAwait(true))
                 {
                     await NavigationService.GoBackAsync();
@@ -573,9 +573,9 @@ namespace callerio.biOnyx.Mobile.Views.AccessProperty.Manage.AssignedFunctions
         /// <summary>
         /// Sends the current assignments only when they differ from the snapshot taken at load or
         /// the last save. Returns true when the caller should not simply go back: no baseline
-        /// snapshot, the user picked Back in the no-functions dialog, or the save finished without
-        /// the error handler returning null. Returns false when the list was never loaded or the
-        /// save failed.
+        /// snapshot, the user picked Back in the no-functions dialog, or the save failed (the error
+        /// handler returning the exception it handled). Returns false when the list was never
+        /// loaded or the save went through.
         /// </summary>
         private async Task<bool> AssignFunctionsToAccessPropertyAsync(bool showAlertWhenNoFunctions = true)
         {
