@@ -140,14 +140,14 @@ namespace callerio.biOnyx.Mobile.Views.Device.Reconnect
 
         private async Task OnExitAsync()
         {
-            // Only the Mobile onboarding mode is cleared on exit. Any other mode stays as it is
-            // when the wizard's exit result is used.
+            // The wizard's exit is taken in the current mode, which chooses its implementation;
+            // only then is the Mobile onboarding mode cleared. Any other mode stays as it is.
+            var navigationResult = await this.onboardingWizard.ExitOnboardingAsync().ConfigureAwait(true);
             if (this.appStateService.OnboardingMode == OnboardingMode.Mobile)
             {
                 this.appStateService.OnboardingMode = OnboardingMode.NotSpecified;
             }
 
-            var navigationResult = await this.onboardingWizard.ExitOnboardingAsync().ConfigureAwait(true);
             await this.NavigationService.NavigateAsync(navigationResult).ConfigureAwait(true);
         }
     }
