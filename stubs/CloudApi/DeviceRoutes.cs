@@ -598,8 +598,8 @@ namespace CloudApi
                 return new UpdateDeviceResultDTO { Success = false, Message = "Device not found" };
             }
 
-            // The app also sends partial updates without a name (the time zone, and that it reached
-            // the device); the name and the Alexa switch come with the edit page's full update.
+            // The app also sends partial updates without a name: the time zone, that it reached the
+            // device, and the detail page's Alexa switch (the only one that carries the switch).
             if (update.Name != null && string.IsNullOrWhiteSpace(update.Name))
             {
                 return new UpdateDeviceResultDTO { Success = false, Message = "A device needs a name" };
@@ -608,6 +608,9 @@ namespace CloudApi
             if (update.Name != null)
             {
                 device.Name = update.Name;
+            }
+            else if (update.Timezone == null && !update.IsTimezoneSentToDevice)
+            {
                 device.IsAlexaEnabled = update.IsAlexaEnabled;
             }
 
