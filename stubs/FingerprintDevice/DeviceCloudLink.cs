@@ -18,6 +18,7 @@ using callerio.biOnyx.Shared.Models.Encryption;
 using callerio.biOnyx.Shared.Models.IoT.Messages;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace FingerprintDevice
 {
@@ -114,9 +115,17 @@ namespace FingerprintDevice
                 return new QueryMsgResponse { IsSuccessful = false };
             }
 
+            // The answer is sealed with the keys the command came with (a factory reset forgets them).
+            JToken keyDocument;
+            lock (state.Gate)
+            {
+                keyDocument = state.SystemKeyDocument;
+            }
+
+            var keys = new DeviceSystemKeys(new DeviceState(state.Options) { SystemKeyDocument = keyDocument });
             var link = new MessageLink();
             var version = ProtocolVersion.CreateProtocolVersion4Cloud(link, state.Options.ApiVersion, loggerFactory.CreateLogger<ProtocolVersion>());
-            var encrypted = new Encrypter(version, new DeviceSystemKeys(state), EncryptionDataProvider.CreateEncryptionData(unit), loggerFactory.CreateLogger<Encrypter>(), true);
+            var encrypted = new Encrypter(version, keys, EncryptionDataProvider.CreateEncryptionData(unit), loggerFactory.CreateLogger<Encrypter>(), true);
             using var endpoint = new DeviceLinkSession.ChannelEndpoint(encrypted, null, commands, loggerFactory);
             byte[] command = Convert.FromBase64String(Encoding.UTF8.GetString(Convert.FromBase64String(message.Payload.CommandData)));
             link.Receive(command);
