@@ -65,17 +65,8 @@ namespace callerio.biOnyx.Tests.Core
         /// </summary>
         private static async Task<DeviceConnection> ConnectAsync(BleRadio radio)
         {
-            using IManagedScan scan = new BleManager(radio).CreateManagedScanner();
-            _ = scan.Start(new ScanConfig { ServiceUuids = { "3ed1b400-c0c9-4674-91f9-c2f0afce273c" } });
-            ManagedScanResult found = scan.Peripherals.Single();
-            scan.Stop();
-
-            string chain;
-            using (Stream stream = typeof(BleConnection).Assembly.GetManifestResourceStream("callerio.biOnyx.Mobile.Core.Resources.Certificates.prod.Fingerscanner-chain-cert.pem"))
-            using (var reader = new StreamReader(stream))
-            {
-                chain = reader.ReadToEnd();
-            }
+            ManagedScanResult found = FingerprintDeviceLinkTests.FindDevice(radio, new ScanConfig { ServiceUuids = { "3ed1b400-c0c9-4674-91f9-c2f0afce273c" } });
+            string chain = FingerprintDeviceLinkTests.AppCaChain();
 
             var keys = new SystemKeyProvider(new GetSystemKeyOnDeviceService(null), null, NullLogger<SystemKeyProvider>.Instance);
             var parser = new BleAdvertisementV2Parser(NullLoggerFactory.Instance, keys, new FingerprintDeviceLinkTests.AndroidPhone(), new TestConfiguration());

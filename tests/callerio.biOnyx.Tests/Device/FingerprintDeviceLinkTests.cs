@@ -57,6 +57,28 @@ namespace callerio.biOnyx.Tests.Device
             }
         }
 
+        /// <summary>
+        /// The one device the app finds on the radio.
+        /// </summary>
+        internal static ManagedScanResult FindDevice(BleRadio radio, ScanConfig config = null)
+        {
+            using IManagedScan scan = new BleManager(radio).CreateManagedScanner();
+            _ = scan.Start(config ?? new ScanConfig());
+            ManagedScanResult found = scan.Peripherals.Single();
+            scan.Stop();
+            return found;
+        }
+
+        /// <summary>
+        /// The chain the app embeds for fingerprint scanners, which the device's certificate is checked against.
+        /// </summary>
+        internal static string AppCaChain()
+        {
+            using Stream stream = typeof(BleConnection).Assembly.GetManifestResourceStream("callerio.biOnyx.Mobile.Core.Resources.Certificates.prod.Fingerscanner-chain-cert.pem");
+            using var reader = new StreamReader(stream);
+            return reader.ReadToEnd();
+        }
+
         [Fact]
         public async Task WifiSettingsSetOverBleAreReadBackFromTheDevice()
         {
@@ -65,20 +87,12 @@ namespace callerio.biOnyx.Tests.Device
             using var device = FingerprintDeviceStandIn.PlugIn(radio);
 
             // The app finds the device waiting for onboarding.
-            using IManagedScan scan = new BleManager(radio).CreateManagedScanner();
-            _ = scan.Start(new ScanConfig { ServiceUuids = { "3ed1b400-c0c9-4674-91f9-c2f0afce273c" } });
-            ManagedScanResult found = scan.Peripherals.Single();
-            scan.Stop();
+            ManagedScanResult found = FindDevice(radio, new ScanConfig { ServiceUuids = { "3ed1b400-c0c9-4674-91f9-c2f0afce273c" } });
             int apiVersion = BinaryPrimitives.ReadInt16BigEndian(found.ManufacturerData.Data.AsSpan(2));
             string serialNumber = System.Text.Encoding.ASCII.GetString(found.ManufacturerData.Data, 18, 8) + found.LocalName;
 
             // The device's certificate is checked against the chain the app embeds for fingerprint scanners.
-            string caChain;
-            using (Stream stream = typeof(BleConnection).Assembly.GetManifestResourceStream("callerio.biOnyx.Mobile.Core.Resources.Certificates.prod.Fingerscanner-chain-cert.pem"))
-            using (var reader = new StreamReader(stream))
-            {
-                caChain = reader.ReadToEnd();
-            }
+            string caChain = AppCaChain();
 
             // The link picks up the device's serial link characteristics once the connected
             // peripheral shows the service.

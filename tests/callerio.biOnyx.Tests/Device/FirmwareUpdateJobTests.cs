@@ -40,15 +40,8 @@ namespace callerio.biOnyx.Tests.Device
 
             var radio = new BleRadio();
             using var device = FingerprintDeviceStandIn.PlugIn(radio);
-            using IManagedScan scan = new BleManager(radio).CreateManagedScanner();
-            _ = scan.Start(new ScanConfig());
-            ManagedScanResult found = scan.Peripherals.Single();
-            scan.Stop();
-            string caChain;
-            using (var reader = new StreamReader(typeof(BleConnection).Assembly.GetManifestResourceStream("callerio.biOnyx.Mobile.Core.Resources.Certificates.prod.Fingerscanner-chain-cert.pem")))
-            {
-                caChain = reader.ReadToEnd();
-            }
+            ManagedScanResult found = FingerprintDeviceLinkTests.FindDevice(radio);
+            string caChain = FingerprintDeviceLinkTests.AppCaChain();
 
             var connection = new DeviceConnection(found.Peripheral, new FingerprintDeviceLinkTests.AndroidPhone(), null, NullLoggerFactory.Instance, caChain, device.SerialNumber, null) { ApiVersion = 11 };
             var updates = new FirmwareUpdateFromMobileDeviceService(
