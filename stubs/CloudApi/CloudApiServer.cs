@@ -33,6 +33,8 @@ namespace CloudApi
             store ??= new CloudStore();
             builder.Services.AddSingleton(store);
             builder.Services.AddSingleton<DeviceLinks>();
+            builder.Services.AddSingleton<EnrollmentRoutes.Enrollments>();
+            builder.Services.AddSignalR();
 
             var app = builder.Build();
             string prefix = uri.AbsolutePath.TrimEnd('/');
@@ -75,6 +77,7 @@ namespace CloudApi
             InvitationRoutes.Map(api);
             ProfileImageRoutes.Map(app);
             DeviceLinks.Map(app);
+            EnrollmentRoutes.Map(app, api);
             FirmwareRolloutRoutes.Map(app, api);
             return app;
         }

@@ -3,6 +3,7 @@
 // ("System/{systemId}/Enrollment/identificationDeviceIds").
 using System;
 using System.Linq;
+using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Shared.Models.DTO.Support;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -41,7 +42,7 @@ namespace CloudApi
                 lock (store.Gate)
                 {
                     IResult error = Access.Member(context, store, systemId, out _, out CloudSystem system);
-                    return error ?? Json.Reply(system.Devices.Values.Where(d => d.AccessPointId.HasValue && d.AccessPointId == accessPointId).Select(d => d.Id).ToList());
+                    return error ?? Json.Reply(system.Devices.Values.Where(d => d.AccessPointId.HasValue && d.AccessPointId == accessPointId && d.DeviceType.IsFingerprint()).Select(d => d.Id).ToList());
                 }
             });
         }

@@ -126,7 +126,9 @@ namespace FingerprintDevice
             var link = new MessageLink();
             var version = ProtocolVersion.CreateProtocolVersion4Cloud(link, state.Options.ApiVersion, loggerFactory.CreateLogger<ProtocolVersion>());
             var encrypted = new Encrypter(version, keys, EncryptionDataProvider.CreateEncryptionData(unit), loggerFactory.CreateLogger<Encrypter>(), true);
-            using var endpoint = new DeviceLinkSession.ChannelEndpoint(encrypted, null, commands, loggerFactory);
+            var report = new EnrollmentReport(this, unit);
+            using var endpoint = new DeviceLinkSession.ChannelEndpoint(encrypted, report, commands, loggerFactory);
+            report.Context = endpoint;
             byte[] command = Convert.FromBase64String(Encoding.UTF8.GetString(Convert.FromBase64String(message.Payload.CommandData)));
             link.Receive(command);
             if (await Task.WhenAny(link.Answer, Task.Delay(AnswerTime)).ConfigureAwait(false) != link.Answer)
@@ -136,6 +138,56 @@ namespace FingerprintDevice
 
             byte[] text = Encoding.UTF8.GetBytes(Convert.ToBase64String(link.Answer.Result) + "\0");
             return new QueryMsgResponse { IsSuccessful = true, Result = new QueryMsgResult { msgResult = Convert.ToBase64String(text) } };
+        }
+
+        /// <summary>
+        /// The enrollment progress goes to the cloud, which answers with what the device is to do
+        /// with the enrollment (confirm the template, quit), if anything.
+        /// </summary>
+        private async Task<bool> ReportEnrollmentAsync(string unit, byte[] notification, ICommandContext context)
+        {
+            Uri cloud = Cloud;
+            if (cloud == null)
+            {
+                return false;
+            }
+
+            using var content = new ByteArrayContent(notification);
+            content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
+            using HttpResponseMessage response = await http.PostAsync(new Uri(cloud, $"devices/{unit}/enrollment"), content, stop.Token).ConfigureAwait(false);
+            string command = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+            if (response.IsSuccessStatusCode && !string.IsNullOrWhiteSpace(command))
+            {
+                commands.Handle(command, context);
+            }
+
+            return response.IsSuccessStatusCode;
+        }
+
+        private sealed class EnrollmentReport : ICommunication
+        {
+            private readonly DeviceCloudLink link;
+            private readonly string unit;
+
+            public EnrollmentReport(DeviceCloudLink link, string unit)
+            {
+                this.link = link;
+                this.unit = unit;
+            }
+
+            public event EventHandler<DataReceivedEventArgs> DataReceivedHandler;
+
+            public ICommandContext Context { get; set; }
+
+            public bool Send(byte[] data) => SendAsync(data).GetAwaiter().GetResult();
+
+            public Task<bool> SendAsync(byte[] data) => link.ReportEnrollmentAsync(unit, data, Context);
+
+            public Task ConnectAsync() => Task.CompletedTask;
+
+            public void Dispose()
+            {
+            }
         }
 
         private sealed class Message
