@@ -1,8 +1,8 @@
 // Stands in for the cloud API's access property routes ("System/{systemId}/AccessProperty/…" and
 // "System/{systemId}/AccessPropertyAssignment"), as AccessPropertyServiceClientBionyxMode and
 // AccessPropertyAssignmentServiceClientBionyxMode call them: reading, assigning and deleting the
-// members' access properties. They come into being by enrollment on a device through the cloud,
-// which no device reaches here; so no fingerprint template data is held, and
+// members' access properties. They come into being by enrollment on a device through the cloud
+// (EnrollmentRoutes.cs); the template stays on the device, so no fingerprint template data is held, and
 // "System/{systemId}/AccessPropertySharing/Transcode" (AccessPropertySharingServiceClientBionyxMode)
 // finds none to hand on to a joined system.
 using System;
