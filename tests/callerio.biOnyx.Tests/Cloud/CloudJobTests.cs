@@ -11,24 +11,26 @@ using callerio.biOnyx.Mobile.Core.ApiVersioning;
 using callerio.biOnyx.Mobile.Core.AppState;
 using callerio.biOnyx.Mobile.Core.Authentication;
 using callerio.biOnyx.Mobile.Core.Caching;
-using callerio.biOnyx.Mobile.Core.DataAccess;
 using callerio.biOnyx.Mobile.Core.DataAccess.Polly;
+using callerio.biOnyx.Mobile.Core.DataAccess;
 using callerio.biOnyx.Mobile.Core.Environment;
 using callerio.biOnyx.Mobile.Core.HttpClientProvider;
 using callerio.biOnyx.Mobile.Core.JsonRpcChannelClientProvider;
 using callerio.biOnyx.Mobile.Core.PlatformServices;
-using callerio.biOnyx.Mobile.Core.Services.Common;
 using callerio.biOnyx.Mobile.Core.Security.EndToEnd;
 using callerio.biOnyx.Mobile.Core.Security.SystemKey;
+using callerio.biOnyx.Mobile.Core.Services.Common;
 using callerio.biOnyx.Mobile.Core.Services.Device;
 using callerio.biOnyx.Mobile.Core.Services.DirectMessagingToDevice;
 using callerio.biOnyx.Mobile.Core.Services.EncryptedCommands;
 using callerio.biOnyx.Mobile.Core.Services.Group;
 using callerio.biOnyx.Mobile.Core.Services.System;
 using callerio.biOnyx.Mobile.Core.Services.User;
-using callerio.biOnyx.Shared.Device;
-using callerio.biOnyx.Shared.Models.DTO.Device;
 using callerio.biOnyx.Mobile.FormsServices.Security;
+using callerio.biOnyx.Shared.Device;
+using callerio.biOnyx.Shared.Exceptions;
+using callerio.biOnyx.Shared.Models.DTO.Device;
+using callerio.biOnyx.Shared.Models.DTO.User;
 using callerio.biOnyx.Shared.Models.Encryption;
 using CloudApi;
 using FingerprintDevice;
@@ -49,7 +51,7 @@ namespace callerio.biOnyx.Tests.Cloud
     [Collection("Sign-in console")]
     public sealed class CloudJobTests : IAsyncLifetime
     {
-        private readonly AppStateService appState = new AppStateService(new UserServiceClientBionyxModeTests.PreferencesInMemory());
+        private readonly AppStateService appState = new AppStateService(new PreferencesInMemory());
         private WebApplication server;
         private AuthenticationService authentication;
         private DataAccess dataAccess;
@@ -73,7 +75,7 @@ namespace callerio.biOnyx.Tests.Cloud
                 ResetPasswordPolicy = "B2C_1_PasswordReset",
                 Scopes = new[] { "api://localsignin/user_impersonation" },
             };
-            authentication = new AuthenticationService(new UserServiceClientBionyxModeTests.NoWindow(), appState, new EventAggregator(), NullLogger<AuthenticationService>.Instance, () => b2c);
+            authentication = new AuthenticationService(new NoWindow(), appState, new EventAggregator(), NullLogger<AuthenticationService>.Instance, () => b2c);
             var httpClientProvider = new HttpClientSingletonProvider(authentication, new ApiVersioningService(), new CertPinningConfiguration { CaCertificateHashes = Array.Empty<string>() });
             dataAccess = new DataAccess(httpClientProvider, new DataAccessConfiguration { ApplicationApiBackendUri = backend }, NullLogger<DataAccess>.Instance,
                 new DataAccessPostErrorActionService(new CachingService(new MemoryCache(), appState)), new PolicyService());
@@ -158,6 +160,28 @@ namespace callerio.biOnyx.Tests.Cloud
         }
 
         [Fact]
+        public async Task NewUserIsOnboardedAndSeesTheUserItCreatedInItsSystem()
+        {
+            var users = new UserServiceClientBionyxMode(dataAccess, authentication, new CachingService(new MemoryCache(), appState), NullLogger<UserServiceClientBionyxMode>.Instance, new DataAccessConfiguration(), appState);
+
+            Assert.Equal(AuthenticationResultEnum.Success, await AnswerSignInAsync(authentication.SignInAsync, "erika.muster@example.org"));
+            appState.SetActiveUser(authentication.GetUserContext().UserObjectId.Value);
+
+            await Assert.ThrowsAsync<NotFoundException>(() => users.GetCurrentUserAsync());
+            UserDTO user = await users.OnboardUserAsync("de");
+            appState.CurrentSystemId = user.OwnSystemId;
+
+            Guid created = await users.CreateOrUpdateNonAdminUserAsync(Guid.Empty, new CreateOrUpdateUserDTO { Name = "Max Muster" });
+            var overview = (await users.GetUserOverviewForCurrentSystemAsync()).ToList();
+
+            Assert.Equal("erika.muster@example.org", user.Email);
+            Assert.Equal(authentication.GetUserContext().UserObjectId, user.UserObjectId);
+            Assert.Equal(user.UserId, (await users.GetCurrentUserAsync()).UserId);
+            Assert.Equal(new[] { "Erika Muster", "Max Muster" }, overview.Select(u => u.Name));
+            Assert.Equal(created, overview.Single(u => u.Name == "Max Muster").UserId);
+        }
+
+        [Fact]
         public async Task NewSystemHasTheGroupThePartnerSetupTakes()
         {
             await OnboardUserAsync("erika.muster@example.org");
@@ -167,14 +191,16 @@ namespace callerio.biOnyx.Tests.Cloud
             Assert.Single(groups);
         }
 
-        private async Task<AuthenticationResultEnum> SignUpSignInAsync(params string[] answers)
+        private Task<AuthenticationResultEnum> SignUpSignInAsync(params string[] answers) => AnswerSignInAsync(authentication.SignUpSignInAsync, answers);
+
+        private static async Task<AuthenticationResultEnum> AnswerSignInAsync(Func<Task<AuthenticationResultEnum>> signIn, params string[] answers)
         {
             TextReader input = Console.In;
             try
             {
                 // The sign-in page of the stand-in asks for the address on standard input.
                 Console.SetIn(new StringReader(string.Join(Environment.NewLine, answers) + Environment.NewLine));
-                return await authentication.SignUpSignInAsync();
+                return await signIn();
             }
             finally
             {
@@ -191,6 +217,29 @@ namespace callerio.biOnyx.Tests.Cloud
             appState.CurrentSystemId = (await users.OnboardUserAsync("de")).OwnSystemId;
         }
 
+        internal sealed class NoWindow : IUiRootObject
+        {
+            public object UiRootObject => null;
+        }
+
+        internal sealed class PreferencesInMemory : IPreferenceStorageService
+        {
+            private readonly Dictionary<string, object> values = new Dictionary<string, object>();
+
+            public T GetPreference<T>(string key, T defaultValue = default) => values.TryGetValue(key, out object value) ? (T)value : defaultValue;
+
+            public string GetPreference(string key, string defaultValue) => GetPreference<string>(key, defaultValue);
+
+            public bool GetPreferenceByValue(string key, bool defaultValue) => GetPreference<bool>(key, defaultValue);
+
+            public void RemovePreference(string key) => values.Remove(key);
+
+            public void SetPreference<T>(string key, T value) => values[key] = value;
+
+            public void SetPreferenceByValue(string key, string value) => values[key] = value;
+
+            public void SetPreferenceByValue(string key, bool value) => values[key] = value;
+        }
         private sealed class SecureStorageInMemory : ISecureStorageService
         {
             private readonly Dictionary<string, string> values = new Dictionary<string, string>();

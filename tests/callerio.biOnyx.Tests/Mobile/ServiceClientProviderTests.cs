@@ -46,7 +46,7 @@ namespace callerio.biOnyx.Tests.Mobile
         {
         }
 
-        private sealed class Application : IGlobalApplicationProvider
+        internal sealed class Application : IGlobalApplicationProvider
         {
             private readonly IContainerProvider container;
 

@@ -3,13 +3,12 @@ using callerio.biOnyx.Device.DeviceCommunication.CommandsData.SetOnboardingMode;
 using callerio.biOnyx.Mobile.Core.AppState;
 using callerio.biOnyx.Mobile.Core.Services.Common;
 using callerio.biOnyx.Mobile.FormsServices.Essentials;
-using callerio.biOnyx.Mobile.FormsServices.GlobalApplication;
 using callerio.biOnyx.Mobile.Views.Onboarding.RelaySetup;
 using callerio.biOnyx.Shared.Models.DTO.Function;
 using callerio.biOnyx.Shared.Models.DTO.Relay;
+using callerio.biOnyx.Tests.Mobile;
 using Prism.DryIoc;
 using Prism.Ioc;
-using Prism.Navigation;
 using Xunit;
 
 namespace callerio.biOnyx.Tests.SharedModels
@@ -24,7 +23,7 @@ namespace callerio.biOnyx.Tests.SharedModels
             var container = new DryIocContainerExtension();
             container.RegisterSingleton<CloudClient>();
             container.RegisterSingleton<LocalClient>();
-            var provider = new ServiceClientProvider<object, CloudClient, LocalClient>(appState, new Application(container));
+            var provider = new ServiceClientProvider<object, CloudClient, LocalClient>(appState, new ServiceClientProviderTests.Application(container));
 
             appState.OnboardingMode = OnboardingMode.ValidFactoryProduced;
             var afterReconnect = provider.ServiceClient;
@@ -49,17 +48,6 @@ namespace callerio.biOnyx.Tests.SharedModels
 
         public sealed class LocalClient
         {
-        }
-
-        private sealed class Application : IGlobalApplicationProvider
-        {
-            private readonly IContainerProvider container;
-
-            public Application(IContainerProvider container) => this.container = container;
-
-            public IContainerProvider GetContainer() => this.container;
-
-            public INavigationService GetNavigationServiceFromApplication() => throw new NotSupportedException();
         }
     }
 }
