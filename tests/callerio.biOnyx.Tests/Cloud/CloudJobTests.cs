@@ -240,7 +240,7 @@ namespace callerio.biOnyx.Tests.Cloud
 
             public void SetPreferenceByValue(string key, bool value) => values[key] = value;
         }
-        private sealed class SecureStorageInMemory : ISecureStorageService
+        internal sealed class SecureStorageInMemory : ISecureStorageService
         {
             private readonly Dictionary<string, string> values = new Dictionary<string, string>();
 

@@ -1,31 +1,40 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using callerio.biOnyx.Mobile.Core.AppState;
 using callerio.biOnyx.Mobile.Core.BleClient;
 using callerio.biOnyx.Mobile.Core.DataAccess.Wifi;
 using callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection;
 using callerio.biOnyx.Mobile.Core.DeviceCommunication.Onboarding;
 using callerio.biOnyx.Mobile.Core.DeviceCommunication.Scan;
 using callerio.biOnyx.Mobile.Core.Environment;
+using callerio.biOnyx.Mobile.Core.LocalMode;
+using callerio.biOnyx.Mobile.Core.LocalMode.DataModel;
 using callerio.biOnyx.Mobile.Core.Security.EndToEnd;
 using callerio.biOnyx.Mobile.Core.Services.Common;
 using callerio.biOnyx.Mobile.Core.Services.Device;
+using callerio.biOnyx.Mobile.Core.Services.KnownDevices;
+using callerio.biOnyx.Mobile.Core.Services.Reconnect;
 using callerio.biOnyx.Mobile.FormsServices.Security;
 using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Shared.Models.DTO.Device;
+using callerio.biOnyx.Tests.Cloud;
 using callerio.biOnyx.Tests.Device;
 using FingerprintDevice;
 using Microsoft.Extensions.Logging.Abstractions;
 using Shiny.BluetoothLE;
 using Shiny.BluetoothLE.Managed;
 using Shiny.BluetoothLE.Radio;
+using Xamarin.Essentials.Implementation;
 using Xunit;
 
 namespace callerio.biOnyx.Tests.Core
 {
     /// <summary>
     /// The local-mode jobs on the D-line combination as the app finds it in range: onboarding
-    /// records its fingerprint unit, and the device is let go again without a system key.
+    /// records its fingerprint unit, the device is let go again without a system key, and a
+    /// reconnect loads the system the device keeps.
     /// </summary>
     public sealed class LocalModeJobTests
     {
@@ -60,10 +69,45 @@ namespace callerio.biOnyx.Tests.Core
         }
 
         /// <summary>
-        /// Scans for the device waiting for onboarding, reads its advertisement as the app does
-        /// (with the key provider of a phone that holds no system key) and connects.
+        /// Finn, added on the device by another phone, is in the system after this phone, whose own
+        /// copy does not know him, reconnects.
         /// </summary>
-        private static async Task<DeviceConnection> ConnectAsync(BleRadio radio)
+        [Fact]
+        public async Task ReconnectLoadsTheSystemFromTheDevice()
+        {
+            var radio = new BleRadio();
+            using var device = FingerprintDeviceStandIn.PlugIn(radio);
+            DeviceConnection connection = await ConnectAsync(radio);
+            var preferences = new CloudJobTests.PreferencesInMemory();
+            var appState = new AppStateService(preferences) { CurrentDeviceConnection = connection };
+            var synchronizer = new StateSynchronizerLocalMode(appState, new CloudJobTests.SecureStorageInMemory(), preferences, new DeviceInfoImplementation(), NullLogger<StateSynchronizerLocalMode>.Instance);
+            await synchronizer.InitializeAsync("Anna", null, default);
+            string phoneCopy = preferences.GetPreference("LocalModeSystem_" + connection.SerialNumber, null);
+            LocalModeSystem system = await synchronizer.LoadAsync(true);
+            system.Users.Add(new User(Guid.NewGuid()) { Name = "Finn" });
+            await synchronizer.SaveAsync(system);
+            // The phone keeps its copy from before Finn, as a phone that was away does.
+            preferences.SetPreferenceByValue("LocalModeSystem_" + connection.SerialNumber, phoneCopy);
+
+            var kept = new KeptSynchronizer(synchronizer);
+            using var reconnect = new ReconnectService(appState, new KnownConnectedDevicesService(appState, preferences, NullLogger<KnownConnectedDevicesService>.Instance), kept,
+                new TokenManager(appState, new DeviceInfoImplementation(), kept), NullLogger<ReconnectService>.Instance);
+            Assert.True(await reconnect.ReconnectAsync(await ConnectAsync(radio, false)));
+
+            // The load from the device follows the reconnect five seconds later.
+            for (int i = 0; i < 50 && !(await synchronizer.LoadFromCacheAsync()).Users.Any(u => u.Name == "Finn"); i++)
+            {
+                await Task.Delay(200);
+            }
+            Assert.Contains((await synchronizer.LoadFromCacheAsync()).Users, u => u.Name == "Finn");
+        }
+
+        /// <summary>
+        /// Scans for the device waiting for onboarding, reads its advertisement as the app does
+        /// (with the key provider of a phone that holds no system key) and, unless told not to,
+        /// connects.
+        /// </summary>
+        private static async Task<DeviceConnection> ConnectAsync(BleRadio radio, bool connect = true)
         {
             ManagedScanResult found = FingerprintDeviceLinkTests.FindDevice(radio, new ScanConfig { ServiceUuids = { "3ed1b400-c0c9-4674-91f9-c2f0afce273c" } });
             string chain = FingerprintDeviceLinkTests.AppCaChain();
@@ -73,8 +117,18 @@ namespace callerio.biOnyx.Tests.Core
             var chains = new DeviceCertVerificationChainsDto();
             chains.Chains[DeviceTypeEnum.WallController] = chain;
             var connection = (DeviceConnection)parser.ParseScanResult(found, chains, BleServiceType.LocalMode, null);
-            await connection.ConnectForOnboardingAsync();
+            if (connect)
+            {
+                await connection.ConnectForOnboardingAsync();
+            }
             return connection;
+        }
+
+        private sealed class KeptSynchronizer : IServiceClientProvider<IStateSynchronizer>
+        {
+            public KeptSynchronizer(IStateSynchronizer synchronizer) => ServiceClient = synchronizer;
+
+            public IStateSynchronizer ServiceClient { get; }
         }
 
         private sealed class NoDeviceClient : IServiceClientProvider<IDeviceServiceClient>

@@ -133,7 +133,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.Reconnect
                 // client there is neither an RPC connect nor a deferred load.
                 if (StateSynchronizer.IsDataModelOutDated(localModeSystem))
                 {
-                    await StateSynchronizer.LoadAsync().ConfigureAwait(false);
+                    await StateSynchronizer.LoadAsync(true).ConfigureAwait(false);
                 }
                 else
                 {
@@ -301,7 +301,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.Reconnect
                 var oldUserModel = await StateSynchronizer.GetCurrentUserAsync().ConfigureAwait(false);
                 User oldUser = oldUserModel.Item1;
 
-                var localModeSystem = await StateSynchronizer.LoadAsync().ConfigureAwait(false);
+                var localModeSystem = await StateSynchronizer.LoadAsync(true).ConfigureAwait(false);
 
                 var newUserModel = await StateSynchronizer.GetCurrentUserAsync().ConfigureAwait(false);
                 var newUser = newUserModel.Item1;
