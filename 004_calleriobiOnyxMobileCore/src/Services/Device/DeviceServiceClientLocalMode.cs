@@ -21,6 +21,7 @@ using callerio.biOnyx.Mobile.Core.LocalMode.DataModel;
 using callerio.biOnyx.Mobile.Core.AppState;
 using callerio.biOnyx.Device.DeviceCommunication.Clients;
 using callerio.biOnyx.Mobile.Core.Constants;
+using callerio.biOnyx.Mobile.Core.Services.AccessPoint;
 using callerio.biOnyx.Mobile.Core.Services.Common;
 using callerio.biOnyx.Mobile.Core.Services.EncryptedCommands;
 using callerio.biOnyx.Mobile.Core.Services.KnownDevices;
@@ -36,20 +37,23 @@ namespace callerio.biOnyx.Mobile.Core.Services.Device
     {
         private readonly IServiceClientProvider<IStateSynchronizer> stateSynchronizerProvider;
         private readonly IServiceClientProvider<IEncryptedCommandsServiceClient> encryptedCommandsProvider;
+        private readonly IServiceClientProvider<IAccessPointServiceClient> accessPointProvider;
         private readonly IKnownConnectedDevicesService knownConnectedDevicesClient;
         private readonly IPreferenceStorageService preferenceStorageService;
         private readonly IAppStateService appStateService;
 
         private IStateSynchronizer StateSynchronizer => this.stateSynchronizerProvider.ServiceClient;
         private IEncryptedCommandsServiceClient EncryptedCommands => this.encryptedCommandsProvider.ServiceClient;
+        private IAccessPointServiceClient AccessPointClient => this.accessPointProvider.ServiceClient;
 
-        public DeviceServiceClientLocalMode(IServiceClientProvider<IStateSynchronizer> stateSynchronizerProvider, IAppStateService appStateService, IServiceClientProvider<IEncryptedCommandsServiceClient> encryptedCommandsProvider, IKnownConnectedDevicesService knownConnectedDevicesClient, IPreferenceStorageService preferenceStorageService)
+        public DeviceServiceClientLocalMode(IServiceClientProvider<IStateSynchronizer> stateSynchronizerProvider, IAppStateService appStateService, IServiceClientProvider<IEncryptedCommandsServiceClient> encryptedCommandsProvider, IKnownConnectedDevicesService knownConnectedDevicesClient, IPreferenceStorageService preferenceStorageService, IServiceClientProvider<IAccessPointServiceClient> accessPointProvider)
         {
             this.stateSynchronizerProvider = stateSynchronizerProvider ?? throw new ArgumentNullException(nameof(stateSynchronizerProvider));
             this.appStateService = appStateService ?? throw new ArgumentNullException(nameof(appStateService));
             this.encryptedCommandsProvider = encryptedCommandsProvider ?? throw new ArgumentNullException(nameof(encryptedCommandsProvider));
             this.knownConnectedDevicesClient = knownConnectedDevicesClient ?? throw new ArgumentNullException(nameof(knownConnectedDevicesClient));
             this.preferenceStorageService = preferenceStorageService ?? throw new ArgumentNullException(nameof(preferenceStorageService));
+            this.accessPointProvider = accessPointProvider ?? throw new ArgumentNullException(nameof(accessPointProvider));
         }
 
         public Task<bool> AddOnboardingDeviceProductionTypeInfoAsync(AddOnboardingDeviceTypeInfoDto dto)
@@ -500,14 +504,24 @@ namespace callerio.biOnyx.Mobile.Core.Services.Device
 
         public async Task<UpdateDeviceAndAccessPointResponse> UpdateDeviceAndAccessPointAsync(string deviceId, UpdateDeviceAndAccessPointRequest updateDeviceAndAccessPointRequest)
         {
-            // A null request and a request without UpdateDevice are both reported as
-            // InvalidParameter. The access point part of the request is not applied.
-            if (updateDeviceAndAccessPointRequest?.UpdateDevice == null)
+            // A null request and a request with neither UpdateDevice nor CreateAccessPoint are both
+            // reported as InvalidParameter. A new access point becomes the single access point of
+            // local mode (see AccessPointServiceClientLocalMode).
+            if (updateDeviceAndAccessPointRequest?.UpdateDevice == null && updateDeviceAndAccessPointRequest?.CreateAccessPoint == null)
             {
                 return new UpdateDeviceAndAccessPointResponse() { Result = UpdateDeviceAndAccessPointResultEnum.InvalidParameter };
             }
 
-            await this.UpdateDeviceAsync(deviceId, updateDeviceAndAccessPointRequest.UpdateDevice).ConfigureAwait(true);
+            if (updateDeviceAndAccessPointRequest.UpdateDevice != null)
+            {
+                await this.UpdateDeviceAsync(deviceId, updateDeviceAndAccessPointRequest.UpdateDevice).ConfigureAwait(true);
+            }
+
+            if (updateDeviceAndAccessPointRequest.CreateAccessPoint != null)
+            {
+                await this.AccessPointClient.CreateAndConfigureAccessPointAsync(updateDeviceAndAccessPointRequest.CreateAccessPoint).ConfigureAwait(true);
+            }
+
             return new UpdateDeviceAndAccessPointResponse() { Result = UpdateDeviceAndAccessPointResultEnum.Ok };
         }
 
