@@ -237,6 +237,11 @@ namespace CloudApi
         public Dictionary<Guid, byte[]> SupportAppLogs { get; } = new Dictionary<Guid, byte[]>();
 
         /// <summary>
+        /// Support action requests filed for this system and their answers, by support transaction.
+        /// </summary>
+        public Dictionary<Guid, SupportActionRecord> SupportActions { get; } = new Dictionary<Guid, SupportActionRecord>();
+
+        /// <summary>
         /// Production data (unit, line, variant) the app read from devices it onboards, by device id.
         /// </summary>
         public Dictionary<string, DeviceTypeInfoDto> DeviceTypeInfos { get; } = new Dictionary<string, DeviceTypeInfoDto>(StringComparer.OrdinalIgnoreCase);

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using callerio.biOnyx.Shared.Models.DTO.Invitation;
 using callerio.biOnyx.Shared.Models.DTO.Notification;
+using callerio.biOnyx.Shared.Models.DTO.Support;
 using callerio.biOnyx.Shared.Models.DTO.User;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -166,11 +167,12 @@ namespace CloudApi
                     // Support is invited to look into the system: its notification asks to confirm
                     // that access (with the app logs it may collect).
                     bool support = invite.InvitedUserRole == UserRole.Support;
-                    var properties = new Dictionary<string, string> { ["invitationId"] = invitation.Id.ToString() };
-                    if (support)
-                    {
-                        properties["dataType"] = "CollectAppLogs";
-                    }
+                    var properties = support
+                        ? SupportRoutes.FileActionRequest(invitedOwnSystem, invited.UserId,
+                            new SupActionRequestDto(SupportActionType.CollectAppLogs, systemId, DateTime.UtcNow, invitation.EndTimestampUtc ?? DateTime.UtcNow.AddDays(7)),
+                            new SupportUserInfoDto { MemberId = me.UserId.ToString(), RequestUtcDt = DateTime.UtcNow, TransactionId = Guid.NewGuid() })
+                        : new Dictionary<string, string>();
+                    properties["invitationId"] = invitation.Id.ToString();
 
                     UserRoutes.Notify(invitedOwnSystem, invited.UserId, support ? NotificationCategoryEnum.Support : NotificationCategoryEnum.Invitation,
                         $"{me.DisplayName ?? me.Email} invited you to {(string.IsNullOrEmpty(system.Location?.Name) ? "their system" : system.Location.Name)}{(support ? " as support" : string.Empty)}.",

@@ -12,9 +12,10 @@ namespace callerio.biOnyx.Mobile.DataTemplateSelectors
 
         protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
         {
-            // Only these three notification subtypes are clickable, and every other subtype gets
-            // the remove template. Items that are not NotificationViewModel throw instead of
-            // falling back.
+            // These three notification subtypes get the card with an arrow, every other subtype the
+            // card with a delete button; a tap on either goes to the page's SelectNotificationCommand
+            // (support and invitation taps open their pages there). Items that are not
+            // NotificationViewModel throw instead of falling back.
             if (item is NotificationViewModel notificationViewModel)
             {
                 switch (notificationViewModel.NotificationType)

@@ -1,0 +1,47 @@
+using System.Collections.Generic;
+using System.Linq;
+using callerio.biOnyx.Mobile.Controls.Cards;
+using callerio.biOnyx.Mobile.Views.NotificationCenter;
+using callerio.biOnyx.Shared.Models.DTO.Notification;
+using callerio.biOnyx.Tests.Start;
+using Prism.Mvvm;
+using Xamarin.Forms;
+using Xunit;
+
+namespace callerio.biOnyx.Tests.Mobile
+{
+    /// <summary>Runs apart from the other tests, since it starts an App of its own.</summary>
+    [CollectionDefinition(nameof(SupportJobTests), DisableParallelization = true)]
+    public class SupportJobCollection
+    {
+    }
+
+    [Collection(nameof(SupportJobTests))]
+    public class SupportJobTests : IClassFixture<StartedApp>
+    {
+        readonly StartedApp app;
+
+        public SupportJobTests(StartedApp app) => this.app = app;
+
+        /// <summary>A support or invitation notification's card is tapped into the page's select command and keeps its delete button.</summary>
+        [Theory]
+        [InlineData(NotificationCategoryEnum.Support)]
+        [InlineData(NotificationCategoryEnum.Invitation)]
+        public void SupportAndInvitationCardsTapIntoTheSelectCommand(NotificationCategoryEnum category)
+        {
+            var (card, viewModel) = app.OnMainThread(() =>
+            {
+                var page = new NotificationCenterPage();
+                ViewModelLocator.SetAutowireViewModel(page, true);
+                var item = new NotificationViewModel(new NotificationOverviewDTO { Category = category, Properties = new Dictionary<string, string>() });
+                var view = ((DataTemplateSelector)page.ItemTemplate).SelectTemplate(item, page).CreateContent() as View;
+                view.BindingContext = item;
+                view.Parent = page;
+                return (view, (NotificationCenterPageViewModel)page.BindingContext);
+            });
+            var clickCard = Assert.IsType<ClickCard>(card);
+            Assert.Same(viewModel.SelectNotificationCommand, clickCard.Command);
+            Assert.Single(((Layout<View>)clickCard.Content).Children.OfType<ImageButton>());
+        }
+    }
+}
