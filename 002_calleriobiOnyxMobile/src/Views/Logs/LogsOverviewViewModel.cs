@@ -171,7 +171,7 @@ namespace callerio.biOnyx.Mobile.Views.Logs
                     // here.
                     return converter.Convert(LogEntry.FingerIdentifier, typeof(string), null, CultureInfo.CurrentCulture) as string;
                 }
-                return LogEntry.AccessPropertyType.ToString();
+                return new TranslationConverter().Convert(LogEntry.AccessPropertyType, typeof(string), null, CultureInfo.CurrentCulture) as string;
             }
             return Translations.Unknown;
         }
