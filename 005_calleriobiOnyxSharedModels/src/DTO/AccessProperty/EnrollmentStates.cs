@@ -45,7 +45,7 @@ namespace callerio.biOnyx.Shared.Models.DTO.AccessProperty
         /// </summary>
         UnknownEmDefault = 127,
         FingerIdNone = None,
-        InvalidOrUnknown = 129,
+        InvalidOrUnknown = UnknownEmDefault,
         LeftIndex = LeftIndexFinger,
         LeftIndexfinger = LeftIndexFinger,
         LeftLittle = LeftLittleFinger,
@@ -62,7 +62,7 @@ namespace callerio.biOnyx.Shared.Models.DTO.AccessProperty
         RightMiddlefinger = RightMiddleFinger,
         RightRing = RightRingFinger,
         RightRingfinger = RightRingFinger,
-        Standard = 138,
-        Unknown = 139,
+        Standard = UnknownEmDefault,
+        Unknown = UnknownEmDefault,
     }
 }
