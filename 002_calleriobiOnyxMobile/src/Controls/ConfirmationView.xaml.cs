@@ -48,7 +48,7 @@ namespace callerio.biOnyx.Mobile.Controls
         /// Unlike the other texts, this one defaults to null rather than an empty string.
         /// </summary>
         public static readonly BindableProperty InfoTextProperty =
-            BindableProperty.Create(nameof(InfoText), typeof(string), typeof(ConfirmationView), null, BindingMode.TwoWay);
+            BindableProperty.Create(nameof(InfoText), typeof(string), typeof(ConfirmationView), null, BindingMode.OneWay);
 
         public static readonly BindableProperty InfoTextAlignmentProperty =
             BindableProperty.Create(nameof(InfoTextAlignment), typeof(TextAlignment), typeof(ConfirmationView), TextAlignment.Center, BindingMode.TwoWay);
