@@ -88,6 +88,8 @@ namespace callerio.biOnyx.Host
             typeof(VisualElement).GetProperty("IsPlatformEnabled", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
 
         Page shownPage;
+        Page printedPage;
+        Dialog printedDialog;
 
         /// <summary>
         /// What a renderer does when a page comes on screen: the page and its parents become platform-enabled (so
@@ -121,6 +123,8 @@ namespace callerio.biOnyx.Host
         {
             items.Clear();
             Show(CurrentPage());
+            printedPage = CurrentPage();
+            printedDialog = dialogs.Count > 0 ? dialogs.Peek() : null;
             var text = new StringBuilder();
             if (dialogs.Count > 0)
             {
@@ -144,13 +148,13 @@ namespace callerio.biOnyx.Host
                 foreach (var tab in tabbed.Children)
                 {
                     var target = tab;
-                    Add(text, "tab", tab.Title + (tab == tabbed.CurrentPage ? " (shown)" : string.Empty), () => tabbed.CurrentPage = target, null);
+                    Add(text, "tab", tab.Title + (tab == tabbed.CurrentPage ? " (shown)" : string.Empty), () => tabbed.CurrentPage = target, null, target);
                 }
             }
             foreach (var toolbarItem in page.ToolbarItems)
             {
                 var target = toolbarItem;
-                Add(text, "toolbar", toolbarItem.Text, () => ((IMenuItemController)target).Activate(), null);
+                Add(text, "toolbar", toolbarItem.Text, () => ((IMenuItemController)target).Activate(), null, target);
             }
             if (page is ContentPage content)
             {
@@ -195,20 +199,20 @@ namespace callerio.biOnyx.Host
                     Add(text, "entry", $"{entry.Placeholder}: {entry.Text}", TapAction(entry), s => { entry.Text = s; ((IEntryController)entry).SendCompleted(); }, entry);
                     return;
                 case Editor editor:
-                    Add(text, "editor", $"{editor.Placeholder}: {editor.Text}", null, s => editor.Text = s);
+                    Add(text, "editor", $"{editor.Placeholder}: {editor.Text}", null, s => editor.Text = s, editor);
                     return;
                 case SearchBar search:
-                    Add(text, "search", $"{search.Placeholder}: {search.Text}", null, s => { search.Text = s; search.OnSearchButtonPressed(); });
+                    Add(text, "search", $"{search.Placeholder}: {search.Text}", null, s => { search.Text = s; search.OnSearchButtonPressed(); }, search);
                     return;
                 case Switch toggle:
-                    Add(text, "switch", toggle.IsToggled ? "on" : "off", () => toggle.IsToggled = !toggle.IsToggled, null);
+                    Add(text, "switch", toggle.IsToggled ? "on" : "off", () => toggle.IsToggled = !toggle.IsToggled, null, toggle);
                     return;
                 case CheckBox check:
-                    Add(text, "checkbox", check.IsChecked ? "checked" : "unchecked", () => check.IsChecked = !check.IsChecked, null);
+                    Add(text, "checkbox", check.IsChecked ? "checked" : "unchecked", () => check.IsChecked = !check.IsChecked, null, check);
                     return;
                 case Picker picker:
                     Add(text, "picker", $"{picker.Title}: {picker.SelectedItem} (type the number of one of: {string.Join(", ", picker.Items.Select((s, i) => $"{i + 1} {s}"))})", null,
-                        s => picker.SelectedIndex = int.Parse(s) - 1);
+                        s => picker.SelectedIndex = int.Parse(s) - 1, picker);
                     return;
                 case TimePicker timePicker:
                     Add(text, "time", $"{timePicker.Time:hh\\:mm} (type hh:mm)", null, s => timePicker.Time = TimeSpan.Parse(s, System.Globalization.CultureInfo.InvariantCulture), timePicker);
@@ -285,7 +289,7 @@ namespace callerio.biOnyx.Host
             }
             else if (gesture != null)
             {
-                Add(text, "tap", element.GetType().Name, gesture, null);
+                Add(text, "tap", element.GetType().Name, gesture, null, element);
             }
         }
 
@@ -347,6 +351,19 @@ namespace callerio.biOnyx.Host
             return tap == null ? null : () => tap.SendTapped(view);
         }
 
+        /// <summary>Whether a finger reaches the element: neither it, nor a layout or menu item it is in, is disabled.</summary>
+        static bool Enabled(Element element)
+        {
+            for (; element != null; element = element.Parent)
+            {
+                if (element is VisualElement { IsEnabled: false } || element is MenuItem { IsEnabled: false })
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
         /// <summary>Runs one command; returns a message for the user when it can't.</summary>
         public string Execute(string line)
         {
@@ -354,6 +371,12 @@ namespace callerio.biOnyx.Host
             if (parts.Length == 0)
             {
                 return null;
+            }
+            // The numbers are those of the page printed last; when another page (or dialog) has come since, it is shown first.
+            if (parts.Length > 1 && parts[0] is "tap" or "hold" or "pull" or "type" or "scan"
+                && (CurrentPage() != printedPage || (dialogs.Count > 0 ? dialogs.Peek() : null) != printedDialog))
+            {
+                return "the screen has changed since it was printed; here it is now:";
             }
             switch (parts[0])
             {
@@ -382,6 +405,10 @@ namespace callerio.biOnyx.Host
                     if (items[n - 1].Tap == null)
                     {
                         return "nothing to tap there";
+                    }
+                    if (!Enabled(items[n - 1].Element))
+                    {
+                        return "that is disabled";
                     }
                     items[n - 1].Tap();
                     return null;
@@ -426,15 +453,24 @@ namespace callerio.biOnyx.Host
                 case "resume":
                     Application.Current?.SendResume();
                     return null;
-                case "type" when parts.Length > 2 && int.TryParse(parts[1], out int m) && m >= 1 && m <= items.Count:
+                case "type" when parts.Length > 1 && int.TryParse(parts[1], out int m) && m >= 1 && m <= items.Count:
                     if (items[m - 1].Type == null)
                     {
                         return "nothing to type into there";
                     }
-                    items[m - 1].Type(parts[2]);
+                    if (!Enabled(items[m - 1].Element))
+                    {
+                        return "that is disabled";
+                    }
+                    if (parts.Length < 3 && !(items[m - 1].Element is InputView))
+                    {
+                        return "type N text: what to type";
+                    }
+                    // Without a text, an entry is emptied.
+                    items[m - 1].Type(parts.Length > 2 ? parts[2] : string.Empty);
                     return null;
                 default:
-                    return "commands: tap N | hold N | pull N | type N text | scan N text | back | sleep | resume | quit";
+                    return "commands: tap N | hold N | pull N | type N [text] | scan N text | back | sleep | resume | quit";
             }
         }
     }
