@@ -17,9 +17,12 @@ namespace callerio.biOnyx.Mobile.Controls.Cards
         public static readonly BindableProperty SelectedBorderColorProperty =
             BindableProperty.Create(nameof(SelectedBorderColor), typeof(Color), typeof(SelectionCard), Color.Accent, propertyChanged: (bindable, oldValue, newValue) => ((SelectionCard)bindable).UpdateSelection());
 
+        private readonly TapGestureRecognizer tapGestureRecognizer;
+
         public SelectionCard()
         {
-            this.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(this.OnTapped) });
+            this.tapGestureRecognizer = new TapGestureRecognizer { Command = new Command(this.OnTapped) };
+            this.GestureRecognizers.Add(this.tapGestureRecognizer);
         }
 
         public bool IsSelected
@@ -38,6 +41,18 @@ namespace callerio.biOnyx.Mobile.Controls.Cards
         {
             get => (Color)this.GetValue(SelectedBorderColorProperty);
             set => this.SetValue(SelectedBorderColorProperty, value);
+        }
+
+        /// <summary>
+        /// Inside a ClickCard the tap belongs to the ClickCard, whose command sets the selection.
+        /// </summary>
+        protected override void OnParentSet()
+        {
+            base.OnParentSet();
+            if (this.Parent is ClickCard)
+            {
+                this.GestureRecognizers.Remove(this.tapGestureRecognizer);
+            }
         }
 
         private void OnTapped()
