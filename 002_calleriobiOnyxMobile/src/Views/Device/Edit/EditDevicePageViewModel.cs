@@ -382,7 +382,8 @@ namespace callerio.biOnyx.Mobile.Views.Device.Edit
                     DeviceDetails = deviceDetailsDTO;
                     deviceId = deviceDetailsDTO.Id;
                     originalDeviceName = deviceDetailsDTO.Name;
-                    DeviceName = deviceDetailsDTO.Name;
+                    // Coming back from SelectIconPage keeps a name the user has typed.
+                    DeviceName = DeviceName ?? deviceDetailsDTO.Name;
                     IsController = DeviceTypeHelper.IsController(deviceDetailsDTO.DeviceType);
                     IsUpdating = deviceDetailsDTO.SystemStatus == DeviceSystemStatus.Updating;
                     // DeviceUpdateRequired is only ever set to true here and never reset. A device
