@@ -29,7 +29,7 @@ namespace callerio.biOnyx.Mobile.Controls.Components
             BindableProperty.Create(nameof(OpenNotificationsCommand), typeof(ICommand), typeof(DashboardHeaderComponent));
 
         public static readonly BindableProperty IsComfortModeProperty =
-            BindableProperty.Create(nameof(IsComfortMode), typeof(bool), typeof(DashboardHeaderComponent), false);
+            BindableProperty.Create(nameof(IsComfortMode), typeof(bool), typeof(DashboardHeaderComponent), true);
 
         public static readonly BindableProperty IsRightHandSideButtonVisibleProperty =
             BindableProperty.Create(nameof(IsRightHandSideButtonVisible), typeof(bool), typeof(DashboardHeaderComponent), false);
@@ -80,6 +80,9 @@ namespace callerio.biOnyx.Mobile.Controls.Components
             var notifications = new Label { Text = "\U0001F514", VerticalOptions = LayoutOptions.Center };
             notifications.SetBinding(Label.FontAttributesProperty, new Binding(nameof(this.IsNotificationAvailable), source: this, converter: new NotificationConverter()));
             notifications.GestureRecognizers.Add(CreateTap(nameof(this.OpenNotificationsCommand), this));
+            // The tab header's IsComfortMode is false in local mode, which has no notification center;
+            // headers that don't bind it keep the bell.
+            notifications.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(this.IsComfortMode), source: this));
             var rightButton = new Image { HeightRequest = 24, WidthRequest = 24, VerticalOptions = LayoutOptions.Center };
             rightButton.SetBinding(Image.SourceProperty, new Binding(nameof(this.RightHandSideButtonImageSource), source: this));
             rightButton.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(this.IsRightHandSideButtonVisible), source: this));
