@@ -67,11 +67,11 @@ namespace CloudApi
                 ReadPoint(context, store, systemId, accessPointId, (s, a) => new AccessPointDetailDTO
                 {
                     AccessPoint = Overview(s, a),
-                    Functions = FunctionsOf(s, a.Id).Select(FunctionRoutes.Overview).ToList(),
+                    Functions = FunctionsOf(s, a.Id).Select(f => FunctionRoutes.Overview(s, f)).ToList(),
                 }));
 
             points.MapGet("{accessPointId:int}/functions", (HttpContext context, CloudStore store, Guid systemId, int accessPointId) =>
-                ReadPoint(context, store, systemId, accessPointId, (s, a) => FunctionsOf(s, a.Id).Select(FunctionRoutes.Overview).ToList()));
+                ReadPoint(context, store, systemId, accessPointId, (s, a) => FunctionsOf(s, a.Id).Select(f => FunctionRoutes.Overview(s, f)).ToList()));
 
             points.MapGet("{accessPointId:int}/logs", (HttpContext context, CloudStore store, Guid systemId, int accessPointId) =>
                 ReadPoint(context, store, systemId, accessPointId, (s, a) => s.Logs.Where(l => l.AccessPointId == a.Id).OrderByDescending(l => l.EventTime).ToList()));
@@ -80,7 +80,7 @@ namespace CloudApi
                 ReadPoint(context, store, systemId, accessPointId, (s, a) => new AccessPointDeviceDetailsDTO
                 {
                     AccessPointId = a.Id,
-                    IdentificationDevices = s.Devices.Values.Where(d => d.AccessPointId == a.Id).Select(d => DeviceOfPoint(s, d)).ToList(),
+                    IdentificationDevices = s.Devices.Values.Where(d => d.AccessPointId == a.Id && d.DeviceType.IsFingerprint()).Select(d => DeviceOfPoint(s, d)).ToList(),
                     ActorDevices = FunctionsOf(s, a.Id).Select(f => f.DeviceId).Distinct(StringComparer.OrdinalIgnoreCase)
                         .Where(s.Devices.ContainsKey).Select(id => DeviceOfPoint(s, s.Devices[id])).ToList(),
                 }));
@@ -170,9 +170,24 @@ namespace CloudApi
                 Id = accessPoint.Id,
                 Name = accessPoint.Name,
                 LocationId = accessPoint.LocationId,
-                Status = AccessPointStatus.Offline,
+                Status = Status(system, accessPoint),
                 AccessPointType = accessPoint.Type,
             };
+        }
+
+        /// <summary>
+        /// Online when all the devices of the access point are (its fingerprint readers and the
+        /// devices of its functions), partially when some are.
+        /// </summary>
+        private static AccessPointStatus Status(CloudSystem system, AccessPointRecord accessPoint)
+        {
+            var online = system.Devices.Values
+                .Where(d => d.AccessPointId == accessPoint.Id || FunctionsOf(system, accessPoint.Id).Any(f => string.Equals(f.DeviceId, d.Id, StringComparison.OrdinalIgnoreCase)))
+                .Select(d => d.OnlineStatus == DeviceOnlineStatus.Online)
+                .ToList();
+            return online.Count > 0 && online.All(o => o) ? AccessPointStatus.Online
+                : online.Any(o => o) ? AccessPointStatus.PartiallyOnline
+                : AccessPointStatus.Offline;
         }
 
         private static IResult Create(HttpContext context, CloudStore store, Guid systemId, AccessPointCreationDTO creation, IEnumerable<string> identificationDeviceIds, IEnumerable<int> functionIds)
@@ -230,8 +245,8 @@ namespace CloudApi
                 Name = device.Name,
                 DeviceType = device.DeviceType,
                 FunctionCount = system.Functions.Values.Count(f => string.Equals(f.DeviceId, device.Id, StringComparison.OrdinalIgnoreCase)),
-                OnlineStatus = DeviceOnlineStatus.Offline,
-                SystemStatus = DeviceSystemStatus.NoConnection,
+                OnlineStatus = device.OnlineStatus,
+                SystemStatus = DeviceRoutes.SystemStatus(device),
             };
         }
 

@@ -1,6 +1,7 @@
 // Stands in for the cloud API's database: everything the app posts, puts, patches and deletes is
 // kept here in memory, and every answer is computed from it.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using callerio.biOnyx.Shared.Models.DTO.Device;
@@ -49,6 +50,14 @@ namespace CloudApi
         public Dictionary<string, DeviceInstallationDTO> Installations { get; } = new Dictionary<string, DeviceInstallationDTO>();
 
         public Dictionary<Guid, (byte[] Content, string ContentType)> ProfileImages { get; } = new Dictionary<Guid, (byte[], string)>();
+
+        /// <summary>
+        /// What the server sees of each device's own link (DeviceLinkRoutes.cs), by device id
+        /// (serial number); kept apart from the systems, as a device polls before it is created.
+        /// </summary>
+        public ConcurrentDictionary<string, DeviceLinkState> Links { get; } = new ConcurrentDictionary<string, DeviceLinkState>(StringComparer.OrdinalIgnoreCase);
+
+        public DeviceLinkState Link(string deviceId) => Links.GetOrAdd(deviceId, _ => new DeviceLinkState());
 
         /// <summary>
         /// The API version this server speaks: a request asking for another major version, or a
@@ -328,9 +337,19 @@ namespace CloudApi
         public DeviceReplacementInfoDTO ReplacementInfo { get; set; }
 
         /// <summary>
-        /// The firmware version the device runs, once known to the server.
+        /// The device's own link to the server.
         /// </summary>
-        public string FirmwareVersion { get; set; }
+        public DeviceLinkState Link { get; set; } = new DeviceLinkState();
+
+        /// <summary>
+        /// The firmware version the device runs, as it last reported it over its link.
+        /// </summary>
+        public string FirmwareVersion => Link.FirmwareVersion;
+
+        /// <summary>
+        /// Online while the device's link polls the server.
+        /// </summary>
+        public DeviceOnlineStatus OnlineStatus => Link.IsOnline ? DeviceOnlineStatus.Online : DeviceOnlineStatus.Offline;
     }
 
     /// <summary>

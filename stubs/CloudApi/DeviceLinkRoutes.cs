@@ -3,6 +3,8 @@
 // link (the device stand-in asks "devices/{deviceId}/messages" while it is online), takes it and
 // posts its answer, or until the message's timeout has passed. The cloud only passes the message
 // and the answer on; what they carry is end-to-end encrypted between the app and the device.
+// A device counts as online while it polls; it reports its firmware version and Wi-Fi network
+// ("devices/{deviceId}/report") when they change.
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
@@ -12,6 +14,7 @@ using callerio.biOnyx.Shared.Models.DTO.Device;
 using callerio.biOnyx.Shared.Models.IoT.Messages;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Newtonsoft.Json;
 
 namespace CloudApi
 {
@@ -45,11 +48,13 @@ namespace CloudApi
             var device = app.MapGroup("devices/{deviceId}");
 
             // The device's next message still waited for, or 204 when none came within the poll time.
-            device.MapGet("messages", async (DeviceLinks links, string deviceId, CancellationToken aborted) =>
+            device.MapGet("messages", async (DeviceLinks links, CloudStore store, string deviceId, CancellationToken aborted) =>
             {
                 ChannelReader<DeviceMessage> reader = links.Queue(deviceId).Reader;
                 using var poll = CancellationTokenSource.CreateLinkedTokenSource(aborted);
                 poll.CancelAfter(PollTime);
+                DeviceLinkState link = store.Link(deviceId);
+                link.PollStarted();
                 try
                 {
                     while (await reader.WaitToReadAsync(poll.Token).ConfigureAwait(false))
@@ -63,8 +68,24 @@ namespace CloudApi
                 catch (OperationCanceledException)
                 {
                 }
+                finally
+                {
+                    link.PollEnded();
+                }
 
                 return Results.NoContent();
+            });
+
+            device.MapPost("report", async (HttpContext context, CloudStore store, string deviceId) =>
+            {
+                var report = await Json.ReadAsync<DeviceLinkState.Report>(context.Request).ConfigureAwait(false);
+                if (report == null)
+                {
+                    return Results.BadRequest();
+                }
+
+                store.Link(deviceId).Reported = report;
+                return Results.Ok();
             });
 
             device.MapPost("messages/{messageId:guid}", async (HttpContext context, DeviceLinks links, Guid messageId) =>
@@ -85,6 +106,83 @@ namespace CloudApi
             public string Method { get; set; }
 
             public QueryMsgCommandDTO Payload { get; set; }
+        }
+    }
+
+    /// <summary>
+    /// What the server sees of a device's link: its polls for messages and its last report.
+    /// </summary>
+    public sealed class DeviceLinkState
+    {
+        /// <summary>
+        /// How long after its last poll a device still counts as online: it polls again at once,
+        /// after answering a message (which takes it up to 10 s), or a second after a failed poll.
+        /// </summary>
+        private static readonly TimeSpan Grace = TimeSpan.FromSeconds(15);
+
+        private int polls;
+        private DateTime lastPoll = DateTime.MinValue;
+
+        public Report Reported { get; set; } = new Report();
+
+        public string FirmwareVersion => Reported.FirmwareVersion;
+
+        public bool IsOnline
+        {
+            get
+            {
+                lock (this)
+                {
+                    return polls > 0 || DateTime.UtcNow - lastPoll < Grace;
+                }
+            }
+        }
+
+        /// <summary>
+        /// When the device was last heard of, null if never.
+        /// </summary>
+        public DateTime? LastHeartbeat
+        {
+            get
+            {
+                lock (this)
+                {
+                    return polls > 0 ? DateTime.UtcNow : lastPoll == DateTime.MinValue ? null : lastPoll;
+                }
+            }
+        }
+
+        public void PollStarted()
+        {
+            lock (this)
+            {
+                polls++;
+            }
+        }
+
+        public void PollEnded()
+        {
+            lock (this)
+            {
+                polls--;
+                lastPoll = DateTime.UtcNow;
+            }
+        }
+
+        /// <summary>
+        /// The device's report: the firmware it runs and the Wi-Fi network it is on (its SSID and
+        /// the signal strength it receives, in dBm).
+        /// </summary>
+        public sealed class Report
+        {
+            [JsonProperty("fwVersion")]
+            public string FirmwareVersion { get; set; }
+
+            [JsonProperty("ssid")]
+            public string Ssid { get; set; }
+
+            [JsonProperty("rssi")]
+            public string Rssi { get; set; }
         }
     }
 }

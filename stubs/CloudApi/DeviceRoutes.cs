@@ -1,8 +1,9 @@
 // Stands in for the cloud API's device routes ("System/{systemId}/Device/…"), as
 // DeviceServiceClientBionyxMode calls them. Direct messages are handed on to the device over its
-// link (DeviceLinkRoutes.cs); every device is reported offline and the routes that would relay
-// other commands to a device are not answered. The overview lists every device; the app pairs the
-// parts of a combination itself.
+// link (DeviceLinkRoutes.cs); a device is reported online while its link polls, with the firmware
+// version and Wi-Fi network it reported there. The routes that would relay other commands to a
+// device are not answered. The overview lists every device; the app pairs the parts of a
+// combination itself.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -237,6 +238,35 @@ namespace CloudApi
                 }
             });
 
+            devices.MapPost("replaceCombinationDevice", async (HttpContext context, CloudStore store, Guid systemId) =>
+            {
+                var replace = await Json.ReadAsync<ReplaceCombinationDeviceDTO>(context.Request).ConfigureAwait(false);
+                lock (store.Gate)
+                {
+                    IResult error = Access.Administrator(context, store, systemId, out _, out CloudSystem system);
+                    return error ?? Json.Reply(Replace(store, system, replace));
+                }
+            });
+
+            // After an update over Bluetooth the device runs the firmware it was given there; the
+            // server keeps no update of its own for it, so there is nothing left to unset.
+            devices.MapPost("unsetFwUpdatePropsForBleFwUpdate", async (HttpContext context, CloudStore store, Guid systemId) =>
+            {
+                var unset = await Json.ReadAsync<UnsetFwUpdatePropertiesDto>(context.Request).ConfigureAwait(false);
+                lock (store.Gate)
+                {
+                    IResult error = Access.Administrator(context, store, systemId, out _, out CloudSystem system);
+                    if (error != null)
+                    {
+                        return error;
+                    }
+
+                    bool known = unset != null && system.Devices.TryGetValue(unset.PrimaryDeviceId ?? string.Empty, out DeviceRecord primary)
+                        && (string.IsNullOrEmpty(unset.SecondaryDeviceId) || Combination(system, primary).Any(d => string.Equals(d.Id, unset.SecondaryDeviceId, StringComparison.OrdinalIgnoreCase)));
+                    return Json.Reply(new UnsetFwUpdatePropertiesAnswerDto { Success = known });
+                }
+            });
+
             devices.MapPost("", async (HttpContext context, CloudStore store, Guid systemId) =>
             {
                 var create = await Json.ReadAsync<CreateCombinationDeviceDTO>(context.Request).ConfigureAwait(false);
@@ -284,8 +314,8 @@ namespace CloudApi
                     SerialNumber = d.Id,
                     DeviceType = d.DeviceType,
                     DeviceVariant = d.DeviceVariant,
-                    OnlineStatus = new DeviceOnlineStatusDTO { Status = DeviceOnlineStatus.Offline },
-                    SystemStatus = DeviceSystemStatus.NoConnection,
+                    OnlineStatus = new DeviceOnlineStatusDTO { Status = d.OnlineStatus, LastHeartbeatReceivedUtc = d.Link.LastHeartbeat },
+                    SystemStatus = SystemStatus(d),
                     ConnectionStatus = Connection(d),
                     FirmwareAppApiVersion = d.FirmwareAppApiVersion,
                     FirmwareVersion = d.FirmwareVersion,
@@ -302,21 +332,26 @@ namespace CloudApi
                     Type = d.DeviceType,
                     FirmwareVersion = d.FirmwareVersion,
                     FirmwareAppApiVersion = d.FirmwareAppApiVersion,
-                    WLanConnectionStatus = Connection(d).Type == ConnectionTypeEnum.Wifi ? DeviceConnectionStatus.Offline : DeviceConnectionStatus.NotConfigured,
+                    WLanConnectionStatus = Connection(d).Type != ConnectionTypeEnum.Wifi ? DeviceConnectionStatus.NotConfigured
+                        : d.OnlineStatus == DeviceOnlineStatus.Online ? DeviceConnectionStatus.Online : DeviceConnectionStatus.Offline,
                     EthConnectionStatus = DeviceConnectionStatus.NotConfigured,
                     AnonymDeviceId = d.Id,
                     ConnectedDevices = Combination(s, d).Where(c => c.Id != d.Id)
-                        .Select(c => new DeviceOverviewShortDTO { DeviceId = c.Id, Name = c.Name, DeviceType = c.DeviceType, OnlineStatus = DeviceOnlineStatus.Offline, SystemStatus = DeviceSystemStatus.NoConnection })
+                        .Select(c => new DeviceOverviewShortDTO { DeviceId = c.Id, Name = c.Name, DeviceType = c.DeviceType, OnlineStatus = c.OnlineStatus, SystemStatus = SystemStatus(c) })
                         .ToList(),
                     SysKeyHashes = s.SystemKeyHashes.ToList(),
                 }));
 
-            // The device reports its network only when it is online, which it never is here.
+            // The network the device last reported over its link; while the link polls, the device
+            // is on it and through it on to the cloud.
             devices.MapGet("{deviceId}/connection", (HttpContext context, CloudStore store, Guid systemId, string deviceId) =>
                 ReadDevice(context, store, systemId, deviceId, (s, d) => new WifiConnectionInfoDTO
                 {
-                    ConnectionStrength = ConnectionStrength.None,
-                    OnlineStatus = DeviceOnlineStatus.Offline,
+                    Ssid = d.Link.Reported.Ssid,
+                    Rssi = int.TryParse(d.Link.Reported.Rssi, out int rssi) ? rssi : 0,
+                    ConnectionStrength = d.OnlineStatus == DeviceOnlineStatus.Online ? ConnectionStrengthHelper.GetConnectionStrengthFromRssiValue(d.Link.Reported.Rssi) : ConnectionStrength.None,
+                    State = d.OnlineStatus == DeviceOnlineStatus.Online ? WifiState.ConnectionToAzureSuccessfull : WifiState.NotConnected,
+                    OnlineStatus = d.OnlineStatus,
                 }));
 
             // A direct message is kept and handed to the device over its link; the device's answer
@@ -513,6 +548,7 @@ namespace CloudApi
                     NumOfRelays = part.NumOfRelays,
                     LocationId = part.LocationId,
                     PrimaryDeviceId = string.Equals(part.SerialNumber, primary, StringComparison.OrdinalIgnoreCase) ? null : primary,
+                    Link = store.Link(part.SerialNumber),
                 };
             }
 
@@ -533,6 +569,57 @@ namespace CloudApi
             }
 
             return CreateDeviceResult.Success;
+        }
+
+        /// <summary>
+        /// The new parts of a combination take the place of the old ones (the old primary's
+        /// combination and the old parts named): each keeps the name, location and access point of
+        /// the old part of its kind, and the functions of the old primary switch the new primary's
+        /// relays. The new devices are created as by creation, whose result is the answer.
+        /// </summary>
+        private static CreateDeviceResult Replace(CloudStore store, CloudSystem system, ReplaceCombinationDeviceDTO replace)
+        {
+            if (replace == null || !system.Devices.TryGetValue(replace.OldPrimaryDeviceId ?? string.Empty, out DeviceRecord oldPrimary))
+            {
+                return CreateDeviceResult.Error;
+            }
+
+            var oldParts = Combination(system, oldPrimary)
+                .Concat((replace.OldCreateDeviceDTOs ?? new List<CreateDeviceDTO>()).Where(d => d.SerialNumber != null && system.Devices.ContainsKey(d.SerialNumber)).Select(d => system.Devices[d.SerialNumber]))
+                .Distinct()
+                .ToList();
+            var functions = system.Functions.Values.Where(f => string.Equals(f.DeviceId, oldPrimary.Id, StringComparison.OrdinalIgnoreCase)).ToList();
+            string newPrimary = string.IsNullOrEmpty(replace.PrimaryDeviceId) ? replace.CreateDeviceDTOs?.FirstOrDefault()?.SerialNumber : replace.PrimaryDeviceId;
+            foreach (DeviceRecord part in oldParts)
+            {
+                system.Devices.Remove(part.Id);
+            }
+
+            // Moved before creation, so that the new primary gets no default function beside them.
+            functions.ForEach(f => f.DeviceId = newPrimary);
+            CreateDeviceResult result = Create(store, system, replace);
+            if (result != CreateDeviceResult.Success)
+            {
+                functions.ForEach(f => f.DeviceId = oldPrimary.Id);
+                oldParts.ForEach(part => system.Devices[part.Id] = part);
+                return result;
+            }
+
+            foreach (DeviceRecord part in replace.CreateDeviceDTOs.Select(d => system.Devices[d.SerialNumber]))
+            {
+                DeviceRecord old = part.PrimaryDeviceId == null ? oldPrimary
+                    : oldParts.FirstOrDefault(o => o.PrimaryDeviceId != null && o.DeviceType == part.DeviceType)
+                      ?? oldParts.FirstOrDefault(o => o.PrimaryDeviceId != null && o.DeviceType.IsFingerprint() == part.DeviceType.IsFingerprint());
+                if (old != null)
+                {
+                    oldParts.Remove(old);
+                    part.Name = old.Name;
+                    part.LocationId = old.LocationId;
+                    part.AccessPointId = old.AccessPointId;
+                }
+            }
+
+            return result;
         }
 
         private static UpdateDeviceAndAccessPointResultEnum UpdateWithAccessPoint(CloudStore store, CloudSystem system, string deviceId, UpdateDeviceAndAccessPointRequest request)
@@ -681,7 +768,22 @@ namespace CloudApi
         /// </summary>
         private static ConnectionOverviewDTO Connection(DeviceRecord device)
         {
-            return new ConnectionOverviewDTO { Type = device.PrimaryDeviceId == null ? ConnectionTypeEnum.Wifi : ConnectionTypeEnum.None, ConnectionStrength = ConnectionStrength.None };
+            ConnectionTypeEnum type = device.PrimaryDeviceId == null ? ConnectionTypeEnum.Wifi : ConnectionTypeEnum.None;
+            return new ConnectionOverviewDTO
+            {
+                Type = type,
+                ConnectionStrength = type == ConnectionTypeEnum.Wifi && device.OnlineStatus == DeviceOnlineStatus.Online
+                    ? ConnectionStrengthHelper.GetConnectionStrengthFromRssiValue(device.Link.Reported.Rssi)
+                    : ConnectionStrength.None,
+            };
+        }
+
+        /// <summary>
+        /// A device the server hears from is active; one it does not hear from has no connection.
+        /// </summary>
+        public static DeviceSystemStatus SystemStatus(DeviceRecord device)
+        {
+            return device.OnlineStatus == DeviceOnlineStatus.Online ? DeviceSystemStatus.Active : DeviceSystemStatus.NoConnection;
         }
 
         /// <summary>
@@ -706,8 +808,8 @@ namespace CloudApi
                 SerialNumber = device.Id,
                 DeviceType = device.DeviceType,
                 DeviceVariant = device.DeviceVariant,
-                OnlineStatus = DeviceOnlineStatus.Offline,
-                SystemStatus = DeviceSystemStatus.NoConnection,
+                OnlineStatus = device.OnlineStatus,
+                SystemStatus = SystemStatus(device),
                 DeviceConfigurationState = system.Functions.Values.Any(f => parts.Any(p => string.Equals(p.Id, f.DeviceId, StringComparison.OrdinalIgnoreCase)))
                     ? DeviceConfigurationStateEnum.FullConfigured
                     : DeviceConfigurationStateEnum.Unconfigured,

@@ -71,15 +71,15 @@ namespace CloudApi
                 return Results.NotFound();
             });
 
-            // The server learns nothing of the firmware a device runs, so every device of a type with
-            // published firmware is listed as ready for it.
+            // A device of a type with published firmware is ready for it unless it reported that it
+            // runs that version or a newer one.
             api.MapGet("System/{systemId:guid}/Device/readyForUpdate", (HttpContext context, CloudStore store, Guid systemId) =>
             {
                 lock (store.Gate)
                 {
                     IResult error = Access.Member(context, store, systemId, out _, out CloudSystem system);
                     return error ?? Json.Reply(system.Devices.Values
-                        .Where(d => Published.ContainsKey(d.DeviceType))
+                        .Where(d => Published.ContainsKey(d.DeviceType) && !(Version.TryParse(d.FirmwareVersion, out Version runs) && runs >= Published[d.DeviceType]))
                         .Select(d => new DeviceReadyForUpdateDTO { DeviceId = d.Id, DeviceName = d.Name, DesiredVersion = Published[d.DeviceType].ToString() })
                         .ToList());
                 }

@@ -20,10 +20,10 @@ namespace CloudApi
             RouteGroupBuilder functions = api.MapGroup("System/{systemId:guid}/Function");
 
             functions.MapGet("overview", (HttpContext context, CloudStore store, Guid systemId) =>
-                Read(context, store, systemId, s => s.Functions.Values.OrderBy(f => f.Name).Select(Overview).ToList()));
+                Read(context, store, systemId, s => s.Functions.Values.OrderBy(f => f.Name).Select(f => Overview(s, f)).ToList()));
 
             functions.MapGet("overview/{deviceId}", (HttpContext context, CloudStore store, Guid systemId, string deviceId) =>
-                Read(context, store, systemId, s => s.Functions.Values.Where(f => string.Equals(f.DeviceId, deviceId, StringComparison.OrdinalIgnoreCase)).OrderBy(f => f.Name).Select(Overview).ToList()));
+                Read(context, store, systemId, s => s.Functions.Values.Where(f => string.Equals(f.DeviceId, deviceId, StringComparison.OrdinalIgnoreCase)).OrderBy(f => f.Name).Select(f => Overview(s, f)).ToList()));
 
             functions.MapGet("accesspoints", (HttpContext context, CloudStore store, Guid systemId) =>
                 Read(context, store, systemId, s => s.Functions.Values.OrderBy(f => f.Name).Select(f => WithAccessPoints(s, f)).ToList()));
@@ -114,7 +114,7 @@ namespace CloudApi
                         };
                         function.AccessPointIds.UnionWith(creation.AccessPointIds.Where(system.AccessPoints.ContainsKey));
                         system.Functions[function.Id] = function;
-                        created.Add(Overview(function));
+                        created.Add(Overview(system, function));
                     }
 
                     return Json.Reply(created);
@@ -161,7 +161,7 @@ namespace CloudApi
             });
         }
 
-        public static FunctionOverviewDTO Overview(FunctionRecord function)
+        public static FunctionOverviewDTO Overview(CloudSystem system, FunctionRecord function)
         {
             return new FunctionOverviewDTO
             {
@@ -172,8 +172,16 @@ namespace CloudApi
                 RelayId = function.RelayId,
                 Operation = function.Operation,
                 Duration = function.Duration,
-                OnlineStatus = DeviceOnlineStatus.Offline,
+                OnlineStatus = OnlineStatus(system, function),
             };
+        }
+
+        /// <summary>
+        /// A function is online while the device whose relay it switches is.
+        /// </summary>
+        private static DeviceOnlineStatus OnlineStatus(CloudSystem system, FunctionRecord function)
+        {
+            return system.Devices.TryGetValue(function.DeviceId ?? string.Empty, out DeviceRecord device) ? device.OnlineStatus : DeviceOnlineStatus.Offline;
         }
 
         public static FunctionOverviewAccessPointDTO WithAccessPoints(CloudSystem system, FunctionRecord function)
@@ -187,7 +195,7 @@ namespace CloudApi
                 RelayId = function.RelayId,
                 Operation = function.Operation,
                 Duration = function.Duration,
-                OnlineStatus = DeviceOnlineStatus.Offline,
+                OnlineStatus = OnlineStatus(system, function),
                 AccessPoints = function.AccessPointIds.Where(system.AccessPoints.ContainsKey).Select(id => AccessPointRoutes.Overview(system, system.AccessPoints[id])).ToList(),
             };
         }

@@ -413,7 +413,7 @@ namespace CloudApi
             });
 
             inSystem.MapGet("{userId:guid}/functions", (HttpContext context, CloudStore store, Guid systemId, Guid userId) =>
-                FunctionsOfUser(context, store, systemId, userId, (s, f) => FunctionRoutes.Overview(f)));
+                FunctionsOfUser(context, store, systemId, userId, (s, f) => FunctionRoutes.Overview(s, f)));
 
             inSystem.MapGet("{userId:guid}/functions/accessproperties", (HttpContext context, CloudStore store, Guid systemId, Guid userId) =>
                 FunctionsOfUser(context, store, systemId, userId, FunctionRoutes.WithAccessPoints));

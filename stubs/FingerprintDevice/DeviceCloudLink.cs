@@ -4,6 +4,8 @@
 // cloud ("devices/{serial}/messages" of the cloud stand-in) and posts its answer. A "queryMsg" on
 // the cloud channel is read with 001's protocol version for the cloud and Encrypter (the system
 // keys the device holds, the unit's serial number) and answered by the device's JSON-RPC handler.
+// Each unit also reports the firmware it runs and the Wi-Fi network it is on
+// ("devices/{serial}/report") when they change, and now and then, as the cloud may have restarted.
 using System;
 using System.Linq;
 using System.Net;
@@ -26,6 +28,7 @@ namespace FingerprintDevice
     {
         private static readonly TimeSpan AnswerTime = TimeSpan.FromSeconds(10);
         private static readonly TimeSpan OfflineWait = TimeSpan.FromSeconds(1);
+        private static readonly TimeSpan ReportAgain = TimeSpan.FromSeconds(30);
 
         private readonly DeviceState state;
         private readonly DeviceCommandHandler commands;
@@ -43,6 +46,7 @@ namespace FingerprintDevice
             foreach (string unit in new[] { state.SerialNumber, state.Options.FingerprintUnitSerialNumber }.Distinct())
             {
                 _ = Task.Run(() => RunAsync(unit, stop.Token));
+                _ = Task.Run(() => ReportAsync(unit, stop.Token));
             }
         }
 
@@ -101,6 +105,54 @@ namespace FingerprintDevice
                     logger.LogDebug(e, "Cloud link of {Unit} failed", unit);
                     await Task.Delay(OfflineWait, token).ContinueWith(_ => { }, TaskScheduler.Default).ConfigureAwait(false);
                 }
+            }
+        }
+
+        private async Task ReportAsync(string unit, CancellationToken token)
+        {
+            string reported = null;
+            DateTime reportedAt = DateTime.MinValue;
+            while (!token.IsCancellationRequested)
+            {
+                try
+                {
+                    Uri cloud = Cloud;
+                    string report = Report();
+                    if (cloud != null && (report != reported || DateTime.UtcNow - reportedAt > ReportAgain))
+                    {
+                        using var content = new StringContent(report, Encoding.UTF8, "application/json");
+                        using HttpResponseMessage response = await http.PostAsync(new Uri(cloud, $"devices/{unit}/report"), content, token).ConfigureAwait(false);
+                        if (response.IsSuccessStatusCode)
+                        {
+                            reported = report;
+                            reportedAt = DateTime.UtcNow;
+                        }
+                    }
+
+                    await Task.Delay(OfflineWait, token).ConfigureAwait(false);
+                }
+                catch (OperationCanceledException) when (token.IsCancellationRequested)
+                {
+                    return;
+                }
+                catch (Exception e)
+                {
+                    logger.LogDebug(e, "Report of {Unit} failed", unit);
+                    await Task.Delay(OfflineWait, token).ContinueWith(_ => { }, TaskScheduler.Default).ConfigureAwait(false);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The firmware version the device runs, the network it is on and the signal strength it
+        /// receives there.
+        /// </summary>
+        private string Report()
+        {
+            lock (state.Gate)
+            {
+                var network = state.VisibleWifiNetworks.FirstOrDefault(n => string.Equals(n.Ssid, state.WifiSsid, StringComparison.Ordinal));
+                return new JObject { ["fwVersion"] = state.SoftwareVersion, ["ssid"] = state.WifiSsid, ["rssi"] = network?.Rssi }.ToString(Formatting.None);
             }
         }
 

@@ -127,6 +127,33 @@ namespace callerio.biOnyx.Tests.Cloud
         }
 
         [Fact]
+        public async Task ReplacedDeviceIsListedUnderTheOldNameWithTheOldFunctions()
+        {
+            await OnboardUserAsync("erika.muster@example.org");
+            var devices = new DeviceServiceClientBionyxMode(dataAccess, appState, new CachingService(new MemoryCache(), appState), NullLoggerFactory.Instance, Unused<IEncryptionKeyProvider>(),
+                Unused<IEncryptedCommandsServiceClient>(), Unused<IServiceClientProvider<IDeviceServiceClient>>(), Unused<IServiceClientProvider<ISystemServiceClient>>());
+            Assert.True(await devices.CreateCombinationDeviceAsync(new CreateCombinationDeviceDTO
+            {
+                OwningChallenge = "challenge",
+                DefaultFunctionName = "Door",
+                CreateDeviceDTOs = { new CreateDeviceDTO { SerialNumber = "4500200125260001", Name = "Front door", DeviceType = DeviceTypeEnum.DLineController, NumOfRelays = 2 } },
+            }));
+
+            CreateDeviceResult result = await devices.ReplaceCombinationDeviceAsync(new ReplaceCombinationDeviceDTO
+            {
+                OldPrimaryDeviceId = "4500200125260001",
+                PrimaryDeviceId = "4500200125260002",
+                OwningChallenge = "challenge",
+                CreateDeviceDTOs = { new CreateDeviceDTO { SerialNumber = "4500200125260002", Name = "Controller", DeviceType = DeviceTypeEnum.DLineController, NumOfRelays = 2 } },
+            });
+
+            DeviceOverviewDTO replaced = (await devices.GetDeviceOverviewForCurrentSystemAsync()).Single();
+            Assert.Equal(CreateDeviceResult.Success, result);
+            Assert.Equal(("4500200125260002", "Front door"), (replaced.Id, replaced.Name));
+            Assert.Equal(DeviceConfigurationStateEnum.FullConfigured, replaced.DeviceConfigurationState);
+        }
+
+        [Fact]
         public async Task FunctionRunInCloudModeReachesTheDeviceThroughTheCloudAndItsAnswerComesBack()
         {
             await OnboardUserAsync("erika.muster@example.org");
