@@ -4,7 +4,8 @@
 // posts its answer, or until the message's timeout has passed. The cloud only passes the message
 // and the answer on; what they carry is end-to-end encrypted between the app and the device.
 // A device counts as online while it polls; it reports its firmware version and Wi-Fi network
-// ("devices/{deviceId}/report") when they change.
+// ("devices/{deviceId}/report") when they change. The cloud's own commands to a device (its Wi-Fi
+// scan and change) travel the same way, as the JSON-RPC method and its parameters.
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
@@ -15,6 +16,7 @@ using callerio.biOnyx.Shared.Models.IoT.Messages;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace CloudApi
 {
@@ -41,6 +43,18 @@ namespace CloudApi
             Task done = await Task.WhenAny(answer.Task, Task.Delay(timeout)).ConfigureAwait(false);
             waiting.TryRemove(pending.Id, out _);
             return done == answer.Task ? answer.Task.Result : null;
+        }
+
+        /// <summary>
+        /// Runs one of the cloud's own commands on the device (a JSON-RPC method with its
+        /// parameters, not encrypted end to end) and gives its result; null when the device
+        /// refused it or gave no answer in time.
+        /// </summary>
+        public async Task<JToken> CallAsync(string deviceId, string method, JObject parameters)
+        {
+            var message = new SendDirectMessageToDeviceDTO { Method = method, Payload = new QueryMsgCommandDTO { CommandData = parameters?.ToString(Formatting.None), Timeout = 10000 } };
+            QueryMsgResponse answer = await SendAsync(deviceId, message).ConfigureAwait(false);
+            return answer?.IsSuccessful == true && answer.Result?.msgResult != null ? JToken.Parse(answer.Result.msgResult) : null;
         }
 
         public static void Map(WebApplication app)

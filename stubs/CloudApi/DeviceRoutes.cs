@@ -19,6 +19,7 @@ using callerio.biOnyx.Shared.Models.IoT.Messages;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Routing;
+using Newtonsoft.Json.Linq;
 
 namespace CloudApi
 {
@@ -377,6 +378,41 @@ namespace CloudApi
 
                 QueryMsgResponse answer = await links.SendAsync(deviceId, message).ConfigureAwait(false);
                 return Json.Reply(new SendDirectMessageToDeviceResultDTO { DeviceId = deviceId, QueryMsgResponse = answer ?? new QueryMsgResponse { IsSuccessful = false } });
+            });
+
+            // The device's Wi-Fi scan and change, which the app asks of the cloud while the device is
+            // online, go to the device over its link.
+            devices.MapGet("{deviceId}/wifis", async (HttpContext context, CloudStore store, DeviceLinks links, Guid systemId, string deviceId) =>
+            {
+                IResult error = DeviceError(context, store, systemId, deviceId);
+                if (error != null)
+                {
+                    return error;
+                }
+
+                JToken scan = await links.CallAsync(deviceId, "getAvailableWifis", null).ConfigureAwait(false);
+                return scan?["networks"] is not JArray networks
+                    ? Results.StatusCode(StatusCodes.Status504GatewayTimeout)
+                    : Json.Reply(networks.Select(n => new AvailableWifiResultDTO
+                    {
+                        Ssid = (string)n["ssid"],
+                        Security = NetworkSecurityHelper.GetSecurityFromString((string)n["security"]),
+                        Rssi = int.TryParse((string)n["rssi"], out int rssi) ? rssi : 0,
+                        ConnectionStrength = ConnectionStrengthHelper.GetConnectionStrengthFromRssiValue((string)n["rssi"]),
+                    }).ToList());
+            });
+
+            devices.MapPost("wifiSettings", async (HttpContext context, CloudStore store, DeviceLinks links, Guid systemId) =>
+            {
+                var settings = await Json.ReadAsync<WifiSettingsDTO>(context.Request).ConfigureAwait(false);
+                IResult error = DeviceError(context, store, systemId, settings?.DeviceId ?? string.Empty);
+                if (error != null)
+                {
+                    return error;
+                }
+
+                JToken set = await links.CallAsync(settings.DeviceId, "setWifiSettings", new JObject { ["ssid"] = settings.Ssid, ["password"] = settings.Password }).ConfigureAwait(false);
+                return Json.Reply(set != null);
             });
 
             // The lock state would be reported to Alexa, which is not reached from here: no state is updated.
@@ -829,6 +865,19 @@ namespace CloudApi
             {
                 IResult error = Access.Member(context, store, systemId, out _, out CloudSystem system);
                 return error ?? Json.Reply(read(system));
+            }
+        }
+
+        /// <summary>
+        /// The answer to a caller who is no member of the system or to a device the system does not
+        /// have; null when neither.
+        /// </summary>
+        private static IResult DeviceError(HttpContext context, CloudStore store, Guid systemId, string deviceId)
+        {
+            lock (store.Gate)
+            {
+                IResult error = Access.Member(context, store, systemId, out _, out CloudSystem system);
+                return error ?? (system.Devices.ContainsKey(deviceId) ? null : Results.NotFound());
             }
         }
 

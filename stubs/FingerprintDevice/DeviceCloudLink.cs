@@ -4,7 +4,8 @@
 // cloud ("devices/{serial}/messages" of the cloud stand-in) and posts its answer. A "queryMsg" on
 // the cloud channel is read with 001's protocol version for the cloud and Encrypter (the system
 // keys the device holds, the unit's serial number) and answered by the device's JSON-RPC handler.
-// Each unit also reports the firmware it runs and the Wi-Fi network it is on
+// The cloud's own commands (the Wi-Fi scan and change) come as the JSON-RPC method and its
+// parameters and are answered by the same handler. Each unit also reports the firmware it runs and the Wi-Fi network it is on
 // ("devices/{serial}/report") when they change, and now and then, as the cloud may have restarted.
 using System;
 using System.Linq;
@@ -29,6 +30,12 @@ namespace FingerprintDevice
         private static readonly TimeSpan AnswerTime = TimeSpan.FromSeconds(10);
         private static readonly TimeSpan OfflineWait = TimeSpan.FromSeconds(1);
         private static readonly TimeSpan ReportAgain = TimeSpan.FromSeconds(30);
+
+        /// <summary>
+        /// The cloud's own commands, which it sends as the JSON-RPC method and its parameters: the
+        /// Wi-Fi scan and change the app asks of the cloud while the device is online.
+        /// </summary>
+        private static readonly string[] CloudCommands = { "getAvailableWifis", "setWifiSettings" };
 
         private readonly DeviceState state;
         private readonly DeviceCommandHandler commands;
@@ -162,6 +169,15 @@ namespace FingerprintDevice
         /// </summary>
         private async Task<QueryMsgResponse> AnswerAsync(string unit, Message message)
         {
+            if (CloudCommands.Contains(message.Method))
+            {
+                var request = new JObject { ["id"] = 1, ["method"] = message.Method, ["params"] = message.Payload?.CommandData == null ? null : JObject.Parse(message.Payload.CommandData) };
+                var reply = JObject.Parse(commands.Handle(request.ToString(Formatting.None), null));
+                return reply["result"] == null
+                    ? new QueryMsgResponse { IsSuccessful = false }
+                    : new QueryMsgResponse { IsSuccessful = true, Result = new QueryMsgResult { msgResult = reply["result"].ToString(Formatting.None) } };
+            }
+
             if (message.Method != "queryMsg" || message.Payload?.Channel != (int)IoTMessageType.CloudApi)
             {
                 return new QueryMsgResponse { IsSuccessful = false };
