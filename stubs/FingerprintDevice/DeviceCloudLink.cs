@@ -4,6 +4,9 @@
 // cloud ("devices/{serial}/messages" of the cloud stand-in) and posts its answer. A "queryMsg" on
 // the cloud channel is read with 001's protocol version for the cloud and Encrypter (the system
 // keys the device holds, the unit's serial number) and answered by the device's JSON-RPC handler.
+// The cloud's own commands (the Wi-Fi scan and change) come as the JSON-RPC method and its
+// parameters and are answered by the same handler. Each unit also reports the firmware it runs and the Wi-Fi network it is on
+// ("devices/{serial}/report") when they change, and now and then, as the cloud may have restarted.
 using System;
 using System.Linq;
 using System.Net;
@@ -26,6 +29,13 @@ namespace FingerprintDevice
     {
         private static readonly TimeSpan AnswerTime = TimeSpan.FromSeconds(10);
         private static readonly TimeSpan OfflineWait = TimeSpan.FromSeconds(1);
+        private static readonly TimeSpan ReportAgain = TimeSpan.FromSeconds(30);
+
+        /// <summary>
+        /// The cloud's own commands, which it sends as the JSON-RPC method and its parameters: the
+        /// Wi-Fi scan and change the app asks of the cloud while the device is online.
+        /// </summary>
+        private static readonly string[] CloudCommands = { "getAvailableWifis", "setWifiSettings" };
 
         private readonly DeviceState state;
         private readonly DeviceCommandHandler commands;
@@ -43,6 +53,7 @@ namespace FingerprintDevice
             foreach (string unit in new[] { state.SerialNumber, state.Options.FingerprintUnitSerialNumber }.Distinct())
             {
                 _ = Task.Run(() => RunAsync(unit, stop.Token));
+                _ = Task.Run(() => ReportAsync(unit, stop.Token));
             }
         }
 
@@ -104,12 +115,69 @@ namespace FingerprintDevice
             }
         }
 
+        private async Task ReportAsync(string unit, CancellationToken token)
+        {
+            string reported = null;
+            DateTime reportedAt = DateTime.MinValue;
+            while (!token.IsCancellationRequested)
+            {
+                try
+                {
+                    Uri cloud = Cloud;
+                    string report = Report();
+                    if (cloud != null && (report != reported || DateTime.UtcNow - reportedAt > ReportAgain))
+                    {
+                        using var content = new StringContent(report, Encoding.UTF8, "application/json");
+                        using HttpResponseMessage response = await http.PostAsync(new Uri(cloud, $"devices/{unit}/report"), content, token).ConfigureAwait(false);
+                        if (response.IsSuccessStatusCode)
+                        {
+                            reported = report;
+                            reportedAt = DateTime.UtcNow;
+                        }
+                    }
+
+                    await Task.Delay(OfflineWait, token).ConfigureAwait(false);
+                }
+                catch (OperationCanceledException) when (token.IsCancellationRequested)
+                {
+                    return;
+                }
+                catch (Exception e)
+                {
+                    logger.LogDebug(e, "Report of {Unit} failed", unit);
+                    await Task.Delay(OfflineWait, token).ContinueWith(_ => { }, TaskScheduler.Default).ConfigureAwait(false);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The firmware version the device runs, the network it is on and the signal strength it
+        /// receives there.
+        /// </summary>
+        private string Report()
+        {
+            lock (state.Gate)
+            {
+                var network = state.VisibleWifiNetworks.FirstOrDefault(n => string.Equals(n.Ssid, state.WifiSsid, StringComparison.Ordinal));
+                return new JObject { ["fwVersion"] = state.SoftwareVersion, ["ssid"] = state.WifiSsid, ["rssi"] = network?.Rssi }.ToString(Formatting.None);
+            }
+        }
+
         /// <summary>
         /// The command travels as Base64 of the Base64 text of the channel's bytes; the answer goes
         /// back the same way, the text ending in the device's zero byte.
         /// </summary>
         private async Task<QueryMsgResponse> AnswerAsync(string unit, Message message)
         {
+            if (CloudCommands.Contains(message.Method))
+            {
+                var request = new JObject { ["id"] = 1, ["method"] = message.Method, ["params"] = message.Payload?.CommandData == null ? null : JObject.Parse(message.Payload.CommandData) };
+                var reply = JObject.Parse(commands.Handle(request.ToString(Formatting.None), null));
+                return reply["result"] == null
+                    ? new QueryMsgResponse { IsSuccessful = false }
+                    : new QueryMsgResponse { IsSuccessful = true, Result = new QueryMsgResult { msgResult = reply["result"].ToString(Formatting.None) } };
+            }
+
             if (message.Method != "queryMsg" || message.Payload?.Channel != (int)IoTMessageType.CloudApi)
             {
                 return new QueryMsgResponse { IsSuccessful = false };
