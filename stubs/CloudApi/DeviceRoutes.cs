@@ -390,7 +390,7 @@ namespace CloudApi
                     .ToList()));
 
             devices.MapGet("{deviceId}/relays", (HttpContext context, CloudStore store, Guid systemId, string deviceId) =>
-                ReadDevice(context, store, systemId, deviceId, (s, d) => Enumerable.Range(1, d.NumOfRelays)
+                ReadDevice(context, store, systemId, deviceId, (s, d) => Enumerable.Range(0, d.NumOfRelays)
                     .Select(n => new RelayOverviewDTO { Id = n, ActorDeviceId = d.Id, Number = n })
                     .ToList()));
 
@@ -526,7 +526,7 @@ namespace CloudApi
                     Name = create.DefaultFunctionName,
                     Type = FunctionTypeEnum.Door,
                     DeviceId = actor.SerialNumber,
-                    RelayId = 1,
+                    RelayId = 0,
                     Operation = RelayOperationEnum.ImpulseOpenLatch,
                     Duration = DefaultRelayDuration,
                 };

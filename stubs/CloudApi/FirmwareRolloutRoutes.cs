@@ -33,7 +33,7 @@ namespace CloudApi
         public static IReadOnlyDictionary<DeviceTypeEnum, Version> Published { get; } = new Dictionary<DeviceTypeEnum, Version>
         {
             [DeviceTypeEnum.DLineController] = new Version(3, 12, 0),
-            [DeviceTypeEnum.DLineFingerprint] = new Version(3, 12, 0),
+            [DeviceTypeEnum.DLineFingerprint] = new Version(3, 12, 1),
         };
 
         public static void Map(IEndpointRouteBuilder app, RouteGroupBuilder api)

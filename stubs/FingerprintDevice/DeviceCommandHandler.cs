@@ -25,6 +25,7 @@ using callerio.biOnyx.Shared.Encryption;
 using callerio.biOnyx.Shared.JsonRpc;
 using callerio.biOnyx.Shared.Models.CommandsData.ExecApiCall;
 using callerio.biOnyx.Shared.Models.DTO.Device;
+using callerio.biOnyx.Shared.Models.DTO.Relay;
 using callerio.biOnyx.Shared.Models.IoT.Messages.Device.State;
 using callerio.biOnyx.Shared.Models.IoT.Messages.Enrollment.Responses;
 using Microsoft.Extensions.Logging;
@@ -494,19 +495,31 @@ namespace FingerprintDevice
         }
 
         /// <summary>
-        /// Runs the action on its relay (actions are numbered across the relays).
+        /// Runs the action on its relay: the app numbers an action relay × 10 + operation
+        /// (RelayOperationHelper): 0 releases the relay, 1 activates it until it is released, 2
+        /// activates it for an impulse, after which it is released.
         /// </summary>
         private JToken ExecAction(JObject p, IssuedToken auth, ICommandContext context)
         {
             int actionId = Int(p, "acid");
-            if (state.Relays.Length == 0 || actionId < 0)
+            int relay = RelayOperationHelper.GetRelayNumber(actionId);
+            RelayOperationEnum operation = RelayOperationHelper.GetRelayOperation(actionId);
+            if (actionId < 0 || relay >= state.Relays.Length)
             {
                 return new JObject { ["success"] = false, ["error"] = new JObject { ["code"] = "NoRelay", ["message"] = "No relay for this action" } };
             }
 
-            int relay = actionId % state.Relays.Length;
-            state.Relays[relay] = !state.Relays[relay];
-            state.RelayActivations[relay]++;
+            if (operation == RelayOperationEnum.NoFunction)
+            {
+                return new JObject { ["success"] = false, ["error"] = new JObject { ["code"] = "NoFunction", ["message"] = "No operation for this action" } };
+            }
+
+            state.Relays[relay] = operation == RelayOperationEnum.Open;
+            if (operation != RelayOperationEnum.Close)
+            {
+                state.RelayActivations[relay]++;
+            }
+
             return new JObject { ["success"] = true };
         }
 
@@ -636,6 +649,12 @@ namespace FingerprintDevice
             int imageLength = headerBytes.Length >= 4
                 ? (int)System.Buffers.Binary.BinaryPrimitives.ReadUInt32BigEndian(headerBytes.AsSpan(headerBytes.Length - 4))
                 : 0;
+            // A complete image of another unit waits for its authorization while this one comes in.
+            if (state.Update?.Position != null && state.Update.IsComplete)
+            {
+                state.WaitingUpdates.Add(state.Update);
+            }
+
             state.Update = new LocalUpdate
             {
                 Header = header,
@@ -690,9 +709,10 @@ namespace FingerprintDevice
         }
 
         /// <summary>
-        /// Takes a chunk of the update image: its number (big-endian) and its bytes.
+        /// Takes a chunk of the update image: its number (big-endian) and its bytes, on the update
+        /// channel of the unit at the position, for which the image is then.
         /// </summary>
-        public void ReceiveUpdateChunk(byte[] data)
+        public void ReceiveUpdateChunk(int position, byte[] data)
         {
             lock (state.Gate)
             {
@@ -702,8 +722,14 @@ namespace FingerprintDevice
                     return;
                 }
 
+                if (update.Position == null)
+                {
+                    update.Position = position;
+                    state.WaitingUpdates.RemoveAll(u => u.Position == position);
+                }
+
                 int chunk = System.Buffers.Binary.BinaryPrimitives.ReadUInt16BigEndian(data);
-                if (chunk < update.ChunkCount)
+                if (update.Position == position && chunk < update.ChunkCount)
                 {
                     update.Chunks[chunk] = data.AsSpan(2).ToArray();
                 }
@@ -723,9 +749,19 @@ namespace FingerprintDevice
                 return Fail(JsonRpcErrorCode.InvalidParams, $"The update is version {update.Version}, not {version}");
             }
 
-            // The device installs the authorized image and reboots into it once the answer is out.
-            state.SoftwareVersion = update.Version?.ToString() ?? state.SoftwareVersion;
-            state.Update = null;
+            // The device installs the authorized image on its unit and reboots into it once the
+            // answer is out; an image of another unit waiting for its authorization comes next.
+            if (update.Position == FirmwareUpdateService.FingerprintUnitPosition)
+            {
+                state.FingerprintUnitSoftwareVersion = update.Version?.ToString() ?? state.FingerprintUnitSoftwareVersion;
+            }
+            else
+            {
+                state.SoftwareVersion = update.Version?.ToString() ?? state.SoftwareVersion;
+            }
+
+            state.Update = state.WaitingUpdates.LastOrDefault();
+            state.WaitingUpdates.Remove(state.Update);
             state.Restarts++;
             state.RaiseAdvertisedStateChanged();
             context.RestartAfterAnswer();

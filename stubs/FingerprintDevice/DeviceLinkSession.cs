@@ -119,7 +119,7 @@ namespace FingerprintDevice
         private static void Restart(SimulatedPeripheral peripheral)
             => _ = Task.Delay(RestartDelay).ContinueWith(_ => peripheral.Disconnect(), TaskScheduler.Default);
 
-        private void OnUpdateChunk(object sender, DataReceivedEventArgs e) => commands.ReceiveUpdateChunk(e.Payload);
+        private void OnUpdateChunk(object sender, DataReceivedEventArgs e) => commands.ReceiveUpdateChunk(Array.IndexOf(updateChannels, sender), e.Payload);
 
         /// <summary>
         /// Takes the keys the app sets in the shared document (the device rules).

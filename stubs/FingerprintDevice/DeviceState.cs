@@ -23,6 +23,7 @@ namespace FingerprintDevice
             SerialNumber = options.SerialNumber;
             SerialNumbers[0] = options.SerialNumber;
             SoftwareVersion = options.SoftwareVersion;
+            FingerprintUnitSoftwareVersion = options.SoftwareVersion;
             HardwareVersion = options.HardwareVersion;
             ProdDevTyp = options.ProdDevTyp;
             ProdDevSubTyp = options.ProdDevSubTyp;
@@ -57,6 +58,11 @@ namespace FingerprintDevice
         public Dictionary<int, string> SerialNumbers { get; } = new Dictionary<int, string>();
 
         public string SoftwareVersion { get; set; }
+
+        /// <summary>
+        /// The firmware version the fingerprint unit of the combination runs.
+        /// </summary>
+        public string FingerprintUnitSoftwareVersion { get; set; }
 
         public string HardwareVersion { get; set; }
 
@@ -173,6 +179,11 @@ namespace FingerprintDevice
 
         public LocalUpdate Update { get; set; }
 
+        /// <summary>
+        /// Complete images of other units, waiting for their authorization while the app sends another.
+        /// </summary>
+        public List<LocalUpdate> WaitingUpdates { get; } = new List<LocalUpdate>();
+
         public int Restarts { get; set; }
 
         public int FactoryResets { get; set; }
@@ -214,6 +225,7 @@ namespace FingerprintDevice
             Array.Clear(Relays);
             TemporaryAccesses.Clear();
             Update = null;
+            WaitingUpdates.Clear();
             FactoryResets++;
         }
     }
@@ -245,6 +257,12 @@ namespace FingerprintDevice
     public class LocalUpdate
     {
         public string Header { get; set; }
+
+        /// <summary>
+        /// The position of the unit the image is for (0 the controller), from the update channel its
+        /// chunks come in on; null before the first chunk.
+        /// </summary>
+        public int? Position { get; set; }
 
         public Version Version { get; set; }
 

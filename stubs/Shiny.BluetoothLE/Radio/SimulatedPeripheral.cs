@@ -103,6 +103,20 @@ namespace Shiny.BluetoothLE.Radio
         }
 
         /// <summary>
+        /// Adds another instance of a GATT service beside those with its UUID (as a device whose
+        /// units each offer the service).
+        /// </summary>
+        public SimulatedGattService AddServiceInstance(string uuid)
+        {
+            lock (gate)
+            {
+                var service = new SimulatedGattService(this, uuid);
+                services.Add(service);
+                return service;
+            }
+        }
+
+        /// <summary>
         /// Removes a GATT service, as a device does when it changes its mode.
         /// </summary>
         public void RemoveService(string uuid)

@@ -156,7 +156,7 @@ namespace callerio.biOnyx.Tests.Cloud
             var commands = new EncryptedCommandsServiceClientBionyxMode(new JsonRpcChannelClientProvider(new DirectMessagingToDeviceServiceClientBionyxMode(dataAccess, appState), NullLoggerFactory.Instance, keys));
 
             Assert.True((await commands.ExecuteActionAsync(11, "4500200125260001", 12)).IsSuccessful);
-            Assert.Equal(1, device.State.RelayActivations[0]);
+            Assert.Equal(1, device.State.RelayActivations[1]);
         }
 
         [Fact]

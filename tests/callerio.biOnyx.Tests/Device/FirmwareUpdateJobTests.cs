@@ -10,6 +10,7 @@ using callerio.biOnyx.Mobile.Core.BleClient;
 using callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection;
 using callerio.biOnyx.Mobile.Core.Environment;
 using callerio.biOnyx.Mobile.FormsServices.FirmwareUpdate;
+using callerio.biOnyx.Shared.Models.Device;
 using CloudApi;
 using FingerprintDevice;
 using Microsoft.AspNetCore.Builder;
@@ -50,7 +51,7 @@ namespace callerio.biOnyx.Tests.Device
 
             var information = await updates.ReadBleFirmwareUpdateServiceAsync(connection);
             var available = await updates.CheckFirmwareUpdateAvailabilityAsync(information, FirmwareUpdateType.BleUpdate);
-            var part = information.BleFirmwareUpdateProperties.Single();
+            var part = information.BleFirmwareUpdateProperties.Single(p => p.UnitType == DeviceUnitType.Controller);
             using Stream image = await updates.GetFirmwareImageAsync(part.UnitType, information.GetAcquisitionDeviceDeviceType(),
                 information.GetControllerDeviceType(), available.ControllerFirmware.FirmwareImageUri);
             using var timeout = new CancellationTokenSource(TimeSpan.FromMinutes(1));
@@ -64,7 +65,7 @@ namespace callerio.biOnyx.Tests.Device
             Assert.Equal(UpdateState.WaitingAuthorize, transferred);
             Assert.Equal(UpdateState.AskRestart, authorized);
             Assert.Equal("3.12.0", after.GetControllerVersion());
-            Assert.False((await updates.CheckFirmwareUpdateAvailabilityAsync(after, FirmwareUpdateType.BleUpdate)).IsAnyFirmwareUpdateAvailable());
+            Assert.False((await updates.CheckFirmwareUpdateAvailabilityAsync(after, FirmwareUpdateType.BleUpdate)).IsControllerFirmwareUpdateAvailable());
         }
     }
 }
