@@ -749,8 +749,10 @@ namespace FingerprintDevice
                 return Fail(JsonRpcErrorCode.InvalidParams, $"The update is version {update.Version}, not {version}");
             }
 
-            // The device installs the authorized image on its unit and reboots into it once the
-            // answer is out; an image of another unit waiting for its authorization comes next.
+            // The device installs the authorized image on its unit, which restarts into it once the
+            // answer is out: the fingerprint unit behind the controller, whose link stays up, or the
+            // controller, which drops the link. An image of another unit waiting for its
+            // authorization comes next.
             if (update.Position == FirmwareUpdateService.FingerprintUnitPosition)
             {
                 state.FingerprintUnitSoftwareVersion = update.Version?.ToString() ?? state.FingerprintUnitSoftwareVersion;
@@ -758,13 +760,13 @@ namespace FingerprintDevice
             else
             {
                 state.SoftwareVersion = update.Version?.ToString() ?? state.SoftwareVersion;
+                state.Restarts++;
+                state.RaiseAdvertisedStateChanged();
+                context.RestartAfterAnswer();
             }
 
             state.Update = state.WaitingUpdates.LastOrDefault();
             state.WaitingUpdates.Remove(state.Update);
-            state.Restarts++;
-            state.RaiseAdvertisedStateChanged();
-            context.RestartAfterAnswer();
             return Ok();
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -26,11 +27,13 @@ namespace callerio.biOnyx.Tests.Device
     public class FirmwareUpdateJobTests
     {
         /// <summary>
-        /// The app reads the device's firmware over Bluetooth, finds a newer one in the cloud's
-        /// rollout, sends it to the device and authorizes it; the device then runs and reports it.
+        /// The app reads the firmware of the device's units over Bluetooth, finds newer ones in the
+        /// cloud's rollout, sends each to its unit and authorizes them, the fingerprint unit first
+        /// (the device reboots into it, and the app connects anew for the controller); the units
+        /// then run and report them.
         /// </summary>
         [Fact]
-        public async Task FirmwareFromTheRolloutIsSentToTheDeviceWhichThenReportsItsVersion()
+        public async Task FirmwareFromTheRolloutIsSentToEachUnitWhichThenReportsItsVersion()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -51,21 +54,28 @@ namespace callerio.biOnyx.Tests.Device
 
             var information = await updates.ReadBleFirmwareUpdateServiceAsync(connection);
             var available = await updates.CheckFirmwareUpdateAvailabilityAsync(information, FirmwareUpdateType.BleUpdate);
-            var part = information.BleFirmwareUpdateProperties.Single(p => p.UnitType == DeviceUnitType.Controller);
-            using Stream image = await updates.GetFirmwareImageAsync(part.UnitType, information.GetAcquisitionDeviceDeviceType(),
-                information.GetControllerDeviceType(), available.ControllerFirmware.FirmwareImageUri);
             using var timeout = new CancellationTokenSource(TimeSpan.FromMinutes(1));
-            var transferred = await updates.TransferFirmwareUpdateAsync(part, information.GetDeviceLine(), part.UnitType, connection, image, timeout.Token);
-            var authorized = await updates.AuthorizeOrRestartFirmwareUpdateAsync(part.Position);
+            var states = new List<UpdateState>();
+            foreach (var part in information.BleFirmwareUpdateProperties)
+            {
+                var firmware = part.UnitType == DeviceUnitType.Controller ? available.ControllerFirmware : available.AcquisitionFirmware;
+                using Stream image = await updates.GetFirmwareImageAsync(part.UnitType, information.GetAcquisitionDeviceDeviceType(),
+                    information.GetControllerDeviceType(), firmware.FirmwareImageUri);
+                states.Add(await updates.TransferFirmwareUpdateAsync(part, information.GetDeviceLine(), part.UnitType, connection, image, timeout.Token));
+            }
+
+            foreach (var part in information.BleFirmwareUpdateProperties.OrderBy(p => p.UnitType == DeviceUnitType.Controller))
+            {
+                states.Add(await updates.AuthorizeOrRestartFirmwareUpdateAsync(part.Position, timeout.Token));
+            }
+
             await Task.Delay(1000);
             var after = await updates.ReadBleFirmwareUpdateServiceAsync(connection);
 
-            Assert.Equal("3.11.0.0", information.GetControllerVersion());
-            Assert.Equal("3.12.0", available.ControllerFirmware.Version);
-            Assert.Equal(UpdateState.WaitingAuthorize, transferred);
-            Assert.Equal(UpdateState.AskRestart, authorized);
-            Assert.Equal("3.12.0", after.GetControllerVersion());
-            Assert.False((await updates.CheckFirmwareUpdateAvailabilityAsync(after, FirmwareUpdateType.BleUpdate)).IsControllerFirmwareUpdateAvailable());
+            Assert.Equal(("3.11.0.0", "3.11.0.0"), (information.GetControllerVersion(), information.GetAcquisitionDeviceVersion()));
+            Assert.Equal(new[] { UpdateState.WaitingAuthorize, UpdateState.WaitingAuthorize, UpdateState.AskRestart, UpdateState.AskRestart }, states);
+            Assert.Equal((available.ControllerFirmware.Version, available.AcquisitionFirmware.Version), (after.GetControllerVersion(), after.GetAcquisitionDeviceVersion()));
+            Assert.False((await updates.CheckFirmwareUpdateAvailabilityAsync(after, FirmwareUpdateType.BleUpdate)).IsAnyFirmwareUpdateAvailable());
         }
     }
 }
