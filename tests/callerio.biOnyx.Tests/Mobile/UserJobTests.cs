@@ -3,12 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using callerio.biOnyx.Mobile.Common.Commands;
+using callerio.biOnyx.Mobile.Common.Pages;
 using callerio.biOnyx.Mobile.Controls.Cards;
 using callerio.biOnyx.Mobile.Core.AppState;
 using callerio.biOnyx.Mobile.Core.DeviceCommunication.MockService;
 using callerio.biOnyx.Mobile.Core.LocalMode;
 using callerio.biOnyx.Mobile.Core.LocalMode.DataModel;
 using callerio.biOnyx.Mobile.FormsServices.Essentials;
+using callerio.biOnyx.Mobile.Views.Users.NewUser.Wizard;
 using callerio.biOnyx.Shared.Models.DTO.AccessProperty;
 using callerio.biOnyx.Shared.Models.DTO.User;
 using callerio.biOnyx.Tests.Start;
@@ -115,6 +117,17 @@ namespace callerio.biOnyx.Tests.Mobile
                 return state;
             });
             Assert.Equal(true, handed);
+        }
+
+        [Fact]
+        public void NewUserWizardStartsOnItsFirstStepWhereTheRightsAreChosen()
+        {
+            var firstStep = app.OnMainThread(() =>
+            {
+                var start = ContainerLocator.Container.Resolve<INewUserWizard>().StartNewUser();
+                return ((WizardStepPage)ContainerLocator.Container.Resolve(typeof(object), start.NavigationUrl)).IsFirstStep;
+            });
+            Assert.True(firstStep);
         }
 
         static IEnumerable<Element> Descendants(Element element)

@@ -232,8 +232,8 @@ namespace callerio.biOnyx.Mobile.Views.Dashboard.TabPages.UserOverview
                 return;
             }
 
-            // Local mode has no roles to choose from: the user wizard starts directly; otherwise
-            // the person page asks whether an administrator or a user is added.
+            // Local mode: the user wizard starts with the new person's rights; otherwise the
+            // person page asks whether an administrator or a user is added.
             if (IsLocalMode)
             {
                 newUserWizard.Reset();

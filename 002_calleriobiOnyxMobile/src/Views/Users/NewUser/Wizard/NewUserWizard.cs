@@ -13,7 +13,8 @@ namespace callerio.biOnyx.Mobile.Views.Users.NewUser.Wizard
 
         public int GroupId { get; private set; }
 
-        public WizardNavigationResult StartNewUser() => new WizardNavigationResult("AddUserPage");
+        public WizardNavigationResult StartNewUser() =>
+            new WizardNavigationResult("SetRightsPage", new NavigationParameters { { "ExistingUser", false } });
 
         public WizardNavigationResult ExitNewUser() =>
             new WizardNavigationResult("/DashboardMainPage?selectedTab=UserOverviewPage");
