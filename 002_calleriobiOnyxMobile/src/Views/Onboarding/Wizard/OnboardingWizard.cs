@@ -114,6 +114,8 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.Wizard
                 if (appStateService.Migrate)
                 {
                     await onboardingCommandService.SetOnboardingModeAsync(StateService.SelectedDevice, appStateService.OnboardingMode).ConfigureAwait(true);
+                    // The device is in the mode now; a later change of system must not start onboarding again.
+                    appStateService.Migrate = false;
                     return Device.ConnectDevice();
                 }
                 else
