@@ -5,7 +5,7 @@
 // the cloud channel is read with 001's protocol version for the cloud and Encrypter (the system
 // keys the device holds, the unit's serial number) and answered by the device's JSON-RPC handler.
 // The cloud's own commands (the Wi-Fi scan and change) come as the JSON-RPC method and its
-// parameters and are answered by the same handler. Each unit also reports the firmware it runs and the Wi-Fi network it is on
+// parameters and are answered by the same handler. Each unit also reports the firmware it runs itself and the Wi-Fi network it is on
 // ("devices/{serial}/report") when they change, and now and then, as the cloud may have restarted.
 using System;
 using System.Linq;
@@ -50,7 +50,7 @@ namespace FingerprintDevice
             this.commands = commands;
             this.loggerFactory = loggerFactory;
             logger = loggerFactory.CreateLogger("FingerprintDevice.Cloud");
-            foreach (string unit in new[] { state.SerialNumber, state.Options.FingerprintUnitSerialNumber }.Distinct())
+            foreach (string unit in new[] { state.SerialNumber, state.FingerprintUnitSerialNumber }.Distinct())
             {
                 _ = Task.Run(() => RunAsync(unit, stop.Token));
                 _ = Task.Run(() => ReportAsync(unit, stop.Token));
@@ -124,7 +124,7 @@ namespace FingerprintDevice
                 try
                 {
                     Uri cloud = Cloud;
-                    string report = Report();
+                    string report = Report(unit);
                     if (cloud != null && (report != reported || DateTime.UtcNow - reportedAt > ReportAgain))
                     {
                         using var content = new StringContent(report, Encoding.UTF8, "application/json");
@@ -151,15 +151,16 @@ namespace FingerprintDevice
         }
 
         /// <summary>
-        /// The firmware version the device runs, the network it is on and the signal strength it
+        /// The firmware version the unit runs, the network the device is on and the signal strength it
         /// receives there.
         /// </summary>
-        private string Report()
+        private string Report(string unit)
         {
             lock (state.Gate)
             {
                 var network = state.VisibleWifiNetworks.FirstOrDefault(n => string.Equals(n.Ssid, state.WifiSsid, StringComparison.Ordinal));
-                return new JObject { ["fwVersion"] = state.SoftwareVersion, ["ssid"] = state.WifiSsid, ["rssi"] = network?.Rssi }.ToString(Formatting.None);
+                string version = unit == state.SerialNumber ? state.SoftwareVersion : state.FingerprintUnitSoftwareVersion;
+                return new JObject { ["fwVersion"] = version, ["ssid"] = state.WifiSsid, ["rssi"] = network?.Rssi }.ToString(Formatting.None);
             }
         }
 

@@ -89,7 +89,7 @@ namespace FingerprintDevice
                     ProdDevFeats = state.Options.ProdDevFeats,
                 }),
                 ["setDeviceInfo"] = SetDeviceInfo,
-                ["getSerialNumber"] = (p, a, c) => Result(new GetSerialNumberResult { ProdSn = state.SerialNumbers.TryGetValue(Int(p, "prodSnTyp"), out string sn) ? sn : null }),
+                ["getSerialNumber"] = (p, a, c) => Result(new GetSerialNumberResult { ProdSn = state.SerialNumbers.TryGetValue(Int(p, "prodSnTyp"), out string sn) ? sn : Int(p, "prodSnTyp") == 0 ? state.SerialNumber : null }),
                 ["setSerialNumber"] = (p, a, c) =>
                 {
                     state.SerialNumbers[Int(p, "prodSnTyp")] = Str(p, "prodSn");
@@ -475,8 +475,8 @@ namespace FingerprintDevice
         /// unit of a combination has its own).
         /// </summary>
         private string ProvisioningId(int provisioningType)
-            => provisioningType == FingerprintUnitProvisioning && state.Options.CombinedWithController && !string.IsNullOrEmpty(state.Options.FingerprintUnitSerialNumber)
-                ? state.Options.FingerprintUnitSerialNumber
+            => provisioningType == FingerprintUnitProvisioning && state.Options.CombinedWithController && !string.IsNullOrEmpty(state.FingerprintUnitSerialNumber)
+                ? state.FingerprintUnitSerialNumber
                 : state.SerialNumber;
 
         private JToken FinishOnboarding(bool localMode)

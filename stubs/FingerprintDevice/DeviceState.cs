@@ -21,7 +21,7 @@ namespace FingerprintDevice
         {
             Options = options ?? throw new ArgumentNullException(nameof(options));
             SerialNumber = options.SerialNumber;
-            SerialNumbers[0] = options.SerialNumber;
+            FingerprintUnitSerialNumber = options.FingerprintUnitSerialNumber;
             SoftwareVersion = options.SoftwareVersion;
             FingerprintUnitSoftwareVersion = options.SoftwareVersion;
             HardwareVersion = options.HardwareVersion;
@@ -53,7 +53,13 @@ namespace FingerprintDevice
         public string SerialNumber { get; set; }
 
         /// <summary>
-        /// Serial numbers by their type (0 is the device's own).
+        /// The serial number of the fingerprint unit of the combination (see
+        /// FingerprintDeviceOptions.FingerprintUnitSerialNumber).
+        /// </summary>
+        public string FingerprintUnitSerialNumber { get; set; }
+
+        /// <summary>
+        /// Serial numbers set by their type (the device's own, type 0, is <see cref="SerialNumber"/> until set).
         /// </summary>
         public Dictionary<int, string> SerialNumbers { get; } = new Dictionary<int, string>();
 

@@ -104,7 +104,7 @@ namespace FingerprintDevice
                 BinaryPrimitives.WriteInt16LittleEndian(data.AsSpan(2), (short)(controller ? DeviceUnitType.Controller : DeviceUnitType.Acquisition));
                 BinaryPrimitives.WriteInt16LittleEndian(data.AsSpan(4), (short)line);
                 BinaryPrimitives.WriteInt16LittleEndian(data.AsSpan(6), (short)(controller ? DeviceTypeEnum.DLineController : DeviceTypeEnum.DLineFingerprint));
-                Encoding.ASCII.GetBytes(position == FingerprintUnitPosition ? state.Options.FingerprintUnitSerialNumber : state.SerialNumber, data.AsSpan(8));
+                Encoding.ASCII.GetBytes(position == FingerprintUnitPosition ? state.FingerprintUnitSerialNumber : state.SerialNumber, data.AsSpan(8));
                 return data;
             }
         }
