@@ -9,6 +9,7 @@ using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
 using callerio.biOnyx.Mobile.Common.ViewModels;
 using callerio.biOnyx.Mobile.Core.AppState;
 using callerio.biOnyx.Mobile.Core.Authentication.Exceptions;
+using callerio.biOnyx.Mobile.Core.Events;
 using callerio.biOnyx.Mobile.Core.PlatformServices;
 using callerio.biOnyx.Mobile.Core.Services.Common;
 using callerio.biOnyx.Mobile.Core.Services.User;
@@ -20,6 +21,7 @@ using callerio.biOnyx.Shared.Helpers;
 using callerio.biOnyx.Shared.Models.DTO.User;
 using callerio.biOnyx.Shared.Models.Helper;
 using Microsoft.Extensions.Logging;
+using Prism.Events;
 using Prism.Navigation;
 using Xamarin.CommunityToolkit.Extensions;
 
@@ -120,6 +122,7 @@ namespace callerio.biOnyx.Mobile.Views.Dashboard.TabPages.UserOverview
             TabHeaderComponentViewModel tabHeaderViewModel,
             IBaseServices baseServices,
             IRuntimePlatform runtimePlatform,
+            IEventAggregator eventAggregator,
             ILogger<UserOverviewPageViewModel> logger)
             : base(baseServices, tabHeaderViewModel, runtimePlatform)
         {
@@ -138,6 +141,7 @@ namespace callerio.biOnyx.Mobile.Views.Dashboard.TabPages.UserOverview
                 await LoadUsersAsync(true).ConfigureAwait(true);
                 IsRefreshing = false;
             });
+            eventAggregator.GetEvent<TimeScheduleChangedEvent>().Subscribe(async () => await LoadUsersAsync(true).ConfigureAwait(true), ThreadOption.UIThread);
         }
 
         public override async void TabActivated()
