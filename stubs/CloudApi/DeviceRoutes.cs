@@ -611,7 +611,8 @@ namespace CloudApi
         /// The new parts of a combination take the place of the old ones (the old primary's
         /// combination and the old parts named): each keeps the name, location and access point of
         /// the old part of its kind, and the functions of the old primary switch the new primary's
-        /// relays. The new devices are created as by creation, whose result is the answer.
+        /// relays. The new devices are created as by creation, whose result is the answer. The old
+        /// parts stay until the app deletes them.
         /// </summary>
         private static CreateDeviceResult Replace(CloudStore store, CloudSystem system, ReplaceCombinationDeviceDTO replace)
         {
@@ -626,10 +627,6 @@ namespace CloudApi
                 .ToList();
             var functions = system.Functions.Values.Where(f => string.Equals(f.DeviceId, oldPrimary.Id, StringComparison.OrdinalIgnoreCase)).ToList();
             string newPrimary = string.IsNullOrEmpty(replace.PrimaryDeviceId) ? replace.CreateDeviceDTOs?.FirstOrDefault()?.SerialNumber : replace.PrimaryDeviceId;
-            foreach (DeviceRecord part in oldParts)
-            {
-                system.Devices.Remove(part.Id);
-            }
 
             // Moved before creation, so that the new primary gets no default function beside them.
             functions.ForEach(f => f.DeviceId = newPrimary);
@@ -637,7 +634,6 @@ namespace CloudApi
             if (result != CreateDeviceResult.Success)
             {
                 functions.ForEach(f => f.DeviceId = oldPrimary.Id);
-                oldParts.ForEach(part => system.Devices[part.Id] = part);
                 return result;
             }
 

@@ -147,6 +147,8 @@ namespace callerio.biOnyx.Tests.Cloud
                 CreateDeviceDTOs = { new CreateDeviceDTO { SerialNumber = "4500200125260002", Name = "Controller", DeviceType = DeviceTypeEnum.DLineController, NumOfRelays = 2 } },
             });
 
+            // The app deletes the old device itself once the replacement is done.
+            Assert.Equal(DeleteDeviceResult.Success, await devices.DeleteSingleDeviceAsync("4500200125260001"));
             DeviceOverviewDTO replaced = (await devices.GetDeviceOverviewForCurrentSystemAsync()).Single();
             Assert.Equal(CreateDeviceResult.Success, result);
             Assert.Equal(("4500200125260002", "Front door"), (replaced.Id, replaced.Name));
