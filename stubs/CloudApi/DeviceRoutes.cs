@@ -703,7 +703,15 @@ namespace CloudApi
                 }
                 else
                 {
+                    int? left = device.AccessPointId;
                     device.AccessPointId = accessPointId;
+
+                    // A move is confirmed as "Delete access point": the one the reader leaves goes once no device is left in it.
+                    if (request.MoveDeviceToAccessPoint != null && left.HasValue && left != accessPointId && !system.Devices.Values.Any(d => d.AccessPointId == left))
+                    {
+                        system.AccessPoints.Remove(left.Value);
+                        system.Functions.Values.ToList().ForEach(f => f.AccessPointIds.Remove(left.Value));
+                    }
                 }
             }
 
