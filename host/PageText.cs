@@ -281,11 +281,16 @@ namespace callerio.biOnyx.Host
             {
                 Walk(child, text);
             }
-            // A tap on a layout with a gesture goes to its first element that has no tap of its own.
+            // A tap on a layout with a gesture goes to its first element that has no tap of its own,
+            // and to each label or image in it that has none (a finger on them lands on the layout).
             var gesture = TapAction(element as View);
             if (gesture != null && items.Count > before)
             {
                 items[before].Tap ??= gesture;
+                foreach (var item in items.Skip(before).Where(i => i.Element is Label or Image))
+                {
+                    item.Tap ??= gesture;
+                }
             }
             else if (gesture != null)
             {
