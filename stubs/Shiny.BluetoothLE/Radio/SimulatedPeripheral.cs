@@ -91,14 +91,7 @@ namespace Shiny.BluetoothLE.Radio
         {
             lock (gate)
             {
-                SimulatedGattService service = services.FirstOrDefault(s => BleUuid.AreEqual(s.Uuid, uuid));
-                if (service == null)
-                {
-                    service = new SimulatedGattService(this, uuid);
-                    services.Add(service);
-                }
-
-                return service;
+                return services.FirstOrDefault(s => BleUuid.AreEqual(s.Uuid, uuid)) ?? AddServiceInstance(uuid);
             }
         }
 
