@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using callerio.biOnyx.Mobile.Common.Commands;
 using callerio.biOnyx.Mobile.Views.Function.AssignFunction.List;
@@ -6,6 +5,7 @@ using callerio.biOnyx.Tests.Start;
 using Prism.Ioc;
 using Xamarin.Forms;
 using Xunit;
+using static callerio.biOnyx.Tests.Start.StartedApp;
 
 namespace callerio.biOnyx.Tests.Mobile
 {
@@ -41,8 +41,5 @@ namespace callerio.biOnyx.Tests.Mobile
             Assert.False(loaded);
             Assert.True(refreshing);
         }
-
-        static IEnumerable<Element> Descendants(Element element)
-            => new[] { element }.Concat(element.LogicalChildren.OfType<Element>().SelectMany(Descendants));
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -16,6 +15,7 @@ using Prism.Ioc;
 using Xamarin.Forms;
 using XF.Material.Forms.UI;
 using Xunit;
+using static callerio.biOnyx.Tests.Start.StartedApp;
 
 namespace callerio.biOnyx.Tests.Mobile
 {
@@ -73,9 +73,6 @@ namespace callerio.biOnyx.Tests.Mobile
             link.Receive(new byte[] { 1, 2, 3 });
             Assert.Equal(3, await read.WaitAsync(TimeSpan.FromSeconds(5)));
         }
-
-        static IEnumerable<Element> Descendants(Element element)
-            => new[] { element }.Concat(element.LogicalChildren.OfType<Element>().SelectMany(Descendants));
 
         sealed class IdleLink : IStreamInterface
         {

@@ -10,6 +10,7 @@ using Prism.Ioc;
 using Prism.Navigation;
 using Xamarin.Forms;
 using Xunit;
+using static callerio.biOnyx.Tests.Start.StartedApp;
 
 namespace callerio.biOnyx.Tests.Mobile
 {
@@ -60,8 +61,5 @@ namespace callerio.biOnyx.Tests.Mobile
             });
             Assert.Equal("Garden gate", deviceName);
         }
-
-        static IEnumerable<Element> Descendants(Element element)
-            => new[] { element }.Concat(element.LogicalChildren.OfType<Element>().SelectMany(Descendants));
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using callerio.biOnyx.Mobile.Common.Commands;
@@ -21,6 +20,7 @@ using Prism.Mvvm;
 using Xamarin.Essentials.Implementation;
 using Xamarin.Forms;
 using Xunit;
+using static callerio.biOnyx.Tests.Start.StartedApp;
 
 namespace callerio.biOnyx.Tests.Mobile
 {
@@ -129,8 +129,5 @@ namespace callerio.biOnyx.Tests.Mobile
             });
             Assert.True(firstStep);
         }
-
-        static IEnumerable<Element> Descendants(Element element)
-            => new[] { element }.Concat(element.LogicalChildren.OfType<Element>().SelectMany(Descendants));
     }
 }

@@ -40,6 +40,10 @@ namespace callerio.biOnyx.Tests.Start
             Loop.Send(_ => result = work(), null);
             return result;
         }
+
+        /// <summary>An element and all the elements below it.</summary>
+        public static IEnumerable<Element> Descendants(Element element)
+            => new[] { element }.Concat(element.LogicalChildren.OfType<Element>().SelectMany(Descendants));
     }
 
     public class AppStartTests : IClassFixture<StartedApp>
@@ -55,7 +59,7 @@ namespace callerio.biOnyx.Tests.Start
             var (name, commands) = app.OnMainThread(() =>
             {
                 var page = PageText.CurrentPage();
-                var buttons = page.LogicalChildren.OfType<Element>().SelectMany(Descendants).OfType<Button>().ToList();
+                var buttons = page.LogicalChildren.OfType<Element>().SelectMany(StartedApp.Descendants).OfType<Button>().ToList();
                 return (page.GetType().Name, buttons.Select(b => b.Command).ToList());
             });
             Assert.Equal("BionyxWelcomePage", name);
@@ -120,8 +124,5 @@ namespace callerio.biOnyx.Tests.Start
             });
             Assert.Same(data, enrolled);
         }
-
-        static IEnumerable<Element> Descendants(Element element)
-            => new[] { element }.Concat(element.LogicalChildren.OfType<Element>().SelectMany(Descendants));
     }
 }
