@@ -9,13 +9,7 @@ using static callerio.biOnyx.Tests.Start.StartedApp;
 
 namespace callerio.biOnyx.Tests.Mobile
 {
-    /// <summary>Runs apart from the other tests, since it starts an App of its own.</summary>
-    [CollectionDefinition(nameof(AssignFunctionsJobTests), DisableParallelization = true)]
-    public class AssignFunctionsJobCollection
-    {
-    }
-
-    [Collection(nameof(AssignFunctionsJobTests))]
+    [Collection(nameof(StartedApp))]
     public class AssignFunctionsJobTests : IClassFixture<StartedApp>
     {
         readonly StartedApp app;

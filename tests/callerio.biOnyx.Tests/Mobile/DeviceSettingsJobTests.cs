@@ -19,13 +19,7 @@ using static callerio.biOnyx.Tests.Start.StartedApp;
 
 namespace callerio.biOnyx.Tests.Mobile
 {
-    /// <summary>Runs apart from the other tests, since it starts an App of its own.</summary>
-    [CollectionDefinition(nameof(DeviceSettingsJobTests), DisableParallelization = true)]
-    public class DeviceSettingsJobCollection
-    {
-    }
-
-    [Collection(nameof(DeviceSettingsJobTests))]
+    [Collection(nameof(StartedApp))]
     public class DeviceSettingsJobTests : IClassFixture<StartedApp>
     {
         readonly StartedApp app;

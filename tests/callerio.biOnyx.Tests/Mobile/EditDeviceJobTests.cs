@@ -14,13 +14,7 @@ using static callerio.biOnyx.Tests.Start.StartedApp;
 
 namespace callerio.biOnyx.Tests.Mobile
 {
-    /// <summary>Runs apart from the other tests, since it starts an App of its own.</summary>
-    [CollectionDefinition(nameof(EditDeviceJobTests), DisableParallelization = true)]
-    public class EditDeviceJobCollection
-    {
-    }
-
-    [Collection(nameof(EditDeviceJobTests))]
+    [Collection(nameof(StartedApp))]
     public class EditDeviceJobTests : IClassFixture<StartedApp>
     {
         readonly StartedApp app;

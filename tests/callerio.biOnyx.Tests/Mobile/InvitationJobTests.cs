@@ -23,13 +23,7 @@ using Xunit;
 
 namespace callerio.biOnyx.Tests.Mobile
 {
-    /// <summary>Runs apart from the other tests, since it starts an App of its own and signs in on the console.</summary>
-    [CollectionDefinition(nameof(InvitationJobTests), DisableParallelization = true)]
-    public class InvitationJobCollection
-    {
-    }
-
-    [Collection(nameof(InvitationJobTests))]
+    [Collection(nameof(StartedApp))]
     public class InvitationJobTests : IClassFixture<StartedApp>
     {
         readonly StartedApp app;

@@ -21,14 +21,8 @@ using Xunit;
 
 namespace callerio.biOnyx.Tests.Mobile
 {
-    /// <summary>Runs apart from the other tests, since it starts an App of its own.</summary>
-    [CollectionDefinition(nameof(PageTextJobTests), DisableParallelization = true)]
-    public class PageTextJobCollection
-    {
-    }
-
     /// <summary>What pages show: a log entry's identifier, the fingers offered, the error page after a failed step.</summary>
-    [Collection(nameof(PageTextJobTests))]
+    [Collection(nameof(StartedApp))]
     public class PageTextJobTests : IClassFixture<StartedApp>
     {
         readonly StartedApp app;

@@ -7,13 +7,7 @@ using Xunit;
 
 namespace callerio.biOnyx.Tests.Mobile
 {
-    /// <summary>Runs apart from the other tests, since it starts an App of its own.</summary>
-    [CollectionDefinition(nameof(ScheduleGroupJobTests), DisableParallelization = true)]
-    public class ScheduleGroupJobCollection
-    {
-    }
-
-    [Collection(nameof(ScheduleGroupJobTests))]
+    [Collection(nameof(StartedApp))]
     public class ScheduleGroupJobTests : IClassFixture<StartedApp>
     {
         readonly StartedApp app;

@@ -10,13 +10,7 @@ using Xunit;
 
 namespace callerio.biOnyx.Tests.Mobile
 {
-    /// <summary>Runs apart from the other tests, since it starts an App of its own.</summary>
-    [CollectionDefinition(nameof(SupportJobTests), DisableParallelization = true)]
-    public class SupportJobCollection
-    {
-    }
-
-    [Collection(nameof(SupportJobTests))]
+    [Collection(nameof(StartedApp))]
     public class SupportJobTests : IClassFixture<StartedApp>
     {
         readonly StartedApp app;

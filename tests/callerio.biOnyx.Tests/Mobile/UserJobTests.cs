@@ -78,13 +78,7 @@ namespace callerio.biOnyx.Tests.Mobile
         }
     }
 
-    /// <summary>Runs apart from the other tests, since it starts an App of its own.</summary>
-    [CollectionDefinition(nameof(UserPageJobTests), DisableParallelization = true)]
-    public class UserPageJobCollection
-    {
-    }
-
-    [Collection(nameof(UserPageJobTests))]
+    [Collection(nameof(StartedApp))]
     public class UserPageJobTests : IClassFixture<StartedApp>
     {
         readonly StartedApp app;

@@ -46,6 +46,15 @@ namespace callerio.biOnyx.Tests.Start
             => new[] { element }.Concat(element.LogicalChildren.OfType<Element>().SelectMany(Descendants));
     }
 
+    /// <summary>
+    /// The tests that start an App of their own run apart from the other tests, one class at a time;
+    /// some of them read the console or the error output.
+    /// </summary>
+    [CollectionDefinition(nameof(StartedApp), DisableParallelization = true)]
+    public class StartedAppCollection
+    {
+    }
+
     public class AppStartTests : IClassFixture<StartedApp>
     {
         readonly StartedApp app;

@@ -11,7 +11,7 @@ using OnboardingMode = callerio.biOnyx.Device.DeviceCommunication.CommandsData.S
 
 namespace callerio.biOnyx.Tests.Start
 {
-    [Collection(nameof(OnboardingStartTests))]
+    [Collection(nameof(StartedApp))]
     public class ConnectWithTokenExitTests : IClassFixture<StartedApp>
     {
         readonly StartedApp app;

@@ -8,13 +8,7 @@ using Xunit;
 
 namespace callerio.biOnyx.Tests.Start
 {
-    /// <summary>Runs apart from the other tests, since it starts an App of its own and reads the error output.</summary>
-    [CollectionDefinition(nameof(OnboardingStartTests), DisableParallelization = true)]
-    public class OnboardingStartCollection
-    {
-    }
-
-    [Collection(nameof(OnboardingStartTests))]
+    [Collection(nameof(StartedApp))]
     public class OnboardingStartTests : IClassFixture<StartedApp>
     {
         readonly StartedApp app;

@@ -5,13 +5,7 @@ using Xunit;
 
 namespace callerio.biOnyx.Tests.Start
 {
-    /// <summary>Runs apart from the other tests, since it starts an App of its own.</summary>
-    [CollectionDefinition(nameof(VerifyJobTests), DisableParallelization = true)]
-    public class VerifyJobCollection
-    {
-    }
-
-    [Collection(nameof(VerifyJobTests))]
+    [Collection(nameof(StartedApp))]
     public class VerifyJobTests : IClassFixture<StartedApp>
     {
         readonly StartedApp app;
