@@ -8,7 +8,9 @@ using callerio.biOnyx.Device.DeviceCommunication.CommandsData.SetWifiSettings;
 using callerio.biOnyx.Device.DeviceCommunication.Decorators;
 using callerio.biOnyx.Mobile.Core.BleClient;
 using callerio.biOnyx.Mobile.Core.Device;
+using callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection;
 using callerio.biOnyx.Mobile.Core.PlatformServices;
+using callerio.biOnyx.Shared.Models.Encryption;
 using FingerprintDevice;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -78,6 +80,12 @@ namespace callerio.biOnyx.Tests.Device
             using var reader = new StreamReader(stream);
             return reader.ReadToEnd();
         }
+
+        /// <summary>
+        /// The app's connection to the one device on the radio, checked against the app's chain, for API version 11.
+        /// </summary>
+        internal static DeviceConnection ConnectionTo(BleRadio radio, FingerprintDeviceStandIn device, IEncryptionKeyProvider keys = null)
+            => new DeviceConnection(FindDevice(radio).Peripheral, new AndroidPhone(), keys, NullLoggerFactory.Instance, AppCaChain(), device.SerialNumber, null) { ApiVersion = 11 };
 
         [Fact]
         public async Task WifiSettingsSetOverBleAreReadBackFromTheDevice()

@@ -18,7 +18,6 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.Logging.Abstractions;
 using Prism.Events;
 using Shiny.BluetoothLE;
-using Shiny.BluetoothLE.Managed;
 using Shiny.BluetoothLE.Radio;
 using Xunit;
 
@@ -44,10 +43,7 @@ namespace callerio.biOnyx.Tests.Device
 
             var radio = new BleRadio();
             using var device = FingerprintDeviceStandIn.PlugIn(radio);
-            ManagedScanResult found = FingerprintDeviceLinkTests.FindDevice(radio);
-            string caChain = FingerprintDeviceLinkTests.AppCaChain();
-
-            var connection = new DeviceConnection(found.Peripheral, new FingerprintDeviceLinkTests.AndroidPhone(), null, NullLoggerFactory.Instance, caChain, device.SerialNumber, null) { ApiVersion = 11 };
+            var connection = FingerprintDeviceLinkTests.ConnectionTo(radio, device);
             var updates = new FirmwareUpdateFromMobileDeviceService(
                 new DataAccessConfiguration { AccountManagementUri = new Uri($"http://127.0.0.1:{port}/") },
                 new FirmwareImageCache(NullLogger<FirmwareImageCache>.Instance), new EventAggregator(), NullLoggerFactory.Instance);

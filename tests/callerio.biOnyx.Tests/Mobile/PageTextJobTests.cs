@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection;
 using callerio.biOnyx.Mobile.Core.Localization;
 using callerio.biOnyx.Mobile.Views.AccessProperty.Manage;
 using callerio.biOnyx.Mobile.Views.Logs;
@@ -11,7 +10,6 @@ using callerio.biOnyx.Shared.Models.DTO.Log;
 using callerio.biOnyx.Tests.Device;
 using callerio.biOnyx.Tests.Start;
 using FingerprintDevice;
-using Microsoft.Extensions.Logging.Abstractions;
 using Prism.Ioc;
 using Prism.Mvvm;
 using Prism.Navigation;
@@ -57,7 +55,7 @@ namespace callerio.biOnyx.Tests.Mobile
         {
             var radio = new BleRadio();
             using var device = FingerprintDeviceStandIn.PlugIn(radio);
-            var connection = new DeviceConnection(FingerprintDeviceLinkTests.FindDevice(radio).Peripheral, new FingerprintDeviceLinkTests.AndroidPhone(), null, NullLoggerFactory.Instance, null, device.SerialNumber, null);
+            var connection = FingerprintDeviceLinkTests.ConnectionTo(radio, device);
 
             var viewModel = app.OnMainThread(() =>
             {

@@ -3,13 +3,10 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using callerio.biOnyx.Mobile.Core.BleClient;
-using callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection;
 using callerio.biOnyx.Shared.Models.Encryption.BlobEncrypter;
 using callerio.biOnyx.Tests.Device;
 using FingerprintDevice;
-using Microsoft.Extensions.Logging.Abstractions;
 using Shiny.BluetoothLE;
-using Shiny.BluetoothLE.Managed;
 using Shiny.BluetoothLE.Radio;
 using Xunit;
 
@@ -26,11 +23,7 @@ namespace callerio.biOnyx.Tests.Mobile
         {
             var radio = new BleRadio();
             using var device = FingerprintDeviceStandIn.PlugIn(radio);
-            ManagedScanResult found = FingerprintDeviceLinkTests.FindDevice(radio);
-            string caChain = FingerprintDeviceLinkTests.AppCaChain();
-
-            var keys = new SimpleAesKeyProvider(new byte[32]);
-            var connection = new DeviceConnection(found.Peripheral, new FingerprintDeviceLinkTests.AndroidPhone(), keys, NullLoggerFactory.Instance, caChain, device.SerialNumber, null) { ApiVersion = 11 };
+            var connection = FingerprintDeviceLinkTests.ConnectionTo(radio, device, new SimpleAesKeyProvider(new byte[32]));
             if (connection.JsonRpcClientSecure == null)
             {
                 await connection.ConnectForWifiLostAsync();
