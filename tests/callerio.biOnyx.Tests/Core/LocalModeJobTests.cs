@@ -45,7 +45,7 @@ namespace callerio.biOnyx.Tests.Core
             using var device = FingerprintDeviceStandIn.PlugIn(radio);
             DeviceConnection connection = await ConnectAsync(radio);
             var onboarding = new DeviceOnboardingService(new WifiRepository(), new DeviceOnboardingCommandService(NullLogger<DeviceOnboardingCommandService>.Instance),
-                new NoDeviceClient(), NullLogger<DeviceOnboardingService>.Instance);
+                new Provided<IDeviceServiceClient>(null), NullLogger<DeviceOnboardingService>.Instance);
 
             onboarding.SwapDevices(connection);
             await onboarding.GetDeviceIdsAsync(connection);
@@ -89,7 +89,7 @@ namespace callerio.biOnyx.Tests.Core
             // The phone keeps its copy from before Finn, as a phone that was away does.
             preferences.SetPreferenceByValue("LocalModeSystem_" + connection.SerialNumber, phoneCopy);
 
-            var kept = new KeptSynchronizer(synchronizer);
+            var kept = new Provided<IStateSynchronizer>(synchronizer);
             using var reconnect = new ReconnectService(appState, new KnownConnectedDevicesService(appState, preferences, NullLogger<KnownConnectedDevicesService>.Instance), kept,
                 new TokenManager(appState, new DeviceInfoImplementation(), kept), NullLogger<ReconnectService>.Instance);
             Assert.True(await reconnect.ReconnectAsync(await ConnectAsync(radio, false)));
@@ -124,16 +124,11 @@ namespace callerio.biOnyx.Tests.Core
             return connection;
         }
 
-        private sealed class KeptSynchronizer : IServiceClientProvider<IStateSynchronizer>
+        private sealed class Provided<T> : IServiceClientProvider<T>
         {
-            public KeptSynchronizer(IStateSynchronizer synchronizer) => ServiceClient = synchronizer;
+            public Provided(T client) => ServiceClient = client;
 
-            public IStateSynchronizer ServiceClient { get; }
-        }
-
-        private sealed class NoDeviceClient : IServiceClientProvider<IDeviceServiceClient>
-        {
-            public IDeviceServiceClient ServiceClient => null;
+            public T ServiceClient { get; }
         }
     }
 }
