@@ -99,9 +99,7 @@ namespace callerio.biOnyx.Tests.Cloud
         public async Task DeviceOnboardedInCloudModeIsListedWithBothPartsAndOpensItsPages()
         {
             await OnboardUserAsync("erika.muster@example.org");
-            var caching = new CachingService(new MemoryCache(), appState);
-            var devices = new DeviceServiceClientBionyxMode(dataAccess, appState, caching, NullLoggerFactory.Instance, Unused<IEncryptionKeyProvider>(),
-                Unused<IEncryptedCommandsServiceClient>(), Unused<IServiceClientProvider<IDeviceServiceClient>>(), Unused<IServiceClientProvider<ISystemServiceClient>>());
+            var devices = DeviceClient();
 
             Assert.True(await devices.SetProvisioningStateAsync(new ProvisioningStateDTO(true, "4500200125260001", "4500190125260001")));
             Assert.True(await devices.CreateCombinationDeviceAsync(new CreateCombinationDeviceDTO
@@ -130,8 +128,7 @@ namespace callerio.biOnyx.Tests.Cloud
         public async Task ReplacedDeviceIsListedUnderTheOldNameWithTheOldFunctions()
         {
             await OnboardUserAsync("erika.muster@example.org");
-            var devices = new DeviceServiceClientBionyxMode(dataAccess, appState, new CachingService(new MemoryCache(), appState), NullLoggerFactory.Instance, Unused<IEncryptionKeyProvider>(),
-                Unused<IEncryptedCommandsServiceClient>(), Unused<IServiceClientProvider<IDeviceServiceClient>>(), Unused<IServiceClientProvider<ISystemServiceClient>>());
+            var devices = DeviceClient();
             Assert.True(await devices.CreateCombinationDeviceAsync(new CreateCombinationDeviceDTO
             {
                 OwningChallenge = "challenge",
@@ -159,9 +156,7 @@ namespace callerio.biOnyx.Tests.Cloud
         public async Task FunctionRunInCloudModeReachesTheDeviceThroughTheCloudAndItsAnswerComesBack()
         {
             await OnboardUserAsync("erika.muster@example.org");
-            var caching = new CachingService(new MemoryCache(), appState);
-            var devices = new DeviceServiceClientBionyxMode(dataAccess, appState, caching, NullLoggerFactory.Instance, Unused<IEncryptionKeyProvider>(),
-                Unused<IEncryptedCommandsServiceClient>(), Unused<IServiceClientProvider<IDeviceServiceClient>>(), Unused<IServiceClientProvider<ISystemServiceClient>>());
+            var devices = DeviceClient();
             Assert.True(await devices.CreateCombinationDeviceAsync(new CreateCombinationDeviceDTO
             {
                 PrimaryDeviceId = "4500200125260001",
@@ -236,6 +231,13 @@ namespace callerio.biOnyx.Tests.Cloud
                 Console.SetIn(input);
             }
         }
+
+        /// <summary>
+        /// The device client of cloud mode; the jobs here don't reach its key provider, commands or other clients.
+        /// </summary>
+        private DeviceServiceClientBionyxMode DeviceClient() =>
+            new DeviceServiceClientBionyxMode(dataAccess, appState, new CachingService(new MemoryCache(), appState), NullLoggerFactory.Instance, Unused<IEncryptionKeyProvider>(),
+                Unused<IEncryptedCommandsServiceClient>(), Unused<IServiceClientProvider<IDeviceServiceClient>>(), Unused<IServiceClientProvider<ISystemServiceClient>>());
 
         private async Task OnboardUserAsync(string email)
         {
