@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using callerio.biOnyx.Mobile.Common.Commands;
 using callerio.biOnyx.Mobile.Views.Function.AssignFunction.List;
@@ -6,16 +5,11 @@ using callerio.biOnyx.Tests.Start;
 using Prism.Ioc;
 using Xamarin.Forms;
 using Xunit;
+using static callerio.biOnyx.Tests.Start.StartedApp;
 
 namespace callerio.biOnyx.Tests.Mobile
 {
-    /// <summary>Runs apart from the other tests, since it starts an App of its own.</summary>
-    [CollectionDefinition(nameof(AssignFunctionsJobTests), DisableParallelization = true)]
-    public class AssignFunctionsJobCollection
-    {
-    }
-
-    [Collection(nameof(AssignFunctionsJobTests))]
+    [Collection(nameof(StartedApp))]
     public class AssignFunctionsJobTests : IClassFixture<StartedApp>
     {
         readonly StartedApp app;
@@ -41,8 +35,5 @@ namespace callerio.biOnyx.Tests.Mobile
             Assert.False(loaded);
             Assert.True(refreshing);
         }
-
-        static IEnumerable<Element> Descendants(Element element)
-            => new[] { element }.Concat(element.LogicalChildren.OfType<Element>().SelectMany(Descendants));
     }
 }

@@ -10,16 +10,11 @@ using Prism.Ioc;
 using Prism.Navigation;
 using Xamarin.Forms;
 using Xunit;
+using static callerio.biOnyx.Tests.Start.StartedApp;
 
 namespace callerio.biOnyx.Tests.Mobile
 {
-    /// <summary>Runs apart from the other tests, since it starts an App of its own.</summary>
-    [CollectionDefinition(nameof(EditDeviceJobTests), DisableParallelization = true)]
-    public class EditDeviceJobCollection
-    {
-    }
-
-    [Collection(nameof(EditDeviceJobTests))]
+    [Collection(nameof(StartedApp))]
     public class EditDeviceJobTests : IClassFixture<StartedApp>
     {
         readonly StartedApp app;
@@ -60,8 +55,5 @@ namespace callerio.biOnyx.Tests.Mobile
             });
             Assert.Equal("Garden gate", deviceName);
         }
-
-        static IEnumerable<Element> Descendants(Element element)
-            => new[] { element }.Concat(element.LogicalChildren.OfType<Element>().SelectMany(Descendants));
     }
 }

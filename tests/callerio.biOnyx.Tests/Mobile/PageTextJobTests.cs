@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection;
 using callerio.biOnyx.Mobile.Core.Localization;
 using callerio.biOnyx.Mobile.Views.AccessProperty.Manage;
 using callerio.biOnyx.Mobile.Views.Logs;
@@ -11,7 +10,6 @@ using callerio.biOnyx.Shared.Models.DTO.Log;
 using callerio.biOnyx.Tests.Device;
 using callerio.biOnyx.Tests.Start;
 using FingerprintDevice;
-using Microsoft.Extensions.Logging.Abstractions;
 using Prism.Ioc;
 using Prism.Mvvm;
 using Prism.Navigation;
@@ -21,14 +19,8 @@ using Xunit;
 
 namespace callerio.biOnyx.Tests.Mobile
 {
-    /// <summary>Runs apart from the other tests, since it starts an App of its own.</summary>
-    [CollectionDefinition(nameof(PageTextJobTests), DisableParallelization = true)]
-    public class PageTextJobCollection
-    {
-    }
-
     /// <summary>What pages show: a log entry's identifier, the fingers offered, the error page after a failed step.</summary>
-    [Collection(nameof(PageTextJobTests))]
+    [Collection(nameof(StartedApp))]
     public class PageTextJobTests : IClassFixture<StartedApp>
     {
         readonly StartedApp app;
@@ -63,7 +55,7 @@ namespace callerio.biOnyx.Tests.Mobile
         {
             var radio = new BleRadio();
             using var device = FingerprintDeviceStandIn.PlugIn(radio);
-            var connection = new DeviceConnection(FingerprintDeviceLinkTests.FindDevice(radio).Peripheral, new FingerprintDeviceLinkTests.AndroidPhone(), null, NullLoggerFactory.Instance, null, device.SerialNumber, null);
+            var connection = FingerprintDeviceLinkTests.ConnectionTo(radio, device);
 
             var viewModel = app.OnMainThread(() =>
             {

@@ -40,6 +40,19 @@ namespace callerio.biOnyx.Tests.Start
             Loop.Send(_ => result = work(), null);
             return result;
         }
+
+        /// <summary>An element and all the elements below it.</summary>
+        public static IEnumerable<Element> Descendants(Element element)
+            => new[] { element }.Concat(element.LogicalChildren.OfType<Element>().SelectMany(Descendants));
+    }
+
+    /// <summary>
+    /// The tests that start an App of their own run apart from the other tests, one class at a time;
+    /// some of them read the console or the error output.
+    /// </summary>
+    [CollectionDefinition(nameof(StartedApp), DisableParallelization = true)]
+    public class StartedAppCollection
+    {
     }
 
     public class AppStartTests : IClassFixture<StartedApp>
@@ -55,7 +68,7 @@ namespace callerio.biOnyx.Tests.Start
             var (name, commands) = app.OnMainThread(() =>
             {
                 var page = PageText.CurrentPage();
-                var buttons = page.LogicalChildren.OfType<Element>().SelectMany(Descendants).OfType<Button>().ToList();
+                var buttons = page.LogicalChildren.OfType<Element>().SelectMany(StartedApp.Descendants).OfType<Button>().ToList();
                 return (page.GetType().Name, buttons.Select(b => b.Command).ToList());
             });
             Assert.Equal("BionyxWelcomePage", name);
@@ -120,8 +133,5 @@ namespace callerio.biOnyx.Tests.Start
             });
             Assert.Same(data, enrolled);
         }
-
-        static IEnumerable<Element> Descendants(Element element)
-            => new[] { element }.Concat(element.LogicalChildren.OfType<Element>().SelectMany(Descendants));
     }
 }
