@@ -104,17 +104,7 @@ namespace CloudApi
             points.MapDelete("{accessPointId:int}", (HttpContext context, CloudStore store, Guid systemId, int accessPointId) =>
                 ChangePoint(context, store, systemId, accessPointId, (s, a) =>
                 {
-                    s.AccessPoints.Remove(a.Id);
-                    foreach (DeviceRecord device in s.Devices.Values.Where(d => d.AccessPointId == a.Id))
-                    {
-                        device.AccessPointId = null;
-                    }
-
-                    foreach (FunctionRecord function in s.Functions.Values)
-                    {
-                        function.AccessPointIds.Remove(a.Id);
-                    }
-
+                    Remove(s, a.Id);
                     return Results.Ok();
                 }));
 
@@ -188,6 +178,23 @@ namespace CloudApi
             return online.Count > 0 && online.All(o => o) ? AccessPointStatus.Online
                 : online.Any(o => o) ? AccessPointStatus.PartiallyOnline
                 : AccessPointStatus.Offline;
+        }
+
+        /// <summary>
+        /// Deletes an access point: its devices and functions are left without it.
+        /// </summary>
+        public static void Remove(CloudSystem system, int accessPointId)
+        {
+            system.AccessPoints.Remove(accessPointId);
+            foreach (DeviceRecord device in system.Devices.Values.Where(d => d.AccessPointId == accessPointId))
+            {
+                device.AccessPointId = null;
+            }
+
+            foreach (FunctionRecord function in system.Functions.Values)
+            {
+                function.AccessPointIds.Remove(accessPointId);
+            }
         }
 
         private static IResult Create(HttpContext context, CloudStore store, Guid systemId, AccessPointCreationDTO creation, IEnumerable<string> identificationDeviceIds, IEnumerable<int> functionIds)

@@ -709,8 +709,7 @@ namespace CloudApi
                     // A move is confirmed as "Delete access point": the one the reader leaves goes once no device is left in it.
                     if (request.MoveDeviceToAccessPoint != null && left.HasValue && left != accessPointId && !system.Devices.Values.Any(d => d.AccessPointId == left))
                     {
-                        system.AccessPoints.Remove(left.Value);
-                        system.Functions.Values.ToList().ForEach(f => f.AccessPointIds.Remove(left.Value));
+                        AccessPointRoutes.Remove(system, left.Value);
                     }
                 }
             }
