@@ -116,7 +116,7 @@ namespace CloudApi
             });
         }
 
-                private static async Task<IResult> ChangeAsync<T>(HttpContext context, CloudStore store, Enrollments pending, Guid systemId, Func<T, Guid> id, Action<T, Running> change)
+        private static async Task<IResult> ChangeAsync<T>(HttpContext context, CloudStore store, Enrollments pending, Guid systemId, Func<T, Guid> id, Action<T, Running> change)
         {
             var request = await Json.ReadAsync<T>(context.Request).ConfigureAwait(false);
             lock (store.Gate)
