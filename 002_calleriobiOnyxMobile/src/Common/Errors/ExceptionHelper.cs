@@ -47,29 +47,22 @@ namespace callerio.biOnyx.Mobile.Common.Errors
         }
 
         /// <summary>
-        /// As above for an action without a result: returns the exception it handled, or null when
-        /// the action finished.
+        /// As above for an action without a result: returns true when it finished and null when
+        /// an exception was handled.
         /// </summary>
-        public static async Task<Exception?> HandleForbiddenAndShowDataAccessErrorOnExceptionAsync(
+        public static Task<bool?> HandleForbiddenAndShowDataAccessErrorOnExceptionAsync(
             Func<Task> action,
             INavigationServiceExt navigationService,
             IUserInteractionService userInteractionService)
         {
-            try
-            {
-                await action().ConfigureAwait(true);
-                return null;
-            }
-            catch (ForbiddenException exception)
-            {
-                await navigationService.NavigateAsync("UserLoggedOutPage", null).ConfigureAwait(true);
-                return exception;
-            }
-            catch (Exception exception)
-            {
-                await userInteractionService.DisplayErrorAsync(Translations.DataAccessErrorTitle, Translations.DataAccessErrorMessage, exception).ConfigureAwait(true);
-                return exception;
-            }
+            return HandleForbiddenAndShowDataAccessErrorOnExceptionAsync<bool?>(
+                async () =>
+                {
+                    await action().ConfigureAwait(true);
+                    return true;
+                },
+                navigationService,
+                userInteractionService);
         }
     }
 }

@@ -574,8 +574,8 @@ namespace callerio.biOnyx.Mobile.Views.AccessProperty.Manage.AssignedFunctions
         /// Sends the current assignments only when they differ from the snapshot taken at load or
         /// the last save. Returns true when the caller should not simply go back: no baseline
         /// snapshot, the user picked Back in the no-functions dialog, or the save failed (the error
-        /// handler returning the exception it handled). Returns false when the list was never
-        /// loaded or the save went through.
+        /// handler returning null). Returns false when the list was never loaded or the save went
+        /// through.
         /// </summary>
         private async Task<bool> AssignFunctionsToAccessPropertyAsync(bool showAlertWhenNoFunctions = true)
         {
@@ -660,7 +660,7 @@ namespace callerio.biOnyx.Mobile.Views.AccessProperty.Manage.AssignedFunctions
                     // because the lists hold the full current state.
                     await TriggerUpdateAccesspropertiesOnAccessPointIdentificationDevicesAsync(assignments, emptyAssignments);
                 }
-            }, NavigationService, userInteractionService) != null;
+            }, NavigationService, userInteractionService) == null;
         }
 
         /// <summary>
