@@ -124,11 +124,11 @@ namespace callerio.biOnyx.Host
             items.Clear();
             Show(CurrentPage());
             printedPage = CurrentPage();
-            printedDialog = dialogs.Count > 0 ? dialogs.Peek() : null;
+            printedDialog = dialogs.FirstOrDefault();
             var text = new StringBuilder();
-            if (dialogs.Count > 0)
+            if (printedDialog != null)
             {
-                var dialog = dialogs.Peek();
+                var dialog = printedDialog;
                 text.AppendLine("[dialog] " + dialog.Text);
                 for (int i = 0; i < dialog.Buttons.Length; i++)
                 {
@@ -137,7 +137,7 @@ namespace callerio.biOnyx.Host
                 }
                 return text.ToString();
             }
-            var page = CurrentPage();
+            var page = printedPage;
             if (page == null)
             {
                 return "(no page)";
@@ -282,12 +282,12 @@ namespace callerio.biOnyx.Host
                 Walk(child, text);
             }
             // A tap on a layout with a gesture goes to its first element that has no tap of its own,
-            // and to each label or image in it that has none (a finger on them lands on the layout).
+            // and to each label in it that has none (a finger on it lands on the layout).
             var gesture = TapAction(element as View);
             if (gesture != null && items.Count > before)
             {
                 items[before].Tap ??= gesture;
-                foreach (var item in items.Skip(before).Where(i => i.Element is Label or Image))
+                foreach (var item in items.Skip(before).Where(i => i.Element is Label))
                 {
                     item.Tap ??= gesture;
                 }
@@ -379,7 +379,7 @@ namespace callerio.biOnyx.Host
             }
             // The numbers are those of the page printed last; when another page (or dialog) has come since, it is shown first.
             if (parts.Length > 1 && parts[0] is "tap" or "hold" or "pull" or "type" or "scan"
-                && (CurrentPage() != printedPage || (dialogs.Count > 0 ? dialogs.Peek() : null) != printedDialog))
+                && (CurrentPage() != printedPage || dialogs.FirstOrDefault() != printedDialog))
             {
                 return "the screen has changed since it was printed; here it is now:";
             }
