@@ -2,20 +2,25 @@
 // "System/{systemId}/AccessPropertyAssignment"), as AccessPropertyServiceClientBionyxMode and
 // AccessPropertyAssignmentServiceClientBionyxMode call them: reading, assigning and deleting the
 // members' access properties. They come into being by enrollment on a device through the cloud
-// (EnrollmentRoutes.cs); the template stays on the device, so no fingerprint template data is held, and
+// (EnrollmentRoutes.cs); the template stays on the device (a deleted one is removed from the system's
+// online fingerprint readers over their link), so no fingerprint template data is held, and
 // "System/{systemId}/AccessPropertySharing/Transcode" (AccessPropertySharingServiceClientBionyxMode)
 // finds none to hand on to a joined system.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
+using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Shared.Models.DTO;
 using callerio.biOnyx.Shared.Models.DTO.AccessProperty;
 using callerio.biOnyx.Shared.Models.DTO.AccessPropertyAssignments;
 using callerio.biOnyx.Shared.Models.DTO.AccessPropertySharing;
+using callerio.biOnyx.Shared.Models.DTO.Device;
 using callerio.biOnyx.Shared.Models.DTO.Function;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Routing;
+using Newtonsoft.Json.Linq;
 
 namespace CloudApi
 {
@@ -124,8 +129,9 @@ namespace CloudApi
                 });
             });
 
-            properties.MapDelete("{accessPropertyId:guid}", (HttpContext context, CloudStore store, Guid systemId, Guid accessPropertyId) =>
+            properties.MapDelete("{accessPropertyId:guid}", async (HttpContext context, CloudStore store, DeviceLinks links, Guid systemId, Guid accessPropertyId) =>
             {
+                List<string> readers;
                 lock (store.Gate)
                 {
                     IResult error = Access.Member(context, store, systemId, out UserAccount me, out CloudSystem system);
@@ -146,8 +152,12 @@ namespace CloudApi
                     }
 
                     system.AccessProperties.Remove(accessPropertyId);
-                    return Results.Ok();
+                    readers = system.Devices.Values.Where(d => d.DeviceType.IsFingerprint() && d.OnlineStatus == DeviceOnlineStatus.Online).Select(d => d.Id).ToList();
                 }
+
+                // The finger leaves the system's fingerprint readers too, by the device's own delete command.
+                await Task.WhenAll(readers.Select(id => links.CallAsync(id, "deleteAP", new JObject { ["apids"] = new JArray(accessPropertyId.ToString()) }))).ConfigureAwait(false);
+                return Results.Ok();
             });
 
             // The caller's templates, read to share them between the caller's own system and

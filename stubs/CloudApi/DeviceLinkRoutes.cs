@@ -8,6 +8,7 @@
 // scan and change) travel the same way, as the JSON-RPC method and its parameters.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Channels;
 using System.Threading.Tasks;
@@ -184,8 +185,8 @@ namespace CloudApi
         }
 
         /// <summary>
-        /// The device's report: the firmware it runs and the Wi-Fi network it is on (its SSID and
-        /// the signal strength it receives, in dBm).
+        /// The device's report: the firmware it runs, the Wi-Fi network it is on (its SSID and
+        /// the signal strength it receives, in dBm) and its lights' brightness.
         /// </summary>
         public sealed class Report
         {
@@ -197,6 +198,13 @@ namespace CloudApi
 
             [JsonProperty("rssi")]
             public string Rssi { get; set; }
+
+            /// <summary>
+            /// The brightness of the device's lights (percent) set for each signaling state, null when
+            /// the device has none.
+            /// </summary>
+            [JsonProperty("signaling")]
+            public Dictionary<int, uint> Signaling { get; set; }
         }
     }
 }

@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using callerio.biOnyx.Shared.Device;
+using callerio.biOnyx.Shared.Models.Device;
 using callerio.biOnyx.Shared.Models.DTO.AccessPoint;
 using callerio.biOnyx.Shared.Models.DTO.Alexa;
 using callerio.biOnyx.Shared.Models.DTO.Device;
@@ -323,6 +324,7 @@ namespace CloudApi
                     IsAlexaEnabled = d.IsAlexaEnabled,
                     Timezone = d.Timezone,
                     ReplacementInfo = d.ReplacementInfo,
+                    Signaling = Signaling(d),
                     ConnectedDevicesIds = Combination(s, d).Where(c => c.Id != d.Id).Select(c => c.Id).ToList(),
                 }));
 
@@ -860,6 +862,21 @@ namespace CloudApi
                 LocationId = device.LocationId,
                 LocationName = system.Location?.Id == device.LocationId ? system.Location.Name : null,
             };
+        }
+
+        /// <summary>
+        /// The brightness of the device's lights as it reported it: in standby (the state SignalingPage
+        /// sets, or the one a replacement sets) and otherwise; null when none was set for standby.
+        /// </summary>
+        private static DeviceSignalingDTO Signaling(DeviceRecord device)
+        {
+            Dictionary<int, uint> set = device.Link.Reported.Signaling ?? new Dictionary<int, uint>();
+            if (!set.TryGetValue((int)SignalingState.StandbyBrightness, out uint standby) && !set.TryGetValue((int)SignalingState.Standby, out standby))
+            {
+                return null;
+            }
+
+            return new DeviceSignalingDTO { StandbyBrightness = standby, Brightness = set.GetValueOrDefault((int)SignalingState.NotSignaling, set.GetValueOrDefault((int)SignalingState.Default, standby)) };
         }
 
         private static IResult Read<T>(HttpContext context, CloudStore store, Guid systemId, Func<CloudSystem, T> read)

@@ -4,9 +4,9 @@
 // cloud ("devices/{serial}/messages" of the cloud stand-in) and posts its answer. A "queryMsg" on
 // the cloud channel is read with 001's protocol version for the cloud and Encrypter (the system
 // keys the device holds, the unit's serial number) and answered by the device's JSON-RPC handler.
-// The cloud's own commands (the Wi-Fi scan and change) come as the JSON-RPC method and its
-// parameters and are answered by the same handler. Each unit also reports the firmware it runs itself and the Wi-Fi network it is on
-// ("devices/{serial}/report") when they change, and now and then, as the cloud may have restarted.
+// The cloud's own commands (the Wi-Fi scan and change, the removal of a deleted finger) come as the JSON-RPC method and its
+// parameters and are answered by the same handler. Each unit also reports the firmware it runs itself and the Wi-Fi network it is on,
+// the fingerprint unit also the brightness of its lights ("devices/{serial}/report"), when they change, and now and then, as the cloud may have restarted.
 using System;
 using System.Linq;
 using System.Net;
@@ -33,9 +33,10 @@ namespace FingerprintDevice
 
         /// <summary>
         /// The cloud's own commands, which it sends as the JSON-RPC method and its parameters: the
-        /// Wi-Fi scan and change the app asks of the cloud while the device is online.
+        /// Wi-Fi scan and change the app asks of the cloud while the device is online, and the
+        /// removal of the fingers deleted in the cloud.
         /// </summary>
-        private static readonly string[] CloudCommands = { "getAvailableWifis", "setWifiSettings" };
+        private static readonly string[] CloudCommands = { "getAvailableWifis", "setWifiSettings", "deleteAP" };
 
         private readonly DeviceState state;
         private readonly DeviceCommandHandler commands;
@@ -152,7 +153,8 @@ namespace FingerprintDevice
 
         /// <summary>
         /// The firmware version the unit runs, the network the device is on and the signal strength it
-        /// receives there.
+        /// receives there; for the fingerprint unit also the brightness of its lights set for each
+        /// signaling state.
         /// </summary>
         private string Report(string unit)
         {
@@ -160,7 +162,8 @@ namespace FingerprintDevice
             {
                 var network = state.VisibleWifiNetworks.FirstOrDefault(n => string.Equals(n.Ssid, state.WifiSsid, StringComparison.Ordinal));
                 string version = unit == state.SerialNumber ? state.SoftwareVersion : state.FingerprintUnitSoftwareVersion;
-                return new JObject { ["fwVersion"] = version, ["ssid"] = state.WifiSsid, ["rssi"] = network?.Rssi }.ToString(Formatting.None);
+                JToken signaling = unit == state.FingerprintUnitSerialNumber ? JObject.FromObject(state.Signalization) : null;
+                return new JObject { ["fwVersion"] = version, ["ssid"] = state.WifiSsid, ["rssi"] = network?.Rssi, ["signaling"] = signaling }.ToString(Formatting.None);
             }
         }
 

@@ -142,8 +142,7 @@ namespace FingerprintDevice
                 ["setDateTime"] = SetDateTime,
                 ["setSignalizationSetting"] = (p, a, c) =>
                 {
-                    state.SignalizationState = Int(p, "state");
-                    state.SignalizationBrightness = (uint)Math.Clamp(Int(p, "br"), 0, 100);
+                    state.Signalization[Int(p, "state")] = (uint)Math.Clamp(Int(p, "br"), 0, 100);
                     return Ok();
                 },
                 ["getNumOfRelais"] = (p, a, c) => Result(new GetNumRelaisResult { NrOfRelais = state.Relays.Length }),

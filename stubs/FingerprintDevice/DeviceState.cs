@@ -128,9 +128,10 @@ namespace FingerprintDevice
         /// </summary>
         public TimeSpan ClockOffset { get; set; }
 
-        public int SignalizationState { get; set; }
-
-        public uint SignalizationBrightness { get; set; } = 100;
+        /// <summary>
+        /// The brightness of the lights (percent) the app set for each signaling state.
+        /// </summary>
+        public Dictionary<int, uint> Signalization { get; } = new Dictionary<int, uint>();
 
         public bool BleUpdateServiceEnabled { get; set; }
 
@@ -220,6 +221,7 @@ namespace FingerprintDevice
             OwningChallenge = null;
             TimeZone = null;
             ClockOffset = TimeSpan.Zero;
+            Signalization.Clear();
             Tokens.Clear();
             TokenAllowList = null;
             ReplaceTokenList.Clear();

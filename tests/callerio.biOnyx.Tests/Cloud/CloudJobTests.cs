@@ -49,7 +49,7 @@ namespace callerio.biOnyx.Tests.Cloud
     /// tests that sign in share one collection.
     /// </summary>
     [Collection("Sign-in console")]
-    public sealed class CloudJobTests : IAsyncLifetime
+    public sealed partial class CloudJobTests : IAsyncLifetime
     {
         private readonly AppStateService appState = new AppStateService(new PreferencesInMemory());
         private WebApplication server;
