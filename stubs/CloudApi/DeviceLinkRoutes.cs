@@ -136,8 +136,51 @@ namespace CloudApi
 
         private int polls;
         private DateTime lastPoll = DateTime.MinValue;
+        private DateTime lastPollStarted = DateTime.MinValue;
+        private Report reported = new Report();
+        private DateTime reportedAt = DateTime.MinValue;
+        private string askedSsid;
+        private DateTime askedAt;
 
-        public Report Reported { get; set; } = new Report();
+        public Report Reported
+        {
+            get
+            {
+                lock (this)
+                {
+                    return reported;
+                }
+            }
+
+            set
+            {
+                lock (this)
+                {
+                    reported = value;
+                    reportedAt = DateTime.UtcNow;
+                }
+            }
+        }
+
+        /// <summary>
+        /// False while a Wi-Fi change asked of the device is pending: until the device polls again
+        /// after it and reports the network asked for (with a wrong password it stays off Wi-Fi).
+        /// </summary>
+        public bool OnNetworkAsked
+        {
+            get
+            {
+                lock (this)
+                {
+                    if (askedSsid != null && lastPollStarted > askedAt && reportedAt > askedAt && reported.Ssid == askedSsid)
+                    {
+                        askedSsid = null;
+                    }
+
+                    return askedSsid == null;
+                }
+            }
+        }
 
         public string FirmwareVersion => Reported.FirmwareVersion;
 
@@ -171,6 +214,19 @@ namespace CloudApi
             lock (this)
             {
                 polls++;
+                lastPollStarted = DateTime.UtcNow;
+            }
+        }
+
+        /// <summary>
+        /// Marks a change to the Wi-Fi network <paramref name="ssid"/> asked of the device.
+        /// </summary>
+        public void WifiAsked(string ssid)
+        {
+            lock (this)
+            {
+                askedSsid = ssid;
+                askedAt = DateTime.UtcNow;
             }
         }
 

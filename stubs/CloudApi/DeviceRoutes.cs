@@ -344,14 +344,15 @@ namespace CloudApi
                 }));
 
             // The network the device last reported over its link; while the link polls, the device
-            // is on it and through it on to the cloud.
+            // is on it and through it on to the cloud (after a Wi-Fi change, once it is back on the
+            // network asked for).
             devices.MapGet("{deviceId}/connection", (HttpContext context, CloudStore store, Guid systemId, string deviceId) =>
                 ReadDevice(context, store, systemId, deviceId, (s, d) => new WifiConnectionInfoDTO
                 {
                     Ssid = d.Link.Reported.Ssid,
                     Rssi = int.TryParse(d.Link.Reported.Rssi, out int rssi) ? rssi : 0,
                     ConnectionStrength = d.OnlineStatus == DeviceOnlineStatus.Online ? ConnectionStrengthHelper.GetConnectionStrengthFromRssiValue(d.Link.Reported.Rssi) : ConnectionStrength.None,
-                    State = d.OnlineStatus == DeviceOnlineStatus.Online ? WifiState.ConnectionToAzureSuccessfull : WifiState.NotConnected,
+                    State = d.OnlineStatus == DeviceOnlineStatus.Online && d.Link.OnNetworkAsked ? WifiState.ConnectionToAzureSuccessfull : WifiState.NotConnected,
                     OnlineStatus = d.OnlineStatus,
                 }));
 
@@ -411,6 +412,7 @@ namespace CloudApi
                     return error;
                 }
 
+                store.Link(settings.DeviceId).WifiAsked(settings.Ssid);
                 JToken set = await links.CallAsync(settings.DeviceId, "setWifiSettings", new JObject { ["ssid"] = settings.Ssid, ["password"] = settings.Password }).ConfigureAwait(false);
                 return Json.Reply(set != null);
             });

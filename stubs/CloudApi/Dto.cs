@@ -22,7 +22,11 @@ namespace CloudApi
 
         public static bool IsAdministrator(UserRole role) => role == UserRole.Administrator || role == UserRole.SystemAdministrator;
 
-        public static UserDTO User(CloudStore store, UserAccount user)
+        /// <summary>
+        /// The user with the roles of every system the user belongs to, or, for a user asked of in
+        /// a system, with that system's role alone.
+        /// </summary>
+        public static UserDTO User(CloudStore store, UserAccount user, CloudSystem system = null)
         {
             if (user == null)
             {
@@ -30,10 +34,10 @@ namespace CloudApi
             }
 
             var memberships = store.Systems.Values
-                .Where(s => s.Members.ContainsKey(user.UserId))
+                .Where(s => s.Members.ContainsKey(user.UserId) && (system == null || s == system))
                 .Select(s => (System: s, Member: s.Members[user.UserId]))
                 .ToList();
-            var own = memberships.FirstOrDefault(m => m.System.SystemId == user.OwnSystemId);
+            var inSystem = memberships.FirstOrDefault(m => m.System.SystemId == (system?.SystemId ?? user.OwnSystemId));
 
             return new UserDTO
             {
@@ -48,11 +52,11 @@ namespace CloudApi
                     UserRole = m.Member.Role,
                     Permissions = m.Member.Permissions.ToList(),
                 }).ToList(),
-                Group = own.Member?.GroupId is int groupId ? Group(own.System, groupId) : null,
+                Group = inSystem.Member?.GroupId is int groupId ? Group(inSystem.System, groupId) : null,
                 AdditionalInfo = user.AdditionalInfo,
                 TelemetryConsent = user.TelemetryConsent,
                 PendingConfirmation = user.PendingConfirmation,
-                IsDisabled = own.Member?.IsDisabled ?? false,
+                IsDisabled = inSystem.Member?.IsDisabled ?? false,
                 PushNotificationSettings = user.PushNotificationSettings,
                 IsAlexaSkillEnabled = user.IsAlexaSkillEnabled,
                 IsAccessLogEnabled = user.IsAccessLogEnabled,

@@ -226,7 +226,7 @@ namespace CloudApi
                     {
                         UserId = me.UserId,
                         Role = invitation.InvitedUserRole,
-                        Permissions = Dto.IsAdministrator(invitation.InvitedUserRole) ? Dto.AllPermissions() : invitation.Permissions?.ToList() ?? new List<UserPermissionDTO>(),
+                        Permissions = invitation.Permissions?.ToList() ?? new List<UserPermissionDTO>(),
                         StartTimestampUtc = invitation.StartTimestampUtc,
                         EndTimestampUtc = invitation.EndTimestampUtc,
                         GroupId = invitation.InvitedGroupId == 0 ? null : invitation.InvitedGroupId,

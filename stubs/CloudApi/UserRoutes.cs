@@ -397,7 +397,7 @@ namespace CloudApi
 
                     return Json.Reply(new UserDetailsDTO
                     {
-                        User = Dto.User(store, store.Users[userId]),
+                        User = Dto.User(store, store.Users[userId], system),
                         UserRole = member.Role,
                         AccessProperties = AccessPropertyRoutes.Overview(system, userId),
                         AccessPoints = system.AccessProperties.Values
