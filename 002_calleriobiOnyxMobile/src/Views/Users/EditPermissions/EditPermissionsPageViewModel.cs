@@ -117,9 +117,10 @@ namespace callerio.biOnyx.Mobile.Views.Users.EditPermissions
             var permissions = DefaultPermissionConstants.DefaultPermissionGrouping
                 .SelectMany(permissionGroup =>
                 {
-                    var group = new PermissionTypeGroupViewModel(permissionGroup.Key, PermissionGroupPropertyChanged);
+                    // Off and unticked until the user's permissions switch them on (HandleOnNavigatedToAsync).
+                    var group = new PermissionTypeGroupViewModel(permissionGroup.Key, PermissionGroupPropertyChanged, false);
                     return permissionGroup.Value
-                        .Select(permission => new PermissionTypeViewModel(permission, PermissionPropertyChanged, permissionGroup: group))
+                        .Select(permission => new PermissionTypeViewModel(permission, PermissionPropertyChanged, permitted: false, permissionGroup: group))
                         .ToList();
                 })
                 .GroupBy(permissions => permissions.PermissionGroup);
