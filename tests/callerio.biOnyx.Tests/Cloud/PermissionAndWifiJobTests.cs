@@ -1,0 +1,185 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading.Tasks;
+using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
+using callerio.biOnyx.Mobile.Constants;
+using callerio.biOnyx.Mobile.Core.ApiVersioning;
+using callerio.biOnyx.Mobile.Core.AppState;
+using callerio.biOnyx.Mobile.Core.Authentication;
+using callerio.biOnyx.Mobile.Core.Caching;
+using callerio.biOnyx.Mobile.Core.DataAccess;
+using callerio.biOnyx.Mobile.Core.DataAccess.Polly;
+using callerio.biOnyx.Mobile.Core.DataAccess.Wifi;
+using callerio.biOnyx.Mobile.Core.DeviceCommunication;
+using callerio.biOnyx.Mobile.Core.DeviceCommunication.Onboarding;
+using callerio.biOnyx.Mobile.Core.Environment;
+using callerio.biOnyx.Mobile.Core.HttpClientProvider;
+using callerio.biOnyx.Mobile.Core.PlatformServices;
+using callerio.biOnyx.Mobile.Core.Services.Common;
+using callerio.biOnyx.Mobile.Core.Services.Device;
+using callerio.biOnyx.Mobile.Core.Services.EncryptedCommands;
+using callerio.biOnyx.Mobile.Core.Services.Invitation;
+using callerio.biOnyx.Mobile.Core.Services.System;
+using callerio.biOnyx.Mobile.Core.Services.User;
+using callerio.biOnyx.Mobile.Core.UserInteraction;
+using callerio.biOnyx.Mobile.Views.Users.EditPermissions;
+using callerio.biOnyx.Shared.Device;
+using callerio.biOnyx.Shared.Models.DTO.Device;
+using callerio.biOnyx.Shared.Models.DTO.Invitation;
+using callerio.biOnyx.Shared.Models.DTO.User;
+using callerio.biOnyx.Shared.Models.Encryption;
+using CloudApi;
+using FingerprintDevice;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.Logging.Abstractions;
+using Prism.Navigation;
+using Shiny.BluetoothLE.Radio;
+using Xunit;
+using static callerio.biOnyx.Tests.Cloud.WebhookJobTests;
+
+namespace callerio.biOnyx.Tests.Cloud
+{
+    /// <summary>
+    /// Cloud-mode jobs of an administrator's permissions and of a device's Wi-Fi change, through
+    /// the app's cloud clients of signed-in users (each a phone of its own) against the cloud API
+    /// stand-in on a free port of 127.0.0.1.
+    /// </summary>
+    public sealed class PermissionAndWifiJobTests : IAsyncLifetime
+    {
+        private WebApplication server;
+        private Uri backend;
+
+        public async Task InitializeAsync()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            backend = new Uri($"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/api/");
+            probe.Stop();
+            server = CloudApiServer.Create(backend.ToString());
+            await server.StartAsync();
+        }
+
+        public Task DisposeAsync() => server.StopAsync();
+
+        [Fact]
+        public async Task AdministratorInvitedWithPermissionsUncheckedHasThemUncheckedOnEditPermissionsPage()
+        {
+            var (ida, idaState) = await PhoneAsync("ida@example.org");
+            var left = new[] { (PermissionGroupEnum.Maintenance, PermissionTypeEnum.CallOutOfOrderService), (PermissionGroupEnum.Safety, PermissionTypeEnum.LowerHoisting) };
+            var invitations = new InvitationServiceClientBionyxMode(ida, idaState, Nothing<IServiceClientProvider<IDeviceServiceClient>>(), Nothing<IServiceClientProvider<ISystemServiceClient>>());
+            Guid invitation = Guid.Parse((await invitations.SendInvitationSecureAsync(new InviteUserDTO
+            {
+                InvitationId = Guid.NewGuid(),
+                InvitedEmail = "max@example.org",
+                InvitedUserRole = UserRole.Administrator,
+                Permissions = DefaultPermissionConstants.DefaultPermissionGrouping
+                    .SelectMany(g => g.Value.Prepend(PermissionTypeEnum.enabled).Select(t => new UserPermissionDTO(g.Key, t)))
+                    .Where(p => !left.Contains((p.Group, p.Type)))
+                    .ToList(),
+            })).Trim('"'));
+
+            var (max, maxState) = await PhoneAsync("max@example.org");
+            maxState.CurrentSystemId = idaState.CurrentSystemId;
+            var accepted = await new InvitationServiceClientBionyxMode(max, maxState, Nothing<IServiceClientProvider<IDeviceServiceClient>>(), Nothing<IServiceClientProvider<ISystemServiceClient>>())
+                .AcceptInvitationAsync(invitation, "de", "phone-2");
+            Guid maxId = (await Users(max, maxState).GetCurrentUserAsync()).UserId;
+
+            var page = new EditPermissionsPageViewModel(Nothing<IServiceClientProvider<IUserServiceClient>>(), Nothing<IUserInteractionService>(), idaState, Nothing<IBaseServices>(), NullLogger<EditPermissionsPageViewModel>.Instance);
+            var shownFor = new NavigationParameters { { "UserDetails", await Users(ida, idaState).GetDetailsForUserAsync(maxId) } };
+            await (Task)typeof(EditPermissionsPageViewModel).GetMethod("HandleOnNavigatedToAsync", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(page, new object[] { shownFor });
+
+            var shown = page.Permissions.SelectMany(g => g).Where(p => !p.Permitted).Select(p => (p.PermissionGroup.PermissionGroup, p.PermissionType));
+            Assert.Equal(AcceptInvitationStatus.None, accepted.AcceptanceStatus);
+            Assert.Equal(left, shown);
+        }
+
+        [Fact]
+        public async Task WifiChangeThroughTheCloudIsConnectedWithTheRightPasswordOnlyAndNamesTheNewNetwork()
+        {
+            var (ida, idaState) = await PhoneAsync("ida@example.org");
+            var devices = new DeviceServiceClientBionyxMode(ida, idaState, new CachingService(new MemoryCache(), idaState), NullLoggerFactory.Instance, Nothing<IEncryptionKeyProvider>(),
+                Nothing<IEncryptedCommandsServiceClient>(), Nothing<IServiceClientProvider<IDeviceServiceClient>>(), Nothing<IServiceClientProvider<ISystemServiceClient>>());
+            Assert.True(await devices.CreateCombinationDeviceAsync(new CreateCombinationDeviceDTO
+            {
+                OwningChallenge = "challenge",
+                CreateDeviceDTOs = { new CreateDeviceDTO { SerialNumber = "4500200125260001", Name = "Controller", DeviceType = DeviceTypeEnum.DLineController, NumOfRelays = 2 } },
+            }));
+            using var device = FingerprintDeviceStandIn.PlugIn(new BleRadio(), new FingerprintDeviceOptions { CloudUri = new Uri(server.Urls.First()) });
+            lock (device.State.Gate)
+            {
+                device.State.IsOnboarded = true;
+                device.State.WifiSsid = "callerio-office";
+                device.State.WifiConnected = true;
+            }
+
+            var onboarding = new DeviceOnboardingService(new WifiRepository(), Nothing<IDeviceOnboardingCommandService>(), new Provided(devices), NullLogger<DeviceOnboardingService>.Instance);
+            async Task<WifiState> ChangeAsync(string password)
+            {
+                var wifi = new WifiSettings { Ssid = "callerio-guest", Password = password };
+                Assert.Equal(WifiState.InProgress, await onboarding.StartConnectDeviceAsync(null, wifi, true, false, "4500200125260001"));
+                return await onboarding.GetConnectionstateAsync(null, wifi, true, false, "4500200125260001");
+            }
+
+            Assert.Equal(WifiState.Connected, await ChangeAsync("guest-5678"));
+            Assert.Equal("callerio-guest", (await devices.GetWifiConnectionInfoAsync("4500200125260001")).Ssid);
+            Assert.Equal(WifiState.NotConnected, await ChangeAsync("wrong-password"));
+        }
+
+        /// <summary>
+        /// A phone of its own, with the user signed in (as the sign-in stand-in describes the user)
+        /// and onboarded, in the user's own system.
+        /// </summary>
+        private async Task<(IDataAccess, AppStateService)> PhoneAsync(string email)
+        {
+            var appState = new AppStateService(DispatchProxy.Create<IPreferenceStorageService, PreferencesProxy>());
+            var authentication = DispatchProxy.Create<IAuthenticationService, SignedInAs>();
+            Guid objectId = ((SignedInAs)(object)authentication).SignIn(email);
+            var httpClients = new HttpClientSingletonProvider(authentication, new ApiVersioningService(), new CertPinningConfiguration { CaCertificateHashes = Array.Empty<string>() });
+            var dataAccess = new DataAccess(httpClients, new DataAccessConfiguration { ApplicationApiBackendUri = backend }, NullLogger<DataAccess>.Instance,
+                new DataAccessPostErrorActionService(new CachingService(new MemoryCache(), appState)), new PolicyService());
+            appState.SetActiveUser(objectId);
+            appState.CurrentSystemId = (await Users(dataAccess, appState).OnboardUserAsync("de")).OwnSystemId;
+            return (dataAccess, appState);
+        }
+
+        private static UserServiceClientBionyxMode Users(IDataAccess dataAccess, AppStateService appState) =>
+            new UserServiceClientBionyxMode(dataAccess, Nothing<IAuthenticationService>(), new CachingService(new MemoryCache(), appState), NullLogger<UserServiceClientBionyxMode>.Instance, new DataAccessConfiguration(), appState);
+
+        private static T Nothing<T>() => DispatchProxy.Create<T, NothingProxy>();
+
+        private sealed class Provided : IServiceClientProvider<IDeviceServiceClient>
+        {
+            public Provided(IDeviceServiceClient client) => ServiceClient = client;
+
+            public IDeviceServiceClient ServiceClient { get; }
+        }
+
+        /// <summary>
+        /// A user signed in with an unsigned token of the user's object id, address and name.
+        /// </summary>
+        public class SignedInAs : NothingProxy
+        {
+            private string token;
+
+            public Guid SignIn(string email)
+            {
+                Guid objectId = Guid.NewGuid();
+                token = "e30." + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(
+                    $"{{\"oid\":\"{objectId}\",\"emails\":[\"{email}\"],\"name\":\"{email.Split('@')[0]}\"}}")).TrimEnd('=').Replace('+', '-').Replace('/', '_') + ".x";
+                return objectId;
+            }
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args) => targetMethod.Name switch
+            {
+                nameof(IAuthenticationService.GetUserContext) => new UserContext { AccessToken = token },
+                nameof(IAuthenticationService.TrySignInFromCacheAsync) => Task.FromResult(AuthenticationResultEnum.Success),
+                nameof(IAuthenticationService.IsUserLoggedIn) => true,
+                _ => base.Invoke(targetMethod, args),
+            };
+        }
+    }
+}
