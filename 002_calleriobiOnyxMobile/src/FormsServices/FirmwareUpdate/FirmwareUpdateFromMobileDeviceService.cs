@@ -502,7 +502,9 @@ namespace callerio.biOnyx.Mobile.FormsServices.FirmwareUpdate
                     $"{nameof(FirmwareUpdateFromMobileDeviceService)}.{nameof(AddToRestartList)} Unable to get device connection.");
             }
 
-            // Same replacement rule per position for devices that only need a restart.
+            // Same replacement rule per position for devices that only need a restart; a transfer
+            // of an earlier run for the position is dropped too, as it would be authorized first.
+            firmwareControllers.Remove((int) firmwareUpdateProperties.Position);
             firmwareControllersForRestart.Remove((int) firmwareUpdateProperties.Position);
 
             var controller = new FirmwareUpdateController(firmwareUpdateProperties, deviceConnection, loggerFactory);

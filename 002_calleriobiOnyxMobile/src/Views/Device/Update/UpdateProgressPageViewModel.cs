@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -180,6 +181,7 @@ namespace callerio.biOnyx.Mobile.Views.Device.Update
             var deviceLine = bleFirmwareUpdateInformation.GetDeviceLine();
             var acquisitionType = bleFirmwareUpdateInformation.GetAcquisitionDeviceDeviceType();
             var controllerType = bleFirmwareUpdateInformation.GetControllerDeviceType();
+            var restartOnly = new List<int>();
 
             foreach (var part in bleFirmwareUpdateInformation.BleFirmwareUpdateProperties)
             {
@@ -194,6 +196,7 @@ namespace callerio.biOnyx.Mobile.Views.Device.Update
                 if (image == null)
                 {
                     firmwareUpdateFromMobileDeviceService.AddToRestartList(part, deviceConnection);
+                    restartOnly.Add(part.Position);
                     continue;
                 }
 
@@ -216,7 +219,9 @@ namespace callerio.biOnyx.Mobile.Views.Device.Update
                 var state = await firmwareUpdateFromMobileDeviceService
                     .AuthorizeOrRestartFirmwareUpdateAsync(part.Position, token).ConfigureAwait(true);
 
-                if (state != UpdateState.AskRestart)
+                // A chip that only restarts may find nothing to restart for (its device reports
+                // another state); only a chip with a new image must have taken it.
+                if (state != UpdateState.AskRestart && !restartOnly.Contains(part.Position))
                 {
                     logger.LogError($"Authorizing or restarting {part.ProductionSerial} ended in state {state}");
                     return Translations.DeviceUpdateCurrentlyNotPossible;
