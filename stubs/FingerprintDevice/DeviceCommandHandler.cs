@@ -224,6 +224,8 @@ namespace FingerprintDevice
                 [ExecApiCallMethod] = (p, a, c) => Result(DeviceWebhookCaller.Call((p?["apiCall"] ?? throw new ArgumentException("The API call is missing")).ToObject<ApiCallDTO>())),
                 ["restartDevice"] = (p, a, c) =>
                 {
+                    // The restart a device asks for after an update ends that update.
+                    state.Update = state.Update?.Authorized == true ? null : state.Update;
                     state.Restarts++;
                     c.RestartAfterAnswer();
                     return Ok();
@@ -650,7 +652,7 @@ namespace FingerprintDevice
                 ? (int)System.Buffers.Binary.BinaryPrimitives.ReadUInt32BigEndian(headerBytes.AsSpan(headerBytes.Length - 4))
                 : 0;
             // A complete image of another unit waits for its authorization while this one comes in.
-            if (state.Update?.Position != null && state.Update.IsComplete)
+            if (state.Update?.Position != null && state.Update.IsComplete && !state.Update.Authorized)
             {
                 state.WaitingUpdates.Add(state.Update);
             }
@@ -750,12 +752,14 @@ namespace FingerprintDevice
             }
 
             // The device installs the authorized image on its unit, which restarts into it once the
-            // answer is out: the fingerprint unit behind the controller, whose link stays up, or the
+            // answer is out: the fingerprint unit behind the controller, whose link stays up (the
+            // device then asks to be restarted, so that the controller runs with it), or the
             // controller, which drops the link. An image of another unit waiting for its
             // authorization comes next.
             if (update.Position == FirmwareUpdateService.FingerprintUnitPosition)
             {
                 state.FingerprintUnitSoftwareVersion = update.Version?.ToString() ?? state.FingerprintUnitSoftwareVersion;
+                update.Authorized = true;
             }
             else
             {
@@ -765,7 +769,7 @@ namespace FingerprintDevice
                 context.RestartAfterAnswer();
             }
 
-            state.Update = state.WaitingUpdates.LastOrDefault();
+            state.Update = state.WaitingUpdates.LastOrDefault() ?? (update.Authorized ? update : null);
             state.WaitingUpdates.Remove(state.Update);
             return Ok();
         }
