@@ -73,5 +73,67 @@ namespace callerio.biOnyx.Tests.Device
             Assert.Equal((available.ControllerFirmware.Version, available.AcquisitionFirmware.Version), (after.GetControllerVersion(), after.GetAcquisitionDeviceVersion()));
             Assert.False((await updates.CheckFirmwareUpdateAvailabilityAsync(after, FirmwareUpdateType.BleUpdate)).IsAnyFirmwareUpdateAvailable());
         }
+
+        /// <summary>
+        /// The update a device requires at onboarding goes a minimal step at a time, as the update
+        /// progress page runs it: one unit gets its image, the other only restarts; the first step
+        /// updates the fingerprint unit, the next (the same service, as the app keeps it) the controller.
+        /// </summary>
+        [Fact]
+        public async Task MinimalStepsUpdateOneUnitEachWhileTheOtherRestarts()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            await using WebApplication cloud = CloudApiServer.Create($"http://127.0.0.1:{port}/api/");
+            await cloud.StartAsync();
+
+            var radio = new BleRadio();
+            using var device = FingerprintDeviceStandIn.PlugIn(radio);
+            var updates = new FirmwareUpdateFromMobileDeviceService(
+                new DataAccessConfiguration { AccountManagementUri = new Uri($"http://127.0.0.1:{port}/") },
+                new FirmwareImageCache(NullLogger<FirmwareImageCache>.Instance), new EventAggregator(), NullLoggerFactory.Instance);
+            using var timeout = new CancellationTokenSource(TimeSpan.FromMinutes(1));
+            var states = new List<UpdateState>();
+            for (int step = 0; step < 2; step++)
+            {
+                var connection = FingerprintDeviceLinkTests.ConnectionTo(radio, device);
+                var information = await updates.ReadBleFirmwareUpdateServiceAsync(connection);
+                var available = await updates.CheckFirmwareUpdateAvailabilityAsync(information, FirmwareUpdateType.Minimal);
+                foreach (var part in information.BleFirmwareUpdateProperties)
+                {
+                    var firmware = part.UnitType == DeviceUnitType.Controller ? available.ControllerFirmware : available.AcquisitionFirmware;
+                    if (firmware == null)
+                    {
+                        updates.AddToRestartList(part, connection);
+                        continue;
+                    }
+
+                    using Stream image = await updates.GetFirmwareImageAsync(part.UnitType, information.GetAcquisitionDeviceDeviceType(),
+                        information.GetControllerDeviceType(), firmware.FirmwareImageUri);
+                    states.Add(await updates.TransferFirmwareUpdateAsync(part, information.GetDeviceLine(), part.UnitType, connection, image, timeout.Token));
+                }
+
+                foreach (var part in information.BleFirmwareUpdateProperties.OrderBy(p => p.UnitType == DeviceUnitType.Controller))
+                {
+                    states.Add(await updates.AuthorizeOrRestartFirmwareUpdateAsync(part.Position, timeout.Token));
+                }
+
+                await Task.Delay(1000);
+                await connection.DisconnectAsync();
+            }
+
+            var after = await updates.ReadBleFirmwareUpdateServiceAsync(FingerprintDeviceLinkTests.ConnectionTo(radio, device));
+
+            // Fingerprint unit: sent, authorized, the controller restarted; then the controller:
+            // sent, the fingerprint unit with nothing to restart for, the controller authorized.
+            Assert.Equal(new[]
+            {
+                UpdateState.WaitingAuthorize, UpdateState.AskRestart, UpdateState.AskRestart,
+                UpdateState.WaitingAuthorize, UpdateState.WaitingAuthorize, UpdateState.AskRestart,
+            }, states);
+            Assert.Equal(("3.12.0", "3.12.1"), (after.GetControllerVersion(), after.GetAcquisitionDeviceVersion()));
+        }
     }
 }
