@@ -48,6 +48,12 @@ namespace FingerprintDevice
         /// Reboots the device once the answer is out: the link drops and the app connects anew.
         /// </summary>
         void RestartAfterAnswer();
+
+        /// <summary>
+        /// The unit the link reaches: 0 the controller, FirmwareUpdateService.FingerprintUnitPosition
+        /// the fingerprint unit over its own link.
+        /// </summary>
+        int Position { get; }
     }
 
     internal sealed class DeviceCommandHandler
@@ -96,7 +102,7 @@ namespace FingerprintDevice
                     return Ok();
                 },
                 ["getHwVersion"] = (p, a, c) => Result(new GetHwVersionResult { HwVersion = state.HardwareVersion }),
-                ["getSwVersion"] = (p, a, c) => Result(new GetSwVersionResult { SwVersion = state.SoftwareVersion }),
+                ["getSwVersion"] = (p, a, c) => Result(new GetSwVersionResult { SwVersion = FirmwareUpdateService.SoftwareVersion(state, c?.Position ?? 0) }),
                 ["getAvailableWifis"] = (p, a, c) => Result(new GetAvailableWifisResult { Networks = state.VisibleWifiNetworks.ToArray() }),
                 ["setWifiSettings"] = (p, a, c) => SetWifi(Str(p, "ssid"), Str(p, "password"), Int(p, "encStandard")),
                 ["setWifiSettingsForce"] = (p, a, c) => SetWifi(Str(p, "ssid"), Str(p, "password"), state.WifiEncStandard),
@@ -278,15 +284,24 @@ namespace FingerprintDevice
 
             try
             {
-                JToken result;
+                JToken result = null;
                 IssuedToken caller;
                 lock (state.Gate)
                 {
+                    // The device is one device to every phone: what another phone's commands wrote
+                    // to its file holds for this command too.
+                    DeviceStateFile.Load(state);
                     string auth = call.Value<string>("auth");
                     caller = tokens.Verify(auth);
                     if (!string.IsNullOrEmpty(auth) && caller == null)
                     {
                         return id == null ? null : Error(id, JsonRpcErrorCode.Unauthorized, "The token is not valid on this device");
+                    }
+
+                    if (method != ExecApiCallMethod)
+                    {
+                        result = command(call["params"] as JObject, caller, context);
+                        DeviceStateFile.Save(state);
                     }
                 }
 
@@ -294,14 +309,6 @@ namespace FingerprintDevice
                 {
                     // The device's own HTTP call takes its time and touches none of the device's state.
                     result = command(call["params"] as JObject, caller, context);
-                }
-                else
-                {
-                    lock (state.Gate)
-                    {
-                        result = command(call["params"] as JObject, caller, context);
-                        DeviceStateFile.Save(state);
-                    }
                 }
 
                 if (id == null)
@@ -716,6 +723,7 @@ namespace FingerprintDevice
         {
             lock (state.Gate)
             {
+                DeviceStateFile.Load(state);
                 LocalUpdate update = state.Update;
                 if (update == null || data.Length < 2)
                 {
@@ -733,6 +741,8 @@ namespace FingerprintDevice
                 {
                     update.Chunks[chunk] = data.AsSpan(2).ToArray();
                 }
+
+                DeviceStateFile.Save(state);
             }
         }
 

@@ -63,7 +63,7 @@ namespace FingerprintDevice
             var fingerprintStack = new StandardConnectionBuilder(controllerStack.RegisterClientChannel(LogicChannelType.VirtualBleFingerprint), loggerFactory);
             fingerprintStack.AddVersion(state.Options.ApiVersion);
             fingerprintStack.AddProtocolSplitter();
-            fingerprintUnit = new ChannelEndpoint(fingerprintStack, commands, loggerFactory) { Restart = () => Restart(peripheral) };
+            fingerprintUnit = new ChannelEndpoint(fingerprintStack, commands, loggerFactory) { Restart = () => Restart(peripheral), Position = FirmwareUpdateService.FingerprintUnitPosition };
 
             updateChannels = new[]
             {
@@ -131,6 +131,7 @@ namespace FingerprintDevice
                 var message = JObject.Parse(Encoding.UTF8.GetString(e.Payload).TrimEnd('\0'));
                 lock (state.Gate)
                 {
+                    DeviceStateFile.Load(state);
                     if (message["set"] is JObject set)
                     {
                         state.SharedDocument.Merge(set, new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace });
@@ -180,6 +181,11 @@ namespace FingerprintDevice
             /// What a restart command does to the link.
             /// </summary>
             public Action Restart { get; set; }
+
+            /// <summary>
+            /// The unit the link reaches (0 the controller).
+            /// </summary>
+            public int Position { get; set; }
 
             public Task ConnectAsync() => jsonRpc.ConnectAsync();
 
