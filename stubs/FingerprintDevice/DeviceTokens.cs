@@ -22,6 +22,12 @@ namespace FingerprintDevice
         /// </summary>
         public const int AdminScope = 0;
 
+        /// <summary>
+        /// The scope of an administrator the owner invited (with UseAppFunction, as the app's
+        /// TokenManager gives it): he issues recovery and invitation tokens within his own scopes.
+        /// </summary>
+        public const int AdministrateAccessPropertiesScope = 1;
+
         private static readonly int[] AllScopes = { 0, 1, 2 };
 
         private readonly DeviceState state;
@@ -82,7 +88,8 @@ namespace FingerprintDevice
         /// Issues a token of the type asked for. Without a calling token only the first access token
         /// of a device nobody owns yet is issued (with every scope unless the app names them); an
         /// access token for a recovery or invitation token carries that token's scopes and uses it
-        /// up; recovery and invitation tokens need an administrator's access token. Call under the
+        /// up; recovery and invitation tokens need an administrator's access token (the owner's
+        /// with any scopes, an invited administrator's within its own). Call under the
         /// state's lock. Returns the token's value, or the reason it is refused.
         /// </summary>
         public (string Value, IssuedToken Token, string Error) Issue(int tokenType, int[] scopes, Guid? accessId, IssuedToken caller)
@@ -110,12 +117,12 @@ namespace FingerprintDevice
             }
             else
             {
-                if (caller.TokenType != AccessToken || !caller.Scopes.Contains(AdminScope))
-                {
-                    return (null, null, "Only an administrator's access token issues recovery and invitation tokens.");
-                }
-
                 grantedScopes = (scopes ?? Array.Empty<int>()).Distinct().ToList();
+                if (caller.TokenType != AccessToken || !(caller.Scopes.Contains(AdminScope)
+                    || (caller.Scopes.Contains(AdministrateAccessPropertiesScope) && grantedScopes.All(caller.Scopes.Contains))))
+                {
+                    return (null, null, "Only an administrator's access token issues recovery and invitation tokens, within its own scopes.");
+                }
             }
 
             var token = new IssuedToken
