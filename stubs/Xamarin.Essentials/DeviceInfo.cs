@@ -1,8 +1,7 @@
-// Stands in for Xamarin.Essentials' DeviceInfo: it describes this machine (its operating system,
-// its maker and model as the firmware reports them, its host name).
+// Stands in for Xamarin.Essentials' DeviceInfo: the phone the host plays (Android) on this machine
+// (its operating system's version, its maker and model as the firmware reports them, its host name).
 using System;
 using System.IO;
-using System.Runtime.InteropServices;
 
 namespace Xamarin.Essentials
 {
@@ -12,35 +11,9 @@ namespace Xamarin.Essentials
         private static readonly Lazy<string> LazyModel = new Lazy<string>(() => ReadFirmwareField("product_name"));
 
         /// <summary>
-        /// The operating system of this machine.
+        /// Android: the host plays the Android head (its Forms RuntimePlatform is Android too).
         /// </summary>
-        public static DevicePlatform Platform
-        {
-            get
-            {
-                if (OperatingSystem.IsAndroid())
-                {
-                    return DevicePlatform.Android;
-                }
-
-                if (OperatingSystem.IsIOS())
-                {
-                    return DevicePlatform.iOS;
-                }
-
-                if (OperatingSystem.IsMacOS())
-                {
-                    return DevicePlatform.Create("macOS");
-                }
-
-                if (OperatingSystem.IsWindows())
-                {
-                    return DevicePlatform.Create("Windows");
-                }
-
-                return DevicePlatform.Create(RuntimeInformation.IsOSPlatform(OSPlatform.Linux) ? "Linux" : RuntimeInformation.OSDescription);
-            }
-        }
+        public static DevicePlatform Platform => DevicePlatform.Android;
 
         /// <summary>
         /// This machine is real hardware, not a phone emulator.
