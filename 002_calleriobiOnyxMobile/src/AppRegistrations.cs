@@ -200,7 +200,8 @@ namespace callerio.biOnyx.Mobile
         public static void RegisterServicesNeededBeforePrismAndXamarinFormsInitialized(this IServiceCollection services)
         {
             //Configuration
-            services.AddSingleton<TestConfiguration>();
+            // One instance, so the provider that RegisterLogging reads and the app's container share it.
+            services.AddSingleton(new TestConfiguration());
             services.AddSingleton<IPreferenceStorageService, PreferenceStorageService>();
             services.AddSingleton<IEnvironmentSettingsManager, EnvironmentSettingsManager>();
 
@@ -260,6 +261,9 @@ namespace callerio.biOnyx.Mobile
             // ConfigureAwait(true) resumes on the captured context. RegisterObjects then runs on
             // the same context as the registrations around it.
             await environmentSettingsManager.LoadAndSetupEnvironmentSettingsAsync().ConfigureAwait(true);
+            // The console logger was handed the TestConfiguration registered before Prism (RegisterLogging); the
+            // loaded settings give out that same object, so what the app sets on it reaches the logger.
+            environmentSettingsManager.CurrentEnvironmentSettings.TestConfiguration = containerRegistry.GetContainer().Resolve<TestConfiguration>();
             // The loaded environment adds its own objects to the registry. Anything resolved later
             // that depends on them needs this loading step to have finished.
             environmentSettingsManager.CurrentEnvironmentSettings.RegisterObjects(containerRegistry);

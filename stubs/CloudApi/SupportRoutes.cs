@@ -38,6 +38,7 @@ namespace CloudApi
                     }
 
                     system.SupportAppLogs[request.TransactionId] = request.AppLogs;
+                    Console.WriteLine($"App logs for support request {request.TransactionId} of system {systemId}: {request.AppLogs.Length} bytes, first line: {Encoding.UTF8.GetString(request.AppLogs).Split('\n')[0]}");
                     return Json.Reply(request.TransactionId);
                 }
             });
