@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using AsyncAwaitBestPractices;
 using Microsoft.Extensions.Logging;
 using callerio.biOnyx.Mobile.Core.Alexa;
 using callerio.biOnyx.Mobile.Core.Services.Common;
@@ -85,6 +84,10 @@ namespace callerio.biOnyx.Mobile.FormsServices.DeviceReplacement
         {
             try
             {
+                // The old parts are deleted first, so the rules pushed below go to the controllers the system
+                // keeps, not to the replaced one. Failures of single deletes are logged inside.
+                await DeleteUnusedDevicesAsync(replaceDeviceDTO).ConfigureAwait(true);
+
                 // Every created device except the primary is treated as a fingerprint reader, by
                 // serial number. The query is deferred and is enumerated again by each step it is
                 // passed to.
@@ -98,11 +101,6 @@ namespace callerio.biOnyx.Mobile.FormsServices.DeviceReplacement
             {
                 logger.LogError(e, "Cannot apply post replacement actions");
             }
-
-            // Runs after the try block, so stale devices are removed even when the sync steps
-            // failed. It is not awaited, so the caller returns before deletion finishes; failures
-            // are logged inside and never reach the caller.
-            DeleteUnusedDevicesAsync(replaceDeviceDTO).SafeFireAndForget();
         }
 
         private async Task DeleteUnusedDevicesAsync(ReplaceCombinationDeviceDTO dto)

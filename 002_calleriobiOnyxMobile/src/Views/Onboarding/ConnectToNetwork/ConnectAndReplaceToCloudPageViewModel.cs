@@ -137,6 +137,10 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.ConnectToNetwork
                 // or rejected replacement never triggers them. They receive the same DTO that was
                 // sent, including the old device identifiers.
                 await deviceReplacementService.DoPostReplacementActionsAsync(replaceDeviceDTO).ConfigureAwait(true);
+
+                // The replacement moved the functions to the new controller, so the cached lists are dropped, as
+                // after every other change of functions.
+                FunctionClient.InvalidateCache();
             }
 
             // At most one dialog is shown: the device-limit and resetting cases are checked first,
