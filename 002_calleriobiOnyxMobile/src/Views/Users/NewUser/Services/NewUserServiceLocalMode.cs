@@ -38,7 +38,7 @@ namespace callerio.biOnyx.Mobile.Views.Users.NewUser.Services
                 Role = userRole,
             };
             // add invited client to user for fitting dummy upgrade
-            if (userRole != UserRole.User)
+            if (userRole != UserRole.None)
             {
                 user.MobileClients.Add(new MobileClient(Guid.NewGuid()) { DeviceName = Translations.Invited, DeviceType = DeviceType.Unknown.ToString() });
             }
