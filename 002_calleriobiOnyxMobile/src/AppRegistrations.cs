@@ -1,4 +1,5 @@
 using DryIoc;
+using Newtonsoft.Json;
 using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
 using callerio.biOnyx.Mobile.Core.Alexa;
 using callerio.biOnyx.Mobile.Core.ApiVersioning;
@@ -261,9 +262,17 @@ namespace callerio.biOnyx.Mobile
             // ConfigureAwait(true) resumes on the captured context. RegisterObjects then runs on
             // the same context as the registrations around it.
             await environmentSettingsManager.LoadAndSetupEnvironmentSettingsAsync().ConfigureAwait(true);
-            // The console logger was handed the TestConfiguration registered before Prism (RegisterLogging); the
-            // loaded settings give out that same object, so what the app sets on it reaches the logger.
-            environmentSettingsManager.CurrentEnvironmentSettings.TestConfiguration = containerRegistry.GetContainer().Resolve<TestConfiguration>();
+            // The console logger was handed the TestConfiguration registered before Prism (RegisterLogging): the
+            // file's flags go onto it, keeping the later trace file limit, and the loaded settings give out that
+            // same object, so what the app sets on it reaches the logger.
+            var testConfiguration = containerRegistry.GetContainer().Resolve<TestConfiguration>();
+            var traceFileUntil = testConfiguration.EnableTraceFileUntil;
+            JsonConvert.PopulateObject(JsonConvert.SerializeObject(environmentSettingsManager.CurrentEnvironmentSettings.TestConfiguration), testConfiguration);
+            if (traceFileUntil > testConfiguration.EnableTraceFileUntil)
+            {
+                testConfiguration.EnableTraceFileUntil = traceFileUntil;
+            }
+            environmentSettingsManager.CurrentEnvironmentSettings.TestConfiguration = testConfiguration;
             // The loaded environment adds its own objects to the registry. Anything resolved later
             // that depends on them needs this loading step to have finished.
             environmentSettingsManager.CurrentEnvironmentSettings.RegisterObjects(containerRegistry);
