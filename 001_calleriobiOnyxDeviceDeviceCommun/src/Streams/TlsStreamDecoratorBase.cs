@@ -58,8 +58,9 @@ namespace callerio.biOnyx.Device.DeviceCommunication.Streams
                 this.logger.LogWarning("Using TLS Decorator without Partner-Authentication. Hope you know what you are doing");
             }
 
-            // Create receive task!
-            m_receiveTask = new Task(ReceiveTask);
+            // Create receive task! It blocks on its reads for as long as the link lives, so it runs
+            // on a thread of its own and does not hold one of the pool's.
+            m_receiveTask = new Task(ReceiveTask, TaskCreationOptions.LongRunning);
 
             if (isServer)
             {
@@ -169,7 +170,7 @@ namespace callerio.biOnyx.Device.DeviceCommunication.Streams
             {
                 this.logger.LogDebug($@"{nameof(TlsStreamDecoratorBase)}.Connect: Restart Receiver Task!");
 
-                m_receiveTask = new Task(ReceiveTask);
+                m_receiveTask = new Task(ReceiveTask, TaskCreationOptions.LongRunning);
                 m_receiveTask.Start();
             }
         }
