@@ -56,12 +56,21 @@ namespace callerio.biOnyx.Tests.Cloud
         private AuthenticationService authentication;
         private DataAccess dataAccess;
 
-        public async Task InitializeAsync()
+        /// <summary>
+        /// The cloud stand-in's API address on a port that is free now.
+        /// </summary>
+        internal static Uri FreeBackend()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             var backend = new Uri($"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/api/");
             probe.Stop();
+            return backend;
+        }
+
+        public async Task InitializeAsync()
+        {
+            var backend = FreeBackend();
             server = CloudApiServer.Create(backend.ToString());
             await server.StartAsync();
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Threading.Tasks;
 using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
@@ -32,6 +30,7 @@ using callerio.biOnyx.Shared.Models.DTO.Device;
 using callerio.biOnyx.Shared.Models.DTO.Invitation;
 using callerio.biOnyx.Shared.Models.DTO.User;
 using callerio.biOnyx.Shared.Models.Encryption;
+using callerio.biOnyx.Tests.Core;
 using CloudApi;
 using FingerprintDevice;
 using Microsoft.AspNetCore.Builder;
@@ -55,10 +54,7 @@ namespace callerio.biOnyx.Tests.Cloud
 
         public async Task InitializeAsync()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            backend = new Uri($"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/api/");
-            probe.Stop();
+            backend = CloudJobTests.FreeBackend();
             server = CloudApiServer.Create(backend.ToString());
             await server.StartAsync();
         }
@@ -116,7 +112,7 @@ namespace callerio.biOnyx.Tests.Cloud
                 device.State.WifiConnected = true;
             }
 
-            var onboarding = new DeviceOnboardingService(new WifiRepository(), Nothing<IDeviceOnboardingCommandService>(), new Provided(devices), NullLogger<DeviceOnboardingService>.Instance);
+            var onboarding = new DeviceOnboardingService(new WifiRepository(), Nothing<IDeviceOnboardingCommandService>(), new LocalModeJobTests.Provided<IDeviceServiceClient>(devices), NullLogger<DeviceOnboardingService>.Instance);
             async Task<WifiState> ChangeAsync(string password)
             {
                 var wifi = new WifiSettings { Ssid = "callerio-guest", Password = password };
@@ -151,13 +147,6 @@ namespace callerio.biOnyx.Tests.Cloud
 
         private static T Nothing<T>() => DispatchProxy.Create<T, NothingProxy>();
 
-        private sealed class Provided : IServiceClientProvider<IDeviceServiceClient>
-        {
-            public Provided(IDeviceServiceClient client) => ServiceClient = client;
-
-            public IDeviceServiceClient ServiceClient { get; }
-        }
-
         /// <summary>
         /// A user signed in with an unsigned token of the user's object id, address and name.
         /// </summary>
@@ -168,8 +157,7 @@ namespace callerio.biOnyx.Tests.Cloud
             public Guid SignIn(string email)
             {
                 Guid objectId = Guid.NewGuid();
-                token = "e30." + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(
-                    $"{{\"oid\":\"{objectId}\",\"emails\":[\"{email}\"],\"name\":\"{email.Split('@')[0]}\"}}")).TrimEnd('=').Replace('+', '-').Replace('/', '_') + ".x";
+                token = UnsignedToken(objectId, email, email.Split('@')[0]);
                 return objectId;
             }
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
@@ -159,10 +157,7 @@ namespace callerio.biOnyx.Tests.Cloud
 
         public async Task InitializeAsync()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var backend = new Uri($"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/api/");
-            probe.Stop();
+            var backend = CloudJobTests.FreeBackend();
             server = CloudApiServer.Create(backend.ToString());
             await server.StartAsync();
 
@@ -205,6 +200,12 @@ namespace callerio.biOnyx.Tests.Cloud
 
         private static T Nothing<T>() => (T)Nothing(typeof(T));
 
+        /// <summary>
+        /// An unsigned token with the user's object id, address and name, as the sign-in stand-in makes it.
+        /// </summary>
+        internal static string UnsignedToken(Guid objectId, string email, string name) => "e30." + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(
+            $"{{\"oid\":\"{objectId}\",\"emails\":[\"{email}\"],\"name\":\"{name}\"}}")).TrimEnd('=').Replace('+', '-').Replace('/', '_') + ".x";
+
         private static object Nothing(Type type) => DispatchProxy.Create(type, typeof(NothingProxy));
 
         /// <summary>
@@ -226,8 +227,7 @@ namespace callerio.biOnyx.Tests.Cloud
         {
             public static readonly Guid ObjectId = Guid.NewGuid();
 
-            private static readonly string Token = "e30." + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(
-                $"{{\"oid\":\"{ObjectId}\",\"emails\":[\"erika.muster@example.org\"],\"name\":\"Erika Muster\"}}")).TrimEnd('=').Replace('+', '-').Replace('/', '_') + ".x";
+            private static readonly string Token = UnsignedToken(ObjectId, "erika.muster@example.org", "Erika Muster");
 
             protected override object Invoke(MethodInfo targetMethod, object[] args) => targetMethod.Name switch
             {

@@ -124,7 +124,7 @@ namespace callerio.biOnyx.Tests.Core
             return connection;
         }
 
-        private sealed class Provided<T> : IServiceClientProvider<T>
+        internal sealed class Provided<T> : IServiceClientProvider<T>
         {
             public Provided(T client) => ServiceClient = client;
 

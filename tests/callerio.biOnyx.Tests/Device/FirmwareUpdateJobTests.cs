@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using callerio.biOnyx.Device.DeviceCommunication.CommandsData.GetLocalModeUpdateState;
@@ -12,6 +10,7 @@ using callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection;
 using callerio.biOnyx.Mobile.Core.Environment;
 using callerio.biOnyx.Mobile.FormsServices.FirmwareUpdate;
 using callerio.biOnyx.Shared.Models.Device;
+using callerio.biOnyx.Tests.Cloud;
 using CloudApi;
 using FingerprintDevice;
 using Microsoft.AspNetCore.Builder;
@@ -34,19 +33,14 @@ namespace callerio.biOnyx.Tests.Device
         [Fact]
         public async Task FirmwareFromTheRolloutIsSentToEachUnitWhichThenReportsItsVersion()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            await using WebApplication cloud = CloudApiServer.Create($"http://127.0.0.1:{port}/api/");
+            var backend = CloudJobTests.FreeBackend();
+            await using WebApplication cloud = CloudApiServer.Create(backend.ToString());
             await cloud.StartAsync();
 
             var radio = new BleRadio();
             using var device = FingerprintDeviceStandIn.PlugIn(radio);
             var connection = FingerprintDeviceLinkTests.ConnectionTo(radio, device);
-            var updates = new FirmwareUpdateFromMobileDeviceService(
-                new DataAccessConfiguration { AccountManagementUri = new Uri($"http://127.0.0.1:{port}/") },
-                new FirmwareImageCache(NullLogger<FirmwareImageCache>.Instance), new EventAggregator(), NullLoggerFactory.Instance);
+            var updates = UpdateService(backend);
 
             var information = await updates.ReadBleFirmwareUpdateServiceAsync(connection);
             var available = await updates.CheckFirmwareUpdateAvailabilityAsync(information, FirmwareUpdateType.BleUpdate);
@@ -82,18 +76,13 @@ namespace callerio.biOnyx.Tests.Device
         [Fact]
         public async Task MinimalStepsUpdateOneUnitEachWhileTheOtherRestarts()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            await using WebApplication cloud = CloudApiServer.Create($"http://127.0.0.1:{port}/api/");
+            var backend = CloudJobTests.FreeBackend();
+            await using WebApplication cloud = CloudApiServer.Create(backend.ToString());
             await cloud.StartAsync();
 
             var radio = new BleRadio();
             using var device = FingerprintDeviceStandIn.PlugIn(radio);
-            var updates = new FirmwareUpdateFromMobileDeviceService(
-                new DataAccessConfiguration { AccountManagementUri = new Uri($"http://127.0.0.1:{port}/") },
-                new FirmwareImageCache(NullLogger<FirmwareImageCache>.Instance), new EventAggregator(), NullLoggerFactory.Instance);
+            var updates = UpdateService(backend);
             using var timeout = new CancellationTokenSource(TimeSpan.FromMinutes(1));
             var states = new List<UpdateState>();
             for (int step = 0; step < 2; step++)
@@ -135,5 +124,12 @@ namespace callerio.biOnyx.Tests.Device
             }, states);
             Assert.Equal(("3.12.0", "3.12.1"), (after.GetControllerVersion(), after.GetAcquisitionDeviceVersion()));
         }
+
+        /// <summary>
+        /// The app's update service, reading the rollout from the cloud stand-in at the given address.
+        /// </summary>
+        private static FirmwareUpdateFromMobileDeviceService UpdateService(Uri backend) => new FirmwareUpdateFromMobileDeviceService(
+            new DataAccessConfiguration { AccountManagementUri = new Uri(backend, "/") },
+            new FirmwareImageCache(NullLogger<FirmwareImageCache>.Instance), new EventAggregator(), NullLoggerFactory.Instance);
     }
 }

@@ -12,6 +12,7 @@ using callerio.biOnyx.Mobile.Views.Users.NewUser.Services;
 using callerio.biOnyx.Mobile.Views.Users.NewUser.Wizard;
 using callerio.biOnyx.Shared.Models.DTO.User;
 using callerio.biOnyx.Tests.Cloud;
+using callerio.biOnyx.Tests.Core;
 using FingerprintDevice;
 using Microsoft.Extensions.Logging.Abstractions;
 using Shiny.BluetoothLE.Radio;
@@ -87,22 +88,15 @@ namespace callerio.biOnyx.Tests.Device
         /// <summary>
         /// A phone connected to the device in local mode, with its own storage.
         /// </summary>
-        private static async Task<(DeviceConnection Connection, StateSynchronizerLocalMode Synchronizer, TokenManager Tokens, NewUserServiceLocalMode Users)> PhoneAsync(BleRadio radio, FingerprintDeviceStandIn device)
+        internal static async Task<(DeviceConnection Connection, StateSynchronizerLocalMode Synchronizer, TokenManager Tokens, NewUserServiceLocalMode Users)> PhoneAsync(BleRadio radio, FingerprintDeviceStandIn device)
         {
             DeviceConnection connection = FingerprintDeviceLinkTests.ConnectionTo(radio, device);
             await connection.ConnectForOnboardingAsync();
             var preferences = new CloudJobTests.PreferencesInMemory();
             var appState = new AppStateService(preferences) { CurrentDeviceConnection = connection };
             var synchronizer = new StateSynchronizerLocalMode(appState, new CloudJobTests.SecureStorageInMemory(), preferences, new DeviceInfoImplementation(), NullLogger<StateSynchronizerLocalMode>.Instance);
-            var provided = new Provided<IStateSynchronizer>(synchronizer);
+            var provided = new LocalModeJobTests.Provided<IStateSynchronizer>(synchronizer);
             return (connection, synchronizer, new TokenManager(appState, new DeviceInfoImplementation(), provided), new NewUserServiceLocalMode(provided));
-        }
-
-        private sealed class Provided<T> : IServiceClientProvider<T>
-        {
-            public Provided(T client) => ServiceClient = client;
-
-            public T ServiceClient { get; }
         }
     }
 }

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using callerio.biOnyx.Device.DeviceCommunication.CommandsData.SetOnboardingMode;
 using callerio.biOnyx.Host;
@@ -16,6 +14,7 @@ using callerio.biOnyx.Mobile.Core.Services.User;
 using callerio.biOnyx.Mobile.FormsServices.Navigation;
 using callerio.biOnyx.Shared.Models.DTO.Invitation;
 using callerio.biOnyx.Shared.Models.DTO.User;
+using callerio.biOnyx.Tests.Cloud;
 using callerio.biOnyx.Tests.Start;
 using CloudApi;
 using Prism.Ioc;
@@ -34,10 +33,7 @@ namespace callerio.biOnyx.Tests.Mobile
         [Fact]
         public async Task InvitedUserLeavesTheInvitationPageWithBack()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            string backend = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/api/";
-            probe.Stop();
+            string backend = CloudJobTests.FreeBackend().ToString();
             var server = CloudApiServer.Create(backend);
             await server.StartAsync();
             TextReader input = Console.In;

@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using System.Net.Sockets;
 using System.Reflection;
-using System.Text;
 using System.Threading.Tasks;
 using callerio.biOnyx.Device.DeviceCommunication.CommandsData.SetOnboardingMode;
 using callerio.biOnyx.Mobile.Core.AppState;
@@ -20,6 +17,7 @@ using callerio.biOnyx.Mobile.Views.Onboarding.ConnectToNetwork;
 using callerio.biOnyx.Mobile.Views.Onboarding.Wizard;
 using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Shared.Models.DTO.Device;
+using callerio.biOnyx.Tests.Cloud;
 using callerio.biOnyx.Tests.Device;
 using callerio.biOnyx.Tests.Start;
 using CloudApi;
@@ -44,16 +42,12 @@ namespace callerio.biOnyx.Tests.Mobile
         [Fact]
         public async Task FunctionListRightAfterAReplacementNamesTheNewController()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var backend = new Uri($"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/api/");
-            probe.Stop();
+            var backend = CloudJobTests.FreeBackend();
             await using var server = CloudApiServer.Create(backend.ToString());
             await server.StartAsync();
             var container = ContainerLocator.Container;
             container.Resolve<DataAccessConfiguration>().ApplicationApiBackendUri = backend;
-            string claims = Convert.ToBase64String(Encoding.UTF8.GetBytes($"{{\"oid\":\"{Guid.NewGuid()}\",\"emails\":[\"anna@example.org\"]}}")).TrimEnd('=').Replace('+', '-').Replace('/', '_');
-            ((IContainerRegistry)ContainerLocator.Current).RegisterInstance<IHttpClientProvider>(new Signed("e30." + claims + ".x"));
+            ((IContainerRegistry)ContainerLocator.Current).RegisterInstance<IHttpClientProvider>(new Signed(WebhookJobTests.UnsignedToken(Guid.NewGuid(), "anna@example.org", "Anna")));
             var appState = container.Resolve<IAppStateService>();
             appState.OnboardingMode = OnboardingMode.BionyxMode;
             appState.CurrentSystemId = (await container.Resolve<IServiceClientProvider<IUserServiceClient>>().ServiceClient.OnboardUserAsync("de")).OwnSystemId;
