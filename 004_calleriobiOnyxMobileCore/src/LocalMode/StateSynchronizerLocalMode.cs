@@ -131,8 +131,8 @@ namespace callerio.biOnyx.Mobile.Core.LocalMode
         }
 
         /// <summary>
-        /// Without reload the system already loaded is returned; else it is read from the device,
-        /// validated and kept (and, with saveData, also stored on the phone).
+        /// While no device is connected the system already loaded is returned; else it is read from
+        /// the device, validated and kept (and, with saveData, also stored on the phone).
         /// </summary>
         public async Task<LocalModeSystem> LoadAsync(bool reload = false, CancellationToken cancellationToken = default, bool saveData = true)
         {
@@ -141,7 +141,7 @@ namespace callerio.biOnyx.Mobile.Core.LocalMode
                 await this.LoadAccessTokenAsync(cancellationToken).ConfigureAwait(false);
             }
 
-            if (!reload && this.currentSystem != null)
+            if (!reload && this.currentSystem != null && this.appStateService.CurrentDeviceConnection?.JsonRpcClient == null)
             {
                 return this.currentSystem;
             }

@@ -17,8 +17,10 @@ using callerio.biOnyx.Mobile.Core.Services.Device;
 using callerio.biOnyx.Mobile.Core.Services.KnownDevices;
 using callerio.biOnyx.Mobile.Core.Services.Reconnect;
 using callerio.biOnyx.Mobile.FormsServices.Security;
+using callerio.biOnyx.Mobile.Views.Users.NewUser.Wizard;
 using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Shared.Models.DTO.Device;
+using callerio.biOnyx.Shared.Models.DTO.User;
 using callerio.biOnyx.Tests.Cloud;
 using callerio.biOnyx.Tests.Device;
 using FingerprintDevice;
@@ -100,6 +102,32 @@ namespace callerio.biOnyx.Tests.Core
                 await Task.Delay(200);
             }
             Assert.Contains((await synchronizer.LoadFromCacheAsync()).Users, u => u.Name == "Finn");
+        }
+
+        /// <summary>
+        /// Paul's phone adds Xaver; Anna's phone, running on the same device without reconnecting,
+        /// then adds Yara, and the device holds both.
+        /// </summary>
+        [Fact]
+        public async Task AChangeOnOnePhoneKeepsTheChangeOfAnotherRunningOnTheSameDevice()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            var annasRadio = new BleRadio();
+            var paulsRadio = new BleRadio();
+            using var device = FingerprintDeviceStandIn.PlugIn(annasRadio, new FingerprintDeviceOptions { StateFile = file });
+            using var sameDevice = FingerprintDeviceStandIn.PlugIn(paulsRadio, new FingerprintDeviceOptions { StateFile = file });
+            var anna = await OneDeviceJobTests.PhoneAsync(annasRadio, device);
+            var paul = await OneDeviceJobTests.PhoneAsync(paulsRadio, sameDevice);
+            await anna.Synchronizer.InitializeAsync("Anna", null, default);
+            Guid paulsId = await anna.Users.CreateNewUserAsync(new UserStepResult("Paul", null, null), UserRole.Administrator, 0);
+            await paul.Tokens.ExchangeInvitationTokenAsync(await anna.Tokens.CreateInvitationTokenAsync(paulsId, default), default);
+
+            await paul.Users.CreateNewUserAsync(new UserStepResult("Xaver", null, null), UserRole.User, 0);
+            await anna.Users.CreateNewUserAsync(new UserStepResult("Yara", null, null), UserRole.User, 0);
+
+            LocalModeSystem onTheDevice = await paul.Synchronizer.LoadAsync(true);
+            File.Delete(file);
+            Assert.Equal(new[] { "Anna", "Paul", "Xaver", "Yara" }, onTheDevice.Users.Select(u => u.Name));
         }
 
         /// <summary>
