@@ -207,7 +207,7 @@ namespace callerio.biOnyx.Mobile.Core.LocalMode
         }
         
         /// <summary>
-        /// Unlike the other methods this loads from the in-memory cache.
+        /// Like the other methods this loads the system from the connected device.
         /// </summary>
         public async Task UpdateUserAsync(Guid userId, UserRole newRole, CancellationToken cancellationToken)
         {
