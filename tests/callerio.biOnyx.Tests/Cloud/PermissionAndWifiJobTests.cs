@@ -94,6 +94,37 @@ namespace callerio.biOnyx.Tests.Cloud
         }
 
         [Fact]
+        public async Task AdministratorInvitedWithAGroupOffHasItsBoxesDisabledOnEditPermissionsPageUntilTheGroupIsSwitchedOn()
+        {
+            var (ida, idaState) = await PhoneAsync("ida@example.org");
+            var invitations = new InvitationServiceClientBionyxMode(ida, idaState, Nothing<IServiceClientProvider<IDeviceServiceClient>>(), Nothing<IServiceClientProvider<ISystemServiceClient>>());
+            Guid invitation = Guid.Parse((await invitations.SendInvitationSecureAsync(new InviteUserDTO
+            {
+                InvitationId = Guid.NewGuid(),
+                InvitedEmail = "max@example.org",
+                InvitedUserRole = UserRole.Administrator,
+                Permissions = DefaultPermissionConstants.DefaultPermissionGrouping.Where(g => g.Key != PermissionGroupEnum.Safety)
+                    .SelectMany(g => g.Value.Prepend(PermissionTypeEnum.enabled).Select(t => new UserPermissionDTO(g.Key, t)))
+                    .ToList(),
+            })).Trim('"'));
+
+            var (max, maxState) = await PhoneAsync("max@example.org");
+            maxState.CurrentSystemId = idaState.CurrentSystemId;
+            await new InvitationServiceClientBionyxMode(max, maxState, Nothing<IServiceClientProvider<IDeviceServiceClient>>(), Nothing<IServiceClientProvider<ISystemServiceClient>>())
+                .AcceptInvitationAsync(invitation, "de", "phone-2");
+            Guid maxId = (await Users(max, maxState).GetCurrentUserAsync()).UserId;
+
+            var page = new EditPermissionsPageViewModel(Nothing<IServiceClientProvider<IUserServiceClient>>(), Nothing<IUserInteractionService>(), idaState, Nothing<IBaseServices>(), NullLogger<EditPermissionsPageViewModel>.Instance);
+            var shownFor = new NavigationParameters { { "UserDetails", await Users(ida, idaState).GetDetailsForUserAsync(maxId) } };
+            await (Task)typeof(EditPermissionsPageViewModel).GetMethod("HandleOnNavigatedToAsync", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(page, new object[] { shownFor });
+
+            var safety = page.Permissions.Single(g => g.Key.PermissionGroup == PermissionGroupEnum.Safety);
+            Assert.DoesNotContain(safety, p => p.IsEnabled);
+            safety.Key.IsEnabled = true;
+            Assert.All(safety, p => Assert.True(p.IsEnabled));
+        }
+
+        [Fact]
         public async Task WifiChangeThroughTheCloudIsConnectedWithTheRightPasswordOnlyAndNamesTheNewNetwork()
         {
             var (ida, idaState) = await PhoneAsync("ida@example.org");

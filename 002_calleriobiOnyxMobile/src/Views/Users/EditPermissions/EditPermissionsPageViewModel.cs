@@ -120,7 +120,7 @@ namespace callerio.biOnyx.Mobile.Views.Users.EditPermissions
                     // Off and unticked until the user's permissions switch them on (HandleOnNavigatedToAsync).
                     var group = new PermissionTypeGroupViewModel(permissionGroup.Key, PermissionGroupPropertyChanged, false);
                     return permissionGroup.Value
-                        .Select(permission => new PermissionTypeViewModel(permission, PermissionPropertyChanged, permitted: false, permissionGroup: group))
+                        .Select(permission => new PermissionTypeViewModel(permission, PermissionPropertyChanged, isEnabled: false, permitted: false, permissionGroup: group))
                         .ToList();
                 })
                 .GroupBy(permissions => permissions.PermissionGroup);
