@@ -64,37 +64,31 @@ namespace callerio.biOnyx.Tests.Cloud
         [Fact]
         public async Task AdministratorInvitedWithPermissionsUncheckedHasThemUncheckedOnEditPermissionsPage()
         {
-            var (ida, idaState) = await PhoneAsync("ida@example.org");
             var left = new[] { (PermissionGroupEnum.Maintenance, PermissionTypeEnum.CallOutOfOrderService), (PermissionGroupEnum.Safety, PermissionTypeEnum.LowerHoisting) };
-            var invitations = new InvitationServiceClientBionyxMode(ida, idaState, Nothing<IServiceClientProvider<IDeviceServiceClient>>(), Nothing<IServiceClientProvider<ISystemServiceClient>>());
-            Guid invitation = Guid.Parse((await invitations.SendInvitationSecureAsync(new InviteUserDTO
-            {
-                InvitationId = Guid.NewGuid(),
-                InvitedEmail = "max@example.org",
-                InvitedUserRole = UserRole.Administrator,
-                Permissions = DefaultPermissionConstants.DefaultPermissionGrouping
-                    .SelectMany(g => g.Value.Prepend(PermissionTypeEnum.enabled).Select(t => new UserPermissionDTO(g.Key, t)))
-                    .Where(p => !left.Contains((p.Group, p.Type)))
-                    .ToList(),
-            })).Trim('"'));
-
-            var (max, maxState) = await PhoneAsync("max@example.org");
-            maxState.CurrentSystemId = idaState.CurrentSystemId;
-            var accepted = await new InvitationServiceClientBionyxMode(max, maxState, Nothing<IServiceClientProvider<IDeviceServiceClient>>(), Nothing<IServiceClientProvider<ISystemServiceClient>>())
-                .AcceptInvitationAsync(invitation, "de", "phone-2");
-            Guid maxId = (await Users(max, maxState).GetCurrentUserAsync()).UserId;
-
-            var page = new EditPermissionsPageViewModel(Nothing<IServiceClientProvider<IUserServiceClient>>(), Nothing<IUserInteractionService>(), idaState, Nothing<IBaseServices>(), NullLogger<EditPermissionsPageViewModel>.Instance);
-            var shownFor = new NavigationParameters { { "UserDetails", await Users(ida, idaState).GetDetailsForUserAsync(maxId) } };
-            await (Task)typeof(EditPermissionsPageViewModel).GetMethod("HandleOnNavigatedToAsync", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(page, new object[] { shownFor });
+            var page = await EditPermissionsPageOfInvitedAdministratorAsync(DefaultPermissionConstants.DefaultPermissionGrouping
+                .SelectMany(g => g.Value.Prepend(PermissionTypeEnum.enabled).Select(t => new UserPermissionDTO(g.Key, t)))
+                .Where(p => !left.Contains((p.Group, p.Type)))
+                .ToList());
 
             var shown = page.Permissions.SelectMany(g => g).Where(p => !p.Permitted).Select(p => (p.PermissionGroup.PermissionGroup, p.PermissionType));
-            Assert.Equal(AcceptInvitationStatus.None, accepted.AcceptanceStatus);
             Assert.Equal(left, shown);
         }
 
         [Fact]
         public async Task AdministratorInvitedWithAGroupOffHasItsBoxesDisabledOnEditPermissionsPageUntilTheGroupIsSwitchedOn()
+        {
+            var page = await EditPermissionsPageOfInvitedAdministratorAsync(DefaultPermissionConstants.DefaultPermissionGrouping.Where(g => g.Key != PermissionGroupEnum.Safety)
+                .SelectMany(g => g.Value.Prepend(PermissionTypeEnum.enabled).Select(t => new UserPermissionDTO(g.Key, t)))
+                .ToList());
+
+            var safety = page.Permissions.Single(g => g.Key.PermissionGroup == PermissionGroupEnum.Safety);
+            Assert.DoesNotContain(safety, p => p.IsEnabled);
+            safety.Key.IsEnabled = true;
+            Assert.All(safety, p => Assert.True(p.IsEnabled));
+        }
+
+        /// <summary>Ida invites Max as administrator with these permissions, he accepts, and Ida opens his EditPermissionsPage.</summary>
+        private async Task<EditPermissionsPageViewModel> EditPermissionsPageOfInvitedAdministratorAsync(List<UserPermissionDTO> permissions)
         {
             var (ida, idaState) = await PhoneAsync("ida@example.org");
             var invitations = new InvitationServiceClientBionyxMode(ida, idaState, Nothing<IServiceClientProvider<IDeviceServiceClient>>(), Nothing<IServiceClientProvider<ISystemServiceClient>>());
@@ -103,25 +97,20 @@ namespace callerio.biOnyx.Tests.Cloud
                 InvitationId = Guid.NewGuid(),
                 InvitedEmail = "max@example.org",
                 InvitedUserRole = UserRole.Administrator,
-                Permissions = DefaultPermissionConstants.DefaultPermissionGrouping.Where(g => g.Key != PermissionGroupEnum.Safety)
-                    .SelectMany(g => g.Value.Prepend(PermissionTypeEnum.enabled).Select(t => new UserPermissionDTO(g.Key, t)))
-                    .ToList(),
+                Permissions = permissions,
             })).Trim('"'));
 
             var (max, maxState) = await PhoneAsync("max@example.org");
             maxState.CurrentSystemId = idaState.CurrentSystemId;
-            await new InvitationServiceClientBionyxMode(max, maxState, Nothing<IServiceClientProvider<IDeviceServiceClient>>(), Nothing<IServiceClientProvider<ISystemServiceClient>>())
+            var accepted = await new InvitationServiceClientBionyxMode(max, maxState, Nothing<IServiceClientProvider<IDeviceServiceClient>>(), Nothing<IServiceClientProvider<ISystemServiceClient>>())
                 .AcceptInvitationAsync(invitation, "de", "phone-2");
+            Assert.Equal(AcceptInvitationStatus.None, accepted.AcceptanceStatus);
             Guid maxId = (await Users(max, maxState).GetCurrentUserAsync()).UserId;
 
             var page = new EditPermissionsPageViewModel(Nothing<IServiceClientProvider<IUserServiceClient>>(), Nothing<IUserInteractionService>(), idaState, Nothing<IBaseServices>(), NullLogger<EditPermissionsPageViewModel>.Instance);
             var shownFor = new NavigationParameters { { "UserDetails", await Users(ida, idaState).GetDetailsForUserAsync(maxId) } };
             await (Task)typeof(EditPermissionsPageViewModel).GetMethod("HandleOnNavigatedToAsync", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(page, new object[] { shownFor });
-
-            var safety = page.Permissions.Single(g => g.Key.PermissionGroup == PermissionGroupEnum.Safety);
-            Assert.DoesNotContain(safety, p => p.IsEnabled);
-            safety.Key.IsEnabled = true;
-            Assert.All(safety, p => Assert.True(p.IsEnabled));
+            return page;
         }
 
         [Fact]
