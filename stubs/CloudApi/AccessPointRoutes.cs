@@ -253,7 +253,7 @@ namespace CloudApi
                 DeviceType = device.DeviceType,
                 FunctionCount = system.Functions.Values.Count(f => string.Equals(f.DeviceId, device.Id, StringComparison.OrdinalIgnoreCase)),
                 OnlineStatus = device.OnlineStatus,
-                SystemStatus = DeviceRoutes.SystemStatus(device),
+                SystemStatus = DeviceRoutes.SystemStatus(system, device),
             };
         }
 

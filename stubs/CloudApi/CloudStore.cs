@@ -67,6 +67,12 @@ namespace CloudApi
         public Version ApiVersion { get; set; } = new Version(6, 2);
 
         /// <summary>
+        /// The release of the published firmware to the systems created here (UpdatePending or
+        /// UpdateRequired); null when it is not released.
+        /// </summary>
+        public DeviceSystemStatus? FirmwareRelease { get; set; }
+
+        /// <summary>
         /// The plan of the systems kept here: its limits are reported to the app and held to by
         /// the routes that add time windows, fingerprint devices and memberships of other systems.
         /// Chargeable devices are not let through.
@@ -170,6 +176,12 @@ namespace CloudApi
         public HashSet<string> SystemKeyHashes { get; } = new HashSet<string>();
 
         public int? MinimumFirmwareVersion { get; set; }
+
+        /// <summary>
+        /// The status the devices the published firmware waits for report (its update pending or
+        /// required), as the server released it to the system; null when it is not released.
+        /// </summary>
+        public DeviceSystemStatus? FirmwareRelease { get; set; }
 
         /// <summary>
         /// When the system's devices update automatically (off until an administrator sets it).
@@ -340,6 +352,12 @@ namespace CloudApi
         public string Timezone { get; set; }
 
         public DeviceReplacementInfoDTO ReplacementInfo { get; set; }
+
+        /// <summary>
+        /// Whether the update to the published firmware was started on the device
+        /// ("DeviceUpdate/Start"); it is updating as long as that firmware still waits for it.
+        /// </summary>
+        public bool UpdateStarted { get; set; }
 
         /// <summary>
         /// The device's own link to the server.

@@ -5,7 +5,8 @@
 // and the answer on; what they carry is end-to-end encrypted between the app and the device.
 // A device counts as online while it polls; it reports its firmware version and Wi-Fi network
 // ("devices/{deviceId}/report") when they change. The cloud's own commands to a device (its Wi-Fi
-// scan and change) travel the same way, as the JSON-RPC method and its parameters.
+// scan and change, the start of a firmware update) travel the same way, as the JSON-RPC method and
+// its parameters.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -1,9 +1,10 @@
 // Stands in for the cloud API's device routes ("System/{systemId}/Device/…"), as
 // DeviceServiceClientBionyxMode calls them. Direct messages are handed on to the device over its
 // link (DeviceLinkRoutes.cs); a device is reported online while its link polls, with the firmware
-// version and Wi-Fi network it reported there. The routes that would relay other commands to a
-// device are not answered. The overview lists every device; the app pairs the parts of a
-// combination itself.
+// version and Wi-Fi network it reported there, and its update as the published firmware's release
+// to the system and its start (FirmwareRolloutRoutes.cs) make it. The routes that would relay
+// other commands to a device are not answered. The overview lists every device; the app pairs the
+// parts of a combination itself.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -317,7 +318,7 @@ namespace CloudApi
                     DeviceType = d.DeviceType,
                     DeviceVariant = d.DeviceVariant,
                     OnlineStatus = new DeviceOnlineStatusDTO { Status = d.OnlineStatus, LastHeartbeatReceivedUtc = d.Link.LastHeartbeat },
-                    SystemStatus = SystemStatus(d),
+                    SystemStatus = SystemStatus(s, d),
                     ConnectionStatus = Connection(d),
                     FirmwareAppApiVersion = d.FirmwareAppApiVersion,
                     FirmwareVersion = d.FirmwareVersion,
@@ -340,7 +341,7 @@ namespace CloudApi
                     EthConnectionStatus = DeviceConnectionStatus.NotConfigured,
                     AnonymDeviceId = d.Id,
                     ConnectedDevices = Combination(s, d).Where(c => c.Id != d.Id)
-                        .Select(c => new DeviceOverviewShortDTO { DeviceId = c.Id, Name = c.Name, DeviceType = c.DeviceType, OnlineStatus = c.OnlineStatus, SystemStatus = SystemStatus(c) })
+                        .Select(c => new DeviceOverviewShortDTO { DeviceId = c.Id, Name = c.Name, DeviceType = c.DeviceType, OnlineStatus = c.OnlineStatus, SystemStatus = SystemStatus(s, c) })
                         .ToList(),
                     SysKeyHashes = s.SystemKeyHashes.ToList(),
                 }));
@@ -823,10 +824,22 @@ namespace CloudApi
 
         /// <summary>
         /// A device the server hears from is active; one it does not hear from has no connection.
+        /// Once the published firmware is released to the system, a device it waits for reports the
+        /// release (its update pending or required), or that it is updating once its update was started.
         /// </summary>
-        public static DeviceSystemStatus SystemStatus(DeviceRecord device)
+        public static DeviceSystemStatus SystemStatus(CloudSystem system, DeviceRecord device)
         {
-            return device.OnlineStatus == DeviceOnlineStatus.Online ? DeviceSystemStatus.Active : DeviceSystemStatus.NoConnection;
+            if (device.OnlineStatus != DeviceOnlineStatus.Online)
+            {
+                return DeviceSystemStatus.NoConnection;
+            }
+
+            if (system.FirmwareRelease is DeviceSystemStatus release && FirmwareRolloutRoutes.WaitsFor(device))
+            {
+                return device.UpdateStarted ? DeviceSystemStatus.Updating : release;
+            }
+
+            return DeviceSystemStatus.Active;
         }
 
         /// <summary>
@@ -852,7 +865,7 @@ namespace CloudApi
                 DeviceType = device.DeviceType,
                 DeviceVariant = device.DeviceVariant,
                 OnlineStatus = device.OnlineStatus,
-                SystemStatus = SystemStatus(device),
+                SystemStatus = SystemStatus(system, device),
                 DeviceConfigurationState = system.Functions.Values.Any(f => parts.Any(p => string.Equals(p.Id, f.DeviceId, StringComparison.OrdinalIgnoreCase)))
                     ? DeviceConfigurationStateEnum.FullConfigured
                     : DeviceConfigurationStateEnum.Unconfigured,

@@ -4,8 +4,11 @@
 // routes keep the path of the configured address unless the given address has a path of its own.
 // "--api-version <major.minor>" sets the API version served (6.2 by default) and
 // "--min-app-version <version>" the lowest app version it accepts (1.0 by default), to try the
-// app's version guards.
+// app's version guards. "--release-firmware pending|required" releases the published firmware to
+// the systems, whose devices it waits for then report their update pending or required (not
+// released by default).
 using System;
+using callerio.biOnyx.Shared.Models.DTO.Device;
 
 namespace CloudApi
 {
@@ -25,6 +28,11 @@ namespace CloudApi
             {
                 store.MinVersionAndroid = Version.Parse(minAppVersion);
                 store.MinVersionIos = Version.Parse(minAppVersion);
+            }
+
+            if (CloudApiServer.Argument(args, "--release-firmware") is string release)
+            {
+                store.FirmwareRelease = Enum.Parse<DeviceSystemStatus>("Update" + release, true);
             }
 
             Console.Out.WriteLine($"Cloud API stand-in listening on {backend} (API version {store.ApiVersion})");

@@ -547,7 +547,7 @@ namespace CloudApi
             me.DisplayName = Caller.NameOf(context) ?? email;
             me.PreferredLanguage = onboard?.TwoLetterIsoLangCode;
 
-            var system = new CloudSystem { SystemId = Guid.NewGuid(), OwnerUserId = me.UserId, Created = DateTime.UtcNow, Started = DateTime.UtcNow };
+            var system = new CloudSystem { SystemId = Guid.NewGuid(), OwnerUserId = me.UserId, Created = DateTime.UtcNow, Started = DateTime.UtcNow, FirmwareRelease = store.FirmwareRelease };
             system.Location = new LocationDTO { Id = store.NextLocationId(), SystemId = system.SystemId, Name = onboard?.LocationName ?? string.Empty };
 
             // Every system starts with its default group.

@@ -5,9 +5,12 @@
 // the cloud channel is read with 001's protocol version for the cloud and Encrypter (the system
 // keys the device holds, the unit's serial number) and answered by the device's JSON-RPC handler.
 // The cloud's own commands (the Wi-Fi scan and change, the removal of a deleted finger) come as the JSON-RPC method and its
-// parameters and are answered by the same handler. Each unit also reports the firmware it runs itself and the Wi-Fi network it is on,
+// parameters and are answered by the same handler; so does the start of a firmware update, for which the unit fetches
+// the image named from the cloud and takes it as one sent over Bluetooth. Each unit also reports the firmware it runs itself and the Wi-Fi network it is on,
 // the fingerprint unit also the brightness of its lights ("devices/{serial}/report"), when they change, and now and then, as the cloud may have restarted.
 using System;
+using System.Buffers.Binary;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -15,7 +18,9 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using callerio.biOnyx.Device.DeviceCommunication;
+using callerio.biOnyx.Device.DeviceCommunication.CommandsData.StartLocalUpdate;
 using callerio.biOnyx.Device.DeviceCommunication.Decorators;
+using callerio.biOnyx.Shared.FirmwareImages;
 using callerio.biOnyx.Shared.Models.DTO.Device;
 using callerio.biOnyx.Shared.Models.Encryption;
 using callerio.biOnyx.Shared.Models.IoT.Messages;
@@ -32,6 +37,21 @@ namespace FingerprintDevice
         private static readonly TimeSpan ReportAgain = TimeSpan.FromSeconds(30);
 
         /// <summary>
+        /// How long a unit takes to install the firmware the cloud gave it before it runs it.
+        /// </summary>
+        private static readonly TimeSpan InstallTime = TimeSpan.FromSeconds(5);
+
+        /// <summary>
+        /// The cloud's own command that starts an update to the image it names ("url", of version "upvers").
+        /// </summary>
+        private const string UpdateCommand = "startCloudUpdate";
+
+        /// <summary>
+        /// The largest chunk the device takes of an update image.
+        /// </summary>
+        private const int UpdateChunkSize = 4096;
+
+        /// <summary>
         /// The cloud's own commands, which it sends as the JSON-RPC method and its parameters: the
         /// Wi-Fi scan and change the app asks of the cloud while the device is online, and the
         /// removal of the fingers deleted in the cloud.
@@ -44,6 +64,11 @@ namespace FingerprintDevice
         private readonly ILogger logger;
         private readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromMinutes(1) };
         private readonly CancellationTokenSource stop = new CancellationTokenSource();
+
+        /// <summary>
+        /// The units of the device take one update at a time (they share its update memory).
+        /// </summary>
+        private readonly SemaphoreSlim updating = new SemaphoreSlim(1);
 
         public DeviceCloudLink(DeviceState state, DeviceCommandHandler commands, ILoggerFactory loggerFactory)
         {
@@ -173,6 +198,13 @@ namespace FingerprintDevice
         /// </summary>
         private async Task<QueryMsgResponse> AnswerAsync(string unit, Message message)
         {
+            if (message.Method == UpdateCommand && message.Payload?.CommandData != null)
+            {
+                var update = JObject.Parse(message.Payload.CommandData);
+                _ = Task.Run(() => UpdateAsync(unit, new Uri((string)update["url"]), (string)update["upvers"]));
+                return new QueryMsgResponse { IsSuccessful = true, Result = new QueryMsgResult { msgResult = "{}" } };
+            }
+
             if (CloudCommands.Contains(message.Method))
             {
                 var request = new JObject { ["id"] = 1, ["method"] = message.Method, ["params"] = message.Payload?.CommandData == null ? null : JObject.Parse(message.Payload.CommandData) };
@@ -210,6 +242,59 @@ namespace FingerprintDevice
 
             byte[] text = Encoding.UTF8.GetBytes(Convert.ToBase64String(link.Answer.Result) + "\0");
             return new QueryMsgResponse { IsSuccessful = true, Result = new QueryMsgResult { msgResult = Convert.ToBase64String(text) } };
+        }
+
+        /// <summary>
+        /// The unit fetches the image from the cloud and takes it as one sent over Bluetooth: the
+        /// update starts with its header, the image comes in chunks on the unit's update channel,
+        /// and the version the cloud named is authorized once it is installed; the unit then runs
+        /// it (a fingerprint unit restarts the device, so that the controller runs with it), which
+        /// the unit's next report tells the cloud.
+        /// </summary>
+        private async Task UpdateAsync(string unit, Uri image, string version)
+        {
+            var context = new CloudUpdate { Position = unit == state.SerialNumber ? 0 : FirmwareUpdateService.FingerprintUnitPosition };
+            await updating.WaitAsync(stop.Token).ConfigureAwait(false);
+            try
+            {
+                byte[] file = await http.GetByteArrayAsync(image, stop.Token).ConfigureAwait(false);
+                CombinedUpdateFile update = await new CombinedUpdateFileReaderV2().ReadAsync(new MemoryStream(file), stop.Token).ConfigureAwait(false);
+                var started = Call("startLocalUpdate", new JObject { ["header"] = Convert.ToBase64String(update.Header.ToArray()), ["upvers"] = update.UpdateVersion.ToString(), ["maxChunkSize"] = UpdateChunkSize }, context)
+                    .ToObject<StartLocalUpdateResult>();
+                for (int at = started.FromFilePos, chunk = 0; at < started.ToFilePos; at += started.ChunkSize, chunk++)
+                {
+                    var data = new byte[2 + Math.Min(started.ChunkSize, started.ToFilePos - at)];
+                    BinaryPrimitives.WriteUInt16BigEndian(data, (ushort)chunk);
+                    file.AsSpan(at, data.Length - 2).CopyTo(data.AsSpan(2));
+                    commands.ReceiveUpdateChunk(context.Position, data);
+                }
+
+                await Task.Delay(InstallTime, stop.Token).ConfigureAwait(false);
+                Call("authorizeUpdate", new JObject { ["upvers"] = version }, context);
+                if (context.Position == FirmwareUpdateService.FingerprintUnitPosition)
+                {
+                    Call("restartDevice", null, context);
+                }
+
+                logger.LogInformation("Unit {Unit} runs firmware {Version} from the cloud", unit, version);
+            }
+            catch (Exception e) when (!stop.IsCancellationRequested)
+            {
+                logger.LogWarning(e, "Update of {Unit} from the cloud failed", unit);
+            }
+            finally
+            {
+                updating.Release();
+            }
+        }
+
+        /// <summary>
+        /// Runs one of the device's commands on the unit; its result, or an exception with its error.
+        /// </summary>
+        private JToken Call(string method, JObject parameters, ICommandContext context)
+        {
+            var reply = JObject.Parse(commands.Handle(new JObject { ["id"] = 1, ["method"] = method, ["params"] = parameters }.ToString(Formatting.None), context));
+            return reply["result"] ?? throw new InvalidOperationException($"{method}: {reply["error"]?["message"]}");
         }
 
         /// <summary>
@@ -258,6 +343,23 @@ namespace FingerprintDevice
             public Task ConnectAsync() => Task.CompletedTask;
 
             public void Dispose()
+            {
+            }
+        }
+
+        /// <summary>
+        /// An update the cloud started on a unit: the unit restarts into its new firmware on its own,
+        /// its link to the cloud coming back at once.
+        /// </summary>
+        private sealed class CloudUpdate : ICommandContext
+        {
+            public int Position { get; init; }
+
+            public void SendEnrollmentNotification(string json)
+            {
+            }
+
+            public void RestartAfterAnswer()
             {
             }
         }

@@ -35,6 +35,7 @@ using callerio.biOnyx.Shared.Models.Encryption;
 using CloudApi;
 using FingerprintDevice;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using Newtonsoft.Json.Linq;
 using Prism.Events;
@@ -190,6 +191,60 @@ namespace callerio.biOnyx.Tests.Cloud
 
             Assert.True((await commands.ExecuteActionAsync(11, "4500200125260001", 12)).IsSuccessful);
             Assert.Equal(1, device.State.RelayActivations[1]);
+        }
+
+        /// <summary>
+        /// Once the published firmware is released to the system, the online device's units report
+        /// their update pending; the app's start of the update reaches them over the cloud, they
+        /// fetch and install the published firmware and report it, and are active again.
+        /// </summary>
+        [Fact]
+        public async Task UpdateStartedInTheCloudIsInstalledByTheUnitsWhichThenReportThePublishedFirmware()
+        {
+            server.Services.GetRequiredService<CloudStore>().FirmwareRelease = DeviceSystemStatus.UpdatePending;
+            await OnboardUserAsync("erika.muster@example.org");
+            var devices = DeviceClient();
+            Assert.True(await devices.CreateCombinationDeviceAsync(new CreateCombinationDeviceDTO
+            {
+                PrimaryDeviceId = "4500200125260001",
+                OwningChallenge = "challenge",
+                CreateDeviceDTOs =
+                {
+                    new CreateDeviceDTO { SerialNumber = "4500200125260001", Name = "Controller", DeviceType = DeviceTypeEnum.DLineController, NumOfRelays = 2 },
+                    new CreateDeviceDTO { SerialNumber = "4500190125260001", Name = "Reader", DeviceType = DeviceTypeEnum.DLineFingerprint },
+                },
+            }));
+            using var device = FingerprintDeviceStandIn.PlugIn(new BleRadio(), new FingerprintDeviceOptions { CloudUri = new Uri(server.Urls.First()) });
+            lock (device.State.Gate)
+            {
+                device.State.IsOnboarded = true;
+                device.State.WifiConnected = true;
+            }
+
+            async Task<List<DeviceSystemStatus>> StatusesOnceAsync(DeviceSystemStatus status)
+            {
+                for (int tries = 0; ; tries++)
+                {
+                    var statuses = (await devices.GetDeviceOverviewForCurrentSystemAsync(refresh: true)).Select(d => d.SystemStatus).ToList();
+                    if (statuses.All(s => s == status) || tries == 150)
+                    {
+                        return statuses;
+                    }
+
+                    await Task.Delay(200);
+                }
+            }
+
+            var pending = await StatusesOnceAsync(DeviceSystemStatus.UpdatePending);
+            FirmwareUpdateOperationStatusDTO started = await devices.StartFirmwareUpdateOperationAsync("4500200125260001");
+            var updated = await StatusesOnceAsync(DeviceSystemStatus.Active);
+            FirmwareUpdateOperationStatusDTO again = await devices.StartFirmwareUpdateOperationAsync("4500200125260001");
+
+            Assert.Equal(new[] { DeviceSystemStatus.UpdatePending, DeviceSystemStatus.UpdatePending }, pending);
+            Assert.Equal(new[] { "4500200125260001", "4500190125260001" }, started.UpdateInitiatedFor);
+            Assert.Equal(new[] { DeviceSystemStatus.Active, DeviceSystemStatus.Active }, updated);
+            Assert.Equal(("3.12.0", "3.12.1"), ((await devices.GetDeviceInformationAsync("4500200125260001")).FirmwareVersion, (await devices.GetDeviceInformationAsync("4500190125260001")).FirmwareVersion));
+            Assert.Equal((null, 0), (again.ReleaseGroup, again.UpdateInitiatedFor.Count));
         }
 
         [Fact]

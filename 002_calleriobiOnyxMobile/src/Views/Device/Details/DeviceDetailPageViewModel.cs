@@ -119,6 +119,7 @@ namespace callerio.biOnyx.Mobile.Views.Device.Details
             set
             {
                 SetProperty(ref currentDeviceDetails, value);
+                RaisePropertyChanged(nameof(IsUpdateRequired));
                 RaisePropertyChanged(nameof(DeviceSynchronizationStatusText));
                 RaisePropertyChanged(nameof(ConnectionOverviewDTO));
                 ControllerItemsVisibilityChanged();
