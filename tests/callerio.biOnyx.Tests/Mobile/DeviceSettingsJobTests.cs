@@ -1,17 +1,39 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
 using callerio.biOnyx.Device.DeviceCommunication;
+using callerio.biOnyx.Device.DeviceCommunication.CommandsData.SetOnboardingMode;
 using callerio.biOnyx.Device.DeviceCommunication.SerialProtocol;
 using callerio.biOnyx.Device.DeviceCommunication.Streams;
+using callerio.biOnyx.Host;
 using callerio.biOnyx.Mobile.Controls.ListItems;
+using callerio.biOnyx.Mobile.Core.AppState;
+using callerio.biOnyx.Mobile.Core.Authentication;
+using callerio.biOnyx.Mobile.Core.Environment;
+using callerio.biOnyx.Mobile.Core.Localization;
+using callerio.biOnyx.Mobile.Core.PlatformServices;
+using callerio.biOnyx.Mobile.Core.Security.SystemKey;
+using callerio.biOnyx.Mobile.Core.Services.Common;
+using callerio.biOnyx.Mobile.Core.Services.Device;
+using callerio.biOnyx.Mobile.Core.Services.Function;
+using callerio.biOnyx.Mobile.Core.Services.User;
+using callerio.biOnyx.Mobile.Views.Device.Details;
 using callerio.biOnyx.Mobile.Views.Device.Edit;
 using callerio.biOnyx.Mobile.Views.Onboarding.Wizard;
 using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Shared.Models.DTO.Device;
+using callerio.biOnyx.Tests.Cloud;
 using callerio.biOnyx.Tests.Start;
+using CloudApi;
+using FingerprintDevice;
+using Newtonsoft.Json.Linq;
 using Prism.Ioc;
+using Prism.Navigation;
+using Shiny.BluetoothLE.Radio;
 using Xamarin.Forms;
 using XF.Material.Forms.UI;
 using Xunit;
@@ -66,6 +88,68 @@ namespace callerio.biOnyx.Tests.Mobile
             await Task.Delay(300);
             link.Receive(new byte[] { 1, 2, 3 });
             Assert.Equal(3, await read.WaitAsync(TimeSpan.FromSeconds(5)));
+        }
+
+        /// <summary>
+        /// The function list read before a controller's "Delete and reset device" names none of its functions right
+        /// after it (the owner signed in on the cloud stand-in, the controller online over its link with the system's key).
+        /// </summary>
+        [Fact]
+        public async Task FunctionListRightAfterDeleteAndResetHasNoFunctionOfTheDevice()
+        {
+            var backend = CloudJobTests.FreeBackend();
+            await using var server = CloudApiServer.Create(backend.ToString());
+            await server.StartAsync();
+            var container = ContainerLocator.Container;
+            container.Resolve<DataAccessConfiguration>().ApplicationApiBackendUri = backend;
+            var authentication = container.Resolve<IAuthenticationService>();
+            var appState = container.Resolve<IAppStateService>();
+            TextReader input = Console.In;
+            Console.SetIn(new StringReader("anna@example.org" + Environment.NewLine));
+            Assert.Equal(AuthenticationResultEnum.Success, await authentication.SignInAsync());
+            Console.SetIn(input);
+            appState.SetActiveUser(authentication.GetUserContext().UserObjectId.Value);
+            appState.OnboardingMode = OnboardingMode.BionyxMode;
+            appState.CurrentSystemId = (await container.Resolve<IServiceClientProvider<IUserServiceClient>>().ServiceClient.OnboardUserAsync("de")).OwnSystemId;
+            Assert.True(await container.Resolve<IServiceClientProvider<IDeviceServiceClient>>().ServiceClient.CreateCombinationDeviceAsync(new CreateCombinationDeviceDTO
+            {
+                OwningChallenge = "challenge",
+                DefaultFunctionName = "Door",
+                CreateDeviceDTOs = { new CreateDeviceDTO { SerialNumber = "4500200125260001", Name = "Front door", DeviceType = DeviceTypeEnum.DLineController, NumOfRelays = 2, FirmwareAppApiVersion = 11 } },
+            }));
+            var functions = container.Resolve<IServiceClientProvider<IFunctionServiceClient>>().ServiceClient;
+            Assert.Single(await functions.GetFunctionOverviewForCurrentSystemAsync());
+
+            // The system's key, kept by the phone and set on the controller, which is on Wi-Fi.
+            var systemKey = new SysKey { Keys = { new SysKeyDetail(0, Convert.ToBase64String(RandomNumberGenerator.GetBytes(32)), "2100-01-01T00:00:00.000") } };
+            await container.Resolve<ISecureStorageService>().SetAsync("SysKey" + appState.CurrentSystemId, System.Text.Json.JsonSerializer.Serialize(systemKey));
+            using var device = FingerprintDeviceStandIn.PlugIn(new BleRadio(), new FingerprintDeviceOptions { CloudUri = new Uri(server.Urls.First()) });
+            lock (device.State.Gate)
+            {
+                device.State.IsOnboarded = true;
+                device.State.SystemKeyDocument = JToken.FromObject(systemKey);
+                device.State.WifiConnected = true;
+            }
+
+            // The phone's screen, on which the confirmation and the success message are answered with their first button.
+            var screen = app.OnMainThread(() => new PageText());
+            var viewModel = app.OnMainThread(() => container.Resolve<DeviceDetailPageViewModel>());
+            await app.OnMainThread(() => viewModel.InitializeAsync(new NavigationParameters { { "SelectedDeviceId", "4500200125260001" } }));
+            var reset = app.OnMainThread(() => (Task)typeof(DeviceDetailPageViewModel).GetMethod("ResetAndDeleteDeviceAsync", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(viewModel, null));
+            foreach (var dialog in new[] { Translations.DeleteAndResetDeviceConfirmationText, Translations.DeleteAndResetDeviceSuccess })
+            {
+                for (var tries = 0; !app.OnMainThread(() => screen.Render()).Contains(dialog) && tries < 100; tries++)
+                {
+                    await Task.Delay(100);
+                }
+                app.OnMainThread(() => screen.Execute("tap 1"));
+            }
+            await reset.WaitAsync(TimeSpan.FromSeconds(30));
+
+            Assert.Equal(1, device.State.FactoryResets);
+            Assert.Empty(await functions.GetFunctionOverviewForCurrentSystemAsync());
+            await authentication.SignOutAsync();
         }
 
         sealed class IdleLink : IStreamInterface

@@ -936,6 +936,9 @@ namespace callerio.biOnyx.Mobile.Views.Device.Details
                                          { "ForceReload", true },
                                      };
 
+                    // The deleted device took its functions with it, so the cached lists are dropped.
+                    FunctionClient.InvalidateCache();
+
                     // ForceReload makes the overview refetch so the deleted device disappears from
                     // it.
                     await NavigationService.NavigateAsync($"/{nameof(DashboardMainPage)}?selectedTab={nameof(DeviceOverviewPage)}", parameters).ConfigureAwait(true);
