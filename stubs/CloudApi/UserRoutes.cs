@@ -269,6 +269,11 @@ namespace CloudApi
                     store.Systems.Remove(systemId);
                     store.Invitations.RemoveAll(i => i.SystemId == systemId);
                     store.Users.Remove(me.UserId);
+                    foreach (CloudSystem other in store.Systems.Values)
+                    {
+                        other.Members.Remove(me.UserId);
+                    }
+
                     foreach (UserAccount orphan in store.Users.Values.Where(u => u.ObjectId == null && !store.Systems.Values.Any(s => s.Members.ContainsKey(u.UserId))).ToList())
                     {
                         store.Users.Remove(orphan.UserId);
