@@ -70,15 +70,17 @@ namespace CloudApi
             {
                 lock (store.Gate)
                 {
-                    IResult error = Access.Member(context, store, systemId, out _, out CloudSystem system);
+                    IResult error = Access.Member(context, store, systemId, out UserAccount me, out CloudSystem system);
                     if (error != null)
                     {
                         return error;
                     }
 
-                    // A device whose parts are not assigned to an access point has no one to allow.
+                    // A device whose parts are not assigned to an access point has no one to allow; a
+                    // member on the time schedule is allowed only within one of its time windows.
                     return system.Devices.TryGetValue(deviceId, out DeviceRecord device)
-                        ? Json.Reply((bool?)DeviceRoutes.Combination(system, device).Any(d => d.AccessPointId.HasValue))
+                        ? Json.Reply((bool?)(DeviceRoutes.Combination(system, device).Any(d => d.AccessPointId.HasValue)
+                            && (!system.TimeScheduleUserIds.Contains(me.UserId) || system.TimeWindows.Count == 0 || system.TimeWindows.Values.Any(w => w.InTimeWindow(DateTime.Now)))))
                         : Results.NotFound();
                 }
             });

@@ -17,17 +17,23 @@ using callerio.biOnyx.Mobile.Core.DeviceCommunication.Onboarding;
 using callerio.biOnyx.Mobile.Core.Environment;
 using callerio.biOnyx.Mobile.Core.HttpClientProvider;
 using callerio.biOnyx.Mobile.Core.PlatformServices;
+using callerio.biOnyx.Mobile.Core.JsonRpcChannelClientProvider;
+using callerio.biOnyx.Mobile.Core.Services.AccessPoint;
 using callerio.biOnyx.Mobile.Core.Services.Common;
 using callerio.biOnyx.Mobile.Core.Services.Device;
 using callerio.biOnyx.Mobile.Core.Services.EncryptedCommands;
 using callerio.biOnyx.Mobile.Core.Services.Invitation;
+using callerio.biOnyx.Mobile.Core.Services.Function;
 using callerio.biOnyx.Mobile.Core.Services.System;
+using callerio.biOnyx.Mobile.Core.Services.TimeSchedule;
 using callerio.biOnyx.Mobile.Core.Services.User;
 using callerio.biOnyx.Mobile.Core.UserInteraction;
 using callerio.biOnyx.Mobile.Views.Users.EditPermissions;
 using callerio.biOnyx.Shared.Device;
+using callerio.biOnyx.Shared.Models.DTO.AccessPoint;
 using callerio.biOnyx.Shared.Models.DTO.Device;
 using callerio.biOnyx.Shared.Models.DTO.Invitation;
+using callerio.biOnyx.Shared.Models.DTO.TimeSchedule;
 using callerio.biOnyx.Shared.Models.DTO.User;
 using callerio.biOnyx.Shared.Models.Encryption;
 using callerio.biOnyx.Tests.Core;
@@ -43,7 +49,7 @@ using static callerio.biOnyx.Tests.Cloud.WebhookJobTests;
 namespace callerio.biOnyx.Tests.Cloud
 {
     /// <summary>
-    /// Cloud-mode jobs of an administrator's permissions and of a device's Wi-Fi change, through
+    /// Cloud-mode jobs of an administrator's permissions, of a time schedule and of a device's Wi-Fi change, through
     /// the app's cloud clients of signed-in users (each a phone of its own) against the cloud API
     /// stand-in on a free port of 127.0.0.1.
     /// </summary>
@@ -111,6 +117,38 @@ namespace callerio.biOnyx.Tests.Cloud
             var shownFor = new NavigationParameters { { "UserDetails", await Users(ida, idaState).GetDetailsForUserAsync(maxId) } };
             await (Task)typeof(EditPermissionsPageViewModel).GetMethod("HandleOnNavigatedToAsync", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(page, new object[] { shownFor });
             return page;
+        }
+
+        [Fact]
+        public async Task InvitedUserOnTheTimeScheduleMayTriggerAFunctionOnlyWithinItsTimeWindows()
+        {
+            var (ida, idaState) = await PhoneAsync("ida@example.org");
+            var devices = new DeviceServiceClientBionyxMode(ida, idaState, new CachingService(new MemoryCache(), idaState), NullLoggerFactory.Instance, Nothing<IEncryptionKeyProvider>(),
+                Nothing<IEncryptedCommandsServiceClient>(), Nothing<IServiceClientProvider<IDeviceServiceClient>>(), Nothing<IServiceClientProvider<ISystemServiceClient>>());
+            Assert.True(await devices.CreateCombinationDeviceAsync(new CreateCombinationDeviceDTO
+            {
+                OwningChallenge = "challenge",
+                CreateDeviceDTOs = { new CreateDeviceDTO { SerialNumber = "4500200125260001", Name = "Controller", DeviceType = DeviceTypeEnum.DLineController, NumOfRelays = 2 } },
+            }));
+            await new AccessPointServiceClientBionyxMode(ida, new CachingService(new MemoryCache(), idaState), idaState)
+                .CreateAndConfigureAccessPointAsync(new AccessPointCreationAndConfigurationDTO { Name = "Front door", IdentificationDeviceIds = { "4500200125260001" } });
+            Guid invitation = Guid.Parse((await new InvitationServiceClientBionyxMode(ida, idaState, Nothing<IServiceClientProvider<IDeviceServiceClient>>(), Nothing<IServiceClientProvider<ISystemServiceClient>>())
+                .SendInvitationSecureAsync(new InviteUserDTO { InvitationId = Guid.NewGuid(), InvitedEmail = "uwe@example.org", InvitedUserRole = UserRole.User })).Trim('"'));
+            var (uwe, uweState) = await PhoneAsync("uwe@example.org");
+            uweState.CurrentSystemId = idaState.CurrentSystemId;
+            await new InvitationServiceClientBionyxMode(uwe, uweState, Nothing<IServiceClientProvider<IDeviceServiceClient>>(), Nothing<IServiceClientProvider<ISystemServiceClient>>())
+                .AcceptInvitationAsync(invitation, "de", "phone-2");
+            var uweFunctions = new FunctionServiceClientBionyxMode(uwe, new CachingService(new MemoryCache(), uweState), uweState, Nothing<IDeviceServiceClient>(), Nothing<IUserServiceClient>(),
+                Nothing<ISystemServiceClient>(), Nothing<IJsonRpcChannelClientProvider>(), Nothing<IEncryptedCommandsServiceClient>(), Nothing<IEncryptionKeyProvider>(), NullLoggerFactory.Instance);
+            bool? before = await uweFunctions.IsDeviceCurrentlyAllowedToTriggerFunctionAsync("4500200125260001");
+
+            // Ida gives the schedule a window on tomorrow only and puts Uwe on it.
+            var schedule = new TimeScheduleServiceClientBionyxMode(ida, idaState, Nothing<IServiceClientProvider<IDeviceServiceClient>>(), new CachingService(new MemoryCache(), idaState));
+            await schedule.CreateTimeWindowAsync(new CreateTimeWindowDTO { Weekdays = (byte)TimeWindowDTO.FromDayOfWeek(new[] { DateTime.Now.AddDays(1).DayOfWeek }), Start = 0, End = 1440 });
+            await schedule.AssignUsersToTimeScheduleAsync(new AssignTimeScheduleDTO { AssignedUserIds = new[] { (await Users(uwe, uweState).GetCurrentUserAsync()).UserId } });
+
+            Assert.True(before);
+            Assert.False(await uweFunctions.IsDeviceCurrentlyAllowedToTriggerFunctionAsync("4500200125260001"));
         }
 
         [Fact]
