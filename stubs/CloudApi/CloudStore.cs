@@ -351,6 +351,8 @@ namespace CloudApi
 
         public string Timezone { get; set; }
 
+        public bool IsTimezoneSentToDevice { get; set; }
+
         public DeviceReplacementInfoDTO ReplacementInfo { get; set; }
 
         /// <summary>

@@ -746,6 +746,7 @@ namespace CloudApi
             }
 
             device.Timezone = update.Timezone ?? device.Timezone;
+            device.IsTimezoneSentToDevice |= update.IsTimezoneSentToDevice;
             return new UpdateDeviceResultDTO { Success = true, Posix = Posix(device.Timezone) };
         }
 
@@ -870,6 +871,7 @@ namespace CloudApi
                     ? DeviceConfigurationStateEnum.FullConfigured
                     : DeviceConfigurationStateEnum.Unconfigured,
                 FirmwareAppApiVersion = device.FirmwareAppApiVersion,
+                IsTimezoneSentToDevice = device.IsTimezoneSentToDevice,
                 IsCombinationDevice = parts.Count > 1,
                 IsAccessPointAssigned = parts.Any(p => p.AccessPointId.HasValue),
                 SecondaryDevice = secondary == null ? null : Overview(system, secondary),

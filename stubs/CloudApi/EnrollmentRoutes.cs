@@ -34,7 +34,10 @@ namespace CloudApi
                 var request = await Json.ReadAsync<InitEnrollmentRequestDTO>(context.Request).ConfigureAwait(false);
                 lock (store.Gate)
                 {
-                    IResult error = Access.Administrator(context, store, systemId, out _, out CloudSystem system);
+                    // Members enroll their own fingers; administrators anyone's.
+                    IResult error = request != null && request.UserId == Access.Me(context, store)?.UserId
+                        ? Access.Member(context, store, systemId, out _, out CloudSystem system)
+                        : Access.Administrator(context, store, systemId, out _, out system);
                     if (error != null || request == null || !system.Members.ContainsKey(request.UserId))
                     {
                         return error ?? Results.BadRequest();
@@ -121,8 +124,11 @@ namespace CloudApi
             var request = await Json.ReadAsync<T>(context.Request).ConfigureAwait(false);
             lock (store.Gate)
             {
-                IResult error = Access.Administrator(context, store, systemId, out _, out _);
-                if (error != null || request == null || !pending.TryGetValue(id(request), out Running running) || running.SystemId != systemId)
+                Running running = null;
+                IResult error = request != null && pending.TryGetValue(id(request), out running) && running.UserId == Access.Me(context, store)?.UserId
+                    ? Access.Member(context, store, systemId, out _, out _)
+                    : Access.Administrator(context, store, systemId, out _, out _);
+                if (error != null || running == null || running.SystemId != systemId)
                 {
                     return error ?? Results.NotFound();
                 }

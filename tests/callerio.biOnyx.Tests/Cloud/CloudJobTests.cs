@@ -279,6 +279,22 @@ namespace callerio.biOnyx.Tests.Cloud
             Assert.Single(groups);
         }
 
+        [Fact]
+        public async Task TimeZoneReportedAsSentToTheDeviceIsListedSoTheRulesUpdateDoesNotSendItAgain()
+        {
+            await OnboardUserAsync("erika.muster@example.org");
+            var devices = DeviceClient();
+            Assert.True(await devices.CreateCombinationDeviceAsync(new CreateCombinationDeviceDTO
+            {
+                OwningChallenge = "challenge",
+                CreateDeviceDTOs = { new CreateDeviceDTO { SerialNumber = "4500200125260001", Name = "Controller", DeviceType = DeviceTypeEnum.DLineController, NumOfRelays = 2 } },
+            }));
+
+            await devices.UpdateDeviceAsync("4500200125260001", new UpdateDeviceDTO { Id = "4500200125260001", IsTimezoneSentToDevice = true });
+
+            Assert.True((await devices.GetDeviceOverviewForCurrentSystemAsync()).Single().IsTimezoneSentToDevice);
+        }
+
         private Task<AuthenticationResultEnum> SignUpSignInAsync(params string[] answers) => AnswerSignInAsync(authentication.SignUpSignInAsync, answers);
 
         private static async Task<AuthenticationResultEnum> AnswerSignInAsync(Func<Task<AuthenticationResultEnum>> signIn, params string[] answers)

@@ -19,14 +19,21 @@ using callerio.biOnyx.Mobile.Core.HttpClientProvider;
 using callerio.biOnyx.Mobile.Core.PlatformServices;
 using callerio.biOnyx.Mobile.Core.Services.Common;
 using callerio.biOnyx.Mobile.Core.Services.Device;
+using callerio.biOnyx.Mobile.Core.Localization;
+using callerio.biOnyx.Mobile.Core.Services.AccessLog;
 using callerio.biOnyx.Mobile.Core.Services.EncryptedCommands;
+using callerio.biOnyx.Mobile.Core.Services.Enrollment;
 using callerio.biOnyx.Mobile.Core.Services.Invitation;
+using callerio.biOnyx.Mobile.Core.Services.Notification;
 using callerio.biOnyx.Mobile.Core.Services.System;
 using callerio.biOnyx.Mobile.Core.Services.User;
 using callerio.biOnyx.Mobile.Core.UserInteraction;
+using callerio.biOnyx.Mobile.Views.Logs;
 using callerio.biOnyx.Mobile.Views.Users.EditPermissions;
 using callerio.biOnyx.Shared.Device;
+using callerio.biOnyx.Shared.Models.DTO.AccessProperty;
 using callerio.biOnyx.Shared.Models.DTO.Device;
+using callerio.biOnyx.Shared.Models.DTO.Enrollment;
 using callerio.biOnyx.Shared.Models.DTO.Invitation;
 using callerio.biOnyx.Shared.Models.DTO.User;
 using callerio.biOnyx.Shared.Models.Encryption;
@@ -111,6 +118,56 @@ namespace callerio.biOnyx.Tests.Cloud
             var shownFor = new NavigationParameters { { "UserDetails", await Users(ida, idaState).GetDetailsForUserAsync(maxId) } };
             await (Task)typeof(EditPermissionsPageViewModel).GetMethod("HandleOnNavigatedToAsync", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(page, new object[] { shownFor });
             return page;
+        }
+
+        [Fact]
+        public async Task InvitedUserStartsTheEnrollmentOfTheirOwnFinger()
+        {
+            var (ida, idaState) = await PhoneAsync("ida@example.org");
+            var (max, maxState) = await InvitedUserAsync(ida, idaState);
+            var enrollment = new EnrollmentServiceClientBionyxMode(max, maxState, Nothing<IDeviceServiceClient>(), Nothing<IEncryptedCommandsServiceClient>(), Nothing<IServiceClientProvider<INotificationServiceClient>>());
+
+            var init = await enrollment.InitEnrollmentAsync(new InitEnrollmentRequestDTO { UserId = (await Users(max, maxState).GetCurrentUserAsync()).UserId, FingerId = FingerIdentifier.LeftIndex });
+            await enrollment.CancelEnrollmentAsync(new CancelEnrollmentRequestDTO { AccessPropertyId = init.AccessPropertyId });
+
+            Assert.NotEqual(Guid.Empty, init.AccessPropertyId);
+        }
+
+        [Fact]
+        public async Task InvitedUserPullingTheLogsOfASystemWhoseOwnerShowsThemIsNotToldTheyAreOff()
+        {
+            var (ida, idaState) = await PhoneAsync("ida@example.org");
+            await Users(ida, idaState).UpdateAdminUserAsync((await Users(ida, idaState).GetCurrentUserAsync()).UserId, new CreateOrUpdateUserDTO { IsAccessLogEnabled = true });
+            var (max, maxState) = await InvitedUserAsync(ida, idaState);
+            var baseServices = DispatchProxy.Create<IBaseServices, StateOf>();
+            ((StateOf)(object)baseServices).State = maxState;
+            var page = new LogsPageViewModel(Nothing<IUserInteractionService>(), baseServices, new LocalModeJobTests.Provided<IUserServiceClient>(Users(max, maxState)),
+                new LocalModeJobTests.Provided<IAccessLogServiceClient>(Nothing<IAccessLogServiceClient>()), NullLogger<LogsPageViewModel>.Instance);
+
+            await (Task)typeof(LogsPageViewModel).GetMethod("RefreshDataAsync", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(page, null);
+
+            Assert.NotEqual(Translations.AccessLogDisabled, page.EmptyText);
+        }
+
+        /// <summary>Ida invites Max as a user with the app, and he accepts on a phone of his own.</summary>
+        private async Task<(IDataAccess, AppStateService)> InvitedUserAsync(IDataAccess ida, AppStateService idaState)
+        {
+            Guid invitation = Guid.Parse((await new InvitationServiceClientBionyxMode(ida, idaState, Nothing<IServiceClientProvider<IDeviceServiceClient>>(), Nothing<IServiceClientProvider<ISystemServiceClient>>())
+                .SendInvitationSecureAsync(new InviteUserDTO { InvitationId = Guid.NewGuid(), InvitedEmail = "max@example.org", InvitedUserRole = UserRole.LockUser })).Trim('"'));
+            var (max, maxState) = await PhoneAsync("max@example.org");
+            maxState.CurrentSystemId = idaState.CurrentSystemId;
+            await new InvitationServiceClientBionyxMode(max, maxState, Nothing<IServiceClientProvider<IDeviceServiceClient>>(), Nothing<IServiceClientProvider<ISystemServiceClient>>())
+                .AcceptInvitationAsync(invitation, "de", "phone-2");
+            return (max, maxState);
+        }
+
+        /// <summary>Page services that give the phone's app state alone.</summary>
+        public class StateOf : NothingProxy
+        {
+            public AppStateService State { get; set; }
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args) =>
+                targetMethod.Name == "get_" + nameof(IBaseServices.appStateService) ? State : base.Invoke(targetMethod, args);
         }
 
         [Fact]

@@ -235,8 +235,7 @@ namespace callerio.biOnyx.Mobile.Views.Logs
                     throw new InvalidOperationException("Unable to load logs! Missing Parameter from Navigation!");
                 }
 
-                // On navigation, the system owner's setting decides whether logging is shown.
-                // Refresh uses the current user's setting instead.
+                // The system owner's setting decides whether logging is shown, on refresh too.
                 var systemOwner = await UserClient.GetSystemOwnerAsync(BaseServices.appStateService.CurrentSystemId.Value).ConfigureAwait(true);
                 if (!systemOwner.IsAccessLogEnabled)
                 {
@@ -279,8 +278,8 @@ namespace callerio.biOnyx.Mobile.Views.Logs
 
         private async Task RefreshDataAsync()
         {
-            var currentUser = await UserClient.GetCurrentUserAsync(false).ConfigureAwait(true);
-            if (!currentUser.IsAccessLogEnabled)
+            var systemOwner = await UserClient.GetSystemOwnerAsync(BaseServices.appStateService.CurrentSystemId.Value).ConfigureAwait(true);
+            if (!systemOwner.IsAccessLogEnabled)
             {
                 // This early return sits outside the try, so the finally below does not run. The
                 // refresh indicator must be cleared here.
