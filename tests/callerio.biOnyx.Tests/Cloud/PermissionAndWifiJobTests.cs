@@ -21,17 +21,24 @@ using callerio.biOnyx.Mobile.Core.JsonRpcChannelClientProvider;
 using callerio.biOnyx.Mobile.Core.Services.AccessPoint;
 using callerio.biOnyx.Mobile.Core.Services.Common;
 using callerio.biOnyx.Mobile.Core.Services.Device;
+using callerio.biOnyx.Mobile.Core.Localization;
+using callerio.biOnyx.Mobile.Core.Services.AccessLog;
 using callerio.biOnyx.Mobile.Core.Services.EncryptedCommands;
+using callerio.biOnyx.Mobile.Core.Services.Enrollment;
 using callerio.biOnyx.Mobile.Core.Services.Invitation;
 using callerio.biOnyx.Mobile.Core.Services.Function;
+using callerio.biOnyx.Mobile.Core.Services.Notification;
 using callerio.biOnyx.Mobile.Core.Services.System;
 using callerio.biOnyx.Mobile.Core.Services.TimeSchedule;
 using callerio.biOnyx.Mobile.Core.Services.User;
 using callerio.biOnyx.Mobile.Core.UserInteraction;
+using callerio.biOnyx.Mobile.Views.Logs;
 using callerio.biOnyx.Mobile.Views.Users.EditPermissions;
 using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Shared.Models.DTO.AccessPoint;
+using callerio.biOnyx.Shared.Models.DTO.AccessProperty;
 using callerio.biOnyx.Shared.Models.DTO.Device;
+using callerio.biOnyx.Shared.Models.DTO.Enrollment;
 using callerio.biOnyx.Shared.Models.DTO.Invitation;
 using callerio.biOnyx.Shared.Models.DTO.TimeSchedule;
 using callerio.biOnyx.Shared.Models.DTO.User;
@@ -132,23 +139,68 @@ namespace callerio.biOnyx.Tests.Cloud
             }));
             await new AccessPointServiceClientBionyxMode(ida, new CachingService(new MemoryCache(), idaState), idaState)
                 .CreateAndConfigureAccessPointAsync(new AccessPointCreationAndConfigurationDTO { Name = "Front door", IdentificationDeviceIds = { "4500200125260001" } });
-            Guid invitation = Guid.Parse((await new InvitationServiceClientBionyxMode(ida, idaState, Nothing<IServiceClientProvider<IDeviceServiceClient>>(), Nothing<IServiceClientProvider<ISystemServiceClient>>())
-                .SendInvitationSecureAsync(new InviteUserDTO { InvitationId = Guid.NewGuid(), InvitedEmail = "uwe@example.org", InvitedUserRole = UserRole.User })).Trim('"'));
-            var (uwe, uweState) = await PhoneAsync("uwe@example.org");
-            uweState.CurrentSystemId = idaState.CurrentSystemId;
-            await new InvitationServiceClientBionyxMode(uwe, uweState, Nothing<IServiceClientProvider<IDeviceServiceClient>>(), Nothing<IServiceClientProvider<ISystemServiceClient>>())
-                .AcceptInvitationAsync(invitation, "de", "phone-2");
-            var uweFunctions = new FunctionServiceClientBionyxMode(uwe, new CachingService(new MemoryCache(), uweState), uweState, Nothing<IDeviceServiceClient>(), Nothing<IUserServiceClient>(),
+            var (max, maxState) = await InvitedUserAsync(ida, idaState);
+            var maxFunctions = new FunctionServiceClientBionyxMode(max, new CachingService(new MemoryCache(), maxState), maxState, Nothing<IDeviceServiceClient>(), Nothing<IUserServiceClient>(),
                 Nothing<ISystemServiceClient>(), Nothing<IJsonRpcChannelClientProvider>(), Nothing<IEncryptedCommandsServiceClient>(), Nothing<IEncryptionKeyProvider>(), NullLoggerFactory.Instance);
-            bool? before = await uweFunctions.IsDeviceCurrentlyAllowedToTriggerFunctionAsync("4500200125260001");
+            bool? before = await maxFunctions.IsDeviceCurrentlyAllowedToTriggerFunctionAsync("4500200125260001");
 
-            // Ida gives the schedule a window on tomorrow only and puts Uwe on it.
+            // Ida gives the schedule a window on tomorrow only and puts Max on it.
             var schedule = new TimeScheduleServiceClientBionyxMode(ida, idaState, Nothing<IServiceClientProvider<IDeviceServiceClient>>(), new CachingService(new MemoryCache(), idaState));
             await schedule.CreateTimeWindowAsync(new CreateTimeWindowDTO { Weekdays = (byte)TimeWindowDTO.FromDayOfWeek(new[] { DateTime.Now.AddDays(1).DayOfWeek }), Start = 0, End = 1440 });
-            await schedule.AssignUsersToTimeScheduleAsync(new AssignTimeScheduleDTO { AssignedUserIds = new[] { (await Users(uwe, uweState).GetCurrentUserAsync()).UserId } });
+            await schedule.AssignUsersToTimeScheduleAsync(new AssignTimeScheduleDTO { AssignedUserIds = new[] { (await Users(max, maxState).GetCurrentUserAsync()).UserId } });
 
             Assert.True(before);
-            Assert.False(await uweFunctions.IsDeviceCurrentlyAllowedToTriggerFunctionAsync("4500200125260001"));
+            Assert.False(await maxFunctions.IsDeviceCurrentlyAllowedToTriggerFunctionAsync("4500200125260001"));
+        }
+
+        [Fact]
+        public async Task InvitedUserStartsTheEnrollmentOfTheirOwnFinger()
+        {
+            var (ida, idaState) = await PhoneAsync("ida@example.org");
+            var (max, maxState) = await InvitedUserAsync(ida, idaState);
+            var enrollment = new EnrollmentServiceClientBionyxMode(max, maxState, Nothing<IDeviceServiceClient>(), Nothing<IEncryptedCommandsServiceClient>(), Nothing<IServiceClientProvider<INotificationServiceClient>>());
+
+            var init = await enrollment.InitEnrollmentAsync(new InitEnrollmentRequestDTO { UserId = (await Users(max, maxState).GetCurrentUserAsync()).UserId, FingerId = FingerIdentifier.LeftIndex });
+            await enrollment.CancelEnrollmentAsync(new CancelEnrollmentRequestDTO { AccessPropertyId = init.AccessPropertyId });
+
+            Assert.NotEqual(Guid.Empty, init.AccessPropertyId);
+        }
+
+        [Fact]
+        public async Task InvitedUserPullingTheLogsOfASystemWhoseOwnerShowsThemIsNotToldTheyAreOff()
+        {
+            var (ida, idaState) = await PhoneAsync("ida@example.org");
+            await Users(ida, idaState).UpdateAdminUserAsync((await Users(ida, idaState).GetCurrentUserAsync()).UserId, new CreateOrUpdateUserDTO { IsAccessLogEnabled = true });
+            var (max, maxState) = await InvitedUserAsync(ida, idaState);
+            var baseServices = DispatchProxy.Create<IBaseServices, StateOf>();
+            ((StateOf)(object)baseServices).State = maxState;
+            var page = new LogsPageViewModel(Nothing<IUserInteractionService>(), baseServices, new LocalModeJobTests.Provided<IUserServiceClient>(Users(max, maxState)),
+                new LocalModeJobTests.Provided<IAccessLogServiceClient>(Nothing<IAccessLogServiceClient>()), NullLogger<LogsPageViewModel>.Instance);
+
+            await (Task)typeof(LogsPageViewModel).GetMethod("RefreshDataAsync", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(page, null);
+
+            Assert.NotEqual(Translations.AccessLogDisabled, page.EmptyText);
+        }
+
+        /// <summary>Ida invites Max as a user with the app, and he accepts on a phone of his own.</summary>
+        private async Task<(IDataAccess, AppStateService)> InvitedUserAsync(IDataAccess ida, AppStateService idaState)
+        {
+            Guid invitation = Guid.Parse((await new InvitationServiceClientBionyxMode(ida, idaState, Nothing<IServiceClientProvider<IDeviceServiceClient>>(), Nothing<IServiceClientProvider<ISystemServiceClient>>())
+                .SendInvitationSecureAsync(new InviteUserDTO { InvitationId = Guid.NewGuid(), InvitedEmail = "max@example.org", InvitedUserRole = UserRole.LockUser })).Trim('"'));
+            var (max, maxState) = await PhoneAsync("max@example.org");
+            maxState.CurrentSystemId = idaState.CurrentSystemId;
+            await new InvitationServiceClientBionyxMode(max, maxState, Nothing<IServiceClientProvider<IDeviceServiceClient>>(), Nothing<IServiceClientProvider<ISystemServiceClient>>())
+                .AcceptInvitationAsync(invitation, "de", "phone-2");
+            return (max, maxState);
+        }
+
+        /// <summary>Page services that give the phone's app state alone.</summary>
+        public class StateOf : NothingProxy
+        {
+            public AppStateService State { get; set; }
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args) =>
+                targetMethod.Name == "get_" + nameof(IBaseServices.appStateService) ? State : base.Invoke(targetMethod, args);
         }
 
         [Fact]
