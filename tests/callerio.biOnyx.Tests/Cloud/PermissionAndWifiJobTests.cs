@@ -23,7 +23,10 @@ using callerio.biOnyx.Mobile.Core.Services.EncryptedCommands;
 using callerio.biOnyx.Mobile.Core.Services.Invitation;
 using callerio.biOnyx.Mobile.Core.Services.System;
 using callerio.biOnyx.Mobile.Core.Services.User;
+using callerio.biOnyx.Mobile.Core.SessionStorage;
 using callerio.biOnyx.Mobile.Core.UserInteraction;
+using callerio.biOnyx.Mobile.FormsServices.Alexa;
+using callerio.biOnyx.Mobile.FormsServices.DeviceSynchronization;
 using callerio.biOnyx.Mobile.Views.Users.EditPermissions;
 using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Shared.Models.DTO.Device;
@@ -111,6 +114,16 @@ namespace callerio.biOnyx.Tests.Cloud
             var shownFor = new NavigationParameters { { "UserDetails", await Users(ida, idaState).GetDetailsForUserAsync(maxId) } };
             await (Task)typeof(EditPermissionsPageViewModel).GetMethod("HandleOnNavigatedToAsync", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(page, new object[] { shownFor });
             return page;
+        }
+
+        [Fact]
+        public async Task SystemOwnerMayActivateAlexaOnTheDeviceDetailsPage()
+        {
+            var (ida, idaState) = await PhoneAsync("ida@example.org");
+            var alexa = new AlexaService(new AlexaConfiguration(), new LocalModeJobTests.Provided<IUserServiceClient>(Users(ida, idaState)),
+                Nothing<IServiceClientProvider<IDeviceServiceClient>>(), Nothing<ISessionStorageService>(), Nothing<IDeviceSynchronizationService>());
+
+            Assert.True(await alexa.IsActivatingAlexaAllowedAsync());
         }
 
         [Fact]

@@ -128,7 +128,7 @@ namespace callerio.biOnyx.Mobile.FormsServices.Alexa
         {
             var userDto = await UserClient.GetCurrentUserAsync(false).ConfigureAwait(true);
             var userDetailsDto = await UserClient.GetDetailsForUserAsync(userDto.UserId).ConfigureAwait(true);
-            return userDetailsDto.UserRole == UserRole.Administrator;
+            return userDetailsDto.UserRole == UserRole.SystemAdministrator;
         }
 
         /// <summary>
