@@ -31,8 +31,11 @@ using callerio.biOnyx.Mobile.Core.Services.Notification;
 using callerio.biOnyx.Mobile.Core.Services.System;
 using callerio.biOnyx.Mobile.Core.Services.TimeSchedule;
 using callerio.biOnyx.Mobile.Core.Services.User;
+using callerio.biOnyx.Mobile.Core.SessionStorage;
 using callerio.biOnyx.Mobile.Core.UserInteraction;
 using callerio.biOnyx.Mobile.Views.Logs;
+using callerio.biOnyx.Mobile.FormsServices.Alexa;
+using callerio.biOnyx.Mobile.FormsServices.DeviceSynchronization;
 using callerio.biOnyx.Mobile.Views.Users.EditPermissions;
 using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Shared.Models.DTO.AccessPoint;
@@ -201,6 +204,16 @@ namespace callerio.biOnyx.Tests.Cloud
 
             protected override object Invoke(MethodInfo targetMethod, object[] args) =>
                 targetMethod.Name == "get_" + nameof(IBaseServices.appStateService) ? State : base.Invoke(targetMethod, args);
+        }
+
+        [Fact]
+        public async Task SystemOwnerMayActivateAlexaOnTheDeviceDetailsPage()
+        {
+            var (ida, idaState) = await PhoneAsync("ida@example.org");
+            var alexa = new AlexaService(new AlexaConfiguration(), new LocalModeJobTests.Provided<IUserServiceClient>(Users(ida, idaState)),
+                Nothing<IServiceClientProvider<IDeviceServiceClient>>(), Nothing<ISessionStorageService>(), Nothing<IDeviceSynchronizationService>());
+
+            Assert.True(await alexa.IsActivatingAlexaAllowedAsync());
         }
 
         [Fact]
