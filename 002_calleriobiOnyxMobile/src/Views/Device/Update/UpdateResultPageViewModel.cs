@@ -102,9 +102,10 @@ namespace callerio.biOnyx.Mobile.Views.Device.Update
                 return;
             }
 
-            // After a full update the app must reconnect, so the flag is set before opening the
-            // reconnect search. Cancel opens the same page without setting it.
-            if (firmwareUpdateType == FirmwareUpdateType.Full)
+            // After a full update, or one from the update center of a set-up device, the app must
+            // reconnect, so the flag is set before opening the reconnect search. Cancel opens the
+            // same page after a full update, without setting it.
+            if (firmwareUpdateType == FirmwareUpdateType.Full || firmwareUpdateType == FirmwareUpdateType.BleUpdate)
             {
                 baseServices.appStateService.ReconnectRequired = true;
                 await NavigationService.NavigateAsync("SearchDeviceForReconnectPage").ConfigureAwait(true);
