@@ -1,7 +1,11 @@
 using System;
+using System.Reflection;
+using System.Threading.Tasks;
 using callerio.biOnyx.Host;
+using callerio.biOnyx.Mobile.Core.AppState;
 using callerio.biOnyx.Mobile.FormsServices.FirmwareUpdate;
 using callerio.biOnyx.Mobile.FormsServices.Navigation;
+using callerio.biOnyx.Mobile.Views.Device.Search;
 using callerio.biOnyx.Mobile.Views.Device.Update;
 using callerio.biOnyx.Tests.Start;
 using Prism.Ioc;
@@ -33,6 +37,11 @@ namespace callerio.biOnyx.Tests.Mobile
             app.Loop.WaitIdle(1000, 30000);
 
             Assert.Equal("SearchDeviceForReconnectPage", app.OnMainThread(() => PageText.CurrentPage().GetType().Name));
+
+            // The search is left as the page's exit leaves it, so the shared app reconnects to nothing afterwards.
+            app.OnMainThread(() => (Task)typeof(SearchDevicePageBaseViewModel).GetMethod("CleanupAsync", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(PageText.CurrentPage().BindingContext, null)).Wait(TimeSpan.FromSeconds(30));
+            ContainerLocator.Container.Resolve<IAppStateService>().ReconnectRequired = false;
         }
     }
 }
