@@ -133,13 +133,7 @@ namespace callerio.biOnyx.Tests.Cloud
         public async Task InvitedUserOnTheTimeScheduleMayTriggerAFunctionOnlyWithinItsTimeWindows()
         {
             var (ida, idaState) = await PhoneAsync("ida@example.org");
-            var devices = new DeviceServiceClientBionyxMode(ida, idaState, new CachingService(new MemoryCache(), idaState), NullLoggerFactory.Instance, Nothing<IEncryptionKeyProvider>(),
-                Nothing<IEncryptedCommandsServiceClient>(), Nothing<IServiceClientProvider<IDeviceServiceClient>>(), Nothing<IServiceClientProvider<ISystemServiceClient>>());
-            Assert.True(await devices.CreateCombinationDeviceAsync(new CreateCombinationDeviceDTO
-            {
-                OwningChallenge = "challenge",
-                CreateDeviceDTOs = { new CreateDeviceDTO { SerialNumber = "4500200125260001", Name = "Controller", DeviceType = DeviceTypeEnum.DLineController, NumOfRelays = 2 } },
-            }));
+            await ControllerAsync(ida, idaState);
             await new AccessPointServiceClientBionyxMode(ida, new CachingService(new MemoryCache(), idaState), idaState)
                 .CreateAndConfigureAccessPointAsync(new AccessPointCreationAndConfigurationDTO { Name = "Front door", IdentificationDeviceIds = { "4500200125260001" } });
             var (max, maxState) = await InvitedUserAsync(ida, idaState);
@@ -185,6 +179,19 @@ namespace callerio.biOnyx.Tests.Cloud
             Assert.NotEqual(Translations.AccessLogDisabled, page.EmptyText);
         }
 
+        /// <summary>Ida's device client, with a controller created in her system.</summary>
+        private static async Task<DeviceServiceClientBionyxMode> ControllerAsync(IDataAccess ida, AppStateService idaState)
+        {
+            var devices = new DeviceServiceClientBionyxMode(ida, idaState, new CachingService(new MemoryCache(), idaState), NullLoggerFactory.Instance, Nothing<IEncryptionKeyProvider>(),
+                Nothing<IEncryptedCommandsServiceClient>(), Nothing<IServiceClientProvider<IDeviceServiceClient>>(), Nothing<IServiceClientProvider<ISystemServiceClient>>());
+            Assert.True(await devices.CreateCombinationDeviceAsync(new CreateCombinationDeviceDTO
+            {
+                OwningChallenge = "challenge",
+                CreateDeviceDTOs = { new CreateDeviceDTO { SerialNumber = "4500200125260001", Name = "Controller", DeviceType = DeviceTypeEnum.DLineController, NumOfRelays = 2 } },
+            }));
+            return devices;
+        }
+
         /// <summary>Ida invites Max as a user with the app, and he accepts on a phone of his own.</summary>
         private async Task<(IDataAccess, AppStateService)> InvitedUserAsync(IDataAccess ida, AppStateService idaState)
         {
@@ -220,13 +227,7 @@ namespace callerio.biOnyx.Tests.Cloud
         public async Task WifiChangeThroughTheCloudIsConnectedWithTheRightPasswordOnlyAndNamesTheNewNetwork()
         {
             var (ida, idaState) = await PhoneAsync("ida@example.org");
-            var devices = new DeviceServiceClientBionyxMode(ida, idaState, new CachingService(new MemoryCache(), idaState), NullLoggerFactory.Instance, Nothing<IEncryptionKeyProvider>(),
-                Nothing<IEncryptedCommandsServiceClient>(), Nothing<IServiceClientProvider<IDeviceServiceClient>>(), Nothing<IServiceClientProvider<ISystemServiceClient>>());
-            Assert.True(await devices.CreateCombinationDeviceAsync(new CreateCombinationDeviceDTO
-            {
-                OwningChallenge = "challenge",
-                CreateDeviceDTOs = { new CreateDeviceDTO { SerialNumber = "4500200125260001", Name = "Controller", DeviceType = DeviceTypeEnum.DLineController, NumOfRelays = 2 } },
-            }));
+            var devices = await ControllerAsync(ida, idaState);
             using var device = FingerprintDeviceStandIn.PlugIn(new BleRadio(), new FingerprintDeviceOptions { CloudUri = new Uri(server.Urls.First()) });
             lock (device.State.Gate)
             {
