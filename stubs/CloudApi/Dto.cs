@@ -20,6 +20,18 @@ namespace CloudApi
                     select new UserPermissionDTO(g, t)).ToList();
         }
 
+        /// <summary>
+        /// The groups whose permissions are chosen for each member (those the app offers);
+        /// an administrator's role holds every permission of the other groups as well.
+        /// </summary>
+        private static readonly PermissionGroupEnum[] ChosenGroups = { PermissionGroupEnum.Callerio, PermissionGroupEnum.Maintenance, PermissionGroupEnum.Safety };
+
+        public static List<UserPermissionDTO> Permissions(UserRole role, IEnumerable<UserPermissionDTO> chosen)
+        {
+            var ofRole = AllPermissions().Where(p => IsAdministrator(role) && !ChosenGroups.Contains(p.Group));
+            return (chosen ?? Enumerable.Empty<UserPermissionDTO>()).Concat(ofRole).Distinct().ToList();
+        }
+
         public static bool IsAdministrator(UserRole role) => role == UserRole.Administrator || role == UserRole.SystemAdministrator;
 
         /// <summary>

@@ -226,7 +226,7 @@ namespace CloudApi
                     {
                         UserId = me.UserId,
                         Role = invitation.InvitedUserRole,
-                        Permissions = invitation.Permissions?.ToList() ?? new List<UserPermissionDTO>(),
+                        Permissions = Dto.Permissions(invitation.InvitedUserRole, invitation.Permissions),
                         StartTimestampUtc = invitation.StartTimestampUtc,
                         EndTimestampUtc = invitation.EndTimestampUtc,
                         GroupId = invitation.InvitedGroupId == 0 ? null : invitation.InvitedGroupId,

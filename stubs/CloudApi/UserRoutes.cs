@@ -154,7 +154,7 @@ namespace CloudApi
                     member.Role = permissions.UserRole;
                     member.StartTimestampUtc = permissions.StartTimestampUtc;
                     member.EndTimestampUtc = permissions.EndTimestampUtc;
-                    member.Permissions = (permissions.Permissions ?? Array.Empty<UserPermissionDTO>()).Distinct().ToList();
+                    member.Permissions = Dto.Permissions(permissions.UserRole, permissions.Permissions);
                     return Results.Ok();
                 }
             });

@@ -503,7 +503,7 @@ namespace callerio.biOnyx.Mobile.Views.Users.UserDetail
             CurrentUser = userDto;
 
             // A null system id is checked as the default Guid.
-            var hasSystemKey = await systemKeyHandlingService.HasSystemKeyAsync(CurrentUser.OwnSystemId.GetValueOrDefault()).ConfigureAwait(true);
+            var hasSystemKey = await systemKeyHandlingService.HasSystemKeyAsync(stateService.CurrentSystemId.GetValueOrDefault()).ConfigureAwait(true);
             HasSystemKey = hasSystemKey;
 
             await LoadUserDetailsAsync(userId).ConfigureAwait(true);
