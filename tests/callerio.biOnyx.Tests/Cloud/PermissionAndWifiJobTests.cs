@@ -46,6 +46,7 @@ using callerio.biOnyx.Shared.Models.DTO.Invitation;
 using callerio.biOnyx.Shared.Models.DTO.TimeSchedule;
 using callerio.biOnyx.Shared.Models.DTO.User;
 using callerio.biOnyx.Shared.Models.Encryption;
+using callerio.biOnyx.Shared.Models.Helper;
 using callerio.biOnyx.Tests.Core;
 using CloudApi;
 using FingerprintDevice;
@@ -63,7 +64,7 @@ namespace callerio.biOnyx.Tests.Cloud
     /// the app's cloud clients of signed-in users (each a phone of its own) against the cloud API
     /// stand-in on a free port of 127.0.0.1.
     /// </summary>
-    public sealed class PermissionAndWifiJobTests : IAsyncLifetime
+    public sealed partial class PermissionAndWifiJobTests : IAsyncLifetime
     {
         private WebApplication server;
         private Uri backend;
@@ -81,7 +82,7 @@ namespace callerio.biOnyx.Tests.Cloud
         public async Task AdministratorInvitedWithPermissionsUncheckedHasThemUncheckedOnEditPermissionsPage()
         {
             var left = new[] { (PermissionGroupEnum.Maintenance, PermissionTypeEnum.CallOutOfOrderService), (PermissionGroupEnum.Safety, PermissionTypeEnum.LowerHoisting) };
-            var page = await EditPermissionsPageOfInvitedAdministratorAsync(DefaultPermissionConstants.DefaultPermissionGrouping
+            var (page, _, _) = await EditPermissionsPageOfInvitedAdministratorAsync(DefaultPermissionConstants.DefaultPermissionGrouping
                 .SelectMany(g => g.Value.Prepend(PermissionTypeEnum.enabled).Select(t => new UserPermissionDTO(g.Key, t)))
                 .Where(p => !left.Contains((p.Group, p.Type)))
                 .ToList());
@@ -93,7 +94,7 @@ namespace callerio.biOnyx.Tests.Cloud
         [Fact]
         public async Task AdministratorInvitedWithAGroupOffHasItsBoxesDisabledOnEditPermissionsPageUntilTheGroupIsSwitchedOn()
         {
-            var page = await EditPermissionsPageOfInvitedAdministratorAsync(DefaultPermissionConstants.DefaultPermissionGrouping.Where(g => g.Key != PermissionGroupEnum.Safety)
+            var (page, _, _) = await EditPermissionsPageOfInvitedAdministratorAsync(DefaultPermissionConstants.DefaultPermissionGrouping.Where(g => g.Key != PermissionGroupEnum.Safety)
                 .SelectMany(g => g.Value.Prepend(PermissionTypeEnum.enabled).Select(t => new UserPermissionDTO(g.Key, t)))
                 .ToList());
 
@@ -103,8 +104,24 @@ namespace callerio.biOnyx.Tests.Cloud
             Assert.All(safety, p => Assert.True(p.IsEnabled));
         }
 
-        /// <summary>Ida invites Max as administrator with these permissions, he accepts, and Ida opens his EditPermissionsPage.</summary>
-        private async Task<EditPermissionsPageViewModel> EditPermissionsPageOfInvitedAdministratorAsync(List<UserPermissionDTO> permissions)
+        [Fact]
+        public async Task InvitedAdministratorMayEditDevicesAfterAcceptingAndAfterTheOwnerSavesHisPermissions()
+        {
+            var (page, max, maxState) = await EditPermissionsPageOfInvitedAdministratorAsync(DefaultPermissionConstants.DefaultPermissionGrouping
+                .SelectMany(g => g.Value.Prepend(PermissionTypeEnum.enabled).Select(t => new UserPermissionDTO(g.Key, t)))
+                .ToList());
+            async Task<bool> MayEditDevicesAsync() => PermissionHelper.CheckPermissionForUser((await Users(max, maxState).GetCurrentUserAsync()).SystemRoles,
+                maxState.CurrentSystemId, PermissionGroupEnum.SystemManagement, PermissionTypeEnum.Modify);
+            bool afterAccepting = await MayEditDevicesAsync();
+
+            await (Task)typeof(EditPermissionsPageViewModel).GetMethod("SaveAsync", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(page, null);
+
+            Assert.True(afterAccepting);
+            Assert.True(await MayEditDevicesAsync());
+        }
+
+        /// <summary>Ida invites Max as administrator with these permissions, he accepts, and Ida opens his EditPermissionsPage (given with Max's phone).</summary>
+        private async Task<(EditPermissionsPageViewModel, IDataAccess, AppStateService)> EditPermissionsPageOfInvitedAdministratorAsync(List<UserPermissionDTO> permissions)
         {
             var (ida, idaState) = await PhoneAsync("ida@example.org");
             var invitations = new InvitationServiceClientBionyxMode(ida, idaState, Nothing<IServiceClientProvider<IDeviceServiceClient>>(), Nothing<IServiceClientProvider<ISystemServiceClient>>());
@@ -123,10 +140,10 @@ namespace callerio.biOnyx.Tests.Cloud
             Assert.Equal(AcceptInvitationStatus.None, accepted.AcceptanceStatus);
             Guid maxId = (await Users(max, maxState).GetCurrentUserAsync()).UserId;
 
-            var page = new EditPermissionsPageViewModel(Nothing<IServiceClientProvider<IUserServiceClient>>(), Nothing<IUserInteractionService>(), idaState, Nothing<IBaseServices>(), NullLogger<EditPermissionsPageViewModel>.Instance);
+            var page = new EditPermissionsPageViewModel(new LocalModeJobTests.Provided<IUserServiceClient>(Users(ida, idaState)), Nothing<IUserInteractionService>(), idaState, Nothing<IBaseServices>(), NullLogger<EditPermissionsPageViewModel>.Instance);
             var shownFor = new NavigationParameters { { "UserDetails", await Users(ida, idaState).GetDetailsForUserAsync(maxId) } };
             await (Task)typeof(EditPermissionsPageViewModel).GetMethod("HandleOnNavigatedToAsync", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(page, new object[] { shownFor });
-            return page;
+            return (page, max, maxState);
         }
 
         [Fact]
