@@ -63,7 +63,7 @@ namespace callerio.biOnyx.Tests.Cloud
     /// the app's cloud clients of signed-in users (each a phone of its own) against the cloud API
     /// stand-in on a free port of 127.0.0.1.
     /// </summary>
-    public sealed class PermissionAndWifiJobTests : IAsyncLifetime
+    public sealed partial class PermissionAndWifiJobTests : IAsyncLifetime
     {
         private WebApplication server;
         private Uri backend;
