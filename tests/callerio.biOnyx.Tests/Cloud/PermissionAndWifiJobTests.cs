@@ -37,6 +37,14 @@ using callerio.biOnyx.Mobile.Views.Logs;
 using callerio.biOnyx.Mobile.FormsServices.Alexa;
 using callerio.biOnyx.Mobile.FormsServices.DeviceSynchronization;
 using callerio.biOnyx.Mobile.Views.Users.EditPermissions;
+using callerio.biOnyx.Mobile.Core.LocalMode;
+using callerio.biOnyx.Mobile.Core.Restore;
+using callerio.biOnyx.Mobile.Core.Security.SystemKey;
+using callerio.biOnyx.Mobile.Core.Services.AccessProperty;
+using callerio.biOnyx.Mobile.Core.Services.DeviceRules;
+using callerio.biOnyx.Mobile.FormsServices.Security;
+using callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.Wizard;
+using callerio.biOnyx.Mobile.Views.Users.UserDetail;
 using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Shared.Models.DTO.AccessPoint;
 using callerio.biOnyx.Shared.Models.DTO.AccessProperty;
@@ -64,7 +72,7 @@ namespace callerio.biOnyx.Tests.Cloud
     /// the app's cloud clients of signed-in users (each a phone of its own) against the cloud API
     /// stand-in on a free port of 127.0.0.1.
     /// </summary>
-    public sealed partial class PermissionAndWifiJobTests : IAsyncLifetime
+    public sealed class PermissionAndWifiJobTests : IAsyncLifetime
     {
         private WebApplication server;
         private Uri backend;
@@ -178,6 +186,30 @@ namespace callerio.biOnyx.Tests.Cloud
             await enrollment.CancelEnrollmentAsync(new CancelEnrollmentRequestDTO { AccessPropertyId = init.AccessPropertyId });
 
             Assert.NotEqual(Guid.Empty, init.AccessPropertyId);
+        }
+
+        [Fact]
+        public async Task InvitedUserMayAddAFingerprintOnTheirOwnUserDetailPage()
+        {
+            var (ida, idaState) = await PhoneAsync("ida@example.org");
+            var (max, maxState) = await InvitedUserAsync(ida, idaState);
+            // The phone holds the key of the system it joined, as the acceptance stores it.
+            var storage = new CloudJobTests.SecureStorageInMemory();
+            var keys = new SystemKeyHandlingService(storage, Nothing<IBackupKeyHandlingService>(), maxState, new GetSystemKeyOnDeviceService(storage), NullLogger<SystemKeyHandlingService>.Instance);
+            await keys.SaveSysKeyToStorageAndCloudAsync(new SysKey(), idaState.CurrentSystemId.Value);
+            var users = Users(max, maxState);
+            var baseServices = DispatchProxy.Create<IBaseServices, StateOf>();
+            ((StateOf)(object)baseServices).State = maxState;
+            var page = new UserDetailPageViewModel(new LocalModeJobTests.Provided<IUserServiceClient>(users), Nothing<IAuthenticationService>(), maxState, Nothing<IUserInteractionService>(),
+                Nothing<IServiceClientProvider<IAccessPointServiceClient>>(), baseServices, Nothing<IServiceClientProvider<IEnrollAccessPropertyWizard>>(),
+                new LocalModeJobTests.Provided<ISystemServiceClient>(new SystemServiceClientBionyxMode(max, maxState, new CachingService(new MemoryCache(), maxState))),
+                new LocalModeJobTests.Provided<IAccessPropertyServiceClient>(new AccessPropertyServiceClientBionyxMode(max, maxState, users, new CachingService(new MemoryCache(), maxState), NullLogger<AccessPropertyServiceClientBionyxMode>.Instance)),
+                Nothing<IServiceClientProvider<IDeviceServiceClient>>(), Nothing<IServiceClientProvider<IDeviceRulesServiceClient>>(), Nothing<IServiceClientProvider<IStateSynchronizer>>(),
+                NullLogger<UserDetailPageViewModel>.Instance, keys);
+
+            await page.InitializeAsync(new NavigationParameters { { "SelectedUserId", (await users.GetCurrentUserAsync()).UserId } });
+
+            Assert.True(page.CanAddNewFingerprint);
         }
 
         [Fact]
