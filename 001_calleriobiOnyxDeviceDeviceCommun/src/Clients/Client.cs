@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 
@@ -7,6 +8,7 @@ namespace callerio.biOnyx.Device.DeviceCommunication.Clients
     public class Client : ICommunication, IDisposable
     {
         private byte[] receivedPayload;
+        private TaskCompletionSource<byte[]>? pendingReply;
         private readonly ILogger<Client> logger;
         private readonly ICommunication connection;
         private bool disposedValue;
@@ -26,6 +28,7 @@ namespace callerio.biOnyx.Device.DeviceCommunication.Clients
             logger.LogDebug($"Client.OnDataReceived: Length:{args.Payload.Length}");
             // Only the latest payload is kept; each arrival replaces the previous one.
             receivedPayload = args.Payload;
+            Interlocked.Exchange(ref pendingReply, null)?.TrySetResult(args.Payload);
             // Re-raised with this client as sender, so listeners see the wrapper rather than the
             // underlying connection.
             DataReceivedHandler?.Invoke(this, args);
@@ -46,12 +49,16 @@ namespace callerio.biOnyx.Device.DeviceCommunication.Clients
         public async Task<byte[]?> SendAndReceiveAsync(byte[] data)
         {
             logger.LogDebug($"Client.SendAndReceiveAsync: Length:{data.Length}");
-            await connection.SendAsync(data).ConfigureAwait(false);
+            var reply = new TaskCompletionSource<byte[]>(TaskCreationOptions.RunContinuationsAsynchronously);
+            Volatile.Write(ref pendingReply, reply);
+            if (!await connection.SendAsync(data).ConfigureAwait(false))
+            {
+                Interlocked.CompareExchange(ref pendingReply, null, reply);
+                return null;
+            }
 
-            // Waits a fixed 100 ms, then returns the most recent payload seen by OnDataReceived,
-            // which is null until the first one arrives.
-            await Task.Delay(100).ConfigureAwait(false);
-            return receivedPayload;
+            // Waits for the first payload seen by OnDataReceived after this request was sent.
+            return await reply.Task.ConfigureAwait(false);
         }
 
         public async Task ConnectAsync()
