@@ -151,7 +151,7 @@ namespace callerio.biOnyx.Device.DeviceCommunication.Clients
 
                 // On timeout or caller cancellation the entry is removed and the wait below throws
                 // a cancellation exception instead of hanging.
-                cancellationToken.Register(() =>
+                using var registration = cancellationToken.Register(() =>
                 {
                     _commandTasks.TryRemove(command.Id, out _);
                     tcs.TrySetCanceled();
@@ -212,7 +212,7 @@ namespace callerio.biOnyx.Device.DeviceCommunication.Clients
                 //only register the first command so we can altert hierachy if communication fails...
                 _commandTasks[command[0].Id] = tcs;
 
-                cancellationToken.Register(() =>
+                using var registration = cancellationToken.Register(() =>
                 {
                     _commandTasks.TryRemove(command[0].Id, out _);
                     tcs.TrySetCanceled();
