@@ -134,22 +134,25 @@ namespace callerio.biOnyx.Device.DeviceCommunication.Decorators
             var timeNow = DateTime.UtcNow;
             long unixTimeSecondsNow = new DateTimeOffset(timeNow).ToUnixTimeSeconds();
 
-            // Clear Old data from the list
-            receivedPackges.RemoveAll(r => r.time < unixTimeSecondsNow - TenMinutesInSeconds);
-
-            foreach (var (time, rawDataList) in receivedPackges)
+            lock (receivedPackges)
             {
-                if (rawDataList.SequenceEqual(hashValueOfData))
-                {
-                    return false;
-                }
-            }
+                // Clear Old data from the list
+                receivedPackges.RemoveAll(r => r.time < unixTimeSecondsNow - TenMinutesInSeconds);
 
-            // Only reached when no match was found, so each distinct payload hash is stored once
-            // per retention window. Two different messages with identical plaintext count as a
-            // replay.
-            receivedPackges.Add((unixTimeSecondsNow, hashValueOfData));
-            return true;
+                foreach (var (time, rawDataList) in receivedPackges)
+                {
+                    if (rawDataList.SequenceEqual(hashValueOfData))
+                    {
+                        return false;
+                    }
+                }
+
+                // Only reached when no match was found, so each distinct payload hash is stored once
+                // per retention window. Two different messages with identical plaintext count as a
+                // replay.
+                receivedPackges.Add((unixTimeSecondsNow, hashValueOfData));
+                return true;
+            }
         }
 
         byte[] ComputeSha256Hash(byte[] rawData)
