@@ -380,12 +380,22 @@ namespace callerio.biOnyx.Device.DeviceCommunication.Decorators
                     return false;
                 }
 
-                // The end packet's count is not checked, so a message still completes if it ends
-                // early.
+                // The end packet's count is checked as well, so a message that ends early does
+                // not complete.
                 if (PartitionerHeader.IsToggledSession(header.GetSessionFlag(), sessionFlag))
                 {
                     IgnoreAllPacketsUntilNextStart = true;
                     logger.LogError($"ReceiveState.HandleEnd: SessionFlag has been toggled: {header} -> {sessionFlag}");
+                    return false;
+                }
+
+                --packetCountRemaining;
+
+                if (packetCountRemaining != header.RemainingPackets)
+                {
+                    IgnoreAllPacketsUntilNextStart = true;
+                    logger.LogError(
+                        $"ReceiveState.HandleEnd: RemainingPacket[Expected:{packetCountRemaining} CurrentPacket:{header.RemainingPackets}]");
                     return false;
                 }
 
@@ -409,6 +419,7 @@ namespace callerio.biOnyx.Device.DeviceCommunication.Decorators
 
                 Array.Resize(ref buffer, receivedBytes);
                 finishedPayload = buffer;
+                IgnoreAllPacketsUntilNextStart = true;
 
                 logger.LogDebug(
                     $"ReceiveState.HandleEnd: {header} Added:{payload} bytes -> ReceiveBuffer:{receivedBytes} bytes -> receive session is finished");
