@@ -78,9 +78,12 @@ namespace callerio.biOnyx.Device.DeviceCommunication.SerialProtocol
 				throw new InvalidOperationException("SerialProtocolHandler.Send: Datagram.CreateSendDataStream -> returns:null");
 			}
 
-			// sessionId equals nextId here. Dictionary.Add throws if an entry for this id is still
-			// held, such as a frame never acknowledged before the counter wrapped.
-			lastSendData.Add(sessionId, stream);
+			// sessionId equals nextId here. An entry still held for this id, such as a frame never
+			// acknowledged before the counter wrapped, is replaced.
+			lock (lastSendData)
+			{
+				lastSendData[sessionId] = stream;
+			}
 			return stream;
 		}
 
@@ -93,7 +96,10 @@ namespace callerio.biOnyx.Device.DeviceCommunication.SerialProtocol
 				throw new InvalidOperationException("SerialProtocolHandler.Send: Datagram.CreateSendDataStream -> returns:null");
 			}
 
-			lastSendData.Add(sessionId, stream);
+			lock (lastSendData)
+			{
+				lastSendData[sessionId] = stream;
+			}
 			return SendLoop(stream);
 		}
 
@@ -106,8 +112,8 @@ namespace callerio.biOnyx.Device.DeviceCommunication.SerialProtocol
 			var rtc = await connection
 				.SendDataAsync(byteArray, cancellationTokenSource.Token)
 				.ConfigureAwait(false);
-			await IsAcknowledgedAsync().ConfigureAwait(false);
-			return rtc;
+			var acknowledged = await IsAcknowledgedAsync().ConfigureAwait(false);
+			return rtc && acknowledged;
 		}
 
 		public bool SendLoop(byte[] data)
@@ -193,12 +199,15 @@ namespace callerio.biOnyx.Device.DeviceCommunication.SerialProtocol
 		{
 			// Only the frame of the current session is resent; nothing happens once it was
 			// acknowledged and removed.
-			if (!lastSendData.ContainsKey(sessionId))
+			lock (lastSendData)
 			{
-				return;
-			}
+				if (!lastSendData.ContainsKey(sessionId))
+				{
+					return;
+				}
 
-			connection.SendData(lastSendData[sessionId]);
+				connection.SendData(lastSendData[sessionId]);
+			}
 		}
 
 		private void SendControlMessage(byte[] msg)
@@ -239,7 +248,15 @@ namespace callerio.biOnyx.Device.DeviceCommunication.SerialProtocol
 					}
 					else if (receiveStreamQueue.TryDequeue(out var stream))
 					{
-						HandleReceiveStream(stream, ref receiver);
+						try
+						{
+							HandleReceiveStream(stream, ref receiver);
+						}
+						catch (Exception)
+						{
+							// Drop partial reassembly state and keep the loop running.
+							receiver = new ReceiveState();
+						}
 					}
 				}
 			}
@@ -304,12 +321,15 @@ namespace callerio.biOnyx.Device.DeviceCommunication.SerialProtocol
 					case Command.DataNack: // no retry required
 						// Ack and nack both end the send wait and release the stored frame.
 						acknowledgedSessionId = dg.Hdr.SessionId;
-						if (!lastSendData.ContainsKey(dg.Hdr.SessionId))
+						lock (lastSendData)
 						{
-							break;
-						}
+							if (!lastSendData.ContainsKey(dg.Hdr.SessionId))
+							{
+								break;
+							}
 
-						lastSendData.Remove(dg.Hdr.SessionId);
+							lastSendData.Remove(dg.Hdr.SessionId);
+						}
 
 						break;
 					case Command.Faulty: // resend
