@@ -242,7 +242,7 @@ namespace callerio.biOnyx.Device.DeviceCommunication.SerialProtocol
             }
 
             int startPosition = 0;
-            int last = 0;
+            int last = -1;
             int search = Array.IndexOf(stream, StartCharacter, startPosition);
             if (search == -1)
             {
@@ -251,7 +251,7 @@ namespace callerio.biOnyx.Device.DeviceCommunication.SerialProtocol
 
             while (search != -1)
             {
-                if (last == 0)
+                if (last == -1)
                 {
                     // Bytes before the first '#' cannot begin a frame, so they are handed back
                     // separately. This array is empty when the stream starts with '#'.
