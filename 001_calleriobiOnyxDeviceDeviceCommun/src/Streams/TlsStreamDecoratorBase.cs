@@ -83,7 +83,7 @@ namespace callerio.biOnyx.Device.DeviceCommunication.Streams
 
                 // if first connection fails, do retry on the same synchronized task.
                 var res = this.SendDataInternal(data);
-                if (!res)
+                if (!res && this.m_isConnected)
                     res = this.SendDataInternal(data);
 
                 return res;
@@ -103,7 +103,7 @@ namespace callerio.biOnyx.Device.DeviceCommunication.Streams
 
                 // if first connection fails, do retry on the same synchronized task.
                 var res = await this.SendDataInternalAsync(data).ConfigureAwait(false);
-                if (!res)
+                if (!res && this.m_isConnected)
                     res = await this.SendDataInternalAsync(data).ConfigureAwait(false);
 
                 return res;
@@ -279,7 +279,8 @@ namespace callerio.biOnyx.Device.DeviceCommunication.Streams
                         }
                         else
                         {
-                            // No data, sleep a little
+                            // Stream closed by partner, mark as disconnected
+                            this.m_isConnected = false;
                             Thread.Sleep(100);
                         }
                     }
