@@ -259,8 +259,8 @@ namespace callerio.biOnyx.Mobile
         private static async Task RegisterEnvironmentSettingsAsync(IContainerRegistry containerRegistry)
         {
             var environmentSettingsManager = containerRegistry.GetContainer().Resolve<IEnvironmentSettingsManager>();
-            // ConfigureAwait(true) resumes on the captured context. RegisterObjects then runs on
-            // the same context as the registrations around it.
+            // ConfigureAwait(true) resumes on the captured context, if there is one. RegisterTypes
+            // waits for this method, so RegisterObjects finishes before the later registrations.
             await environmentSettingsManager.LoadAndSetupEnvironmentSettingsAsync().ConfigureAwait(true);
             // The console logger was handed the TestConfiguration registered before Prism (RegisterLogging): the
             // file's flags go onto it, keeping the later trace file limit, and the loaded settings give out that
@@ -305,12 +305,10 @@ namespace callerio.biOnyx.Mobile
         }
 
         /// <summary>
-        /// This method is async void, so the caller gets control back at the first await that has
-        /// not completed, and it cannot observe that point. Every registration after
-        /// RegisterEnvironmentSettingsAsync runs only once the environment settings have loaded,
-        /// and an exception thrown there goes to the synchronization context, not to the caller.
+        /// This method blocks until the environment settings have loaded, so every registration is
+        /// in place when it returns. An exception thrown while loading reaches the caller.
         /// </summary>
-        public static async void RegisterTypes(this IContainerRegistry containerRegistry, IPreferenceStorageService preferenceStorageService = null)
+        public static void RegisterTypes(this IContainerRegistry containerRegistry, IPreferenceStorageService preferenceStorageService = null)
         {
             // With no instance passed, the container builds its own PreferenceStorageService
             // singleton. A caller that passes an instance makes the container share that exact
@@ -325,7 +323,7 @@ namespace callerio.biOnyx.Mobile
             }
 
             // Setup environment settings
-            await RegisterEnvironmentSettingsAsync(containerRegistry).ConfigureAwait(true);
+            Task.Run(() => RegisterEnvironmentSettingsAsync(containerRegistry)).GetAwaiter().GetResult();
 
             containerRegistry.RegisterPopupNavigationService();
 
