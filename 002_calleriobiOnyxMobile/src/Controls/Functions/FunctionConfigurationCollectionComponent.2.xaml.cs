@@ -51,18 +51,18 @@ namespace callerio.biOnyx.Mobile.Controls.Functions
         public static readonly BindableProperty ForceDefaultHeightCalculationProperty =
          BindableProperty.Create("ForceDefaultHeightCalculation", typeof(bool), typeof(FunctionConfigurationCollectionComponent), false);
 
-        public IEnumerable<FunctionViewModel> FunctionItemSource { get; set; }
+        public IEnumerable<FunctionViewModel> FunctionItemSource { get => (IEnumerable<FunctionViewModel>)GetValue(FunctionItemSourceProperty); set => SetValue(FunctionItemSourceProperty, value); }
 
-        public bool IsBusyTextVisible { get; set; }
+        public bool IsBusyTextVisible { get => (bool)GetValue(IsBusyTextVisibleProperty); set => SetValue(IsBusyTextVisibleProperty, value); }
 
-        public bool IsFunctionExecutionAllowed { get; set; }
+        public bool IsFunctionExecutionAllowed { get => (bool)GetValue(IsFunctionExecutionAllowedProperty); set => SetValue(IsFunctionExecutionAllowedProperty, value); }
 
-        public ICommand AddFunctionCommand { get; set; }
+        public ICommand AddFunctionCommand { get => (ICommand)GetValue(AddFunctionCommandProperty); set => SetValue(AddFunctionCommandProperty, value); }
 
-        public ICommand RemoveFunctionCommand { get; set; }
+        public ICommand RemoveFunctionCommand { get => (ICommand)GetValue(RemoveFunctionCommandProperty); set => SetValue(RemoveFunctionCommandProperty, value); }
 
-        public ICommand EditFunctionCommand { get; set; }
+        public ICommand EditFunctionCommand { get => (ICommand)GetValue(EditFunctionCommandProperty); set => SetValue(EditFunctionCommandProperty, value); }
 
-        public bool ForceDefaultHeightCalculation { get; set; }
+        public bool ForceDefaultHeightCalculation { get => (bool)GetValue(ForceDefaultHeightCalculationProperty); set => SetValue(ForceDefaultHeightCalculationProperty, value); }
     }
 }
