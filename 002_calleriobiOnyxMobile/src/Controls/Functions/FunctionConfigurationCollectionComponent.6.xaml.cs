@@ -22,7 +22,7 @@ namespace callerio.biOnyx.Mobile.Controls.Functions
 
                 // The command comes from the element named "Instance", not the item, because the
                 // item's binding context is the list entry; that entry is passed as the parameter.
-                addCard.SetBinding(AddCard.CommandProperty, new Binding("AddFunctionCommand", source: FindByName("Instance")));
+                addCard.SetBinding(AddCard.CommandProperty, new Binding("AddFunctionCommand", source: this));
                 addCard.SetBinding(AddCard.CommandParameterProperty, new Binding("."));
                 // Opacity is driven by the IsEnabled binding below, so the card's own opacity
                 // change during command execution is turned off to keep the two from competing.
