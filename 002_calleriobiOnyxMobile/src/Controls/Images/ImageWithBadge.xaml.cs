@@ -195,15 +195,15 @@ namespace callerio.biOnyx.Mobile.Controls.Images
 
         /// <summary>
         /// Read-only from outside, so callers add to the returned list instead of replacing it. The
-        /// default list is created once here, so every control that never gets its own list shares
-        /// that one object. The template applies the same list to both the main image and the
-        /// badge.
+        /// default list is created per control, so each control gets its own list object. The
+        /// template applies the same list to both the main image and the badge.
         /// </summary>
         public static readonly BindablePropertyKey TransformationsProperty = BindableProperty.CreateReadOnly(
             nameof(Transformations),
             typeof(IList<ITransformation>),
             typeof(ImageWithBadge),
-            new List<ITransformation>()
+            null,
+            defaultValueCreator: bindable => new List<ITransformation>()
         );
 
         /// <summary>
