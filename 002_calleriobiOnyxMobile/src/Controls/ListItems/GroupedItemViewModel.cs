@@ -102,7 +102,7 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
             set
             {
                 SetProperty(ref labelKey, value);
-                RaisePropertyChanged(nameof(Style));
+                RaisePropertyChanged(nameof(LabelStyle));
             }
         }
 
@@ -120,8 +120,9 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
                     IList<Setter> setterList = baseStyle.Setters;
 
                     // Walks from the style up through its BasedOn chain until that is null. The
-                    // derived style's setters are applied first and each base's after them, so a
-                    // base's Margin or Padding is the last one assigned.
+                    // derived style's setters are applied first, and a base's Margin or Padding is
+                    // used only when no more derived style has set it.
+                    bool marginFound = false, paddingFound = false;
                     while (baseStyle != null)
                     {
                         foreach (var setter in setterList.Where(s => s.Property.PropertyName == nameof(Margin) || s.Property.PropertyName == nameof(Padding)))
@@ -129,10 +130,14 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
                             switch (setter.Property.PropertyName)
                             {
                                 case nameof(Margin):
-                                    Margin = (Thickness)setter.Value;
+                                    if (!marginFound)
+                                        Margin = (Thickness)setter.Value;
+                                    marginFound = true;
                                     break;
                                 case nameof(Padding):
-                                    Padding = (Thickness)setter.Value;
+                                    if (!paddingFound)
+                                        Padding = (Thickness)setter.Value;
+                                    paddingFound = true;
                                     break;
                                 default:
                                     break;
