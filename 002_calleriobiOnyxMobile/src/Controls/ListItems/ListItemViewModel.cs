@@ -5,6 +5,7 @@ using callerio.biOnyx.Mobile.XamlExtensions;
 using callerio.biOnyx.Shared.Models.DTO.User;
 using Prism.Mvvm;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 using Xamarin.Forms;
@@ -226,6 +227,8 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
 				{
 					var baseStyle = tempStyle as Style;
 					var baseStyleSetters = baseStyle.Setters;
+					// The most derived style that sets a property decides its value.
+					var appliedProperties = new HashSet<string>();
 					do
 					{
 						// Setter values are cast directly, so a Margin or Padding setter that is
@@ -233,6 +236,10 @@ namespace callerio.biOnyx.Mobile.Controls.ListItems
 						// InvalidCastException.
 						foreach (var styleSetter in baseStyleSetters.Where(s => s.Property.PropertyName == "Margin" || s.Property.PropertyName == "Padding" || s.Property.PropertyName == "Opacity"))
 						{
+							if (!appliedProperties.Add(styleSetter.Property.PropertyName))
+							{
+								continue;
+							}
 							switch (styleSetter.Property.PropertyName)
 							{
 								case nameof(Margin):
