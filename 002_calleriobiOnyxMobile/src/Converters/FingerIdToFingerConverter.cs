@@ -17,8 +17,8 @@ namespace callerio.biOnyx.Mobile.Converters
         {
             if (value is FingerIdentifier fingerIdentifier)
             {
-                // InvalidOrUnknown and any unlisted value, including None, throw instead of
-                // returning a label, so bindings must never feed them here.
+                // None yields an empty label; InvalidOrUnknown and any unlisted value throw instead
+                // of returning a label, so bindings must never feed them here.
                 return fingerIdentifier switch
                 {
                     FingerIdentifier.RightThumb => Translations.RightThumb,
@@ -31,6 +31,7 @@ namespace callerio.biOnyx.Mobile.Converters
                     FingerIdentifier.LeftMiddlefinger => Translations.LeftMiddleFinger,
                     FingerIdentifier.LeftRingfinger => Translations.LeftRingFinger,
                     FingerIdentifier.LeftLittlefinger => Translations.LeftLittleFinger,
+                    FingerIdentifier.None => string.Empty,
                     FingerIdentifier.InvalidOrUnknown => throw new ArgumentOutOfRangeException(string.Format("The given FingerIdentifier {0} is not supported", fingerIdentifier)),
                     _ => throw new ArgumentOutOfRangeException(string.Format("The given FingerIdentifier {0} is not supported", fingerIdentifier)),
                 };
