@@ -72,10 +72,10 @@ namespace callerio.biOnyx.Mobile.FormsServices.BackgroundWorker
         {
             eventAggregator.GetEvent<UpdateApTemplatesEvent>().Subscribe(() =>
             {
-                // Each event creates a new EventLoopScheduler, so every delayed job gets its own
-                // thread; e.g. three events in quick succession give three independent runs ten
+                // Each event schedules its own delayed job on the default scheduler; e.g. three
+                // events in quick succession give three independent runs ten
                 // seconds later, not one merged run.
-                Scheduler.Schedule(new EventLoopScheduler(), TimeSpan.FromSeconds(10), async () =>
+                Scheduler.Schedule(Scheduler.Default, TimeSpan.FromSeconds(10), async () =>
                 {
                     // Schedule takes an Action, so this lambda is async void; the handler's own
                     // try/catch is what keeps exceptions from escaping onto the scheduler thread.
@@ -84,21 +84,21 @@ namespace callerio.biOnyx.Mobile.FormsServices.BackgroundWorker
             }, ThreadOption.BackgroundThread);
             eventAggregator.GetEvent<ApplyPostFwUpdateActionEvent>().Subscribe(() =>
             {
-                Scheduler.Schedule(new EventLoopScheduler(), TimeSpan.FromSeconds(5), async () =>
+                Scheduler.Schedule(Scheduler.Default, TimeSpan.FromSeconds(5), async () =>
                 {
                     await HandleApplyPostFwUpdateSettingsAsync().ConfigureAwait(true);
                 });
             }, ThreadOption.BackgroundThread);
             eventAggregator.GetEvent<ChooseDefaultSystemEvent>().Subscribe(() =>
             {
-                Scheduler.Schedule(new EventLoopScheduler(), TimeSpan.FromSeconds(15), async () =>
+                Scheduler.Schedule(Scheduler.Default, TimeSpan.FromSeconds(15), async () =>
                 {
                     await HandleChooseDefaultSystemAsync().ConfigureAwait(true);
                 });
             }, ThreadOption.BackgroundThread);
             eventAggregator.GetEvent<UserSignedInEvent>().Subscribe(() =>
             {
-                Scheduler.Schedule(new EventLoopScheduler(), TimeSpan.FromSeconds(5), async () =>
+                Scheduler.Schedule(Scheduler.Default, TimeSpan.FromSeconds(5), async () =>
                 {
                     await HandleUserSignedInAsync().ConfigureAwait(true);
                 });
