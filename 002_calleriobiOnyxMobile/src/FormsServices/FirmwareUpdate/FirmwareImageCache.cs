@@ -50,10 +50,15 @@ namespace callerio.biOnyx.Mobile.FormsServices.FirmwareUpdate
                 // image is kept for each unit type, acquisition and controller combination.
                 ClearCache(cachePath);
 
-                // File.Create truncates any old file. A copy that fails or is cancelled leaves a
-                // partial file that a later load will read.
-                using var cacheFile = File.Create(cachePath);
-                await firmwareImageStream.CopyToAsync(cacheFile, token).ConfigureAwait(false);
+                // The image is written to a temporary file and moved into place only once the
+                // copy completes, so a failed or cancelled copy is never read by a later load.
+                var tempPath = cachePath + ".tmp";
+                using (var cacheFile = File.Create(tempPath))
+                {
+                    await firmwareImageStream.CopyToAsync(cacheFile, token).ConfigureAwait(false);
+                }
+
+                File.Move(tempPath, cachePath);
             }
             catch (Exception exception)
             {
