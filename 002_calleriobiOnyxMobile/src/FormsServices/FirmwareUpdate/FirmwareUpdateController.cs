@@ -423,7 +423,7 @@ namespace callerio.biOnyx.Mobile.FormsServices.FirmwareUpdate
                     // Chunk i starts ChunkSize * i bytes after FromFilePos. Bits set beyond the
                     // image range come from padding in the last bitmap byte and end the loop.
                     var currentPos = resultStart.FromFilePos + (i * resultStart.ChunkSize);
-                    if (currentPos > resultStart.ToFilePos)
+                    if (currentPos >= resultStart.ToFilePos)
                     {
                         break;
                     }
