@@ -441,6 +441,12 @@ namespace callerio.biOnyx.Mobile.FormsServices.FirmwareUpdate
                 throw new BleUpdateException($"{nameof(FirmwareUpdateFromMobileDeviceService)}.{nameof(TransferFirmwareUpdateAsync)} Unable to get device connection.");
             }
             
+            if (stream == null)
+            {
+                logger.LogError($"{nameof(FirmwareUpdateFromMobileDeviceService)}.{nameof(TransferFirmwareUpdateAsync)} Unable to read firmware cache.");
+                throw new BleUpdateException($"{nameof(FirmwareUpdateFromMobileDeviceService)}.{nameof(TransferFirmwareUpdateAsync)} Unable to read firmware cache.");
+            }
+
             // Each failure disconnects and retries after a one second pause until the token is
             // cancelled; there is no retry limit. The delay throws on cancellation, ending the
             // loop.
