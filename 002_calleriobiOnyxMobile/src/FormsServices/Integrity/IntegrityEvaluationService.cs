@@ -85,7 +85,7 @@ namespace callerio.biOnyx.Mobile.FormsServices.Integrity
                 return true;
             }
 
-            return GetDeviceIntegrityState();
+            return GetDeviceIntegrityState() && GetAppIntegrityState();
         }
 
         /// <inheritdoc />
