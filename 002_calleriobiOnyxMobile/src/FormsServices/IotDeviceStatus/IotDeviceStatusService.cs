@@ -25,6 +25,8 @@ namespace callerio.biOnyx.Mobile.FormsServices.IotDeviceStatus
 
         private bool isRunning = false;
 
+        private int monitoringGeneration;
+
         private const int maximumNumberOfDevicesToCheckDeviceStatusSimultaneously = 5;
 
         /// <summary>
@@ -122,16 +124,25 @@ namespace callerio.biOnyx.Mobile.FormsServices.IotDeviceStatus
         {
             // The first poll happens only after 15 seconds to load initial states plus a 30 second
             // pause, so listeners see no update for about 45 seconds after start.
-            await SetInitalValuesAsync()
-                .ConfigureAwait(false);
+            var generation = System.Threading.Interlocked.Increment(ref this.monitoringGeneration);
+
+            try
+            {
+                await SetInitalValuesAsync()
+                    .ConfigureAwait(false);
+            }
+            catch (Exception e)
+            {
+                this.logger.LogError(e, "Error at SetInitalValues");
+            }
 
             await Task.Delay(this.pauseBetweenUpdateCycles)
                 .ConfigureAwait(false);
 
             // isRunning is only read between cycles, so a stop takes effect after the current
-            // delay ends and a start right after a stop returns early while the old loop may still
-            // run.
-            while (this.isRunning)
+            // delay ends; a loop also ends once a newer loop has been started.
+            while (this.isRunning &&
+                   generation == System.Threading.Volatile.Read(ref this.monitoringGeneration))
             {
                 try
                 {
