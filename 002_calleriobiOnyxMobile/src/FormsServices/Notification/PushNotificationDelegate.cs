@@ -57,12 +57,15 @@ namespace callerio.biOnyx.Mobile.FormsServices.Notification
         }
 
         /// <summary>
-        /// Same flow as NotificationDelegate.OnEntry: polls for the service without limit and
-        /// throws if "systemId" is missing or not a GUID.
+        /// Same flow as NotificationDelegate.OnEntry: polls for the service without limit, ignores
+        /// the entry if "systemId" is missing and throws if it is not a GUID.
         /// </summary>
         public async Task OnEntry(PushNotification data)
         {
-            data.Data.TryGetValue("systemId", out string systemId);
+            if (!data.Data.TryGetValue("systemId", out string systemId) || string.IsNullOrEmpty(systemId))
+            {
+                return;
+            }
             var notificationActionService = ShinyHost.Resolve<NotificationActionService>();
             while (notificationActionService is null)
             {
