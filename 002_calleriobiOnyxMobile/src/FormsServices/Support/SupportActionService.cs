@@ -360,7 +360,7 @@ namespace callerio.biOnyx.Mobile.FormsServices.Support
                 {
                     return false;
                 }
-            } while (getResult.Result == SupportDataResult.AbortSuccessful);
+            } while (getResult.Result == SupportDataResult.Successful && getResult.NextIndex != -1);
 
             return true;
         }
