@@ -232,10 +232,14 @@ namespace callerio.biOnyx.Mobile.Views.AccessPoint.Add
                 await this.NavigationService.NavigateAsync(navigationResult);
                 this.IsBusy = false;
             }
-            catch (Exception e)
+            catch (ForbiddenException)
             {
                 this.IsBusy = false;
                 await this.NavigationService.NavigateAsync("UserLoggedOutPage");
+            }
+            catch (Exception e)
+            {
+                this.IsBusy = false;
                 await this.userInteractionService.DisplayErrorAsync(
                     Translations.DataAccessErrorTitle,
                     Translations.DataAccessErrorMessage,
