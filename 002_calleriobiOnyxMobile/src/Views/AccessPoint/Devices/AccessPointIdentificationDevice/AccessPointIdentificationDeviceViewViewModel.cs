@@ -173,6 +173,7 @@ namespace callerio.biOnyx.Mobile.Views.AccessPoint.Devices.AccessPointIdentifica
             {
                 var devices = await LoadDevicesAsync().ConfigureAwait(true);
                 AssignedDevices = devices;
+                RaisePropertyChanged(nameof(NoDevicesAssigned));
                 IsRefreshing = false;
             }
             catch (ForbiddenException)
