@@ -23,10 +23,10 @@ namespace callerio.biOnyx.Mobile.Views.AccessPoint.Edit
         public bool IsChanged { get => isChanged; set { SetProperty(ref isChanged, value); RaisePropertyChanged(nameof(IsValid)); } }
 
         private string name;
-        public string Name { get => name; set => IsChanged = SetProperty(ref name, value); }
+        public string Name { get => name; set => IsChanged |= SetProperty(ref name, value); }
 
         private AccessPointTypeEnum type;
-        public AccessPointTypeEnum Type { get => type; set => IsChanged = SetProperty(ref type, value); }
+        public AccessPointTypeEnum Type { get => type; set => IsChanged |= SetProperty(ref type, value); }
         /// <summary>
         /// Valid only for an acceptable name that differs from the original in name or type and has
         /// unaccepted changes; with no AccessPoint any valid changed name passes.
