@@ -144,12 +144,12 @@ namespace callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.ChooseAccessPoi
 
         internal override async Task GoForwardAsync(object payload)
         {
-            // IsBusy is set back to false only on the success path. Each of the three dialog
-            // branches below returns with it still true.
+            // IsBusy is set back to false once the checks have run, before any dialog is shown.
             IsBusy = true;
 
             AccessPointDeviceDetailsDTO selectedAccessPointDeviceDetailsDTO = await GetSelectedAccessPointDeviceDetailsAsync().ConfigureAwait(true);
             (bool validAccessPointDeviceDetails, bool hasStatus, bool compatibleDevice) = await this.CheckAccessPointDevicesDeviceAsync(selectedAccessPointDeviceDetailsDTO).ConfigureAwait(true);
+            IsBusy = false;
             // The checks run in order, so only the first failure is reported: no devices or lookup
             // error, then no reader with a known status, then incompatible firmware.
             if (!validAccessPointDeviceDetails)
@@ -190,12 +190,12 @@ namespace callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.ChooseAccessPoi
         {
             IsBusy = true;
             IEnumerable<AccessPointOverviewDTO> allAccessPointOverviews = await AccessPointClient.GetAccessPointOverviewForCurrentSystemAsync().ConfigureAwait(true);
-            // GoBackAsync does not stop this method, so the device list is still loaded after
-            // leaving the page when there are no access points.
+            // When there are no access points the page is left and nothing further is loaded.
             if (!allAccessPointOverviews.Any())
             {
                 await this.userInteractionService.DisplayDialogAsync(Translations.AccessPointNecessaryForEnrollmentTitle, Translations.AccessPointNecessaryForEnrollmentText, Translations.Cancel).ConfigureAwait(true);
                 await NavigationService.GoBackAsync().ConfigureAwait(true);
+                return;
             }
 
             IEnumerable<DeviceOverviewDTO> devices = await DeviceClient.GetDeviceOverviewForCurrentSystemAsync(false).ConfigureAwait(true);
