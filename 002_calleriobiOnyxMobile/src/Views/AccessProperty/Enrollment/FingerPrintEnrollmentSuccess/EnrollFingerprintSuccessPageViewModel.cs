@@ -135,7 +135,15 @@ public class EnrollFingerprintSuccessPageViewModel : PageViewModel
     public override async void OnNavigatedTo(INavigationParameters parameters)
     {
         base.OnNavigatedTo(parameters);
-        await HandleOnNavigatedToAsync(parameters).ConfigureAwait(true);
+        try
+        {
+            await HandleOnNavigatedToAsync(parameters).ConfigureAwait(true);
+        }
+        catch (Exception ex)
+        {
+            logger.LogError(ex, "Error loading data on navigation");
+            await userInteractionService.DisplayAndHandleConnectionErrorAsync(ex).ConfigureAwait(true);
+        }
     }
 
     internal async Task HandleOnNavigatedToAsync(INavigationParameters parameters)
