@@ -85,13 +85,13 @@ namespace callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.MoveToAccessPoi
         {
             IsFirstStep = EnrollAccessPropertyWizard.ChooseAccessPointResult.SelectionSkipped;
             // Only the first identification device is used. If the list is empty, Device becomes
-            // null and the Device.Name read below throws.
+            // null, the text shows no name and the remote lookup below is skipped.
             Device = EnrollAccessPropertyWizard.ChooseAccessPointResult.SelectedDeviceDetail.IdentificationDevices.FirstOrDefault();
             RaisePropertyChanged(nameof(Device));
-            GoToAccessPointText = string.Format(CultureInfo.InvariantCulture, Translations.GoToFingerprintDetails, Device.Name);
+            GoToAccessPointText = string.Format(CultureInfo.InvariantCulture, Translations.GoToFingerprintDetails, Device?.Name);
             // Runs after the text is set, so the page shows the access point name before the
             // remote call returns.
-            IsTorredex = await IsTorredexAsync(Device.DeviceId).ConfigureAwait(true);
+            IsTorredex = Device != null && await IsTorredexAsync(Device.DeviceId).ConfigureAwait(true);
         }
 
         /// <summary>
