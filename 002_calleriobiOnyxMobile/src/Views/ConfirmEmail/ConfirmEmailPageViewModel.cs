@@ -46,6 +46,8 @@ namespace callerio.biOnyx.Mobile.Views.ConfirmEmail
         /// current delay, not immediately.
         /// </summary>
         private bool runMonitor = false;
+        private int monitorGeneration;
+        private bool isNavigatedTo;
         #endregion //Fields
 
         #region Constructor
@@ -95,9 +97,9 @@ namespace callerio.biOnyx.Mobile.Views.ConfirmEmail
             this.appLifecycleEvents.Resume += this.OnAppResume;
             this.appLifecycleEvents.Sleep += this.OnAppSleep;
 
-            // Fire-and-forget on the thread pool. Failures inside a pass are caught by the loop
+            // Fire-and-forget on the calling thread. Failures inside a pass are caught by the loop
             // itself.
-            _ = Task.Run(this.StartMonitoringAsync);
+            _ = this.StartMonitoringAsync();
         }
 
         /// <summary>
@@ -126,24 +128,29 @@ namespace callerio.biOnyx.Mobile.Views.ConfirmEmail
         {
             this.runMonitor = true;
 
-            _ = Task.Run(this.StartMonitoringAsync);
+            _ = this.StartMonitoringAsync();
         }
 
         public async override void OnNavigatedTo(Prism.Navigation.INavigationParameters parameters)
         {
             base.OnNavigatedTo(parameters);
+            this.isNavigatedTo = true;
 
             // The page text is loaded and the first check done before the monitor starts. This
             // method catches all its own exceptions, so the async void caller never sees one.
             await this.HandleOnNavigatedToAsync().ConfigureAwait(true);
 
-            this.RegisterLiveCycle();
+            if (this.isNavigatedTo)
+            {
+                this.RegisterLiveCycle();
+            }
         }
 
         public override void OnNavigatedFrom(Prism.Navigation.INavigationParameters parameters)
         {
             // Unregistering comes before the base call so no lifecycle event reaches the view
             // model while it is leaving.
+            this.isNavigatedTo = false;
             this.UnRegisterLiveCycle();
             base.OnNavigatedFrom(parameters);
         }
@@ -219,8 +226,9 @@ namespace callerio.biOnyx.Mobile.Views.ConfirmEmail
         internal async Task StartMonitoringAsync()
         {
             var interval = TimeSpan.FromSeconds(pollingDelaySeconds);
+            var generation = ++this.monitorGeneration;
 
-            while (this.runMonitor)
+            while (this.runMonitor && generation == this.monitorGeneration)
             {
                 try
                 {
