@@ -224,7 +224,11 @@ namespace callerio.biOnyx.Mobile.Views.Dashboard.TabPages.DeviceOverview
         public bool IsAddDeviceAllowed
         {
             get => isAddDeviceAllowed;
-            set => SetProperty(ref isAddDeviceAllowed, value);
+            set
+            {
+                SetProperty(ref isAddDeviceAllowed, value);
+                RaisePropertyChanged(nameof(NoControllers));
+            }
         }
 
         public bool DisplayDeviceFilters
