@@ -680,12 +680,23 @@ namespace callerio.biOnyx.Mobile.Views.Device.Details
         {
             base.OnNavigatedTo(parameters);
 
-            string deviceId = RetrieveDeviceDetailsFromParameters(parameters);
-            var deviceDetailsDTO = await GetDeviceDetailsAsync(deviceId).ConfigureAwait(true);
-            CurrentDeviceDetails = deviceDetailsDTO;
-            IsOnline = CurrentDeviceDetails.OnlineStatus.Status == DeviceOnlineStatus.Online;
-            IsUpdating = CurrentDeviceDetails.SystemStatus == DeviceSystemStatus.PeriodicUpdateInProgress;
-            await HandleOnNavigatedToAsync().ConfigureAwait(true);
+            try
+            {
+                string deviceId = RetrieveDeviceDetailsFromParameters(parameters);
+                var deviceDetailsDTO = await GetDeviceDetailsAsync(deviceId).ConfigureAwait(true);
+                CurrentDeviceDetails = deviceDetailsDTO;
+                IsOnline = CurrentDeviceDetails.OnlineStatus.Status == DeviceOnlineStatus.Online;
+                IsUpdating = CurrentDeviceDetails.SystemStatus == DeviceSystemStatus.PeriodicUpdateInProgress;
+                await HandleOnNavigatedToAsync().ConfigureAwait(true);
+            }
+            catch (ForbiddenException)
+            {
+                await NavigationService.NavigateAsync($"{nameof(UserLoggedOutPage)}").ConfigureAwait(true);
+            }
+            catch (Exception ex)
+            {
+                await userInteractionService.DisplayAndHandleConnectionErrorAsync(ex).ConfigureAwait(true);
+            }
         }
 
         /// <summary>
