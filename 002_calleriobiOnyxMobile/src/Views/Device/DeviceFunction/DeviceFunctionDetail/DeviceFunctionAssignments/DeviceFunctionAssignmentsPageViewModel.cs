@@ -120,12 +120,20 @@ namespace callerio.biOnyx.Mobile.Views.Device.DeviceFunction.DeviceFunctionDetai
 
         /// <summary>
         /// async void because the Prism override returns void. Exceptions thrown in
-        /// HandleOnNavigatedToAsync are not caught here.
+        /// HandleOnNavigatedToAsync are caught here and shown as an error.
         /// </summary>
         public override async void OnNavigatedTo(INavigationParameters parameters)
         {
             base.OnNavigatedTo(parameters);
-            await this.HandleOnNavigatedToAsync(parameters).ConfigureAwait(true);
+            try
+            {
+                await this.HandleOnNavigatedToAsync(parameters).ConfigureAwait(true);
+            }
+            catch (Exception e)
+            {
+                this.logger.LogError(e, "Error while loading function assignments.");
+                await this.userInteractionService.DisplayErrorAsync(Translations.DataAccessErrorTitle, Translations.DataAccessErrorMessage, e).ConfigureAwait(true);
+            }
         }
 
         public async Task HandleOnNavigatedToAsync(INavigationParameters parameters)
@@ -345,12 +353,12 @@ namespace callerio.biOnyx.Mobile.Views.Device.DeviceFunction.DeviceFunctionDetai
                     return;
                 }
                 // Single throws if the user has no row or several rows. The exception ends up in
-                // the catch below and is only logged.
+                // the catch below.
                 var removeFinger = this.FunctionAssignments.Single(fu => fu.User.UserId == payload.User.UserId);
 
                 var removeFingerDto = removeFinger.FingerViewModels.Single(f => f.FingerDTO.AccessPropertyId == payload.FingerDTO.AccessPropertyId);
                 // The finger leaves the visible list before the backend call. If the call fails,
-                // the list is not reloaded and keeps showing the finger as removed.
+                // the list is reloaded from the backend.
                 removeFinger.FingerViewModels.Remove(removeFingerDto);
 
                 removeFingerDto = this.EnrolledFingersOfUsers.Single(f => f.FingerDTO.AccessPropertyId == payload.FingerDTO.AccessPropertyId);
@@ -380,6 +388,8 @@ namespace callerio.biOnyx.Mobile.Views.Device.DeviceFunction.DeviceFunctionDetai
             catch (Exception e)
             {
                 this.logger.LogError(e, "Error while removing finger.");
+                await this.userInteractionService.DisplayErrorAsync(Translations.DataAccessErrorTitle, Translations.DataAccessErrorMessage, e).ConfigureAwait(true);
+                await GetBackendDataAsync().ConfigureAwait(true);
             }
         }
 
