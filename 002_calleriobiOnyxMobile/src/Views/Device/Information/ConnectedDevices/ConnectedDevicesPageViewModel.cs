@@ -29,7 +29,11 @@ namespace callerio.biOnyx.Mobile.Views.Device.Information.ConnectedDevices
         public IList<ConnectedDeviceViewModel> ConnectedDevices
         {
             get => connectedDevices;
-            set => SetProperty(ref connectedDevices, value);
+            set
+            {
+                SetProperty(ref connectedDevices, value);
+                RaisePropertyChanged(nameof(ConnectedDevicesCollectionHeight));
+            }
         }
 
         #endregion
