@@ -270,11 +270,11 @@ namespace callerio.biOnyx.Mobile.Views.Device.Information
 
         private string GetConnectedDevicesText()
         {
-            if (DeviceInformation?.DeviceInformationDTO == null)
+            if (DeviceInformation?.DeviceInformationDTO?.ConnectedDevices == null)
             {
                 return string.Empty;
             }
-            // If the DTO is loaded but ConnectedDevices is null, this line throws. With 3 devices
+            // A null ConnectedDevices list gives an empty text above. With 3 devices
             // the text is the multiple-form string filled with 3.
             if (DeviceInformation.DeviceInformationDTO.ConnectedDevices.Count == 1)
             {
