@@ -267,7 +267,7 @@ namespace callerio.biOnyx.Mobile.Views.Device.Search
             {
                 // With an expired session the reconnect still runs, but its result is ignored,
                 // because the user is sent to the sign-out page either way.
-                _ = await this.reconnectService.ReconnectAsync(devices).ConfigureAwait(false);
+                _ = await this.reconnectService.ReconnectAsync(devices).ConfigureAwait(true);
 
                 await this.NavigationService.NavigateAsync(
                         "AutomaticSignoutPage")
