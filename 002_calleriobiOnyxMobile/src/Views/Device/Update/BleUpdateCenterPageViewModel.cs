@@ -261,12 +261,12 @@ namespace callerio.biOnyx.Mobile.Views.Device.Update
                         return;
                     }
 
-                    // ConfigureAwait(false) lets the code after this await run off the UI context,
-                    // so the property setters below may raise change notifications from a
-                    // background thread.
+                    // ConfigureAwait(true) keeps the code after this await on the UI context,
+                    // so the property setters below raise change notifications on the UI
+                    // thread.
                     var availableUpdateInfoResult = await firmwareUpdateFromMobileDeviceService.CheckFirmwareUpdateAvailabilityAsync(
                         bleFirmwareUpdateInformation, isEmergencyUpdate ? FirmwareUpdateType.BleEmergencyUpdate : FirmwareUpdateType.BleUpdate,
-                        cancellationTokenSource.Token).ConfigureAwait(false);
+                        cancellationTokenSource.Token).ConfigureAwait(true);
 
                     // A null result counts as a data access error and is shown to the user. It
                     // differs from "no updates", and AreUpdatesAvailable keeps its earlier value.
