@@ -74,9 +74,9 @@ namespace callerio.biOnyx.Mobile.Views.Integrity
         {
             base.OnNavigatedTo(parameters);
 
-            // ConfigureAwait(false) means the rest of this method may run off the UI thread,
+            // ConfigureAwait(true) keeps the rest of this method on the UI thread,
             // including the later property change notification.
-            UserKeyBackupDTO keyBackupDTO = await backupKeyHandlingService.FetchKeyBackupFromCloudAsync().ConfigureAwait(false);
+            UserKeyBackupDTO keyBackupDTO = await backupKeyHandlingService.FetchKeyBackupFromCloudAsync().ConfigureAwait(true);
 
             // With no cloud backup, HasBackupCode keeps its previous value rather than being reset
             // to false.
