@@ -121,8 +121,7 @@ namespace callerio.biOnyx.Mobile.Views.Invitation.EnterInvitation
 
         /// <summary>
         /// async void, so exceptions here are not observed by the caller. IsBusy is not cleared on
-        /// the early-return paths; OnBackAsync navigates away instead, and the too-many-systems
-        /// path leaves the page busy.
+        /// the back path; OnBackAsync navigates away instead.
         /// </summary>
         public override async void OnNavigatedTo(INavigationParameters parameters)
         {
@@ -147,6 +146,7 @@ namespace callerio.biOnyx.Mobile.Views.Invitation.EnterInvitation
                 // automatically.
                 if (await HandleCheckForTooManyForeignSystemsAsync().ConfigureAwait(true))
                 {
+                    IsBusy = false;
                     return;
                 }
             }
@@ -297,7 +297,8 @@ namespace callerio.biOnyx.Mobile.Views.Invitation.EnterInvitation
                 // which the check below relies on.
                 await SanityCheckAsync(InvitationCode).ConfigureAwait(true);
 
-                if (appStateService.OnboardingMode == SetOnboardingMode.OnboardingMode.UserPlusStartedNoBackupKey &&
+                if (!string.IsNullOrEmpty(InvitationCode) &&
+                    appStateService.OnboardingMode == SetOnboardingMode.OnboardingMode.UserPlusStartedNoBackupKey &&
                     !authenticationService.IsUserLoggedIn())
                 {
                     var parameters = new NavigationParameters()
