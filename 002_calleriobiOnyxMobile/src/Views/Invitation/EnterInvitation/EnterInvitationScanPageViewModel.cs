@@ -239,8 +239,12 @@ namespace callerio.biOnyx.Mobile.Views.Invitation.EnterInvitation
                 {
                     await HandleTokenAsync(token).ConfigureAwait(true);
                     IsBusy = false;
+                    return;
                 }
             }
+
+            IsBusy = false;
+            IsScanning = true;
         }
 
         public override void OnBackButtonPressed()
