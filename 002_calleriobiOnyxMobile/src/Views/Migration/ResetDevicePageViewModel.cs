@@ -39,6 +39,7 @@ namespace callerio.biOnyx.Mobile.Views.Migration
         private readonly IDeviceScanService deviceScanService;
         private readonly IAppStateService appStateService;
         private readonly IServiceClientProvider<ILocationServiceClient> locationService;
+        private bool passStarted;
         private IDeviceServiceClient DeviceClient => this.deviceClientProvider.ServiceClient;
 
         public ResetDevicePageViewModel(IDeviceResetService deviceResetService,
@@ -62,6 +63,13 @@ namespace callerio.biOnyx.Mobile.Views.Migration
         public override async void OnNavigatedTo(INavigationParameters parameters)
         {
             base.OnNavigatedTo(parameters);
+
+            // Each page instance runs its pass once; returning to it later does not repeat it.
+            if (this.passStarted)
+            {
+                return;
+            }
+            this.passStarted = true;
 
             // A missing key or null parameters leave this false, which selects the reset pass.
             var wasReseted = false;
