@@ -373,6 +373,18 @@ namespace callerio.biOnyx.Mobile.Views.NotificationCenter
             await this.NavigationService.NavigateAsync("NotificationSettingsPage").ConfigureAwait(true);
         }
 
+        private async Task<T> RunThenDeactivateBusyAsync<T>(Func<Task<T>> call)
+        {
+            try
+            {
+                return await call().ConfigureAwait(true);
+            }
+            finally
+            {
+                this.DeactivateBusyDelayed(0);
+            }
+        }
+
         private async Task HandleConfirmSupportAccessNotificationTapAsync(NotificationViewModel notification)
         {
             var wiz = await this.supportActionService.StartSupportWizardAsync(notification.Notification)
@@ -400,10 +412,10 @@ namespace callerio.biOnyx.Mobile.Views.NotificationCenter
             }
 
             ActivateBusyDelayed(1000); 
-            // Not wrapped in try: if this throws, the deactivate below is skipped and the
-            // exception goes to the command.
-            var statusDto = await this.SupportClient.GetSupportDataStatusAsync(transactionId).ConfigureAwait(true);
-            DeactivateBusyDelayed(0); 
+            // The busy indicator is deactivated either way; if this throws, the exception goes to
+            // the command.
+            var statusDto = await this.RunThenDeactivateBusyAsync(
+                () => this.SupportClient.GetSupportDataStatusAsync(transactionId)).ConfigureAwait(true);
 
             // Any status other than Success is treated as a stale request and the notification is
             // deleted.
