@@ -77,10 +77,10 @@ namespace callerio.biOnyx.Mobile.Views.NotificationCenter.Settings
         {
             await turnOnOffNotificationSemaphore.WaitAsync().ConfigureAwait(true);
             var receivePushNotification = ReceivePushNotificationsSetting ? PushNotificationSettingsEnum.AllPushNotification : PushNotificationSettingsEnum.NoPushNotification;
-            // The value already matches the stored setting, as when InitializeAsync loads it, so
-            // nothing is sent; the semaphore is released here because this early return sits
-            // outside the finally.
-            if (currentUser.PushNotificationSettings == receivePushNotification)
+            // When no user was loaded, or the value already matches the stored setting, as when
+            // InitializeAsync loads it, nothing is sent; the semaphore is released here because
+            // this early return sits outside the finally.
+            if (currentUser == null || currentUser.PushNotificationSettings == receivePushNotification)
             {
                 _ = turnOnOffNotificationSemaphore.Release();
                 return;
