@@ -476,7 +476,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.AddToAccessPoint
                 DeviceIds = deviceIds
             };
 
-            // An assignment failure is logged and not rethrown, so onboarding continues with the
+            // An assignment failure is logged and rethrown, so onboarding stops before the
             // renaming and navigation.
             try
             {
@@ -485,6 +485,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.AddToAccessPoint
             catch (Exception ex)
             {
                 logger.LogError(ex, Tag + "." + nameof(UpdateDevicePropertiesAsync) + ": Error Assigning Access Point");
+                throw;
             }
         }
     }
