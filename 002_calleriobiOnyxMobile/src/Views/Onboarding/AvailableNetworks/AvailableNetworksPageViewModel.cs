@@ -102,7 +102,15 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.AvailableNetworks
         {
             base.OnNavigatedTo(parameters);
 
-            await HandleOnNavigatedToAsync(parameters).ConfigureAwait(true);
+            try
+            {
+                await HandleOnNavigatedToAsync(parameters).ConfigureAwait(true);
+            }
+            catch (Exception ex)
+            {
+                logger.LogError(ex, "AvailableNetworksPageViewModel: Navigation handling failed");
+                await userInteractionService.DisplayAndHandleConnectionErrorAsync(ex).ConfigureAwait(true);
+            }
         }
 
         internal async Task HandleOnNavigatedToAsync(INavigationParameters parameters)
@@ -246,23 +254,25 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.AvailableNetworks
                     WirelessNetworks = CreateWifiNetworksFromAvailableNetworks(availableNetworks);
                 }
 
-                // This runs inside the try block, and the same check runs again after the finally
-                // block. An empty successful scan can therefore navigate to the no-network page
-                // twice.
+                // This runs inside the try block. Returning here keeps the same check after the
+                // finally block from navigating to the no-network page a second time.
                 if (!WirelessNetworks.Any())
                 {
                     await NavigationService.NavigateAsync("NoNetworkFoundPage").ConfigureAwait(true);
+                    return;
                 }
             }
             catch (Exception ex)
             {
-                // On any scan failure the error is shown and the page navigates back. The empty
-                // list left earlier can still trigger the check after the finally block.
+                // On any scan failure the error is shown and the page navigates back. Returning
+                // here keeps the empty list left earlier from triggering the check after the
+                // finally block.
                 await userInteractionService.DisplayErrorAsync(
                     Translations.WifiScanErrorTitle,
                     Translations.WifiScanErrorMessage,
                     ex).ConfigureAwait(true);
                 await NavigateBackAsync().ConfigureAwait(true);
+                return;
             }
             finally
             {
