@@ -110,8 +110,12 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.RelaySetup
 
         private async Task DoneAsync()
         {
-            // Assumes the list is loaded; pressing Done after a failed load would dereference
-            // null.
+            // Does nothing while the list is not loaded, for example after a failed load.
+            if (AccessPoints == null)
+            {
+                return;
+            }
+
             var selectedAccessPoints = AccessPoints
                 .Where((selectableAccessPoint) => selectableAccessPoint.IsSelected)
                 .Select((selectableAccessPoint) => selectableAccessPoint.AccessPoint)
