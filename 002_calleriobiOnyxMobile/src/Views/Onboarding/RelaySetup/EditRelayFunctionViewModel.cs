@@ -376,12 +376,18 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.RelaySetup
             if (SelectedFunctionType.Type != RelayFunction.FunctionType.Type)
             {
                 IsBusy = true;
-                await UpdateRelayFunctionPlaceholderTextAsync().ConfigureAwait(true);
-                // The model's type is updated only after the new name is produced, so the
-                // comparison above still sees the old type while the name is generated.
-                RelayFunction.FunctionType.Type = SelectedFunctionType.Type;
-                // IsBusy is not reset if name generation throws.
-                IsBusy = false;
+                try
+                {
+                    await UpdateRelayFunctionPlaceholderTextAsync().ConfigureAwait(true);
+                    // The model's type is updated only after the new name is produced, so the
+                    // comparison above still sees the old type while the name is generated.
+                    RelayFunction.FunctionType.Type = SelectedFunctionType.Type;
+                }
+                finally
+                {
+                    // IsBusy is reset even if name generation throws.
+                    IsBusy = false;
+                }
             }
         }
     }
