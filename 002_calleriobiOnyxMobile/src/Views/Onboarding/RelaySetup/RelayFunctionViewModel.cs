@@ -173,10 +173,9 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.RelaySetup
 
         public override int GetHashCode()
         {
-            // This hash uses the object references of FunctionType, Operation, AccessPoints and
-            // Relay, while Equals compares their contents, so instances that compare equal can
-            // still produce different hashes.
-            return HashCode.Combine(Number, Name, FunctionType, Duration, Operation, AccessPoints, Relay);
+            // This hash uses a subset of the values that Equals compares, so instances that compare
+            // equal produce the same hash.
+            return HashCode.Combine(Number, Name, FunctionType?.Type, Duration, Operation?.RelayOperation, Operation?.Name, AccessPoints?.Count, Relay?.Id);
         }
 
         public object Clone()
