@@ -48,9 +48,15 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.SearchDevice
 				{ "SearchFromBluetooth", true }
 			};
 
-			// Retrying goes forward to BackNavigationPath rather than back, so it stays null when
-			// the caller passed no such parameter; SearchFromBluetooth tells the target page the
+			// Retrying goes forward to BackNavigationPath when one was passed, otherwise back to
+			// the page that opened this screen; SearchFromBluetooth tells the target page the
 			// search restarts from this screen.
+			if (string.IsNullOrEmpty(BackNavigationPath))
+			{
+				await NavigationService.GoBackAsync(navParams).ConfigureAwait(true);
+				return;
+			}
+
 			await NavigationService.NavigateAsync(BackNavigationPath, navParams).ConfigureAwait(true);
 		}
 
