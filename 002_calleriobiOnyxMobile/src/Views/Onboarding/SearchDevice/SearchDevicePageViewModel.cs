@@ -61,11 +61,12 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.SearchDevice
             parameters.TryGetValue("BackFromBluetooth", out bool backFromBluetooth);
             SearchFromBluetooth = parameters.GetValue<bool>("SearchFromBluetooth");
 
-            // When returning from a failed Bluetooth search this page is popped, but the scan
-            // below still starts afterwards, since there is no return here.
+            // When returning from a failed Bluetooth search this page is popped, and the scan
+            // below is not started.
             if (backFromBluetooth)
             {
                 await NavigationService.GoBackAsync().ConfigureAwait(true);
+                return;
             }
 
             await HandleOnNavigatedToAsync(parameters).ConfigureAwait(true);
