@@ -171,15 +171,30 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.SetupChoice
             // Marks the flow as support and sends back navigation to the welcome page at the root.
             var param = new NavigationParameters { { "isSupport", true }, { "BackNavigationPath", "/UserWelcomePage" } };
 
-            var groups = await GroupClient.GetGroupOverviewForCurrentSystemAsync().ConfigureAwait(true);
+            WizardNavigationResult result;
+            try
+            {
+                var groups = await GroupClient.GetGroupOverviewForCurrentSystemAsync().ConfigureAwait(true);
 
-            // The admin step result must be handed in before the group step completes the wizard
-            // and yields the route.
-            adminWizard.FinishedAddAdmin(adminResult);
+                // The admin step result must be handed in before the group step completes the wizard
+                // and yields the route.
+                adminWizard.FinishedAddAdmin(adminResult);
 
-            // Takes the first group of the current system. First throws if the system has no
-            // groups, and this method has no catch.
-            WizardNavigationResult result = adminWizard.FinishedAddGroup(groups.First().Id, param);
+                // Takes the first group of the current system. First throws if the system has no
+                // groups, which is handled by the catch below.
+                result = adminWizard.FinishedAddGroup(groups.First().Id, param);
+            }
+            catch (ForbiddenException)
+            {
+                await NavigationService.NavigateAsync(nameof(SystemChoice.SystemForbidden.UserLoggedOutPage)).ConfigureAwait(true);
+                return;
+            }
+            catch (Exception e)
+            {
+                logger.LogError(e.Message);
+                await userInteractionService.DisplayAndHandleConnectionErrorAsync(e).ConfigureAwait(true);
+                return;
+            }
 
             await NavigationService.NavigateAsync(result).ConfigureAwait(true);
         }
