@@ -25,6 +25,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.Welcome
         private readonly IAppStateService appState;
         private readonly IOnboardingWizard onboardingWizard;
         private readonly ILogger<WelcomePageViewModel> logger;
+        private bool sessionForbidden;
 
         public ICommand ContinueCommand { get; set; }
 
@@ -50,7 +51,12 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.Welcome
         {
             // ConfigureAwait(true) keeps the continuation on the UI context, which navigation
             // needs.
+            sessionForbidden = false;
             bool success = await OnSaveLocationAsync().ConfigureAwait(true);
+            if (sessionForbidden)
+            {
+                return;
+            }
             // The wizard picks the next page from the outcome, so a failed save still navigates,
             // just to a different step.
             var result = onboardingWizard.LocationCreatedAndNamed(success);
@@ -74,6 +80,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.Welcome
             catch (ForbiddenException)
             {
                 DeactivateBusyDelayed(0);
+                sessionForbidden = true;
                 // A forbidden response means the session is no longer authorised, so the user is
                 // sent to the logged-out screen instead of seeing a connection error.
                 await NavigationService.NavigateAsync("UserLoggedOutPage", null).ConfigureAwait(true);
