@@ -234,9 +234,9 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.Wizard
                     return GoToDeviceSelection();
                 }
 
-                // Only fills the app-wide connection when none exists yet, so an existing
-                // connection is not replaced.
-                appState.CurrentDeviceConnection ??= device;
+                // The found device becomes the app-wide connection, so the app and the wizard
+                // use the same connection.
+                appState.CurrentDeviceConnection = device;
                 return SelectDevice(device);
             }
 
