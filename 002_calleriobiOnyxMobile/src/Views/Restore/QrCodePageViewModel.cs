@@ -35,7 +35,7 @@ namespace callerio.biOnyx.Mobile.Views.Restore
         public async void Initialize(INavigationParameters parameters)
         {
             var keyBackupDTO =
-                await backupKeyHandlingService.FetchKeyBackupFromCloudAsync((UserDTO)null).ConfigureAwait(false);
+                await backupKeyHandlingService.FetchKeyBackupFromCloudAsync((UserDTO)null).ConfigureAwait(true);
             if (keyBackupDTO != null)
             {
                 // The continuation after this await returns to the captured context before
