@@ -130,7 +130,7 @@ namespace callerio.biOnyx.Mobile.Views.Restore
                 var admins = users.Where((u) => u.UserRole == UserRole.SystemAdmin);
 
                 var userDetails = await UserClient.GetDetailsForUserAsync(currentUser.UserId).ConfigureAwait(true);
-                IsSysAdmin = userDetails.UserRole == UserRole.OrganizationAdmin;
+                IsSysAdmin = userDetails.UserRole == UserRole.SystemAdmin;
 
                 // True only when the role check passes and the system has at least one
                 // SystemAdmin. Otherwise the no-backup path leads to NoBackupCodePage.
