@@ -96,7 +96,7 @@ namespace callerio.biOnyx.Mobile.Views.Restore
                 InfoText = Translations.WriteDownBackupCodeMessage;
                 Title = Translations.SaveBackupCode;
 
-                UserKeyBackupDTO backup = await backupKeyHandlingService.FetchKeyBackupFromCloudAsync(null).ConfigureAwait(false);
+                UserKeyBackupDTO backup = await backupKeyHandlingService.FetchKeyBackupFromCloudAsync(null).ConfigureAwait(true);
 
                 // Without a cloud backup no key is loaded, but the QR content area is still made
                 // visible.
