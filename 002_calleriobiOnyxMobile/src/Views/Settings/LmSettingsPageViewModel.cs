@@ -424,10 +424,10 @@ namespace callerio.biOnyx.Mobile.Views.Settings
 		}
 		private async Task GoToBackupAsync()
 		{
-			// IsBusy is set only around the navigation. Because of ConfigureAwait(false), the
-			// reset after it may run off the UI thread.
+			// IsBusy is set only around the navigation. The reset after it resumes on the
+			// captured context.
 			IsBusy = true;
-			await NavigationService.NavigateAsync("CreateQRCodePage").ConfigureAwait(false);
+			await NavigationService.NavigateAsync("CreateQRCodePage").ConfigureAwait(true);
 			IsBusy = false;
 		}
 
