@@ -179,9 +179,8 @@ namespace callerio.biOnyx.Mobile.Views.Settings
                 HasUserRoleChip = true,
                 IsComfortMode = true,
             };
-            // This binds whichever AddDeviceCommand exists at construction time. AllDevices is
-            // still null here, so DeviceLimitReached is false and the onboarding command is the
-            // one bound.
+            // AllDevices is still null here, so DeviceLimitReached is false and the onboarding
+            // command is bound; AllDevices and SystemLimits bind the command again when they change.
             AddDeviceItem = new ListItemViewModel()
             {
                 Type = typeof(ClickCard),
@@ -618,6 +617,7 @@ namespace callerio.biOnyx.Mobile.Views.Settings
 
                 RaisePropertyChanged(nameof(DeviceLimitReached));
                 RaisePropertyChanged(nameof(AddDeviceCommand));
+                if (AddDeviceItem != null) AddDeviceItem.Command = AddDeviceCommand;
             }
         }
 
@@ -647,14 +647,7 @@ namespace callerio.biOnyx.Mobile.Views.Settings
 
                 // This is a lifted comparison: a null count gives false. For example, a maximum of
                 // 2 with 2 fingerprint devices gives true, and with 1 device gives false.
-                var limitAlreadyReached = current >= max;
-
-                if (AddDeviceItem != null)
-                {
-                    AddDeviceItem.IsEnabled = limitAlreadyReached;
-                }
-
-                return limitAlreadyReached;
+                return current >= max;
             }
         }
 
@@ -951,6 +944,7 @@ namespace callerio.biOnyx.Mobile.Views.Settings
 
                 RaisePropertyChanged(nameof(DeviceLimitReached));
                 RaisePropertyChanged(nameof(AddDeviceCommand));
+                if (AddDeviceItem != null) AddDeviceItem.Command = AddDeviceCommand;
             }
         }
 
