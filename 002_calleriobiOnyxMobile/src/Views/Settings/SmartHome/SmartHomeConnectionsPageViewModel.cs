@@ -394,7 +394,7 @@ namespace callerio.biOnyx.Mobile.Views.Settings.SmartHome
             else
             {
                 this.thirdPartyKey = await this.SystemClient.GetThirdPartyKeyAsync(this.appStateService.GetCurrentSystemId().Value)
-                    .ConfigureAwait(false);
+                    .ConfigureAwait(true);
             }
 
             this.IsCommandReady = true;
@@ -419,7 +419,7 @@ namespace callerio.biOnyx.Mobile.Views.Settings.SmartHome
 
             var thirdPartyClients = await this.systemClientProvider.ServiceClient
                 .GetThirdPartyClientsAsync(this.appStateService.CurrentSystemId.Value)
-                .ConfigureAwait(false);
+                .ConfigureAwait(true);
 
             // One entry per distinct client id among external webhooks: webhooks for clients A, A
             // and B give two entries. An id with no matching client adds a null entry, and two
@@ -450,7 +450,7 @@ namespace callerio.biOnyx.Mobile.Views.Settings.SmartHome
         {
             var deviceDtoVersion = await this.DeviceClient
                 .GetDeviceVersionsAsync(refresh: false)
-                .ConfigureAwait(false);
+                .ConfigureAwait(true);
 
             // Allowed only for system admins, and only when at least one device's firmware app API
             // version supports the interface. Device versions come from the cache.
