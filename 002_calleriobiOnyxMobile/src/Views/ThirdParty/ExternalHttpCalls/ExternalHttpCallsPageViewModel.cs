@@ -143,7 +143,14 @@ namespace callerio.biOnyx.Mobile.Views.ThirdParty.ExternalHttpCalls
 
             // The ForceDontGoBackAgainBool flag lets a caller keep this page open even when only
             // one call is left.
-            await LoadOrGoBackAsync(parameters.HasBooleanWhichIsTrue("ForceDontGoBackAgainBool")).ConfigureAwait(true);
+            try
+            {
+                await LoadOrGoBackAsync(parameters.HasBooleanWhichIsTrue("ForceDontGoBackAgainBool")).ConfigureAwait(true);
+            }
+            catch (Exception e)
+            {
+                await userInteractionService.DisplayErrorAsync(Translations.DataAccessErrorTitle, Translations.DataAccessErrorMessage, e).ConfigureAwait(true);
+            }
         }
 
         private async Task LoadOrGoBackAsync(bool forceDontGoBackAgain = false)
