@@ -33,15 +33,15 @@ namespace callerio.biOnyx.Mobile.Views.ThirdParty.NotificationApi
         private double timeout;
 
         /// <summary>
-        /// These shared instances are used as the empty state for each token type. Comparing
-        /// against them by reference is how a reset is detected.
+        /// Each read gives a new empty object for its token type, so edits to one never reach
+        /// another reset or another view model.
         /// </summary>
-        private static readonly OAuth2IssuedAccessTokenAuthenticationMethodDTO DefaultAccessTokenMethod = new OAuth2IssuedAccessTokenAuthenticationMethodDTO()
+        private static OAuth2IssuedAccessTokenAuthenticationMethodDTO DefaultAccessTokenMethod => new OAuth2IssuedAccessTokenAuthenticationMethodDTO()
         {
             ApiAuthenticationType = AuthenticationMethodType.OAuth2AccessToken
         };
 
-        private static readonly OAuth2IssuedRefreshTokenAuthenticationMethodDTO DefaultRefreshTokenMethod = new OAuth2IssuedRefreshTokenAuthenticationMethodDTO()
+        private static OAuth2IssuedRefreshTokenAuthenticationMethodDTO DefaultRefreshTokenMethod => new OAuth2IssuedRefreshTokenAuthenticationMethodDTO()
         {
             ApiAuthenticationType = AuthenticationMethodType.OAuth2RefreshToken
         };
