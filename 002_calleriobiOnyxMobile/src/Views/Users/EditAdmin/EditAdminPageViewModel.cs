@@ -182,6 +182,7 @@ namespace callerio.biOnyx.Mobile.Views.Users.EditAdmin
                 // login error from the catch below.
                 if (!runtimePlatform.IsConnectedToInternet())
                 {
+                    DeactivateBusyDelayed(0);
                     await this.userInteractionService.DisplayErrorAsync(Translations.DataAccessErrorTitle,
                         Translations.DataAccessErrorMessage).ConfigureAwait(true);
                     return;
@@ -337,16 +338,10 @@ namespace callerio.biOnyx.Mobile.Views.Users.EditAdmin
                 AdditionalInfo = EditAdmin.AdditionalInfo,
             };
             // The device rules shared document is updated only after the admin update returns, so
-            // a failed update skips it.
-            try
-            {
-                await UserClient.UpdateAdminUserAsync(userId, updateUserDTO).ConfigureAwait(true);
-                await this.deviceRulesServiceClient.UpdateDeviceRulesSharedDocumentForCurrentSystemAsync().ConfigureAwait(true);
-            }
-            catch (Exception ex)
-            {
-                await userInteractionService.DisplayAndHandleConnectionErrorAsync(ex).ConfigureAwait(true);
-            }
+            // a failed update skips it. A failure is thrown on to the caller, which shows it and
+            // stays on the page.
+            await UserClient.UpdateAdminUserAsync(userId, updateUserDTO).ConfigureAwait(true);
+            await this.deviceRulesServiceClient.UpdateDeviceRulesSharedDocumentForCurrentSystemAsync().ConfigureAwait(true);
             logger.LogInformation(TrackableEvent.ONX_Admin_SaveButtonSucceeded.ToString(), "EditAdminPage", "Page");
         }
 
