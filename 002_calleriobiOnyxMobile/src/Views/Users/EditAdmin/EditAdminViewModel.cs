@@ -22,15 +22,15 @@ namespace callerio.biOnyx.Mobile.Views.Users.EditAdmin
         public bool IsChanged { get => isChanged; set { SetProperty(ref isChanged, value); RaisePropertyChanged(nameof(IsValid)); } }
 
         /// <summary>
-        /// IsChanged takes SetProperty's result, so assigning an equal value sets it back to false.
+        /// IsChanged is set only when the value differs, so assigning an equal value leaves it as is.
         /// User is raised too because it is derived from UserDetails.
         /// </summary>
-        public UserDetailsDTO UserDetails { get => userDetails; set { IsChanged = SetProperty(ref userDetails, value); RaisePropertyChanged(nameof(User)); } }
+        public UserDetailsDTO UserDetails { get => userDetails; set { if (SetProperty(ref userDetails, value)) IsChanged = true; RaisePropertyChanged(nameof(User)); } }
 
         public UserDTO User => UserDetails?.User;
 
         /// <summary>
-        /// Like every setter here, this sets IsChanged from this one assignment only, not from the
+        /// Like most setters here, this sets IsChanged from this one assignment only, not from the
         /// whole object.
         /// </summary>
         public string Name { get => name; set => IsChanged = SetProperty(ref name, value); }
