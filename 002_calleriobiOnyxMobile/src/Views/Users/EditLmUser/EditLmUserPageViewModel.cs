@@ -132,6 +132,13 @@ namespace callerio.biOnyx.Mobile.Views.Users.EditLmUser
 
         private async Task OnNavigatingBackAsync()
         {
+            if (EditAdmin is null)
+            {
+                // Initialization did not finish, so there is nothing to save or hand back.
+                await NavigationService.GoBackAsync().ConfigureAwait(true);
+                return;
+            }
+
             // Only edits to one's own details trigger a prompt; for other users, unsaved changes
             // are left without asking. If both user ids are null, the comparison is true.
             if (IsOwnUserDetail && EditAdmin.IsChanged)
