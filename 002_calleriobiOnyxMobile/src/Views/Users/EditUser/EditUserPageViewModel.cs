@@ -233,23 +233,15 @@ namespace callerio.biOnyx.Mobile.Views.Users.EditUser
                 AdditionalInfo = EditUser.AdditionalInfo
             };
 
-            // Failures of the user update or the rules update are shown here and not rethrown. The
-            // caller therefore still navigates back after such a failure.
-            try
-            {
-                await UserClient.CreateOrUpdateNonAdminUserAsync(userId, userData)
-                    .ConfigureAwait(true);
+            // Failures of the user update or the rules update are thrown on to the caller, which
+            // shows them and stays on the page instead of navigating back.
+            await UserClient.CreateOrUpdateNonAdminUserAsync(userId, userData)
+                .ConfigureAwait(true);
 
-                // The device rules are refreshed only after the user update has succeeded. If that
-                // update throws, this call is skipped.
-                await deviceRulesServiceClient.UpdateDeviceRulesSharedDocumentForCurrentSystemAsync()
-                    .ConfigureAwait(true);
-            }
-            catch (Exception exception)
-            {
-                await userInteractionService.DisplayAndHandleConnectionErrorAsync(exception)
-                    .ConfigureAwait(true);
-            }
+            // The device rules are refreshed only after the user update has succeeded. If that
+            // update throws, this call is skipped.
+            await deviceRulesServiceClient.UpdateDeviceRulesSharedDocumentForCurrentSystemAsync()
+                .ConfigureAwait(true);
 
             logger.LogInformation(TrackableEvent.UpdateEvent.ToString(), "EditUserPage", "Page");
         }
