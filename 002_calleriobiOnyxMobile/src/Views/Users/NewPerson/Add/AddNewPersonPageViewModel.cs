@@ -67,7 +67,11 @@ namespace callerio.biOnyx.Mobile.Views.Users.NewPerson.Add
         public DateTime? PermissionsValidFrom
         {
             get => this.permissionsValidFrom;
-            set => this.SetProperty(ref this.permissionsValidFrom, value);
+            set
+            {
+                this.SetProperty(ref this.permissionsValidFrom, value);
+                this.StepForwardCommand.RaiseCanExecuteChanged();
+            }
         }
 
         public DateTime? PermissionsValidFromMinValue => DateTime.Today;
@@ -75,7 +79,11 @@ namespace callerio.biOnyx.Mobile.Views.Users.NewPerson.Add
         public DateTime? PermissionsValidTo
         {
             get => this.permissionsValidTo;
-            set => this.SetProperty(ref this.permissionsValidTo, value);
+            set
+            {
+                this.SetProperty(ref this.permissionsValidTo, value);
+                this.StepForwardCommand.RaiseCanExecuteChanged();
+            }
         }
 
         public DateTime? PermissionsValidToMinValue => DateTime.Today;
@@ -83,13 +91,21 @@ namespace callerio.biOnyx.Mobile.Views.Users.NewPerson.Add
         public TimeSpan? TimeValidFrom
         {
             get => this.timeValidFrom;
-            set => this.SetProperty(ref this.timeValidFrom, value);
+            set
+            {
+                this.SetProperty(ref this.timeValidFrom, value);
+                this.StepForwardCommand.RaiseCanExecuteChanged();
+            }
         }
 
         public TimeSpan? TimeValidTo
         {
             get => this.timeValidTo;
-            set => this.SetProperty(ref this.timeValidTo, value);
+            set
+            {
+                this.SetProperty(ref this.timeValidTo, value);
+                this.StepForwardCommand.RaiseCanExecuteChanged();
+            }
         }
 
         public bool IsPermissionsVisible => this.SelectedRoleType.UserRole != UserRole.CallerioPartner;
@@ -202,8 +218,8 @@ namespace callerio.biOnyx.Mobile.Views.Users.NewPerson.Add
                 // for the creation request.
                 memStream.Position = 0;
 
-                NewUser.ProfilePicture = ImageSource.FromStream(() => memStream);
                 profileImageData = memStream.ToArray();
+                NewUser.ProfilePicture = ImageSource.FromStream(() => new System.IO.MemoryStream(profileImageData));
             }
             catch (Exception ex)
             {
@@ -313,6 +329,9 @@ namespace callerio.biOnyx.Mobile.Views.Users.NewPerson.Add
             this.filterCollectionUserEmails = parameters.GetValue<string>("FilterCollectionUserEmails");
 
             base.OnNavigatedTo(parameters);
+
+            this.NewUser.ErrorsChanged -= this.OnNewUserErrorsChanged;
+            this.NewUser.ErrorsChanged += this.OnNewUserErrorsChanged;
 
             var strValue = string.Empty;
             // This key must match the one written in GoBackwardsAsync so the limits survive
@@ -517,7 +536,7 @@ namespace callerio.biOnyx.Mobile.Views.Users.NewPerson.Add
 
             if (IsScopeActive)
             {
-                if (!this.IsFromToDateTimeValid())
+                if (!this.IsFromToDateTimeInRange())
                 {
                     return false;
                 }
@@ -562,12 +581,27 @@ namespace callerio.biOnyx.Mobile.Views.Users.NewPerson.Add
 
             if (!isValidRange)
             {
-                // The error dialog is not awaited because this method runs synchronously from
-                // CanGoForward. It returns false straight away.
+                // The error dialog is not awaited because this method runs synchronously. It
+                // returns false straight away.
                 _ = this.userInteractionService.DisplayErrorAsync(Translations.PermissionValidFromToInvalidTitle, Translations.PermissionValidFromToInvalidMessage);
             }
 
             return isValidRange;
+        }
+
+        private bool IsFromToDateTimeInRange()
+        {
+            if (PermissionsValidFrom > PermissionsValidTo)
+            {
+                return false;
+            }
+
+            if (PermissionsValidFrom == PermissionsValidTo)
+            {
+                return TimeValidFrom.Value < TimeValidTo.Value;
+            }
+
+            return true;
         }
 
         internal override async Task GoForwardAsync(object payload)
@@ -582,9 +616,9 @@ namespace callerio.biOnyx.Mobile.Views.Users.NewPerson.Add
                 this.TimeValidTo = null;
             }
 
-            // Unsubscribing stops later permission edits from re-evaluating the forward command
-            // after leaving this step. The subscriptions are made in InitializePermissions and are
-            // not restored if navigation fails.
+            // Unsubscribing stops permission edits from re-evaluating the forward command while
+            // this step is being left. The subscriptions are made in InitializePermissions and are
+            // restored once navigation has finished or failed.
             foreach (var p in this.Permissions.SelectMany(p => p))
             {
                 p.PropertyChanged -= PermissionPropertyChanged;
@@ -609,6 +643,14 @@ namespace callerio.biOnyx.Mobile.Views.Users.NewPerson.Add
                 await this.userInteractionService
                     .DisplayAndHandleConnectionErrorAsync(ex)
                     .ConfigureAwait(true);
+            }
+            finally
+            {
+                foreach (var p in this.Permissions.SelectMany(p => p))
+                {
+                    p.PropertyChanged -= PermissionPropertyChanged;
+                    p.PropertyChanged += PermissionPropertyChanged;
+                }
             }
         }
 
