@@ -121,15 +121,14 @@ namespace callerio.biOnyx.Mobile.Views.Users.NewUser.Add
                     return;
                 }
 
-                // The memory stream is not disposed because the ImageSource factory reads it again
-                // later. Position is reset to 0 so that first read starts at the beginning.
+                // Each read of the ImageSource gets a new stream over the kept bytes.
                 var memStream = new System.IO.MemoryStream();
                 await imageStream.CopyToAsync(memStream).ConfigureAwait(true);
                 memStream.Position = 0;
-                this.NewUser.ProfilePicture = ImageSource.FromStream(() => memStream);
                 // ToArray returns the whole buffer whatever the current Position is, so the bytes
                 // match the previewed image.
                 this.profileImageData = memStream.ToArray();
+                this.NewUser.ProfilePicture = ImageSource.FromStream(() => new System.IO.MemoryStream(this.profileImageData));
             }
             catch (Exception ex)
             {
@@ -161,6 +160,8 @@ namespace callerio.biOnyx.Mobile.Views.Users.NewUser.Add
         public override void OnNavigatedTo(INavigationParameters parameters)
         {
             base.OnNavigatedTo(parameters);
+            this.NewUser.ErrorsChanged -= this.OnNewUserErrorsChanged;
+            this.NewUser.ErrorsChanged += this.OnNewUserErrorsChanged;
 
             if (parameters != null)
             {
