@@ -296,14 +296,6 @@ namespace callerio.biOnyx.Mobile.Views.Users.NewUser.SetRights
                 this.AllowBluetoothOpening = true;
             }
 
-            // An exception from this call ends OnNavigatedTo before the group items are built; the
-            // same query inside CheckForGatewaySystemAsync is caught and falls back to no gateway.
-            var deviceOverview = await this.DeviceClient.GetDeviceOverviewForCurrentSystemAsync().ConfigureAwait(true);
-            if (deviceOverview != null)
-            {
-                this.gatewaySystem = deviceOverview.FirstOrDefault(d => d.DeviceType == DeviceTypeEnum.GW2) != null;
-            }
-
             // Must finish before GenerateGroupItems, which reads gatewaySystem to lock the
             // bluetooth switch.
             await CheckForGatewaySystemAsync().ConfigureAwait(true);
