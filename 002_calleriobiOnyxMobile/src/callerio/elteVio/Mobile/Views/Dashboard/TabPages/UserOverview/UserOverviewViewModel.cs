@@ -107,7 +107,7 @@ namespace callerio.biOnyx.Mobile.Views.Dashboard.TabPages.UserOverview
                 return string.Empty;
 
             if (UserRoleMode != null)
-                new UserRoleToImageConverter().Convert(UserRoleMode, null, null, CultureInfo.CurrentCulture);
+                return new UserRoleToImageConverter().Convert(UserRoleMode, null, null, CultureInfo.CurrentCulture);
 
             return new UserRoleToImageConverter().Convert(User.UserRole, null, null, CultureInfo.CurrentCulture);
         }
