@@ -239,6 +239,7 @@ namespace callerio.biOnyx.Mobile.Views.Device.AccessPoint
             {
                 this.IsBusy = false;
                 await this.NavigationService.NavigateAsync("UserLoggedOutPage").ConfigureAwait(true);
+                return;
             }
             catch (Exception ex)
             {
@@ -251,8 +252,8 @@ namespace callerio.biOnyx.Mobile.Views.Device.AccessPoint
                     .ConfigureAwait(true);
             }
 
-            // Runs after success, after a failed save, and after the logged-out navigation alike;
-            // only a cancelled move dialog returns early and keeps the user on this page.
+            // Runs after success and after a failed save alike; a cancelled move dialog keeps the
+            // user on this page and the logged-out navigation returns early.
             await this.NavigateBackAsync().ConfigureAwait(true);
         }
 
