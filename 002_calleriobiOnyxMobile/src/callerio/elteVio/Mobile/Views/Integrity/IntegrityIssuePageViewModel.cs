@@ -59,25 +59,31 @@ namespace callerio.biOnyx.Mobile.Views.Integrity
         {
             base.OnNavigatedTo(parameters);
             // Async void is used because this overrides a void navigation hook, so an exception
-            // thrown by either fetch escapes to the synchronization context rather than to the
-            // navigation caller.
-            var backupKeyDto = await this.backupKeyHandlingService.FetchKeyBackupFromCloudAsync().ConfigureAwait(false);
-            if (backupKeyDto != null)
+            // thrown by either fetch is caught and logged here rather than escaping.
+            try
             {
-                // The ConfigureAwait(false) on the cloud fetch means everything after it,
-                // including this call and the property-change raise, may run off the UI thread.
-                var localBackupKey = await this.backupKeyHandlingService.GetBackupKeyAsync().ConfigureAwait(true);
-                // HasBackupCode becomes true only when the matching call returns a non-empty key;
-                // null or empty both count as no match.
-                var key = this.backupKeyHandlingService.GetMatchingBackupKey(localBackupKey, backupKeyDto);
-                if (!string.IsNullOrEmpty(key))
-                    HasBackupCode = true;
-                else
-                    HasBackupCode = false;
+                var backupKeyDto = await this.backupKeyHandlingService.FetchKeyBackupFromCloudAsync().ConfigureAwait(true);
+                if (backupKeyDto != null)
+                {
+                    // The ConfigureAwait(true) on the cloud fetch keeps everything after it,
+                    // including this call and the property-change raise, on the UI thread.
+                    var localBackupKey = await this.backupKeyHandlingService.GetBackupKeyAsync().ConfigureAwait(true);
+                    // HasBackupCode becomes true only when the matching call returns a non-empty key;
+                    // null or empty both count as no match.
+                    var key = this.backupKeyHandlingService.GetMatchingBackupKey(localBackupKey, backupKeyDto);
+                    if (!string.IsNullOrEmpty(key))
+                        HasBackupCode = true;
+                    else
+                        HasBackupCode = false;
+                }
+                // This runs even when no cloud backup was found, so HasBackupCode keeps its previous
+                // value, false on first visit, and the view still gets a change notification.
+                RaisePropertyChanged(nameof(HasBackupCode));
             }
-            // This runs even when no cloud backup was found, so HasBackupCode keeps its previous
-            // value, false on first visit, and the view still gets a change notification.
-            RaisePropertyChanged(nameof(HasBackupCode));
+            catch (Exception x)
+            {
+                this.logger.LogError(x, "Failed to check backup key");
+            }
         }
 
         private async Task GoWelcomeAsync()
