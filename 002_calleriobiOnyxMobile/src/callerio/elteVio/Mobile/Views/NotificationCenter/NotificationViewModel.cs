@@ -45,9 +45,10 @@ namespace callerio.biOnyx.Mobile.Views.NotificationCenter
             switch (Notification.Category)
             {
                 case NotificationCategoryEnum.AccessNotification:
-                    // The indexer throws KeyNotFoundException when "triggerTyp" is absent, so an
-                    // access entry without it fails construction instead of falling back to None.
-                    if (!Enum.TryParse(Notification.Properties["triggerTyp"], out FunctionTriggerSourceType triggerSourceType))
+                    // An access entry without "triggerTyp", or with a value that does not parse,
+                    // falls back to None.
+                    if (!Notification.Properties.TryGetValue("triggerTyp", out var triggerTyp) ||
+                        !Enum.TryParse(triggerTyp, out FunctionTriggerSourceType triggerSourceType))
                         return NotificationSubType.None;
                     switch (triggerSourceType)
                     {
