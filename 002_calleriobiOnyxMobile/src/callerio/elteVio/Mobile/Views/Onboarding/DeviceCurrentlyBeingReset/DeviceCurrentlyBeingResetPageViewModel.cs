@@ -58,22 +58,26 @@ public class DeviceCurrentlyBeingResetPageViewModel : PageViewModel
         // Busy stays set for the whole server round trip, and is cleared whether or not navigation
         // happened.
         this.IsBusy = true;
-
-        // Navigation back happens only once the server reports the device as not locked; while it
-        // is still locked the page stays put and the user can retry again.
-        if (!(await this.DeviceClient.GetLockedDeviceAsync(this.deviceConnection.SerialNumber)).IsLocked)
+        try
         {
-            // The same connection received on arrival is handed back, so the previous screen can
-            // continue with it.
-            NavigationParameters navigationParameters = new()
+            // Navigation back happens only once the server reports the device as not locked; while it
+            // is still locked the page stays put and the user can retry again.
+            if (!(await this.DeviceClient.GetLockedDeviceAsync(this.deviceConnection.SerialNumber)).IsLocked)
             {
-                { "IDeviceConnection", this.deviceConnection },
-            };
+                // The same connection received on arrival is handed back, so the previous screen can
+                // continue with it.
+                NavigationParameters navigationParameters = new()
+                {
+                    { "IDeviceConnection", this.deviceConnection },
+                };
 
-            _ = await this.NavigateBackAsync(navigationParameters);
+                _ = await this.NavigateBackAsync(navigationParameters);
+            }
         }
-
-        this.IsBusy = false;
+        finally
+        {
+            this.IsBusy = false;
+        }
     }
 
 
