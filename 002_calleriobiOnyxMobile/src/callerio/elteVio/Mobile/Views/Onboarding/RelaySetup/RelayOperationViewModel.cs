@@ -75,12 +75,14 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.RelaySetup
                 // For testing purpose service can be null
                 CheckFunctionExecutionParameters();
 
-                // ConfigureAwait(true) keeps execution on the captured context, because the
-                // property setters that follow raise binding change notifications.
-                var functionDetails = await functionServiceClient.GetFunctionDetailsAsync(functionId).ConfigureAwait(true);
+                // The details task is awaited inside the try, so a failed fetch shows its error.
+                var functionDetailsTask = functionServiceClient.GetFunctionDetailsAsync(functionId);
 
                 try
                 {
+                    // ConfigureAwait(true) keeps execution on the captured context, because the
+                    // property setters that follow raise binding change notifications.
+                    var functionDetails = await functionDetailsTask.ConfigureAwait(true);
                     var result = await functionServiceClient.ExecuteFunctionAsync(functionDetails).ConfigureAwait(true);
 
                     // Cleared before the error dialog is awaited, so the busy state ends while the
@@ -91,10 +93,10 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.RelaySetup
                         await userInteractionService.DisplayAndHandleConnectionErrorAsync().ConfigureAwait(true);
                     }
                 }
-                catch (TaskCanceledException exception)
+                catch (TaskCanceledException exception) when (functionDetailsTask.Status == TaskStatus.RanToCompletion)
                 {
                     await deviceCommunicationFailureService
-                          .HandleDeviceCommunicationTimedOutAsync(functionDetails.DeviceId, true, exception)
+                          .HandleDeviceCommunicationTimedOutAsync(functionDetailsTask.Result.DeviceId, true, exception)
                           .ConfigureAwait(true);
                     return;
                 }
