@@ -126,7 +126,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.RelaySetup
 
         private void RelaySetupPageViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName.Equals(this.EditRelayFunctionViewModel.RelayFunction))
+            if (e.PropertyName != nameof(this.ShowAddToAccessPoint))
             {
                 this.RaisePropertyChanged(nameof(this.ShowAddToAccessPoint));
             }
@@ -257,10 +257,13 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.RelaySetup
             }
 
             // The access point page returns its list under this key. When the key is absent, the
-            // list is empty and the currently loaded function's access points are cleared.
+            // list is empty; when present, it is applied to the currently loaded function.
             if (!parameters.TryGetValue<List<AccessPointOverviewDTO>>("ChosenAccessPointsForRelay", out var selectedAccessPoints))
             {
                 selectedAccessPoints = new List<AccessPointOverviewDTO>();
+            }
+            else
+            {
                 if (this.EditRelayFunctionViewModel.RelayFunction != null)
                 {
                     this.EditRelayFunctionViewModel.RelayFunction.AccessPoints = new ObservableCollection<AccessPointOverviewDTO>(selectedAccessPoints);
@@ -338,8 +341,7 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.RelaySetup
                 else
                 {
                     await this.UpdateFunctionAsync(this.EditRelayFunctionViewModel.RelayFunction).ConfigureAwait(true);
-                    // UpdateFunctionAsync shows its own save errors and does not rethrow, so the
-                    // index moves forward even when the save failed.
+                    // A failed save throws to the catch below, so the index stays on this relay.
                     this.ShowRelayFunction(++this.currentRelayFunctionIndex);
                 }
             }
@@ -543,17 +545,8 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.RelaySetup
             if (this.RelayEdited.Contains(relayFunctionViewModel.Relay.Id)
                 || !this.currentDisplayRelayFunction.Equals(relayFunctionViewModel))
             {
-                try
-                {
-                    await this.FunctionClient.UpdateFunctionAsync((FunctionOverviewAccessPointDTO)function, function.DeviceId).ConfigureAwait(true);
-                }
-                catch (Exception e)
-                {
-                    await this.userInteractionService.DisplayErrorAsync(
-                        Translations.DataAccessErrorTitle,
-                        Translations.DataAccessErrorMessage,
-                        e).ConfigureAwait(true);
-                }
+                // A failed save throws on to the caller, which shows the error.
+                await this.FunctionClient.UpdateFunctionAsync((FunctionOverviewAccessPointDTO)function, function.DeviceId).ConfigureAwait(true);
 
                 // Remove this device from the list since the name should only be saved once
                 this.RelayEdited.Remove(relayFunctionViewModel.Relay.Id);
