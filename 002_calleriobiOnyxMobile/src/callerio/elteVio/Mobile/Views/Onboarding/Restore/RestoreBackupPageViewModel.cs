@@ -74,34 +74,42 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.Restore
             // The backup key is stored before the system key is created, so it is already saved
             // even when the system key step fails and the failure page is shown.
             await backupKeyHandlingService.SetBackupKeyAsync(base64Certificate).ConfigureAwait(true);
-            //create a new system key for identification //only if there is not one already
-            var status =
-                await systemKeyHandlingService.CreateAndSaveSystemKeyAsync(appState.CurrentSystemId!.Value)
-                    .ConfigureAwait(true);
-
-            // Only Failed and SaveFailed count as failure; any other status, including one where a
-            // key already existed, continues to the onboarding check.
-            if (status is SysKeyCreatedStatus.Failed or SysKeyCreatedStatus.SaveFailed)
+            try
             {
-                //navigate to failed page
-                await NavigationService.NavigateAsync("BackupFailedPage").ConfigureAwait(true);
-            }
-            else
-            {
-                //Check if the system is already set-up
-                var isSetUp = await SystemClient.IsOnboardedAsync(appState.CurrentSystemId!.Value).ConfigureAwait(true);
+                //create a new system key for identification //only if there is not one already
+                var status =
+                    await systemKeyHandlingService.CreateAndSaveSystemKeyAsync(appState.CurrentSystemId!.Value)
+                        .ConfigureAwait(true);
 
-                if (isSetUp)
+                // Only Failed and SaveFailed count as failure; any other status, including one where a
+                // key already existed, continues to the onboarding check.
+                if (status is SysKeyCreatedStatus.Failed or SysKeyCreatedStatus.SaveFailed)
                 {
-                    // The leading slash makes this an absolute navigation, resetting the stack so
-                    // the restore pages cannot be returned to from the dashboard.
-                    await NavigationService.NavigateAsync("/DashboardMainPage").ConfigureAwait(true);
+                    //navigate to failed page
+                    await NavigationService.NavigateAsync("BackupFailedPage").ConfigureAwait(true);
                 }
                 else
                 {
-                    var navigationUrl = onboardingWizard.StartOnboarding().NavigationUrl;
-                    await NavigationService.NavigateAsync(navigationUrl).ConfigureAwait(true);
+                    //Check if the system is already set-up
+                    var isSetUp = await SystemClient.IsOnboardedAsync(appState.CurrentSystemId!.Value).ConfigureAwait(true);
+
+                    if (isSetUp)
+                    {
+                        // The leading slash makes this an absolute navigation, resetting the stack so
+                        // the restore pages cannot be returned to from the dashboard.
+                        await NavigationService.NavigateAsync("/DashboardMainPage").ConfigureAwait(true);
+                    }
+                    else
+                    {
+                        var navigationUrl = onboardingWizard.StartOnboarding().NavigationUrl;
+                        await NavigationService.NavigateAsync(navigationUrl).ConfigureAwait(true);
+                    }
                 }
+            }
+            catch (Exception)
+            {
+                //navigate to failed page
+                await NavigationService.NavigateAsync("BackupFailedPage").ConfigureAwait(true);
             }
         }
     }
