@@ -55,7 +55,7 @@ namespace callerio.biOnyx.Mobile.Views.Restore
 
         private async Task InitializeAsync()
         {
-            tokenExists = await backupKeyHandlingService.RecoveryTokenExistsAsync(CancellationToken.None).ConfigureAwait(false);
+            tokenExists = await backupKeyHandlingService.RecoveryTokenExistsAsync(CancellationToken.None).ConfigureAwait(true);
 
             // The label tells the user whether pressing the button replaces an existing token.
             if (tokenExists) { CreateText = Translations.CreateNewAndShow; }
