@@ -457,7 +457,7 @@ namespace callerio.biOnyx.Mobile.Core.Authentication
             {
                 // The policy name is matched as the suffix of the first dot-separated part of the
                 // object id; the policy must not be null.
-                if (account.HomeAccountId != null && account.HomeAccountId.ObjectId.Split('.')[0].EndsWith(policy.ToLower(CultureInfo.CurrentCulture))) return account;
+                if (account.HomeAccountId != null && account.HomeAccountId.ObjectId.Split('.')[0].EndsWith(policy.ToLower(CultureInfo.InvariantCulture), StringComparison.Ordinal)) return account;
             }
 
             return null;
