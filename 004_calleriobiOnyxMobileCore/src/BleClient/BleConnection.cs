@@ -89,7 +89,14 @@ namespace callerio.biOnyx.Mobile.Core.BleClient
                 
                 // The callback runs only once the target service shows up, so GetCharacteristics
                 // is never called on a service list without it.
-                if (await TryChangeServiceAsync(targetService, action).ConfigureAwait(true))
+                var changeTask = TryChangeServiceAsync(targetService, action);
+                await Task.WhenAny(changeTask, Task.Delay(Timeout.Infinite, cancellationToken)).ConfigureAwait(true);
+                if (!changeTask.IsCompleted)
+                {
+                    logger.LogDebug("Stopping service search... Task cancelled.");
+                    return false;
+                }
+                if (await changeTask.ConfigureAwait(true))
                 {
                     return true;
                 }
@@ -104,7 +111,8 @@ namespace callerio.biOnyx.Mobile.Core.BleClient
         
         /// <summary>
         /// Answers true as soon as one emitted service list holds the target, and false if the
-        /// first list lacks it; the task stays unfinished if the query never emits.
+        /// first list lacks it, the query fails or ends without a list, or the action throws; the
+        /// task stays unfinished if the query neither emits nor ends.
         /// </summary>
         private Task<bool> TryChangeServiceAsync(string targetService, Action action)
         {
@@ -118,7 +126,16 @@ namespace callerio.biOnyx.Mobile.Core.BleClient
                     if (serviceItem.Uuid == targetService)
                     {
                         logger.LogDebug("Found target service. Invoking passed action...");
-                        action.Invoke();
+                        try
+                        {
+                            action.Invoke();
+                        }
+                        catch (Exception e)
+                        {
+                            logger.LogError(e, "Passed action threw during service search");
+                            completionSource.TrySetResult(false);
+                            return;
+                        }
                         // TrySetResult is used because the query may emit more than once, and only
                         // the first result counts.
                         completionSource.TrySetResult(true);
@@ -127,7 +144,13 @@ namespace callerio.biOnyx.Mobile.Core.BleClient
                 }
 
                 completionSource.TrySetResult(false);
-            });
+            },
+            e =>
+            {
+                logger.LogError(e, "Service query failed during service search");
+                completionSource.TrySetResult(false);
+            },
+            () => completionSource.TrySetResult(false));
             return completionSource.Task;
         }
 
