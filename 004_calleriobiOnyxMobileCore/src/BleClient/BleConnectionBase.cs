@@ -226,9 +226,14 @@ namespace callerio.biOnyx.Mobile.Core.BleClient
                 if (!isAndroid14OrHigher || this.firmwareApiVersion >= 8)
                 {
                     var mtuSizeCompletionSource = new TaskCompletionSource<int>();
-                    this.mtuUnsubscriber = this.Peripheral.TryRequestMtu(512)
-                        .Subscribe(mtuSizeCompletionSource.SetResult);
-                    // Resumes on the first size the request emits.
+                    var mtuSubscription = this.Peripheral.TryRequestMtu(512)
+                        .Subscribe(size => mtuSizeCompletionSource.TrySetResult(size),
+                            e => mtuSizeCompletionSource.TrySetException(e),
+                            () => mtuSizeCompletionSource.TrySetResult(0));
+                    this.mtuUnsubscriber = new CompositeDisposable(mtuSubscription,
+                        Disposable.Create(() => mtuSizeCompletionSource.TrySetCanceled()));
+                    // Resumes on the first size the request emits, or ends when the request
+                    // fails, completes without a size, or is disposed.
                     var t = await mtuSizeCompletionSource.Task.ConfigureAwait(false);
                     this.mtuSize = t;
                     logger.LogDebug($"BLE Connection: choosen MTU size [{this.mtuSize}]");
