@@ -86,7 +86,7 @@ namespace callerio.biOnyx.Mobile.Core.CloudApiDeviceCommunication
         {
             try
             {
-                directMessagingToDeviceServiceClient.SendMessageToDeviceAsync(deviceId, new SendMessageToDeviceDTO((int)channel, payload));
+                Task.Run(() => directMessagingToDeviceServiceClient.SendMessageToDeviceAsync(deviceId, new SendMessageToDeviceDTO((int)channel, payload))).Wait();
 
                 return true;
             }
