@@ -105,8 +105,9 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection
                                                                                           (FirmwareAppApiVersion)ApiVersion));
 
         /// <summary>
-        /// True when BLE update and local mode are both supported by the API version and a BLE
-        /// update is possible and required; otherwise it falls back to IsComfortModeUpdateNeeded.
+        /// True when the API version supports BLE update but not local mode and a BLE update is
+        /// possible, or supports local mode and a BLE update is required; otherwise it falls back
+        /// to IsComfortModeUpdateNeeded.
         /// </summary>
         public bool IsLocalModeUpdateNeeded
         {
@@ -445,10 +446,13 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection
 
                         jsonRpcClientSecure = new Lazy<IJsonRpcChannelClient>(() => CommunicationManager.CreateDecrypterJsonRpcChannelClient(loggerFactory, clientOuter, EncryptionKeyFactory, EncryptionDataProvider.CreateEncryptionData(SerialNumber)));
 
-                        // Moving on to the next attempt without incrementing the counter, so a
-                        // client that never connects can retry past 30 attempts.
+                        // Moving on to the next attempt counts as a failed attempt, so a
+                        // client that never connects stops after 30 attempts.
                         if (clientOuter.IsClientConnected == false)
+                        {
+                            tryCounter++;
                             continue;
+                        }
                     }
 
                     CommunicatorConnectionBuilder.Value.ConnectToChannel(logicChannelForDevice);
@@ -456,12 +460,15 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection
                     jsonRpcClient = new Lazy<IJsonRpcChannelClient>(() => CommunicatorConnectionBuilder.Value.CreateJsonRpcChannel(true));
 
                     // While the diagnostics channel still reports IDENT, the attempt is repeated,
-                    // again without counting it.
+                    // and counted as a failed attempt.
                     if (jsonRpcClient.Value.LogicConnection.LogicChannelType == LogicChannelType.Diagnostics)
                     {
                         var logicConnection = jsonRpcClient.Value.LogicConnection as LogicConnection;
                         if (logicConnection.Cmd == ProtocolCommands.IDENT)
+                        {
+                            tryCounter++;
                             continue;
+                        }
                     }
 
                     var client = CommunicatorConnectionBuilder.Value.RegisterClientChannel(logicChannelForDevice);
