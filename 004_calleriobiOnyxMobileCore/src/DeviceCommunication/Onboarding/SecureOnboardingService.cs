@@ -170,7 +170,7 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Onboarding
 
                 var encryptedSystemKey = AesGcmEncrypter.AesGcmEncrypt(systemKeyBytes, randomAes.Key);
 
-                await deviceCommands.SetSystemKeyAsync(selectedDevice,
+                return await deviceCommands.SetSystemKeyAsync(selectedDevice,
                     Convert.ToBase64String(encryptedSystemKey),
                     Convert.ToBase64String(encryptedRandom))
                     .ConfigureAwait(true);
@@ -181,8 +181,6 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Onboarding
 
                 throw;
             }
-
-            return true;
         }
 
         public async Task<WifiState> ConnectDeviceAsync(IDeviceConnection deviceConnection, WifiSettings wifiSettings, bool isWifiSettingsRequest, string? deviceId = null)
