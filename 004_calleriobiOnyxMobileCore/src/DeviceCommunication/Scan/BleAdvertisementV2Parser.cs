@@ -80,7 +80,7 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Scan
 
             // A null ManufacturerData.Data is rejected inside Parse, so a missing payload ends
             // here with null.
-            if (!this.Parse(snPart, sc.ManufacturerData.Data, out BleAdvertisementV2ParsedProps props))
+            if (!this.Parse(snPart, sc.ManufacturerData?.Data, out BleAdvertisementV2ParsedProps props))
             {
                 this.logger.LogCritical("BleAdvertisementV2Parser.ParseScanResult: Parse: failure.");
                 return null;
