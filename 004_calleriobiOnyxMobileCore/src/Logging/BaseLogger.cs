@@ -46,7 +46,19 @@ namespace callerio.biOnyx.Mobile.Core.Logging
         /// Öffnet den angegebenen Scope
         /// </summary>
         /// <returns>Die angegebene Scope</returns>
-        public IDisposable BeginScope<TState>(TState state) => Instance;
+        public IDisposable BeginScope<TState>(TState state) => NoOpScope.Value;
+
+        /// <summary>
+        /// Scope ohne eigene Ressourcen
+        /// </summary>
+        private sealed class NoOpScope : IDisposable
+        {
+            public static readonly NoOpScope Value = new NoOpScope();
+
+            public void Dispose()
+            {
+            }
+        }
 
         /// <summary>
         /// Ermittelt ob für den aktuell angegebenenLogLevelentsprechende Informationen geloggt werden
