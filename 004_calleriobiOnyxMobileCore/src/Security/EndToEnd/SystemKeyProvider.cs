@@ -158,7 +158,7 @@ namespace callerio.biOnyx.Mobile.Core.Security.EndToEnd
         /// </summary>
         private bool IsNotExpired(string expiredDate)
         {
-            string currentFormattedDate = DateTime.Now.ToString("yyyy - MM - ddTHH:mm: ss.fff");
+            string currentFormattedDate = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss.fff");
 
             return expiredDate.CompareTo(currentFormattedDate) > 0;
         }
