@@ -139,19 +139,18 @@ namespace callerio.biOnyx.Mobile.Core.Services.AccessLog
         }
 
         /// <summary>
-        /// olderThan is typed nullable but read through .Value, so null throws
-        /// InvalidOperationException.
+        /// olderThan is passed on as is; null requests the newest logs without a cutoff.
         /// </summary>
         public async Task<IEnumerable<LogOverviewDTO>> GetRawLogDtosForSystemAsync(DateTime? olderThan)
         {
             await encryptionKeyFactory.InitKeyProviderAsync().ConfigureAwait(continueOnCapturedContext: true);
-            return await systemServiceClient.GetLogsForCurrentSystemAsync(olderThan.Value).ConfigureAwait(continueOnCapturedContext: true);
+            return await (olderThan.HasValue ? systemServiceClient.GetLogsForCurrentSystemAsync(olderThan.Value) : systemServiceClient.GetLogsForCurrentSystemAsync()).ConfigureAwait(continueOnCapturedContext: true);
         }
 
         public async Task<IEnumerable<LogOverviewDTO>> GetRawLogDtosForDeviceAsync(string deviceId, DateTime? olderThan)
         {
             await encryptionKeyFactory.InitKeyProviderAsync().ConfigureAwait(continueOnCapturedContext: true);
-            return await deviceClient.GetLogsForDeviceAsync(deviceId, olderThan.Value).ConfigureAwait(continueOnCapturedContext: true);
+            return await (olderThan.HasValue ? deviceClient.GetLogsForDeviceAsync(deviceId, olderThan.Value) : deviceClient.GetLogsForDeviceAsync(deviceId)).ConfigureAwait(continueOnCapturedContext: true);
         }
 
         /// <summary>
