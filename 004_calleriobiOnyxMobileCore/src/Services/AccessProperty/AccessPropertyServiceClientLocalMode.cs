@@ -265,7 +265,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.AccessProperty
             {
                 AccessPropertyId = a.Id,
                 UserId = a.UserId,
-                UserName = localModeModel.Users.First(u => u.Id == a.UserId).Name,
+                UserName = localModeModel.Users.FirstOrDefault(u => u.Id == a.UserId)?.Name,
                 Type = a.Type
             }).ToDictionary(x => x.AccessPropertyId, x => x);
         }
@@ -274,6 +274,11 @@ namespace callerio.biOnyx.Mobile.Core.Services.AccessProperty
         {
             var localModelSystemCache = await StateSynchronizer.LoadFromCacheAsync(CancellationToken.None).ConfigureAwait(true);
             var localModeModel = localModelSystemCache;
+
+            if (localModeModel == null)
+            {
+                return Enumerable.Empty<AccessPropertyOverviewDTO>();
+            }
 
             // Counts enrolled credentials per type, so types with no enrolled entry are absent
             // rather than reported as zero.
