@@ -351,7 +351,11 @@ namespace callerio.biOnyx.Mobile.Core.Services.Device
             {
                 try
                 {
-                    await DoFactoryResetCoreAsync(deviceInfo, deviceId).ConfigureAwait(true);
+                    if (!await DoFactoryResetCoreAsync(deviceInfo, deviceId).ConfigureAwait(true))
+                    {
+                        this.logger.LogError($"Factory reset of device [{deviceId}] was not successful");
+                        return DeleteDeviceResult.Error;
+                    }
                 }
                 catch (Exception ex)
                 {
