@@ -246,9 +246,14 @@ namespace callerio.biOnyx.Mobile.Core.Services.Enrollment
             {
                 // Runs in finally so subscribers hear of completion even when validation or saving
                 // failed; the validation exception is rethrown only after they have finished.
-                await OnEnrollmentAndSaveCompletedAsync(enrollmentResponseDTO).ConfigureAwait(false);
-
-                isBusy = false;
+                try
+                {
+                    await OnEnrollmentAndSaveCompletedAsync(enrollmentResponseDTO).ConfigureAwait(false);
+                }
+                finally
+                {
+                    isBusy = false;
+                }
             }
 
             if (exception != null)
