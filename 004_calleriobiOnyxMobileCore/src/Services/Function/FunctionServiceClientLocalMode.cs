@@ -167,6 +167,9 @@ namespace callerio.biOnyx.Mobile.Core.Services.Function
         public async Task<IEnumerable<FunctionOverviewDTO>> GetFunctionOverviewForCurrentSystemAsync(bool refresh = false)
         {
             var localModeModel = await StateSynchronizer.LoadFromCacheAsync().ConfigureAwait(true);
+            if (localModeModel.Functions == null)
+                return Enumerable.Empty<FunctionOverviewDTO>();
+
             // Functions with operation None, such as placeholders for newly detected relays, are
             // left out of the overview.
             var functions = localModeModel.Functions
