@@ -149,9 +149,16 @@ namespace callerio.biOnyx.Mobile.Core.Services.Reconnect
                         // Neither the RPC connect nor this load is awaited. The load starts five
                         // seconds later whether or not the connect has finished, and its failures
                         // never reach the catch below or trigger cleanup.
-                        Scheduler.Schedule(eventLoopScheduler, TimeSpan.FromSeconds(5), async () =>
+                        Scheduler.Schedule(eventLoopScheduler, TimeSpan.FromSeconds(5), () =>
                         {
-                            await LoadDataModelFromDeviceAsync().ConfigureAwait(false);
+                            try
+                            {
+                                LoadDataModelFromDeviceAsync().GetAwaiter().GetResult();
+                            }
+                            catch (Exception ex)
+                            {
+                                logger.LogError(ex, "LM data model could not loaded.");
+                            }
                         });
                     }
                 }
