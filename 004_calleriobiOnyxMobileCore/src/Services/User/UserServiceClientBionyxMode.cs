@@ -267,14 +267,13 @@ namespace callerio.biOnyx.Mobile.Core.Services.User
 
         public Task<UserDTO> GetSystemOwnerAsync(Guid systemId)
         {
-            // The check applies to systemId, but the URL is built from the current system id, not
-            // from this argument.
+            // The URL is built from the systemId argument.
             if (systemId == Guid.Empty)
             {
                 throw new ArgumentException("System id must not be empty", nameof(systemId));
             }
 
-            var url = $"{RestController}/system-owner/{this.appStateService.GetCurrentSystemId()}";
+            var url = $"{RestController}/system-owner/{systemId}";
             return this.dataAccess.GetAsync<UserDTO>(url);
         }
 
@@ -305,9 +304,8 @@ namespace callerio.biOnyx.Mobile.Core.Services.User
 
             await this.dataAccess.PostWithResultAsync($"System/{selectedSystem.SystemId}/{RestController}/{userId}", user).ConfigureAwait(true);
 
-            // The user's details and the current user entry are dropped. The overview is left
-            // cached.
-            this.cachingService.Remove(this.GetDetailsUrl(userId));
+            // The user's details, the overview and the current user entry are dropped.
+            this.cachingService.Remove(this.GetOverviewUrl(), this.GetDetailsUrl(userId));
             this.cachingService.Remove(this.GetCurrentUserUrl());
 
             return userId;
@@ -506,11 +504,9 @@ namespace callerio.biOnyx.Mobile.Core.Services.User
         {
             var url = GetKeyBackupUrl(userId, systemId);
 
-            // The cached backup is invalidated only under the current system's key. A backup
-            // written for another systemId leaves that key untouched. This also throws if no
-            // system is selected.
+            // The cached backup is invalidated under the key of the given systemId.
             var success = await this.dataAccess.PostWithResultAsync<bool, UserKeyBackupDTO>(url, userKeyBackup).ConfigureAwait(true);
-            this.InvalidateBackupKeyCache(userId);
+            this.cachingService.Remove(url);
 
             return success;
         }
@@ -616,10 +612,9 @@ namespace callerio.biOnyx.Mobile.Core.Services.User
 
         private string GetDetailsUrl(Guid userId)
         {
-            // This key has no system segment, so one user's details are shared across systems. It
-            // also differs from the ".../details" URL that GetDetailsForUserAsync caches under, so
-            // removing this key does not clear that entry.
-            return $"{RestController}/{userId}";
+            // This is the same per-system ".../details" URL that GetDetailsForUserAsync caches
+            // under, so removing this key clears that entry.
+            return $"System/{this.appStateService.GetCurrentSystemId()}/{RestController}/{userId}/details";
         }
 
         private string GetSystemsUrl()
@@ -641,7 +636,7 @@ namespace callerio.biOnyx.Mobile.Core.Services.User
 
         /// <summary>
         /// The caller supplies the data access used on a cache miss. The result is cached under the
-        /// per-system details URL, which the write methods here never remove.
+        /// per-system details URL, which the write methods here remove when they change the user.
         /// </summary>
         public async Task<UserDetailsDTO> GetDetailsForUserAsync(IDataAccess dataAccessGoodNature, Guid userId)
         {
