@@ -373,10 +373,9 @@ namespace callerio.biOnyx.Mobile.Core.Services.User
             // resolve all pending invitations
             user.InvitationToken = null;
 	        
-            // A placeholder mobile client is added when the user has none, and also on every call
-            // with a role other than None. Repeated role changes therefore add another placeholder
-            // each time.
-            if (user.MobileClients.Count == 0 || permissions.UserRole != UserRole.None)
+            // A placeholder mobile client is added only when the user has none and the new role
+            // is other than None, so repeated role changes add at most one placeholder.
+            if (user.MobileClients.Count == 0 && permissions.UserRole != UserRole.None)
             {
                 user.MobileClients.Add(new MobileClient(Guid.NewGuid())
                 {
