@@ -28,11 +28,16 @@ public class AccessPointUpdateDevicesDTO
     }
 
     /// <summary>
-    /// This combines the reference of DeviceIds, not its items, so two DTOs that Equals treats as
-    /// equal can still hash differently.
+    /// This combines the items of DeviceIds in order, so two DTOs that Equals treats as
+    /// equal hash the same.
     /// </summary>
     public override int GetHashCode() {
-        return HashCode.Combine(DeviceIds, DeviceCategoryForAssignment);
+        var hash = new HashCode();
+        if (DeviceIds != null)
+            foreach (var id in DeviceIds)
+                hash.Add(id);
+        hash.Add(DeviceCategoryForAssignment);
+        return hash.ToHashCode();
     }
 }
 
