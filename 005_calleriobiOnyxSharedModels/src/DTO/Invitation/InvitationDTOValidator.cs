@@ -18,7 +18,6 @@ namespace callerio.biOnyx.Shared.Models.DTO.Invitation
             // Timestamps on or before the fixed cut-off date fail; the comparison is strict, so
             // the cut-off day itself is rejected.
             RuleFor(dto => dto.Timestamp).NotNull().GreaterThan(new DateTime(2021, 08, 20));
-            RuleFor(dto => dto.InvitedUserId).NotNull().NotEmpty();
             RuleFor(dto => dto.InvitedEmail).EmailAddress();
             RuleFor(dto => dto.SystemId).NotNull().NotEmpty();
             RuleFor(dto => dto.Status).IsInEnum();
