@@ -85,7 +85,7 @@ namespace callerio.biOnyx.Shared.Models.DTO.Invitation
         public override int GetHashCode()
         {
             return HashCode.Combine(InvitedEmail, InvitedUserRole, InvitedSystemId,
-                StartTimestampUtc, EndTimestampUtc, Permissions, GroupId, TwoLetterIsoLangCode);
+                StartTimestampUtc, EndTimestampUtc, Permissions?.Count, GroupId, TwoLetterIsoLangCode);
         }
     }
 }
