@@ -17,16 +17,15 @@ namespace callerio.biOnyx.Shared.Models.DTO.PushNotification
             string language,
             params (string key, string value)[] dataKeyValuePairs)
         {
-            // Duplicate keys make ToDictionary throw, and so do the Add calls below when a pair
-            // already uses "title" or "body".
-            var data = dataKeyValuePairs
+            // Duplicate keys make ToDictionary throw.
+            this.data = dataKeyValuePairs
                 .ToDictionary(x => x.key, x => x.value);
 
-            data.Add("title", $"$(title_{language})");
-            data.Add("body", $"$(message_{language})");
-            // The data dictionary becomes the alert, so the data property is never set and stays
-            // null.
-            aps = new ApsConfiguration(data);
+            var alert = new Dictionary<string, string>();
+            alert.Add("title", $"$(title_{language})");
+            alert.Add("body", $"$(message_{language})");
+            // The title and body form the alert, and the custom pairs stay in the data property.
+            aps = new ApsConfiguration(alert);
         }
     }
 
