@@ -51,8 +51,8 @@ public class SystemKeyHashesDtoEqualityComparer : IEqualityComparer<SystemKeyHas
         Array.Sort<string>(toOrder);
 
         // Summing per-string hashes does not depend on order, matching Equals; the sum wraps on
-        // overflow without throwing unless a checked context is used.
-        var hashedHashes = (toOrder.Select(h => h.GetHashCode()).Sum());
+        // overflow without throwing.
+        var hashedHashes = toOrder.Aggregate(0, (acc, h) => unchecked(acc + h.GetHashCode()));
         return HashCode.Combine(hashedHashes, obj.SystemId.GetHashCode());
     }
 }
