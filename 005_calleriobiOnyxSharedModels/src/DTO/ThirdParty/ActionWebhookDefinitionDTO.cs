@@ -185,7 +185,8 @@ namespace callerio.biOnyx.Shared.Models.DTO.ThirdParty
                 if (Timeout != null)
                     hashCode = (hashCode * 59) + Timeout.GetHashCode();
                 if (AdditionalHttpHeaders != null)
-                    hashCode = (hashCode * 59) + AdditionalHttpHeaders.GetHashCode();
+                    foreach (var header in AdditionalHttpHeaders)
+                        hashCode = (hashCode * 59) + (header.Key.GetHashCode() * 31) + (header.Value?.GetHashCode() ?? 0);
                 if (Authentication != null)
                     hashCode = (hashCode * 59) + Authentication.GetHashCode();
                 return hashCode;
