@@ -17,7 +17,7 @@ namespace callerio.biOnyx.Shared.Models.DTO.ThirdParty
         /// <summary>
         /// Gets or Sets EncryptedDefinition
         /// </summary>
-        [RegularExpression(@"^[A-Za-z0-9+/\s](\u003D{0,2})$")]
+        [RegularExpression(@"^[A-Za-z0-9+/\s]*(\u003D{0,2})$")]
         [DataMember(Name="encryptedDefinition", EmitDefaultValue=true)]
         public string EncryptedDefinition { get; set; }
         /// <summary>
