@@ -29,9 +29,19 @@ namespace callerio.biOnyx.Shared.Models.DTO.User
 
         public override int GetHashCode()
         {
-            // Permissions is hashed by reference while Equals compares contents. Two equal objects
-            // with separate lists can hash differently.
-            return HashCode.Combine(UserRole, StartTimestampUtc, EndTimestampUtc, Permissions);
+            // Permissions is hashed by contents in order, matching Equals.
+            var hash = new HashCode();
+            hash.Add(UserRole);
+            hash.Add(StartTimestampUtc);
+            hash.Add(EndTimestampUtc);
+            if (Permissions != null)
+            {
+                foreach (var permission in Permissions)
+                {
+                    hash.Add(permission);
+                }
+            }
+            return hash.ToHashCode();
         }
 
         public override string ToString()
