@@ -17,8 +17,8 @@ namespace callerio.biOnyx.Shared.Models.Encryption.BlobEncrypter
     public class RsaBlobEncrypter : IBlobEncrypter
     {
         /// <summary>
-        /// Any provider may be plugged in; encryption and decryption both go through its default
-        /// key id.
+        /// Any provider may be plugged in; encryption goes through its default key id, decryption
+        /// through the key id matching the blob's key hash.
         /// </summary>
         private readonly IEncryptionKeyProvider encryptionKeyProvider;
         private readonly int defaultKeyId;
@@ -68,16 +68,17 @@ namespace callerio.biOnyx.Shared.Models.Encryption.BlobEncrypter
 
             // Throws FormatException if KeyHash is not valid Base64, before the key check runs.
             var keyHash = Convert.FromBase64String(associatedDataDto.KeyHash);
-            // The hash check only confirms the provider knows this key; decryption below still
-            // uses the default key id, not the id that matched.
-            if (this.GetEncryptionKeyFromHash(keyHash) == -1)
+            // The hash check finds the key id the provider holds for this key; decryption below
+            // uses that matched id.
+            var keyId = this.GetEncryptionKeyFromHash(keyHash);
+            if (keyId == -1)
             {
                 throw new EncKeyNoFoundException("RsaBlobEncrypter.DecryptBlob: We do not have a key to decrypt");
             }
 
             // Providers built with a public key only return null here, and the RSA call then
             // receives a null private key.
-            var result = RsaEncrypter.RsaDecryptData(encryptedData, this.encryptionKeyProvider.GetDecryptionKey(this.defaultKeyId));
+            var result = RsaEncrypter.RsaDecryptData(encryptedData, this.encryptionKeyProvider.GetDecryptionKey(keyId));
             // A null result is turned into NoResultException so callers get one exception type for
             // a wrong key or corrupt data.
             if (result == null)
