@@ -31,8 +31,8 @@ namespace callerio.biOnyx.Shared.Models.Encryption.Enricher
         {
             this.encryptionKeyFactory = encyptionKeyFactory ?? throw new ArgumentNullException(nameof(encyptionKeyFactory));
             this.encryptionDataProvider = encyptionDataProvider ?? throw new ArgumentNullException(nameof(encyptionDataProvider));
-            // The wrapper is chosen once here; DecryptDEK always uses it, whatever KeyType the
-            // chosen table entry records.
+            // The default wrapper is chosen once here; DecryptDEK uses it when the chosen table
+            // entry records the same KeyType.
             if (encryptionKeyFactory.GetDataKeyType() == DataKeyType.AES)
             {
                 defaultKeyBlobEncrypter = new AesBlobEncrypter(encyptionKeyFactory, encyptionDataProvider);
@@ -91,8 +91,7 @@ namespace callerio.biOnyx.Shared.Models.Encryption.Enricher
                 ParseDataKeyTable(dataKeyTableInBytes);
                 //find best key
                 var bestDataKeyTableEntry = FindKeyInKeyTable();
-                // Unwraps with the default wrapper even when the matched entry was written by a
-                // different one.
+                // Unwraps with the wrapper matching the KeyType the entry records.
                 var tempKey = DecryptDEK(bestDataKeyTableEntry);
 
                 var res = AesGcmEncrypter.AesGcmDecrypt(encBuffer, tempKey, assDataBytes);
@@ -231,13 +230,26 @@ namespace callerio.biOnyx.Shared.Models.Encryption.Enricher
         {
             // Entries store the wrapped key as Base64; malformed text throws FormatException.
             byte[] data = Convert.FromBase64String(entry.EncDataKey);
-            return defaultKeyBlobEncrypter.DecryptBlob(data);
+            return GetBlobEncrypterForEntry(entry).DecryptBlob(data);
+        }
+
+        private IBlobEncrypter GetBlobEncrypterForEntry(DataKeyTableEntryDto entry)
+        {
+            if (Equals(entry.KeyType, defaultKeyBlobEncrypter.GetEncryptingKeyType()))
+            {
+                return defaultKeyBlobEncrypter;
+            }
+            if (Equals(entry.KeyType, DataKeyType.AES))
+            {
+                return new AesBlobEncrypter(encryptionKeyFactory, encryptionDataProvider);
+            }
+            return new RsaBlobEncrypter(encryptionKeyFactory);
         }
 
         private async System.Threading.Tasks.Task<byte[]> DecryptDEKAsync(DataKeyTableEntryDto entry)
         {
             byte[] data = Convert.FromBase64String(entry.EncDataKey);
-            return await defaultKeyBlobEncrypter.DecryptBlobAsync(data).ConfigureAwait(false);
+            return await GetBlobEncrypterForEntry(entry).DecryptBlobAsync(data).ConfigureAwait(false);
         }
 
 
