@@ -55,15 +55,15 @@ namespace callerio.biOnyx.Mobile.Views.Users.NewAdmin.Wizard
         }
 
         /// <summary>
-        /// Hashes the Permissions list by reference while Equals compares its contents, so two
-        /// equal results with different list instances can hash differently.
+        /// Hashes the Permissions count, not the list reference, so two results that Equals
+        /// treats as equal hash the same.
         /// </summary>
         public override int GetHashCode()
         {
             return HashCode.Combine(
                 this.PermissionsValidFrom,
                 this.PermissionsValidTo,
-                this.Permissions,
+                this.Permissions?.Count,
                 this.UserRole,
                 this.GroupId);
         }
