@@ -143,5 +143,20 @@ namespace callerio.biOnyx.Tests.Device
             await clientOuter.SendAsync(new byte[] { 1, 2, 3 });
             Assert.Equal(new byte[] { 1, 2, 3 }, await received.Task.WaitAsync(TimeSpan.FromSeconds(20)));
         }
+
+        [Fact]
+        public void PartitionerDropsAMessageWhoseMiddlePacketWasLost()
+        {
+            var data = Enumerable.Range(0, 50).Select(i => (byte)i).ToArray();
+            var packets = new Partitioner(null, NullLoggerFactory.Instance, 20).ProcessSendData(data).ToList();
+            var receiver = new Partitioner(null, NullLoggerFactory.Instance, 20);
+
+            Assert.Equal(3, packets.Count);
+            Assert.Null(receiver.ProcessReceivedData(packets[0]));
+            Assert.Null(receiver.ProcessReceivedData(packets[2]));
+            Assert.Null(receiver.ProcessReceivedData(packets[0]));
+            Assert.Null(receiver.ProcessReceivedData(packets[1]));
+            Assert.Equal(data, receiver.ProcessReceivedData(packets[2]));
+        }
     }
 }

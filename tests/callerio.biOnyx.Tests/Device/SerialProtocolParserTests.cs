@@ -16,5 +16,17 @@ namespace callerio.biOnyx.Tests.Device
             Assert.Equal(frame, SerialProtocolParser.Unescape(escaped, out int escapedCount));
             Assert.Equal(2, escapedCount);
         }
+
+        [Fact]
+        public void DissectListsTheFirstFrameOfAStreamThatStartsWithAFrame()
+        {
+            byte[] stream = { SerialProtocolParser.StartCharacter, 0x01, 0x02, SerialProtocolParser.StartCharacter, 0x03 };
+
+            var frames = SerialProtocolParser.Dissect(stream, out byte[] firstRemain, out byte[] lastRemain);
+
+            Assert.Equal(new[] { new byte[] { SerialProtocolParser.StartCharacter, 0x01, 0x02 } }, frames);
+            Assert.Empty(firstRemain);
+            Assert.Equal(new byte[] { SerialProtocolParser.StartCharacter, 0x03 }, lastRemain);
+        }
     }
 }
