@@ -270,6 +270,19 @@ namespace callerio.biOnyx.Tests.Cloud
         }
 
         [Fact]
+        public async Task OwnerRenamedIsListedUnderTheNewNameInTheUserOverview()
+        {
+            await OnboardUserAsync("erika.muster@example.org");
+            var users = new UserServiceClientBionyxMode(dataAccess, authentication, new CachingService(new MemoryCache(), appState), NullLogger<UserServiceClientBionyxMode>.Instance, new DataAccessConfiguration(), appState);
+            UserDTO erika = await users.GetCurrentUserAsync();
+            Assert.Equal(new[] { "Erika Muster" }, (await users.GetUserOverviewForCurrentSystemAsync()).Select(u => u.Name));
+
+            await users.UpdateAdminUserAsync(erika.UserId, new CreateOrUpdateUserDTO { Name = "Erika Mustermann" });
+
+            Assert.Equal(new[] { "Erika Mustermann" }, (await users.GetUserOverviewForCurrentSystemAsync()).Select(u => u.Name));
+        }
+
+        [Fact]
         public async Task NewSystemHasTheGroupThePartnerSetupTakes()
         {
             await OnboardUserAsync("erika.muster@example.org");

@@ -7,7 +7,9 @@ using callerio.biOnyx.Mobile.Core.AppState;
 using callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection;
 using callerio.biOnyx.Mobile.Core.LocalMode;
 using callerio.biOnyx.Mobile.Core.LocalMode.DataModel;
+using callerio.biOnyx.Mobile.Core.Services.AccessProperty;
 using callerio.biOnyx.Mobile.Core.Services.Common;
+using callerio.biOnyx.Mobile.Core.Services.User;
 using callerio.biOnyx.Mobile.Views.Users.NewUser.Services;
 using callerio.biOnyx.Mobile.Views.Users.NewUser.Wizard;
 using callerio.biOnyx.Shared.Models.DTO.User;
@@ -83,6 +85,28 @@ namespace callerio.biOnyx.Tests.Device
             Token invitation = await phone.Tokens.CreateInvitationTokenAsync(gretasId, default);
 
             Assert.Equal(new[] { IssueScope.UseAppFunction }, invitation.GetScopes());
+        }
+
+        /// <summary>
+        /// Anna saves Paul's administrator rights twice; Paul keeps the one invited phone he was
+        /// added with.
+        /// </summary>
+        [Fact]
+        public async Task RightsSavedAgainKeepTheOneInvitedPhone()
+        {
+            var radio = new BleRadio();
+            using var device = FingerprintDeviceStandIn.PlugIn(radio);
+            var phone = await PhoneAsync(radio, device);
+            await phone.Synchronizer.InitializeAsync("Anna", null, default);
+            Guid paulsId = await phone.Users.CreateNewUserAsync(new UserStepResult("Paul", null, null), UserRole.Administrator, 0);
+            var appState = new AppStateService(new CloudJobTests.PreferencesInMemory());
+            var provided = new LocalModeJobTests.Provided<IStateSynchronizer>(phone.Synchronizer);
+            var users = new UserServiceClientLocalMode(provided, new AccessPropertyServiceClientLocalMode(provided, appState), appState);
+
+            await users.UpdateUserPermissionsForCurrentSystemAsync(paulsId, Guid.Empty, new UserSystemPermissionDTO { UserRole = UserRole.Administrator });
+            await users.UpdateUserPermissionsForCurrentSystemAsync(paulsId, Guid.Empty, new UserSystemPermissionDTO { UserRole = UserRole.Administrator });
+
+            Assert.Single((await phone.Synchronizer.LoadAsync(true)).Users.Single(u => u.Id == paulsId).MobileClients);
         }
 
         /// <summary>
