@@ -9,6 +9,7 @@ using callerio.biOnyx.Mobile.Core.BleClient;
 using callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection;
 using callerio.biOnyx.Mobile.Core.Environment;
 using callerio.biOnyx.Mobile.FormsServices.FirmwareUpdate;
+using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Shared.Models.Device;
 using callerio.biOnyx.Tests.Cloud;
 using CloudApi;
@@ -123,6 +124,50 @@ namespace callerio.biOnyx.Tests.Device
                 UpdateState.WaitingAuthorize, UpdateState.WaitingAuthorize, UpdateState.AskRestart,
             }, states);
             Assert.Equal(("3.12.0", "3.12.1"), (after.GetControllerVersion(), after.GetAcquisitionDeviceVersion()));
+        }
+
+        /// <summary>
+        /// An image the cloud does not serve leaves the transfer without a stream: it ends with an
+        /// error at once instead of reconnecting to the device again and again.
+        /// </summary>
+        [Fact]
+        public async Task TransferWithoutAnImageEndsWithAnError()
+        {
+            var backend = CloudJobTests.FreeBackend();
+            await using WebApplication cloud = CloudApiServer.Create(backend.ToString());
+            await cloud.StartAsync();
+
+            var radio = new BleRadio();
+            using var device = FingerprintDeviceStandIn.PlugIn(radio);
+            var connection = FingerprintDeviceLinkTests.ConnectionTo(radio, device);
+            var updates = UpdateService(backend);
+            var information = await updates.ReadBleFirmwareUpdateServiceAsync(connection);
+            var part = information.BleFirmwareUpdateProperties.First();
+            using var image = await updates.GetFirmwareImageAsync(part.UnitType, information.GetAcquisitionDeviceDeviceType(),
+                information.GetControllerDeviceType(), new Uri(backend, "/firmware/missing.bin"));
+
+            var transfer = updates.TransferFirmwareUpdateAsync(part, information.GetDeviceLine(), part.UnitType, connection, image);
+
+            Assert.Null(image);
+            Assert.Same(transfer, await Task.WhenAny(transfer, Task.Delay(TimeSpan.FromSeconds(10))));
+            await Assert.ThrowsAsync<BleUpdateException>(() => transfer);
+        }
+
+        /// <summary>
+        /// An image write that is cancelled leaves no image in the cache, so a later load does not
+        /// hand a cut image to the update.
+        /// </summary>
+        [Fact]
+        public async Task CancelledCacheWriteLeavesNoImage()
+        {
+            var cache = new FirmwareImageCache(NullLogger<FirmwareImageCache>.Instance);
+            using var image = new MemoryStream(new byte[4096]);
+
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => cache.WriteFirmwareImageToCacheAsync(DeviceUnitType.Acquisition,
+                DeviceTypeEnum.XLineFingerPrint, DeviceTypeEnum.XLineController, "cancelled.bin", image, new CancellationToken(true)));
+
+            Assert.Null(await cache.LoadFirmwareImageFromCacheAsync(DeviceUnitType.Acquisition,
+                DeviceTypeEnum.XLineFingerPrint, DeviceTypeEnum.XLineController, "cancelled.bin"));
         }
 
         /// <summary>
