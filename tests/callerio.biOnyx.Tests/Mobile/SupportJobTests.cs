@@ -37,5 +37,14 @@ namespace callerio.biOnyx.Tests.Mobile
             Assert.Same(viewModel.SelectNotificationCommand, clickCard.Command);
             Assert.Single(((Layout<View>)clickCard.Content).Children.OfType<ImageButton>());
         }
+
+        /// <summary>An access notification without its trigger still makes an entry, with no icon.</summary>
+        [Fact]
+        public void AccessNotificationWithoutItsTriggerIsListedWithoutAnIcon()
+        {
+            var item = new NotificationViewModel(new NotificationOverviewDTO { Category = NotificationCategoryEnum.AccessNotification, Properties = new Dictionary<string, string> { { "title", "Front door" } } });
+
+            Assert.Equal(NotificationSubType.None, item.NotificationType);
+        }
     }
 }

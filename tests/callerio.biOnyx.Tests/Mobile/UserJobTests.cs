@@ -9,6 +9,7 @@ using callerio.biOnyx.Mobile.Core.DeviceCommunication.MockService;
 using callerio.biOnyx.Mobile.Core.LocalMode;
 using callerio.biOnyx.Mobile.Core.LocalMode.DataModel;
 using callerio.biOnyx.Mobile.FormsServices.Essentials;
+using callerio.biOnyx.Mobile.Views.Users.NewPerson.Add;
 using callerio.biOnyx.Mobile.Views.Users.NewUser.Wizard;
 using callerio.biOnyx.Shared.Models.DTO.AccessProperty;
 using callerio.biOnyx.Shared.Models.DTO.User;
@@ -98,6 +99,24 @@ namespace callerio.biOnyx.Tests.Mobile
             });
             Assert.NotEmpty(tiles);
             Assert.All(tiles, Assert.True);
+        }
+
+        [Fact]
+        public void ForwardCheckOfAWrongTimeWindowKeepsTheEnteredDates()
+        {
+            var (allowed, from) = app.OnMainThread(() =>
+            {
+                var page = (Page)ContainerLocator.Container.Resolve(typeof(object), "AddNewPersonPage");
+                ViewModelLocator.SetAutowireViewModel(page, true);
+                var viewModel = (AddNewPersonPageViewModel)page.BindingContext;
+                viewModel.SelectedRoleType = viewModel.RoleTypes.Find(role => role.UserRole == UserRole.Administrator);
+                viewModel.IsScopeActive = true;
+                viewModel.PermissionsValidFrom = DateTime.Today.AddDays(3);
+                viewModel.PermissionsValidTo = DateTime.Today.AddDays(1);
+                return (viewModel.StepForwardCommand.CanExecute(null), viewModel.PermissionsValidFrom);
+            });
+            Assert.False(allowed);
+            Assert.Equal(DateTime.Today.AddDays(3), from);
         }
 
         [Fact]
