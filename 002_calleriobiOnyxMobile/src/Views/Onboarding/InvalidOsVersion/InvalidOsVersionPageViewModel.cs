@@ -65,10 +65,9 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.InvalidOsVersion
             // because of this call.
             RaisePropertyChanged(nameof(InfoText));
 
-            // ConfigureAwait(false) lets the rest of this method resume off the UI thread, so the
-            // HasBackupCode update and its change notification may be raised from a background
-            // thread.
-            var userKeyBackupDTO = await backupKeyHandlingService.FetchKeyBackupFromCloudAsync(null).ConfigureAwait(false);
+            // ConfigureAwait(true) keeps the rest of this method on the UI thread, where the
+            // HasBackupCode update and its change notification are raised.
+            var userKeyBackupDTO = await backupKeyHandlingService.FetchKeyBackupFromCloudAsync(null).ConfigureAwait(true);
             if (userKeyBackupDTO != null)
             {
                 var keys = await backupKeyHandlingService.GetBackupKeyAsync(null).ConfigureAwait(true);
