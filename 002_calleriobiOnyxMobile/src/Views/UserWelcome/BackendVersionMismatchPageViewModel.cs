@@ -49,7 +49,7 @@ namespace callerio.biOnyx.Mobile.Views.UserWelcome
         {
             base.OnNavigatedTo(parameters);
 
-            var keyBackupDTO = await this.backupKeyHandlingService.FetchKeyBackupFromCloudAsync(null).ConfigureAwait(false);
+            var keyBackupDTO = await this.backupKeyHandlingService.FetchKeyBackupFromCloudAsync(null).ConfigureAwait(true);
             // With no cloud backup, HasBackupCode keeps its current value, which starts as false.
             if (keyBackupDTO != null)
             {
