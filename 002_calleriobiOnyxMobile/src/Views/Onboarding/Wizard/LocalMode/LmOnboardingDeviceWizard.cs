@@ -52,8 +52,9 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.Wizard.LocalMode
                 if (devices.Count() == 1 && devices.First().ApiVersion >= 1 && devices.First().IsLocalmodeSupported)
                 {
                     var device = devices.First();
-                    // An existing current connection is kept, not overwritten.
-                    if (appState.CurrentDeviceConnection == null) appState.CurrentDeviceConnection = device;
+                    // The found device becomes the app-wide connection, so the app and the wizard
+                    // use the same connection.
+                    appState.CurrentDeviceConnection = device;
                     return SelectDevice(device);
                 }
                 // normal handling (display device selection)
