@@ -2,15 +2,25 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Input;
 using callerio.biOnyx.Host;
 using callerio.biOnyx.Mobile;
+using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
 using callerio.biOnyx.Mobile.Common.Wizard;
 using callerio.biOnyx.Mobile.Constants;
+using callerio.biOnyx.Mobile.Core.Services.Common;
+using callerio.biOnyx.Mobile.Core.Services.Device;
+using callerio.biOnyx.Mobile.Core.UserInteraction;
 using callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.EnrollmentHint;
+using callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.MoveToAccessPoint;
 using callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.Wizard;
+using callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.Wizard.Metadata;
+using callerio.biOnyx.Shared.Models.DTO.AccessPoint;
 using callerio.biOnyx.Shared.Models.DTO.AccessProperty;
+using Microsoft.Extensions.Logging.Abstractions;
 using Prism.Ioc;
 using Prism.Mvvm;
 using Prism.Navigation;
@@ -132,6 +142,29 @@ namespace callerio.biOnyx.Tests.Start
                 return ContainerLocator.Container.Resolve<IEnrollFingerprintWizard>().FingerPrintEnrollmentData;
             });
             Assert.Same(data, enrolled);
+        }
+
+        /// <summary>An access point without identification devices opens the step that sends the user to it, with no device named.</summary>
+        [Fact]
+        public async Task MoveToAccessPointStepOpensForAnAccessPointWithoutDevices()
+        {
+            var step = app.OnMainThread(() =>
+            {
+                var container = ContainerLocator.Container;
+                var wizard = container.Resolve<EnrollAccessPropertyWizard>();
+                wizard.CompleteMoveToAccessPointStep(new ChooseAccessPointResult(new AccessPointDeviceDetailsDTO()));
+                return new MoveToAccessPointPageViewModel(container.Resolve<IBaseServices>(), new Given<IEnrollAccessPropertyWizard>(wizard),
+                    container.Resolve<IServiceClientProvider<IDeviceServiceClient>>(), container.Resolve<IUserInteractionService>(), NullLogger<MoveToAccessPointPageViewModel>.Instance);
+            });
+            await (Task)typeof(MoveToAccessPointPageViewModel).GetMethod("HandleOnNavigatedToAsync", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(step, null);
+            Assert.Null(step.Device);
+        }
+
+        private sealed class Given<T> : IServiceClientProvider<T>
+        {
+            public Given(T client) => ServiceClient = client;
+
+            public T ServiceClient { get; }
         }
     }
 }
