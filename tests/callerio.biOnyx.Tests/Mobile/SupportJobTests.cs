@@ -2,8 +2,13 @@ using System.Collections.Generic;
 using System.Linq;
 using callerio.biOnyx.Mobile.Controls.Cards;
 using callerio.biOnyx.Mobile.Views.NotificationCenter;
+using callerio.biOnyx.Mobile.Views.Settings;
+using callerio.biOnyx.Shared.Device;
+using callerio.biOnyx.Shared.Models.DTO.Device;
 using callerio.biOnyx.Shared.Models.DTO.Notification;
+using callerio.biOnyx.Shared.Models.DTO.System;
 using callerio.biOnyx.Tests.Start;
+using Prism.Ioc;
 using Prism.Mvvm;
 using Xamarin.Forms;
 using Xunit;
@@ -45,6 +50,24 @@ namespace callerio.biOnyx.Tests.Mobile
             var item = new NotificationViewModel(new NotificationOverviewDTO { Category = NotificationCategoryEnum.AccessNotification, Properties = new Dictionary<string, string> { { "title", "Front door" } } });
 
             Assert.Equal(NotificationSubType.None, item.NotificationType);
+        }
+
+        /// <summary>The settings page's add-device card stays tappable below the fingerprint device limit and at it, where it gets the limit command.</summary>
+        [Fact]
+        public void AddDeviceCardFollowsTheDeviceLimit()
+        {
+            var (belowEnabled, belowCommand, atEnabled, atCommand) = app.OnMainThread(() =>
+            {
+                var settings = ContainerLocator.Container.Resolve<SettingsPageViewModel>();
+                settings.SystemLimits = new SystemLimitsDto { MaxFingerprintDeviceCount = 1 };
+                settings.AllDevices = new List<DeviceOverviewDTO>();
+                var below = (settings.AddDeviceItem.IsEnabled, settings.AddDeviceItem.Command);
+                settings.AllDevices = new List<DeviceOverviewDTO> { new DeviceOverviewDTO { DeviceType = DeviceTypeEnum.XLineFingerPrint } };
+                return (below.IsEnabled, below.Command, settings.AddDeviceItem.IsEnabled, settings.AddDeviceItem.Command);
+            });
+            Assert.True(belowEnabled);
+            Assert.True(atEnabled);
+            Assert.NotSame(belowCommand, atCommand);
         }
     }
 }
