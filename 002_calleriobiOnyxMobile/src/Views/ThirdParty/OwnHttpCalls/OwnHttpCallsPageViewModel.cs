@@ -81,16 +81,23 @@ namespace callerio.biOnyx.Mobile.Views.ThirdParty.OwnHttpCalls
         public override async void OnNavigatedTo(INavigationParameters parameters)
         {
             base.OnNavigatedTo(parameters);
-            AllFunctionWebhooks = await functionWebhookServiceClient.EnumerateFunctionWebhookAsync().ConfigureAwait(true);
-            FunctionWebhooks = AllFunctionWebhooks.WhereOwnFunctionWebhooks().ToList();
-            SystemLimits = await SystemClient.GetLimitsForCurrentSystemAsync().ConfigureAwait(true);
-            RaisePropertyChanged(nameof(FunctionWebhooks));
-            RaisePropertyChanged(nameof(CanAddNewWebhook));
-            RaisePropertyChanged(nameof(AddWebhookOpacity));
-            // Shows the total count against the limit, for example 3 and 5 in the CreatedFromOf
-            // text.
-            MaxWebhooksInfoText = string.Format(System.Globalization.CultureInfo.CurrentCulture, Translations.CreatedFromOf,AllFunctionWebhooks.Count(),SystemLimits.MaxFunctionWebhookCount);
-            RaisePropertyChanged(nameof(MaxWebhooksInfoText));
+            try
+            {
+                AllFunctionWebhooks = await functionWebhookServiceClient.EnumerateFunctionWebhookAsync().ConfigureAwait(true);
+                FunctionWebhooks = AllFunctionWebhooks.WhereOwnFunctionWebhooks().ToList();
+                SystemLimits = await SystemClient.GetLimitsForCurrentSystemAsync().ConfigureAwait(true);
+                RaisePropertyChanged(nameof(FunctionWebhooks));
+                RaisePropertyChanged(nameof(CanAddNewWebhook));
+                RaisePropertyChanged(nameof(AddWebhookOpacity));
+                // Shows the total count against the limit, for example 3 and 5 in the CreatedFromOf
+                // text.
+                MaxWebhooksInfoText = string.Format(System.Globalization.CultureInfo.CurrentCulture, Translations.CreatedFromOf,AllFunctionWebhooks.Count(),SystemLimits.MaxFunctionWebhookCount);
+                RaisePropertyChanged(nameof(MaxWebhooksInfoText));
+            }
+            catch (Exception e)
+            {
+                await BaseServices.UserInteractionService.DisplayErrorAsync(Translations.DataAccessErrorTitle, Translations.DataAccessErrorMessage, e).ConfigureAwait(true);
+            }
         }
 
         public ICommand WebhookTappedCommand
