@@ -4,20 +4,25 @@ using System.Linq;
 using System.Threading.Tasks;
 using callerio.biOnyx.Device.DeviceCommunication.CommandsData.SetOnboardingMode;
 using callerio.biOnyx.Host;
+using callerio.biOnyx.Mobile.Common.Commands;
 using callerio.biOnyx.Mobile.Constants;
 using callerio.biOnyx.Mobile.Core.AppState;
 using callerio.biOnyx.Mobile.Core.Authentication;
 using callerio.biOnyx.Mobile.Core.Environment;
+using callerio.biOnyx.Mobile.Core.Localization;
 using callerio.biOnyx.Mobile.Core.Services.Common;
 using callerio.biOnyx.Mobile.Core.Services.Invitation;
 using callerio.biOnyx.Mobile.Core.Services.User;
 using callerio.biOnyx.Mobile.FormsServices.Navigation;
+using callerio.biOnyx.Mobile.FormsServices.Startup;
+using callerio.biOnyx.Mobile.Views.Invitation.EnterInvitation;
 using callerio.biOnyx.Shared.Models.DTO.Invitation;
 using callerio.biOnyx.Shared.Models.DTO.User;
 using callerio.biOnyx.Tests.Cloud;
 using callerio.biOnyx.Tests.Start;
 using CloudApi;
 using Prism.Ioc;
+using Prism.Navigation;
 using Xunit;
 
 namespace callerio.biOnyx.Tests.Mobile
@@ -82,6 +87,43 @@ namespace callerio.biOnyx.Tests.Mobile
                 Console.SetIn(input);
                 await server.StopAsync();
             }
+        }
+
+        /// <summary>Cancelling the gallery picker on EnterInvitationScanPage turns camera scanning back on.</summary>
+        [Fact]
+        public async Task CancellingTheGalleryPickerScansAgain()
+        {
+            var viewModel = app.OnMainThread(() => ContainerLocator.Container.Resolve<EnterInvitationScanPageViewModel>());
+            app.OnMainThread(() => { viewModel.OnNavigatedTo(new NavigationParameters()); return viewModel.IsScanning; });
+            await app.OnMainThread(() => ((ICommandAdapter)viewModel.QrCodeFromGalleryCommand).ExecuteAsync(null));
+            Assert.True(viewModel.IsScanning);
+            Assert.False(viewModel.IsBusy);
+        }
+
+        /// <summary>An invalid code accepted on EnterInvitationCodePage after a valid one started plus onboarding is not handed to the sign-in.</summary>
+        [Fact]
+        public async Task InvalidCodeIsNotHandedToTheSignIn()
+        {
+            var container = ContainerLocator.Container;
+            var authentication = container.Resolve<IAuthenticationService>();
+            if (authentication.IsUserLoggedIn())
+            {
+                await authentication.SignOutAsync();
+            }
+            container.Resolve<IAppStateService>().OnboardingMode = OnboardingMode.UserPlusStartedNoBackupKey;
+            var startup = container.Resolve<ApplicationStartupService>();
+            startup.PendingComfortmodeInvitationCode = null;
+            var screen = app.OnMainThread(() => new PageText());
+            var viewModel = app.OnMainThread(() => container.Resolve<EnterInvitationCodePageViewModel>());
+            viewModel.InvitationCode = "12345";
+            var accept = app.OnMainThread(() => ((ICommandAdapter)viewModel.AcceptCommand).ExecuteAsync(null));
+            for (var tries = 0; !app.OnMainThread(() => screen.Render()).Contains(Translations.InvalidQrCodeMessage) && tries < 100; tries++)
+            {
+                await Task.Delay(100);
+            }
+            app.OnMainThread(() => screen.Execute("tap 1"));
+            await accept.WaitAsync(TimeSpan.FromSeconds(30));
+            Assert.Null(startup.PendingComfortmodeInvitationCode);
         }
     }
 }
