@@ -1,4 +1,5 @@
 using System;
+using callerio.biOnyx.Mobile.Constants;
 using Xamarin.Forms;
 
 namespace callerio.biOnyx.Mobile.Controls.Finger
@@ -17,12 +18,12 @@ namespace callerio.biOnyx.Mobile.Controls.Finger
                 case TargetIdiom.Phone:
                     // Two columns on phones; for example, 5 fingers give ceil(2.5) = 3 rows, which
                     // is 453.
-                    return Math.Ceiling(collectionCount / 2.0) * 151;
+                    return Math.Ceiling(collectionCount / 2.0) * UIConstants.FingerCardCellHeight;
                 case TargetIdiom.Tablet:
-                    return Math.Ceiling(collectionCount / 4.0) * 151;
+                    return Math.Ceiling(collectionCount / 4.0) * UIConstants.FingerCardCellHeight;
                 default:
                     // Any other idiom lays out one item per row.
-                    return collectionCount * 151;
+                    return collectionCount * UIConstants.FingerCardCellHeight;
             }
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using callerio.biOnyx.Mobile.Constants;
 using Xamarin.Forms;
 
 namespace callerio.biOnyx.Mobile.Controls.Functions
@@ -13,12 +14,12 @@ namespace callerio.biOnyx.Mobile.Controls.Functions
             {
                 case TargetIdiom.Tablet:
                     // A partial row still counts as a full row: 5 tiles make 3 rows, or 453 units.
-                    return (Math.Ceiling(collectionCount/2.0)) * 151;
+                    return (Math.Ceiling(collectionCount/2.0)) * UIConstants.FunctionCardCellHeight;
                 case TargetIdiom.Desktop:
-                    return (Math.Ceiling(collectionCount/4.0)) * 151;
+                    return (Math.Ceiling(collectionCount/4.0)) * UIConstants.FunctionCardCellHeight;
                 default:
                     // Phones and every other idiom get one tile per row.
-                    return collectionCount * 151;
+                    return collectionCount * UIConstants.FunctionCardCellHeight;
             }
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
+using callerio.biOnyx.Mobile.Constants;
 using callerio.biOnyx.Mobile.Controls.Cards;
 using callerio.biOnyx.Mobile.Controls.Components;
 using Xamarin.Forms;
@@ -24,7 +25,7 @@ namespace callerio.biOnyx.Mobile.Controls.Functions
             // 8).
             var layout = new StackLayout
             {
-                HeightRequest = 151
+                HeightRequest = UIConstants.FunctionCardCellHeight
             };
 
             var card = new EditCard
@@ -38,7 +39,7 @@ namespace callerio.biOnyx.Mobile.Controls.Functions
             // Binding "." passes the item itself as the command parameter, so the edit command
             // receives the tapped function.
             card.SetBinding(EditCard.CommandParameterProperty, new Binding("."));
-            card.HeightRequest = 135;
+            card.HeightRequest = UIConstants.FunctionCardHeight;
             card.Style = (Style)FindResource("EditCardTopIconStyle");
             card.WidthRequest = 135;
 

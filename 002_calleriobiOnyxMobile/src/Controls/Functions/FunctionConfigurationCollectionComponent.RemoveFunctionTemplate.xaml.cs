@@ -4,6 +4,7 @@ using Xamarin.Forms.Xaml;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Input;
 
+using callerio.biOnyx.Mobile.Constants;
 using callerio.biOnyx.Mobile.Controls.Cards;
 using callerio.biOnyx.Mobile.Controls.Components;
 
@@ -45,7 +46,7 @@ namespace callerio.biOnyx.Mobile.Controls.Functions
          return new DataTemplate(() =>
          {
             // The 151 height fits the 135 card plus its 8 top and 8 bottom margin.
-            var layout = new StackLayout { HeightRequest = 151d };
+            var layout = new StackLayout { HeightRequest = UIConstants.FunctionCardCellHeight };
             layout.Children.Add(this.CreateFunctionCard(false));
             layout.Children.Add(this.CreateFunctionCard(true));
             return layout;
@@ -61,7 +62,7 @@ namespace callerio.biOnyx.Mobile.Controls.Functions
          {
             Margin = new Thickness(12d, 8d),
             CardColor = (Color)this.FindResource("AccentLightColor"),
-            HeightRequest = 135d
+            HeightRequest = UIConstants.FunctionCardHeight
          };
 
          // The command is bound with this component as source because the card's binding context
