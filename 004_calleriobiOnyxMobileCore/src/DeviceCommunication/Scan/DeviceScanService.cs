@@ -153,7 +153,7 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Scan
                 Task task = scanner.Start(scanConfig);
                 // The scan runs for a fixed 10 s. If cancellation happens during the wait, it
                 // throws before Stop, and the finally block disposes the scanner.
-                await Task.Delay(10000, cancellationToken).ConfigureAwait(false);
+                await Task.Delay(CommunicationConstants.BleScanTimeoutInMs, cancellationToken).ConfigureAwait(false);
                 scanner.Stop();
                 // The scan task is awaited only after Stop, so the Peripherals read below reflect
                 // the whole window.
