@@ -48,8 +48,7 @@ namespace callerio.biOnyx.Mobile.Converters
         {
             if (parameter is bool)
             {
-                var value = (bool)parameter;
-                return value;
+                return (bool)parameter;
             }
 
             return false;

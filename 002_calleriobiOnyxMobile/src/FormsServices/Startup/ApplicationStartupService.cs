@@ -283,9 +283,7 @@ namespace callerio.biOnyx.Mobile.FormsServices.Startup {
 
 			if (OnboardingInvitationId != Guid.Empty) {
 				try {
-					var forceDirectLogin1 = forceDirectLogin;
-					var tmp = CheckForSessionExpired(forceDirectLogin1, await CheckAndHandleInvitationAsync().ConfigureAwait(true));
-					return tmp;
+					return CheckForSessionExpired(forceDirectLogin, await CheckAndHandleInvitationAsync().ConfigureAwait(true));
 				} catch (InvitationException e) {
 					logger.LogError(e, "StartupAsync: Error accepting invitation for user", "Onboarding Error");
 					// An email mismatch or an unknown client sends the user back to their own

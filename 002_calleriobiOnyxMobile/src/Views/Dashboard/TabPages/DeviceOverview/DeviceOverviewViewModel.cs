@@ -64,9 +64,7 @@ namespace callerio.biOnyx.Mobile.Views.Dashboard.TabPages.DeviceOverview
 
         private string GetDetailsIcon()
         {
-            var returnValue = $"arrow_right";
-
-            return returnValue;
+            return "arrow_right";
         }
 
         private string GetDeviceImage()
@@ -85,8 +83,7 @@ namespace callerio.biOnyx.Mobile.Views.Dashboard.TabPages.DeviceOverview
                 _ => throw new ArgumentOutOfRangeException($"The given DeviceType {DeviceOverview.DeviceType} is not supported")
             };
 
-            var returnValue = imageKey;
-            return returnValue;
+            return imageKey;
         }
     }
 }
