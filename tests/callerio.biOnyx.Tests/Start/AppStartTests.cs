@@ -153,18 +153,11 @@ namespace callerio.biOnyx.Tests.Start
                 var container = ContainerLocator.Container;
                 var wizard = container.Resolve<EnrollAccessPropertyWizard>();
                 wizard.CompleteMoveToAccessPointStep(new ChooseAccessPointResult(new AccessPointDeviceDetailsDTO()));
-                return new MoveToAccessPointPageViewModel(container.Resolve<IBaseServices>(), new Given<IEnrollAccessPropertyWizard>(wizard),
+                return new MoveToAccessPointPageViewModel(container.Resolve<IBaseServices>(), new Core.LocalModeJobTests.Provided<IEnrollAccessPropertyWizard>(wizard),
                     container.Resolve<IServiceClientProvider<IDeviceServiceClient>>(), container.Resolve<IUserInteractionService>(), NullLogger<MoveToAccessPointPageViewModel>.Instance);
             });
             await (Task)typeof(MoveToAccessPointPageViewModel).GetMethod("HandleOnNavigatedToAsync", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(step, null);
             Assert.Null(step.Device);
-        }
-
-        private sealed class Given<T> : IServiceClientProvider<T>
-        {
-            public Given(T client) => ServiceClient = client;
-
-            public T ServiceClient { get; }
         }
     }
 }
