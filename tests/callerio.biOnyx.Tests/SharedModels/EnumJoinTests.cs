@@ -6,6 +6,7 @@ using callerio.biOnyx.Mobile.FormsServices.Essentials;
 using callerio.biOnyx.Mobile.Views.Onboarding.RelaySetup;
 using callerio.biOnyx.Shared.Models.DTO.Function;
 using callerio.biOnyx.Shared.Models.DTO.Relay;
+using callerio.biOnyx.Shared.Models.DTO.ThirdParty;
 using callerio.biOnyx.Tests.Mobile;
 using Prism.DryIoc;
 using Prism.Ioc;
@@ -40,6 +41,17 @@ namespace callerio.biOnyx.Tests.SharedModels
             var offered = Assert.Single(new FunctionTypeViewModel(FunctionTypeEnum.Door).GetPossibleOperations(1, null, null));
 
             Assert.Equal(32, RelayOperationHelper.GetActionId(3, offered.RelayOperation));
+        }
+
+        [Fact]
+        public void TheActionWebhookSummaryValidatorTakesOnlyModificationStateNames()
+        {
+            var validator = new ActionWebhookSummaryDTOValidator();
+            var summary = new ActionWebhookSummaryDTO { IntegrationName = "Hub", LocationName = "Office", FunctionName = "Front door", ModificationState = "UpdateRequested" };
+
+            Assert.True(validator.Validate(summary).IsValid);
+            summary.ModificationState = "Renamed";
+            Assert.False(validator.Validate(summary).IsValid);
         }
 
         public sealed class CloudClient

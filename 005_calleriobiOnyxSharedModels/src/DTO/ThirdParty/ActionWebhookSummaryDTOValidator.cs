@@ -20,9 +20,9 @@ namespace callerio.biOnyx.Shared.Models.DTO.ThirdParty
         RuleFor(dto => dto.LocationName).NotEmpty().MinimumLength(1).MaximumLength(128).Matches(ManagementValidationExpressions.NonEmptyTextIdentifier);
         RuleFor(dto => dto.FunctionName).NotEmpty().MinimumLength(1).MaximumLength(50).Matches(ManagementValidationExpressions.NonEmptyTextIdentifier);
         RuleFor(dto => dto.ExpiresAt);
-        // Only named members of the modification state enum pass; an arbitrary integer cast to the
-        // enum fails.
-        RuleFor(dto => dto.ModificationState).IsInEnum();
+        // The state is text: only the names of the modification state enum pass, e.g.
+        // "UpdateRequested"; any other text fails.
+        RuleFor(dto => dto.ModificationState).IsEnumName(typeof(ActionWebhookSummaryDTO.ModificationStateEnum));
     }
   }
 }
