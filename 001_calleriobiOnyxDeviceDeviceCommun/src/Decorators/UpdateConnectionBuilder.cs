@@ -33,10 +33,11 @@ namespace callerio.biOnyx.Device.DeviceCommunication.Decorators
             var logicConnection = new LogicConnection(loggerFactory.CreateLogger<LogicConnection>(),
                 LogicChannelType.JsonRpcUpdateV1, Splitter);
 
-            // Returns null if an update channel is already registered.
-            if (!Splitter.RegisterLogicConnection(logicConnection))
+            // Returns null if an update channel is already registered. The rejected connection is
+            // not disposed: disposing it would dispose the splitter it shares with the channel.
+            if (Splitter.GetLogicConnection(LogicChannelType.JsonRpcUpdateV1) != null ||
+                !Splitter.RegisterLogicConnection(logicConnection))
             {
-                logicConnection.Dispose();
                 return null;
             }
 

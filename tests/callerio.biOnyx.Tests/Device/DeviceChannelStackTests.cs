@@ -158,5 +158,19 @@ namespace callerio.biOnyx.Tests.Device
             Assert.Null(receiver.ProcessReceivedData(packets[1]));
             Assert.Equal(data, receiver.ProcessReceivedData(packets[2]));
         }
+
+        [Fact]
+        public void TheUpdateChannelIsCreatedOnceOnItsSplitter()
+        {
+            var appEnd = new LoopbackEnd();
+            appEnd.Peer = new LoopbackEnd { Peer = appEnd };
+            var builder = new UpdateConnectionBuilder(new IStreamToICommunicationMiniProtocol(appEnd), NullLoggerFactory.Instance);
+            builder.AddProtocolSplitter();
+
+            using var first = builder.CreateJsonRpcChannel();
+
+            Assert.NotNull(first);
+            Assert.Null(builder.CreateJsonRpcChannel());
+        }
     }
 }
