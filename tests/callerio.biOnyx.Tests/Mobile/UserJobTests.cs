@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using callerio.biOnyx.Mobile.Common.Commands;
 using callerio.biOnyx.Mobile.Common.Pages;
 using callerio.biOnyx.Mobile.Controls.Cards;
+using callerio.biOnyx.Mobile.Controls.Components;
 using callerio.biOnyx.Mobile.Core.AppState;
 using callerio.biOnyx.Mobile.Core.DeviceCommunication.MockService;
 using callerio.biOnyx.Mobile.Core.LocalMode;
@@ -141,6 +142,22 @@ namespace callerio.biOnyx.Tests.Mobile
                 return ((WizardStepPage)ContainerLocator.Container.Resolve(typeof(object), start.NavigationUrl)).IsFirstStep;
             });
             Assert.True(firstStep);
+        }
+
+        [Fact]
+        public void IdentificationCardReportsItsChangedImageSizeUnderEachName()
+        {
+            var (height, width) = app.OnMainThread(() =>
+            {
+                var card = new IdentificationCardContent();
+                var image = new Image();
+                image.SetBinding(VisualElement.HeightRequestProperty, new Binding(nameof(IdentificationCardContent.ImageHeight), source: card));
+                image.SetBinding(VisualElement.WidthRequestProperty, new Binding(nameof(IdentificationCardContent.ImageWidth), source: card));
+                card.ImageHeight = 69;
+                card.ImageWidth = 71;
+                return (image.HeightRequest, image.WidthRequest);
+            });
+            Assert.Equal((69d, 71d), (height, width));
         }
     }
 }

@@ -75,7 +75,7 @@ namespace callerio.biOnyx.Mobile.Controls.Components
 
         public static readonly BindableProperty ImageHeightProperty =
         BindableProperty.Create(
-            nameof(ImageWidth),
+            nameof(ImageHeight),
             typeof(double),
             typeof(IdentificationCardContent),
             defaultValue: null,
@@ -88,7 +88,7 @@ namespace callerio.biOnyx.Mobile.Controls.Components
 
         public static readonly BindableProperty ImageWidthProperty =
         BindableProperty.Create(
-            nameof(ImageHeight),
+            nameof(ImageWidth),
             typeof(double),
             typeof(IdentificationCardContent),
             defaultValue: null,
