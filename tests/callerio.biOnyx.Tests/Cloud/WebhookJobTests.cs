@@ -4,7 +4,9 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
+using callerio.biOnyx.Mobile.Common.Commands;
 using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
+using callerio.biOnyx.Mobile.Controls.Functions;
 using callerio.biOnyx.Mobile.Core.ApiVersioning;
 using callerio.biOnyx.Mobile.Core.AppState;
 using callerio.biOnyx.Mobile.Core.Authentication;
@@ -44,6 +46,7 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.Logging.Abstractions;
 using Newtonsoft.Json;
 using Prism.Navigation;
+using Xamarin.Essentials.Interfaces;
 using Xunit;
 using HttpMethod = callerio.biOnyx.Shared.Models.DTO.ThirdParty.HttpMethod;
 
@@ -282,6 +285,52 @@ namespace callerio.biOnyx.Tests.Cloud
                 }
 
                 return type.IsInterface ? Nothing(type) : type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+            }
+        }
+
+        /// <summary>
+        /// A webhook tile on a phone without haptic feedback runs its webhook through the status
+        /// alert service, with no connection error.
+        /// </summary>
+        [Fact]
+        public async Task WebhookTileWithoutHapticFeedbackRunsItsWebhook()
+        {
+            var (interaction, alerts) = (Recording<IUserInteractionService>(), Recording<IStatusCodeAlertService>());
+            var tile = new FunctionViewModel(new InternalFunctionWebhookSummaryDTO { FunctionId = 5, FunctionName = "Garage" }, DeviceOnlineStatus.Online, null,
+                Nothing<IFunctionServiceClient>(), (IUserInteractionService)interaction, statusAlertService: (IStatusCodeAlertService)alerts);
+
+            await ((ICommandAdapter)tile.FunctionCommand).ExecuteAsync(null);
+
+            Assert.Equal(nameof(IStatusCodeAlertService.TryExecuteAndShowAlertOnErrorAsync), Assert.Single(alerts.Calls));
+            Assert.Empty(interaction.Calls);
+        }
+
+        /// <summary>
+        /// The function list builds a webhook tile from the encrypted webhook without a status
+        /// alert service; that tile cannot run, rather than failing with a connection error.
+        /// </summary>
+        [Fact]
+        public void EncryptedWebhookTileWithoutStatusAlertsCannotRun()
+        {
+            var tile = new FunctionViewModel(new EncryptedFunctionWebhookDTO { FunctionId = 5, FunctionName = "Garage" }, Nothing<IFunctionServiceClient>(),
+                Nothing<IUserInteractionService>(), Nothing<IHapticFeedback>());
+
+            Assert.False(tile.FunctionCommand.CanExecute(null));
+        }
+
+        private static RecordingProxy Recording<T>() => (RecordingProxy)(object)DispatchProxy.Create<T, RecordingProxy>();
+
+        /// <summary>
+        /// A <see cref="NothingProxy"/> that notes the names of the members called.
+        /// </summary>
+        public class RecordingProxy : NothingProxy
+        {
+            public List<string> Calls { get; } = new List<string>();
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                Calls.Add(targetMethod.Name);
+                return base.Invoke(targetMethod, args);
             }
         }
     }

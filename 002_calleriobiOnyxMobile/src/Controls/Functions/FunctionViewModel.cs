@@ -326,11 +326,12 @@ namespace callerio.biOnyx.Mobile.Controls.Functions
 
         /// <summary>
         /// Must match the checks in CheckFunctionExecutionParameters, so the command is disabled
-        /// rather than throwing.
+        /// rather than throwing; a webhook tile also needs the status alert service that runs its
+        /// webhook.
         /// </summary>
         private bool CanExecuteFunction()
         {
-            return this.userInteractionService != null && this.functionServiceClient != null;
+            return this.userInteractionService != null && this.functionServiceClient != null && (this.statusAlertService != null || !this.IsWebhookFunction);
         }
 
         private async Task ExecuteFunctionAsync() {
@@ -356,9 +357,8 @@ namespace callerio.biOnyx.Mobile.Controls.Functions
 
                 this.IsExecuting = true;
 
-                // Assumes hapticFeedback is non-null once the guards pass; a null value throws and
-                // is reported through the catch block as a connection error.
-                this.hapticFeedback.Perform(HapticFeedbackType.LongPress);
+                // A tile built without haptic feedback runs its function without it.
+                this.hapticFeedback?.Perform(HapticFeedbackType.LongPress);
 
                 // The time window is checked on the server at tap time, because the cached
                 // IsInTimeWindow may be stale; afterwards the dashboard is refreshed so the tile
@@ -390,9 +390,9 @@ namespace callerio.biOnyx.Mobile.Controls.Functions
                 }
 
                 if (this.Function.Type.IsFunctionWebhookFunction()) {
-                    // Errors are shown by the status alert service; this relies on
-                    // statusAlertService, which is null when the EncryptedFunctionWebhookDTO
-                    // constructor was used.
+                    // Errors are shown by the status alert service; a webhook tile without one
+                    // (the EncryptedFunctionWebhookDTO constructor) cannot run, see
+                    // CanExecuteFunction.
                     await this.statusAlertService.TryExecuteAndShowAlertOnErrorAsync(async () => {
                         return await this.functionServiceClient.ExecuteFunctionWebhookAsync(
                             this.Function.DeviceId,
