@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using callerio.biOnyx.Mobile.Common.Commands;
 using callerio.biOnyx.Mobile.Common.Pages;
+using callerio.biOnyx.Mobile.Common.Wizard;
 using callerio.biOnyx.Mobile.Controls.Cards;
 using callerio.biOnyx.Mobile.Controls.Components;
 using callerio.biOnyx.Mobile.Core.AppState;
@@ -10,6 +11,7 @@ using callerio.biOnyx.Mobile.Core.DeviceCommunication.MockService;
 using callerio.biOnyx.Mobile.Core.LocalMode;
 using callerio.biOnyx.Mobile.Core.LocalMode.DataModel;
 using callerio.biOnyx.Mobile.FormsServices.Essentials;
+using callerio.biOnyx.Mobile.FormsServices.Navigation;
 using callerio.biOnyx.Mobile.Views.Users.NewPerson.Add;
 using callerio.biOnyx.Mobile.Views.Users.NewUser.Wizard;
 using callerio.biOnyx.Shared.Models.DTO.AccessProperty;
@@ -158,6 +160,17 @@ namespace callerio.biOnyx.Tests.Mobile
                 return (image.HeightRequest, image.WidthRequest);
             });
             Assert.Equal((69d, 71d), (height, width));
+        }
+
+        [Fact]
+        public void WizardStepNavigationReportsItsResult()
+        {
+            var navigation = ContainerLocator.Container.Resolve<INavigationServiceExt>();
+            var onMain = app.OnMainThread(() => navigation.NavigateAsync(new WizardNavigationResult("BionyxWelcomeNewDeviceLocalPage")));
+            var offMain = Task.Run(() => navigation.NavigateAsync(new WizardNavigationResult("BionyxWelcomeNewDeviceLocalPage")));
+            Assert.True(onMain.Wait(30000) && offMain.Wait(30000));
+            Assert.True(onMain.Result?.Success);
+            Assert.True(offMain.Result?.Success);
         }
     }
 }

@@ -84,46 +84,45 @@ namespace callerio.biOnyx.Mobile.FormsServices.Navigation
 
         public Page CurrentPage => PageUtilities.GetCurrentPage(Application.Current.MainPage);
 
-        public Task<INavigationResult> GoBackToRootAsync(INavigationParameters parameters = null)
+        public async Task<INavigationResult> GoBackToRootAsync(INavigationParameters parameters = null)
         {
             INavigationResult result = null;
             logger.LogInformation("GoBackToRootAsync(INavigationParameters) called");
-            // The navigation is only queued on the main thread, so the returned task is already
-            // complete and its result is normally still null; callers cannot use it for success.
-            MainThread.BeginInvokeOnMainThread(async () =>
+            // The navigation runs on the main thread; the returned task completes with its result.
+            await MainThread.InvokeOnMainThreadAsync(async () =>
             {
                 result = await navigationService.GoBackToRootAsync(parameters).ConfigureAwait(true);
-            });
-            return Task.FromResult(result);
+            }).ConfigureAwait(true);
+            return result;
         }
 
-        public Task<INavigationResult> GoBackAsync(INavigationParameters parameters = null)
+        public async Task<INavigationResult> GoBackAsync(INavigationParameters parameters = null)
         {
             INavigationResult result = null;
             logger.LogInformation("GoBackAsync(INavigationParameters) called");
-            MainThread.BeginInvokeOnMainThread(async () =>
+            await MainThread.InvokeOnMainThreadAsync(async () =>
             {
                 result = await navigationService.GoBackAsync(parameters, null, navConfig.AnimationDefault).ConfigureAwait(true);
-            });
-            return Task.FromResult(result);
+            }).ConfigureAwait(true);
+            return result;
         }
 
-        public Task<INavigationResult> GoBackAsync(bool animated, INavigationParameters parameters = null)
+        public async Task<INavigationResult> GoBackAsync(bool animated, INavigationParameters parameters = null)
         {
             INavigationResult result = null;
             logger.LogInformation("GoBackAsync(bool, INavigationParameters) called");
-            MainThread.BeginInvokeOnMainThread(async () =>
+            await MainThread.InvokeOnMainThreadAsync(async () =>
             {
                 result = await navigationService.GoBackAsync(parameters, null, animated).ConfigureAwait(true);
-            });
-            return Task.FromResult(result);
+            }).ConfigureAwait(true);
+            return result;
         }
 
-        public Task<INavigationResult> GoBackAsync(bool useModalNavigation, bool? animated = null, INavigationParameters parameters = null)
+        public async Task<INavigationResult> GoBackAsync(bool useModalNavigation, bool? animated = null, INavigationParameters parameters = null)
         {
             INavigationResult result = null;
             logger.LogInformation("GoBackAsync(bool, bool, INavigationParameters) called");
-            MainThread.BeginInvokeOnMainThread(async () =>
+            await MainThread.InvokeOnMainThreadAsync(async () =>
             {
                 if (!animated.HasValue)
                 {
@@ -133,8 +132,8 @@ namespace callerio.biOnyx.Mobile.FormsServices.Navigation
                 {
                     result = await navigationService.GoBackAsync(parameters, useModalNavigation, animated.Value).ConfigureAwait(true);
                 }
-            });
-            return Task.FromResult(result);
+            }).ConfigureAwait(true);
+            return result;
         }
 
         public async Task<INavigationResult> NavigateAsync(WizardNavigationResult navResult)
@@ -146,12 +145,10 @@ namespace callerio.biOnyx.Mobile.FormsServices.Navigation
             }
 
             INavigationResult result = null;
-            MainThread.BeginInvokeOnMainThread(async () =>
+            await MainThread.InvokeOnMainThreadAsync(async () =>
             {
                 result = await ExecuteNavigationAsync(navResult.NavigationUrl, navResult.Parameters, null, navConfig.AnimationDefault).ConfigureAwait(true);
-            });
-            // As with the other main-thread wrappers, this returns before the queued navigation
-            // runs, so the result is normally null.
+            }).ConfigureAwait(true);
             return result;
         }
 
@@ -162,34 +159,34 @@ namespace callerio.biOnyx.Mobile.FormsServices.Navigation
             return ExecuteNavigationAsync(navResult.NavigationUrl, navResult.Parameters, null, animated);
         }
 
-        public Task<INavigationResult> NavigateAsync(Uri uri, INavigationParameters parameters = null)
+        public async Task<INavigationResult> NavigateAsync(Uri uri, INavigationParameters parameters = null)
         {
             INavigationResult result = null;
-            MainThread.BeginInvokeOnMainThread(async () =>
+            await MainThread.InvokeOnMainThreadAsync(async () =>
             {
                 result = await navigationService.NavigateAsync(uri, parameters, null, navConfig.AnimationDefault).ConfigureAwait(true);
-            });
-            return Task.FromResult(result);
+            }).ConfigureAwait(true);
+            return result;
         }
 
-        public Task<INavigationResult> NavigateAsync(bool animated, Uri uri, INavigationParameters parameters = null)
+        public async Task<INavigationResult> NavigateAsync(bool animated, Uri uri, INavigationParameters parameters = null)
         {
             INavigationResult result = null;
-            MainThread.BeginInvokeOnMainThread(async () =>
+            await MainThread.InvokeOnMainThreadAsync(async () =>
             {
                 result = await navigationService.NavigateAsync(uri, parameters, null, animated).ConfigureAwait(true);
-            });
-            return Task.FromResult(result);
+            }).ConfigureAwait(true);
+            return result;
         }
 
-        public Task<INavigationResult> NavigateAsync(string name, INavigationParameters parameters = null)
+        public async Task<INavigationResult> NavigateAsync(string name, INavigationParameters parameters = null)
         {
             INavigationResult result = null;
-            MainThread.BeginInvokeOnMainThread(async () =>
+            await MainThread.InvokeOnMainThreadAsync(async () =>
             {
                 result = await ExecuteNavigationAsync(name, parameters, null, navConfig.AnimationDefault).ConfigureAwait(true);
-            });
-            return Task.FromResult(result);
+            }).ConfigureAwait(true);
+            return result;
         }
 
         public Task<INavigationResult> NavigateAsync(bool animated, string name, INavigationParameters parameters = null)
@@ -197,26 +194,26 @@ namespace callerio.biOnyx.Mobile.FormsServices.Navigation
             return ExecuteNavigationAsync(name, parameters, null, animated);
         }
 
-        public Task<INavigationResult> NavigateAndClearStackAsync(string name, INavigationParameters parameters = null)
+        public async Task<INavigationResult> NavigateAndClearStackAsync(string name, INavigationParameters parameters = null)
         {
             INavigationResult result = null;
-            MainThread.BeginInvokeOnMainThread(async () =>
+            await MainThread.InvokeOnMainThreadAsync(async () =>
             {
-                // The name must form an absolute URI or the Uri constructor throws before anything
-                // is queued.
+                // The name must form an absolute URI or the Uri constructor throws before any
+                // navigation.
                 result = await navigationService.NavigateAsync(new Uri(name, UriKind.Absolute), parameters, null, navConfig.AnimationDefault).ConfigureAwait(true);
-            });
-            return Task.FromResult(result);
+            }).ConfigureAwait(true);
+            return result;
         }
 
-        public Task<INavigationResult> SelectTabAsync(string name, INavigationParameters parameters = null)
+        public async Task<INavigationResult> SelectTabAsync(string name, INavigationParameters parameters = null)
         {
             INavigationResult result = null;
-            MainThread.BeginInvokeOnMainThread(async () =>
+            await MainThread.InvokeOnMainThreadAsync(async () =>
             {
                 result = await navigationService.SelectTabAsync(name, parameters).ConfigureAwait(true);
-            });
-            return Task.FromResult(result);
+            }).ConfigureAwait(true);
+            return result;
         }
 
         private async Task<INavigationResult> ExecuteNavigationAsync(string name, INavigationParameters parameters = null, bool? useModalNavigation = null, bool animated = true)
@@ -245,12 +242,12 @@ namespace callerio.biOnyx.Mobile.FormsServices.Navigation
             logger.LogInformation($"Navigating from {PageUtilities.GetCurrentPage(Application.Current.MainPage)} to: {name}");
 
             INavigationResult result = null;
-            // The guard checks run on the caller's thread, but the navigation itself is queued to
-            // the main thread and the result returned is normally still null.
-            MainThread.BeginInvokeOnMainThread(async () =>
+            // The guard checks run on the caller's thread, but the navigation itself runs on the
+            // main thread.
+            await MainThread.InvokeOnMainThreadAsync(async () =>
             {
                 result = await navigationService.NavigateAsync(name, parameters, useModalNavigation, animated).ConfigureAwait(true);
-            });
+            }).ConfigureAwait(true);
             return result;
         }
     }
