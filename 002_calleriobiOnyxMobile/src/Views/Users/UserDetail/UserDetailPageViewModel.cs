@@ -743,9 +743,7 @@ namespace callerio.biOnyx.Mobile.Views.Users.UserDetail
                 // The enrollment starts with the left index finger as its first choice.
                 var data = new FingerEnrollmentData(UserDetail.User.UserId, true, true, allowFunctionAssignment,
                     FingerIdentifier.LeftIndex, false, 0);
-                // ConfigureAwait(false) may resume off the UI thread before the navigation call
-                // below.
-                var nextRoute = await enrollAccessPropertyWizardProvider.ServiceClient.StartEnrollNewAccessPropertyAsync(data).ConfigureAwait(false);
+                var nextRoute = await enrollAccessPropertyWizardProvider.ServiceClient.StartEnrollNewAccessPropertyAsync(data).ConfigureAwait(true);
                 await NavigationService.NavigateAsync(nextRoute).ConfigureAwait(true);
             }
             catch (Exception exception)
