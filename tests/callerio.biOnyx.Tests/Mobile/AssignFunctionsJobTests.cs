@@ -1,6 +1,13 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
 using callerio.biOnyx.Mobile.Common.Commands;
+using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
+using callerio.biOnyx.Mobile.FormsServices.Navigation;
+using callerio.biOnyx.Mobile.Views.AccessProperty.Manage.AssignedFunctions;
 using callerio.biOnyx.Mobile.Views.Function.AssignFunction.List;
+using callerio.biOnyx.Shared.Models.DTO.Function;
 using callerio.biOnyx.Tests.Start;
 using Prism.Ioc;
 using Xamarin.Forms;
@@ -34,6 +41,47 @@ namespace callerio.biOnyx.Tests.Mobile
             });
             Assert.False(loaded);
             Assert.True(refreshing);
+        }
+
+        /// <summary>Save with no function left and Back picked in the no-functions dialog keeps the user on the page.</summary>
+        [Fact]
+        public async Task SaveWithNoFunctionsAndBackPickedStaysOnThePage()
+        {
+            var navigation = DispatchProxy.Create<INavigationServiceExt, Navigated>();
+            var services = DispatchProxy.Create<IBaseServices, BaseOf>();
+            ((BaseOf)(object)services).Navigation = navigation;
+            var constructor = typeof(AssignedFunctionsPageViewModel).GetConstructors().Single();
+            var page = (AssignedFunctionsPageViewModel)constructor.Invoke(constructor.GetParameters().Select(p => p.ParameterType == typeof(IBaseServices)
+                ? services : DispatchProxy.Create(p.ParameterType, typeof(Cloud.WebhookJobTests.NothingProxy))).ToArray());
+            page.FunctionsForAccessPoint = new List<AssignedFunctionsViewModel>();
+            foreach (var loaded in new[] { "oldAssignments", "oldEmptyAssignments" })
+            {
+                typeof(AssignedFunctionsPageViewModel).GetField(loaded, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(page, new List<FunctionApAccessPropertyAssignmentDto>());
+            }
+
+            // The user interaction service answers the dialog with false: Back.
+            await (Task)typeof(AssignedFunctionsPageViewModel).GetMethod("OnSaveAsync", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(page, null);
+
+            Assert.Empty(((Navigated)(object)navigation).Calls);
+        }
+
+        public class BaseOf : Cloud.WebhookJobTests.NothingProxy
+        {
+            public INavigationServiceExt Navigation { get; set; }
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args) =>
+                targetMethod.ReturnType == typeof(INavigationServiceExt) ? Navigation : base.Invoke(targetMethod, args);
+        }
+
+        public class Navigated : Cloud.WebhookJobTests.NothingProxy
+        {
+            public List<string> Calls { get; } = new List<string>();
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                Calls.Add(targetMethod.Name);
+                return base.Invoke(targetMethod, args);
+            }
         }
     }
 }

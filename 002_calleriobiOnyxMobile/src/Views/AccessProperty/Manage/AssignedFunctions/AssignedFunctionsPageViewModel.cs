@@ -169,16 +169,20 @@ namespace callerio.biOnyx.Mobile.Views.AccessProperty.Manage.AssignedFunctions
 
         /// <summary>
         /// When disableNavigatingOnDone is set, the save runs without the no-functions alert and
-        /// the page always goes back. Otherwise it goes back only when the save reports true. When
-        /// it reports false, the wizard decides the next page, which depends on whether an earlier
-        /// save found no functions.
+        /// the page always goes back. Otherwise the page stays when the save reports true (Back
+        /// picked in the no-functions dialog, or the save failed). When it reports false, the
+        /// wizard decides the next page, which depends on whether the save found no functions.
         /// </summary>
         private async Task OnSaveAsync()
         {
             if (await AssignFunctionsToAccessPropertyAsync(!disableNavigatingOnDone).ConfigureAwait(true)
                 || disableNavigatingOnDone)
             {
-                await NavigationService.GoBackAsync();
+                if (disableNavigatingOnDone)
+                {
+                    await NavigationService.GoBackAsync();
+                }
+
                 return;
             }
 
@@ -604,6 +608,7 @@ namespace callerio.biOnyx.Mobile.Views.AccessProperty.Manage.AssignedFunctions
                         alertMessage,
                         Translations.Continue, Translations.Back))
                 {
+                    noFunctionsAssigned = false;
                     return true;
                 }
             }
