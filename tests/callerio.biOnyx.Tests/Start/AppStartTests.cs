@@ -11,6 +11,7 @@ using callerio.biOnyx.Mobile;
 using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
 using callerio.biOnyx.Mobile.Common.Wizard;
 using callerio.biOnyx.Mobile.Constants;
+using callerio.biOnyx.Mobile.Core.FirstSteps;
 using callerio.biOnyx.Mobile.Core.Services.Common;
 using callerio.biOnyx.Mobile.Core.Services.Device;
 using callerio.biOnyx.Mobile.Core.UserInteraction;
@@ -18,6 +19,7 @@ using callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.EnrollmentHint;
 using callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.MoveToAccessPoint;
 using callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.Wizard;
 using callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.Wizard.Metadata;
+using callerio.biOnyx.Mobile.Views.Dashboard.FirstSteps;
 using callerio.biOnyx.Shared.Models.DTO.AccessPoint;
 using callerio.biOnyx.Shared.Models.DTO.AccessProperty;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -158,6 +160,27 @@ namespace callerio.biOnyx.Tests.Start
             });
             await (Task)typeof(MoveToAccessPointPageViewModel).GetMethod("HandleOnNavigatedToAsync", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(step, null);
             Assert.Null(step.Device);
+        }
+
+        /// <summary>First steps skipped stay hidden when the dashboard loads them again.</summary>
+        [Fact]
+        public void SkippedFirstStepsStayHiddenOnTheNextLoad()
+        {
+            app.OnMainThread(() =>
+            {
+                var steps = new FirstStepsComponentViewModel(ContainerLocator.Container.Resolve<IFirstStepsService>());
+                steps.Load();
+                steps.SkipFirstStepsCommand.Execute(null);
+                return 0;
+            });
+            app.Loop.WaitIdle(1000, 30000);
+            var done = app.OnMainThread(() =>
+            {
+                var steps = new FirstStepsComponentViewModel(ContainerLocator.Container.Resolve<IFirstStepsService>());
+                steps.Load();
+                return steps.FirstStepsDone;
+            });
+            Assert.True(done);
         }
     }
 }

@@ -45,11 +45,11 @@ namespace callerio.biOnyx.Mobile.Views.Dashboard.FirstSteps
         {
             FirstStepsService = firstStepService ?? throw new ArgumentNullException(nameof(firstStepService));
 
-            SkipFirstStepsCommand = this.CreateCommand(() =>
+            SkipFirstStepsCommand = this.CreateCommand(async () =>
             {
-                // Skipping only hides the list here; nothing is saved through the service, so Load
-                // restores it unless the service reports it skipped.
+                // Skipping hides the list and is saved through the service, so Load keeps it hidden.
                 FirstStepsDone = true;
+                await FirstStepsService.SetSkippedAsync(true).ConfigureAwait(true);
             });
         }
 
