@@ -1,9 +1,24 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using System.Threading.Tasks;
 using System.Windows.Input;
 using callerio.biOnyx.Host;
+using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
+using callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection;
+using callerio.biOnyx.Mobile.Core.Localization;
+using callerio.biOnyx.Mobile.Core.Services.Common;
+using callerio.biOnyx.Mobile.Core.Services.Device;
+using callerio.biOnyx.Mobile.Core.UserInteraction;
 using callerio.biOnyx.Mobile.Views.AppIntro;
 using callerio.biOnyx.Mobile.Views.Device.Search;
+using callerio.biOnyx.Mobile.Views.Onboarding.NameDevice;
+using callerio.biOnyx.Mobile.Views.Onboarding.Wizard;
+using callerio.biOnyx.Shared.Device;
+using callerio.biOnyx.Tests.Cloud;
+using Microsoft.Extensions.Logging.Abstractions;
+using Prism.Navigation;
 using Xunit;
 
 namespace callerio.biOnyx.Tests.Start
@@ -36,6 +51,41 @@ namespace callerio.biOnyx.Tests.Start
 
             Assert.Equal("BionyxWelcomePage", app.OnMainThread(() => PageText.CurrentPage().GetType().Name));
             Assert.DoesNotContain("Unhandled", errors.ToString(), StringComparison.Ordinal);
+        }
+
+        /// <summary>The name page opened without a device shows the Torredex suggestion for the wizard's Torredex device.</summary>
+        [Fact]
+        public async Task NamePageWithoutADeviceShowsTheTorredexSuggestionOfTheWizardsDevice()
+        {
+            var state = new OnboardingStateService { SelectedDevice = Answering<IDeviceConnection>(("get_IsTorredex", true), ("get_OnboardingType", OnboardingDeviceType.DLine)) };
+            var page = new NameDevicePageViewModel(Answering<IServiceClientProvider<IDeviceServiceClient>>(), Answering<IOnboardingWizard>(("get_StateService", state)),
+                Answering<IUserInteractionService>(), Answering<IBaseServices>(), NullLogger<NameDevicePageViewModel>.Instance);
+            string shown = null;
+            page.PropertyChanged += (sender, args) => shown = args.PropertyName == nameof(page.DeviceNameSuggestion) ? page.DeviceNameSuggestion : shown;
+
+            await page.InitializeAsync(new NavigationParameters { { "UseSuggestedDeviceNames", false } });
+
+            Assert.Equal(Translations.TorredexController, shown);
+        }
+
+        /// <summary>An object whose members give the values named, and otherwise do nothing.</summary>
+        static T Answering<T>(params (string Member, object Value)[] values)
+        {
+            var proxy = DispatchProxy.Create<T, Answers>();
+            foreach (var (member, value) in values)
+            {
+                ((Answers)(object)proxy).Values[member] = value;
+            }
+
+            return proxy;
+        }
+
+        public class Answers : WebhookJobTests.NothingProxy
+        {
+            public Dictionary<string, object> Values { get; } = new Dictionary<string, object>();
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args) =>
+                Values.TryGetValue(targetMethod.Name, out object value) ? value : base.Invoke(targetMethod, args);
         }
 
         void Run(Func<ICommand> command)

@@ -185,8 +185,8 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.NameDevice
                 }
                 else
                 {
-                    DeviceType = onboardingWizard.StateService.SelectedDevice.OnboardingType.ToDeviceType();
                     IsTorredex = onboardingWizard.StateService.SelectedDevice.IsTorredex;
+                    DeviceType = onboardingWizard.StateService.SelectedDevice.OnboardingType.ToDeviceType();
                 }
 
                 // This parameter is required. When it is true, the page saves the suggestion and
