@@ -6,15 +6,21 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using callerio.biOnyx.Host;
 using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
+using callerio.biOnyx.Mobile.Core.AppState;
 using callerio.biOnyx.Mobile.Core.DeviceCommunication.Connection;
+using callerio.biOnyx.Mobile.Core.Environment;
 using callerio.biOnyx.Mobile.Core.Localization;
+using callerio.biOnyx.Mobile.Core.PlatformServices;
 using callerio.biOnyx.Mobile.Core.Services.Common;
 using callerio.biOnyx.Mobile.Core.Services.Device;
+using callerio.biOnyx.Mobile.Core.Services.KnownDevices;
 using callerio.biOnyx.Mobile.Core.UserInteraction;
+using callerio.biOnyx.Mobile.FormsServices.Security;
 using callerio.biOnyx.Mobile.Views.AppIntro;
 using callerio.biOnyx.Mobile.Views.Device.Search;
 using callerio.biOnyx.Mobile.Views.Onboarding.NameDevice;
 using callerio.biOnyx.Mobile.Views.Onboarding.Wizard;
+using callerio.biOnyx.Mobile.Views.Onboarding.Wizard.LocalMode;
 using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Tests.Cloud;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -66,6 +72,19 @@ namespace callerio.biOnyx.Tests.Start
             await page.InitializeAsync(new NavigationParameters { { "UseSuggestedDeviceNames", false } });
 
             Assert.Equal(Translations.TorredexController, shown);
+        }
+
+        /// <summary>Leaving the local onboarding after the device connection dropped leaves no current connection behind.</summary>
+        [Fact]
+        public async Task LocalOnboardingLeftAfterTheConnectionDroppedClearsTheCurrentConnection()
+        {
+            var appState = new AppStateService(DispatchProxy.Create<IPreferenceStorageService, WebhookJobTests.PreferencesProxy>());
+            var wizard = new LmOnboardingDeviceWizard(new OnboardingStateService(), appState, Answering<INoBackupKeyManager>(), new TestConfiguration(), Answering<IKnownConnectedDevicesService>());
+            appState.CurrentDeviceConnection = Answering<IDeviceConnection>();
+
+            await wizard.ExitOnboardingAsync();
+
+            Assert.Null(appState.CurrentDeviceConnection);
         }
 
         /// <summary>An object whose members give the values named, and otherwise do nothing.</summary>

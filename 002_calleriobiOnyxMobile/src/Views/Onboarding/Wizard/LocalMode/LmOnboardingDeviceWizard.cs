@@ -134,8 +134,10 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.Wizard.LocalMode
             if (appState.CurrentDeviceConnection != null && appState.CurrentDeviceConnection.IsConnected)
             {
                 await appState.CurrentDeviceConnection.DisconnectAsync().ConfigureAwait(true);
-                appState.CurrentDeviceConnection = null;
             }
+
+            // Cleared even when it had already dropped, so a later search uses the device it finds.
+            appState.CurrentDeviceConnection = null;
 
             stateService.Reset();
 
