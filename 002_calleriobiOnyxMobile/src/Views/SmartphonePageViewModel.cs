@@ -439,7 +439,12 @@ namespace callerio.biOnyx.Mobile.Views
                     UserId = userId;
                 }
 
-                parameters?.TryGetValue("CurrentUser", out currentUser);
+                // Coming back from the functions page brings no CurrentUser, so the signed-in
+                // user passed before is kept.
+                if (parameters?.TryGetValue("CurrentUser", out UserDTO signedInUser) == true)
+                {
+                    currentUser = signedInUser;
+                }
 
                 await CheckIfIsLastAdminAsync().ConfigureAwait(true);
             }

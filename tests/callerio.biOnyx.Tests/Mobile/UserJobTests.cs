@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using callerio.biOnyx.Mobile.Common.Commands;
 using callerio.biOnyx.Mobile.Common.Pages;
@@ -12,6 +13,7 @@ using callerio.biOnyx.Mobile.Core.LocalMode;
 using callerio.biOnyx.Mobile.Core.LocalMode.DataModel;
 using callerio.biOnyx.Mobile.FormsServices.Essentials;
 using callerio.biOnyx.Mobile.FormsServices.Navigation;
+using callerio.biOnyx.Mobile.Views;
 using callerio.biOnyx.Mobile.Views.Users.NewPerson.Add;
 using callerio.biOnyx.Mobile.Views.Users.NewUser.Wizard;
 using callerio.biOnyx.Shared.Models.DTO.AccessProperty;
@@ -21,6 +23,7 @@ using Microsoft.Extensions.Logging.Abstractions;
 using Newtonsoft.Json;
 using Prism.Ioc;
 using Prism.Mvvm;
+using Prism.Navigation;
 using Xamarin.Essentials.Implementation;
 using Xamarin.Forms;
 using Xunit;
@@ -171,6 +174,17 @@ namespace callerio.biOnyx.Tests.Mobile
             Assert.True(onMain.Wait(30000) && offMain.Wait(30000));
             Assert.True(onMain.Result?.Success);
             Assert.True(offMain.Result?.Success);
+        }
+
+        /// <summary>Back on a person's smartphone page from its functions, the check for the signed-in user still knows her.</summary>
+        [Fact]
+        public async Task SmartphonePageKeepsTheSignedInUserAfterItsFunctions()
+        {
+            var viewModel = app.OnMainThread(() => ContainerLocator.Container.Resolve<SmartphonePageViewModel>());
+            await app.OnMainThread(() => viewModel.HandleOnNavigatedToAsync(new NavigationParameters { { "SelectedUserId", Guid.NewGuid() }, { "CurrentUser", new UserDTO { UserId = Guid.NewGuid() } } }));
+            await app.OnMainThread(() => viewModel.HandleOnNavigatedToAsync(new NavigationParameters()));
+            var reconnected = await app.OnMainThread(() => (Task<bool>)typeof(SmartphonePageViewModel).GetMethod("ReconnectIfCurrentUserChangedAsync", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(viewModel, null));
+            Assert.False(reconnected);
         }
     }
 }
