@@ -8,6 +8,7 @@ using callerio.biOnyx.Mobile.Common.Commands;
 using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
 using callerio.biOnyx.Mobile.Controls.Functions;
 using callerio.biOnyx.Mobile.Core.ApiVersioning;
+using callerio.biOnyx.Mobile.Core.Authentication.ThirdParty;
 using callerio.biOnyx.Mobile.Core.AppState;
 using callerio.biOnyx.Mobile.Core.Authentication;
 using callerio.biOnyx.Mobile.Core.Caching;
@@ -22,18 +23,22 @@ using callerio.biOnyx.Mobile.Core.Services.Common;
 using callerio.biOnyx.Mobile.Core.Services.Device;
 using callerio.biOnyx.Mobile.Core.Services.DeviceRules;
 using callerio.biOnyx.Mobile.Core.Services.Function;
+using callerio.biOnyx.Mobile.Core.Services.NotificationApi;
 using callerio.biOnyx.Mobile.Core.Services.System;
 using callerio.biOnyx.Mobile.Core.Services.ThirdParty;
 using callerio.biOnyx.Mobile.Core.Services.User;
 using callerio.biOnyx.Mobile.Core.UserInteraction;
 using callerio.biOnyx.Mobile.Views.ThirdParty.ExternalHttpCalls.EditExternal;
+using callerio.biOnyx.Mobile.Views.ThirdParty.NotificationApi;
 using callerio.biOnyx.Mobile.Views.ThirdParty.ThirdPartyBase;
 using callerio.biOnyx.Mobile.Views.ThirdParty.WebhookDetail;
 using callerio.biOnyx.Shared.CryptUtils;
 using callerio.biOnyx.Shared.Device;
+using callerio.biOnyx.Shared.Helpers.HelperTypes;
 using callerio.biOnyx.Shared.Models.DTO.AccessPoint;
 using callerio.biOnyx.Shared.Models.DTO.Device;
 using callerio.biOnyx.Shared.Models.DTO.Log;
+using callerio.biOnyx.Shared.Models.DTO.NotificationAPI;
 using callerio.biOnyx.Shared.Models.DTO.System;
 using callerio.biOnyx.Shared.Models.DTO.ThirdParty;
 using callerio.biOnyx.Shared.Models.Encryption;
@@ -45,6 +50,7 @@ using CloudApi;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.Logging.Abstractions;
 using Newtonsoft.Json;
+using Prism.Events;
 using Prism.Navigation;
 using Xamarin.Essentials.Interfaces;
 using Xunit;
@@ -332,6 +338,20 @@ namespace callerio.biOnyx.Tests.Cloud
                 Calls.Add(targetMethod.Name);
                 return base.Invoke(targetMethod, args);
             }
+        }
+
+        /// <summary>A notification webhook to a plain http address passes with the Http level and is refused with the TLS level that checks the CA.</summary>
+        [Theory]
+        [InlineData(CallSecurityLevel.Http, true)]
+        [InlineData(CallSecurityLevel.TlsWithCACheck, false)]
+        public async Task NotificationWebhookToAnHttpAddressTakesTheHttpLevel(CallSecurityLevel level, bool valid)
+        {
+            var page = new NotificationDetailPageViewModel(Nothing<IBaseServices>(), Nothing<INotificationHookServiceClient>(), systems, appState, Nothing<IThirdPartyAuthenticationService>(), Nothing<IDeviceRulesServiceClient>(), Nothing<IEventAggregator>())
+            {
+                Webhook = new NotificationHookDto { Definition = new NotificationHookDefinitionDto { Url = "http://hub.example.org/events", SecurityLevel = level } },
+            };
+            var response = await (Task<ValidationResponse>)typeof(NotificationDetailPageViewModel).GetMethod("AdditionalValidationsAsync", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(page, null);
+            Assert.Equal(valid, response.Successful);
         }
     }
 }

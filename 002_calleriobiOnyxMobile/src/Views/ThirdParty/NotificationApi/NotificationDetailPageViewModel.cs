@@ -263,7 +263,7 @@ namespace callerio.biOnyx.Mobile.Views.ThirdParty.NotificationApi
 
         /// <summary>
         /// A webhook without a URL passes this check. Otherwise the check fails only when the URL
-        /// starts with "http:" (case ignored) and the security level is Http.
+        /// starts with "http:" (case ignored) and the security level is TlsWithCACheck.
         /// </summary>
         private bool IsCallSecurityLevelValid()
         {
@@ -274,7 +274,7 @@ namespace callerio.biOnyx.Mobile.Views.ThirdParty.NotificationApi
 
             var urlIsHttp = Webhook.Definition.Url.StartsWith("http:", true, CultureInfo.CurrentCulture);
 
-            if (urlIsHttp && Webhook.Definition.SecurityLevel == CallSecurityLevel.Http)
+            if (urlIsHttp && Webhook.Definition.SecurityLevel == CallSecurityLevel.TlsWithCACheck)
             {
                 return false;
             }
