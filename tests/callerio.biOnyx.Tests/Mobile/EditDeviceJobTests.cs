@@ -55,5 +55,20 @@ namespace callerio.biOnyx.Tests.Mobile
             });
             Assert.Equal("Garden gate", deviceName);
         }
+
+        /// <summary>A device in no access point yet is put in one with a tap on its card.</summary>
+        [Fact]
+        public void TapOnAnAccessPointCardSelectsItWhenNoneIsSelected()
+        {
+            var (selected, patio) = app.OnMainThread(() =>
+            {
+                var viewModel = ContainerLocator.Container.Resolve<EditDevicePageViewModel>();
+                var patio = new SelectableAccesssPointViewModel(new AccessPointOverviewDTO { Id = 2, Name = "Patio" });
+                viewModel.AccessPoints = new List<SelectableAccesssPointViewModel> { patio };
+                viewModel.IsSelectedCommand.Execute(patio);
+                return (viewModel.SelectedAccessPoint, patio);
+            });
+            Assert.Same(patio, selected);
+        }
     }
 }

@@ -199,10 +199,10 @@ namespace callerio.biOnyx.Mobile.Views.Device.Edit
 
         private void SelectedItem(SelectableAccesssPointViewModel selected)
         {
-            // SelectedAccessPoint can be null after loading when no access point contains the
-            // device, and this line then throws. Tapping the card that is already selected does
-            // nothing, so tapping it cannot deselect it.
-            if (selected.AccessPoint.Id == SelectedAccessPoint.AccessPoint.Id)
+            // SelectedAccessPoint is null after loading when no access point contains the
+            // device; then any card can be selected. Tapping the card that is already selected
+            // does nothing, so tapping it cannot deselect it.
+            if (selected.AccessPoint.Id == SelectedAccessPoint?.AccessPoint.Id)
             {
                 return;
             }
