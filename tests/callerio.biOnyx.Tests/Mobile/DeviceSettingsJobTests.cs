@@ -23,6 +23,7 @@ using callerio.biOnyx.Mobile.Core.Services.Function;
 using callerio.biOnyx.Mobile.Core.Services.User;
 using callerio.biOnyx.Mobile.Views.Device.Details;
 using callerio.biOnyx.Mobile.Views.Device.Edit;
+using callerio.biOnyx.Mobile.Views.Migration;
 using callerio.biOnyx.Mobile.Views.Onboarding.Wizard;
 using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Shared.Models.DTO.Device;
@@ -171,6 +172,24 @@ namespace callerio.biOnyx.Tests.Mobile
             public void Dispose()
             {
             }
+        }
+
+        /// <summary>The device reset of the move to the cloud tells the user when the system has no device to reset.</summary>
+        [Fact]
+        public async Task ResetPageOfASystemWithoutDevicesShowsAnError()
+        {
+            var screen = app.OnMainThread(() => new PageText());
+            app.OnMainThread(() =>
+            {
+                ContainerLocator.Container.Resolve<ResetDevicePageViewModel>().OnNavigatedTo(new NavigationParameters());
+                return 0;
+            });
+            for (var tries = 0; !app.OnMainThread(() => screen.Render()).Contains(Translations.DataAccessErrorMessage) && tries < 100; tries++)
+            {
+                await Task.Delay(100);
+            }
+            Assert.Contains(Translations.DataAccessErrorMessage, app.OnMainThread(() => screen.Render()));
+            app.OnMainThread(() => screen.Execute("tap 1"));
         }
     }
 }

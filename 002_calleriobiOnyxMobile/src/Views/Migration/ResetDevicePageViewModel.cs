@@ -75,73 +75,82 @@ namespace callerio.biOnyx.Mobile.Views.Migration
             var wasReseted = false;
             parameters?.TryGetValue("WasReseted", out wasReseted);
 
-            if (wasReseted)
+            try
             {
-                var serialNumber = parameters.GetValue<string>("SerialNumber");
-
-                // The site and system are taken from the navigation parameters, not from the
-                // current app state, because the first pass captured them before the connection
-                // cleanup.
-                this.appStateService.Migrate = false;
-                var location = parameters.GetValue<LocationDTO>("Location");
-                this.appStateService.CurrentSystemId = parameters.GetValue<Guid>("CurrentSystemId");
-
-                // The existing site is kept but renamed to the suggested name and saved before
-                // scanning, so it exists under that name even if the device is never found.
-                location.Name = Translations.LocationNameSuggestion;
-                this.appStateService.CurrentLocation = location;
-                await locationService.ServiceClient.CreateOrUpdateLocationAsync(location).ConfigureAwait(true);
-
-                int foundCount = 0;
-                // At most 15 scans. If none of them matches the serial number, or only one does,
-                // the method returns without navigating and the page stays open.
-                for (int i = 0; i < 15; i++)
+                if (wasReseted)
                 {
-                    var devices = await this.deviceScanService.ScanDevicesAsync().ConfigureAwait(true);
-                    devices = devices.Where(x => x.SerialNumber == serialNumber);
+                    var serialNumber = parameters.GetValue<string>("SerialNumber");
 
-                    if (devices.Any())
+                    // The site and system are taken from the navigation parameters, not from the
+                    // current app state, because the first pass captured them before the connection
+                    // cleanup.
+                    this.appStateService.Migrate = false;
+                    var location = parameters.GetValue<LocationDTO>("Location");
+                    this.appStateService.CurrentSystemId = parameters.GetValue<Guid>("CurrentSystemId");
+
+                    // The existing site is kept but renamed to the suggested name and saved before
+                    // scanning, so it exists under that name even if the device is never found.
+                    location.Name = Translations.LocationNameSuggestion;
+                    this.appStateService.CurrentLocation = location;
+                    await locationService.ServiceClient.CreateOrUpdateLocationAsync(location).ConfigureAwait(true);
+
+                    int foundCount = 0;
+                    // At most 15 scans. If none of them matches the serial number, or only one does,
+                    // the method returns without navigating and the page stays open.
+                    for (int i = 0; i < 15; i++)
                     {
-                        // The device must match in two scans before selection opens, not
-                        // necessarily consecutive ones. For example, hits on scans 3 and 7
-                        // navigate after scan 7.
-                        if (++foundCount > 1)
+                        var devices = await this.deviceScanService.ScanDevicesAsync().ConfigureAwait(true);
+                        devices = devices.Where(x => x.SerialNumber == serialNumber);
+
+                        if (devices.Any())
                         {
-                            var navParams = new NavigationParameters();
-                            navParams.Add("IDeviceConnection", devices.First());
-                            // The list contains only devices with the reset device's serial
-                            // number, so the preselected connection is its first entry.
-                            navParams.Add("DeviceList", devices);
-                            await this.NavigationService.NavigateAsync("SelectDevicePage", navParams).ConfigureAwait(true);
-                            return;
+                            // The device must match in two scans before selection opens, not
+                            // necessarily consecutive ones. For example, hits on scans 3 and 7
+                            // navigate after scan 7.
+                            if (++foundCount > 1)
+                            {
+                                var navParams = new NavigationParameters();
+                                navParams.Add("IDeviceConnection", devices.First());
+                                // The list contains only devices with the reset device's serial
+                                // number, so the preselected connection is its first entry.
+                                navParams.Add("DeviceList", devices);
+                                await this.NavigationService.NavigateAsync("SelectDevicePage", navParams).ConfigureAwait(true);
+                                return;
+                            }
                         }
                     }
                 }
+                else
+                {
+                    // Only the first device of the current system is reset. An empty overview makes
+                    // the index throw, which the catch below shows as an error.
+                    var deviceOverview = (await this.DeviceClient.GetDeviceOverviewForCurrentSystemAsync(true).ConfigureAwait(true)).ToArray();
+                    var deviceDetails = await this.DeviceClient.GetDeviceDetailsAsync(deviceOverview[0].Id).ConfigureAwait(true);
+
+                    await this.deviceResetService.ResetAndDeleteDeviceAsync(deviceDetails, false).ConfigureAwait(true);
+                    this.knownConnectedDevicesClient.RemoveDefaultDevice();
+
+                    var navParams = new NavigationParameters();
+                    navParams.Add("WasReseted", true);
+                    navParams.Add("SerialNumber", deviceDetails.SerialNumber);
+                    navParams.Add("Location", this.appStateService.CurrentLocation);
+                    navParams.Add("CurrentSystemId", this.appStateService.CurrentSystemId);
+
+                    // The parameters are built before cleanup so they hold the site and system as they
+                    // were while the device was still attached.
+                    await this.reconnectService.CleanupConnectionAsync().ConfigureAwait(true);
+
+                    // The mode is set before navigating, so the second pass starts with onboarding
+                    // already waiting for the factory reset.
+                    this.appStateService.OnboardingMode = SetOnboardingMode.OnboardingMode.WaitingForwardFactoryReset;
+                    await this.NavigationService.NavigateAsync("ResetDevicePage", navParams).ConfigureAwait(true);
+                }
             }
-            else
+            catch (Exception e)
             {
-                // Only the first device of the current system is reset. An empty overview makes
-                // the index throw.
-                var deviceOverview = (await this.DeviceClient.GetDeviceOverviewForCurrentSystemAsync(true).ConfigureAwait(true)).ToArray();
-                var deviceDetails = await this.DeviceClient.GetDeviceDetailsAsync(deviceOverview[0].Id).ConfigureAwait(true);
-
-                await this.deviceResetService.ResetAndDeleteDeviceAsync(deviceDetails, false).ConfigureAwait(true);
-                this.knownConnectedDevicesClient.RemoveDefaultDevice();
-
-                var navParams = new NavigationParameters();
-                navParams.Add("WasReseted", true);
-                navParams.Add("SerialNumber", deviceDetails.SerialNumber);
-                navParams.Add("Location", this.appStateService.CurrentLocation);
-                navParams.Add("CurrentSystemId", this.appStateService.CurrentSystemId);
-
-                // The parameters are built before cleanup so they hold the site and system as they
-                // were while the device was still attached.
-                await this.reconnectService.CleanupConnectionAsync().ConfigureAwait(true);
-
-                // The mode is set before navigating, so the second pass starts with onboarding
-                // already waiting for the factory reset.
-                this.appStateService.OnboardingMode = SetOnboardingMode.OnboardingMode.WaitingForwardFactoryReset;
-                await this.NavigationService.NavigateAsync("ResetDevicePage", navParams).ConfigureAwait(true);
+                // A system without devices, or a failed service call, is shown to the user
+                // instead of escaping this async void handler.
+                await BaseServices.UserInteractionService.DisplayErrorAsync(Translations.DataAccessErrorTitle, Translations.DataAccessErrorMessage, e).ConfigureAwait(true);
             }
         }
     }
