@@ -496,8 +496,8 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.Wizard
         /// <returns></returns>
         public virtual async Task<WizardNavigationResult> ExitOnboardingAsync()
         {
-            // Both the wizard device and the app-wide connection are disconnected. Each is cleared
-            // only if it was connected, and stateService.Reset then clears SelectedDevice anyway.
+            // Both the wizard device and the app-wide connection are disconnected. The wizard device
+            // is cleared only if it was connected, and stateService.Reset then clears it anyway.
             if (stateService.SelectedDevice != null && stateService.SelectedDevice.IsConnected)
             {
                 await stateService.SelectedDevice.DisconnectAsync().ConfigureAwait(true);
@@ -509,8 +509,10 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.Wizard
             if (appState.CurrentDeviceConnection != null && appState.CurrentDeviceConnection.IsConnected)
             {
                 await appState.CurrentDeviceConnection.DisconnectAsync().ConfigureAwait(true);
-                appState.CurrentDeviceConnection = null;
             }
+
+            // Cleared even when it had already dropped, so a later search uses the device it finds.
+            appState.CurrentDeviceConnection = null;
 
             stateService.Reset();
 
