@@ -147,8 +147,9 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.SelectDevice
 
         private async Task ContinueOnboardingAsync(IDeviceConnection deviceConnection)
         {
-            // As when the search picks the only device itself, an existing connection is kept.
-            appStateService.CurrentDeviceConnection ??= deviceConnection;
+            // As when the search picks the only device itself, the chosen device becomes the
+            // app-wide connection.
+            appStateService.CurrentDeviceConnection = deviceConnection;
 
             WizardNavigationResult navigation = onboardingWizard.Device.SelectDevice(deviceConnection);
             await NavigationService.NavigateAsync(navigation).ConfigureAwait(true);
