@@ -67,8 +67,7 @@ namespace callerio.biOnyx.Mobile.Core.UserInteraction
         }
 
         /// <summary>
-        /// Returns false only for a non-2xx code; a null code shows an alert but still returns
-        /// true.
+        /// Returns false for a missing or non-2xx code, for which an alert is shown.
         /// </summary>
         public async Task<bool> TryExecuteAndShowAlertOnErrorAsync(Func<Task<int?>> action)
         {
@@ -84,6 +83,7 @@ namespace callerio.biOnyx.Mobile.Core.UserInteraction
                         title: Translations.Error,
                         message: Translations.ExecutionFailed).ConfigureAwait(true);
                 });
+                return false;
             }
             else if (IsFailureStatus(statusCode.Value))
             {

@@ -164,6 +164,17 @@ namespace callerio.biOnyx.Tests.Cloud
             Assert.Empty(await logs.GetRawLogDtosForSystemAsync(DateTime.MaxValue));
         }
 
+        /// <summary>
+        /// A webhook run that brings back no status code (the device gave no answer) counts as failed.
+        /// </summary>
+        [Fact]
+        public async Task WebhookRunWithoutStatusCodeCountsAsFailed()
+        {
+            var alerts = new StatusCodeAlertService(Nothing<IUserInteractionService>(), Nothing<Xamarin.Essentials.Interfaces.IMainThread>());
+
+            Assert.False(await alerts.TryExecuteAndShowAlertOnErrorAsync(() => Task.FromResult<int?>(null)));
+        }
+
         public async Task InitializeAsync()
         {
             var backend = CloudJobTests.FreeBackend();
