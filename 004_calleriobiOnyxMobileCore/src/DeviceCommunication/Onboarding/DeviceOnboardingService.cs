@@ -97,10 +97,9 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Onboarding
 
                 var state = await CheckDeviceWifiConnectedToCloudAsync(deviceConnection, isWifiSettingsRequest, isChangeWifiViaBleMode, deviceId ).ConfigureAwait(true);
                 
-                // Unlike ConnectDeviceAsync, this single poll stores the password when the link is
-                // up and internet is available (Authenticate). A fully connected state does not
-                // store it.
-                if (state == WifiState.Authenticate)
+                // This single poll stores the password when the link is up and internet is
+                // available (Authenticate), or when the device reached the cloud (Connected).
+                if (state == WifiState.Authenticate || state == WifiState.Connected)
                 {
                     await wifiRepo.StorePasswordForKnownWifiAsync(wifiSettings.Ssid, wifiSettings.Password).ConfigureAwait(true);
                 }
