@@ -26,7 +26,7 @@ namespace callerio.biOnyx.Mobile.FormsServices.DeviceReplacement
         private const uint DefaultStandbyBrightness = 50u;
         private const uint GenerateDefaultBrightnessSum = 25u;
         private const uint MaxBrightness = 100u;
-        private const SignalingState GenerateBrightnessSignalState = (SignalingState)(-1);
+        private const SignalingState GenerateBrightnessSignalState = SignalingState.NotSignaling;
 
         private readonly IServiceClientProvider<IDeviceServiceClient> deviceClientProvider;
         private readonly IServiceClientProvider<IEncryptedCommandsServiceClient> encryptedCommandsProvider;
