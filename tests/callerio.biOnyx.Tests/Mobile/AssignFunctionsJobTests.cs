@@ -47,9 +47,8 @@ namespace callerio.biOnyx.Tests.Mobile
         [Fact]
         public async Task SaveWithNoFunctionsAndBackPickedStaysOnThePage()
         {
-            var navigation = DispatchProxy.Create<INavigationServiceExt, Navigated>();
-            var services = DispatchProxy.Create<IBaseServices, BaseOf>();
-            ((BaseOf)(object)services).Navigation = navigation;
+            var navigation = DispatchProxy.Create<INavigationServiceExt, Cloud.WebhookJobTests.RecordingProxy>();
+            var services = OnboardingStartTests.Answering<IBaseServices>(("get_" + nameof(IBaseServices.navigationServiceExt), navigation));
             var constructor = typeof(AssignedFunctionsPageViewModel).GetConstructors().Single();
             var page = (AssignedFunctionsPageViewModel)constructor.Invoke(constructor.GetParameters().Select(p => p.ParameterType == typeof(IBaseServices)
                 ? services : DispatchProxy.Create(p.ParameterType, typeof(Cloud.WebhookJobTests.NothingProxy))).ToArray());
@@ -62,26 +61,7 @@ namespace callerio.biOnyx.Tests.Mobile
             // The user interaction service answers the dialog with false: Back.
             await (Task)typeof(AssignedFunctionsPageViewModel).GetMethod("OnSaveAsync", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(page, null);
 
-            Assert.Empty(((Navigated)(object)navigation).Calls);
-        }
-
-        public class BaseOf : Cloud.WebhookJobTests.NothingProxy
-        {
-            public INavigationServiceExt Navigation { get; set; }
-
-            protected override object Invoke(MethodInfo targetMethod, object[] args) =>
-                targetMethod.ReturnType == typeof(INavigationServiceExt) ? Navigation : base.Invoke(targetMethod, args);
-        }
-
-        public class Navigated : Cloud.WebhookJobTests.NothingProxy
-        {
-            public List<string> Calls { get; } = new List<string>();
-
-            protected override object Invoke(MethodInfo targetMethod, object[] args)
-            {
-                Calls.Add(targetMethod.Name);
-                return base.Invoke(targetMethod, args);
-            }
+            Assert.Empty(((Cloud.WebhookJobTests.RecordingProxy)(object)navigation).Calls);
         }
     }
 }

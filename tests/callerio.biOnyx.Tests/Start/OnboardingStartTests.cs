@@ -88,7 +88,7 @@ namespace callerio.biOnyx.Tests.Start
         }
 
         /// <summary>An object whose members give the values named, and otherwise do nothing.</summary>
-        static T Answering<T>(params (string Member, object Value)[] values)
+        internal static T Answering<T>(params (string Member, object Value)[] values)
         {
             var proxy = DispatchProxy.Create<T, Answers>();
             foreach (var (member, value) in values)
