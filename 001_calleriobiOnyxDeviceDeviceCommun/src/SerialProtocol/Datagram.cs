@@ -34,9 +34,9 @@ namespace callerio.biOnyx.Device.DeviceCommunication.SerialProtocol
         public const int SetSessionIdDatagramLength = HeaderLength + sizeof(ushort) + sizeof(ushort) + FooterLength;
 
         /// <summary>
-        /// Minimum fragment length to be allowed to send.
+        /// Minimum fragment length to be allowed to send: a send datagram with one payload byte.
         /// </summary>
-        public const int MinimumFragmentLength = AcknowledgeDatagramLength;
+        public const int MinimumFragmentLength = HeaderLength + sizeof(byte) + FooterLength;
 
         /// <summary>
         /// Maximum fragment length to be allowed to send.
@@ -557,8 +557,8 @@ namespace callerio.biOnyx.Device.DeviceCommunication.SerialProtocol
                 Raw = new RawBinary(stream, unescaped)
             };
 
-            // ParseRaw calls ToCommand, which can throw ArgumentOutOfRangeException. That
-            // exception is not caught here and propagates to the caller.
+            // ParseRaw keeps a command value that the enum does not define; the switch below
+            // reports it as UnknownCommand.
             if (!ParseRaw(unescaped, out Header h, out byte[] payload))
             {
                 return ErrorStatus.ErrorParsePayload;
@@ -592,9 +592,12 @@ namespace callerio.biOnyx.Device.DeviceCommunication.SerialProtocol
                     break;
 
                 case Command.DataAck:
+                    if (payload.Length < sizeof(ushort))
+                    {
+                        return ErrorStatus.InvalidLength;
+                    }
+
                     index = 0;
-                    // No length check is made before this read. An ack with fewer than 2 payload
-                    // bytes makes BitConverter throw outside the try block.
                     ushort rcv = BitConverter.ToUInt16(payload, index);
 
                     try
@@ -617,6 +620,11 @@ namespace callerio.biOnyx.Device.DeviceCommunication.SerialProtocol
                     break;
 
                 case Command.DataNack:
+                    if (payload.Length < sizeof(ushort))
+                    {
+                        return ErrorStatus.InvalidLength;
+                    }
+
                     index = 0;
                     rcv = BitConverter.ToUInt16(payload, index);
 
@@ -787,9 +795,9 @@ namespace callerio.biOnyx.Device.DeviceCommunication.SerialProtocol
                 return FragmentState.Junk;
             }
 
-            // Fewer than 13 raw bytes cannot hold even an ack frame. The only test is whether the
-            // data begins like a frame.
-            if (length < AcknowledgeDatagramLength)
+            // Fewer than 12 raw bytes cannot hold even a one-byte send frame. The only test is
+            // whether the data begins like a frame.
+            if (length < MinimumFragmentLength)
             {
                 /* Start partly Parsing */
                 if (stream[0] != SerialProtocolParser.StartCharacter)
@@ -828,7 +836,7 @@ namespace callerio.biOnyx.Device.DeviceCommunication.SerialProtocol
              * Length = 2 bytes
              * Others = 9 bytes
              */
-            if (unescaped.Length < AcknowledgeDatagramLength)
+            if (unescaped.Length < MinimumFragmentLength)
             {
                 return FragmentState.Partial;
             }
@@ -836,8 +844,8 @@ namespace callerio.biOnyx.Device.DeviceCommunication.SerialProtocol
             // The length field sits at offset 1, right after the start character. It is read from
             // unescaped data because the field bytes themselves may have been escaped.
             ushort unescapedFragmentLength = BitConverter.ToUInt16(unescaped, 1);
-            // The minimum here is 13 (an ack), while IsValidLength and ParseRaw accept 11. A frame
-            // of 11 or 12 bytes is therefore called junk by this method.
+            // The minimum here is 12 (a one-byte send frame), while IsValidLength and ParseRaw
+            // accept 11. A frame of 11 bytes is therefore called junk by this method.
             if (unescapedFragmentLength < MinimumFragmentLength || 
                 unescapedFragmentLength > MaximumFragmentLength)
             {
@@ -895,8 +903,8 @@ namespace callerio.biOnyx.Device.DeviceCommunication.SerialProtocol
             ushort rawDataLength = (ushort)(datagramLength - (HeaderLength + FooterLength));
 
             i += sizeof(ushort);
-            // An unknown command throws here instead of returning false.
-            Command cmd = ToCommand(BitConverter.ToUInt16(unescaped, i));
+            // An unknown command is kept here, so StreamToDatagram can report it as such.
+            Command cmd = (Command)BitConverter.ToUInt16(unescaped, i);
 
             i += sizeof(ushort);
             byte version = unescaped[i];
