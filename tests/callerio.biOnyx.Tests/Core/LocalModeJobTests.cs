@@ -19,6 +19,7 @@ using callerio.biOnyx.Mobile.Core.Services.Reconnect;
 using callerio.biOnyx.Mobile.FormsServices.Security;
 using callerio.biOnyx.Mobile.Views.Users.NewUser.Wizard;
 using callerio.biOnyx.Shared.Device;
+using callerio.biOnyx.Shared.Models.Device;
 using callerio.biOnyx.Shared.Models.DTO.Device;
 using callerio.biOnyx.Shared.Models.DTO.User;
 using callerio.biOnyx.Tests.Cloud;
@@ -55,6 +56,22 @@ namespace callerio.biOnyx.Tests.Core
             Assert.Equal(device.SerialNumber, connection.SerialNumber);
             Assert.Equal(device.State.Options.FingerprintUnitSerialNumber, connection.SecondaryDevice.DeviceId);
             Assert.True(connection.SecondaryDevice.DeviceType.IsFingerprint());
+        }
+
+        /// <summary>
+        /// A fingerprint device on its own, with no controller, gives its id: the fetch succeeds.
+        /// </summary>
+        [Fact]
+        public async Task FetchingTheIdOfASingleDeviceSucceeds()
+        {
+            var radio = new BleRadio();
+            using var device = FingerprintDeviceStandIn.PlugIn(radio, new FingerprintDeviceOptions { CombinedWithController = false, ProdDevVar = (int)DeviceVariant.Torredex });
+            DeviceConnection connection = await ConnectAsync(radio);
+            var onboarding = new DeviceOnboardingService(new WifiRepository(), new DeviceOnboardingCommandService(NullLogger<DeviceOnboardingCommandService>.Instance),
+                new Provided<IDeviceServiceClient>(null), NullLogger<DeviceOnboardingService>.Instance);
+
+            Assert.True(await onboarding.GetDeviceIdsAsync(connection));
+            Assert.Null(connection.SecondaryDevice);
         }
 
         [Fact]
@@ -144,6 +161,7 @@ namespace callerio.biOnyx.Tests.Core
             var parser = new BleAdvertisementV2Parser(NullLoggerFactory.Instance, keys, new FingerprintDeviceLinkTests.AndroidPhone(), new TestConfiguration());
             var chains = new DeviceCertVerificationChainsDto();
             chains.Chains[DeviceTypeEnum.WallController] = chain;
+            chains.Chains[DeviceTypeEnum.TorredexFingerPrint] = chain;
             var connection = (DeviceConnection)parser.ParseScanResult(found, chains, BleServiceType.LocalMode, null);
             if (connect)
             {

@@ -306,8 +306,9 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Onboarding
                 return true;
             }
 
-            // A failure for the primary id is only logged and leaves SerialNumber unchanged. An
-            // exception for the secondary propagates.
+            // A failure for the primary id is only logged, leaves SerialNumber unchanged and makes
+            // the result false. An exception for the secondary propagates.
+            var hasPrimaryId = false;
             try
             {
                 var provisionDeviceType = GetProvisioningDeviceType(deviceConnection.DeviceType);
@@ -315,6 +316,7 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Onboarding
                 // The IoT hub device id replaces SerialNumber, which GetWifiStateOfCloudInfo later
                 // matches against cloud entry ids.
                 deviceConnection.SerialNumber = device.IoTHubDeviceId;
+                hasPrimaryId = true;
             }
             catch (Exception e)
             {
@@ -326,12 +328,10 @@ namespace callerio.biOnyx.Mobile.Core.DeviceCommunication.Onboarding
                 var provisionDeviceType = GetProvisioningDeviceType(deviceConnection.SecondaryDevice.DeviceType);
                 var device = await deviceCommands.ProvisionDeviceAsync(deviceConnection, provisionDeviceType, authToken).ConfigureAwait(true);
                 deviceConnection.SecondaryDevice.DeviceId = device.IoTHubDeviceId;
-                return true;
+                return hasPrimaryId;
             }
 
-            // True is returned only when a secondary device exists, regardless of whether the
-            // primary id was obtained.
-            return false;
+            return hasPrimaryId;
         }
 
         /// <summary>
