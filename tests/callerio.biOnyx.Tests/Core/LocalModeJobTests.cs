@@ -14,13 +14,16 @@ using callerio.biOnyx.Mobile.Core.LocalMode.DataModel;
 using callerio.biOnyx.Mobile.Core.Security.EndToEnd;
 using callerio.biOnyx.Mobile.Core.Services.Common;
 using callerio.biOnyx.Mobile.Core.Services.Device;
+using callerio.biOnyx.Mobile.Core.Services.Enrollment;
 using callerio.biOnyx.Mobile.Core.Services.KnownDevices;
 using callerio.biOnyx.Mobile.Core.Services.Reconnect;
 using callerio.biOnyx.Mobile.FormsServices.Security;
 using callerio.biOnyx.Mobile.Views.Users.NewUser.Wizard;
 using callerio.biOnyx.Shared.Device;
 using callerio.biOnyx.Shared.Models.Device;
+using callerio.biOnyx.Shared.Models.DTO.AccessProperty;
 using callerio.biOnyx.Shared.Models.DTO.Device;
+using callerio.biOnyx.Shared.Models.DTO.Enrollment;
 using callerio.biOnyx.Shared.Models.DTO.User;
 using callerio.biOnyx.Tests.Cloud;
 using callerio.biOnyx.Tests.Device;
@@ -119,6 +122,35 @@ namespace callerio.biOnyx.Tests.Core
                 await Task.Delay(200);
             }
             Assert.Contains((await synchronizer.LoadFromCacheAsync()).Users, u => u.Name == "Finn");
+        }
+
+        /// <summary>
+        /// Anna enrolls a finger while the device loses its local system: the finger cannot be kept
+        /// in the system, and the completion does not report it as enrolled.
+        /// </summary>
+        [Fact]
+        public async Task AFingerTheSystemCannotKeepIsNotReportedAsEnrolled()
+        {
+            var radio = new BleRadio();
+            using var device = FingerprintDeviceStandIn.PlugIn(radio, new FingerprintDeviceOptions { EnrollmentPlacements = 1, EnrollmentStepDuration = TimeSpan.Zero });
+            var phone = await OneDeviceJobTests.PhoneAsync(radio, device);
+            await phone.Synchronizer.InitializeAsync("Anna", null, default);
+            var appState = new AppStateService(new CloudJobTests.PreferencesInMemory()) { CurrentDeviceConnection = phone.Connection };
+            var enrollment = new EnrollmentServiceClientLocalMode(appState, new Provided<IStateSynchronizer>(phone.Synchronizer));
+            var completed = new TaskCompletionSource<EnrollmentResponseDTO>();
+            enrollment.EnrollmentCompleted += (_, e) => completed.TrySetResult(e.Data);
+
+            Guid annasId = (await phone.Synchronizer.LoadFromCacheAsync()).Users.Single().Id;
+            var init = await enrollment.InitEnrollmentAsync(new InitEnrollmentRequestDTO { UserId = annasId, FingerId = FingerIdentifier.RightIndex });
+            var monitor = enrollment.CreateEnrollmentMonitor(init.NotificationConnectionInfo, 7);
+            await enrollment.StartEnrollmentAsync(new StartEnrollmentRequestDTO { AccessPropertyId = init.AccessPropertyId, SessionId = 7, FingerId = FingerIdentifier.RightIndex });
+            lock (device.State.Gate)
+            {
+                device.State.Files.Clear();
+            }
+            await monitor.EnableAsync();
+
+            Assert.False((await completed.Task.WaitAsync(TimeSpan.FromSeconds(30))).IsSucceeded);
         }
 
         /// <summary>

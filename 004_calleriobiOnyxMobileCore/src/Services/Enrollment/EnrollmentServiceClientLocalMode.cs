@@ -214,8 +214,8 @@ namespace callerio.biOnyx.Mobile.Core.Services.Enrollment
                     throw new InvalidOperationException($"{nameof(fingerId)} has not been set.");
                 }
 
-                // Failures while loading or saving the stored state are swallowed here, so
-                // EnrollmentCompleted is raised even if the new finger was not persisted.
+                // Failures while loading or saving the stored state are kept like the validation
+                // ones, so EnrollmentCompleted reports a finger that was not persisted as failed.
                 try
                 {
                     var localModeSystem = await StateSynchronizer.LoadAsync(false, default, true).ConfigureAwait(false);
@@ -233,9 +233,9 @@ namespace callerio.biOnyx.Mobile.Core.Services.Enrollment
 
                     await StateSynchronizer.SaveAsync(localModeSystem).ConfigureAwait(false);
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
-                    // ignore
+                    exception = e;
                 }
             }
             catch (Exception e)
@@ -245,10 +245,11 @@ namespace callerio.biOnyx.Mobile.Core.Services.Enrollment
             finally
             {
                 // Runs in finally so subscribers hear of completion even when validation or saving
-                // failed; the validation exception is rethrown only after they have finished.
+                // failed, then as not succeeded; the exception is rethrown only after they have
+                // finished.
                 try
                 {
-                    await OnEnrollmentAndSaveCompletedAsync(enrollmentResponseDTO).ConfigureAwait(false);
+                    await OnEnrollmentAndSaveCompletedAsync(exception == null ? enrollmentResponseDTO : new EnrollmentResponseDTO(enrollmentResponseDTO.AccessPropertyId, false)).ConfigureAwait(false);
                 }
                 finally
                 {
