@@ -28,6 +28,7 @@ using callerio.biOnyx.Mobile.Core.Services.System;
 using callerio.biOnyx.Mobile.Core.Services.ThirdParty;
 using callerio.biOnyx.Mobile.Core.Services.User;
 using callerio.biOnyx.Mobile.Core.UserInteraction;
+using callerio.biOnyx.Mobile.Views.Logs;
 using callerio.biOnyx.Mobile.Views.ThirdParty.ExternalHttpCalls.EditExternal;
 using callerio.biOnyx.Mobile.Views.ThirdParty.NotificationApi;
 using callerio.biOnyx.Mobile.Views.ThirdParty.ThirdPartyBase;
@@ -41,11 +42,13 @@ using callerio.biOnyx.Shared.Models.DTO.Log;
 using callerio.biOnyx.Shared.Models.DTO.NotificationAPI;
 using callerio.biOnyx.Shared.Models.DTO.System;
 using callerio.biOnyx.Shared.Models.DTO.ThirdParty;
+using callerio.biOnyx.Shared.Models.DTO.User;
 using callerio.biOnyx.Shared.Models.Encryption;
 using callerio.biOnyx.Shared.Models.Encryption.BlobEncrypter;
 using callerio.biOnyx.Shared.Models.Encryption.Enricher;
 using callerio.biOnyx.Shared.Models.Extensions;
 using callerio.biOnyx.Shared.Models.IoT.Messages.AccessLog;
+using callerio.biOnyx.Tests.Core;
 using CloudApi;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -162,6 +165,30 @@ namespace callerio.biOnyx.Tests.Cloud
 
             await systems.DeleteAccessLogsForSystemAsync(systemId);
             Assert.Empty(await logs.GetRawLogDtosForSystemAsync(DateTime.MaxValue));
+        }
+
+        /// <summary>
+        /// Logs paged to their end can be paged again once pulled to refresh, as the refresh starts
+        /// over from the newest entry.
+        /// </summary>
+        [Fact]
+        public async Task LogsPulledAfterPagingToTheirEndCanBePagedAgain()
+        {
+            Guid userId = (await users.GetCurrentUserAsync()).UserId;
+            await users.UpdateAdminUserAsync(userId, new CreateOrUpdateUserDTO { IsAccessLogEnabled = true });
+            var baseServices = DispatchProxy.Create<IBaseServices, PermissionAndWifiJobTests.StateOf>();
+            ((PermissionAndWifiJobTests.StateOf)(object)baseServices).State = appState;
+            var good = new GoodNaturedDataAccess(httpClients, configuration, NullLogger<DataAccess>.Instance, new DataAccessPostErrorActionService(caching), new PolicyService());
+            var logs = new AccessLogServiceClientBionyxMode(NullLoggerFactory.Instance, Nothing<IEncryptionKeyProvider>(), devices, Nothing<IAccessPropertyServiceClient>(), users, systems, Nothing<IFunctionServiceClient>(), good);
+            var page = new LogsPageViewModel(Nothing<IUserInteractionService>(), baseServices, new LocalModeJobTests.Provided<IUserServiceClient>(users),
+                new LocalModeJobTests.Provided<IAccessLogServiceClient>(logs), NullLogger<LogsPageViewModel>.Instance);
+
+            await (Task)typeof(LogsPageViewModel).GetMethod("HandleOnNavigatedToAsync", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(page, new object[] { new NavigationParameters { { "SelectedUserId", userId } } });
+            await ((ICommandAdapter)page.LoadMoreCommand).ExecuteAsync(null);
+            Assert.False(page.HasMore);
+            await ((ICommandAdapter)page.RefreshCommand).ExecuteAsync(null);
+
+            Assert.True(page.HasMore);
         }
 
         /// <summary>

@@ -293,6 +293,7 @@ namespace callerio.biOnyx.Mobile.Views.Logs
 
             try
             {
+                HasMore = true;
                 await LoadLogsAsync().ConfigureAwait(true);
             }
             catch (ForbiddenException)
