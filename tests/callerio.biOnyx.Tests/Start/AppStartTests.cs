@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -11,17 +12,24 @@ using callerio.biOnyx.Mobile;
 using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
 using callerio.biOnyx.Mobile.Common.Wizard;
 using callerio.biOnyx.Mobile.Constants;
+using callerio.biOnyx.Mobile.Core.Authentication;
 using callerio.biOnyx.Mobile.Core.FirstSteps;
+using callerio.biOnyx.Mobile.Core.PlatformServices;
+using callerio.biOnyx.Mobile.Core.Restore;
 using callerio.biOnyx.Mobile.Core.Services.Common;
 using callerio.biOnyx.Mobile.Core.Services.Device;
+using callerio.biOnyx.Mobile.Core.Services.User;
 using callerio.biOnyx.Mobile.Core.UserInteraction;
 using callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.EnrollmentHint;
 using callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.MoveToAccessPoint;
 using callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.Wizard;
 using callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.Wizard.Metadata;
 using callerio.biOnyx.Mobile.Views.Dashboard.FirstSteps;
+using callerio.biOnyx.Mobile.Views.Onboarding.InvalidOsVersion;
 using callerio.biOnyx.Shared.Models.DTO.AccessPoint;
 using callerio.biOnyx.Shared.Models.DTO.AccessProperty;
+using callerio.biOnyx.Shared.Models.DTO.User;
+using callerio.biOnyx.Tests.Cloud;
 using Microsoft.Extensions.Logging.Abstractions;
 using Prism.Ioc;
 using Prism.Mvvm;
@@ -160,6 +168,22 @@ namespace callerio.biOnyx.Tests.Start
             });
             await (Task)typeof(MoveToAccessPointPageViewModel).GetMethod("HandleOnNavigatedToAsync", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(step, null);
             Assert.Null(step.Device);
+        }
+
+        /// <summary>A server error while the page for an unsupported OS loads its data is shown as a data access error.</summary>
+        [Fact]
+        public void InvalidOsVersionPageShowsAServerErrorOnLoading()
+        {
+            var interaction = DispatchProxy.Create<IUserInteractionService, WebhookJobTests.RecordingProxy>();
+            var users = OnboardingStartTests.Answering<IUserServiceClient>((nameof(IUserServiceClient.GetCurrentUserForOutdatedApiAsync),
+                Task.FromException<OutdatedApiDTO>(new HttpRequestException("Request failed with status code InternalServerError"))));
+            app.OnMainThread(() =>
+            {
+                new InvalidOsVersionPageViewModel(OnboardingStartTests.Answering<IBaseServices>(), OnboardingStartTests.Answering<IAuthenticationService>(), interaction,
+                    OnboardingStartTests.Answering<IRuntimePlatform>(), users, OnboardingStartTests.Answering<IBackupKeyHandlingService>()).OnNavigatedTo(new NavigationParameters());
+                return 0;
+            });
+            Assert.Equal(nameof(IUserInteractionService.DisplayErrorAsync), Assert.Single(((WebhookJobTests.RecordingProxy)(object)interaction).Calls));
         }
 
         /// <summary>First steps skipped stay hidden when the dashboard loads them again.</summary>

@@ -41,53 +41,59 @@ namespace callerio.biOnyx.Mobile.Views.Onboarding.InvalidOsVersion
         }
 
         /// <summary>
-        /// async void, so an exception from the user or backup calls is not observed by the caller
-        /// and escapes the navigation handler.
+        /// async void, so an exception from the user or backup calls is not observed by the caller;
+        /// it is shown as a data access error instead.
         /// </summary>
         public async override void OnNavigatedTo(INavigationParameters parameters)
         {
             base.OnNavigatedTo(parameters);
-
-            var outDatedApiDTO = await userServiceClient.GetCurrentUserForOutdatedApiAsync().ConfigureAwait(true);
-
-            Version minVersion = outDatedApiDTO.MinVersionAndroid;
-
-            // Only an exact, case-sensitive "iOS" selects the iOS minimum; every other platform
-            // string falls back to the Android minimum.
-            if (runtimePlatform.Platform.Equals("iOS", StringComparison.Ordinal))
+            try
             {
-                minVersion = outDatedApiDTO.MinVersionIos;
+                var outDatedApiDTO = await userServiceClient.GetCurrentUserForOutdatedApiAsync().ConfigureAwait(true);
+
+                Version minVersion = outDatedApiDTO.MinVersionAndroid;
+
+                // Only an exact, case-sensitive "iOS" selects the iOS minimum; every other platform
+                // string falls back to the Android minimum.
+                if (runtimePlatform.Platform.Equals("iOS", StringComparison.Ordinal))
+                {
+                    minVersion = outDatedApiDTO.MinVersionIos;
+                }
+
+                // Format inserts the version's ToString(), e.g. a minimum of 12.0 shows as "12.0".
+                InfoText = string.Format(Translations.DeviceNotSupportedInfo, minVersion);
+                // InfoText has a plain setter with no notification, so the binding updates only
+                // because of this call.
+                RaisePropertyChanged(nameof(InfoText));
+
+                // ConfigureAwait(true) keeps the rest of this method on the UI thread, where the
+                // HasBackupCode update and its change notification are raised.
+                var userKeyBackupDTO = await backupKeyHandlingService.FetchKeyBackupFromCloudAsync(null).ConfigureAwait(true);
+                if (userKeyBackupDTO != null)
+                {
+                    var keys = await backupKeyHandlingService.GetBackupKeyAsync(null).ConfigureAwait(true);
+
+                    var matchingKey = backupKeyHandlingService.GetMatchingBackupKey(keys, userKeyBackupDTO);
+
+                    // A backup counts only when a local key matches it; a null or empty match means no
+                    // usable backup code.
+                    if (!string.IsNullOrEmpty(matchingKey))
+                    {
+                        HasBackupCode = true;
+                    }
+                    else
+                    {
+                        HasBackupCode = false;
+                    }
+                }
+                // Raised even when no cloud backup was fetched; HasBackupCode then keeps its previous
+                // value, false on a fresh instance.
+                RaisePropertyChanged(nameof(HasBackupCode));
             }
-
-            // Format inserts the version's ToString(), e.g. a minimum of 12.0 shows as "12.0".
-            InfoText = string.Format(Translations.DeviceNotSupportedInfo, minVersion);
-            // InfoText has a plain setter with no notification, so the binding updates only
-            // because of this call.
-            RaisePropertyChanged(nameof(InfoText));
-
-            // ConfigureAwait(true) keeps the rest of this method on the UI thread, where the
-            // HasBackupCode update and its change notification are raised.
-            var userKeyBackupDTO = await backupKeyHandlingService.FetchKeyBackupFromCloudAsync(null).ConfigureAwait(true);
-            if (userKeyBackupDTO != null)
+            catch (Exception ex)
             {
-                var keys = await backupKeyHandlingService.GetBackupKeyAsync(null).ConfigureAwait(true);
-
-                var matchingKey = backupKeyHandlingService.GetMatchingBackupKey(keys, userKeyBackupDTO);
-
-                // A backup counts only when a local key matches it; a null or empty match means no
-                // usable backup code.
-                if (!string.IsNullOrEmpty(matchingKey))
-                {
-                    HasBackupCode = true;
-                }
-                else
-                {
-                    HasBackupCode = false;
-                }
+                await userInteractionService.DisplayErrorAsync(Translations.DataAccessErrorTitle, Translations.DataAccessErrorMessage, ex).ConfigureAwait(true);
             }
-            // Raised even when no cloud backup was fetched; HasBackupCode then keeps its previous
-            // value, false on a fresh instance.
-            RaisePropertyChanged(nameof(HasBackupCode));
         }
 
         public System.Windows.Input.ICommand LogoutCommand
