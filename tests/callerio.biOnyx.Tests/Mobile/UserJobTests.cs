@@ -2,22 +2,38 @@ using System;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
+using callerio.biOnyx.Device.DeviceCommunication.CommandsData.SetOnboardingMode;
 using callerio.biOnyx.Mobile.Common.Commands;
+using callerio.biOnyx.Mobile.Common.PageViewModels.Services;
 using callerio.biOnyx.Mobile.Common.Pages;
 using callerio.biOnyx.Mobile.Common.Wizard;
 using callerio.biOnyx.Mobile.Controls.Cards;
 using callerio.biOnyx.Mobile.Controls.Components;
 using callerio.biOnyx.Mobile.Core.AppState;
+using callerio.biOnyx.Mobile.Core.Authentication;
 using callerio.biOnyx.Mobile.Core.DeviceCommunication.MockService;
 using callerio.biOnyx.Mobile.Core.LocalMode;
 using callerio.biOnyx.Mobile.Core.LocalMode.DataModel;
+using callerio.biOnyx.Mobile.Core.Security.SystemKey;
+using callerio.biOnyx.Mobile.Core.Services.AccessPoint;
+using callerio.biOnyx.Mobile.Core.Services.AccessProperty;
+using callerio.biOnyx.Mobile.Core.Services.Common;
+using callerio.biOnyx.Mobile.Core.Services.DeviceRules;
+using callerio.biOnyx.Mobile.Core.Services.Device;
+using callerio.biOnyx.Mobile.Core.Services.System;
+using callerio.biOnyx.Mobile.Core.Services.User;
+using callerio.biOnyx.Mobile.Core.UserInteraction;
 using callerio.biOnyx.Mobile.FormsServices.Essentials;
 using callerio.biOnyx.Mobile.FormsServices.Navigation;
 using callerio.biOnyx.Mobile.Views;
+using callerio.biOnyx.Mobile.Views.AccessProperty.Enrollment.Wizard;
 using callerio.biOnyx.Mobile.Views.Users.NewPerson.Add;
 using callerio.biOnyx.Mobile.Views.Users.NewUser.Wizard;
+using callerio.biOnyx.Mobile.Views.Users.UserDetail;
 using callerio.biOnyx.Shared.Models.DTO.AccessProperty;
 using callerio.biOnyx.Shared.Models.DTO.User;
+using callerio.biOnyx.Tests.Cloud;
+using callerio.biOnyx.Tests.Core;
 using callerio.biOnyx.Tests.Start;
 using Microsoft.Extensions.Logging.Abstractions;
 using Newtonsoft.Json;
@@ -27,6 +43,7 @@ using Prism.Navigation;
 using Xamarin.Essentials.Implementation;
 using Xamarin.Forms;
 using Xunit;
+using static callerio.biOnyx.Tests.Start.OnboardingStartTests;
 using static callerio.biOnyx.Tests.Start.StartedApp;
 
 namespace callerio.biOnyx.Tests.Mobile
@@ -174,6 +191,34 @@ namespace callerio.biOnyx.Tests.Mobile
             Assert.True(onMain.Wait(30000) && offMain.Wait(30000));
             Assert.True(onMain.Result?.Success);
             Assert.True(offMain.Result?.Success);
+        }
+
+        /// <summary>
+        /// Back in local mode on the page of a person whom the phone's kept system no longer holds
+        /// (another phone removed him), the page stays and shows a data access error.
+        /// </summary>
+        [Fact]
+        public void LocalUserPageOfAPersonTheKeptSystemLacksShowsAnError()
+        {
+            var state = Answering<IAppStateService>(("get_OnboardingMode", OnboardingMode.LocalNetworkMode));
+            var kept = new LocalModeSystem(Guid.NewGuid());
+            kept.Users.Add(new User(Guid.NewGuid()) { Name = "Anna" });
+            var interaction = DispatchProxy.Create<IUserInteractionService, WebhookJobTests.RecordingProxy>();
+            app.OnMainThread(() =>
+            {
+                var page = new UserDetailPageViewModel(Answering<IServiceClientProvider<IUserServiceClient>>(), Answering<IAuthenticationService>(), state, interaction,
+                    Answering<IServiceClientProvider<IAccessPointServiceClient>>(), Answering<IBaseServices>(("get_appStateService", state)), Answering<IServiceClientProvider<IEnrollAccessPropertyWizard>>(),
+                    Answering<IServiceClientProvider<ISystemServiceClient>>(), Answering<IServiceClientProvider<IAccessPropertyServiceClient>>(), Answering<IServiceClientProvider<IDeviceServiceClient>>(),
+                    Answering<IServiceClientProvider<IDeviceRulesServiceClient>>(),
+                    new LocalModeJobTests.Provided<IStateSynchronizer>(Answering<IStateSynchronizer>((nameof(IStateSynchronizer.LoadFromCacheAsync), Task.FromResult(kept)))),
+                    NullLogger<UserDetailPageViewModel>.Instance, Answering<ISystemKeyHandlingService>())
+                {
+                    UserDetail = new UserDetailViewModel(new UserDetailsDTO { User = new UserDTO { UserId = Guid.NewGuid(), DisplayName = "Xaver" } }),
+                };
+                page.OnNavigatedTo(new NavigationParameters());
+                return 0;
+            });
+            Assert.Equal(nameof(IUserInteractionService.DisplayErrorAsync), Assert.Single(((WebhookJobTests.RecordingProxy)(object)interaction).Calls));
         }
 
         /// <summary>Back on a person's smartphone page from its functions, the check for the signed-in user still knows her.</summary>

@@ -448,7 +448,14 @@ namespace callerio.biOnyx.Mobile.Views.Users.UserDetail
             // mode.
             if (IsLocalMode)
             {
-                await GetSmartPhoneNameAsync().ConfigureAwait(true);
+                try
+                {
+                    await GetSmartPhoneNameAsync().ConfigureAwait(true);
+                }
+                catch (Exception exception)
+                {
+                    await userInteractionService.DisplayErrorAsync(Translations.DataAccessErrorTitle, Translations.DataAccessErrorMessage, exception).ConfigureAwait(true);
+                }
             }
         }
 
